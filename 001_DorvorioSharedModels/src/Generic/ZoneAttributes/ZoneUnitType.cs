@@ -1,0 +1,13 @@
+namespace Dorvorio.Shared.Models.Generic.ZoneAttributes;
+
+/// <summary>
+/// Boolean and Description are non-numeric kinds, so not every zone value is a number.
+/// </summary>
+public enum ZoneUnitType
+{
+    Meter,
+    Fraction,
+    Millidarcy,
+    Boolean,
+    Description
+}

@@ -1,0 +1,12 @@
+namespace Dorvorio.Shared.Models.GeoJson;
+
+/// <summary>
+/// None is last, so default(GeoType) is Point rather than None.
+/// </summary>
+public enum GeoType
+{
+    Point,
+    Line,
+    Polygon,
+    None
+}

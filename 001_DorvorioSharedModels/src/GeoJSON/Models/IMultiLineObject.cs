@@ -1,0 +1,11 @@
+using GeoJSON.Net.Geometry;
+
+namespace Dorvorio.Shared.Models.GeoJson.Models;
+
+/// <summary>
+/// Implemented by objects that can give their geometry as a GeoJSON MultiLineString.
+/// </summary>
+public interface IMultiLineObject
+{
+    MultiLineString GetMultiLineString();
+}

@@ -1,0 +1,51 @@
+namespace Dorvorio.Shared.Models.Internal.DataManagement
+{
+    /// <summary>
+    /// Enumeration of all data types.
+    /// </summary>
+    public enum DataType
+    {
+        /// <summary>
+        /// NotSet is first, so it is the default. Every member takes its integer value from its
+        /// position.
+        /// </summary>
+        NotSet,
+        StructuralElement,
+        FaultsBoundary,
+        PlayOutline,
+        Prospect,
+        Surface,
+
+        // new asset types
+        Licence,
+        Field,
+        Discovery,
+        Facility,
+        Wellbore,
+        Pipeline,
+        Company,
+        PaleoGeography,
+
+        // new auxiliary Resources
+        Application,
+        Block,
+        Quadrant,
+        SubArea,
+
+        // continue asset types
+        ApaArea,
+        PowerLine,
+        ConcessionArea,
+        StudyArea,
+        SurveyLine,
+        SurveyArea,
+
+        /// <summary>
+        /// These three follow the group above and have no explicit values, so moving any earlier
+        /// member changes their integers.
+        /// </summary>
+        DeepSeaMineral,
+        Baa,
+        Coral
+    }
+}

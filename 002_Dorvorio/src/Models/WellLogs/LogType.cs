@@ -1,0 +1,19 @@
+namespace Dorvorio.Models.WellLogs
+{
+    /// <summary>
+    /// Kind of well log; None is the first member and so the default value.
+    /// </summary>
+    public enum LogType 
+    {
+        None,
+        Cpi,
+        Xrf,
+        Xrd,
+        QemScan,
+        SpecCam,
+        Toc,
+        Rgb,
+        DrllingParameterLog,
+        CompositeLog,
+    }
+}

@@ -1,0 +1,16 @@
+namespace Dorvorio.Pres.MapObjects.Utils
+{
+    /// <summary>
+    /// Declared purpose of a wellbore.
+    /// </summary>
+    public enum WellborePurpose
+    {
+        Injection,
+        NotAvailable,
+        Observation,
+        Pilot,
+        Production,
+        ShallowGas,
+        Wildcat
+    }
+}

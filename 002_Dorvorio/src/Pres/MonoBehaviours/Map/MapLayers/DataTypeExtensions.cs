@@ -1,0 +1,611 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Dorvorio.Core.Managers.AppManagers;
+using Dorvorio.Pres.MapObjects;
+using Dorvorio.Pres.MapObjects.Tags;
+using Dorvorio.Pres.MonoBehaviours.Map.MapTools;
+using Dorvorio.Pres.MonoBehaviours.Navigation;
+using Dorvorio.Pres.MonoBehaviours.UI.Components;
+using Dorvorio.Pres.MonoBehaviours.UI.Modals.Import;
+using Dorvorio.Pres.MonoBehaviours.UI.Panels;
+using Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel;
+using Dorvorio.Pres.MonoBehaviours.UI.Panels.ProspectPlotPanel;
+using Dorvorio.Pres.MonoBehaviours.UI.Popups;
+using Dorvorio.Pres.MonoBehaviours.UI.Dockables;
+using Dorvorio.Pres.Theme;
+using Dorvorio.Pres.Utils;
+using Dorvorio.Shared.Models.GeoJson;
+using Dorvorio.Shared.Models.Internal.DataManagement;
+using Dorvorio.Startup;
+using UnityEngine;
+using GeoType = Dorvorio.Shared.Models.GeoJson.GeoType;
+using Dorvorio.Pres.Layers;
+
+namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
+{
+    public static class DataTypeExtensions
+    {
+        /// <summary>
+        /// Upper limit on how many wellbores one menu action opens in the well view.
+        /// </summary>
+        public const int WellViewMaxCap = 10;
+        /// <summary>
+        /// Upper limit on how many objects one menu action sends to the compare panel.
+        /// </summary>
+        public const int ComparePanelMaxCap = 10;
+        
+        
+
+        #region Name
+
+        /// <summary>
+        /// Any count other than 1 gives the plural. Both 0 and 5 give "fields", and only 1 gives
+        /// "field".
+        /// </summary>
+        public static string Name(this DataType dataType, bool capitalized = false, int count = 1)
+        {
+            return Name(dataType, capitalized, count != 1);
+        }
+
+        public static string Name(this DataType dataType, bool capitalized, bool plural)
+        {
+            // Both lookups throw NotImplementedException for a type they do not list, so a new
+            // DataType member must be added to both.
+            var name = plural ? dataType.NamePluralLowerCase() : dataType.NameSingleLowerCase();
+            if (capitalized)
+            {
+                name = name.Capitalize();
+            }
+
+            return name;
+        }
+
+        private static string NameSingleLowerCase(this DataType dataType)
+        {
+            switch (dataType)
+            {
+                case DataType.StructuralElements: return "structural elements";
+                case DataType.FaultsAndBoundaries: return "faults and boundaries";
+                case DataType.PublishedPlayOutlines: return "published play outlines";
+                case DataType.Prospect: return "prospect";
+                case DataType.GeoSurface: return "surface";
+                case DataType.Licence: return "licence";
+                case DataType.Field: return "field";
+                case DataType.Discovery: return "discovery";
+                case DataType.MainFacility: return "facility";
+                case DataType.Wellbore: return "wellbore";
+                case DataType.Pipeline: return "pipeline";
+                case DataType.Company: return "company";
+                case DataType.PaleoGeography: return "paleo geography";
+                case DataType.Blocks: return "block";
+                case DataType.Quadrants: return "quadrant";
+                case DataType.SubAreas: return "sub area";
+                case DataType.ApaAreas: return "apa area";
+                case DataType.PowerLine: return "powerline";
+                case DataType.ConcessionArea: return "concession area";
+                case DataType.StudyArea: return "study area";
+                case DataType.SurveyArea: return "survey area";
+                case DataType.SurveyLine: return "survey line";
+                case DataType.PossibleCoral: return "deep sea minerals";
+                case DataType.BAA: return "BAA";
+                case DataType.Coral: return "coral";
+                case DataType.NotSet: return "not set";
+                default: throw new NotImplementedException(dataType.ToString());
+            }
+        }
+
+        private static string NamePluralLowerCase(this DataType dataType)
+        {
+            switch (dataType)
+            {
+                case DataType.Field: return "fields";
+                case DataType.Licence: return "licences";
+                case DataType.Wellbore: return "wellbores";
+                case DataType.MainFacility: return "facilities";
+                case DataType.Company: return "companies";
+                case DataType.Discovery: return "discoveries";
+                case DataType.Pipeline: return "pipelines";
+                case DataType.Prospect: return "prospects";
+                case DataType.StructuralElements: return "structural elements";
+                case DataType.FaultsAndBoundaries: return "faults and boundaries";
+                case DataType.PublishedPlayOutlines: return "published play outlines";
+                case DataType.GeoSurface: return "surfaces";
+                case DataType.PaleoGeography: return "paleo geography";
+                case DataType.Blocks: return "blocks";
+                case DataType.Quadrants: return "quadrants";
+                case DataType.SubAreas: return "subareas";
+                case DataType.ApaAreas: return "apa areas";
+                case DataType.PowerLine: return "powerlines";
+                case DataType.ConcessionArea: return "concession areas";
+                case DataType.StudyArea: return "study areas";
+                case DataType.SurveyArea: return "survey areas";
+                case DataType.SurveyLine: return "survey lines";
+                case DataType.PossibleCoral: return "deep sea minerals";
+                case DataType.BAA: return "BAA";
+                case DataType.NotSet: return "not set";
+                case DataType.Coral: return "corals";
+                default: throw new NotImplementedException(dataType.ToString());
+            }
+        }
+
+        #endregion
+
+        #region Sprite and type
+
+        /// <summary>
+        /// Matches by substring in this fixed order, so the first hit wins and reordering changes
+        /// results. For example, "Wellbore on field" gives Wellbore because that check comes before
+        /// "field". Null or empty text gives NotSet. Company is never returned.
+        /// </summary>
+        public static DataType TryParseBestFit(string dataTypeName)
+        {
+            var typeLower = dataTypeName?.ToLower() ?? string.Empty;
+            if (typeLower.Contains("wellbore")) return DataType.Wellbore;
+            if (typeLower.Contains("facilit")) return DataType.MainFacility;
+            if (typeLower.Contains("field")) return DataType.Field;
+            if (typeLower.Contains("discovery")) return DataType.Discovery;
+            if (typeLower.Contains("licen")) return DataType.Licence;
+            if (typeLower.Contains("prospect")) return DataType.Prospect;
+            if (typeLower.Contains("play")) return DataType.PublishedPlayOutlines;
+            if (typeLower.Contains("paleo")) return DataType.PaleoGeography;
+            if (typeLower.Contains("structural")) return DataType.StructuralElements;
+            if (typeLower.Contains("fault")) return DataType.FaultsAndBoundaries;
+            if (typeLower.Contains("pipeline")) return DataType.Pipeline;
+            if (typeLower.Contains("block")) return DataType.Blocks;
+            if (typeLower.Contains("quadrant")) return DataType.Quadrants;
+            // Only the joined spelling "subarea" matches here. "sub area" with a space falls
+            // through to NotSet.
+            if (typeLower.Contains("subarea")) return DataType.SubAreas;
+            if (typeLower.Contains("apa area")) return DataType.ApaAreas;
+            if (typeLower.Contains("powerline")) return DataType.PowerLine;
+            if (typeLower.Contains("concession area")) return DataType.ConcessionArea;
+            if (typeLower.Contains("study area")) return DataType.StudyArea;
+            if (typeLower.Contains("survey area")) return DataType.SurveyArea;
+            if (typeLower.Contains("survey line")) return DataType.SurveyLine;
+            if (typeLower.Contains("deep sea mineral")) return DataType.PossibleCoral;
+            // "baa" is tested before "coral", so any name containing both letters gives BAA.
+            if (typeLower.Contains("baa")) return DataType.BAA;
+            if (typeLower.Contains("coral")) return DataType.Coral;
+            //Cannot assume that text containing "company" is actually company sprite
+            return DataType.NotSet;
+        }
+
+        /// <summary>
+        /// The "poly" and "ruler" tool names are checked before the data type names. This keeps
+        /// "polygon" from falling through to a data type match. Anything else unmatched gets the
+        /// Boulder icon through NotSet.
+        /// </summary>
+        public static Sprite TryGetSprite(string dataTypeName)
+        {
+            var typeLower = dataTypeName?.ToLower() ?? string.Empty;
+            if (typeLower.Contains("poly")) return ApplicationSettings.Theme.UiStyle.UiIcons.Polygon;
+            if (typeLower.Contains("ruler")) return ApplicationSettings.Theme.UiStyle.UiIcons.Ruler;
+            return TryParseBestFit(dataTypeName).Sprite();
+        }
+
+        /// <summary>
+        /// Several types share one icon. SurveyLine uses the pipeline icon, the listed area types
+        /// use the sub-area icon, and ApaAreas uses the blocks icon. Unlisted types get Boulder.
+        /// </summary>
+        public static Sprite Sprite(this DataType dataType)
+        {
+            var icons = ApplicationSettings.Theme.UiStyle.DataTypeIcons;
+            switch (dataType)
+            {
+                case DataType.StructuralElements: return icons.StructuralElements;
+                case DataType.FaultsAndBoundaries: return icons.FaultsAndBoundaries;
+                case DataType.PublishedPlayOutlines: return icons.PublishedPlayOutlines;
+                case DataType.Prospect: return icons.Prospect;
+
+                case DataType.Licence: return icons.Licence;
+                case DataType.Field: return icons.Field;
+                case DataType.Discovery: return icons.Discovery;
+                case DataType.MainFacility: return icons.MainFacility;
+                case DataType.Wellbore: return icons.Wellbore;
+                case DataType.Pipeline:
+                case DataType.SurveyLine: return icons.Pipeline;
+                case DataType.GeoSurface: return icons.GeoSurface;
+                case DataType.Company: return icons.Company;
+                case DataType.Blocks: return icons.Blocks;
+                case DataType.Quadrants: return icons.Quadrants;
+                case DataType.SubAreas:
+                case DataType.ConcessionArea:
+                case DataType.StudyArea:
+                case DataType.SurveyArea: return icons.SubAreas;
+                case DataType.ApaAreas: return icons.Blocks;
+                case DataType.PowerLine: return icons.PowerLine;
+
+                case DataType.PossibleCoral: return icons.PossibleCoral;
+                case DataType.BAA: return icons.BAA;
+                case DataType.Coral: return icons.Coral;
+
+                default: return icons.Boulder;
+            }
+        }
+
+        public static Sprite Sprite(this ToolType toolType)
+        {
+            var icons = ApplicationSettings.Theme.UiStyle;
+            switch (toolType)
+            {
+                case ToolType.Polygon: return icons.UiIcons.Polygon;
+                case ToolType.LinearRuler: return icons.UiIcons.Ruler;
+                default: return icons.DataTypeIcons.Boulder;
+            }
+        }
+
+        public static Sprite Sprite(this GeoType geoType)
+        {
+            var icons = ApplicationSettings.Theme.UiStyle.UiIcons;
+            switch (geoType)
+            {
+                case Dorvorio.Shared.Models.GeoJson.GeoType.Point: return icons.Point;
+                case Dorvorio.Shared.Models.GeoJson.GeoType.Line: return icons.Line;
+                case Dorvorio.Shared.Models.GeoJson.GeoType.Polygon: return icons.Polygon;
+                default: return icons.Circle;
+            }
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Exact, case-sensitive match on the data source's type strings. Several spellings map to
+        /// one type. Unknown strings are logged as errors and give NotSet.
+        /// </summary>
+        public static DataType GetDataType(string dataTypeString)
+        {
+            switch (dataTypeString)
+            {
+                case "Field":
+                    return DataType.Field;
+                case "Licence":
+                    return DataType.Licence;
+                case "Wellbore":
+                    return DataType.Wellbore;
+                case "Facility":
+                    return DataType.MainFacility;
+                case "Discovery":
+                    return DataType.Discovery;
+                case "Pipeline":
+                    return DataType.Pipeline;
+                case "Prospect":
+                    return DataType.Prospect;
+                case "StructuralElement":
+                case "Structural Elements":
+                    return DataType.StructuralElements;
+                case "Faults and Boundaries":
+                case "FaultsBoundary":
+                    return DataType.FaultsAndBoundaries;
+                case "PlayOutline":
+                case "Published Play Outlines":
+                case "PublishedPlayOutlines":
+                    return DataType.PublishedPlayOutlines;
+                case "Surface":
+                case "Geological Surface":
+                    return DataType.GeoSurface;
+                case "Company":
+                    return DataType.Company;
+                case "Block":
+                    return DataType.Blocks;
+                case "Quadrant":
+                    return DataType.Quadrants;
+                case "SubArea":
+                    return DataType.SubAreas;
+                // All the application-area spellings map to Licence, not ApaAreas. Only "ApaArea"
+                // gives ApaAreas.
+                case "Apa Application Area":
+                case "Application Areas":
+                case "ApplicationArea":
+                case "Application Area":
+                case "Application":
+                    return DataType.Licence;
+                case "ApaArea":
+                    return DataType.ApaAreas;
+                case "PowerLine":
+                    return DataType.PowerLine;
+                case "ConcessionArea":
+                    return DataType.ConcessionArea;
+                case "StudyArea":
+                    return DataType.StudyArea;
+                case "SurveyArea":
+                    return DataType.SurveyArea;
+                case "SurveyLine":
+                    return DataType.SurveyLine;
+                case "DeepSeaMineral":
+                    return DataType.PossibleCoral;
+                case "Baa":
+                    return DataType.BAA;
+                case "Coral":
+                    return DataType.Coral;
+                default:
+                    Debug.LogError($"DataType {dataTypeString} out of range");
+                    return DataType.NotSet;
+            }
+        }
+
+        /// <summary>
+        /// Throws ArgumentOutOfRangeException for any type not listed. NotSet gives GeoType.NOT_SET
+        /// rather than throwing.
+        /// </summary>
+        public static GeoType GeoType(this DataType dataType)
+        {
+            switch (dataType)
+            {
+                // points
+                case DataType.MainFacility:
+                case DataType.Wellbore:
+                case DataType.Company:
+                case DataType.PossibleCoral:
+                case DataType.Coral:
+                    return Dorvorio.Shared.Models.GeoJson.GeoType.Point;
+
+                // polygons
+                case DataType.StructuralElements:
+                case DataType.PublishedPlayOutlines:
+                case DataType.Prospect:
+                case DataType.GeoSurface:
+                case DataType.Licence:
+                case DataType.Field:
+                case DataType.Discovery:
+                case DataType.PaleoGeography:
+                case DataType.Blocks:
+                case DataType.Quadrants:
+                case DataType.SubAreas:
+                case DataType.ApaAreas:
+                case DataType.ConcessionArea:
+                case DataType.StudyArea:
+                case DataType.SurveyArea:
+                case DataType.BAA:
+                    return Dorvorio.Shared.Models.GeoJson.GeoType.Polygon;
+
+                // lines
+                case DataType.FaultsAndBoundaries:
+                case DataType.Pipeline:
+                case DataType.PowerLine:
+                case DataType.SurveyLine:
+                    return Dorvorio.Shared.Models.GeoJson.GeoType.Line;
+
+                // unable to determine
+                case DataType.NotSet:
+                    return Dorvorio.Shared.Models.GeoJson.GeoType.NOT_SET;
+
+                default:
+                    throw new ArgumentOutOfRangeException(nameof(dataType), dataType, null);
+            }
+        }
+
+        /// <summary>
+        /// Geometry kinds other than point, line and polygon, including NOT_SET, get no layer
+        /// settings.
+        /// </summary>
+        public static LayerSettingsModel AvailableSettings(this GeoType geoType)
+        {
+            switch (geoType)
+            {
+                case Dorvorio.Shared.Models.GeoJson.GeoType.Point: return LayerSettingsModel.Point;
+                case Dorvorio.Shared.Models.GeoJson.GeoType.Line: return LayerSettingsModel.Line;
+                case Dorvorio.Shared.Models.GeoJson.GeoType.Polygon: return LayerSettingsModel.Polygon;
+                default: return LayerSettingsModel.None;
+            }
+        }
+
+        /// <summary>
+        /// Builds the context menu for a multi-selection of one data type. Export, change layer
+        /// and, for any type other than NotSet, compare are always offered. Well view, zone
+        /// attributes and prospect plotting depend on the type. Save to cloud is offered only for
+        /// NotSet.
+        /// </summary>
+        public static IMenuRow[] GetDataTypeMultiObjectActions(DataType dataType, IEnumerable<MapObject> mapObjects)
+        {
+            // The row list is one static list shared by every call, so it is emptied first. The
+            // ToArray at the end hands the caller its own array, which later calls do not change.
+            _optionsCache.Clear();
+            var style = ApplicationSettings.Theme.UiStyle;
+            // The selection is turned into an array once, so every action below works on the same
+            // set of objects even if the source sequence changes later.
+            var enumerable = mapObjects as MapObject[] ?? mapObjects.ToArray();
+            _optionsCache.Add(new LabeledAction("Export as Shapefile", style.UiIcons.Export,
+                () => { Singleton<ContentManager>.Instance.ExportMapObjectsAsShapefileApi(enumerable.ToList(), $"{dataType}_export"); }));
+            _optionsCache.Add(new LabeledAction("Export as GeoJson file", style.UiIcons.Export,
+                () => { Singleton<ContentManager>.Instance.ExportMapObjectsAsGeoJsonFileApi(enumerable.ToList(), $"{dataType}_export"); }));
+            if (dataType == DataType.Wellbore)
+            {
+                var wellViewCaption = "Open in Well view";
+                // The caption only mentions the cap when the selection is larger than it. For
+                // example, 12 selected wellbores show "(max 10)" and open the first 10.
+                if (enumerable.Length > WellViewMaxCap)
+                    wellViewCaption += $" (max {WellViewMaxCap})";
+                _optionsCache.Add(new LabeledAction(wellViewCaption, style.DataTypeIcons.Wellbore,
+                    () => { CameraManager.Instance.OpenWellView(enumerable.Take(WellViewMaxCap).Cast<Wellbore>().ToArray()); }));
+                var graphCaption = "Open Zone attributes";
+                _optionsCache.Add(new LabeledAction(graphCaption, style.UiIcons.Graphs,
+                    () =>
+                    {
+                        MainPanels.SetOpen<GraphPanel>(true);
+                        MainPanels.GetPanel<GraphPanel>().InitData(mapObjects, true);
+                    }));
+            }
+
+            if (dataType == DataType.Prospect)
+            {
+                var graphCaption = "Open Prospect plotting";
+                _optionsCache.Add(new LabeledAction(graphCaption, style.UiIcons.Graphs,
+                    () =>
+                    {
+                        MainPanels.SetOpen<ProspectPlotPanel>(true);
+                        MainPanels.GetPanel<ProspectPlotPanel>().InitData(mapObjects, true);
+                    }));
+            }
+
+            if (dataType != DataType.NotSet)
+            {
+                var infoCaption = "Compare Info Panels";
+                if (enumerable.Length > ComparePanelMaxCap)
+                    infoCaption += $" (max {ComparePanelMaxCap})";
+                // The compare panel gets at most ComparePanelMaxCap objects, in the order the
+                // selection was given.
+                _optionsCache.Add(new LabeledAction(infoCaption, style.UiIcons.Info, () => ComparePanel.Create(enumerable.Take(ComparePanelMaxCap).ToArray())));
+            }
+
+            var popups = UiManager.Instance.Canvases.MainCanvas.PopupsContainer;
+            _optionsCache.Add(new SubMenu("Change to layer", style.UiIcons.ChangeLayer, popups.GetPopup<ChangeObjectLayerPopup>,
+                popup =>
+                {
+                    var changeLayer = popup as ChangeObjectLayerPopup;
+                    // Maps each object's ContentId to its current layer's ContentId.
+                    // Dictionary.Add throws if two objects share a ContentId, so the selection
+                    // must hold distinct objects.
+                    var objectLayerDictionary = new Dictionary<Guid, Guid>();
+                    foreach (var mo in enumerable)
+                    {
+                        objectLayerDictionary.Add(mo.ContentId, mo.Layer.ContentId);
+                    }
+
+                    // The permission comes from the first object's layer only. An empty selection
+                    // throws here when the submenu is opened.
+                    if (changeLayer != null) changeLayer.InitMultiple(dataType, objectLayerDictionary, IsUserPermittedToEditLayerSettings(enumerable[0]));
+                }));
+
+            // NotSet objects have no data type, so they are offered for import as geometry. The
+            // Prospect case adds nothing.
+            switch (dataType)
+            {
+                case DataType.NotSet:
+                    _optionsCache.Add(new LabeledAction("Save to cloud", style.UiIcons.SaveToCloud, () => { UiManager.Instance.Canvases.MainCanvas.ModalsContainer.GetModal<ImportModal>().ShapeImport.OpenAndInitGeometryImport(enumerable); }));
+                    break;
+                case DataType.Prospect:
+                    break;
+            }
+
+            return _optionsCache.ToArray();
+        }
+
+        /// <summary>
+        /// A new array is built on each access, so callers may change it freely. NotSet,
+        /// SurveyArea, SurveyLine and PossibleCoral are not included.
+        /// </summary>
+        public static DataType[] All => new[]
+        {
+            DataType.StructuralElements,
+            DataType.FaultsAndBoundaries,
+            DataType.PublishedPlayOutlines,
+            DataType.Prospect,
+            DataType.GeoSurface,
+            DataType.Licence,
+            DataType.Field,
+            DataType.Discovery,
+            DataType.MainFacility,
+            DataType.Wellbore,
+            DataType.Pipeline,
+            DataType.Company,
+            DataType.PaleoGeography,
+            DataType.Blocks,
+            DataType.Quadrants,
+            DataType.SubAreas,
+            DataType.ApaAreas,
+            DataType.PowerLine,
+            DataType.ConcessionArea,
+            DataType.StudyArea,
+            DataType.BAA,
+            DataType.Coral
+        };
+
+        private static readonly List<IMenuRow> _optionsCache = new List<IMenuRow>();
+
+        /// <summary>
+        /// The datatypes shown in the filter panel
+        /// </summary>
+        public static DataType[] VisualizableDataTypes => new[]
+        {
+            DataType.Wellbore,
+            DataType.MainFacility,
+            DataType.Field,
+            DataType.Discovery,
+            DataType.Licence,
+            DataType.PublishedPlayOutlines,
+            DataType.Prospect,
+            DataType.GeoSurface,
+            DataType.PaleoGeography,
+            DataType.Pipeline,
+            DataType.StructuralElements,
+            DataType.FaultsAndBoundaries,
+            DataType.Blocks,
+            DataType.Quadrants,
+            DataType.SubAreas,
+            DataType.ApaAreas,
+            DataType.PowerLine,
+            DataType.ConcessionArea,
+            DataType.StudyArea,
+            DataType.BAA,
+            DataType.Coral
+        };
+
+        /// <summary>
+        /// Matches enum member names, ignoring case. Enum.TryParse also accepts numeric strings.
+        /// Empty or null text gives NotSet.
+        /// </summary>
+        public static DataType Parse(string dataTypeString)
+        {
+            if (dataTypeString != string.Empty && Enum.TryParse(dataTypeString, true, out DataType dataType))
+            {
+                return dataType;
+            }
+
+            return DataType.NotSet;
+        }
+
+        /// <summary>
+        /// Unparsable, empty or null text falls back to DataKind.Standard.
+        /// </summary>
+        public static DataKind ParseKind(string dataKindString)
+        {
+            if (dataKindString != string.Empty && Enum.TryParse(dataKindString, true, out DataKind dataKind))
+            {
+                return dataKind;
+            }
+
+            return DataKind.Standard;
+        }
+
+        /// <summary>
+        /// Groups the objects by data type, keeping their order within each group. Keys are added
+        /// in the order each type first appears. The list is scanned once per distinct type.
+        /// </summary>
+        public static Dictionary<DataType, IMapObjectIdentifier[]> GetDataTypeSorted(this IEnumerable<IMapObjectIdentifier> mapObjects)
+        {
+            var dataTypeSorted = new Dictionary<DataType, IMapObjectIdentifier[]>();
+            // The sequence is materialized once, because it is read again for every group.
+            var mapObjectsArray = mapObjects as IMapObjectIdentifier[] ?? mapObjects.ToArray();
+            foreach (var dataType in mapObjectsArray.Select(m => m.DataType).Distinct())
+            {
+                dataTypeSorted.Add(dataType, mapObjectsArray.Where(m => m.DataType == dataType).ToArray());
+            }
+
+            return dataTypeSorted;
+        }
+        
+        /// <summary>
+        /// Checks with adminOnly true, so an admin without write access still passes.
+        /// </summary>
+        internal static bool IsUserPermittedToEditLayerSettings(MapObject mapObject) => IsUserPermittedToEditLayerSettings(mapObject, true);
+        /// <summary>
+        /// Checks with adminOnly false, so only write access counts.
+        /// </summary>
+        internal static bool IsUserPermittedToEditMapObject(MapObject mapObject) => IsUserPermittedToEditLayerSettings(mapObject, false);
+        /// <summary>
+        /// With no permission loader the edit is allowed. While permissions are still loading it is
+        /// refused. Otherwise, write access is enough, and when adminOnly is true being an admin is
+        /// also enough.
+        /// </summary>
+        internal static bool IsUserPermittedToEditLayerSettings(MapObject mapObject, bool adminOnly)
+        {
+            var permissionLoader = mapObject.Layer.Parent.Content.GetDataSource()?.PermissionLoader;
+            if (permissionLoader == null)
+                return true;
+            if (!permissionLoader.HasPermissionsLoaded)
+                return false;
+            return (adminOnly && permissionLoader.Permissions.IsAdmin) || permissionLoader.Permissions.CanWrite;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Dorvorio.Pres.MonoBehaviours.Map.MapTools
+{
+    /// <summary>
+    /// Map measuring tool kind; this enum is separate from Input.Tools.ToolType.
+    /// </summary>
+    public enum ToolType
+    {
+        Polygon,
+        LinearRuler,
+        RadiusRuler,
+    }
+}

@@ -1,0 +1,19 @@
+using Dorvorio.Pres.Theme;
+using Tacticsoft;
+
+namespace Dorvorio.Pres.MonoBehaviours.UI.Components
+{
+    /// <summary>
+    /// Cell base class. InitBase runs once when a cell is created, and Init runs every time it is
+    /// bound to a row.
+    /// </summary>
+    public abstract class TableViewRow<TItem> : TableViewCell 
+    {
+        public virtual void InitBase()
+        {
+        }
+        
+        public abstract void Init(TItem data);
+        public abstract void SetTheme(IUiStyle style);
+    }
+}

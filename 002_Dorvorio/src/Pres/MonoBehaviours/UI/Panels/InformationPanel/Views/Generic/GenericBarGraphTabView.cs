@@ -1,0 +1,23 @@
+using Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.ViewModels.Generic;
+using Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs;
+using UnityEngine;
+namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Views.Generic
+{
+    /// <summary>
+    /// Bar chart tab; the graph model comes from the view model.
+    /// </summary>
+    public class GenericBarGraphTabView : BarGraphView<GenericBarGraphTabViewModel>
+    {
+        public override string Name { get; }
+
+
+        public GenericBarGraphTabView(GenericBarGraphTabViewModel viewModel)
+            : base(viewModel, viewModel.GraphModel)
+        {
+            Name = viewModel.Name;
+        }
+        public override void Dispose()
+        {
+        }
+    }
+}

@@ -1,0 +1,72 @@
+using System.Linq;
+using Dorvorio.Core.Managers.AppManagers;
+using UnityEngine;
+using Dorvorio.Pres.MonoBehaviours.Navigation;
+using Dorvorio.Pres.Utils;
+using Mapbox.Examples;
+
+namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Search
+{
+    public class UseMapboxSearch : MonoBehaviour
+    {
+        [SerializeField]
+        private ForwardGeocodeUserInput _forwardGeocoder;
+
+        private Coroutine _reloadRoutine;
+        private WaitForSeconds _wait;
+        public void Awake()
+        {
+            _forwardGeocoder.OnGeocoderResponse += OnGeocoderResponseReceived;
+            // One cached wait object, reused, so no new one is allocated per use.
+            _wait = new WaitForSeconds(0.3f);
+        }
+
+        private void OnGeocoderResponseReceived(Mapbox.Geocoding.ForwardGeocodeResponse response)
+        {
+            // Null-conditional access means a null response, null features or an empty list all
+            // skip the move.
+            if (response?.Features?.Count > 0)
+            {
+                foreach (var gotoFeature in response.Features.Select(x => x.PlaceName))
+                {
+                    Debug.Log(gotoFeature);
+                }
+
+                // move the map to that coordinates
+                var center = response.Features[0].Center;
+                var worldPosition = MapManager.Instance.GeoToWorldPosition(center);
+                var bbox = response.Features[0].Bbox;
+                if (bbox != null)
+                {
+                    var bounds = bbox.Value;
+                    var bbox2 = BoundsAround(bounds);
+
+                    var minimumSize = 0.05f;
+                    // Each offset part is zero or negative. It grows a side shorter than 0.05
+                    // world units up to 0.05. For example, a width of 0.02 gives an offset of
+                    // -0.03, so the size becomes 0.05.
+                    var offset = new Vector2(bbox2.width - Mathf.Max(minimumSize, bbox2.width), bbox2.height - Mathf.Max(minimumSize, bbox2.height));
+                    bbox2.size += offset;
+                    // Moving back by half the growth keeps the rect centred where it was.
+                    bbox2.position -= offset * .5f;
+
+                    CameraManager.Instance.MapCamera.ZoomToRectAnimated(bbox2);
+                }
+                else
+                {
+                    CameraManager.Instance.MapCamera.RepositionCameraAnimated(worldPosition);
+                }
+            }
+        }
+
+        private Rect BoundsAround(Mapbox.Utils.Vector2dBounds points)
+        {
+            // The south-east and north-west corners are turned into world x/z and used as the min
+            // and max corners of the rect.
+            var point1 = MapManager.Instance.GeoToWorldPosition(new Mapbox.Utils.Vector2d(points.East, points.South));
+            var point2 = MapManager.Instance.GeoToWorldPosition(new Mapbox.Utils.Vector2d(points.West, points.North));
+
+            return Rect.MinMaxRect(point1.x, point1.z, point2.x, point2.z);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
+{
+    /// <summary>
+    /// Coloring of well path tubes.
+    /// </summary>
+    public enum ColoringType
+    {
+        None,
+        Edge,
+        Fill,
+    }
+}
