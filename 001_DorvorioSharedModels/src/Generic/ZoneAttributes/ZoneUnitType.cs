@@ -9,5 +9,8 @@ public enum ZoneUnitType
     Fraction,
     Millidarcy,
     Boolean,
-    Description
+    Description,
+    P10,
+    P90,
+    Undefined
 }

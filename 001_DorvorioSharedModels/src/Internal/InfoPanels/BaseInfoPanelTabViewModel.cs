@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using Dorvorio.Shared.Models.API.Content;
 using Dorvorio.Shared.Models.Internal.Colors;
-using Dorvorio.Shared.Models.Internal.Extentions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

@@ -1,5 +1,4 @@
 using Dorvorio.Shared.Models.Internal.Colors;
-using Dorvorio.Shared.Models.Internal.Extentions;
 using Dorvorio.Shared.Models.NOD.Prospect;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

@@ -71,6 +71,23 @@ namespace Dorvorio.Shared.Models.NOD.Prospect
         public int NumberOfCases { get; }
 
         /// <summary>
+        /// A single-case prospect has no case list (Case1-Case3 are fixed at construction);
+        /// cases are added to an NpdProspectCases.
+        /// </summary>
+        public void AddCase(Case prospectCase, int caseNumber)
+        {
+            throw new NotSupportedException("NpdProspect holds a single case; use NpdProspectCases to add cases.");
+        }
+
+        /// <summary>
+        /// A single-case prospect has no case list; cases are removed from an NpdProspectCases.
+        /// </summary>
+        public void RemoveCase(int caseNumber)
+        {
+            throw new NotSupportedException("NpdProspect holds a single case; use NpdProspectCases to remove cases.");
+        }
+
+        /// <summary>
         /// Guid.Empty and an outline with no polygons mark a prospect that has no stored identity
         /// or geometry yet.
         /// </summary>

@@ -12,7 +12,6 @@ using Dorvorio.Shared.Models;
 using Dorvorio.Shared.Models.Generic.Countries;
 using Dorvorio.Shared.Models.GeoJson.Utils;
 using Dorvorio.Shared.Models.Internal.DataManagement;
-using Dorvorio.Shared.Models.Internal.OilApp.PlayData;
 using Newtonsoft.Json.Serialization;
 
 namespace Dorvorio.Shared.Models.NOD.Prospect

@@ -1,6 +1,5 @@
 using Dorvorio.Shared.Models.Generic.AuditInfo;
 using Dorvorio.Shared.Models.Generic.Currency;
-using Dorvorio.Shared.Models.Generic.Infrastructure;
 using Dorvorio.Shared.Models.Generic.Time;
 using Dorvorio.Shared.Models.ProductionProfiles;
 using Newtonsoft.Json;
