@@ -235,7 +235,7 @@ namespace Dorvorio.Shared.Models.GeoJson
         /// </summary>
         /// <param name="geo">Geographical object with type polygon, LineString or MultiLineString.</param>
         /// <returns></returns>
-        public static MultiPolygon ToMultiPolygon(IGeometryObject geo)
+        public static MultiPolygon ToMultiPolygon(this IGeometryObject geo)
         {
             switch (geo.Type)
             {

@@ -1,11 +1,14 @@
 // Stand-in for GeoJSON.Net (GeoJSON objects read and written through Newtonsoft.Json), written from this project's calls.
 using System.Collections.Generic;
+using GeoJSON.Net.Converters;
+using Newtonsoft.Json;
 
 namespace GeoJSON.Net.CoordinateReferenceSystem
 {
     /// <summary>
     /// A coordinate reference system with its type and its "properties" member.
     /// </summary>
+    [JsonConverter(typeof(CrsConverter))]
     public abstract class CRSBase : ICRSObject
     {
         /// <inheritdoc />

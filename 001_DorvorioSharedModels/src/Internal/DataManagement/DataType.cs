@@ -46,6 +46,11 @@ namespace Dorvorio.Shared.Models.Internal.DataManagement
         /// </summary>
         DeepSeaMineral,
         Baa,
-        Coral
+        Coral,
+
+        /// <summary>
+        /// An unknown or missing data type, as read from text that names no member.
+        /// </summary>
+        None
     }
 }

@@ -58,8 +58,8 @@ namespace Dorvorio.Shared.Models.Internal.InfoPanels
         {
             // Enum.Parse throws when "TabType" is absent ("N/A") or names no InfoPanelTabType
             // member, so one bad tab fails the whole panel.
-            var tabType = (InfoPanelTabType)Enum.Parse(typeof(InfoPanelTabType), GetSafeStringValueFromJObject(tab, "TabType", "N/A"));
-            var tabName = GetSafeStringValueFromJObject(tab, "Name", "N/A");
+            var tabType = (InfoPanelTabType)Enum.Parse(typeof(InfoPanelTabType), tab.GetSafeStringValueFromJObject("TabType", "N/A"));
+            var tabName = tab.GetSafeStringValueFromJObject("Name", "N/A");
 
             if (tabType.Equals(InfoPanelTabType.TextList))
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Dorvorio.Shared.Models.API.Content.Ownership;
 using Dorvorio.Shared.Models.Internal.Colors;
 using Dorvorio.Shared.Models.Internal.DataManagement;
 using Newtonsoft.Json.Linq;
