@@ -10,7 +10,8 @@ using Newtonsoft.Json.Linq;
 namespace GeoJSON.Net.Converters
 {
     /// <summary>
-    /// Reads and writes the GeoJSON geometries ({"type": ..., "coordinates": ...}), positions
+    /// Reads and writes the GeoJSON geometries ({"type": ..., "coordinates": ...} or a
+    /// collection's "geometries"), positions
     /// through PositionConverter and lines through PositionEnumerableConverter.
     /// </summary>
     public class GeometryConverter : JsonConverter
@@ -42,9 +43,19 @@ namespace GeoJSON.Net.Converters
                 throw new JsonSerializationException($"Unknown geometry type '{typeName}'.");
             }
 
-            var coordinates = obj["coordinates"] as JArray
-                              ?? throw new JsonSerializationException($"The {type} has no coordinates array.");
-            GeoJSONObject geometry = ReadGeometry(type, coordinates, serializer);
+            GeoJSONObject geometry;
+            if (type == GeoJSONObjectType.GeometryCollection)
+            {
+                var geometries = obj["geometries"] as JArray
+                                 ?? throw new JsonSerializationException("The GeometryCollection has no geometries array.");
+                geometry = new GeometryCollection(geometries.Select(g => (IGeometryObject)ReadJson(g.CreateReader(), typeof(IGeometryObject), null, serializer)));
+            }
+            else
+            {
+                var coordinates = obj["coordinates"] as JArray
+                                  ?? throw new JsonSerializationException($"The {type} has no coordinates array.");
+                geometry = ReadGeometry(type, coordinates, serializer);
+            }
             geometry.BoundingBoxes = obj["bbox"]?.ToObject<double[]>();
             if (obj.TryGetValue("crs", out var crs))
             {
@@ -66,8 +77,21 @@ namespace GeoJSON.Net.Converters
             writer.WriteStartObject();
             writer.WritePropertyName("type");
             writer.WriteValue(geometry.Type.ToString());
-            writer.WritePropertyName("coordinates");
-            WriteCoordinates(writer, geometry, serializer);
+            if (geometry is GeometryCollection collection)
+            {
+                writer.WritePropertyName("geometries");
+                writer.WriteStartArray();
+                foreach (var member in collection.Geometries)
+                {
+                    WriteJson(writer, member, serializer);
+                }
+                writer.WriteEndArray();
+            }
+            else
+            {
+                writer.WritePropertyName("coordinates");
+                WriteCoordinates(writer, geometry, serializer);
+            }
             if (geometry.BoundingBoxes != null)
             {
                 writer.WritePropertyName("bbox");
