@@ -314,7 +314,7 @@ namespace Dorvorio.Core.Managers.AppManagers
     {
       switch (CameraManager.Instance.ActiveCamera.ViewType)
       {
-        case ViewType.Global2D:
+        case ViewType.Map:
           {
             // First throws when nothing lies under the click, so a click on empty map raises an
             // exception here. Among several hits, the one with the lowest layer OrderIndex wins.
@@ -325,7 +325,7 @@ namespace Dorvorio.Core.Managers.AppManagers
             SelectMapObject(mapObject, toolSelection);
           }
           break;
-        case ViewType.Local3D:
+        case ViewType.Wellbore:
         default:
           // Only the global 2D view supports point selection.
           throw new NotImplementedException();
@@ -338,7 +338,7 @@ namespace Dorvorio.Core.Managers.AppManagers
 
       switch (CameraManager.Instance.ActiveCamera.ViewType)
       {
-        case ViewType.Global2D:
+        case ViewType.Map:
           // view regions are clustered, but only the leaf level within the rect has to be iterated
           Rect cameraSelectionBounds = RectExtensions.CreateFrom(new[] { _worldStartPosition, _worldEndPosition });
           // Leaf objects from the cluster renderer replace _mapObjects, and then the objects found

@@ -75,7 +75,7 @@ namespace Dorvorio.Core.Managers.AppManagers
 
 		private string GetLoginUrl()
 		{
-			if (SceneInitBase.CurrentBuildType is SceneInitBase.BuildType.Dev)
+			if (SceneInitBase.CurrentBuildType is SceneInitBase.BuildType.Development)
 				return DorvorioConstants.DevBaseUrl;
 
 			return SceneInitBase.CurrentBuildType == SceneInitBase.BuildType.Beta ? DorvorioConstants.BetaBaseUrl : DorvorioConstants.ProdBaseUrl;

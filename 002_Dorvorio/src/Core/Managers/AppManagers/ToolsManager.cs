@@ -183,7 +183,7 @@ namespace Dorvorio.Core.Managers.AppManagers {
             // A tool starts either on mouse down or on mouse up, depending on its StartInput, and
             // only while the pointer is over the map.
             if (InputHandler.MouseSpace == InputHandler.Space.OverMap &&
-                ((ActiveTool.StartInput == StartActionInput.OnDown && _input.MouseLeft.IsJustPressed) ||
+                ((ActiveTool.StartInput == StartActionInput.OnPress && _input.MouseLeft.IsJustPressed) ||
                  (ActiveTool.StartInput == StartActionInput.OnRelease &&
                   _input.MouseLeft.IsJustReleased))) {
                 // Tag tools run their start action on every qualifying click; the other tools run
