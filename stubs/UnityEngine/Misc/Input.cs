@@ -1,0 +1,214 @@
+// Stand-in for UnityEngine (the Unity engine), written from this project's calls.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// Mouse and keyboard state. The start and the tests set it (<see cref="SetKey"/>, <see cref="SetMouseButton"/>,
+    /// <see cref="mousePosition"/>, <see cref="SetAxis"/>); the Down/Up flags last one frame.
+    /// </summary>
+    public static class Input
+    {
+        private static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
+        private static readonly Dictionary<KeyCode, int> s_Down = new Dictionary<KeyCode, int>();
+        private static readonly Dictionary<KeyCode, int> s_Up = new Dictionary<KeyCode, int>();
+        private static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
+
+        public static Vector3 mousePosition { get; set; }
+        public static Vector2 mouseScrollDelta { get; set; }
+        public static bool mousePresent => true;
+        public static bool anyKey => s_Held.Count > 0;
+        public static bool anyKeyDown
+        {
+            get
+            {
+                foreach (KeyValuePair<KeyCode, int> kv in s_Down)
+                    if (IsThisFrame(kv.Value)) return true;
+                return false;
+            }
+        }
+        public static string inputString { get; set; } = string.Empty;
+        public static int touchCount => 0;
+        public static bool touchSupported => false;
+        public static bool multiTouchEnabled { get; set; }
+        public static IMECompositionMode imeCompositionMode { get; set; }
+        public static string compositionString => string.Empty;
+
+        /// <summary>Presses (true) or releases (false) a key.</summary>
+        public static void SetKey(KeyCode key, bool pressed)
+        {
+            if (pressed)
+            {
+                if (s_Held.Add(key)) s_Down[key] = NextFrame();
+            }
+            else if (s_Held.Remove(key))
+            {
+                s_Up[key] = NextFrame();
+            }
+        }
+
+        /// <summary>Presses or releases a mouse button (0 left, 1 right, 2 middle).</summary>
+        public static void SetMouseButton(int button, bool pressed) => SetKey(KeyCode.Mouse0 + button, pressed);
+
+        /// <summary>Sets an axis value (e.g. "Mouse ScrollWheel", "Horizontal").</summary>
+        public static void SetAxis(string axisName, float value) => s_Axes[axisName] = value;
+
+        // A press made between frames shows as "down" in the next frame; one made in a frame, in that frame.
+        private static int NextFrame() => PlayerLoop.InFrame ? Time.frameCount : Time.frameCount + 1;
+        private static bool IsThisFrame(int frame) => frame == Time.frameCount;
+
+        public static bool GetKey(KeyCode key) => s_Held.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => s_Down.TryGetValue(key, out int f) && IsThisFrame(f);
+        public static bool GetKeyUp(KeyCode key) => s_Up.TryGetValue(key, out int f) && IsThisFrame(f);
+        public static bool GetKey(string name) => GetKey(ParseKey(name));
+        public static bool GetKeyDown(string name) => GetKeyDown(ParseKey(name));
+        public static bool GetKeyUp(string name) => GetKeyUp(ParseKey(name));
+        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
+        public static bool GetButton(string buttonName) => false;
+        public static bool GetButtonDown(string buttonName) => false;
+        public static bool GetButtonUp(string buttonName) => false;
+
+        public static float GetAxis(string axisName)
+        {
+            if (axisName == "Mouse ScrollWheel" && !s_Axes.ContainsKey(axisName)) return mouseScrollDelta.y * 0.1f;
+            return s_Axes.TryGetValue(axisName, out float v) ? v : 0f;
+        }
+
+        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
+        public static Touch GetTouch(int index) => throw new ArgumentOutOfRangeException(nameof(index));
+        public static void ResetInputAxes()
+        {
+            s_Axes.Clear();
+            s_Held.Clear();
+        }
+
+        private static KeyCode ParseKey(string name)
+        {
+            if (string.IsNullOrEmpty(name)) return KeyCode.None;
+            string n = name.Replace(" ", string.Empty);
+            if (n.Length == 1 && char.IsDigit(n[0])) n = "Alpha" + n;
+            if (name.StartsWith("left ")) n = "Left" + name.Substring(5).Replace(" ", string.Empty);
+            if (name.StartsWith("right ")) n = "Right" + name.Substring(6).Replace(" ", string.Empty);
+            return Enum.TryParse(n, true, out KeyCode k) ? k : KeyCode.None;
+        }
+    }
+
+    /// <summary>IME composition modes.</summary>
+    public enum IMECompositionMode
+    {
+        Auto,
+        On,
+        Off
+    }
+
+    /// <summary>A touch (never reported: no touch screen).</summary>
+    public struct Touch
+    {
+        public int fingerId { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 deltaPosition { get; set; }
+        public TouchPhase phase { get; set; }
+    }
+
+    /// <summary>Phases of a touch.</summary>
+    public enum TouchPhase
+    {
+        Began,
+        Moved,
+        Stationary,
+        Ended,
+        Canceled
+    }
+
+    /// <summary>Cursor lock modes.</summary>
+    public enum CursorLockMode
+    {
+        None,
+        Locked,
+        Confined
+    }
+
+    /// <summary>Cursor modes.</summary>
+    public enum CursorMode
+    {
+        Auto,
+        ForceSoftware
+    }
+
+    /// <summary>The mouse cursor: image, visibility, lock; kept as set.</summary>
+    public static class Cursor
+    {
+        public static bool visible { get; set; } = true;
+        public static CursorLockMode lockState { get; set; }
+        /// <summary>The texture last set.</summary>
+        public static Texture2D CurrentTexture { get; private set; }
+        public static Vector2 CurrentHotspot { get; private set; }
+
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
+        {
+            CurrentTexture = texture;
+            CurrentHotspot = hotspot;
+        }
+    }
+
+    /// <summary>The system clipboard and GUI helpers.</summary>
+    public class GUIUtility
+    {
+        /// <summary>The clipboard text (kept in the process).</summary>
+        public static string systemCopyBuffer { get; set; } = string.Empty;
+        public static int hotControl { get; set; }
+        public static int keyboardControl { get; set; }
+    }
+
+    /// <summary>Hardware and OS facts, from the running machine.</summary>
+    public static class SystemInfo
+    {
+        public static string operatingSystem => Environment.OSVersion.ToString();
+        public static OperatingSystemFamily operatingSystemFamily => OperatingSystem.IsWindows() ? OperatingSystemFamily.Windows : OperatingSystem.IsMacOS() ? OperatingSystemFamily.MacOSX : OperatingSystemFamily.Linux;
+        public static string deviceName => Environment.MachineName;
+        public static string deviceModel => "PC";
+        public static string deviceUniqueIdentifier
+        {
+            get
+            {
+                using (System.Security.Cryptography.SHA1 sha = System.Security.Cryptography.SHA1.Create())
+                {
+                    byte[] h = sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName + "|" + Environment.UserName));
+                    return BitConverter.ToString(h).Replace("-", string.Empty).ToLowerInvariant();
+                }
+            }
+        }
+        public static DeviceType deviceType => DeviceType.Desktop;
+        public static int processorCount => Environment.ProcessorCount;
+        public static string processorType => System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString();
+        public static int processorFrequency => 0;
+        public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
+        public static int graphicsMemorySize => 0;
+        public static string graphicsDeviceName => "Null Device";
+        public static string graphicsDeviceVendor => string.Empty;
+        public static string graphicsDeviceVersion => string.Empty;
+        public static int maxTextureSize => 16384;
+        public static bool supportsComputeShaders => false;
+    }
+
+    /// <summary>Device kinds.</summary>
+    public enum DeviceType
+    {
+        Unknown,
+        Handheld,
+        Console,
+        Desktop
+    }
+
+    /// <summary>OS families.</summary>
+    public enum OperatingSystemFamily
+    {
+        Other,
+        MacOSX,
+        Windows,
+        Linux
+    }
+}
