@@ -1,5 +1,4 @@
 using System;
-using Dorvorio.Core.DataSources;
 
 
 namespace Dorvorio.IO.DataSources

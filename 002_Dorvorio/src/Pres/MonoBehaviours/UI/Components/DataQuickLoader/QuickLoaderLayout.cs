@@ -29,9 +29,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.DataQuickLoader
             if (_layerUiPool != null) return;
             
             _layerUiPool = new Pool<LayerQuickLoaderUi>(
-                onConstruct: () => Instantiate(_layerPrefab, _rectTr),
-                onReturnToPool: _ => { },
-                onRelease: i => i.gameObject.SetActive(false)
+                create: () => Instantiate(_layerPrefab, _rectTr),
+                onGet: _ => { },
+                onReturn: i => i.gameObject.SetActive(false)
             );
 
             SetTheme(ApplicationSettings.Theme.UiStyle);

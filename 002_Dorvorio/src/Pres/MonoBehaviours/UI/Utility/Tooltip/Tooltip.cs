@@ -73,9 +73,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Tooltip
 			// Pooled rows are parented under the tooltip and hidden on return, so they never show
 			// while they are not in use.
 			_rowPool = new Pool<LabeledSymbol>(
-				factory: () => Instantiate(_rowPrefab, _rectTr).BaseInit(LabeledSymbol.FitWidthSetting.FitParent, _rowPool, _activeRows),
-				getter: _ => {},
-				returnToPool: i =>
+				create: () => Instantiate(_rowPrefab, _rectTr).BaseInit(LabeledSymbol.FitWidthSetting.FitParent, _rowPool, _activeRows),
+				onGet: _ => {},
+				onReturn: i =>
 				{
 					i.gameObject.SetActive(false);
 					i.RectTr.SetParent(_rectTr);

@@ -61,9 +61,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Widgets.HoverInfoWidget
             // Pooled items are created under the items container and only deactivated when
             // returned, so they stay there for reuse.
             _itemPool = new Pool<LabeledSymbol>(
-                createItem: () => Instantiate(_itemPrefab, _itemsContainer),
-                resetItem: _ => { },
-                cleanupItem: i => i.gameObject.SetActive(false));
+                create: () => Instantiate(_itemPrefab, _itemsContainer),
+                onGet: _ => { },
+                onReturn: i => i.gameObject.SetActive(false));
             SetTheme2(ApplicationSettings.Theme.UiStyle);
             // Initial fill so the panel matches the current filter state before any toggle.
             RefreshActiveFilters();

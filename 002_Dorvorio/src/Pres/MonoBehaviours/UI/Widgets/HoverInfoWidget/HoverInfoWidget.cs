@@ -47,9 +47,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Widgets.HoverInfoWidget
             _noHoverIndicator.gameObject.SetActive(true);
 
             _itemPool = new Pool<LabeledSymbol>(
-                createItem: () => Instantiate(_itemPrefab, RectTr),
-                resetItem: _ => { },
-                cleanupItem: i => i.gameObject.SetActive(false));
+                create: () => Instantiate(_itemPrefab, RectTr),
+                onGet: _ => { },
+                onReturn: i => i.gameObject.SetActive(false));
             SetTheme2(ApplicationSettings.Theme.UiStyle);
             return this;
         }

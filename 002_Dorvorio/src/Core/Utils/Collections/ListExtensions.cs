@@ -1,0 +1,69 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Dorvorio.Core.Utils.Collections
+{
+    /// <summary>
+    /// Helpers for lists: returning pooled items, and sorted inserts.
+    /// </summary>
+    public static class ListExtensions
+    {
+        /// <summary>
+        /// Returns every item of the list to the pool, then empties the list.
+        /// </summary>
+        public static void ReturnToPoolAndClear<T>(this List<T> list, Pool<T> pool)
+        {
+            if (list == null) return;
+            foreach (var item in list)
+            {
+                pool.Return(item);
+            }
+            list.Clear();
+        }
+
+        /// <summary>
+        /// Returns every item to the pool. The collection itself is left as it is.
+        /// </summary>
+        public static void ReturnToPool<T>(this IEnumerable<T> items, Pool<T> pool)
+        {
+            if (items == null) return;
+            foreach (var item in items.ToArray())
+            {
+                pool.Return(item);
+            }
+        }
+
+        /// <summary>
+        /// Inserts the item after the last item that sorts before or equal to it (the items'
+        /// default comparer), so a sorted list stays sorted.
+        /// </summary>
+        public static void AddAlphabetically<T>(this List<T> list, T item)
+        {
+            list.Insert(SortedIndex(list, item), item);
+        }
+
+        /// <summary>
+        /// Inserts each item at its sorted place.
+        /// </summary>
+        public static void AddRangeAlphabetically<T>(this List<T> list, IEnumerable<T> items)
+        {
+            foreach (var item in items)
+            {
+                list.AddAlphabetically(item);
+            }
+        }
+
+        private static int SortedIndex<T>(List<T> list, T item)
+        {
+            var comparer = Comparer<T>.Default;
+            int lo = 0, hi = list.Count;
+            while (lo < hi)
+            {
+                var mid = (lo + hi) / 2;
+                if (comparer.Compare(list[mid], item) <= 0) lo = mid + 1;
+                else hi = mid;
+            }
+            return lo;
+        }
+    }
+}
