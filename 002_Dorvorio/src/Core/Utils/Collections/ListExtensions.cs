@@ -53,6 +53,15 @@ namespace Dorvorio.Core.Utils.Collections
             }
         }
 
+        /// <summary>
+        /// True when both sequences hold equal items in the same order; null counts as empty.
+        /// </summary>
+        public static bool EqualsCollection<T>(this IEnumerable<T> first, IEnumerable<T> second)
+        {
+            if (ReferenceEquals(first, second)) return true;
+            return (first ?? Enumerable.Empty<T>()).SequenceEqual(second ?? Enumerable.Empty<T>());
+        }
+
         private static int SortedIndex<T>(List<T> list, T item)
         {
             var comparer = Comparer<T>.Default;
