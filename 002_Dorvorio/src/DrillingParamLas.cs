@@ -1,5 +1,4 @@
 using System.IO;
-using Cysharp.Threading.Tasks;
 using Dorvorio.IO.LAS;
 using UnityEngine;
 

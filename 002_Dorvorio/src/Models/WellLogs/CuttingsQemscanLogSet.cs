@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Management.Instrumentation;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility.Mineralogy;
 using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Plotting;
 using Dorvorio.Pres.Utils;

@@ -1,5 +1,4 @@
 using BestHTTP;
-using Cysharp.Threading.Tasks;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;

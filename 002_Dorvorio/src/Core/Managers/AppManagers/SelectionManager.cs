@@ -19,8 +19,6 @@ using Dorvorio.Shared.Models.Internal.DataManagement;
 using Dorvorio.Startup;
 using JetBrains.Annotations;
 using Mapbox.Map;
-using Mapbox.Unity.Map;
-using Mapbox.Unity.MeshGeneration.Factories;
 using Mapbox.Unity.Utilities;
 using Mapbox.Utils;
 using PrimitiveUI;

@@ -20,7 +20,7 @@ namespace Dorvorio.IO.Import.FileParsers
         /// attribute text without clearing it, while ParseFile clears it first.
         /// </summary>
         private static string _rtbShapeFileAttributes;
-        private static ICoordinateSystem _coordinateSystem;
+        private static CoordinateSystem _coordinateSystem;
 
         public FileImportValidity CheckValidity(string path)
         {

@@ -10,7 +10,6 @@ using Dorvorio.Pres.MapObjects.Tags;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
-using Mapbox.Examples.Utilities;
 using Mapbox.Utils;
 using UnityEngine;
 

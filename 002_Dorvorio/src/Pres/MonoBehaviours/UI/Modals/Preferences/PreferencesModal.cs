@@ -10,7 +10,6 @@ using Dorvorio.Pres.MonoBehaviours.UI.Utility;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Startup;
-using Mapbox.Unity.Map;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@ using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using System;
 using Tacticsoft;
 using TMPro;
-using Unity.VisualScripting;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;

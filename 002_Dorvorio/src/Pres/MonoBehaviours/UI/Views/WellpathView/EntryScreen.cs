@@ -27,7 +27,6 @@ using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models;
 using Dorvorio.Shared.Models.Internal.DataManagement;
-using IronXL;
 using JetBrains.Annotations;
 using Sentry;
 using TMPro;
