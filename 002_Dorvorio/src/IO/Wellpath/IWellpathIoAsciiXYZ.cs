@@ -1,0 +1,15 @@
+using Dorvorio.Models.Wellpath;
+
+namespace Dorvorio.IO.Wellpath
+{
+    /// <summary>
+    /// A well path reader for column text (measured depth, X, Y, Z).
+    /// </summary>
+    public interface IWellpathIoAsciiXYZ : IWellpathIo
+    {
+        /// <summary>
+        /// Sets the 1-based columns of measured depth, X, Y and Z.
+        /// </summary>
+        void SetDataColumns(int colMd, int colX, int colY, int colZ);
+    }
+}
