@@ -6,7 +6,6 @@ using GeoJSON.Net.Feature;
 using Dorvorio.Core.Common;
 using Dorvorio.Core.Utils;
 using Dorvorio.IO;
-using Dorvorio.IO.NPD;
 using Dorvorio.IO.NPD.Fields;
 using Dorvorio.IO.utils;
 using Dorvorio.Models.NPD.Fields;
