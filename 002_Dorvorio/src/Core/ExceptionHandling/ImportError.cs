@@ -1,36 +1,14 @@
 namespace Dorvorio.Core.ExceptionHandling
 {
     /// <summary>
-    /// One problem met while importing a workbook: where it was (sheet and cell or row) and what
-    /// went wrong.
+    /// The import problem as the program's Excel readers name it: the shared ImportError (sheet,
+    /// cell and message) under the namespace those readers use.
     /// </summary>
-    public class ImportError
+    public class ImportError : Dorvorio.Shared.Models.Generic.ImportError
     {
-        /// <summary>
-        /// The sheet the problem was found in, or "N/A" for workbook-level problems.
-        /// </summary>
-        public string SheetName { get; }
-
-        /// <summary>
-        /// The cell, row or range, or "N/A".
-        /// </summary>
-        public string Cell { get; }
-
-        /// <summary>
-        /// The text shown to the user.
-        /// </summary>
-        public string ErrorMessage { get; }
-
-        public ImportError(string sheetName, string cell, string errorMessage)
+        public ImportError(string sheetName, string cellAddress, string errorMessage)
+            : base(sheetName, cellAddress, errorMessage)
         {
-            SheetName = sheetName;
-            Cell = cell;
-            ErrorMessage = errorMessage;
-        }
-
-        public override string ToString()
-        {
-            return SheetName + " [" + Cell + "]: " + ErrorMessage;
         }
     }
 }

@@ -10,7 +10,7 @@ namespace Dorvorio.IO.utils {
         ///  true if the <paramref name="value"/> parameter is null or <see cref="F:System.String.Empty"/>, or if <paramref name="value"/> consists exclusively of white-space characters.
         /// </returns>
         /// <param name="value">The string to test.</param><filterpriority>1</filterpriority>
-        public static bool IsNullOrWhiteSpace(string value) {
+        public static bool IsNullOrWhiteSpace(this string value) {
             bool isNull = true;
             bool isEmpty = true;
 

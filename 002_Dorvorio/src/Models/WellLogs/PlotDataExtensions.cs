@@ -71,7 +71,7 @@ namespace Dorvorio.Models.WellLogs
         /// The extension is checked first, so a name containing a type name but with an unsupported
         /// extension gives None.
         /// </summary>
-        public static LogType GetLogTypeByFile(string fileName)
+        public static LogType GetLogTypeByFile(this string fileName)
         {
             if (!IsSupportedLogFileType(fileName))
             {
