@@ -11,6 +11,7 @@ using UnityEngine.Networking;
 using Dorvorio.Pres.ApplicationSettings;
 using Sirenix.Utilities;
 using System.Linq;
+using Dorvorio.Core.DataTypes.ZMapPlus;
 using Dorvorio.Pres.BucketHandler;
 namespace Dorvorio.Pres.Surfaces
 {

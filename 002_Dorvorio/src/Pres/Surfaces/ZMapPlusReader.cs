@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using Dorvorio.Core.DataTypes.ZMapPlus;
 
 namespace Dorvorio.Pres.Surfaces
 {
