@@ -1,0 +1,9 @@
+namespace Dorvorio.Shared.Models.API.Content
+{
+    /// <summary>
+    /// The API envelope of a download link for a stored file.
+    /// </summary>
+    public class GetDownloadUrlModel : DorvorioApiResponseEnvelope<string>
+    {
+    }
+}
