@@ -4,7 +4,6 @@ using System;
 namespace UnityEngine
 {
     /// <summary>Marks a field as serialized (copied by Instantiate).</summary>
-    [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
 
     /// <summary>Marks a field whose reference is serialized.</summary>
@@ -80,7 +79,6 @@ namespace UnityEngine
     }
 
     /// <summary>Hides a field from the inspector.</summary>
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
     public sealed class HideInInspector : Attribute { }
 
     /// <summary>A component that the component needs; AddComponent adds it first.</summary>

@@ -288,6 +288,30 @@ namespace UnityEngine
         public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
         public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
 
+        /// <summary>A GameObject with the primitive's mesh, a MeshRenderer and a fitting collider.</summary>
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            GameObject go = new GameObject(type.ToString());
+            go.AddComponent<MeshFilter>().sharedMesh = PrimitiveMeshes.Create(type);
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+            switch (type)
+            {
+                case PrimitiveType.Sphere:
+                    go.AddComponent<SphereCollider>();
+                    break;
+                case PrimitiveType.Capsule:
+                    go.AddComponent<CapsuleCollider>();
+                    break;
+                case PrimitiveType.Cube:
+                    go.AddComponent<BoxCollider>();
+                    break;
+                default:
+                    go.AddComponent<MeshCollider>().sharedMesh = go.GetComponent<MeshFilter>().sharedMesh;
+                    break;
+            }
+            return go;
+        }
+
         // ---- find ----
 
         /// <summary>Finds an active object by name, or by path "a/b/c".</summary>

@@ -296,6 +296,9 @@ namespace UnityEngine
         public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices, int count) { }
         public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, List<Matrix4x4> matrices) { }
         public static void DrawTexture(Rect screenRect, Texture texture) { }
+
+        /// <summary>Makes the render texture the active one.</summary>
+        public static void SetRenderTarget(RenderTexture rt) => RenderTexture.active = rt;
         public static void CopyTexture(Texture src, Texture dst)
         {
             if (src is Texture2D s && dst is Texture2D d && s.width == d.width && s.height == d.height) d.SetPixels32(s.GetPixels32());
