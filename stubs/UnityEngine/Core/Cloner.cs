@@ -136,7 +136,7 @@ namespace UnityEngine
                     bool user = IsUserAssembly(t.Assembly);
                     foreach (FieldInfo f in t.GetFields(FieldFlags))
                     {
-                        if (f.IsLiteral || f.IsNotSerialized) continue;
+                        if (f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                         if (user)
                         {
                             if (f.IsInitOnly) continue;
@@ -238,7 +238,7 @@ namespace UnityEngine
                 copy = nd;
                 return true;
             }
-            if (userContext ? !(type.IsSerializable && IsUserAssembly(type.Assembly)) || type.IsAbstract : value is IEnumerable)
+            if (userContext ? !((type.Attributes & TypeAttributes.Serializable) != 0 && IsUserAssembly(type.Assembly)) || type.IsAbstract : value is IEnumerable)
                 return false;
             object c;
             try

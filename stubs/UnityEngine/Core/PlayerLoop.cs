@@ -223,7 +223,7 @@ namespace UnityEngine
         {
             s_QuitDone = true;
             foreach (MonoBehaviour mb in Behaviours())
-                if (Object.IsAlive(mb) && Messages.Has(mb.GetType(), "OnApplicationQuit")) Messages.Call(mb, "OnApplicationQuit");
+                if (Object.IsAlive(mb) && mb.gameObject != null && mb.gameObject.activeInHierarchy && Messages.Has(mb.GetType(), "OnApplicationQuit")) Messages.Call(mb, "OnApplicationQuit");
             Application.RaiseQuitting();
         }
 

@@ -16,10 +16,11 @@ namespace UnityEngine
                 System.Collections.Generic.List<MemberInfo> members = new System.Collections.Generic.List<MemberInfo>();
                 for (Type t = objectType; t != null && t != typeof(object); t = t.BaseType)
                 {
+                    int at = 0;
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (f.IsNotSerialized || f.IsInitOnly || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-                        if (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null) members.Insert(0, f);
+                        if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                        if (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null) members.Insert(at++, f);
                     }
                 }
                 return members;
