@@ -24,6 +24,7 @@ namespace UnityEngine
         [NonSerialized] internal bool m_ActiveSelf = true;
         [NonSerialized] internal bool m_ActiveInHierarchy;
         [NonSerialized] internal bool m_DontDestroyOnLoad;
+        [NonSerialized] internal bool m_IsAsset;
         [NonSerialized] private string m_Tag = "Untagged";
         [NonSerialized] private int m_Layer;
 
@@ -49,10 +50,13 @@ namespace UnityEngine
             lock (s_All) s_All.Add(this);
         }
 
+        /// <summary>The live objects of the scene (prefab assets are not in it).</summary>
         internal static List<GameObject> AllObjects()
         {
-            lock (s_All) return s_All.Where(g => IsAlive(g)).ToList();
+            lock (s_All) return s_All.Where(g => IsAlive(g) && !g.IsAssetPart).ToList();
         }
+
+        internal bool IsAssetPart => m_Transform.root.gameObject.m_IsAsset;
 
         /// <summary>This object.</summary>
         public GameObject gameObject => this;
@@ -87,7 +91,7 @@ namespace UnityEngine
         {
             Transform parent = m_Transform.parent;
             bool parentActive = parent == null || parent.gameObject.m_ActiveInHierarchy;
-            SetActiveInHierarchy(parentActive && m_ActiveSelf);
+            SetActiveInHierarchy(!m_IsAsset && parentActive && m_ActiveSelf);
         }
 
         private void SetActiveInHierarchy(bool value)
