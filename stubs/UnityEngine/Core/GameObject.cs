@@ -24,6 +24,7 @@ namespace UnityEngine
         [NonSerialized] internal bool m_ActiveSelf = true;
         [NonSerialized] internal bool m_ActiveInHierarchy;
         [NonSerialized] internal bool m_DontDestroyOnLoad;
+        [NonSerialized] internal bool m_IsAsset;
         [NonSerialized] private string m_Tag = "Untagged";
         [NonSerialized] private int m_Layer;
 
@@ -49,10 +50,13 @@ namespace UnityEngine
             lock (s_All) s_All.Add(this);
         }
 
+        /// <summary>The live objects of the scene (prefab assets are not in it).</summary>
         internal static List<GameObject> AllObjects()
         {
-            lock (s_All) return s_All.Where(g => IsAlive(g)).ToList();
+            lock (s_All) return s_All.Where(g => IsAlive(g) && !g.IsAssetPart).ToList();
         }
+
+        internal bool IsAssetPart => m_Transform.root.gameObject.m_IsAsset;
 
         /// <summary>This object.</summary>
         public GameObject gameObject => this;
@@ -87,7 +91,7 @@ namespace UnityEngine
         {
             Transform parent = m_Transform.parent;
             bool parentActive = parent == null || parent.gameObject.m_ActiveInHierarchy;
-            SetActiveInHierarchy(parentActive && m_ActiveSelf);
+            SetActiveInHierarchy(!m_IsAsset && parentActive && m_ActiveSelf);
         }
 
         private void SetActiveInHierarchy(bool value)
@@ -287,6 +291,30 @@ namespace UnityEngine
         public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
         public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
         public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
+
+        /// <summary>A GameObject with the primitive's mesh, a MeshRenderer and a fitting collider.</summary>
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            GameObject go = new GameObject(type.ToString());
+            go.AddComponent<MeshFilter>().sharedMesh = PrimitiveMeshes.Create(type);
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+            switch (type)
+            {
+                case PrimitiveType.Sphere:
+                    go.AddComponent<SphereCollider>();
+                    break;
+                case PrimitiveType.Capsule:
+                    go.AddComponent<CapsuleCollider>();
+                    break;
+                case PrimitiveType.Cube:
+                    go.AddComponent<BoxCollider>();
+                    break;
+                default:
+                    go.AddComponent<MeshCollider>().sharedMesh = go.GetComponent<MeshFilter>().sharedMesh;
+                    break;
+            }
+            return go;
+        }
 
         // ---- find ----
 
