@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using FancyScrollView.Example09;
 using Dorvorio.Core.AuditInfo;
 using Dorvorio.Pres.Content;
 using Dorvorio.Core.Utils;

@@ -1,4 +1,3 @@
-using Eppy;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.Models.DataSourceLayer;

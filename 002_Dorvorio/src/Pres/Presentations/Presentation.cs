@@ -16,7 +16,6 @@ using Dorvorio.Shared.Models.Generic.AuditInfo;
 using Dorvorio.Shared.Models.Internal;
 using Dorvorio.Shared.Models.Internal.DataManagement;
 using Sirenix.OdinInspector;
-using Sirenix.Serialization;
 using UnityEngine;
 
 namespace Dorvorio.Pres.Presentations

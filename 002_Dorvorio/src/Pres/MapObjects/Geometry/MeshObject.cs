@@ -1,5 +1,4 @@
 using Dorvorio.Pres.MapObjects.Geometry;
-using KDTree;
 using UnityEngine;
 using UnityEngine.Rendering;
 

@@ -7,7 +7,6 @@ using Dorvorio.Pres.MonoBehaviours.UI.Utility.Trigger;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Startup;
-using GLEXIUM.Utilities;
 using JetBrains.Annotations;
 using Michsky.UI.ModernUIPack;
 using PrimitiveUI;

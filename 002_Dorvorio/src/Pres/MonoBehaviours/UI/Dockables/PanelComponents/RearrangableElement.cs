@@ -7,8 +7,6 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables.PanelComponents
   using DG.Tweening;
   using Input;
   using JetBrains.Annotations;
-  using MainState;
-  using MainState.Configs;
   using Startup;
   using Theme;
   using UI.Components;

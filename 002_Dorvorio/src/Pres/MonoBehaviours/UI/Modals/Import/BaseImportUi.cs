@@ -41,7 +41,6 @@ using Dorvorio.Shared.Models.Internal.DataManagement;
 using Dorvorio.Shared.Models.Surfaces;
 using Dorvorio.Startup;
 using Newtonsoft.Json;
-using Sirenix.Serialization;
 using Sirenix.Utilities;
 using TMPro;
 using UnityEngine;

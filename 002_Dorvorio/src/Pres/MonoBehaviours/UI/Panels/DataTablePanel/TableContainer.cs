@@ -12,7 +12,6 @@ using Dorvorio.Shared.Models.API.Content;
 using Dorvorio.Shared.Models.Internal.DataManagement;
 using Dorvorio.Shared.Models.Internal.Table;
 using Newtonsoft.Json;
-using Sirenix.Serialization;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.DataTablePanel
 {

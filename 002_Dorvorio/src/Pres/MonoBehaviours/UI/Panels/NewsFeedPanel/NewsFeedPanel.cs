@@ -10,7 +10,6 @@ using Dorvorio.Pres.MonoBehaviours.UI.Panels.NewsItemsData;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Startup;
-using ModernProgramming;
 using System;
 using System.Collections.Generic;
 using TMPro;

@@ -17,7 +17,6 @@ using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Michsky.UI.ModernUIPack;
 using TMPro;
-using UI_Minimap;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
