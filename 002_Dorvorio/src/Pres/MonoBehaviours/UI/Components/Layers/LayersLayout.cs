@@ -29,7 +29,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using Utils;
 using Debug = UnityEngine.Debug;
 

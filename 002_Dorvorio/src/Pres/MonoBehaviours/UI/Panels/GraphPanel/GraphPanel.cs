@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BestHTTP;
 using E2C;
-using E2C.E2ChartData;
+using static E2C.E2ChartData;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Managers.AppManagers.SettingsManager;
 using Dorvorio.Core.Managers.AppManagers.UiManager;

@@ -27,8 +27,6 @@ using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor.ColorScheme;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.Shared.Edit;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.Shared.NotificationModal;
 using Dorvorio.Pres.OptionsLayout;
-using Michsky.UI.ModernUIPack.Modified.Scripts;
-using UnityEngine.UI.Extensions;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
 {

@@ -17,7 +17,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Search.Search
 {
