@@ -5,7 +5,6 @@ using Dorvorio.Pres.Utils;
 using GeoJSON.Net.Geometry;
 using Dorvorio.Pres.MonoBehaviours.Map.Content;
 using Mapbox.Utils;
-using Shapes;
 using LibTessDotNet;
 using UnityEngine;
 using Vector2 = UnityEngine.Vector2;
