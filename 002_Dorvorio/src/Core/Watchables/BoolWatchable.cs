@@ -21,7 +21,7 @@ namespace Dorvorio.Core.Watchables
         {
         }
 
-        public BoolWatchable(bool value) : base(value)
+        public BoolWatchable(bool defaultValue) : base(defaultValue)
         {
         }
 

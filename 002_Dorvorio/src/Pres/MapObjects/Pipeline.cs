@@ -1,5 +1,4 @@
 using Dorvorio.Core.Managers.AppManagers;
-using Dorvorio.Core.Utils.Colors;
 using Dorvorio.Pres.Content;
 using Dorvorio.Pres.Layers;
 using Dorvorio.Pres.MapObjects.GeoJson.Models;

@@ -9,8 +9,6 @@ using DG.Tweening;
 using Dorvorio.Core.Structs;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;
-using Dorvorio.Core.Utils.Readers.ShapeFileReader;
-using Dorvorio.Core.Utils.Writers;
 using Dorvorio.Core.Watchables;
 using Dorvorio.IO.ApplicationSettings;
 using Dorvorio.IO.Persistance;

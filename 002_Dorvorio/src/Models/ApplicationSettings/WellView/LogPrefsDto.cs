@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;
-using Dorvorio.Core.Utils.Converter;
-using Dorvorio.Core.Utils.Math;
 using Dorvorio.IO.Serialization;
 using Dorvorio.Models.ApplicationSettings.Layout;
 using Dorvorio.Models.WellLogs;

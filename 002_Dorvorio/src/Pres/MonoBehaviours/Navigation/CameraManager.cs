@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils.Collections;
-using Dorvorio.Core.Utils.Text;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Pres.Input;
 using Dorvorio.Pres.MapObjects;

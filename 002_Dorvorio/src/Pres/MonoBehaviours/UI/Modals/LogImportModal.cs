@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using Dorvorio.Core.Utils.Security;
 using Dorvorio.Models.WellLogs;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;

@@ -6,7 +6,6 @@ using Dorvorio.Core.Managers;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.Core.Utils;
-using Dorvorio.Core.Utils.Security;
 using Dorvorio.Core.Watchables;
 using TMPro;
 using UnityEngine;

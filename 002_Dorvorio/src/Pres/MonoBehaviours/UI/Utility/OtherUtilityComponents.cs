@@ -3,7 +3,6 @@ using System.Linq;
 using DG.Tweening;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils;
-using Dorvorio.Core.Utils.Maths;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Pres.Input;
 using Dorvorio.Pres.MonoBehaviours.Map;

@@ -8,7 +8,6 @@ using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.Core.PermissionHandling;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;
-using Dorvorio.Core.Utils.Reactive;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.Permissions;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.PresentationPanel.Slide_Ui;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils.Collections;
-using Dorvorio.Core.Utils.EditorOnly;
 using Dorvorio.Models;
 using Dorvorio.Models.API.Auth;
 using Dorvorio.Pres.MonoBehaviours.UI.Canvases;

@@ -8,7 +8,6 @@ using Dorvorio.Core.Mappings;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Core.Watchables;
-using Dorvorio.Core.Watchables.Interfaces;
 using Dorvorio.Datalayer.Model.Economics.Policy;
 using Dorvorio.Datalayer.Util;
 using Dorvorio.Pres.Input;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Dorvorio.Core.Utils.Objects;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models.Internal.Colors;
 using UnityEngine;

@@ -1,0 +1,28 @@
+using System;
+
+namespace Dorvorio.Core.Utils
+{
+    /// <summary>
+    /// Parsing of enum names.
+    /// </summary>
+    public static class EnumExtensions
+    {
+        /// <summary>
+        /// The enum value named by the text (case ignored); missing or unknown text gives the
+        /// default value.
+        /// </summary>
+        public static T ParseEnum<T>(this string value, T defaultValue) where T : struct, Enum
+        {
+            return TryParseEnum(value, out T result) ? result : defaultValue;
+        }
+
+        /// <summary>
+        /// Parses the enum name (case ignored); false for missing or unknown text.
+        /// </summary>
+        public static bool TryParseEnum<T>(this string value, out T result) where T : struct, Enum
+        {
+            result = default;
+            return !string.IsNullOrWhiteSpace(value) && Enum.TryParse(value.Trim(), true, out result) && Enum.IsDefined(typeof(T), result);
+        }
+    }
+}

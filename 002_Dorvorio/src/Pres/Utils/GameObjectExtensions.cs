@@ -1,0 +1,39 @@
+using UnityEngine;
+
+namespace Dorvorio.Pres.Utils
+{
+    /// <summary>
+    /// Helpers for game objects and their components.
+    /// </summary>
+    public static class GameObjectExtensions
+    {
+        /// <summary>
+        /// The object's component of the type, added first if the object has none.
+        /// </summary>
+        public static T EnsureComponent<T>(this GameObject gameObject) where T : Component
+        {
+            var component = gameObject.GetComponent<T>();
+            return component != null ? component : gameObject.AddComponent<T>();
+        }
+
+        /// <summary>
+        /// The component of the type on the component's object, added first if there is none.
+        /// </summary>
+        public static T EnsureComponent<T>(this Component component) where T : Component
+        {
+            return component.gameObject.EnsureComponent<T>();
+        }
+
+        /// <summary>
+        /// Creates an empty object with the name as the last child of the component's object, at
+        /// the parent's origin and on its layer.
+        /// </summary>
+        public static GameObject AddChildObject(this Component parent, string name)
+        {
+            var child = new GameObject(name);
+            child.layer = parent.gameObject.layer;
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+    }
+}
