@@ -62,6 +62,63 @@ namespace Dorvorio.Core.Utils.Collections
             return (first ?? Enumerable.Empty<T>()).SequenceEqual(second ?? Enumerable.Empty<T>());
         }
 
+        /// <summary>
+        /// The first item, or the default value when there is none.
+        /// </summary>
+        public static T GetFirst<T>(this IEnumerable<T> items)
+        {
+            if (items is IList<T> list) return list.Count > 0 ? list[0] : default;
+            return items.FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The last item, or the default value when there is none.
+        /// </summary>
+        public static T GetLast<T>(this IEnumerable<T> items)
+        {
+            if (items is IList<T> list) return list.Count > 0 ? list[list.Count - 1] : default;
+            return items.LastOrDefault();
+        }
+
+        /// <summary>
+        /// Removes the item by moving the last item into its place (no shifting, so the order
+        /// changes). False when the item is not in the list.
+        /// </summary>
+        public static bool SwapRemove<T>(this List<T> list, T item)
+        {
+            var index = list.IndexOf(item);
+            if (index < 0) return false;
+            list.SwapRemove(index);
+            return true;
+        }
+
+        /// <summary>
+        /// Removes the item at the index by moving the last item into its place.
+        /// </summary>
+        public static void SwapRemove<T>(this List<T> list, int index)
+        {
+            var last = list.Count - 1;
+            list[index] = list[last];
+            list.RemoveAt(last);
+        }
+
+        /// <summary>
+        /// A copy rotated so that it starts at the given index, e.g. [a, b, c, d] from 2 gives
+        /// [c, d, a, b].
+        /// </summary>
+        public static T[] ShiftArray<T>(this T[] array, int startIndex)
+        {
+            var length = array.Length;
+            var shifted = new T[length];
+            if (length == 0) return shifted;
+            startIndex = ((startIndex % length) + length) % length;
+            for (var i = 0; i < length; i++)
+            {
+                shifted[i] = array[(startIndex + i) % length];
+            }
+            return shifted;
+        }
+
         private static int SortedIndex<T>(List<T> list, T item)
         {
             var comparer = Comparer<T>.Default;

@@ -1,0 +1,75 @@
+using Dorvorio.Core.Utils;
+using UnityEngine;
+
+namespace Dorvorio.Pres.Utils
+{
+    /// <summary>
+    /// Swizzles and component changes of vectors. The map lies in the world's x/z plane, so a 2D
+    /// map point (x, y) is the world point (x, 0, y).
+    /// </summary>
+    public static class VectorExtensions
+    {
+        /// <summary>
+        /// The vector with y replaced.
+        /// </summary>
+        public static Vector3 SetY(this Vector3 vector, float y) => new Vector3(vector.x, y, vector.z);
+
+        /// <summary>
+        /// The vector with z replaced.
+        /// </summary>
+        public static Vector3 SetZ(this Vector3 vector, float z) => new Vector3(vector.x, vector.y, z);
+
+        /// <summary>
+        /// (x, z): the map point of a world position.
+        /// </summary>
+        public static Vector2 ToVector2xz(this Vector3 vector) => new Vector2(vector.x, vector.z);
+
+        /// <summary>
+        /// (x, y), dropping z.
+        /// </summary>
+        public static Vector2 ToVector2xy(this Vector3 vector) => new Vector2(vector.x, vector.y);
+
+        /// <summary>
+        /// (x, 0, z): the world position moved onto the map plane.
+        /// </summary>
+        public static Vector3 ToVector3x0z(this Vector3 vector) => new Vector3(vector.x, 0, vector.z);
+
+        /// <summary>
+        /// (x, y, 0).
+        /// </summary>
+        public static Vector3 ToVector3xy0(this Vector3 vector) => new Vector3(vector.x, vector.y, 0);
+
+        /// <summary>
+        /// (x, 0, y): the world position of a map point.
+        /// </summary>
+        public static Vector3 ToVector3xz(this Vector2 vector) => new Vector3(vector.x, 0, vector.y);
+
+        /// <summary>
+        /// (x, 0, y): the world position of a map point.
+        /// </summary>
+        public static Vector3 ToVector3x0y(this Vector2 vector) => new Vector3(vector.x, 0, vector.y);
+
+        /// <summary>
+        /// (x, y, 0): a screen point as a position.
+        /// </summary>
+        public static Vector3 ToVector3xy0(this Vector2 vector) => new Vector3(vector.x, vector.y, 0);
+
+        /// <summary>
+        /// The component along the axis: x for horizontal, y for vertical.
+        /// </summary>
+        public static float FromAxis(this Vector2 vector, AlignmentAxis axis) => axis == AlignmentAxis.Horizontal ? vector.x : vector.y;
+
+        /// <summary>
+        /// The component along the axis: x for horizontal, y for vertical.
+        /// </summary>
+        public static float FromAxis(this Vector3 vector, AlignmentAxis axis) => axis == AlignmentAxis.Horizontal ? vector.x : vector.y;
+
+        /// <summary>
+        /// Sets the local y position to 0.
+        /// </summary>
+        public static void ResetLocalPositionY(this Transform transform)
+        {
+            transform.localPosition = transform.localPosition.SetY(0);
+        }
+    }
+}
