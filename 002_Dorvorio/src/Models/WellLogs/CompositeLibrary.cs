@@ -3,7 +3,6 @@ using System.Linq;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Graphs;
 using Dorvorio.Pres.Utils;
-using Dorvorio.Pres.Utils.CSharpExtensions;
 using UnityEngine;
 
 namespace Dorvorio.Models.WellLogs

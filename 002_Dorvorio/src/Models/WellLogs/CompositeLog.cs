@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Dorvorio.Core.Utils;
-using Dorvorio.Pres.Utils.CSharpExtensions;
 using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Plotting;
 
 namespace Dorvorio.Models.WellLogs

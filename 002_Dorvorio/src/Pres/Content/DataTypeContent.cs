@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Dorvorio.Core.Extensions;
 using Dorvorio.Core.Filters.New;
 using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.Core.Utils.Collections;

@@ -5,7 +5,6 @@ using System.Linq;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;
-using Dorvorio.Core.Utils.Extensions;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Editor;
 using Dorvorio.Pres.Layers;

@@ -19,7 +19,6 @@ using Dorvorio.Core.Search;
 using Dorvorio.Core.Server;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;
-using Dorvorio.Core.Utils.Extensions;
 using Dorvorio.Core.Watchables;
 using Dorvorio.IO.ApplicationSettings;
 using Dorvorio.IO.LAS;

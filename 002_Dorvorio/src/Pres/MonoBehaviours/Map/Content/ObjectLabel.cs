@@ -9,7 +9,6 @@ using Dorvorio.Pres.MonoBehaviours.Map.Content.WellboreBar;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
-using Dorvorio.Pres.Utils.Types;
 using Dorvorio.Startup;
 using JetBrains.Annotations;
 using TMPro;

@@ -5,7 +5,6 @@ using System.Linq;
 using DG.Tweening;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;
-using Dorvorio.Core.Utils.Extensions;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Pres.Coroutins;
 using Dorvorio.Pres.Input;

@@ -3,7 +3,6 @@ using System.Linq;
 using DG.Tweening;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;
-using Dorvorio.Core.Utils.Extensions;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Pres.Input;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;

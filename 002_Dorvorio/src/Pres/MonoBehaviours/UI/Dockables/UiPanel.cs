@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using Dorvorio.Core.AppEventTracking.Actions;
-using Dorvorio.Core.Extensions;
 using Dorvorio.Core.Managers;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;

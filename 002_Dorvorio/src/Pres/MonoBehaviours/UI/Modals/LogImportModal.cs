@@ -5,7 +5,6 @@ using DG.Tweening;
 using Dorvorio.Models.WellLogs;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
-using Dorvorio.Pres.Utils.Browser;
 using Dorvorio.Startup;
 using SLS.Widgets.Table;
 using TMPro;
@@ -14,7 +13,6 @@ using UnityEngine.UI;
 using Button = UnityEngine.UI.Button;
 using Color = UnityEngine.Color;
 using Image = UnityEngine.UI.Image;
-using Menu = Dorvorio.Pres.Utils.Menu;
 using Vector2 = UnityEngine.Vector2;
 using Vector3 = UnityEngine.Vector3;
 

@@ -1,8 +1,6 @@
 using Dorvorio.Core.Exceptions;
-using Dorvorio.Core.Extensions;
 using Dorvorio.Core.Models;
 using Dorvorio.Core.Services;
-using Dorvorio.Core.Util;
 using Dorvorio.MapLib.Services.GeoJsonHelpers;
 using Dorvorio.Pres.MonoBehaviours.Common;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
@@ -21,7 +19,6 @@ using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Logger = Dorvorio.Core.Util.Logger;
 
 #nullable enable
 

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Logger = Dorvorio.Core.Util.Logger;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.AttributeParameterEditor; 
 using Dorvorio.Pres.MonoBehaviours.UI.PropertyPanel;
 using Dorvorio.Shared.Models.Internal.Filters;

@@ -34,7 +34,6 @@ using Dorvorio.Pres.Painters.Assets;
 using Dorvorio.Pres.Serialization.Objects;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
-using Dorvorio.Pres.Utils.WellSchematic;
 using Dorvorio.Shared.Models;
 using Dorvorio.Shared.Models.API.Content;
 using Dorvorio.Shared.Models.Internal.DataManagement;

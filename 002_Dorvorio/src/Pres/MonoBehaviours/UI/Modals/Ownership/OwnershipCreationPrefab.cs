@@ -15,7 +15,6 @@ using Dorvorio.Pres.MonoBehaviours.UI.Popups;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
-using Dorvorio.Pres.Utils.UnityExtensions.TransformExtension;
 using Dorvorio.Shared.Models.API.Content.Ownership;
 using Dorvorio.Shared.Models.Generic.Assets.Ownership;
 using Dorvorio.Shared.Models.Generic.DataSource;

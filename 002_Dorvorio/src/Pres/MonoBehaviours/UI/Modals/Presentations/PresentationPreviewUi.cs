@@ -17,7 +17,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Logger = Dorvorio.Core.Utils.Logger;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Presentations
 {

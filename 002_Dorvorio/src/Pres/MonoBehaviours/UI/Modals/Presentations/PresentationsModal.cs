@@ -19,7 +19,6 @@ using Sirenix.Utilities;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Logger = Dorvorio.Core.Utils.Logger;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Presentations
 {

@@ -11,7 +11,6 @@ using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
-using Dorvorio.Pres.Utils.Commands;
 using Dorvorio.Shared.Models.Internal.DataManagement;
 using Dorvorio.Startup;
 using JetBrains.Annotations;

@@ -7,7 +7,6 @@ using Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility.Tooltip;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
-using Dorvorio.Shared.Extensions;
 using Dorvorio.Startup;
 using TMPro;
 using UnityEngine;

@@ -9,7 +9,6 @@ using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Core.Watchables;
-using Dorvorio.Extensions;
 using Dorvorio.IO.DataSources;
 using Dorvorio.Pres.Content;
 using Dorvorio.Pres.Input;

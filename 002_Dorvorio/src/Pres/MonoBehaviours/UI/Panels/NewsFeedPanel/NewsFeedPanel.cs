@@ -3,7 +3,6 @@ using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.NewsFeed;
 using Dorvorio.Core.Utils;
 using Dorvorio.Models;
-using Dorvorio.Models.Extensions;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList;
 using Dorvorio.Pres.MonoBehaviours.UI.Dockables;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.NewsItemsData;

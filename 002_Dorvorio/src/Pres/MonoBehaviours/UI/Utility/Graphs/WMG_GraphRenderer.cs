@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Dorvorio.Core.Extensions;
 using Dorvorio.Core.Managers;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils.Collections;

@@ -3,7 +3,6 @@ using System.Linq;
 using DataTypeContents;
 using DataTypeContents.CoordinateConversions;
 using DataTypeContents.WellLogs;
-using Dorvorio.Core.Extensions;
 using Dorvorio.Core.Managers;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Managers.ContentManagers;

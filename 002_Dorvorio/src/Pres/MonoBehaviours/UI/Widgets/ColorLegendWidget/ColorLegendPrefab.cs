@@ -9,7 +9,6 @@ using Dorvorio.Pres.Input;
 using Dorvorio.Pres.Layers;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.Theme;
-using Logger = Dorvorio.Pres.Utils.Logger;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models.Internal.Colors;
 using Dorvorio.Startup;

@@ -10,7 +10,6 @@ using Dorvorio.Core.Portfolio.Services;
 using Dorvorio.Core.Trends.Services;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;
-using Dorvorio.Core.Utils.Extensions;
 using Dorvorio.Core.Watchables;
 using Dorvorio.IO.API;
 using Dorvorio.Pres.MapObjects;

@@ -1,6 +1,5 @@
 using System.Linq;
 using DG.Tweening;
-using Dorvorio.Core.Extensions.Json;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Models.Accounting;
 using Dorvorio.Core.Portfolio.ContentLoading;

@@ -4,7 +4,6 @@ using Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.ViewModels.Generic
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Views.Generic;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs;
 using Dorvorio.Pres.Utils;
-using Dorvorio.Pres.Utils.Extensions;
 using Dorvorio.Shared.Models.Internal;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Dorvorio.Core.Extensions;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MonoBehaviours.Navigation;

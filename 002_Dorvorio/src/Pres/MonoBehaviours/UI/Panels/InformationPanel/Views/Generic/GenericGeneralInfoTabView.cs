@@ -1,7 +1,6 @@
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.ViewModels.Generic;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
 using Dorvorio.Pres.Utils;
-using Dorvorio.Pres.Utils.Extensions;
 using Dorvorio.Shared.Models.Internal.InfoPanels;
 using Dorvorio.Startup;
 using TMPro;

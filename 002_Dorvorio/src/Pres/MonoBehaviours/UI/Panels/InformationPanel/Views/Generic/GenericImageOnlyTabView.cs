@@ -2,7 +2,6 @@ using System;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.ViewModels.Generic;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
 using Dorvorio.Pres.Utils;
-using Dorvorio.Pres.Utils.Extensions;
 using Dorvorio.Startup;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,0 +1,35 @@
+using System.Linq;
+
+namespace Dorvorio.Core.Utils
+{
+    /// <summary>
+    /// File extensions (lower case, without the dot) that can be attached or loaded.
+    /// </summary>
+    public static class FileExtensionUtils
+    {
+        /// <summary>
+        /// Documents that can be attached.
+        /// </summary>
+        public static readonly string[] SupportedFileExtensions = { "pdf", "doc", "docx", "xls", "xlsx", "xlsm", "ppt", "pptx", "txt" };
+
+        /// <summary>
+        /// Well data files the log readers take (LAS, CSV and deviation files).
+        /// </summary>
+        public static readonly string[] SupportedDataExtensions = { "las", "csv", "dev" };
+
+        /// <summary>
+        /// Images that can be attached.
+        /// </summary>
+        public static readonly string[] SupportedImageExtensions = { "png", "jpg", "jpeg" };
+
+        /// <summary>
+        /// True when the file name ends with a supported data extension (case ignored).
+        /// </summary>
+        public static bool HasApprovedDataExtension(string fileName)
+        {
+            if (string.IsNullOrEmpty(fileName)) return false;
+            var lower = fileName.ToLowerInvariant();
+            return SupportedDataExtensions.Any(ext => lower.EndsWith("." + ext));
+        }
+    }
+}
