@@ -14,7 +14,7 @@ namespace BestHTTP
     /// </summary>
     public static class HTTPManager
     {
-        private static readonly HttpClient Client = new HttpClient(new SocketsHttpHandler { AllowAutoRedirect = true })
+        internal static readonly HttpClient Client = new HttpClient(new SocketsHttpHandler { AllowAutoRedirect = true })
         {
             Timeout = System.Threading.Timeout.InfiniteTimeSpan
         };
@@ -57,6 +57,24 @@ namespace BestHTTP
                     request.Callback?.Invoke(request, response);
                 });
             });
+        }
+
+        /// <summary>Queues work to run on the frame loop (the next <see cref="OnUpdate"/>).</summary>
+        internal static void RunOnFrameLoop(Action action)
+        {
+            Finished.Enqueue(action);
+        }
+
+        /// <summary>Counts a request as running until its callback has run.</summary>
+        internal static void BeginRequest()
+        {
+            Interlocked.Increment(ref _running);
+        }
+
+        /// <summary>Ends a request begun with <see cref="BeginRequest"/>.</summary>
+        internal static void EndRequest()
+        {
+            Interlocked.Decrement(ref _running);
         }
 
         /// <summary>
