@@ -1,0 +1,131 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using BestHTTP;
+using Dorvorio.Startup;
+
+namespace Dorvorio.Tests.Api
+{
+    /// <summary>
+    /// Starts the API stand-in (stubs/DorvorioApiServer) on a free port of 127.0.0.1 with a
+    /// fresh data folder holding one tenant and one user, points DorvorioConstants' base URLs at
+    /// it, and stops it at the end.
+    /// </summary>
+    public sealed class ApiServerFixture : IDisposable
+    {
+        public const string Email = "ann@acme.test";
+        public const string Password = "s3cret-pw";
+        public const string TenancyName = "acme";
+        public const int TenantId = 3;
+
+        private readonly Process _server;
+
+        public ApiServerFixture()
+        {
+            DataFolder = Path.Combine(Path.GetTempPath(), "dorvorio-api-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(DataFolder);
+            File.WriteAllText(Path.Combine(DataFolder, "users.json"), $@"{{
+  ""tenants"": [ {{ ""id"": {TenantId}, ""tenancyName"": ""{TenancyName}"", ""tenancyCode"": ""AC"", ""name"": ""Acme"", ""isActive"": true }} ],
+  ""users"": [ {{ ""id"": 11, ""tenantId"": {TenantId}, ""userName"": ""ann"", ""emailAddress"": ""{Email}"", ""password"": ""{Password}"",
+                ""name"": ""Ann"", ""surname"": ""Smith"", ""timezone"": ""UTC"" }} ]
+}}");
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            BaseUrl = $"http://127.0.0.1:{port}/";
+
+            _server = Process.Start(new ProcessStartInfo("dotnet")
+            {
+                ArgumentList = { ServerAssembly(), "--port", port.ToString(), "--data", DataFolder },
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false
+            });
+            WaitUntilListening(port);
+
+            DorvorioConstants.DevBaseUrl = BaseUrl;
+            DorvorioConstants.BetaBaseUrl = BaseUrl;
+            DorvorioConstants.ProdBaseUrl = BaseUrl;
+        }
+
+        /// <summary>The server's base URL.</summary>
+        public string BaseUrl { get; }
+
+        /// <summary>The server's data folder.</summary>
+        public string DataFolder { get; }
+
+        /// <summary>Steps the frame loop's HTTP work until done() holds or the time is up.</summary>
+        public static bool RunFramesUntil(Func<bool> done, int timeoutMs = 15000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done())
+            {
+                if (watch.ElapsedMilliseconds > timeoutMs)
+                {
+                    return false;
+                }
+
+                HTTPManager.OnUpdate();
+                Thread.Sleep(5);
+            }
+
+            return true;
+        }
+
+        private static string ServerAssembly()
+        {
+            // The test runs from tests/Dorvorio.Tests/bin/<Configuration>/net10.0; the server is built beside it.
+            var testBin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            var configuration = testBin.Parent.Name;
+            var root = testBin;
+            while (root != null && !File.Exists(Path.Combine(root.FullName, "Dorvorio.sln")))
+            {
+                root = root.Parent;
+            }
+
+            return Path.Combine(root.FullName, "stubs", "DorvorioApiServer", "bin", configuration, testBin.Name, "DorvorioApiServer.dll");
+        }
+
+        private void WaitUntilListening(int port)
+        {
+            var watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < 20000)
+            {
+                if (_server.HasExited)
+                {
+                    throw new InvalidOperationException("The API stand-in stopped: " + _server.StandardError.ReadToEnd());
+                }
+
+                try
+                {
+                    using var client = new TcpClient();
+                    client.Connect(IPAddress.Loopback, port);
+                    return;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+
+            throw new TimeoutException("The API stand-in did not start listening.");
+        }
+
+        public void Dispose()
+        {
+            if (!_server.HasExited)
+            {
+                _server.Kill();
+                _server.WaitForExit(5000);
+            }
+
+            _server.Dispose();
+            Directory.Delete(DataFolder, true);
+        }
+    }
+}

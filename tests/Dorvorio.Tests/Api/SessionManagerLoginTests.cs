@@ -1,0 +1,42 @@
+using Dorvorio.Core.Managers.AppManagers;
+using UnityEngine;
+using Xunit;
+
+namespace Dorvorio.Tests.Api
+{
+    /// <summary>
+    /// Sign-in through the session manager against the API stand-in.
+    /// </summary>
+    public class SessionManagerLoginTests : IClassFixture<ApiServerFixture>
+    {
+        public SessionManagerLoginTests(ApiServerFixture server)
+        {
+            if (GameObject.Find("Managers") == null)
+            {
+                new GameObject("Managers");
+            }
+        }
+
+        [Fact]
+        public void TryLoginRejectsAWrongPasswordThenSignsIn()
+        {
+            var session = SessionManager.Instance;
+            string loginError = null;
+            var signedIn = false;
+            session.WebClient.OnLoginError += message => loginError = message;
+            session.OnSignInFinished += () => signedIn = true;
+            session.SetCurrentUserEmail(ApiServerFixture.Email);
+
+            // The first call resolves the e-mail's single tenant, then logs in.
+            session.TryLogin("not-the-password");
+            Assert.True(ApiServerFixture.RunFramesUntil(() => loginError != null));
+            Assert.False(signedIn);
+            Assert.Equal(ApiServerFixture.TenantId, session.CurrentUserTenantId);
+            Assert.Equal(ApiServerFixture.TenancyName, session.CurrentUserTenantName);
+
+            session.TryLogin(ApiServerFixture.Password);
+            Assert.True(ApiServerFixture.RunFramesUntil(() => signedIn && session.CurrentUserInfo != null));
+            Assert.Equal(ApiServerFixture.Email, session.CurrentUserInfo.EmailAddress);
+        }
+    }
+}
