@@ -9,8 +9,8 @@ namespace BestHTTP
 {
     /// <summary>
     /// Sends requests on worker threads and hands their callbacks back to the frame loop:
-    /// finished requests wait in a queue that <see cref="OnUpdate"/> drains once a frame, as
-    /// BestHTTP's update delegator does.
+    /// finished requests wait in a queue that <see cref="OnUpdate"/> drains once a frame, called
+    /// by the <see cref="HTTPUpdateDelegator"/> object's Update.
     /// </summary>
     public static class HTTPManager
     {
@@ -27,6 +27,7 @@ namespace BestHTTP
 
         internal static void SendRequest(HTTPRequest request)
         {
+            HTTPUpdateDelegator.CheckInstance();
             Interlocked.Increment(ref _running);
             Task.Run(async () =>
             {
@@ -68,6 +69,7 @@ namespace BestHTTP
         /// <summary>Counts a request as running until its callback has run.</summary>
         internal static void BeginRequest()
         {
+            HTTPUpdateDelegator.CheckInstance();
             Interlocked.Increment(ref _running);
         }
 

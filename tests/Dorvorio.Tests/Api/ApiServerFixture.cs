@@ -4,7 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using BestHTTP;
+using UnityEngine;
 using Dorvorio.Startup;
 
 namespace Dorvorio.Tests.Api
@@ -59,7 +59,7 @@ namespace Dorvorio.Tests.Api
         /// <summary>The server's data folder.</summary>
         public string DataFolder { get; }
 
-        /// <summary>Steps the frame loop's HTTP work until done() holds or the time is up.</summary>
+        /// <summary>Steps the engine's frame loop until done() holds or the time is up.</summary>
         public static bool RunFramesUntil(Func<bool> done, int timeoutMs = 15000)
         {
             var watch = Stopwatch.StartNew();
@@ -70,7 +70,7 @@ namespace Dorvorio.Tests.Api
                     return false;
                 }
 
-                HTTPManager.OnUpdate();
+                PlayerLoop.Step();
                 Thread.Sleep(5);
             }
 
