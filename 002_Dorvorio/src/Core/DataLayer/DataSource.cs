@@ -54,7 +54,7 @@ namespace Dorvorio.Core.DataLayer
         /// <summary>
         /// Layers passed here are added without Dirty, so building a source never schedules a sync.
         /// </summary>
-        private DataSource(Guid contentId, string name, string description, DateTime updatedOn, IEnumerable<IEditableSublayer> layers)
+        internal DataSource(Guid contentId, string name, string description, DateTime updatedOn, IEnumerable<IEditableSublayer> layers)
         {
             ContentId = contentId;
             Name = name;

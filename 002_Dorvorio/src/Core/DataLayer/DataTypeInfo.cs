@@ -16,5 +16,13 @@ namespace Dorvorio.Core.DataLayer
             Kind = kind;
             ContentType = contentType;
         }
+
+        /// <summary>
+        /// For layers made in the client (e.g. custom polygons): the type's kind and its name as
+        /// content type.
+        /// </summary>
+        public DataTypeInfo(DataType type) : this(type, DataKind.Visualizable, type.ToString())
+        {
+        }
     }
 }
