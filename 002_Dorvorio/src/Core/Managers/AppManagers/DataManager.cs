@@ -138,7 +138,10 @@ namespace Dorvorio.Core.Managers.AppManagers
                 _cloudJson[dto.ContentId] = JsonConvert.SerializeObject(dto);
                 var existing = _dataSources.FirstOrDefault(d => d.ContentId.Equals(dto.ContentId));
                 if (existing != null)
+                {
                     existing.UpdateFromDto(dto);
+                    MarkLayersKnown(existing);
+                }
                 else
                     AddDataSource(FromDto(dto));
             }
@@ -160,8 +163,22 @@ namespace Dorvorio.Core.Managers.AppManagers
         private void AddDataSource(DataSource dataSource)
         {
             _dataSources.Add(dataSource);
+            MarkLayersKnown(dataSource);
             // Every later change of the source (it is raised once a frame at most) is written back.
             dataSource.OnUpdated += Upload;
+        }
+
+        /// <summary>
+        /// Sublayers start NotStarted; once their source is known they are NotInitialized, the
+        /// state from which they can load.
+        /// </summary>
+        private static void MarkLayersKnown(IEditableDataSource dataSource)
+        {
+            foreach (var layer in dataSource.SubLayers)
+            {
+                if (layer.State.Value == LoadingState.NotStarted)
+                    layer.State.Value = LoadingState.NotInitialized;
+            }
         }
 
         private static DataSourceDto ToDto(IEditableDataSource source)
@@ -234,6 +251,7 @@ namespace Dorvorio.Core.Managers.AppManagers
             };
             var subLayer = new SubLayer(contentId, name, description, new DataTypeInfo(dataType, dataKind, dataType.ToString()),
                 new[] { setInfo }, content ?? new List<Guid>());
+            subLayer.State.Value = LoadingState.NotInitialized;
             dataSource.AddSubLayer(subLayer);
             return subLayer;
         }
@@ -391,6 +409,7 @@ namespace Dorvorio.Core.Managers.AppManagers
                 fromSource.RemoveSubLayer(layer);
             }
 
+            moved.State.Value = LoadingState.NotInitialized;
             toSource.AddSubLayer(moved);
             OnDataSourcesUpdated?.Invoke(_dataSources);
         }
