@@ -52,6 +52,7 @@ namespace Dorvorio.Core.Managers.ContentManagers
         void GetProductionProfilesInProfileSet(IMetaDataSet profileSet, Action<ProductionProfile[], bool> onFinished);
         void GetProfileSetNameFromId(Guid id, Action<string, bool> onFinished);
         void GetScenarios(Action<Scenario[], bool> onFinished);
+        IMetaDataSet CreateNewProfileSet(string setName, string description);
         /// <summary>
         /// The only awaitable member here. It returns the parsed profiles together with any import
         /// errors, so a partly valid file can still give profiles.

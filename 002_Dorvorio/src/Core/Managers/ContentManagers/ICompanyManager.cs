@@ -1,0 +1,9 @@
+namespace Dorvorio.Core.Managers.ContentManagers
+{
+    /// <summary>
+    /// The companies' data.
+    /// </summary>
+    public interface ICompanyManager
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dorvorio.Core.Managers.ContentManagers
+{
+    /// <summary>
+    /// The discoveries' data.
+    /// </summary>
+    public interface IDiscoveryManager
+    {
+    }
+}

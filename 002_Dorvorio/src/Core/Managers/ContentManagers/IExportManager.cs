@@ -1,0 +1,9 @@
+namespace Dorvorio.Core.Managers.ContentManagers
+{
+    /// <summary>
+    /// A manager that exports its contents.
+    /// </summary>
+    public interface IExportManager
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dorvorio.Core.Managers.ContentManagers
+{
+    /// <summary>
+    /// The licences' data.
+    /// </summary>
+    public interface ILicenceManager
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dorvorio.Core.Managers.ContentManagers
+{
+    /// <summary>
+    /// The licensees' data.
+    /// </summary>
+    public interface ILicenseeManager
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dorvorio.Core.Managers.ContentManagers
+{
+    /// <summary>
+    /// Stratigraphy data.
+    /// </summary>
+    public interface IStratigraphyManager
+    {
+    }
+}
