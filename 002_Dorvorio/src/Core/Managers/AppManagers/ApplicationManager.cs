@@ -10,7 +10,6 @@ using Dorvorio.IO;
 using Dorvorio.IO.NOD.Applications;
 using Dorvorio.IO.utils;
 using Dorvorio.Models.API.Content;
-using Dorvorio.Models.API.Content.SearchFilter;
 using Dorvorio.Models.API.Filter;
 using Dorvorio.Pres.GlomeClientAPI;
 using Dorvorio.Pres.GlomeClientAPI.ContentHandlers;

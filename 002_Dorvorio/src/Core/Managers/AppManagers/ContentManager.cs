@@ -27,7 +27,6 @@ using Dorvorio.IO.Shapes;
 using Dorvorio.Models;
 using Dorvorio.Models.API;
 using Dorvorio.Models.API.Content;
-using Dorvorio.Models.API.Content.SearchFilter;
 using Dorvorio.Models.API.Filter;
 using Dorvorio.Models.API.Recalculation;
 using Dorvorio.Models.ApplicationSettings;
