@@ -1,6 +1,5 @@
 // Stand-in for E2Chart (E2C, chart components for Unity UI), written from this project's calls.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace E2C.ChartBuilder
@@ -44,7 +43,7 @@ namespace E2C.ChartBuilder
         }
 
         /// <summary>The labels.</summary>
-        public List<CustomLabelInfo> labelInfo = new List<CustomLabelInfo>();
+        public CustomLabelInfo[] labelInfo = new CustomLabelInfo[0];
     }
 
     /// <summary>Threshold lines across a chart at ratios along an axis.</summary>
