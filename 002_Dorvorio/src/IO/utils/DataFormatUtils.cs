@@ -5,7 +5,8 @@ using Dorvorio.Shared.Models.Internal.DataManagement;
 namespace Dorvorio.IO.utils
 {
     /// <summary>
-    /// Picks the data format of a file from its extension, for the reader factory.
+    /// Picks the data format of a registry export from its file extension, for the reader
+    /// factory: CSV files are the registry's CSV exports.
     /// </summary>
     public static class DataFormatUtils
     {
@@ -19,17 +20,10 @@ namespace Dorvorio.IO.utils
             switch (extension)
             {
                 case ".csv":
-                    return DataFormat.Csv;
+                    return DataFormat.NpdCsv;
                 case ".json":
                 case ".geojson":
                     return DataFormat.Json;
-                case ".shp":
-                    return DataFormat.Shapefile;
-                case ".xyz":
-                    return DataFormat.Xyz;
-                case ".las":
-                case ".dev":
-                    return DataFormat.Dev;
                 default:
                     throw new ArgumentException("No data format is known for the file extension of " + source + ".");
             }
