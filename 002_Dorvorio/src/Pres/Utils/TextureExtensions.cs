@@ -15,5 +15,13 @@ namespace Dorvorio.Pres.Utils
             if (texture == null) return null;
             return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
         }
+
+        /// <summary>
+        /// The texture encoded as PNG.
+        /// </summary>
+        public static byte[] Bytes(this Texture2D texture)
+        {
+            return texture.EncodeToPNG();
+        }
     }
 }
