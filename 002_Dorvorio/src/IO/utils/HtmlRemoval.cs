@@ -1,41 +1,42 @@
 namespace Dorvorio.IO.utils
 {
     /// <summary>
-    /// Removes HTML tags from text.
+    /// Removes HTML markup from text read from the registry exports.
     /// </summary>
     public static class HtmlRemoval
     {
         /// <summary>
-        /// The text without anything between '&lt;' and '&gt;' (the brackets included); entities
-        /// and white space are left as they are.
+        /// The text with everything between '&lt;' and '&gt;' (the tags) left out, in one pass over
+        /// the characters; "&lt;b&gt;Oil&lt;/b&gt; shows" gives "Oil shows". Null gives an empty
+        /// string.
         /// </summary>
         public static string StripTagsCharArray(string source)
         {
-            if (string.IsNullOrEmpty(source)) return source;
-
-            var array = new char[source.Length];
-            var arrayIndex = 0;
-            var inside = false;
-
-            foreach (var let in source)
+            if (string.IsNullOrEmpty(source))
             {
-                if (let == '<')
+                return string.Empty;
+            }
+            var array = new char[source.Length];
+            var length = 0;
+            var inside = false;
+            foreach (var c in source)
+            {
+                if (c == '<')
                 {
                     inside = true;
                     continue;
                 }
-                if (let == '>')
+                if (c == '>')
                 {
                     inside = false;
                     continue;
                 }
                 if (!inside)
                 {
-                    array[arrayIndex++] = let;
+                    array[length++] = c;
                 }
             }
-
-            return new string(array, 0, arrayIndex);
+            return new string(array, 0, length);
         }
     }
 }
