@@ -7,7 +7,6 @@ using Dorvorio.Core.Utils;
 using Dorvorio.Models.DataTable;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MonoBehaviours.Map.MapLayers;
-using Dorvorio.Pres.MonoBehaviours.WebClient.MessageHandlers.MapObjectHandler;
 using Dorvorio.Shared.Models.API.Content;
 using Dorvorio.Shared.Models.Internal.DataManagement;
 using Dorvorio.Shared.Models.Internal.Table;
