@@ -94,7 +94,7 @@ namespace BestHTTP
                 }
                 catch (Exception ex)
                 {
-                    Console.Error.WriteLine("[BestHTTP] Exception in a request callback: " + ex);
+                    UnityEngine.Debug.LogException(ex);
                 }
             }
         }

@@ -41,6 +41,23 @@ namespace Dorvorio.Tests.Api
             Assert.DoesNotContain(id.ToString(), ListIds(client, "RoundTripNote"));
         }
 
+        [Fact]
+        public void LoginWithAWrongPasswordReportsTheServerError()
+        {
+            var client = new DorvorioApiClient(_server.BaseUrl);
+            string error = null;
+            var signedIn = false;
+            client.OnLoginError += message => error = message;
+            client.OnLoginSuccess += () => signedIn = true;
+            client.Login(ApiServerFixture.Email, "wrong", ApiServerFixture.TenancyName, ApiServerFixture.TenantId.ToString());
+
+            Assert.True(ApiServerFixture.RunFramesUntil(() => error != null));
+            Assert.False(signedIn);
+            Assert.Contains("Invalid user name or password", error);
+            // Without a token the API refuses content calls.
+            Assert.Equal(401, Send(cb => client.GetAllContentOfType("RoundTripNote", cb)).StatusCode);
+        }
+
         private static string[] ListIds(DorvorioApiClient client, string contentType)
         {
             var listed = Send(cb => client.GetAllContentOfType(contentType, cb));

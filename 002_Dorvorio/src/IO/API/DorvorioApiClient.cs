@@ -168,7 +168,7 @@ namespace Dorvorio.IO.API
         private void OnAuthenticated(HTTPRequest req, HTTPResponse res)
         {
             var envelope = ReadEnvelope(res);
-            var token = envelope?["result"]?["accessToken"]?.ToString();
+            var token = (envelope?["result"] as JObject)?["accessToken"]?.ToString();
             if (res != null && res.IsSuccess && envelope?["success"]?.Value<bool>() == true && !string.IsNullOrEmpty(token))
             {
                 _token = token;
@@ -200,7 +200,7 @@ namespace Dorvorio.IO.API
         {
             Send(Routes.RefreshToken, HTTPMethods.Post, (req, res) =>
             {
-                var token = ReadEnvelope(res)?["result"]?["accessToken"]?.ToString();
+                var token = (ReadEnvelope(res)?["result"] as JObject)?["accessToken"]?.ToString();
                 var ok = res != null && res.IsSuccess && !string.IsNullOrEmpty(token);
                 if (ok)
                 {
@@ -269,7 +269,7 @@ namespace Dorvorio.IO.API
 
         private static byte[] ReadPicture(HTTPResponse res)
         {
-            var picture = res != null && res.IsSuccess ? ReadEnvelope(res)?["result"]?["profilePicture"]?.ToString() : null;
+            var picture = res != null && res.IsSuccess ? (ReadEnvelope(res)?["result"] as JObject)?["profilePicture"]?.ToString() : null;
             return string.IsNullOrEmpty(picture) ? null : Convert.FromBase64String(picture);
         }
 
@@ -800,7 +800,7 @@ namespace Dorvorio.IO.API
                 return $"The server could not be reached ({req.State}): {req.Exception?.Message}";
             }
 
-            var error = envelope?["error"];
+            var error = envelope?["error"] as JObject;
             var message = error?["message"]?.ToString();
             var details = error?["details"]?.ToString();
             if (string.IsNullOrEmpty(message))
