@@ -30,8 +30,8 @@ namespace BestHTTP.Caching
     /// </summary>
     public static class HTTPCacheService
     {
-        /// <summary>The folder holding cached entries.</summary>
-        public static string CacheFolder { get; set; } = Path.Combine(Path.GetTempPath(), "BestHTTP", "HTTPCache");
+        /// <summary>The folder holding cached entries (under the player's cache folder).</summary>
+        public static string CacheFolder => Path.Combine(UnityEngine.Application.temporaryCachePath, "HTTPCache");
 
         /// <summary>Starts a maintenance run of the cache folder in the background.</summary>
         public static void BeginMaintainence(HTTPCacheMaintananceParams maintananceParam)
@@ -41,17 +41,18 @@ namespace BestHTTP.Caching
                 throw new ArgumentNullException(nameof(maintananceParam));
             }
 
-            Task.Run(() => Maintain(maintananceParam));
+            var folder = CacheFolder;
+            Task.Run(() => Maintain(folder, maintananceParam));
         }
 
-        private static void Maintain(HTTPCacheMaintananceParams p)
+        private static void Maintain(string folder, HTTPCacheMaintananceParams p)
         {
-            if (!Directory.Exists(CacheFolder))
+            if (!Directory.Exists(folder))
             {
                 return;
             }
 
-            var files = new DirectoryInfo(CacheFolder).GetFiles("*", SearchOption.AllDirectories)
+            var files = new DirectoryInfo(folder).GetFiles("*", SearchOption.AllDirectories)
                 .OrderBy(f => f.LastWriteTimeUtc).ToList();
             var cutoff = DateTime.UtcNow - p.DeleteOlder;
             foreach (var old in files.Where(f => f.LastWriteTimeUtc < cutoff).ToList())
