@@ -14,7 +14,7 @@ namespace UnityEngine
     /// (async continuations, Start, Update, coroutines, Invoke, LateUpdate, end-of-frame coroutines, Destroy),
     /// <see cref="RunUntil"/> runs frames until a condition or a time limit.
     /// </summary>
-    public static class PlayerLoop
+    public static partial class PlayerLoop
     {
         private static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         private static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
@@ -128,11 +128,13 @@ namespace UnityEngine
                 s_Context.RunPending();
                 RunStarts();
                 CallOnAll("FixedUpdate");
+                RunMouseEvents();
                 CallOnAll("Update");
                 RunCoroutines(false);
                 RunInvokes();
                 CallOnAll("LateUpdate");
                 s_Context.RunPending();
+                RunRectDimensionChecks();
                 RunCoroutines(true);
                 RunDestroys();
                 if (IsQuitRequested && !s_QuitDone) RunQuit();

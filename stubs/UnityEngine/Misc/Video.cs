@@ -108,7 +108,6 @@ namespace UnityEngine.Video
             if (!isPrepared) return;
             isPlaying = true;
             started?.Invoke(this);
-            PlayerLoop.RunOnMainThread(() => { });
             VideoClock.Track(this);
         }
 
