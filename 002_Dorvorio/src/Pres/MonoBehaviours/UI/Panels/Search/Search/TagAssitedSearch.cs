@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Dorvorio.Core.Extensions;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
@@ -17,7 +16,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Search.Search
 {
