@@ -9,12 +9,12 @@ namespace BestHTTP
 {
     /// <summary>
     /// Sends requests on worker threads and hands their callbacks back to the frame loop:
-    /// finished requests wait in a queue that <see cref="OnUpdate"/> drains once a frame, as
-    /// BestHTTP's update delegator does.
+    /// finished requests wait in a queue that <see cref="OnUpdate"/> drains once a frame, called
+    /// by the <see cref="HTTPUpdateDelegator"/> object's Update.
     /// </summary>
     public static class HTTPManager
     {
-        private static readonly HttpClient Client = new HttpClient(new SocketsHttpHandler { AllowAutoRedirect = true })
+        internal static readonly HttpClient Client = new HttpClient(new SocketsHttpHandler { AllowAutoRedirect = true })
         {
             Timeout = System.Threading.Timeout.InfiniteTimeSpan
         };
@@ -27,6 +27,7 @@ namespace BestHTTP
 
         internal static void SendRequest(HTTPRequest request)
         {
+            HTTPUpdateDelegator.CheckInstance();
             Interlocked.Increment(ref _running);
             Task.Run(async () =>
             {
@@ -57,6 +58,25 @@ namespace BestHTTP
                     request.Callback?.Invoke(request, response);
                 });
             });
+        }
+
+        /// <summary>Queues work to run on the frame loop (the next <see cref="OnUpdate"/>).</summary>
+        internal static void RunOnFrameLoop(Action action)
+        {
+            Finished.Enqueue(action);
+        }
+
+        /// <summary>Counts a request as running until its callback has run.</summary>
+        internal static void BeginRequest()
+        {
+            HTTPUpdateDelegator.CheckInstance();
+            Interlocked.Increment(ref _running);
+        }
+
+        /// <summary>Ends a request begun with <see cref="BeginRequest"/>.</summary>
+        internal static void EndRequest()
+        {
+            Interlocked.Decrement(ref _running);
         }
 
         /// <summary>
