@@ -67,8 +67,7 @@ namespace UnityEngine.Events
 
         protected void RemoveCall(Delegate d)
         {
-            int i = m_Calls.FindLastIndex(x => Equals(x, d));
-            if (i >= 0) m_Calls.RemoveAt(i);
+            m_Calls.RemoveAll(x => Equals(x, d));
         }
 
         protected void InvokeAll(object[] args)

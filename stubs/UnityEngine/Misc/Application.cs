@@ -57,8 +57,8 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The program's version (set by the start; else the entry assembly's).</summary>
-        public static string version { get; set; } = (Assembly.GetEntryAssembly()?.GetName().Version ?? new Version(1, 0, 0)).ToString(3);
+        /// <summary>The program's version (Unity's bundle version; set by the start).</summary>
+        public static string version { get; set; } = "1.0.0";
         public static string productName { get; set; } = "Dorvorio";
         public static string companyName { get; set; } = "DefaultCompany";
         public static string identifier { get; set; } = "com.DefaultCompany.Dorvorio";
