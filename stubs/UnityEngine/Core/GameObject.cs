@@ -56,6 +56,11 @@ namespace UnityEngine
             lock (s_All) return s_All.Where(g => IsAlive(g) && !g.IsAssetPart).ToList();
         }
 
+        internal static List<GameObject> AllIncludingAssets()
+        {
+            lock (s_All) return s_All.Where(g => IsAlive(g)).ToList();
+        }
+
         internal bool IsAssetPart => m_Transform.root.gameObject.m_IsAsset;
 
         /// <summary>This object.</summary>

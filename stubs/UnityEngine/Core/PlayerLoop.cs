@@ -54,7 +54,7 @@ namespace UnityEngine
         /// </summary>
         public static void Start()
         {
-            EnsureContext();
+            BindToCurrentThread();
             if (s_InitMethodsRun) return;
             s_InitMethodsRun = true;
             List<KeyValuePair<RuntimeInitializeLoadType, MethodInfo>> methods = new List<KeyValuePair<RuntimeInitializeLoadType, MethodInfo>>();
@@ -98,6 +98,46 @@ namespace UnityEngine
             SynchronizationContext.SetSynchronizationContext(s_Context);
         }
 
+        /// <summary>The thread that steps the loop is the main thread (tests may step from different threads).</summary>
+        private static void BindToCurrentThread()
+        {
+            EnsureContext();
+            int id = Thread.CurrentThread.ManagedThreadId;
+            if (id != MainThreadId)
+            {
+                MainThreadId = id;
+                s_Context.ThreadId = id;
+            }
+            if (SynchronizationContext.Current != s_Context) SynchronizationContext.SetSynchronizationContext(s_Context);
+        }
+
+        /// <summary>
+        /// Clears the scene for a fresh start (tests): destroys every GameObject (prefab assets too), stops coroutines,
+        /// invokes and pending destroys, drops pending async continuations, resets the clock and the quit request.
+        /// </summary>
+        public static void Reset()
+        {
+            BindToCurrentThread();
+            foreach (GameObject go in GameObject.AllIncludingAssets())
+                if (go.transform.parent == null) Object.DestroyImmediate(go);
+            lock (s_Coroutines) s_Coroutines.Clear();
+            lock (s_Invokes) s_Invokes.Clear();
+            lock (s_Destroy) s_Destroy.Clear();
+            lock (s_Behaviours) s_Behaviours.Clear();
+            s_RectSizes.Clear();
+            s_MouseOver = null;
+            s_MousePressed = null;
+            s_Context.Clear();
+            s_LastFrameRealtime = -1f;
+            Time.time = 0f;
+            Time.unscaledTime = 0f;
+            Time.deltaTime = 0f;
+            Time.unscaledDeltaTime = 0f;
+            Time.timeScale = 1f;
+            IsQuitRequested = false;
+            s_QuitDone = false;
+        }
+
         /// <summary>The main thread's synchronization context (async continuations run in the frame loop).</summary>
         public static SynchronizationContext MainThreadContext => s_Context;
 
@@ -117,10 +157,8 @@ namespace UnityEngine
         /// <summary>Runs one frame.</summary>
         public static void Step()
         {
-            EnsureContext();
-            if (SynchronizationContext.Current != s_Context && Thread.CurrentThread.ManagedThreadId == MainThreadId)
-                SynchronizationContext.SetSynchronizationContext(s_Context);
             if (InFrame) throw new InvalidOperationException("PlayerLoop.Step called from inside a frame.");
+            BindToCurrentThread();
             InFrame = true;
             try
             {
@@ -478,9 +516,17 @@ namespace UnityEngine
     {
         private readonly ConcurrentQueue<KeyValuePair<SendOrPostCallback, object>> m_Queue = new ConcurrentQueue<KeyValuePair<SendOrPostCallback, object>>();
         private readonly SemaphoreSlim m_Signal = new SemaphoreSlim(0);
-        private readonly int m_ThreadId;
+        private volatile int m_ThreadId;
 
         public MainThreadContext(int threadId) { m_ThreadId = threadId; }
+
+        public int ThreadId { get => m_ThreadId; set => m_ThreadId = value; }
+
+        /// <summary>Drops what is queued.</summary>
+        public void Clear()
+        {
+            while (m_Queue.TryDequeue(out _)) { }
+        }
 
         public override void Post(SendOrPostCallback d, object state)
         {
