@@ -140,7 +140,7 @@ namespace UnityEngine
                         if (user)
                         {
                             if (f.IsInitOnly) continue;
-                            bool serialized = f.IsPublic || f.GetCustomAttribute<SerializeField>() != null || f.GetCustomAttribute<SerializeReference>() != null;
+                            bool serialized = f.IsPublic || f.GetCustomAttribute<SerializeField>() != null;
                             if (!serialized) continue;
                         }
                         if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;

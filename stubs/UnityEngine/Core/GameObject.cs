@@ -404,17 +404,4 @@ namespace UnityEngine
         public MissingReferenceException(string message) : base(message) { }
     }
 
-    /// <summary>Thrown on use of an unassigned reference.</summary>
-    public class UnassignedReferenceException : Exception
-    {
-        public UnassignedReferenceException() { }
-        public UnassignedReferenceException(string message) : base(message) { }
-    }
-
-    /// <summary>Thrown when a component is missing.</summary>
-    public class MissingComponentException : Exception
-    {
-        public MissingComponentException() { }
-        public MissingComponentException(string message) : base(message) { }
-    }
 }

@@ -20,20 +20,6 @@ namespace UnityEngine
         HideAndDontSave = 61
     }
 
-    /// <summary>Whether a search includes inactive objects.</summary>
-    public enum FindObjectsInactive
-    {
-        Exclude,
-        Include
-    }
-
-    /// <summary>Order of the objects a search returns.</summary>
-    public enum FindObjectsSortMode
-    {
-        None,
-        InstanceID
-    }
-
     /// <summary>
     /// Base of every engine object. A destroyed object compares equal to null and is false as a bool.
     /// </summary>
@@ -159,12 +145,6 @@ namespace UnityEngine
         }
         public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType(type, false);
         public static Object[] FindObjectsOfType(Type type, bool includeInactive) => new List<Object>(EnumerateObjects(type, includeInactive)).ToArray();
-        public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
-        public static T FindFirstObjectByType<T>(FindObjectsInactive inactive) where T : Object => FindObjectOfType<T>(inactive == FindObjectsInactive.Include);
-        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
-        public static T FindAnyObjectByType<T>(FindObjectsInactive inactive) where T : Object => FindObjectOfType<T>(inactive == FindObjectsInactive.Include);
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsOfType<T>(false);
-        public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object => FindObjectsOfType<T>(inactive == FindObjectsInactive.Include);
 
         private static IEnumerable<Object> EnumerateObjects(Type type, bool includeInactive)
         {

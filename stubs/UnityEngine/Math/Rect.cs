@@ -55,34 +55,6 @@ namespace UnityEngine
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
     }
 
-    /// <summary>A 2D rectangle of ints.</summary>
-    [Serializable]
-    public struct RectInt : IEquatable<RectInt>
-    {
-        public int x;
-        public int y;
-        public int width;
-        public int height;
-
-        public RectInt(int x, int y, int width, int height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-        public RectInt(Vector2Int position, Vector2Int size) : this(position.x, position.y, size.x, size.y) { }
-
-        public int xMin => Math.Min(x, x + width);
-        public int yMin => Math.Min(y, y + height);
-        public int xMax => Math.Max(x, x + width);
-        public int yMax => Math.Max(y, y + height);
-        public Vector2Int position => new Vector2Int(x, y);
-        public Vector2Int size => new Vector2Int(width, height);
-        public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
-        public bool Contains(Vector2Int p) => p.x >= xMin && p.y >= yMin && p.x < xMax && p.y < yMax;
-        public bool Overlaps(RectInt o) => o.xMin < xMax && o.xMax > xMin && o.yMin < yMax && o.yMax > yMin;
-
-        public bool Equals(RectInt other) => x == other.x && y == other.y && width == other.width && height == other.height;
-        public override bool Equals(object other) => other is RectInt r && Equals(r);
-        public override int GetHashCode() => x ^ (y << 8) ^ (width << 16) ^ (height << 24);
-        public override string ToString() => string.Format("(x:{0}, y:{1}, width:{2}, height:{3})", x, y, width, height);
-    }
-
     /// <summary>Offsets of the four edges of a rectangle.</summary>
     [Serializable]
     public class RectOffset

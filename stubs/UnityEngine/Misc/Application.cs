@@ -20,14 +20,6 @@ namespace UnityEngine
         WebGLPlayer = 17
     }
 
-    /// <summary>Whether the network can be reached.</summary>
-    public enum NetworkReachability
-    {
-        NotReachable,
-        ReachableViaCarrierDataNetwork,
-        ReachableViaLocalAreaNetwork
-    }
-
     /// <summary>The running application: paths, platform, version, quit, logging events.</summary>
     public static class Application
     {
@@ -64,7 +56,6 @@ namespace UnityEngine
         public static string identifier { get; set; } = "com.DefaultCompany.Dorvorio";
         public static string unityVersion => "2021.3.0f1";
         public static string buildGUID { get; set; } = string.Empty;
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static bool isEditor { get; set; }
         public static bool isPlaying => true;
         public static bool isFocused { get; set; } = true;
@@ -72,8 +63,6 @@ namespace UnityEngine
         public static bool isMobilePlatform => false;
         public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
 
         /// <summary>Folder of the game data (set by the start; else the program's folder).</summary>
         public static string dataPath
@@ -164,20 +153,4 @@ namespace UnityEngine
         public static bool CanStreamedLevelBeLoaded(string levelName) => false;
     }
 
-    /// <summary>Priority of background loading.</summary>
-    public enum ThreadPriority
-    {
-        Low = 0,
-        BelowNormal = 1,
-        Normal = 2,
-        High = 4
-    }
-
-    /// <summary>Languages of the system.</summary>
-    public enum SystemLanguage
-    {
-        English = 10,
-        Norwegian = 27,
-        Unknown = 42
-    }
 }

@@ -23,7 +23,6 @@ namespace UnityEngine
         public static bool WriteToConsole { get; set; } = true;
 
         public static bool isDebugBuild => true;
-        public static ILogger unityLogger { get; } = new Logger();
 
         public static void Log(object message) => Write(LogType.Log, message, null);
         public static void Log(object message, Object context) => Write(LogType.Log, message, context);
@@ -90,39 +89,4 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A log sink.</summary>
-    public interface ILogger
-    {
-        bool logEnabled { get; set; }
-        LogType filterLogType { get; set; }
-        void Log(LogType logType, object message);
-        void Log(object message);
-    }
-
-    /// <summary>The default logger: writes through Debug.</summary>
-    public class Logger : ILogger
-    {
-        public bool logEnabled { get; set; } = true;
-        public LogType filterLogType { get; set; } = LogType.Log;
-
-        public void Log(LogType logType, object message)
-        {
-            if (!logEnabled) return;
-            switch (logType)
-            {
-                case LogType.Error:
-                case LogType.Exception:
-                    Debug.LogError(message);
-                    break;
-                case LogType.Warning:
-                    Debug.LogWarning(message);
-                    break;
-                default:
-                    Debug.Log(message);
-                    break;
-            }
-        }
-
-        public void Log(object message) => Log(LogType.Log, message);
-    }
 }

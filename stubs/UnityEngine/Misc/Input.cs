@@ -29,11 +29,6 @@ namespace UnityEngine
             }
         }
         public static string inputString { get; set; } = string.Empty;
-        public static int touchCount => 0;
-        public static bool touchSupported => false;
-        public static bool multiTouchEnabled { get; set; }
-        public static IMECompositionMode imeCompositionMode { get; set; }
-        public static string compositionString => string.Empty;
 
         /// <summary>Presses (true) or releases (false) a key.</summary>
         public static void SetKey(KeyCode key, bool pressed)
@@ -78,7 +73,6 @@ namespace UnityEngine
         }
 
         public static float GetAxisRaw(string axisName) => GetAxis(axisName);
-        public static Touch GetTouch(int index) => throw new ArgumentOutOfRangeException(nameof(index));
         public static void ResetInputAxes()
         {
             s_Axes.Clear();
@@ -96,41 +90,6 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>IME composition modes.</summary>
-    public enum IMECompositionMode
-    {
-        Auto,
-        On,
-        Off
-    }
-
-    /// <summary>A touch (never reported: no touch screen).</summary>
-    public struct Touch
-    {
-        public int fingerId { get; set; }
-        public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
-        public TouchPhase phase { get; set; }
-    }
-
-    /// <summary>Phases of a touch.</summary>
-    public enum TouchPhase
-    {
-        Began,
-        Moved,
-        Stationary,
-        Ended,
-        Canceled
-    }
-
-    /// <summary>Cursor lock modes.</summary>
-    public enum CursorLockMode
-    {
-        None,
-        Locked,
-        Confined
-    }
-
     /// <summary>Cursor modes.</summary>
     public enum CursorMode
     {
@@ -142,7 +101,6 @@ namespace UnityEngine
     public static class Cursor
     {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
         /// <summary>The texture last set.</summary>
         public static Texture2D CurrentTexture { get; private set; }
         public static Vector2 CurrentHotspot { get; private set; }
@@ -154,61 +112,4 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>The system clipboard and GUI helpers.</summary>
-    public class GUIUtility
-    {
-        /// <summary>The clipboard text (kept in the process).</summary>
-        public static string systemCopyBuffer { get; set; } = string.Empty;
-        public static int hotControl { get; set; }
-        public static int keyboardControl { get; set; }
-    }
-
-    /// <summary>Hardware and OS facts, from the running machine.</summary>
-    public static class SystemInfo
-    {
-        public static string operatingSystem => Environment.OSVersion.ToString();
-        public static OperatingSystemFamily operatingSystemFamily => OperatingSystem.IsWindows() ? OperatingSystemFamily.Windows : OperatingSystem.IsMacOS() ? OperatingSystemFamily.MacOSX : OperatingSystemFamily.Linux;
-        public static string deviceName => Environment.MachineName;
-        public static string deviceModel => "PC";
-        public static string deviceUniqueIdentifier
-        {
-            get
-            {
-                using (System.Security.Cryptography.SHA1 sha = System.Security.Cryptography.SHA1.Create())
-                {
-                    byte[] h = sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName + "|" + Environment.UserName));
-                    return BitConverter.ToString(h).Replace("-", string.Empty).ToLowerInvariant();
-                }
-            }
-        }
-        public static DeviceType deviceType => DeviceType.Desktop;
-        public static int processorCount => Environment.ProcessorCount;
-        public static string processorType => System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString();
-        public static int processorFrequency => 0;
-        public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
-        public static int graphicsMemorySize => 0;
-        public static string graphicsDeviceName => "Null Device";
-        public static string graphicsDeviceVendor => string.Empty;
-        public static string graphicsDeviceVersion => string.Empty;
-        public static int maxTextureSize => 16384;
-        public static bool supportsComputeShaders => false;
-    }
-
-    /// <summary>Device kinds.</summary>
-    public enum DeviceType
-    {
-        Unknown,
-        Handheld,
-        Console,
-        Desktop
-    }
-
-    /// <summary>OS families.</summary>
-    public enum OperatingSystemFamily
-    {
-        Other,
-        MacOSX,
-        Windows,
-        Linux
-    }
 }

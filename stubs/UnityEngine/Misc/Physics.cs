@@ -62,42 +62,6 @@ namespace UnityEngine
         public Vector2 textureCoord => Vector2.zero;
         public int triangleIndex => -1;
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-    }
-
-    /// <summary>A body for physics, kept as set (no simulation).</summary>
-    public class Rigidbody : Component
-    {
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public float mass { get; set; } = 1f;
-        public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
-        public RigidbodyConstraints constraints { get; set; }
-        public bool detectCollisions { get; set; } = true;
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public void MovePosition(Vector3 p) => transform.position = p;
-        public void MoveRotation(Quaternion r) => transform.rotation = r;
-        public void AddForce(Vector3 force) { }
-        public void Sleep() { }
-        public void WakeUp() { }
-    }
-
-    /// <summary>Rigidbody constraints.</summary>
-    [Flags]
-    public enum RigidbodyConstraints
-    {
-        None = 0,
-        FreezePositionX = 2,
-        FreezePositionY = 4,
-        FreezePositionZ = 8,
-        FreezeRotationX = 16,
-        FreezeRotationY = 32,
-        FreezeRotationZ = 64,
-        FreezePosition = 14,
-        FreezeRotation = 112,
-        FreezeAll = 126
     }
 
     /// <summary>Base of the colliders: the ray tests run against their world bounds.</summary>
@@ -108,9 +72,6 @@ namespace UnityEngine
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public bool isTrigger { get; set; }
         public float contactOffset { get; set; } = 0.01f;
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
-        public PhysicMaterial sharedMaterial { get; set; }
-        public PhysicMaterial material { get => sharedMaterial; set => sharedMaterial = value; }
 
         /// <summary>World bounds.</summary>
         public Bounds bounds => Renderer.TransformBounds(transform, LocalBounds());
@@ -182,14 +143,6 @@ namespace UnityEngine
         public Mesh sharedMesh { get; set; }
         public bool convex { get; set; }
         internal override Bounds LocalBounds() => sharedMesh != null ? sharedMesh.bounds : base.LocalBounds();
-    }
-
-    /// <summary>A physics material, kept as set.</summary>
-    public class PhysicMaterial : Object
-    {
-        public float bounciness { get; set; }
-        public float dynamicFriction { get; set; } = 0.6f;
-        public float staticFriction { get; set; } = 0.6f;
     }
 
     /// <summary>Ray queries against the colliders of active objects (their world bounds).</summary>

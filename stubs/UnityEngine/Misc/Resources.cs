@@ -143,15 +143,6 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            ResourceRequest r = new ResourceRequest { asset = Load(path, type) };
-            r.Complete();
-            return r;
-        }
-
         public static void UnloadAsset(Object assetToUnload) { }
         public static AsyncOperation UnloadUnusedAssets()
         {
@@ -161,9 +152,4 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>An asynchronous resource load.</summary>
-    public class ResourceRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
-    }
 }

@@ -21,16 +21,6 @@ namespace UnityEngine
         Windowed
     }
 
-    /// <summary>Screen orientations.</summary>
-    public enum ScreenOrientation
-    {
-        Portrait = 1,
-        PortraitUpsideDown = 2,
-        LandscapeLeft = 3,
-        LandscapeRight = 4,
-        AutoRotation = 5
-    }
-
     /// <summary>The screen: size and resolutions, kept as the start and the program set them.</summary>
     public static class Screen
     {
@@ -42,7 +32,6 @@ namespace UnityEngine
         public static float dpi { get; set; } = 96f;
         public static bool fullScreen { get; set; }
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static int sleepTimeout { get; set; }
         public static Rect safeArea => new Rect(0f, 0f, s_Width, s_Height);
 

@@ -30,16 +30,6 @@ namespace UnityEngine.Video
         Stretch
     }
 
-    /// <summary>Where a video player draws.</summary>
-    public enum VideoRenderMode
-    {
-        CameraFarPlane,
-        CameraNearPlane,
-        RenderTexture,
-        MaterialOverride,
-        APIOnly
-    }
-
     /// <summary>A video asset: its size and length.</summary>
     public class VideoClip : Object
     {
@@ -76,7 +66,6 @@ namespace UnityEngine.Video
         public float playbackSpeed { get; set; } = 1f;
         public VideoAudioOutputMode audioOutputMode { get; set; }
         public VideoAspectRatio aspectRatio { get; set; }
-        public VideoRenderMode renderMode { get; set; }
         public RenderTexture targetTexture { get; set; }
         public Camera targetCamera { get; set; }
         public bool isPrepared { get; private set; }
@@ -161,14 +150,6 @@ namespace UnityEngine.Video
 
 namespace UnityEngine
 {
-    /// <summary>An audio clip: its length.</summary>
-    public class AudioClip : Object
-    {
-        public float length { get; set; }
-        public int channels { get; set; } = 2;
-        public int frequency { get; set; } = 44100;
-        public int samples => (int)(length * frequency);
-    }
 
     /// <summary>A sound source; settings kept as set, plays in game time (nothing is heard).</summary>
     public class AudioSource : Behaviour
@@ -176,14 +157,9 @@ namespace UnityEngine
         private float m_StartedAt;
         private bool m_Playing;
 
-        public AudioClip clip { get; set; }
         public bool playOnAwake { get; set; } = true;
         public bool loop { get; set; }
-        public bool mute { get; set; }
-        public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
-        public float spatialBlend { get; set; }
-        public bool isPlaying => m_Playing && (loop || clip == null || Time.time - m_StartedAt < clip.length);
+        public bool isPlaying => m_Playing;
         public float time => m_Playing ? Time.time - m_StartedAt : 0f;
 
         public void Play()
@@ -194,7 +170,5 @@ namespace UnityEngine
         public void Stop() => m_Playing = false;
         public void Pause() => m_Playing = false;
         public void UnPause() => m_Playing = true;
-        public void PlayOneShot(AudioClip c) { }
-        public void PlayOneShot(AudioClip c, float volumeScale) { }
     }
 }

@@ -52,14 +52,12 @@ namespace UnityEngine.Networking
         public string method { get; set; } = kHttpVerbGET;
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
-        public CertificateHandler certificateHandler { get; set; }
         public int timeout { get; set; }
         public bool chunkedTransfer { get; set; }
         public int redirectLimit { get; set; } = 32;
         public bool useHttpContinue { get; set; } = true;
         public bool disposeDownloadHandlerOnDispose { get; set; } = true;
         public bool disposeUploadHandlerOnDispose { get; set; } = true;
-        public bool disposeCertificateHandlerOnDispose { get; set; } = true;
 
         public bool isDone { get; private set; }
         public Result result { get; private set; } = Result.InProgress;
@@ -119,9 +117,6 @@ namespace UnityEngine.Networking
             return op;
         }
 
-        /// <summary>Old name of SendWebRequest.</summary>
-        public AsyncOperation Send() => SendWebRequest();
-
         private HttpRequestMessage BuildMessage()
         {
             HttpRequestMessage msg = new HttpRequestMessage(new HttpMethod(method), url);
@@ -167,46 +162,12 @@ namespace UnityEngine.Networking
         {
             if (disposeDownloadHandlerOnDispose) downloadHandler?.Dispose();
             if (disposeUploadHandlerOnDispose) uploadHandler?.Dispose();
-            if (disposeCertificateHandlerOnDispose) certificateHandler?.Dispose();
             m_Cancel?.Dispose();
-        }
-
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-        public static UnityWebRequest Get(Uri uri) => Get(uri.AbsoluteUri);
-        public static UnityWebRequest Delete(string uri) => new UnityWebRequest(uri, kHttpVerbDELETE);
-        public static UnityWebRequest Head(string uri) => new UnityWebRequest(uri, kHttpVerbHEAD);
-        public static UnityWebRequest Put(string uri, byte[] bodyData) => new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData));
-        public static UnityWebRequest Put(string uri, string bodyData) => Put(uri, Encoding.UTF8.GetBytes(bodyData ?? string.Empty));
-        public static UnityWebRequest Post(string uri, string postData)
-        {
-            UnityWebRequest r = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(EscapeURL(postData ?? string.Empty))));
-            r.uploadHandler.contentType = "application/x-www-form-urlencoded";
-            return r;
-        }
-        public static UnityWebRequest Post(string uri, string postData, string contentType)
-        {
-            UnityWebRequest r = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? string.Empty)));
-            r.uploadHandler.contentType = contentType;
-            return r;
-        }
-        public static UnityWebRequest Post(string uri, WWWForm formData)
-        {
-            UnityWebRequest r = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(formData.data));
-            r.uploadHandler.contentType = formData.headers["Content-Type"];
-            return r;
-        }
-        public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields)
-        {
-            WWWForm f = new WWWForm();
-            foreach (KeyValuePair<string, string> kv in formFields) f.AddField(kv.Key, kv.Value);
-            return Post(uri, f);
         }
 
         /// <summary>Percent-encodes a string (spaces as '+', as Unity does).</summary>
         public static string EscapeURL(string s) => s == null ? null : Uri.EscapeDataString(s).Replace("%20", "+");
         public static string EscapeURL(string s, Encoding e) => EscapeURL(s);
-        public static string UnEscapeURL(string s) => s == null ? null : Uri.UnescapeDataString(s.Replace('+', ' '));
-        public static string UnEscapeURL(string s, Encoding e) => UnEscapeURL(s);
     }
 
     /// <summary>The pending request of SendWebRequest.</summary>
@@ -271,24 +232,6 @@ namespace UnityEngine.Networking
         public static Texture2D GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerTexture)?.texture;
     }
 
-    /// <summary>Writes the body to a file.</summary>
-    public sealed class DownloadHandlerFile : DownloadHandler
-    {
-        private readonly string m_Path;
-
-        public DownloadHandlerFile(string path) { m_Path = path; }
-        public DownloadHandlerFile(string path, bool append) { m_Path = path; removeFileOnAbort = !append; }
-        public bool removeFileOnAbort { get; set; }
-
-        internal override void Receive(byte[] body, string contentType)
-        {
-            base.Receive(body, contentType);
-            string dir = System.IO.Path.GetDirectoryName(m_Path);
-            if (!string.IsNullOrEmpty(dir)) System.IO.Directory.CreateDirectory(dir);
-            System.IO.File.WriteAllBytes(m_Path, body);
-        }
-    }
-
     /// <summary>Supplies a request body.</summary>
     public abstract class UploadHandler : IDisposable
     {
@@ -296,19 +239,6 @@ namespace UnityEngine.Networking
         public string contentType { get; set; }
         public float progress => 0f;
         public virtual void Dispose() { }
-    }
-
-    /// <summary>A body of bytes.</summary>
-    public sealed class UploadHandlerRaw : UploadHandler
-    {
-        public UploadHandlerRaw(byte[] data) { this.data = data; }
-    }
-
-    /// <summary>Validates server certificates (the system's validation is used here).</summary>
-    public class CertificateHandler : IDisposable
-    {
-        protected virtual bool ValidateCertificate(byte[] certificateData) => false;
-        public void Dispose() { }
     }
 
     /// <summary>Texture requests.</summary>
@@ -320,18 +250,3 @@ namespace UnityEngine.Networking
     }
 }
 
-namespace UnityEngine
-{
-    /// <summary>Form fields for a POST, url-encoded.</summary>
-    public class WWWForm
-    {
-        private readonly List<KeyValuePair<string, string>> m_Fields = new List<KeyValuePair<string, string>>();
-
-        public void AddField(string fieldName, string value) => m_Fields.Add(new KeyValuePair<string, string>(fieldName, value ?? string.Empty));
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture));
-
-        public Dictionary<string, string> headers => new Dictionary<string, string> { ["Content-Type"] = "application/x-www-form-urlencoded" };
-
-        public byte[] data => Encoding.UTF8.GetBytes(string.Join("&", m_Fields.Select(f => Networking.UnityWebRequest.EscapeURL(f.Key) + "=" + Networking.UnityWebRequest.EscapeURL(f.Value))));
-    }
-}

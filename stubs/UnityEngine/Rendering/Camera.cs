@@ -15,14 +15,6 @@ namespace UnityEngine
         Nothing = 4
     }
 
-    /// <summary>An eye of a stereo camera.</summary>
-    public enum MonoOrStereoscopicEye
-    {
-        Left,
-        Right,
-        Mono
-    }
-
     /// <summary>
     /// A camera: projection settings kept as set; the point conversions are computed from them, the transform and the
     /// screen (nothing is drawn).
@@ -86,7 +78,6 @@ namespace UnityEngine
         public bool allowHDR { get; set; }
         public bool allowMSAA { get; set; }
         public bool useOcclusionCulling { get; set; } = true;
-        public DepthTextureMode depthTextureMode { get; set; }
         public float stereoSeparation { get; set; }
 
         /// <summary>Normalized viewport rectangle.</summary>
@@ -150,7 +141,6 @@ namespace UnityEngine
             Vector3 vp = WorldToViewportPoint(position);
             return ViewportToScreenPoint(vp);
         }
-        public Vector3 WorldToScreenPoint(Vector3 position, MonoOrStereoscopicEye eye) => WorldToScreenPoint(position);
 
         /// <summary>Viewport coordinates (0..1; z: distance along the view) of a world point.</summary>
         public Vector3 WorldToViewportPoint(Vector3 position)
@@ -160,11 +150,9 @@ namespace UnityEngine
             float w = clip.w == 0f ? 1f : clip.w;
             return new Vector3((clip.x / w + 1f) * 0.5f, (clip.y / w + 1f) * 0.5f, -v.z);
         }
-        public Vector3 WorldToViewportPoint(Vector3 position, MonoOrStereoscopicEye eye) => WorldToViewportPoint(position);
 
         /// <summary>The world point at screen pixels (x, y) and distance z along the view.</summary>
         public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
-        public Vector3 ScreenToWorldPoint(Vector3 position, MonoOrStereoscopicEye eye) => ScreenToWorldPoint(position);
 
         /// <summary>The world point at viewport (x, y) and distance z along the view.</summary>
         public Vector3 ViewportToWorldPoint(Vector3 position)
@@ -172,7 +160,6 @@ namespace UnityEngine
             Vector3 view = ViewportToViewSpace(position, position.z);
             return cameraToWorldMatrix.MultiplyPoint3x4(view);
         }
-        public Vector3 ViewportToWorldPoint(Vector3 position, MonoOrStereoscopicEye eye) => ViewportToWorldPoint(position);
 
         private Vector3 ViewportToViewSpace(Vector3 viewport, float distance)
         {
@@ -205,7 +192,6 @@ namespace UnityEngine
 
         /// <summary>The ray from the camera through screen pixels (x, y).</summary>
         public Ray ScreenPointToRay(Vector3 pos) => ViewportPointToRay(ScreenToViewportPoint(pos));
-        public Ray ScreenPointToRay(Vector3 pos, MonoOrStereoscopicEye eye) => ScreenPointToRay(pos);
 
         public Ray ViewportPointToRay(Vector3 pos)
         {
@@ -213,7 +199,6 @@ namespace UnityEngine
             Vector3 far = ViewportToWorldPoint(new Vector3(pos.x, pos.y, m_FarClipPlane));
             return new Ray(near, far - near);
         }
-        public Ray ViewportPointToRay(Vector3 pos, MonoOrStereoscopicEye eye) => ViewportPointToRay(pos);
 
         /// <summary>Rendering: when a target texture is set, it is cleared to the background colour (nothing else is drawn).</summary>
         public void Render()
@@ -244,76 +229,13 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Depth texture modes.</summary>
-    [Flags]
-    public enum DepthTextureMode
-    {
-        None = 0,
-        Depth = 1,
-        DepthNormals = 2,
-        MotionVectors = 4
-    }
-
-    /// <summary>Light kinds.</summary>
-    public enum LightType
-    {
-        Spot,
-        Directional,
-        Point,
-        Area
-    }
-
-    /// <summary>A light, kept as set.</summary>
-    public class Light : Behaviour
-    {
-        public LightType type { get; set; } = LightType.Point;
-        public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
-        public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
-        public LightShadows shadows { get; set; }
-    }
-
-    /// <summary>Shadow kinds of a light.</summary>
-    public enum LightShadows
-    {
-        None,
-        Hard,
-        Soft
-    }
-
     /// <summary>Drawing calls (nothing is drawn); Blit copies pixels between textures.</summary>
     public static class Graphics
     {
-        public static void Blit(Texture source, RenderTexture dest)
-        {
-            if (dest != null && source is RenderTexture rt) dest.ClearColor = rt.ClearColor;
-        }
-        public static void Blit(Texture source, RenderTexture dest, Material mat) => Blit(source, dest);
-        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
-        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { }
-        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices) { }
-        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices, int count) { }
-        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, List<Matrix4x4> matrices) { }
         public static void DrawTexture(Rect screenRect, Texture texture) { }
 
         /// <summary>Makes the render texture the active one.</summary>
         public static void SetRenderTarget(RenderTexture rt) => RenderTexture.active = rt;
-        public static void CopyTexture(Texture src, Texture dst)
-        {
-            if (src is Texture2D s && dst is Texture2D d && s.width == d.width && s.height == d.height) d.SetPixels32(s.GetPixels32());
-        }
     }
 
-    /// <summary>Quality settings, kept as set.</summary>
-    public static class QualitySettings
-    {
-        public static int vSyncCount { get; set; } = 1;
-        public static int antiAliasing { get; set; }
-        public static int GetQualityLevel() => s_Level;
-        public static void SetQualityLevel(int index) => s_Level = index;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => s_Level = index;
-        public static string[] names => new[] { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
-        private static int s_Level = 3;
-    }
 }

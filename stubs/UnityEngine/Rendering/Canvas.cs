@@ -164,21 +164,6 @@ namespace UnityEngine
         public void DisableRectClipping() { }
     }
 
-    /// <summary>A glyph's metrics.</summary>
-    public struct CharacterInfo
-    {
-        public int index;
-        public int size;
-        public FontStyle style;
-        public int advance { get; set; }
-        public int glyphWidth { get; set; }
-        public int glyphHeight { get; set; }
-        public int minX { get; set; }
-        public int maxX { get; set; }
-        public int minY { get; set; }
-        public int maxY { get; set; }
-    }
-
     /// <summary>Font styles.</summary>
     public enum FontStyle
     {
@@ -217,15 +202,5 @@ namespace UnityEngine
         public void RequestCharactersInTexture(string characters, int size) { }
         public void RequestCharactersInTexture(string characters, int size, FontStyle style) { }
 
-        /// <summary>Estimated metrics: advance about 0.55 of the size.</summary>
-        public bool GetCharacterInfo(char ch, out CharacterInfo info, int size, FontStyle style)
-        {
-            if (size <= 0) size = fontSize;
-            int adv = (int)Math.Round(size * (char.IsWhiteSpace(ch) ? 0.28f : 0.55f));
-            info = new CharacterInfo { index = ch, size = size, style = style, advance = adv, glyphWidth = adv, glyphHeight = size, minX = 0, maxX = adv, minY = 0, maxY = size };
-            return HasCharacter(ch);
-        }
-        public bool GetCharacterInfo(char ch, out CharacterInfo info, int size) => GetCharacterInfo(ch, out info, size, FontStyle.Normal);
-        public bool GetCharacterInfo(char ch, out CharacterInfo info) => GetCharacterInfo(ch, out info, 0, FontStyle.Normal);
     }
 }

@@ -21,46 +21,6 @@ namespace UnityEngine.Rendering
         ShadowsOnly
     }
 
-    /// <summary>Blend factors.</summary>
-    public enum BlendMode
-    {
-        Zero,
-        One,
-        DstColor,
-        SrcColor,
-        OneMinusDstColor,
-        SrcAlpha,
-        OneMinusSrcColor,
-        DstAlpha,
-        OneMinusDstAlpha,
-        SrcAlphaSaturate,
-        OneMinusSrcAlpha
-    }
-
-    /// <summary>Comparison functions.</summary>
-    public enum CompareFunction
-    {
-        Disabled,
-        Never,
-        Less,
-        Equal,
-        LessEqual,
-        Greater,
-        NotEqual,
-        GreaterEqual,
-        Always
-    }
-
-    /// <summary>Graphics APIs.</summary>
-    public enum GraphicsDeviceType
-    {
-        Direct3D11 = 2,
-        Null = 4,
-        OpenGLCore = 17,
-        Direct3D12 = 18,
-        Vulkan = 21,
-        Metal = 16
-    }
 }
 
 namespace UnityEngine
@@ -226,49 +186,6 @@ namespace UnityEngine
         public void MarkDynamic() { }
         public void UploadMeshData(bool markNoLongerReadable) { }
 
-        /// <summary>Joins meshes (each transformed by its matrix) into this one.</summary>
-        public void CombineMeshes(CombineInstance[] combine) => CombineMeshes(combine, true, true);
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes) => CombineMeshes(combine, mergeSubMeshes, true);
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
-        {
-            List<Vector3> v = new List<Vector3>();
-            List<Vector3> n = new List<Vector3>();
-            List<Vector2> uv0 = new List<Vector2>();
-            List<Color> col = new List<Color>();
-            List<List<int>> subs = new List<List<int>>();
-            foreach (CombineInstance ci in combine)
-            {
-                if (ci.mesh == null) continue;
-                int offset = v.Count;
-                Matrix4x4 m = useMatrices ? ci.transform : Matrix4x4.identity;
-                v.AddRange(ci.mesh.m_Vertices.Select(p => m.MultiplyPoint3x4(p)));
-                n.AddRange(ci.mesh.m_Normals.Select(p => m.MultiplyVector(p).normalized));
-                uv0.AddRange(ci.mesh.m_UV);
-                col.AddRange(ci.mesh.m_Colors);
-                int[] idx = ci.mesh.m_SubMeshes[Mathf.Clamp(ci.subMeshIndex, 0, ci.mesh.m_SubMeshes.Count - 1)].Select(i => i + offset).ToArray();
-                if (mergeSubMeshes)
-                {
-                    if (subs.Count == 0) subs.Add(new List<int>());
-                    subs[0].AddRange(idx);
-                }
-                else subs.Add(idx.ToList());
-            }
-            Clear();
-            m_Vertices = v.ToArray();
-            m_Normals = n.Count == v.Count ? n.ToArray() : Array.Empty<Vector3>();
-            m_UV = uv0.Count == v.Count ? uv0.ToArray() : Array.Empty<Vector2>();
-            m_Colors = col.Count == v.Count ? col.ToArray() : Array.Empty<Color>();
-            m_SubMeshes = subs.Count > 0 ? subs.Select(s => s.ToArray()).ToList() : new List<int[]> { Array.Empty<int>() };
-            m_Topologies = m_SubMeshes.Select(_ => MeshTopology.Triangles).ToList();
-            RecalculateBounds();
-        }
     }
 
-    /// <summary>A mesh and its matrix for CombineMeshes.</summary>
-    public struct CombineInstance
-    {
-        public Mesh mesh { get; set; }
-        public int subMeshIndex { get; set; }
-        public Matrix4x4 transform { get; set; }
-    }
 }

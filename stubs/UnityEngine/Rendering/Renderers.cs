@@ -196,20 +196,6 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Shows a skinned mesh.</summary>
-    public class SkinnedMeshRenderer : Renderer
-    {
-        public Mesh sharedMesh { get; set; }
-    }
-
-    /// <summary>How sprites are drawn.</summary>
-    public enum SpriteDrawMode
-    {
-        Simple,
-        Sliced,
-        Tiled
-    }
-
     /// <summary>Shows a sprite.</summary>
     public class SpriteRenderer : Renderer
     {
@@ -220,19 +206,9 @@ namespace UnityEngine
         public Color color { get => m_Color; set => m_Color = value; }
         public bool flipX { get; set; }
         public bool flipY { get; set; }
-        public SpriteDrawMode drawMode { get; set; }
         public Vector2 size { get; set; } = Vector2.one;
-        public SpriteMaskInteraction maskInteraction { get; set; }
 
         internal override Bounds LocalBounds() => m_Sprite != null ? m_Sprite.bounds : base.LocalBounds();
-    }
-
-    /// <summary>Sprite mask interaction.</summary>
-    public enum SpriteMaskInteraction
-    {
-        None,
-        VisibleInsideMask,
-        VisibleOutsideMask
     }
 
     /// <summary>Line texture modes.</summary>
@@ -272,7 +248,6 @@ namespace UnityEngine
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
         public float widthMultiplier { get; set; } = 1f;
-        public AnimationCurve widthCurve { get; set; } = new AnimationCurve();
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public Gradient colorGradient { get; set; } = new Gradient();
@@ -315,16 +290,6 @@ namespace UnityEngine
                 return m_UseWorldSpace ? local : TransformBounds(transform, local);
             }
         }
-    }
-
-    /// <summary>A trail (kept as set).</summary>
-    public class TrailRenderer : Renderer
-    {
-        public float time { get; set; } = 5f;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public bool emitting { get; set; } = true;
-        public void Clear() { }
     }
 
     /// <summary>A colour gradient of colour and alpha keys.</summary>
@@ -410,69 +375,4 @@ namespace UnityEngine
         public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
     }
 
-    /// <summary>A key of an animation curve.</summary>
-    [Serializable]
-    public struct Keyframe
-    {
-        public float time;
-        public float value;
-        public float inTangent;
-        public float outTangent;
-
-        public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = 0f; outTangent = 0f; }
-        public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
-    }
-
-    /// <summary>A curve of keys evaluated with Hermite splines.</summary>
-    [Serializable]
-    public class AnimationCurve
-    {
-        [SerializeField] private List<Keyframe> m_Keys = new List<Keyframe>();
-
-        public AnimationCurve() { }
-        public AnimationCurve(params Keyframe[] keys) { m_Keys = keys.OrderBy(k => k.time).ToList(); }
-
-        public Keyframe[] keys { get => m_Keys.ToArray(); set => m_Keys = value.OrderBy(k => k.time).ToList(); }
-        public int length => m_Keys.Count;
-        public Keyframe this[int index] => m_Keys[index];
-
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-        public int AddKey(Keyframe key)
-        {
-            m_Keys.Add(key);
-            m_Keys = m_Keys.OrderBy(k => k.time).ToList();
-            return m_Keys.IndexOf(key);
-        }
-        public void RemoveKey(int index) => m_Keys.RemoveAt(index);
-
-        public float Evaluate(float time)
-        {
-            if (m_Keys.Count == 0) return 0f;
-            if (time <= m_Keys[0].time) return m_Keys[0].value;
-            if (time >= m_Keys[m_Keys.Count - 1].time) return m_Keys[m_Keys.Count - 1].value;
-            for (int i = 1; i < m_Keys.Count; i++)
-            {
-                Keyframe a = m_Keys[i - 1], b = m_Keys[i];
-                if (time > b.time) continue;
-                float dt = b.time - a.time;
-                if (dt <= 0f) return b.value;
-                float t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
-                float h00 = 2 * t3 - 3 * t2 + 1, h10 = t3 - 2 * t2 + t, h01 = -2 * t3 + 3 * t2, h11 = t3 - t2;
-                return h00 * a.value + h10 * dt * a.outTangent + h01 * b.value + h11 * dt * b.inTangent;
-            }
-            return m_Keys[m_Keys.Count - 1].value;
-        }
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float s = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, s), new Keyframe(timeEnd, valueEnd, s, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-            => new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-            => new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
-    }
 }

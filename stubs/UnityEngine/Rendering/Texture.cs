@@ -85,18 +85,6 @@ namespace UnityEngine
 
         public TextureFormat format { get; private set; }
         public bool isReadable => true;
-        public static Texture2D whiteTexture => Filled(Color.white);
-        public static Texture2D blackTexture => Filled(Color.black);
-        public static Texture2D grayTexture => Filled(Color.gray);
-        public static Texture2D normalTexture => Filled(new Color(0.5f, 0.5f, 1f, 0.5f));
-
-        private static Texture2D Filled(Color c)
-        {
-            Texture2D t = new Texture2D(4, 4);
-            Color32 c32 = c;
-            for (int i = 0; i < t.m_Pixels.Length; i++) t.m_Pixels[i] = c32;
-            return t;
-        }
 
         public bool Resize(int width, int height)
         {
@@ -301,13 +289,10 @@ namespace UnityEngine
             m_Height = height;
             this.depth = depth;
         }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth, format) { }
 
         /// <summary>The render texture that ReadPixels reads.</summary>
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
         public bool useMipMap { get; set; }
         public bool autoGenerateMips { get; set; }
@@ -316,35 +301,10 @@ namespace UnityEngine
         public bool Create() => true;
         public void Release() { }
         public void DiscardContents() { }
-        public static RenderTexture GetTemporary(int width, int height) => new RenderTexture(width, height, 0);
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => new RenderTexture(width, height, depthBuffer);
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) => new RenderTexture(width, height, depthBuffer, format);
-        public static void ReleaseTemporary(RenderTexture temp) { }
 
         /// <summary>The colour a camera that rendered into it cleared it to.</summary>
         internal Color ClearColor = Color.clear;
         internal Color BackgroundAt(int x, int y) => ClearColor;
-    }
-
-    /// <summary>Render texture formats.</summary>
-    public enum RenderTextureFormat
-    {
-        ARGB32 = 0,
-        Depth = 1,
-        ARGBHalf = 2,
-        Default = 7,
-        ARGBFloat = 11,
-        RFloat = 14,
-        RHalf = 15,
-        R8 = 16
-    }
-
-    /// <summary>Colour space of a render texture.</summary>
-    public enum RenderTextureReadWrite
-    {
-        Default,
-        Linear,
-        sRGB
     }
 
     /// <summary>A part of a texture with a pivot, as UI images and sprite renderers show.</summary>
@@ -361,11 +321,10 @@ namespace UnityEngine
         public bool packed => false;
 
         /// <summary>A sprite of a texture's area; pivot in normalized coordinates.</summary>
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f, 0, SpriteMeshType.Tight, Vector4.zero);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude) => Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight, Vector4.zero);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) => Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f, 0, Vector4.zero);
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot, pixelsPerUnit, 0, Vector4.zero);
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude) => Create(texture, rect, pivot, pixelsPerUnit, extrude, Vector4.zero);
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, Vector4 border)
         {
             if (texture == null) return null;
             return new Sprite
@@ -380,10 +339,4 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Sprite mesh kinds.</summary>
-    public enum SpriteMeshType
-    {
-        FullRect,
-        Tight
-    }
 }
