@@ -24,6 +24,9 @@ namespace UnityEngine
 
         public static bool isDebugBuild => true;
 
+        /// <summary>The default logger; with logEnabled false nothing is logged.</summary>
+        public static ILogger unityLogger { get; } = new Logger();
+
         public static void Log(object message) => Write(LogType.Log, message, null);
         public static void Log(object message, Object context) => Write(LogType.Log, message, context);
         public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args), null);
@@ -74,6 +77,7 @@ namespace UnityEngine
 
         private static void Emit(LogType type, string text, string stack)
         {
+            if (!unityLogger.logEnabled) return;
             if (WriteToConsole)
             {
                 lock (s_Lock)
@@ -89,4 +93,16 @@ namespace UnityEngine
         }
     }
 
+
+    /// <summary>A log sink.</summary>
+    public interface ILogger
+    {
+        bool logEnabled { get; set; }
+    }
+
+    /// <summary>The default logger.</summary>
+    public class Logger : ILogger
+    {
+        public bool logEnabled { get; set; } = true;
+    }
 }

@@ -30,6 +30,10 @@ namespace UnityEngine
         }
         public static string inputString { get; set; } = string.Empty;
 
+        /// <summary>Touches now (none: there is no touch screen).</summary>
+        public static int touchCount => 0;
+        public static Touch GetTouch(int index) => throw new ArgumentOutOfRangeException(nameof(index));
+
         /// <summary>Presses (true) or releases (false) a key.</summary>
         public static void SetKey(KeyCode key, bool pressed)
         {
@@ -88,6 +92,13 @@ namespace UnityEngine
             if (name.StartsWith("right ")) n = "Right" + name.Substring(6).Replace(" ", string.Empty);
             return Enum.TryParse(n, true, out KeyCode k) ? k : KeyCode.None;
         }
+    }
+
+    /// <summary>A touch on a touch screen.</summary>
+    public struct Touch
+    {
+        public Vector2 position { get; set; }
+        public Vector2 deltaPosition { get; set; }
     }
 
     /// <summary>Cursor modes.</summary>

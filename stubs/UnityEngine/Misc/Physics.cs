@@ -64,6 +64,13 @@ namespace UnityEngine
         public Transform transform => collider != null ? collider.transform : null;
     }
 
+    /// <summary>A body for physics, kept as set (nothing is simulated).</summary>
+    public class Rigidbody : Component
+    {
+        public bool isKinematic { get; set; }
+        public bool useGravity { get; set; } = true;
+    }
+
     /// <summary>Base of the colliders: the ray tests run against their world bounds.</summary>
     public class Collider : Component
     {

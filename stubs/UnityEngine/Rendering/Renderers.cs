@@ -196,6 +196,11 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>Shows a skinned mesh (its materials kept as set).</summary>
+    public class SkinnedMeshRenderer : Renderer
+    {
+    }
+
     /// <summary>Shows a sprite.</summary>
     public class SpriteRenderer : Renderer
     {
