@@ -162,7 +162,6 @@ namespace UnityEngine
                     foreach (Component c in go.ComponentList)
                     {
                         if (!IsAlive(c) || !type.IsInstanceOfType(c)) continue;
-                        if (!includeInactive && c is Behaviour b && !b.enabled) continue;
                         yield return c;
                     }
                 }
