@@ -80,7 +80,9 @@ namespace AlmostEngine.Screenshot
                 case DestinationFolder.PERSISTENT_DATA_PATH:
                     return Path.Combine(Application.persistentDataPath, path);
                 case DestinationFolder.PICTURES_FOLDER:
-                    return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), path);
+                    // Machines without a pictures folder fall back to the persistent data folder.
+                    var pictures = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
+                    return Path.Combine(string.IsNullOrEmpty(pictures) ? Application.persistentDataPath : pictures, path);
                 default:
                     return path;
             }

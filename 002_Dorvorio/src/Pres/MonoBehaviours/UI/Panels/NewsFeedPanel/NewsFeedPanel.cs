@@ -10,6 +10,7 @@ using Dorvorio.Pres.MonoBehaviours.UI.Panels.NewsItemsData;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Startup;
+using ModernProgramming;
 using System;
 using System.Collections.Generic;
 using TMPro;
