@@ -29,7 +29,7 @@ namespace SLS.Widgets.Table
         }
     }
 
-    /// <summary>The table's rows of data; changes are shown by the table (at once when asked, else next frame).</summary>
+    /// <summary>The table's rows of data; the table shows changes at the end of the frame (or on DirtyNow).</summary>
     public class DatumList : IEnumerable<Datum>
     {
         private readonly List<Datum> _items = new List<Datum>();
@@ -46,26 +46,26 @@ namespace SLS.Widgets.Table
         /// <summary>Row at an index.</summary>
         public Datum this[int index] => _items[index];
 
-        /// <summary>Adds a row; with refreshNow the table shows it at once.</summary>
-        public void Add(Datum datum, bool refreshNow = false)
+        /// <summary>Adds a row. The flag is taken for the callers' sake: the table re-renders once at the end of the frame either way.</summary>
+        public void Add(Datum datum, bool silent = false)
         {
             _items.Add(datum);
-            _table.OnDataChanged(refreshNow);
+            _table.OnDataChanged();
         }
 
         /// <summary>Removes a row.</summary>
         public bool Remove(Datum datum)
         {
             bool removed = _items.Remove(datum);
-            if (removed) _table.OnDataChanged(true);
+            if (removed) _table.OnDataChanged();
             return removed;
         }
 
-        /// <summary>Removes all rows; with refreshNow the table is emptied at once.</summary>
-        public void Clear(bool refreshNow = false)
+        /// <summary>Removes all rows (re-rendered at the end of the frame, like Add).</summary>
+        public void Clear(bool silent = false)
         {
             _items.Clear();
-            _table.OnDataChanged(refreshNow);
+            _table.OnDataChanged();
         }
 
         /// <inheritdoc />

@@ -11,7 +11,8 @@ namespace SLS.Widgets.Table
 {
     /// <summary>
     /// A data table: columns are added, then Initialize builds the header; each Datum in data is
-    /// shown as a Row of Cells once the render engine is started. A click on a row selects it and
+    /// shown as a Row of Cells once the render engine is started (it keeps running across
+    /// ResetTable); data changes are re-rendered at the end of the frame or on DirtyNow. A click on a row selects it and
     /// calls selectionCallback; hovering calls onHoverRowCallback; a header click calls the header
     /// callback.
     /// </summary>
@@ -78,7 +79,6 @@ namespace SLS.Widgets.Table
         public void ResetTable()
         {
             data ??= new DatumList(this);
-            _started = false;
             foreach (var row in rows) DestroyRow(row);
             rows.Clear();
             if (headerRow != null) DestroyRow(headerRow);
@@ -139,12 +139,9 @@ namespace SLS.Widgets.Table
             RefreshHeaderIcons();
         }
 
-        internal void OnDataChanged(bool refreshNow)
+        internal void OnDataChanged()
         {
-            selectedDatumSet.RemoveWhere(d => !data.Contains(d));
-            if (!_started) return;
-            if (refreshNow) SyncRows();
-            else _dirty = true;
+            _dirty = true;
         }
 
         private void LateUpdate()
@@ -155,6 +152,7 @@ namespace SLS.Widgets.Table
         private void SyncRows()
         {
             _dirty = false;
+            selectedDatumSet.RemoveWhere(d => !data.Contains(d));
             foreach (var row in rows) DestroyRow(row);
             rows.Clear();
             foreach (var datum in data) rows.Add(BuildRow(datum, false));
