@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Dorvorio.Core.Data.Interfaces;
-using Dorvorio.Core.Logger.Core;
 using Dorvorio.Core.Utils.PointTransformations;
 using Dorvorio.Shared.Models.Internal.InfoPanels;
 using UnityEngine;
