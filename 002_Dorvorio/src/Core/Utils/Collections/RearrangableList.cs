@@ -7,7 +7,8 @@ namespace Dorvorio.Core.Utils.Collections
 {
     /// <summary>
     /// An ordered list whose items can be moved around. OnOrderChanged follows a move,
-    /// OnCollectionChanged follows an add or remove, and OnAnyChange follows either.
+    /// OnCollectionChanged follows an add or remove (OnAdded and OnRemoved per item), and
+    /// OnAnyChange follows either.
     /// </summary>
     public class RearrangableList<T> : IReadOnlyList<T>
     {
@@ -27,6 +28,16 @@ namespace Dorvorio.Core.Utils.Collections
         /// Raised after any move, add or remove.
         /// </summary>
         public Action OnAnyChange { get; set; }
+
+        /// <summary>
+        /// Raised for each item added.
+        /// </summary>
+        public Action<T> OnAdded { get; set; }
+
+        /// <summary>
+        /// Raised for each item removed.
+        /// </summary>
+        public Action<T> OnRemoved { get; set; }
 
         public RearrangableList()
         {
@@ -49,15 +60,80 @@ namespace Dorvorio.Core.Utils.Collections
 
         public void Add(T item)
         {
-            _items.Add(item);
+            Add(item, _items.Count);
+        }
+
+        /// <summary>
+        /// Adds the item at the start or the end.
+        /// </summary>
+        public void Add(T item, Order order)
+        {
+            Add(item, order == Order.First ? 0 : _items.Count);
+        }
+
+        /// <summary>
+        /// Inserts the item at the index (clamped to the list).
+        /// </summary>
+        public void Add(T item, int index)
+        {
+            index = Math.Max(0, Math.Min(index, _items.Count));
+            _items.Insert(index, item);
+            OnAdded?.Invoke(item);
+            RaiseCollectionChanged();
+        }
+
+        /// <summary>
+        /// Appends the items in their order and notifies once.
+        /// </summary>
+        public void AddRangeLast(IEnumerable<T> items)
+        {
+            var added = items?.ToArray() ?? new T[0];
+            if (added.Length == 0) return;
+            _items.AddRange(added);
+            foreach (var item in added) OnAdded?.Invoke(item);
+            RaiseCollectionChanged();
+        }
+
+        /// <summary>
+        /// Puts the item at the index in place of the one there; nothing is raised when it is the
+        /// same item.
+        /// </summary>
+        public void AssignItemAtIndex(T item, int index)
+        {
+            var old = _items[index];
+            if (EqualityComparer<T>.Default.Equals(old, item)) return;
+            _items[index] = item;
+            OnRemoved?.Invoke(old);
+            OnAdded?.Invoke(item);
             RaiseCollectionChanged();
         }
 
         public bool Remove(T item)
         {
-            if (!_items.Remove(item)) return false;
-            RaiseCollectionChanged();
+            var index = _items.IndexOf(item);
+            if (index < 0) return false;
+            RemoveAt(index);
             return true;
+        }
+
+        public void RemoveAt(int index)
+        {
+            var item = _items[index];
+            _items.RemoveAt(index);
+            OnRemoved?.Invoke(item);
+            RaiseCollectionChanged();
+        }
+
+        /// <summary>
+        /// Removes every item; notifies only if there were any.
+        /// </summary>
+        public void ClearCollection()
+        {
+            if (_items.Count == 0) return;
+            var removed = _items.ToArray();
+            _items.Clear();
+            foreach (var item in removed) OnRemoved?.Invoke(item);
+            RaiseCollectionChanged();
         }
 
         /// <summary>
@@ -130,6 +206,8 @@ namespace Dorvorio.Core.Utils.Collections
             OnOrderChanged = null;
             OnCollectionChanged = null;
             OnAnyChange = null;
+            OnAdded = null;
+            OnRemoved = null;
         }
 
         public IEnumerator<T> GetEnumerator() => _items.GetEnumerator();

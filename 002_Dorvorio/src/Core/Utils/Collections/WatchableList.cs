@@ -152,6 +152,50 @@ namespace Dorvorio.Core.Utils.Collections
         }
 
         /// <summary>
+        /// Removes the items that are in the list and notifies once if any were.
+        /// </summary>
+        public void RemoveRange(IEnumerable<T> items)
+        {
+            if (items == null) return;
+            var removed = new List<T>();
+            foreach (var item in items.ToArray())
+            {
+                if (_items.Remove(item)) removed.Add(item);
+            }
+            if (removed.Count == 0) return;
+            foreach (var item in removed) _onRemoved?.Invoke(item);
+            Notify();
+        }
+
+        /// <summary>
+        /// Brings a mirror of this list up to date: calls onAdd for each item of this list missing
+        /// from current, and onRemove for each item of current no longer in this list.
+        /// </summary>
+        public void SyncCollection(IEnumerable<T> current, Action<T> onAdd, Action<T> onRemove)
+        {
+            var existing = current?.ToList() ?? new List<T>();
+            var wanted = new HashSet<T>(_items);
+            foreach (var item in existing)
+            {
+                if (!wanted.Contains(item)) onRemove?.Invoke(item);
+            }
+
+            var had = new HashSet<T>(existing);
+            foreach (var item in _items.ToArray())
+            {
+                if (!had.Contains(item)) onAdd?.Invoke(item);
+            }
+        }
+
+        /// <summary>
+        /// Runs the action on each item (over a snapshot, so the action may change the list).
+        /// </summary>
+        public void ForEach(Action<T> action)
+        {
+            foreach (var item in _items.ToArray()) action(item);
+        }
+
+        /// <summary>
         /// Empties the list; notifies only if it held items.
         /// </summary>
         public void Clear()

@@ -1,0 +1,11 @@
+namespace Dorvorio.Core.Utils.Collections
+{
+    /// <summary>
+    /// Which end of an ordered collection an item goes to.
+    /// </summary>
+    public enum Order
+    {
+        First,
+        Last
+    }
+}
