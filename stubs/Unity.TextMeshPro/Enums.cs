@@ -167,6 +167,8 @@ namespace TMPro
         /// <summary>Split in pages.</summary>
         Page = 5,
         /// <summary>Continued in a linked text.</summary>
-        Linked = 6
+        Linked = 6,
+        /// <summary>Drawn over what follows (as Overflow).</summary>
+        Overlap = 7
     }
 }

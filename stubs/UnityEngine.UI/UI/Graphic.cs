@@ -31,7 +31,6 @@ namespace UnityEngine.UI
         private Vector4 m_RaycastPadding;
 
         private RectTransform m_RectTransform;
-        private Canvas m_Canvas;
         private Color m_CrossFadeColor = Color.white;
         private bool m_VertsDirty;
         private bool m_MaterialDirty;
@@ -72,19 +71,8 @@ namespace UnityEngine.UI
         /// <summary>The RectTransform.</summary>
         public RectTransform rectTransform => m_RectTransform != null ? m_RectTransform : (m_RectTransform = GetComponent<RectTransform>());
 
-        /// <summary>The Canvas the graphic is under.</summary>
-        public Canvas canvas
-        {
-            get
-            {
-                if (m_Canvas == null)
-                {
-                    m_Canvas = GetComponentInParent<Canvas>();
-                }
-
-                return m_Canvas;
-            }
-        }
+        /// <summary>The Canvas the graphic is under (looked up each time, as the hierarchy may change).</summary>
+        public Canvas canvas => GetComponentInParent<Canvas>();
 
         /// <summary>Material used where no material is set.</summary>
         public virtual Material defaultMaterial => s_DefaultUI;
@@ -274,7 +262,6 @@ namespace UnityEngine.UI
         protected override void OnEnable()
         {
             base.OnEnable();
-            m_Canvas = null;
             if (!s_ActiveGraphics.Contains(this))
             {
                 s_ActiveGraphics.Add(this);
@@ -302,7 +289,6 @@ namespace UnityEngine.UI
         protected override void OnTransformParentChanged()
         {
             base.OnTransformParentChanged();
-            m_Canvas = null;
             SetAllDirty();
         }
 
@@ -310,7 +296,6 @@ namespace UnityEngine.UI
         protected override void OnCanvasHierarchyChanged()
         {
             base.OnCanvasHierarchyChanged();
-            m_Canvas = null;
         }
 
         /// <inheritdoc />

@@ -8,13 +8,18 @@ namespace UnityEngine.UI
     /// <summary>
     /// Runs the layout: sizes bottom-up (CalculateLayoutInput...), then positions top-down
     /// (SetLayout...), horizontal before vertical. Roots marked for rebuild are laid out at the end
-    /// of the frame; ForceRebuildLayoutImmediate does it at once.
+    /// of the frame and on Canvas.ForceUpdateCanvases; ForceRebuildLayoutImmediate does it at once.
     /// </summary>
     public class LayoutRebuilder
     {
         private static readonly List<RectTransform> s_Pending = new List<RectTransform>();
         private static bool s_Rebuilding;
         private static LayoutUpdateRunner s_Runner;
+
+        static LayoutRebuilder()
+        {
+            Canvas.willRenderCanvases += RebuildPending;
+        }
 
         /// <summary>Whether a layout pass is running.</summary>
         internal static bool isRebuilding => s_Rebuilding;
