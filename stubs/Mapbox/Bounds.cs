@@ -41,6 +41,9 @@ namespace Mapbox.Utils
         public bool Contains(Vector2d point) =>
             point.x >= SouthWest.x && point.x <= NorthEast.x && point.y >= SouthWest.y && point.y <= NorthEast.y;
 
+        /// <summary>The bounds as a GeoJSON bbox: [west, south, east, north].</summary>
+        public double[] ToArray() => new[] { West, South, East, North };
+
         /// <inheritdoc />
         public override string ToString() => SouthWest + ", " + NorthEast;
     }
