@@ -6,9 +6,6 @@ namespace Mapbox.Json
     {
         /// <summary>Reads an object of type <typeparamref name="T"/> from JSON text.</summary>
         public static T DeserializeObject<T>(string value) => Newtonsoft.Json.JsonConvert.DeserializeObject<T>(value);
-
-        /// <summary>Writes an object as JSON text.</summary>
-        public static string SerializeObject(object value) => Newtonsoft.Json.JsonConvert.SerializeObject(value);
     }
 }
 
