@@ -7,7 +7,7 @@ namespace DotSpatial.Projections
 {
     /// <summary>
     /// A coordinate system known by its EPSG code, built as a ProjNET coordinate system.
-    /// Known codes: 4326 (WGS84), 4230 (ED50), 3857 (Web Mercator), 326zz/327zz (WGS84 UTM),
+    /// Known codes: 4326 (WGS84), 4258 (ETRS89, taken as WGS84), 4230 (ED50), 3857 (Web Mercator), 326zz/327zz (WGS84 UTM),
     /// 230zz (ED50 UTM) and 258zz (ETRS89 UTM, taken as WGS84).
     /// </summary>
     public class ProjectionInfo
@@ -36,7 +36,7 @@ namespace DotSpatial.Projections
 
         private static CoordinateSystem Create(int code)
         {
-            if (code == 4326)
+            if (code == 4326 || code == 4258)
             {
                 return GeographicCoordinateSystem.WGS84;
             }
