@@ -56,6 +56,11 @@ namespace UnityEngine
             lock (s_All) return s_All.Where(g => IsAlive(g) && !g.IsAssetPart).ToList();
         }
 
+        internal static List<GameObject> AllIncludingAssets()
+        {
+            lock (s_All) return s_All.Where(g => IsAlive(g)).ToList();
+        }
+
         internal bool IsAssetPart => m_Transform.root.gameObject.m_IsAsset;
 
         /// <summary>This object.</summary>
@@ -399,17 +404,4 @@ namespace UnityEngine
         public MissingReferenceException(string message) : base(message) { }
     }
 
-    /// <summary>Thrown on use of an unassigned reference.</summary>
-    public class UnassignedReferenceException : Exception
-    {
-        public UnassignedReferenceException() { }
-        public UnassignedReferenceException(string message) : base(message) { }
-    }
-
-    /// <summary>Thrown when a component is missing.</summary>
-    public class MissingComponentException : Exception
-    {
-        public MissingComponentException() { }
-        public MissingComponentException(string message) : base(message) { }
-    }
 }

@@ -20,14 +20,6 @@ namespace UnityEngine
         WebGLPlayer = 17
     }
 
-    /// <summary>Whether the network can be reached.</summary>
-    public enum NetworkReachability
-    {
-        NotReachable,
-        ReachableViaCarrierDataNetwork,
-        ReachableViaLocalAreaNetwork
-    }
-
     /// <summary>The running application: paths, platform, version, quit, logging events.</summary>
     public static class Application
     {
@@ -57,14 +49,13 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The program's version (set by the start; else the entry assembly's).</summary>
-        public static string version { get; set; } = (Assembly.GetEntryAssembly()?.GetName().Version ?? new Version(1, 0, 0)).ToString(3);
+        /// <summary>The program's version (Unity's bundle version; set by the start).</summary>
+        public static string version { get; set; } = "1.0.0";
         public static string productName { get; set; } = "Dorvorio";
         public static string companyName { get; set; } = "DefaultCompany";
         public static string identifier { get; set; } = "com.DefaultCompany.Dorvorio";
         public static string unityVersion => "2021.3.0f1";
         public static string buildGUID { get; set; } = string.Empty;
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static bool isEditor { get; set; }
         public static bool isPlaying => true;
         public static bool isFocused { get; set; } = true;
@@ -72,8 +63,6 @@ namespace UnityEngine
         public static bool isMobilePlatform => false;
         public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
 
         /// <summary>Folder of the game data (set by the start; else the program's folder).</summary>
         public static string dataPath
@@ -164,20 +153,4 @@ namespace UnityEngine
         public static bool CanStreamedLevelBeLoaded(string levelName) => false;
     }
 
-    /// <summary>Priority of background loading.</summary>
-    public enum ThreadPriority
-    {
-        Low = 0,
-        BelowNormal = 1,
-        Normal = 2,
-        High = 4
-    }
-
-    /// <summary>Languages of the system.</summary>
-    public enum SystemLanguage
-    {
-        English = 10,
-        Norwegian = 27,
-        Unknown = 42
-    }
 }
