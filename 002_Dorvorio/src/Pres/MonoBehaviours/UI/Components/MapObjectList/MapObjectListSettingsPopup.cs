@@ -1,6 +1,7 @@
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils;
 using Dorvorio.Pres.Utils;
+using Dorvorio.Pres.Theme;
 using Sirenix.Utilities;
 using System.Collections.Generic;
 using UnityEngine;
