@@ -9,6 +9,7 @@ using Dorvorio.Pres.MonoBehaviours.UI.Dockables.PanelComponents.SearchableList;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.ColorLegends;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.DataTablePanel;
+using Dorvorio.Pres.MonoBehaviours.UI.Panels.Utility;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility.PeriodicTableUtils;

@@ -11,6 +11,7 @@ using Dorvorio.Pres.MonoBehaviours.Map.MapLayers;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel;
 using Dorvorio.Pres.MonoBehaviours.UI.Popups;
+using Dorvorio.Pres.MonoBehaviours.UI.Panels.Utility;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility.Excel;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs;
