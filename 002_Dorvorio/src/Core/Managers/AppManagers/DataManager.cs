@@ -135,15 +135,20 @@ namespace Dorvorio.Core.Managers.AppManagers
         {
             foreach (var dto in dtos)
             {
-                _cloudJson[dto.ContentId] = JsonConvert.SerializeObject(dto);
-                var existing = _dataSources.FirstOrDefault(d => d.ContentId.Equals(dto.ContentId));
-                if (existing != null)
+                var dataSource = _dataSources.FirstOrDefault(d => d.ContentId.Equals(dto.ContentId));
+                if (dataSource != null)
                 {
-                    existing.UpdateFromDto(dto);
-                    MarkLayersKnown(existing);
+                    dataSource.UpdateFromDto(dto);
+                    MarkLayersKnown(dataSource);
                 }
                 else
-                    AddDataSource(FromDto(dto));
+                {
+                    dataSource = FromDto(dto);
+                    AddDataSource(dataSource);
+                }
+
+                // What the cloud holds, in the form Upload compares against.
+                _cloudJson[dto.ContentId] = JsonConvert.SerializeObject(ToDto(dataSource));
             }
 
             foreach (var gone in _dataSources.Where(d => dtos.All(dto => !dto.ContentId.Equals(d.ContentId))).ToArray())
@@ -200,6 +205,9 @@ namespace Dorvorio.Core.Managers.AppManagers
             var exists = _cloudJson.TryGetValue(source.ContentId, out var cloudJson);
             if (exists && cloudJson == json)
                 return;
+
+            source.UpdatedOn = DateTime.UtcNow;
+            json = JsonConvert.SerializeObject(ToDto(source));
 
             var data = Encoding.UTF8.GetBytes(json);
             OnRequestFinishedDelegate onDone = (req, res) =>
