@@ -210,16 +210,22 @@ namespace Dorvorio.Core.Managers.AppManagers
             json = JsonConvert.SerializeObject(ToDto(source));
 
             var data = Encoding.UTF8.GetBytes(json);
+            // Recorded before the reply, so a change in the next frame updates instead of
+            // creating the source again.
+            _cloudJson[source.ContentId] = json;
             OnRequestFinishedDelegate onDone = (req, res) =>
             {
                 if (IsOk(res))
                 {
-                    _cloudJson[source.ContentId] = json;
                     DataSourceUploaded?.Invoke(source);
                 }
                 else
                 {
                     Debug.LogError($"DataManager: failed writing data source {source.Name}. {res?.DataAsText}");
+                    if (!exists)
+                        _cloudJson.Remove(source.ContentId);
+                    else
+                        _cloudJson[source.ContentId] = cloudJson;
                 }
             };
 
