@@ -78,7 +78,8 @@ namespace Dorvorio.Core.Managers.AppManagers
             MiniMap.transform.SetParent(transform, false);
 
             var saved = ApplicationSettings.UserPreferences?.MapSetup2d ?? Guid.Empty;
-            Active2dMapSetup = FindMapSetup(saved) ?? ThemeMapSetup();
+            // Without a theme setup yet, a plain black map stands in until one is activated.
+            Active2dMapSetup = FindMapSetup(saved) ?? ThemeMapSetup() ?? new MapSetup(Guid.Empty, "Default", Color.black);
             ApplicationSettings.OnSetTheme += _ =>
             {
                 // A theme change brings the theme's own setup unless a saved setup is in use.
