@@ -78,9 +78,7 @@ namespace Dorvorio.Core.Managers.AppManagers
             var index = 0;
             while (index < OrderedMainLayers.Count && OrderedMainLayers[index].Settings.OrderIndex <= layer.Settings.OrderIndex)
                 index++;
-            OrderedMainLayers.Add(layer);
-            if (index < OrderedMainLayers.Count - 1)
-                OrderedMainLayers.MoveItem(OrderedMainLayers.Count - 1, index);
+            OrderedMainLayers.Add(layer, index);
             RefreshLayerOrder();
 
             layer.Settings.WatchableIsEnabled.OnChanged += enabled =>
