@@ -1,19 +1,26 @@
 using System;
-using Dorvorio.Startup;
 using UnityEngine;
 
 namespace Dorvorio.Pres.Theme
 {
     /// <summary>
-    /// A look of the 2D map: its name and the background colour shown behind and around the
-    /// tiles. Setups come from the scene (ScriptableMapSetup), the theme and the cloud.
+    /// A setup of the 2D map the user can pick in the preferences: its name and background colour.
+    /// Made from a scene asset or from a cloud item.
     /// </summary>
     public class MapSetup
     {
+        /// <summary>Id of the setup; the user preferences keep the chosen one.</summary>
         public Guid ContentId { get; }
+
+        /// <summary>Display name.</summary>
         public string MapName { get; }
+
+        /// <summary>Background colour of the map camera.</summary>
         public Color MapBackgroundColor { get; }
 
+        /// <summary>
+        /// A setup with the given values.
+        /// </summary>
         public MapSetup(Guid contentId, string mapName, Color mapBackgroundColor)
         {
             ContentId = contentId;
@@ -21,12 +28,40 @@ namespace Dorvorio.Pres.Theme
             MapBackgroundColor = mapBackgroundColor;
         }
 
-        /// <summary>A setup from the scene; a missing or malformed id gives a new one.</summary>
+        /// <summary>
+        /// A copy of the asset's values, so later changes to the asset do not reach it.
+        /// </summary>
         public MapSetup(ScriptableMapSetup setup)
-            : this(Guid.TryParse(setup.ContentId, out var id) ? id : Guid.NewGuid(), setup.MapName, setup.MapBackgroundColor)
+            : this(setup.ContentId, setup.MapName, setup.MapBackgroundColor)
         {
         }
+    }
 
-        public override string ToString() => MapName;
+    /// <summary>
+    /// A map setup as the cloud stores it (content type "MapSetup").
+    /// </summary>
+    [Serializable]
+    public class MapSetupDto
+    {
+        /// <summary>Id of the cloud item.</summary>
+        public Guid ContentId { get; set; }
+
+        /// <summary>Display name.</summary>
+        public string MapName { get; set; }
+
+        /// <summary>Background colour as an HTML colour string ("#RRGGBB" or "#RRGGBBAA").</summary>
+        public string MapBackgroundColor { get; set; }
+
+        /// <summary>
+        /// The setup; an unreadable colour gives black.
+        /// </summary>
+        public MapSetup ToObject()
+        {
+            if (!ColorUtility.TryParseHtmlString(MapBackgroundColor ?? string.Empty, out var color))
+            {
+                color = Color.black;
+            }
+            return new MapSetup(ContentId, MapName, color);
+        }
     }
 }
