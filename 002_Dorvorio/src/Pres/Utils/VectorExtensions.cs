@@ -65,6 +65,16 @@ namespace Dorvorio.Pres.Utils
         public static float FromAxis(this Vector3 vector, AlignmentAxis axis) => axis == AlignmentAxis.Horizontal ? vector.x : vector.y;
 
         /// <summary>
+        /// The point halfway between the two.
+        /// </summary>
+        public static Vector2 Center(this Vector2 a, Vector2 b) => (a + b) / 2f;
+
+        /// <summary>
+        /// The point halfway between the two.
+        /// </summary>
+        public static Vector3 Center(this Vector3 a, Vector3 b) => (a + b) / 2f;
+
+        /// <summary>
         /// Sets the local y position to 0.
         /// </summary>
         public static void ResetLocalPositionY(this Transform transform)
