@@ -25,7 +25,7 @@ namespace Dorvorio.Models.WellLogs
                 case PlotItemType.Lithotype:
                     return new Dictionary<string, IEnumerable<IPlotItem>>
                     {
-                        {"All", Mineralogy.Lithotypes.All}
+                        {"All", Lithotypes.All}
                     };
                 default:
                     throw new ArgumentOutOfRangeException(nameof(plotItemType), plotItemType, null);

@@ -234,7 +234,7 @@ namespace Dorvorio.Models.WellLogs
         {
             // A null name falls back to Bulk. A name not in LithoTypeToLogKey throws
             // KeyNotFoundException.
-            string key = LithoTypeToLogKey[lithotypeName ?? Mineralogy.Lithotypes.Bulk.Name];
+            string key = LithoTypeToLogKey[lithotypeName ?? Dorvorio.Pres.MonoBehaviours.UI.Utility.Mineralogy.Lithotypes.Bulk.Name];
             return DataByLithotype[key];
         }
 
@@ -287,7 +287,7 @@ namespace Dorvorio.Models.WellLogs
 
         private string GetLithotypeKey(string lithotypeName)
         {
-            return LithoTypeToLogKey[lithotypeName ?? Mineralogy.Lithotypes.Bulk.Name];
+            return LithoTypeToLogKey[lithotypeName ?? Dorvorio.Pres.MonoBehaviours.UI.Utility.Mineralogy.Lithotypes.Bulk.Name];
         }
 
         public class LithotypeData

@@ -95,7 +95,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Widgets.HistorySlider {
         }
 
         public override WidgetPrefs GetDefaultPrefs() {
-            return new WidgetPrefs(maximized:false,expanded:false, new Vector2(0.5f,0.8f)) ;
+            return new WidgetPrefs(show: false, dockAtBottom: false, new Vector2(0.5f,0.8f)) ;
         }
     }
 }

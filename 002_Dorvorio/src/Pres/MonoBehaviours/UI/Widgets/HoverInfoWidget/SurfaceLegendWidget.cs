@@ -415,7 +415,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Widgets.HoverInfoWidget
 
         public override WidgetPrefs GetDefaultPrefs()
         {
-            return new WidgetPrefs(maximized:true, expanded:false, new Vector2(0, 0));
+            return new WidgetPrefs(show: true, dockAtBottom: false, new Vector2(0, 0));
         }
 
         /// <summary>

@@ -61,7 +61,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Widgets.PresentationController
         public override WidgetPrefs GetDefaultPrefs()
         {
             // Initial and minimum size are both given as a fraction (0.5, 0.2).
-            return new WidgetPrefs(false, false, initialAndMinimumSize: new Vector2(0.5f, 0.2f));
+            return new WidgetPrefs(false, false, normalizedPos: new Vector2(0.5f, 0.2f));
         }
     }
 }

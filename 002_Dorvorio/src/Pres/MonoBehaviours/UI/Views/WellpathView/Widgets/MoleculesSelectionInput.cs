@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Models.WellLogs;
+using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility.Elements;
 using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Plotting;

@@ -106,7 +106,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets.Mineralogy
             // minerals with 4 visible gives the short name and 6 gives the full one.
             var useShort = mineralGroup.Children.Length <= _maxVisibleChildren;
             displayName = CuttingsQemscanLogSet.TryRemoveMainPrefix(displayName);
-            _label.text = useShort ? Mineralogy.GetShortName(displayName) : displayName;
+            _label.text = useShort ? Mineral.GetShortName(displayName) : displayName;
             _expandCountText.text = $"({mineralGroup.Children.Length})";
             _bg.color = mineralGroup.Color;
             // The minerals area uses the group colour at 20% alpha so it reads as part of the
