@@ -23,6 +23,8 @@ namespace UnityEngine
         public static bool WriteToConsole { get; set; } = true;
 
         public static bool isDebugBuild => true;
+
+        /// <summary>The default logger; with logEnabled false nothing is logged.</summary>
         public static ILogger unityLogger { get; } = new Logger();
 
         public static void Log(object message) => Write(LogType.Log, message, null);
@@ -75,6 +77,7 @@ namespace UnityEngine
 
         private static void Emit(LogType type, string text, string stack)
         {
+            if (!unityLogger.logEnabled) return;
             if (WriteToConsole)
             {
                 lock (s_Lock)
@@ -90,39 +93,16 @@ namespace UnityEngine
         }
     }
 
+
     /// <summary>A log sink.</summary>
     public interface ILogger
     {
         bool logEnabled { get; set; }
-        LogType filterLogType { get; set; }
-        void Log(LogType logType, object message);
-        void Log(object message);
     }
 
-    /// <summary>The default logger: writes through Debug.</summary>
+    /// <summary>The default logger.</summary>
     public class Logger : ILogger
     {
         public bool logEnabled { get; set; } = true;
-        public LogType filterLogType { get; set; } = LogType.Log;
-
-        public void Log(LogType logType, object message)
-        {
-            if (!logEnabled) return;
-            switch (logType)
-            {
-                case LogType.Error:
-                case LogType.Exception:
-                    Debug.LogError(message);
-                    break;
-                case LogType.Warning:
-                    Debug.LogWarning(message);
-                    break;
-                default:
-                    Debug.Log(message);
-                    break;
-            }
-        }
-
-        public void Log(object message) => Log(LogType.Log, message);
     }
 }
