@@ -71,21 +71,6 @@ namespace Dorvorio.Surfaces
             SurfaceContentId = surfaceContentId;
         }
 
-        /// <summary>Copies saved settings (from a presentation slide) without raising events per value.</summary>
-        public SurfacePopupUserSettings(SurfacePopupUserSettingData data) : this(data.SurfaceContentId)
-        {
-            _selectedGradient = data.SelectedGradient;
-            _depthRangeMinValue = data.DepthRangeMinValue;
-            _depthRangeMaxValue = data.DepthRangeMaxValue;
-            _depthRangeDropDownIndex = data.DepthRangeDropDownIndex;
-            _contoursToggle = data.ContoursToggle;
-            _contoursIntervalRange = data.ContoursIntervalRange;
-            _hillShadeToggle = data.HillShadeToggle;
-            _scale = data.Scale;
-            _azimuth = data.Azimuth;
-            _altitude = data.Altitude;
-        }
-
         private void Set<T>(ref T field, T value)
         {
             if (Equals(field, value))

@@ -310,7 +310,13 @@ namespace Dorvorio.Shared.Models.Internal.InfoPanels
         {
             Line,
             Bar,
-            BarStacked
+            BarStacked,
+            StackedBar,
+            GroupedBar,
+            Radial,
+            Wellpath,
+            Horizontal,
+            Depth
         }
 
         public enum AlignType
@@ -322,13 +328,19 @@ namespace Dorvorio.Shared.Models.Internal.InfoPanels
         public enum ColoringType
         {
             Point,
-            Graph
+            Graph,
+            Individual,
+            Element,
+            Series,
+            Line
         }
 
         public enum LabelingType
         {
             ValueTicks,
-            Groups
+            Groups,
+            Group,
+            Default
         }
     }
 
