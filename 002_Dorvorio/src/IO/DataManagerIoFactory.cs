@@ -28,13 +28,13 @@ namespace Dorvorio.IO
         #region Wells
 
         /// <summary>
-        /// Exploration wells accept NpdCsv or Json; any other format throws ArgumentException.
+        /// Exploration wells accept Csv or Json; any other format throws ArgumentException.
         /// </summary>
         public static IWellInfoIo GetExplorationWellInfoIo(DataFormat dataFormat)
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new WellInfoIoNpdCsvExploration();
                 case DataFormat.Json:
                     return new WellInfoIoJson();
@@ -44,14 +44,14 @@ namespace Dorvorio.IO
         }
 
         /// <summary>
-        /// Development wells share the Json reader with the other well kinds; only the NpdCsv
+        /// Development wells share the Json reader with the other well kinds; only the Csv
         /// reader differs.
         /// </summary>
         public static IWellInfoIo GetDevelopmentWellInfoIo(DataFormat dataFormat)
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new WellInfoIoDevelopmentCsv();
                 case DataFormat.Json:
                     return new WellInfoIoJson();
@@ -61,13 +61,13 @@ namespace Dorvorio.IO
         }
 
         /// <summary>
-        /// Other wells follow the same NpdCsv or Json rule as exploration and development wells.
+        /// Other wells follow the same Csv or Json rule as exploration and development wells.
         /// </summary>
         public static IWellInfoIo GetOtherWellInfoIo(DataFormat dataFormat)
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new WellInfoIoOtherCsv();
                 case DataFormat.Json:
                     return new WellInfoIoJson();
@@ -77,13 +77,13 @@ namespace Dorvorio.IO
         }
 
         /// <summary>
-        /// Only NpdCsv is accepted for well history; every other format throws.
+        /// Only Csv is accepted for well history; every other format throws.
         /// </summary>
         public static IWellHistoryIo GetWellHistoryIo(DataFormat dataFormat)
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new WellHistoryIoCvsFile();
                 default:
                     throw BadDataSourceException(dataFormat);
@@ -94,7 +94,7 @@ namespace Dorvorio.IO
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new WelltopsIoCsv();
                 default:
                     throw BadDataSourceException(dataFormat);
@@ -105,7 +105,7 @@ namespace Dorvorio.IO
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new WellboreCorePhotoIoCsvFile();
                 default:
                     throw BadDataSourceException(dataFormat);
@@ -116,7 +116,7 @@ namespace Dorvorio.IO
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new WellboreCoreIoCsvFile();
                 default:
                     throw BadDataSourceException(dataFormat);
@@ -131,7 +131,7 @@ namespace Dorvorio.IO
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new FieldIoCsv();
                 default:
                     throw BadDataSourceException(dataFormat);
@@ -142,7 +142,7 @@ namespace Dorvorio.IO
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new FieldAreaIoCsv();
                 default:
                     throw BadDataSourceException(dataFormat);
@@ -153,7 +153,7 @@ namespace Dorvorio.IO
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new FieldActivityStatusIoCsv();
                 default:
                     throw BadDataSourceException(dataFormat);
@@ -164,7 +164,7 @@ namespace Dorvorio.IO
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new FieldLicenseeIoCsv();
                 default:
                     throw BadDataSourceException(dataFormat);
@@ -175,7 +175,7 @@ namespace Dorvorio.IO
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new FieldReservesIoCsv();
                 default:
                     throw BadDataSourceException(dataFormat);
@@ -186,7 +186,7 @@ namespace Dorvorio.IO
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new FieldProductionYearlyIoCsv();
                 default:
                     throw BadDataSourceException(dataFormat);
@@ -197,7 +197,7 @@ namespace Dorvorio.IO
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new FieldInvestmentsYearlyIoCsv();
                 default:
                     throw BadDataSourceException(dataFormat);
@@ -208,7 +208,7 @@ namespace Dorvorio.IO
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new FieldInvestmentsExpectedIoCsv();
                 default:
                     throw BadDataSourceException(dataFormat);
@@ -219,7 +219,7 @@ namespace Dorvorio.IO
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new FieldTaxBalanceIoCsv();
                 default:
                     throw BadDataSourceException(dataFormat);
@@ -230,7 +230,7 @@ namespace Dorvorio.IO
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new FieldDescriptionIoCsv();
                 default:
                     throw BadDataSourceException(dataFormat);
@@ -242,13 +242,13 @@ namespace Dorvorio.IO
         #region Wellpaths
 
         /// <summary>
-        /// Well paths are read only from PetrelAsciiXyz text exports.
+        /// Well paths are read only from Petrel ASCII XYZ text exports (Xyz).
         /// </summary>
         public static IWellpathIo GetWellpathIo(DataFormat dataFormat)
         {
             switch (dataFormat)
             {
-                case DataFormat.PetrelAsciiXyz:
+                case DataFormat.Xyz:
                     return new WellpathIoPetrelDev();
                 default:
                     throw BadDataSourceException(dataFormat);
@@ -263,7 +263,7 @@ namespace Dorvorio.IO
         {
             switch (dataFormat)
             {
-                case DataFormat.PetrelAsciiXyz:
+                case DataFormat.Xyz:
                     return new WellpathCollectionIoPetrelAscii();
                 default:
                     throw BadDataSourceException(dataFormat);
@@ -275,13 +275,13 @@ namespace Dorvorio.IO
         #region Licences
 
         /// <summary>
-        /// Licences accept NpdCsv or Json.
+        /// Licences accept Csv or Json.
         /// </summary>
         public static ILicenceIo GetLicenceIo(DataFormat dataFormat)
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new LicenceIoCsv();
                 case DataFormat.Json:
                     return new LicenceIoJson();
@@ -294,7 +294,7 @@ namespace Dorvorio.IO
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new CurrentLicenceLicenseeIoCsv();
                 default:
                     throw BadDataSourceException(dataFormat);
@@ -305,7 +305,7 @@ namespace Dorvorio.IO
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new LicenceAreaIoCsv();
                 case DataFormat.Json:
                     return new LicenceAreaIoJson();
@@ -318,7 +318,7 @@ namespace Dorvorio.IO
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new LicenceTaskIoCsv();
                 default:
                     throw BadDataSourceException(dataFormat);
@@ -347,7 +347,7 @@ namespace Dorvorio.IO
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new CompanyIoCsv();
                 default:
                     throw BadDataSourceException(dataFormat);
@@ -358,7 +358,7 @@ namespace Dorvorio.IO
         {
             switch (dataFormat)
             {
-                case DataFormat.NpdCsv:
+                case DataFormat.Csv:
                     return new CompanyReservesIoCsv();
                 default:
                     throw BadDataSourceException(dataFormat);
@@ -366,7 +366,7 @@ namespace Dorvorio.IO
         }
 
         /// <summary>
-        /// Company info is read only from Json, while the other company readers take only NpdCsv.
+        /// Company info is read only from Json, while the other company readers take only Csv.
         /// </summary>
         public static ICompanyInfoIo GetCompanyInfoIo(DataFormat dataFormat)
         {
@@ -384,13 +384,13 @@ namespace Dorvorio.IO
         #region LAS
 
         /// <summary>
-        /// Logs use the LasDev format only, for both single files and collections.
+        /// Logs use the Dev format only, for both single files and collections.
         /// </summary>
         public static ILogIo GetLasIo(DataFormat dataFormat)
         {
             switch (dataFormat)
             {
-                case DataFormat.LasDev:
+                case DataFormat.Dev:
                     return new LogIoDev();
                 default:
                     throw BadDataSourceException(dataFormat);
@@ -401,7 +401,7 @@ namespace Dorvorio.IO
         {
             switch (dataFormat)
             {
-                case DataFormat.LasDev:
+                case DataFormat.Dev:
                     return new LasCollectionIoDev();
                 default:
                     throw BadDataSourceException(dataFormat);

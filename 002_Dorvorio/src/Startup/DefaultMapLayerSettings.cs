@@ -17,7 +17,7 @@ namespace Dorvorio.Startup
     public class DefaultMapLayerSettings
     {
         SubLayerSettings Licences => GetMapLayerSettings(3, false, new LabelSettings(Size.Medium, new FloatRange(6, 21)), new FloatRange(4, 21), allowTints: true, opacity: 0.75f);
-        SubLayerSettings ApaArea => GetPolygonSettings(new LabelSettings(labelEnabled: false, new FloatRange(6, 21), Size.Small), new FloatRange(0, 21), 0.25f, PolygonRenderType.Outline, 2);
+        SubLayerSettings ApaArea => GetPolygonSettings(new LabelSettings(enabled: false, new FloatRange(6, 21), Size.Small), new FloatRange(0, 21), 0.25f, PolygonRenderType.Outline, 2);
 
         SubLayerSettings Blocks => GetPolygonSettings(new LabelSettings(true, new FloatRange(6, 21), Size.Small), new FloatRange(0, 21), 0.25f,PolygonRenderType.Outline, 0);
         SubLayerSettings Quadrants {
@@ -123,38 +123,38 @@ namespace Dorvorio.Startup
         {
             switch (dataType)
             {
-                case DataType.LICENSE_BLOCK:
+                case DataType.Block:
                     return Blocks;
                 case DataType.Quadrant:
                     return Quadrants;
                 case DataType.SubArea:
                     return SubAreas;
 
-                case DataType.STRUCTURAL_LINE:
+                case DataType.StructuralElement:
                     return StructuralElements;
 
-                case DataType.Discoveri:
+                case DataType.Discovery:
                     return Discoveries;
 
                 case DataType.Field:
                     return Fields;
 
-                case DataType.GeologicalBoundary:
+                case DataType.FaultsBoundary:
                     return FaultsAndBoundaries;
 
                 case DataType.PaleoGeography:
                     return PaleoGeography;
 
-                case DataType.PipeLine:
+                case DataType.Pipeline:
                     return Pipelines;
 
-                case DataType.License:
+                case DataType.Licence:
                     return Licences;
                 
-                case DataType.APA_2020_Granted2:
+                case DataType.ApaArea:
                     return ApaArea;
 
-                case DataType.GEOLOGICAL_SURFACES:
+                case DataType.Surface:
                     return Surfaces;
 
 

@@ -115,7 +115,7 @@ namespace Dorvorio.Core.Import
                         loader = new FeatureImportLoader(DataType, name, id) { Failed = { Value = true } };
                     }
                     break;
-                case DataType.Surface2D: 
+                case DataType.Surface: 
                     try
                     {
                         var surface2D = _surfaceIo.LoadFromText(serializedGeoJson);

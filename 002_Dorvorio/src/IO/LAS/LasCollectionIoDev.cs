@@ -12,7 +12,7 @@ namespace Dorvorio.IO.LAS
 
         public LasCollectionIoDev()
         {
-            _logIo = DataManagerIoFactory.GetLasIo(DataFormat.Mod);
+            _logIo = DataManagerIoFactory.GetLasIo(DataFormat.Dev);
         }
 
         /// <summary>

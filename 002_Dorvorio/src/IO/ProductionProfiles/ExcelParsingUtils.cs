@@ -19,33 +19,33 @@ namespace Dorvorio.IO.ProductionProfiles {
             string firstPart = input.Split(new[] {' '}, StringSplitOptions.None)[0];
             switch (firstPart) {
             case "0":
-                return ResourceClass.RC0;
+                return ResourceClass.Zero;
             case "0+1":
-                return ResourceClass.RC0_1;
+                return ResourceClass.ZeroPlusOne;
             case "0-3":
-                return ResourceClass.RC0_3;
+                return ResourceClass.ZeroToThree;
             case "1":
-                return ResourceClass.RC1;
+                return ResourceClass.One;
             case "2":
-                return ResourceClass.RC2;
+                return ResourceClass.Two;
             case "3":
-                return ResourceClass.RC3;
+                return ResourceClass.Three;
             case "4":
-                return ResourceClass.RC4;
+                return ResourceClass.Four;
             case "4-5":
-                return ResourceClass.RC4_5;
+                return ResourceClass.FourToFive;
             case "5":
-                return ResourceClass.RC5;
+                return ResourceClass.Five;
             case "6":
-                return ResourceClass.RC6;
+                return ResourceClass.Six;
             case "7":
-                return ResourceClass.RC7;
+                return ResourceClass.Seven;
             case "8":
-                return ResourceClass.RC8;
+                return ResourceClass.Eight;
             case "9":
-                return ResourceClass.RC9;
+                return ResourceClass.Nine;
             default:
-                return ResourceClass.MissingRC;
+                return ResourceClass.Unknown;
             }
         }
 
@@ -60,7 +60,7 @@ namespace Dorvorio.IO.ProductionProfiles {
             case "F":
                 return ProjectCategory.F;
             default:
-                return ProjectCategory.MissingCategory;
+                return ProjectCategory.Unknown;
             }
         }
     }

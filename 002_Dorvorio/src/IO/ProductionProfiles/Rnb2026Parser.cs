@@ -119,7 +119,7 @@ namespace Dorvorio.IO.ProductionProfiles
                         var s = FlexReaderUtils.TryParseString(mainSheet["AC1"]).Split();
                         if (!Enum.TryParse(CultureInfo.CurrentCulture.TextInfo.ToTitleCase(s[0].ToLower()), out CurrencyUnit CurrencyUnitParsed))
                         {
-                            CurrencyUnitParsed = CurrencyUnit.MillionsCur;
+                            CurrencyUnitParsed = CurrencyUnit.Millions;
                         }
 
                         if (s.Length < 2 || !Enum.TryParse(s[1], out CurrencyCode CurrencyCodeParsed))
@@ -127,7 +127,7 @@ namespace Dorvorio.IO.ProductionProfiles
                             CurrencyCodeParsed = CurrencyCode.NOK;
                         }
                         
-                        TimeUnit TimeUnitParsed = TimeUnit.Day;
+                        TimeUnit TimeUnitParsed = TimeUnit.Days;
    
                         profile = new ProductionProfile(
                             "Not set",

@@ -115,7 +115,7 @@ namespace Dorvorio.IO.ProductionProfiles
             var s = FlexReaderUtils.TryParseString(sheet["AT35"]).Split();
             if (!Enum.TryParse(CultureInfo.CurrentCulture.TextInfo.ToTitleCase(s[0].ToLower()), out CurrencyUnit CurrencyUnitParsed))
             {
-                CurrencyUnitParsed = CurrencyUnit.MillionsCur;
+                CurrencyUnitParsed = CurrencyUnit.Millions;
             }
 
             if (s.Length < 2 || !Enum.TryParse(s[1], out CurrencyCode CurrencyCodeParsed))
@@ -123,7 +123,7 @@ namespace Dorvorio.IO.ProductionProfiles
                 CurrencyCodeParsed = CurrencyCode.NOK;
             }
             
-            TimeUnit TimeUnitParsed = TimeUnit.Day;
+            TimeUnit TimeUnitParsed = TimeUnit.Days;
             var id = Guid.NewGuid();
 
             var profile = new ProductionProfile(

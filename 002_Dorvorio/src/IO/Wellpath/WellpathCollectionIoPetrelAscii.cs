@@ -16,7 +16,7 @@ namespace Dorvorio.IO.Wellpath
         {
             // The cast yields null if the factory's reader ever stops implementing
             // IWellpathIoAsciiXYZ.
-            _ioWellpathIo = DataManagerIoFactory.GetWellpathIo(DataFormat.PetrelAsciiXyz) as IWellpathIoAsciiXYZ;
+            _ioWellpathIo = DataManagerIoFactory.GetWellpathIo(DataFormat.Xyz) as IWellpathIoAsciiXYZ;
         }
 
         /// <summary>

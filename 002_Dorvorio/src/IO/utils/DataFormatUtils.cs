@@ -20,7 +20,7 @@ namespace Dorvorio.IO.utils
             switch (extension)
             {
                 case ".csv":
-                    return DataFormat.NpdCsv;
+                    return DataFormat.Csv;
                 case ".json":
                 case ".geojson":
                     return DataFormat.Json;

@@ -181,7 +181,7 @@ namespace Dorvorio.Pres.Content
 					LegacyFilter discHasDocsFilter = LegacyFilterFactory.HasDocumentsFilter("NpdDiscovery", DataType.Discovery);
 					AddBooleanFilter(discHasDocsFilter, (h, v) => FilterManager.Instance.RunCosmosBooleanFilter(h, v, discHasDocsFilter.FilterQuery));
 					break;
-				case DataType.Well:
+				case DataType.Wellbore:
 					
 					LegacyFilter wellHasZoneAttributesFilter = LegacyFilterFactory.WellsWithZoneAttributesFilter();
 					AddBooleanFilter(wellHasZoneAttributesFilter, (h, v) => FilterManager.Instance.RunCosmosBooleanFilter(h, v, wellHasZoneAttributesFilter.FilterQuery));
@@ -216,7 +216,7 @@ namespace Dorvorio.Pres.Content
 					LegacyFilter belnezaFilter = LegacyFilterFactory.WellboreBelnezaFilter();
 					AddBooleanFilter(belnezaFilter, (h, v) => FilterManager.Instance.RunCosmosBooleanFilter(h, v, belnezaFilter.FilterQuery));
 					
-					LegacyFilter wellHasDocsFilter = LegacyFilterFactory.HasDocumentsFilter("NpdWellbore", DataType.Well);
+					LegacyFilter wellHasDocsFilter = LegacyFilterFactory.HasDocumentsFilter("NpdWellbore", DataType.Wellbore);
 					AddBooleanFilter(wellHasDocsFilter, (h, v) => FilterManager.Instance.RunCosmosBooleanFilter(h, v, wellHasDocsFilter.FilterQuery));
 					
 					break;

@@ -31,8 +31,8 @@ namespace Dorvorio.Pres.Layers
         {
             _tools = ToolsManager.Instance;
             
-            LinearRulersLayer = new ToolsSubLayer("Rulers", Guid.NewGuid(), this, ToolType.LinearRuler, DataType.Unknown);
-            RadiusRulersLayer = new ToolsSubLayer("Radius rulers", Guid.NewGuid(), this, ToolType.RadiusRuler, DataType.Unknown);
+            LinearRulersLayer = new ToolsSubLayer("Rulers", Guid.NewGuid(), this, ToolType.LinearRuler, DataType.None);
+            RadiusRulersLayer = new ToolsSubLayer("Radius rulers", Guid.NewGuid(), this, ToolType.RadiusRuler, DataType.None);
 
             RegisterAddedLayer(LinearRulersLayer);
             RegisterAddedLayer(RadiusRulersLayer);
@@ -170,7 +170,7 @@ namespace Dorvorio.Pres.Layers
                 "Prospect", 
                 id, 
                 Name,
-                DataType.Unknown,
+                DataType.None,
                 GetGeometry(),
                 GetCustomProperties()
             );

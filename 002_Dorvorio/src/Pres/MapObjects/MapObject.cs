@@ -63,6 +63,7 @@ using Mapbox.Unity.Utilities;
 using Mapbox.Utils;
 using Newtonsoft.Json;
 using UnityEngine;
+using SubLayer = Dorvorio.Pres.Layers.SubLayer;
 using Vector2 = UnityEngine.Vector2;
 
 namespace Dorvorio.Pres.MapObjects

@@ -259,7 +259,7 @@ namespace Dorvorio.Core.Managers.AppManagers {
             // The midpoint is given in latitude and longitude, then converted, because the base
             // properties take a UTM coordinate.
             var utmCoordinate = GeoConversions.LatLonToUtmCoordinate(midPoint.Latitude, midPoint.Longitude, 0);
-            var baseProperties = FeatureExtensions.CreateBaseProperties(area.ContentType, area.ContentId, area.Name, DataType.MultiPolygon, utmCoordinate);
+            var baseProperties = FeatureExtensions.CreateBaseProperties(area.ContentType, area.ContentId, area.Name, DataType.Application, utmCoordinate);
 
             baseProperties.Add("ApplicationYear", area.ApplicationYear);
             baseProperties.Add("Operator", area.Operator);

@@ -1210,12 +1210,12 @@ namespace Dorvorio.Core.Managers.AppManagers
 		{
 			var mapObjects = mapObjectsToDelete as MapObject[] ?? mapObjectsToDelete.ToArray();
 			var prospectMapObjectIdsToDelete = mapObjects
-				.Where(x => x.DataType.Equals(DataType.ExplorationProspect))
+				.Where(x => x.DataType.Equals(DataType.Prospect))
 				.Select(x => x.ContentId)
 				.ToList();
 
 			var applicationAreaMapObjectIdsToDelete = mapObjects
-				.Where(x => x.DataType.Equals(DataType.NpdPlay) && x.ContentType == "ApplicationArea")
+				.Where(x => x.DataType.Equals(DataType.Licence) && x.ContentType == "ApplicationArea")
 				.Select(x => x.ContentId)
 				.ToList();
 

@@ -20,6 +20,7 @@ namespace Dorvorio.Core.Managers.ContentManagers
     using System.IO;
     using System.Linq;
     using UnityEngine;
+    using LogType = Dorvorio.Models.WellLogs.LogType;
     using Dorvorio.Models.API.UserContent;
     using Core.Managers.AppManagers;
     using Pres.MapObjects.Seismic;
@@ -500,7 +501,7 @@ namespace Dorvorio.Core.Managers.ContentManagers
         
         public void LoadAllCpiLogs(string sourceFolder)
         {
-            _lasCollectionIo = DataManagerIoFactory.GetLasCollectionIo(DataFormat.Las);
+            _lasCollectionIo = DataManagerIoFactory.GetLasCollectionIo(DataFormat.Dev);
 
             IList<ILog> logs = _lasCollectionIo.Load(sourceFolder);
 
@@ -548,7 +549,7 @@ namespace Dorvorio.Core.Managers.ContentManagers
 
         public void LoadAllCuttingsLogs(string sourceFolder)
         {
-            _lasCollectionIo = DataManagerIoFactory.GetLasCollectionIo(DataFormat.Las);
+            _lasCollectionIo = DataManagerIoFactory.GetLasCollectionIo(DataFormat.Dev);
             
             IList<ILog> logs = _lasCollectionIo.Load(sourceFolder);
 

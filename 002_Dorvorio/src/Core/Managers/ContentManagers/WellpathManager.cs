@@ -85,7 +85,7 @@ namespace Dorvorio.Core.Managers.ContentManagers
     
 	    public void LoadMultipleWellpathsFromFiles(string source)
 	    {
-		    _ioWellpathCollection = DataManagerIoFactory.GetWellpathCollectionIo(DataFormat.PfHistoricClassic);
+		    _ioWellpathCollection = DataManagerIoFactory.GetWellpathCollectionIo(DataFormat.Xyz);
 		    // Replaces the whole list, discarding paths previously added from the cloud or from
 		    // text.
 		    _wellpathsRaw = _ioWellpathCollection.Load(source);

@@ -345,7 +345,7 @@ namespace Dorvorio.IO.Import.FileParsers
                 Debug.LogError("The polygonList is empty in GenerateSurfacePolygon");
             }
             Surface = new Dorvorio.Shared.Models.Surfaces.Surface(SurfaceName, ContentId, "Surface",
-                DataType.Surfaces, UtmZone, GeodeticDatum, new MultiPolygon(polygonList));
+                DataType.Surface, UtmZone, GeodeticDatum, new MultiPolygon(polygonList));
             // Stores the minimum X, Y and depth corner as the surface's UTM anchor.
             var minUtmCornerValues = new UtmCoordinate(SurfaceCoordinateUtilities.MinX, SurfaceCoordinateUtilities.MinY,
                 SurfaceCoordinateUtilities.MinValueDepth, UtmZone);

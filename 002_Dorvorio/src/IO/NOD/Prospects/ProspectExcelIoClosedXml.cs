@@ -99,7 +99,7 @@ namespace Dorvorio.IO.NOD.Prospects
             //Water depth
             sheet.GetRow(4).GetCell(8).SetCellValue(prospect.WaterDepthMeterMsl);
             //Seismic database
-            sheet.GetRow(4).GetCell(10).SetCellValue(prospect.SeismicDatabase == SeismicDatabase._2D ? "2D" : "3D");
+            sheet.GetRow(4).GetCell(10).SetCellValue(prospect.SeismicDatabase == SeismicDatabase.TwoDimensional ? "2D" : "3D");
 
             //Oil
             sheet.GetRow(7).GetCell(3).SetCellValue(pCase.InPlaceResources.OilMainPhase.LowP90);

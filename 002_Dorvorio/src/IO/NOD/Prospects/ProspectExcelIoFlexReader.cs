@@ -41,9 +41,9 @@ namespace Dorvorio.IO.NOD.Prospects
             // 2" adds the case on sheet index 2. "1 of 3" adds sheets 2 and 3. Any other value,
             // including unrecognised text that ParseCaseNumber maps to 1 of 1, gives a single-case
             // prospect.
-            if (case1.CaseNumber == Case.ProspectCaseNumber._1of2)
+            if (case1.CaseNumber == Case.ProspectCaseNumber.OneOfTwo)
                 case2 = ParseCase(case1Sheet);
-            else if (case1.CaseNumber == Case.ProspectCaseNumber._1of3)
+            else if (case1.CaseNumber == Case.ProspectCaseNumber.OneOfThree)
             {
                 case2 = ParseCase(case1Sheet);
                 case3 = ParseCase(case2Sheet);
@@ -51,7 +51,7 @@ namespace Dorvorio.IO.NOD.Prospects
 
             // Parse fields
             string prospectId = TryParseString(mainSheet["E2"]);
-            // An empty or non-text cell gives ProspectType.Others. A text value that is not an
+            // An empty or non-text cell gives ProspectType.NotSet. A text value that is not an
             // exact enum name makes Enum.Parse throw.
             ProspectType prospectType = TryParseProspectType(mainSheet["G2"]);
 
@@ -82,7 +82,7 @@ namespace Dorvorio.IO.NOD.Prospects
             string seisType = TryParseString(mainSheet["K5"]);
             // Only the exact text "2D" selects 2D. Anything else, including "2d" or an empty cell,
             // is stored as 3D.
-            prospect.SeismicDatabase = seisType.Equals("2D") ? SeismicDatabase._2D : SeismicDatabase._3D;
+            prospect.SeismicDatabase = seisType.Equals("2D") ? SeismicDatabase.TwoDimensional : SeismicDatabase.ThreeDimensional;
 
             prospect.Reservoir.ReservoirChronoFrom = TryParseString(mainSheet["C12"]);
             prospect.Reservoir.ReservoirChronoTo = TryParseString(mainSheet["C13"]);
@@ -133,9 +133,9 @@ namespace Dorvorio.IO.NOD.Prospects
 
                     // Same sheet-count rule as the file overload. Sheets 2 and 3 are parsed only
                     // when the main sheet says "1 of 2" or "1 of 3".
-                    if (case1.CaseNumber == Case.ProspectCaseNumber._1of2)
+                    if (case1.CaseNumber == Case.ProspectCaseNumber.OneOfTwo)
                         case2 = ParseCase(case1Sheet);
-                    else if (case1.CaseNumber == Case.ProspectCaseNumber._1of3)
+                    else if (case1.CaseNumber == Case.ProspectCaseNumber.OneOfThree)
                     {
                         case2 = ParseCase(case1Sheet);
                         case3 = ParseCase(case2Sheet);
@@ -168,7 +168,7 @@ namespace Dorvorio.IO.NOD.Prospects
 
                     string seisType = TryParseString(mainSheet["K5"]);
                     // Exact, case-sensitive match. Every value other than "2D" becomes 3D.
-                    prospect.SeismicDatabase = seisType.Equals("2D") ? SeismicDatabase._2D : SeismicDatabase._3D;
+                    prospect.SeismicDatabase = seisType.Equals("2D") ? SeismicDatabase.TwoDimensional : SeismicDatabase.ThreeDimensional;
 
                     prospect.Reservoir.ReservoirChronoFrom = TryParseString(mainSheet["C12"]);
                     prospect.Reservoir.ReservoirChronoTo = TryParseString(mainSheet["C13"]);
@@ -340,26 +340,26 @@ namespace Dorvorio.IO.NOD.Prospects
             // empty cell or any other value falls back to 1 of 1.
             switch (caseNumberStr)
             {
-                case "1 of 1": return Case.ProspectCaseNumber._1of1;
-                case "1 of 2": return Case.ProspectCaseNumber._1of2;
-                case "1 of 3": return Case.ProspectCaseNumber._1of3;
-                case "2 of 2": return Case.ProspectCaseNumber._2of2;
-                case "2 of 3": return Case.ProspectCaseNumber._2of3;
-                case "3 of 3": return Case.ProspectCaseNumber._3of3;
-                default: return Case.ProspectCaseNumber._1of1;
+                case "1 of 1": return Case.ProspectCaseNumber.OneOfOne;
+                case "1 of 2": return Case.ProspectCaseNumber.OneOfTwo;
+                case "1 of 3": return Case.ProspectCaseNumber.OneOfThree;
+                case "2 of 2": return Case.ProspectCaseNumber.TwoOfTwo;
+                case "2 of 3": return Case.ProspectCaseNumber.TwoOfThree;
+                case "3 of 3": return Case.ProspectCaseNumber.ThreeOfThree;
+                default: return Case.ProspectCaseNumber.OneOfOne;
             }
         }
 
         private HydrocarbonCase ParseHydrocarbonCase(string hcCase)
         {
             // Only these three exact spellings are recognised. Anything else, including "oil" or
-            // "O&G", becomes None. TryParseHcCase below accepts a wider set of spellings.
+            // "O&G", becomes NotSet. TryParseHcCase below accepts a wider set of spellings.
             switch (hcCase)
             {
                 case "Oil": return HydrocarbonCase.Oil;
                 case "Gas": return HydrocarbonCase.Gas;
                 case "Oil&Gas": return HydrocarbonCase.OilAndGas;
-                default: return HydrocarbonCase.None;
+                default: return HydrocarbonCase.NotSet;
             }
         }
 
@@ -383,7 +383,7 @@ namespace Dorvorio.IO.NOD.Prospects
         /// </summary>
         static HydrocarbonCase TryParseHcCase(Cell cell)
         {
-            if (cell.Value == null) return HydrocarbonCase.None;
+            if (cell.Value == null) return HydrocarbonCase.NotSet;
             if (cell.IsInteger) return (HydrocarbonCase)cell.Integer;
 
             if (Enum.TryParse(TryParseString(cell), true, out HydrocarbonCase parsed))
@@ -391,7 +391,7 @@ namespace Dorvorio.IO.NOD.Prospects
 
             if (cell.IsString)
             {
-                if (cell.Value.Equals(string.Empty)) return HydrocarbonCase.None;
+                if (cell.Value.Equals(string.Empty)) return HydrocarbonCase.NotSet;
                 // These aliases cover the ampersand forms, which are not valid enum names. Both
                 // are compared in lower case.
                 if (cell.String.ToLower() == "o&g" || cell.String.ToLower() == "oil&gas") return HydrocarbonCase.OilAndGas;
@@ -400,7 +400,7 @@ namespace Dorvorio.IO.NOD.Prospects
             // Unrecognised values are logged and mapped to None rather than thrown, so a bad cell
             // never stops the import.
             Debug.LogError($"Failed parsing call '{cell}' as HydrocarbonCase");
-            return HydrocarbonCase.None;
+            return HydrocarbonCase.NotSet;
         }
 
         /// <summary>
@@ -410,8 +410,8 @@ namespace Dorvorio.IO.NOD.Prospects
         /// </summary>
         static ProspectType TryParseProspectType(Cell cell)
         {
-            if (cell.Value == null || !cell.IsString) return ProspectType.Others;
-            if (cell.Value.Equals(string.Empty)) return ProspectType.Others;
+            if (cell.Value == null || !cell.IsString) return ProspectType.NotSet;
+            if (cell.Value.Equals(string.Empty)) return ProspectType.NotSet;
             return (ProspectType) Enum.Parse(typeof(ProspectType), TryParseString(cell));
         }
     }

@@ -36,11 +36,11 @@ namespace Dorvorio.IO.NOD.Prospects
             // The case number of the first sheet tells how many cases exist: "1 of 2" maps to
             // Second and "1 of 3" maps to Third. Any other value, including an unrecognised
             // string, leaves this a single-case prospect.
-            if (case1.CaseNumber == Case.ProspectCaseNumber.Second)
+            if (case1.CaseNumber == Case.ProspectCaseNumber.OneOfTwo)
             {
                 case2 = ParseCase(sheet2);
             }
-            else if (case1.CaseNumber == Case.ProspectCaseNumber.Third)
+            else if (case1.CaseNumber == Case.ProspectCaseNumber.OneOfThree)
             {
                 // For three cases both later sheets are parsed; their own C5 values are read but
                 // not checked against the count given on sheet 1.
@@ -224,11 +224,11 @@ namespace Dorvorio.IO.NOD.Prospects
             switch (caseNumberStr)
             {
                 case "1 of 1":
-                    return Case.ProspectCaseNumber.First;
+                    return Case.ProspectCaseNumber.OneOfOne;
                 case "1 of 2":
-                    return Case.ProspectCaseNumber.Second;
+                    return Case.ProspectCaseNumber.OneOfTwo;
                 case "1 of 3":
-                    return Case.ProspectCaseNumber.Third;
+                    return Case.ProspectCaseNumber.OneOfThree;
                 case "2 of 2":
                     return Case.ProspectCaseNumber.Second2ndCase;
                 case "2 of 3":
@@ -238,7 +238,7 @@ namespace Dorvorio.IO.NOD.Prospects
                 default:
                     // Unknown or empty text falls back to First, so a typo makes the sheet read as
                     // a single-case prospect instead of raising an error.
-                    return Case.ProspectCaseNumber.First;
+                    return Case.ProspectCaseNumber.OneOfOne;
             }
         }
 

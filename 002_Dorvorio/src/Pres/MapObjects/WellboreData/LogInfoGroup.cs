@@ -5,6 +5,7 @@ using Dorvorio.Core.Watchables;
 using Dorvorio.Models.WellLogs;
 using Sirenix.Utilities;
 using UnityEngine;
+using LogType = Dorvorio.Models.WellLogs.LogType;
 
 namespace Dorvorio.Pres.MapObjects.WellboreData
 {

@@ -98,7 +98,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content
 		public LabelSettings(Size size, FloatRange zoomRange) : this(true, zoomRange, size, CornerAlignment.None, Vector2.zero) { }
 		public LabelSettings(Size size, CornerAlignment pivotAlignment, Vector2 offset) : this(true, DefaultMapLayerSettings.FullZoomRange, size, pivotAlignment, offset) { }
 
-		public LabelSettings(bool enabled, FloatRange zoomRange, Size size, CornerAlignment pivotAlignment, Vector2 offset)
+		public LabelSettings(bool enabled, FloatRange zoomRange, Size size, CornerAlignment pivotAlignment = CornerAlignment.None, Vector2 offset = default)
 		{
 			IsEnabled = enabled;
 			ZoomRange = zoomRange;

@@ -65,30 +65,30 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
         {
             switch (dataType)
             {
-                case DataType.StructuralElements: return "structural elements";
-                case DataType.FaultsAndBoundaries: return "faults and boundaries";
-                case DataType.PublishedPlayOutlines: return "published play outlines";
+                case DataType.StructuralElement: return "structural elements";
+                case DataType.FaultsBoundary: return "faults and boundaries";
+                case DataType.PlayOutline: return "published play outlines";
                 case DataType.Prospect: return "prospect";
-                case DataType.GeoSurface: return "surface";
+                case DataType.Surface: return "surface";
                 case DataType.Licence: return "licence";
                 case DataType.Field: return "field";
                 case DataType.Discovery: return "discovery";
-                case DataType.MainFacility: return "facility";
+                case DataType.Facility: return "facility";
                 case DataType.Wellbore: return "wellbore";
                 case DataType.Pipeline: return "pipeline";
                 case DataType.Company: return "company";
                 case DataType.PaleoGeography: return "paleo geography";
-                case DataType.Blocks: return "block";
-                case DataType.Quadrants: return "quadrant";
-                case DataType.SubAreas: return "sub area";
-                case DataType.ApaAreas: return "apa area";
+                case DataType.Block: return "block";
+                case DataType.Quadrant: return "quadrant";
+                case DataType.SubArea: return "sub area";
+                case DataType.ApaArea: return "apa area";
                 case DataType.PowerLine: return "powerline";
                 case DataType.ConcessionArea: return "concession area";
                 case DataType.StudyArea: return "study area";
                 case DataType.SurveyArea: return "survey area";
                 case DataType.SurveyLine: return "survey line";
-                case DataType.PossibleCoral: return "deep sea minerals";
-                case DataType.BAA: return "BAA";
+                case DataType.DeepSeaMineral: return "deep sea minerals";
+                case DataType.Baa: return "BAA";
                 case DataType.Coral: return "coral";
                 case DataType.NotSet: return "not set";
                 default: throw new NotImplementedException(dataType.ToString());
@@ -102,27 +102,27 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
                 case DataType.Field: return "fields";
                 case DataType.Licence: return "licences";
                 case DataType.Wellbore: return "wellbores";
-                case DataType.MainFacility: return "facilities";
+                case DataType.Facility: return "facilities";
                 case DataType.Company: return "companies";
                 case DataType.Discovery: return "discoveries";
                 case DataType.Pipeline: return "pipelines";
                 case DataType.Prospect: return "prospects";
-                case DataType.StructuralElements: return "structural elements";
-                case DataType.FaultsAndBoundaries: return "faults and boundaries";
-                case DataType.PublishedPlayOutlines: return "published play outlines";
-                case DataType.GeoSurface: return "surfaces";
+                case DataType.StructuralElement: return "structural elements";
+                case DataType.FaultsBoundary: return "faults and boundaries";
+                case DataType.PlayOutline: return "published play outlines";
+                case DataType.Surface: return "surfaces";
                 case DataType.PaleoGeography: return "paleo geography";
-                case DataType.Blocks: return "blocks";
-                case DataType.Quadrants: return "quadrants";
-                case DataType.SubAreas: return "subareas";
-                case DataType.ApaAreas: return "apa areas";
+                case DataType.Block: return "blocks";
+                case DataType.Quadrant: return "quadrants";
+                case DataType.SubArea: return "subareas";
+                case DataType.ApaArea: return "apa areas";
                 case DataType.PowerLine: return "powerlines";
                 case DataType.ConcessionArea: return "concession areas";
                 case DataType.StudyArea: return "study areas";
                 case DataType.SurveyArea: return "survey areas";
                 case DataType.SurveyLine: return "survey lines";
-                case DataType.PossibleCoral: return "deep sea minerals";
-                case DataType.BAA: return "BAA";
+                case DataType.DeepSeaMineral: return "deep sea minerals";
+                case DataType.Baa: return "BAA";
                 case DataType.NotSet: return "not set";
                 case DataType.Coral: return "corals";
                 default: throw new NotImplementedException(dataType.ToString());
@@ -142,30 +142,30 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
         {
             var typeLower = dataTypeName?.ToLower() ?? string.Empty;
             if (typeLower.Contains("wellbore")) return DataType.Wellbore;
-            if (typeLower.Contains("facilit")) return DataType.MainFacility;
+            if (typeLower.Contains("facilit")) return DataType.Facility;
             if (typeLower.Contains("field")) return DataType.Field;
             if (typeLower.Contains("discovery")) return DataType.Discovery;
             if (typeLower.Contains("licen")) return DataType.Licence;
             if (typeLower.Contains("prospect")) return DataType.Prospect;
-            if (typeLower.Contains("play")) return DataType.PublishedPlayOutlines;
+            if (typeLower.Contains("play")) return DataType.PlayOutline;
             if (typeLower.Contains("paleo")) return DataType.PaleoGeography;
-            if (typeLower.Contains("structural")) return DataType.StructuralElements;
-            if (typeLower.Contains("fault")) return DataType.FaultsAndBoundaries;
+            if (typeLower.Contains("structural")) return DataType.StructuralElement;
+            if (typeLower.Contains("fault")) return DataType.FaultsBoundary;
             if (typeLower.Contains("pipeline")) return DataType.Pipeline;
-            if (typeLower.Contains("block")) return DataType.Blocks;
-            if (typeLower.Contains("quadrant")) return DataType.Quadrants;
+            if (typeLower.Contains("block")) return DataType.Block;
+            if (typeLower.Contains("quadrant")) return DataType.Quadrant;
             // Only the joined spelling "subarea" matches here. "sub area" with a space falls
             // through to NotSet.
-            if (typeLower.Contains("subarea")) return DataType.SubAreas;
-            if (typeLower.Contains("apa area")) return DataType.ApaAreas;
+            if (typeLower.Contains("subarea")) return DataType.SubArea;
+            if (typeLower.Contains("apa area")) return DataType.ApaArea;
             if (typeLower.Contains("powerline")) return DataType.PowerLine;
             if (typeLower.Contains("concession area")) return DataType.ConcessionArea;
             if (typeLower.Contains("study area")) return DataType.StudyArea;
             if (typeLower.Contains("survey area")) return DataType.SurveyArea;
             if (typeLower.Contains("survey line")) return DataType.SurveyLine;
-            if (typeLower.Contains("deep sea mineral")) return DataType.PossibleCoral;
+            if (typeLower.Contains("deep sea mineral")) return DataType.DeepSeaMineral;
             // "baa" is tested before "coral", so any name containing both letters gives BAA.
-            if (typeLower.Contains("baa")) return DataType.BAA;
+            if (typeLower.Contains("baa")) return DataType.Baa;
             if (typeLower.Contains("coral")) return DataType.Coral;
             //Cannot assume that text containing "company" is actually company sprite
             return DataType.NotSet;
@@ -193,31 +193,31 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
             var icons = ApplicationSettings.Theme.UiStyle.DataTypeIcons;
             switch (dataType)
             {
-                case DataType.StructuralElements: return icons.StructuralElements;
-                case DataType.FaultsAndBoundaries: return icons.FaultsAndBoundaries;
-                case DataType.PublishedPlayOutlines: return icons.PublishedPlayOutlines;
+                case DataType.StructuralElement: return icons.StructuralElements;
+                case DataType.FaultsBoundary: return icons.FaultsAndBoundaries;
+                case DataType.PlayOutline: return icons.PublishedPlayOutlines;
                 case DataType.Prospect: return icons.Prospect;
 
                 case DataType.Licence: return icons.Licence;
                 case DataType.Field: return icons.Field;
                 case DataType.Discovery: return icons.Discovery;
-                case DataType.MainFacility: return icons.MainFacility;
+                case DataType.Facility: return icons.MainFacility;
                 case DataType.Wellbore: return icons.Wellbore;
                 case DataType.Pipeline:
                 case DataType.SurveyLine: return icons.Pipeline;
-                case DataType.GeoSurface: return icons.GeoSurface;
+                case DataType.Surface: return icons.GeoSurface;
                 case DataType.Company: return icons.Company;
-                case DataType.Blocks: return icons.Blocks;
-                case DataType.Quadrants: return icons.Quadrants;
-                case DataType.SubAreas:
+                case DataType.Block: return icons.Blocks;
+                case DataType.Quadrant: return icons.Quadrants;
+                case DataType.SubArea:
                 case DataType.ConcessionArea:
                 case DataType.StudyArea:
                 case DataType.SurveyArea: return icons.SubAreas;
-                case DataType.ApaAreas: return icons.Blocks;
+                case DataType.ApaArea: return icons.Blocks;
                 case DataType.PowerLine: return icons.PowerLine;
 
-                case DataType.PossibleCoral: return icons.PossibleCoral;
-                case DataType.BAA: return icons.BAA;
+                case DataType.DeepSeaMineral: return icons.PossibleCoral;
+                case DataType.Baa: return icons.BAA;
                 case DataType.Coral: return icons.Coral;
 
                 default: return icons.Boulder;
@@ -264,7 +264,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
                 case "Wellbore":
                     return DataType.Wellbore;
                 case "Facility":
-                    return DataType.MainFacility;
+                    return DataType.Facility;
                 case "Discovery":
                     return DataType.Discovery;
                 case "Pipeline":
@@ -273,25 +273,25 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
                     return DataType.Prospect;
                 case "StructuralElement":
                 case "Structural Elements":
-                    return DataType.StructuralElements;
+                    return DataType.StructuralElement;
                 case "Faults and Boundaries":
                 case "FaultsBoundary":
-                    return DataType.FaultsAndBoundaries;
+                    return DataType.FaultsBoundary;
                 case "PlayOutline":
                 case "Published Play Outlines":
                 case "PublishedPlayOutlines":
-                    return DataType.PublishedPlayOutlines;
+                    return DataType.PlayOutline;
                 case "Surface":
                 case "Geological Surface":
-                    return DataType.GeoSurface;
+                    return DataType.Surface;
                 case "Company":
                     return DataType.Company;
                 case "Block":
-                    return DataType.Blocks;
+                    return DataType.Block;
                 case "Quadrant":
-                    return DataType.Quadrants;
+                    return DataType.Quadrant;
                 case "SubArea":
-                    return DataType.SubAreas;
+                    return DataType.SubArea;
                 // All the application-area spellings map to Licence, not ApaAreas. Only "ApaArea"
                 // gives ApaAreas.
                 case "Apa Application Area":
@@ -301,7 +301,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
                 case "Application":
                     return DataType.Licence;
                 case "ApaArea":
-                    return DataType.ApaAreas;
+                    return DataType.ApaArea;
                 case "PowerLine":
                     return DataType.PowerLine;
                 case "ConcessionArea":
@@ -313,9 +313,9 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
                 case "SurveyLine":
                     return DataType.SurveyLine;
                 case "DeepSeaMineral":
-                    return DataType.PossibleCoral;
+                    return DataType.DeepSeaMineral;
                 case "Baa":
-                    return DataType.BAA;
+                    return DataType.Baa;
                 case "Coral":
                     return DataType.Coral;
                 default:
@@ -333,34 +333,34 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
             switch (dataType)
             {
                 // points
-                case DataType.MainFacility:
+                case DataType.Facility:
                 case DataType.Wellbore:
                 case DataType.Company:
-                case DataType.PossibleCoral:
+                case DataType.DeepSeaMineral:
                 case DataType.Coral:
                     return Dorvorio.Shared.Models.GeoJson.GeoType.Point;
 
                 // polygons
-                case DataType.StructuralElements:
-                case DataType.PublishedPlayOutlines:
+                case DataType.StructuralElement:
+                case DataType.PlayOutline:
                 case DataType.Prospect:
-                case DataType.GeoSurface:
+                case DataType.Surface:
                 case DataType.Licence:
                 case DataType.Field:
                 case DataType.Discovery:
                 case DataType.PaleoGeography:
-                case DataType.Blocks:
-                case DataType.Quadrants:
-                case DataType.SubAreas:
-                case DataType.ApaAreas:
+                case DataType.Block:
+                case DataType.Quadrant:
+                case DataType.SubArea:
+                case DataType.ApaArea:
                 case DataType.ConcessionArea:
                 case DataType.StudyArea:
                 case DataType.SurveyArea:
-                case DataType.BAA:
+                case DataType.Baa:
                     return Dorvorio.Shared.Models.GeoJson.GeoType.Polygon;
 
                 // lines
-                case DataType.FaultsAndBoundaries:
+                case DataType.FaultsBoundary:
                 case DataType.Pipeline:
                 case DataType.PowerLine:
                 case DataType.SurveyLine:
@@ -487,27 +487,27 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
         /// </summary>
         public static DataType[] All => new[]
         {
-            DataType.StructuralElements,
-            DataType.FaultsAndBoundaries,
-            DataType.PublishedPlayOutlines,
+            DataType.StructuralElement,
+            DataType.FaultsBoundary,
+            DataType.PlayOutline,
             DataType.Prospect,
-            DataType.GeoSurface,
+            DataType.Surface,
             DataType.Licence,
             DataType.Field,
             DataType.Discovery,
-            DataType.MainFacility,
+            DataType.Facility,
             DataType.Wellbore,
             DataType.Pipeline,
             DataType.Company,
             DataType.PaleoGeography,
-            DataType.Blocks,
-            DataType.Quadrants,
-            DataType.SubAreas,
-            DataType.ApaAreas,
+            DataType.Block,
+            DataType.Quadrant,
+            DataType.SubArea,
+            DataType.ApaArea,
             DataType.PowerLine,
             DataType.ConcessionArea,
             DataType.StudyArea,
-            DataType.BAA,
+            DataType.Baa,
             DataType.Coral
         };
 
@@ -519,25 +519,25 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
         public static DataType[] VisualizableDataTypes => new[]
         {
             DataType.Wellbore,
-            DataType.MainFacility,
+            DataType.Facility,
             DataType.Field,
             DataType.Discovery,
             DataType.Licence,
-            DataType.PublishedPlayOutlines,
+            DataType.PlayOutline,
             DataType.Prospect,
-            DataType.GeoSurface,
+            DataType.Surface,
             DataType.PaleoGeography,
             DataType.Pipeline,
-            DataType.StructuralElements,
-            DataType.FaultsAndBoundaries,
-            DataType.Blocks,
-            DataType.Quadrants,
-            DataType.SubAreas,
-            DataType.ApaAreas,
+            DataType.StructuralElement,
+            DataType.FaultsBoundary,
+            DataType.Block,
+            DataType.Quadrant,
+            DataType.SubArea,
+            DataType.ApaArea,
             DataType.PowerLine,
             DataType.ConcessionArea,
             DataType.StudyArea,
-            DataType.BAA,
+            DataType.Baa,
             DataType.Coral
         };
 

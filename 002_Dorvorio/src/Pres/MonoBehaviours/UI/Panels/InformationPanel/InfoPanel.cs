@@ -400,7 +400,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel
                 return false;
             return MapObject.DataType == DataType.Wellbore ||
                    MapObject.DataType == DataType.WellPad ||
-                   MapObject.DataType == DataType.Well;
+                   MapObject.DataType == DataType.Wellbore;
         }
 
         private void SetTheme(IUiStyle style)

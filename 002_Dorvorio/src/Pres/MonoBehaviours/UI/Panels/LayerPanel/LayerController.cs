@@ -29,6 +29,7 @@ using Michsky.UI.ModernUIPack;
 using Sirenix.Utilities;
 using TMPro;
 using UnityEngine;
+using SubLayer = Dorvorio.Pres.Layers.SubLayer;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -114,7 +114,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 
             // EnsureDataType is used rather than a plain lookup so that the wells list exists even
             // before any wells content has been opened.
-            _wellsContent = Singleton<ContentManager>.Instance.EnsureDataType(DataType.Wells);
+            _wellsContent = Singleton<ContentManager>.Instance.EnsureDataType(DataType.Wellbore);
             var wellListSettings = new MapObjectList.Settings(MapObjectList.Type.MultiSelection);
 
             _mapObjectList.Init(

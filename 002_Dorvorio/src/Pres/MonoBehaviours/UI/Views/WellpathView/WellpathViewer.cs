@@ -34,6 +34,7 @@ using Dorvorio.Shared.Models.Internal.Utils;
 using Dorvorio.Startup;
 using Sirenix.Utilities;
 using UnityEngine;
+using LogType = Dorvorio.Models.WellLogs.LogType;
 using CuttingsRgb = Dorvorio.Pres.MapObjects.WellboreData.CuttingsRgb;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView

@@ -329,23 +329,23 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
             {
                 case ResourceClass.Unknown:
                     return RCUnknown;
-                case ResourceClass.D:
-                case ResourceClass.SubclassI:
-                case ResourceClass.SubclassLo:
-                case ResourceClass.SubclassHi:
-                case ResourceClass.E:
-                case ResourceClass.C:
+                case ResourceClass.Zero:
+                case ResourceClass.ZeroPlusOne:
+                case ResourceClass.ZeroToThree:
+                case ResourceClass.One:
+                case ResourceClass.Two:
+                case ResourceClass.Three:
                     return RC13;
                 // Include 45, 47 because differentiation within RC 4 is not defined
-                case ResourceClass.F:
-                case ResourceClass.SubclassMinus:
-                case ResourceClass.SubclassPlus:
-                case ResourceClass.G:
-                case ResourceClass.B:
-                case ResourceClass.A:
+                case ResourceClass.Four:
+                case ResourceClass.FourToFive:
+                case ResourceClass.FourToSeven:
+                case ResourceClass.Five:
+                case ResourceClass.Six:
+                case ResourceClass.Seven:
                     return RC47;
-                case ResourceClass.Reserves:
-                case ResourceClass.ReservesDeveloped:
+                case ResourceClass.Eight:
+                case ResourceClass.Nine:
                     return RC8;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(rc), rc, null);

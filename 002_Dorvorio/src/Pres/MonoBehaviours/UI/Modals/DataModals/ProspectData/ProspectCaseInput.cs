@@ -329,9 +329,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
 
             // Only the second and third cases of a set can be deleted. Any "1 of N" case always
             // keeps its delete button hidden, as does every case when editing is not allowed.
-            if (CaseNo1Of == Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.Prospect1Of1 ||
-                CaseNo1Of == Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.Prospect1Of2 ||
-                CaseNo1Of == Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.Prospect1Of3)
+            if (CaseNo1Of == Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.OneOfOne ||
+                CaseNo1Of == Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.OneOfTwo ||
+                CaseNo1Of == Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.OneOfThree)
             {
                 _deleteCaseButton.gameObject.SetActive(false);
             }
@@ -346,12 +346,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
             // The number passed out is the position of the case within its set. For example, "2 of
             // 3" yields 2 and "3 of 3" yields 3. For a first case nothing is invoked, which
             // matches the hidden button.
-            if (CaseNo1Of == Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.Prospect2Of2 ||
-                CaseNo1Of == Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.Prospect2Of3)
+            if (CaseNo1Of == Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.TwoOfTwo ||
+                CaseNo1Of == Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.TwoOfThree)
             {
                 OnDeleteCase?.Invoke(2);
             }
-            else if (CaseNo1Of == Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.Prospect3Of3)
+            else if (CaseNo1Of == Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.ThreeOfThree)
             {
                 OnDeleteCase?.Invoke(3);
             }
@@ -569,7 +569,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
 
             // Index 0 already means "1 of 1", so this only restates it explicitly through the
             // enum.
-            SetProspectCase(Dorvorio.Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.Prospect1Of1);
+            SetProspectCase(Dorvorio.Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.OneOfOne);
         }
 
         public Dorvorio.Shared.Models.NOD.Prospect.Case GetCurrent()
@@ -851,19 +851,19 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
             switch (value)
             {
                 case 0:
-                    return Dorvorio.Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.Prospect1Of1;
+                    return Dorvorio.Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.OneOfOne;
                 case 1:
-                    return Dorvorio.Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.Prospect1Of2;
+                    return Dorvorio.Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.OneOfTwo;
                 case 2:
-                    return Dorvorio.Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.Prospect1Of3;
+                    return Dorvorio.Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.OneOfThree;
                 case 3:
-                    return Dorvorio.Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.Prospect2Of2;
+                    return Dorvorio.Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.TwoOfTwo;
                 case 4:
-                    return Dorvorio.Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.Prospect2Of3;
+                    return Dorvorio.Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.TwoOfThree;
                 case 5:
-                    return Dorvorio.Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.Prospect3Of3;
+                    return Dorvorio.Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.ThreeOfThree;
                 default:
-                    return Dorvorio.Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.Prospect1Of1;
+                    return Dorvorio.Shared.Models.NOD.Prospect.Case.ProspectCaseNumber.OneOfOne;
             }
         }
 

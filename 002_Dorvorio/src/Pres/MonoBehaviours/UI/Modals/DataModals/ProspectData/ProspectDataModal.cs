@@ -1398,11 +1398,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
 
             res.AddCase(case1, 1);
 
-            if (Case2.CaseNumber == Case.ProspectCaseNumber.Dependant ||
-                Case2.CaseNumber == Case.ProspectCaseNumber.DependantDependant)
+            if (Case2.CaseNumber == Case.ProspectCaseNumber.TwoOfTwo ||
+                Case2.CaseNumber == Case.ProspectCaseNumber.TwoOfThree)
                 res.AddCase(Case2, 2);
 
-            if (Case3.CaseNumber == Case.ProspectCaseNumber.Dependant2)
+            if (Case3.CaseNumber == Case.ProspectCaseNumber.ThreeOfThree)
                 res.AddCase(Case3, 3);
 
             res.Source = Source;
@@ -2181,22 +2181,22 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
         }
         
         /// <summary>
-        /// Case state machine. One case is Undefined in case 1. Adding a second makes case 1
-        /// Independent and case 2 Dependant. Adding a third makes cases 1 and 2
-        /// DependantIndependant and DependantDependant, and case 3 Dependant2. Once case 3 is
+        /// Case state machine. One case is OneOfOne in case 1. Adding a second makes case 1
+        /// OneOfTwo and case 2 TwoOfTwo. Adding a third makes cases 1 and 2
+        /// OneOfThree and TwoOfThree, and case 3 ThreeOfThree. Once case 3 is
         /// active, nothing more can be added.
         /// </summary>
         private void AddCase()
         {
-            if (Case3.CaseNumber == Case.ProspectCaseNumber.Dependant2)
+            if (Case3.CaseNumber == Case.ProspectCaseNumber.ThreeOfThree)
             {
                 return;
             }
 
-            if (Case2.CaseNumber == Case.ProspectCaseNumber.Undefined)
+            if (Case2.CaseNumber == Case.ProspectCaseNumber.OneOfOne)
             {
-                _case1Input.SetProspectCase(Case.ProspectCaseNumber.Independent);
-                Case case2 = new Case(Case.ProspectCaseNumber.Dependant);
+                _case1Input.SetProspectCase(Case.ProspectCaseNumber.OneOfTwo);
+                Case case2 = new Case(Case.ProspectCaseNumber.TwoOfTwo);
                 
                 SetButtonCanvasGroupInteractable(2, true);
                 
@@ -2205,9 +2205,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
             }
             else
             {
-                _case1Input.SetProspectCase(Case.ProspectCaseNumber.DependantIndependant);
-                _case2Input.SetProspectCase(Case.ProspectCaseNumber.DependantDependant);
-                Case case3 = new Case(Case.ProspectCaseNumber.Dependant2);
+                _case1Input.SetProspectCase(Case.ProspectCaseNumber.OneOfThree);
+                _case2Input.SetProspectCase(Case.ProspectCaseNumber.TwoOfThree);
+                Case case3 = new Case(Case.ProspectCaseNumber.ThreeOfThree);
                 
                 SetButtonCanvasGroupInteractable(3, true);
                 
@@ -2221,18 +2221,18 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
 
         /// <summary>
         /// Removing case 2 while case 3 exists moves case 3 into slot 2. This keeps the active
-        /// cases contiguous, because GetCurrent reads slot 3 only when its number is Dependant2.
+        /// cases contiguous, because GetCurrent reads slot 3 only when its number is ThreeOfThree.
         /// Removing case 3 restores the two-case numbering.
         /// </summary>
         private void DeleteCase(int caseNr)
         {
             if (caseNr == 2)
             {
-                if (Case3.CaseNumber == Case.ProspectCaseNumber.Dependant2)
+                if (Case3.CaseNumber == Case.ProspectCaseNumber.ThreeOfThree)
                 {
-                    _case1Input.SetProspectCase(Case.ProspectCaseNumber.Independent);
+                    _case1Input.SetProspectCase(Case.ProspectCaseNumber.OneOfTwo);
                     _case2Input.SetInput(Case3, _allowEditing);
-                    _case2Input.SetProspectCase(Case.ProspectCaseNumber.Dependant);
+                    _case2Input.SetProspectCase(Case.ProspectCaseNumber.TwoOfTwo);
                     _case3Input.ClearAllInput();
                     
                     SetButtonCanvasGroupInteractable(3, false);
@@ -2241,7 +2241,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
                 }
                 else
                 {
-                    _case1Input.SetProspectCase(Case.ProspectCaseNumber.Undefined);
+                    _case1Input.SetProspectCase(Case.ProspectCaseNumber.OneOfOne);
                     _case2Input.ClearAllInput();
                     
                     SetButtonCanvasGroupInteractable(2, false);
@@ -2251,8 +2251,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
             }
             else if (caseNr == 3)
             {
-                _case1Input.SetProspectCase(Case.ProspectCaseNumber.Independent);
-                _case2Input.SetProspectCase(Case.ProspectCaseNumber.Dependant);
+                _case1Input.SetProspectCase(Case.ProspectCaseNumber.OneOfTwo);
+                _case2Input.SetProspectCase(Case.ProspectCaseNumber.TwoOfTwo);
                 _case3Input.ClearAllInput();
                 
                 SetButtonCanvasGroupInteractable(3, false);
@@ -2297,7 +2297,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
 
         /// <summary>
         /// Exchanges only the case numbers, then writes each case into the slot its new number maps
-        /// to. Example: swapping a Dependant case 2 with a Dependant2 case 3 puts the former case 2
+        /// to. Example: swapping a TwoOfTwo case 2 with a ThreeOfThree case 3 puts the former case 2
         /// into slot 3 and the former case 3 into slot 2. This marks the cases as changed, not the
         /// validators.
         /// </summary>
@@ -2312,28 +2312,28 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
             // Not running the generic fields update, as the set inputs will set those fields anyway
             var caseANumber = caseA.CaseNumber;
             var caseBNumber = caseB.CaseNumber;
-            if (caseANumber == Case.ProspectCaseNumber.Independent || caseANumber == Case.ProspectCaseNumber.DependantIndependant)
+            if (caseANumber == Case.ProspectCaseNumber.OneOfTwo || caseANumber == Case.ProspectCaseNumber.OneOfThree)
             {
                 _case1Input.SetInput(caseA, _allowEditing);
             }
-            else if (caseANumber == Case.ProspectCaseNumber.Dependant || caseANumber == Case.ProspectCaseNumber.DependantDependant)
+            else if (caseANumber == Case.ProspectCaseNumber.TwoOfTwo || caseANumber == Case.ProspectCaseNumber.TwoOfThree)
             {
                 _case2Input.SetInput(caseA, _allowEditing);
             }
-            else if (caseANumber == Case.ProspectCaseNumber.Dependant2)
+            else if (caseANumber == Case.ProspectCaseNumber.ThreeOfThree)
             {
                 _case3Input.SetInput(caseA, _allowEditing);
             }
 
-            if (caseBNumber == Case.ProspectCaseNumber.Independent || caseBNumber == Case.ProspectCaseNumber.DependantIndependant)
+            if (caseBNumber == Case.ProspectCaseNumber.OneOfTwo || caseBNumber == Case.ProspectCaseNumber.OneOfThree)
             {
                 _case1Input.SetInput(caseB, _allowEditing);
             }
-            else if (caseBNumber == Case.ProspectCaseNumber.Dependant || caseBNumber == Case.ProspectCaseNumber.DependantDependant)
+            else if (caseBNumber == Case.ProspectCaseNumber.TwoOfTwo || caseBNumber == Case.ProspectCaseNumber.TwoOfThree)
             {
                 _case2Input.SetInput(caseB, _allowEditing);
             }
-            else if (caseBNumber == Case.ProspectCaseNumber.Dependant2)
+            else if (caseBNumber == Case.ProspectCaseNumber.ThreeOfThree)
             {
                 _case3Input.SetInput(caseB, _allowEditing);
             }
@@ -2346,11 +2346,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
         #region Visibility Functions
 
         /// <summary>
-        /// The add button stays visible while case 2 or case 3 is still Undefined.
+        /// The add button stays visible while case 2 or case 3 is still OneOfOne (unset).
         /// </summary>
         private void RefreshAddCaseButton()
         {
-            if (Case2.CaseNumber == Case.ProspectCaseNumber.Undefined || Case3.CaseNumber == Case.ProspectCaseNumber.Undefined)
+            if (Case2.CaseNumber == Case.ProspectCaseNumber.OneOfOne || Case3.CaseNumber == Case.ProspectCaseNumber.OneOfOne)
             {
                 _addCaseButton.gameObject.SetActive(true);
                 return;
@@ -2705,14 +2705,14 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
 
         /// <summary>
         /// Maps dropdown indices to enum values. Index 0 is 2D and index 1 is 3D. Any other index,
-        /// including "Not set", maps to Undefined.
+        /// including "Not set", maps to NotSet.
         /// </summary>
         private SeismicDatabase ParsePrettySeismicDbName(int value) =>
             value switch
             {
-                0 => SeismicDatabase.OnlyTwoD,
-                1 => SeismicDatabase.OnlyThreeD,
-                _ => SeismicDatabase.Undefined
+                0 => SeismicDatabase.TwoDimensional,
+                1 => SeismicDatabase.ThreeDimensional,
+                _ => SeismicDatabase.NotSet
             };
 
         /// <summary>

@@ -20,6 +20,7 @@ using JetBrains.Annotations;
 using Sirenix.Utilities;
 using TMPro;
 using UnityEngine;
+using Resolution = Dorvorio.Pres.MonoBehaviours.UI.Popups.Resolution;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -259,7 +259,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.Selection
 			_openProductionProfilesButton.interactable = anyProductionProfilesSupported;
 
 			// Ownerships
-			bool anyOwnershipSupported = _selectionMan.SelectedMapObjects.Any(identifier => identifier.DataType == DataType.Wells ||
+			bool anyOwnershipSupported = _selectionMan.SelectedMapObjects.Any(identifier => identifier.DataType == DataType.Wellbore ||
 																							 identifier.DataType == DataType.Unitization ||
 																							 identifier.DataType == DataType.Lease ||
 																							 identifier.DataType == DataType.Concession ||

@@ -9,6 +9,7 @@ using Dorvorio.Pres.Utils;
 using Dorvorio.Startup;
 using TMPro;
 using UnityEngine;
+using LogType = Dorvorio.Models.WellLogs.LogType;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Plotting
 {

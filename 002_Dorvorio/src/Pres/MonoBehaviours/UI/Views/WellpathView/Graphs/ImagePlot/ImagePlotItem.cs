@@ -3,6 +3,7 @@ using Dorvorio.Pres.MonoBehaviours.UI.Popups;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Startup;
 using UnityEngine;
+using Resolution = Dorvorio.Pres.MonoBehaviours.UI.Popups.Resolution;
 using UnityEngine.UI;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Graphs.ImagePlot {

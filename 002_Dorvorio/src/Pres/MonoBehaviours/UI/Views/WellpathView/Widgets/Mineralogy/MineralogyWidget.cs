@@ -12,6 +12,7 @@ using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using TMPro;
 using UnityEngine;
+using LogType = Dorvorio.Models.WellLogs.LogType;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Dorvorio.Models.WellLogs;
