@@ -237,7 +237,7 @@ namespace Dorvorio.Startup {
             catch (Exception e)
             {
                 Console.WriteLine(e);
-                Debug.LogFormat("Stopped during InitClusters with Exception: {0}", e);
+                Debug.Log(string.Format("Stopped during InitClusters with Exception: {0}", e));
                 // The exception is logged and then rethrown, so a cluster failure still stops
                 // DoSteps and initialization never finishes.
                 throw;

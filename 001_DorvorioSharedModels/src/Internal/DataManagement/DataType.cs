@@ -51,6 +51,14 @@ namespace Dorvorio.Shared.Models.Internal.DataManagement
         /// <summary>
         /// An unknown or missing data type, as read from text that names no member.
         /// </summary>
-        None
+        None,
+
+        /// <summary>
+        /// Import data types the import loader names and refuses; added last so no stored integer
+        /// changes.
+        /// </summary>
+        DrillingEvent,
+        DrillingEvent2016,
+        Seismic3D
     }
 }

@@ -192,7 +192,7 @@ namespace Dorvorio.Core.DataLayer
 
         public void UnloadData(IEnumerable<IEditableSublayer> layers)
         {
-            ContentManager.Instance.UnLoadData(this, layers);
+            ContentManager.Instance.UnloadData(ContentId);
         }
 
         public void UnloadAllData()

@@ -148,7 +148,7 @@ namespace Dorvorio.IO.ProductionProfiles
                         );
                        
                         // The asset reference carries only the discovery name.
-                        profile.AssignAsset(new ContentReference(null, Guid.Empty, null, discovery));
+                        profile.AssignAsset(new ContentReference(null, Guid.Empty, DataType.NotSet, discovery));
                         
                         parsedProfiles.Add(groupKey, profile);
                         // -1 means no year has been added yet, so the first year of a group never

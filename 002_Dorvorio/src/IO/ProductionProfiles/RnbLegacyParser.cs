@@ -50,7 +50,7 @@ namespace Dorvorio.IO.ProductionProfiles
                         var profile = ParseSheet(sheet, fileName, source, errors);
                         if (profile != null)
                         {
-                            profile.AssignAsset(new ContentReference(null, Guid.Empty, null, asset));
+                            profile.AssignAsset(new ContentReference(null, Guid.Empty, DataType.NotSet, asset));
                             parsedProfiles.Add(profile);
                         }
                     }

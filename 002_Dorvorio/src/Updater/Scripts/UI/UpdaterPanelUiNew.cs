@@ -65,7 +65,7 @@ namespace Dorvorio.Updater.Scripts.UI
             _bg.color = style.UiMedium;
             _infoText.StyleText(TextType.Regular);
             _infoText.color = style.UiBlue;
-            _updateButton.StyleButton(style, SelectableStyle.Standard, serializeObject: true);
+            _updateButton.StyleButton(style, SelectableStyle.Standard, setBackgroundSprite: true);
         }
 
         private void CheckForNewVersion()
