@@ -306,7 +306,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
         /// is used. The return is null when no zone is enabled.
         /// </summary>
         public override ZonesGraphData GetMapobjectGraphData(
-            (string[] attributes1, string[] attributes2, E2Chart.ChartType chartType) attributeAndGraphType)
+            (string[] xAttributes, string[] yAttributes, E2Chart.ChartType chartType) attributeAndGraphType)
         {
             var zonesGraphData = new ZonesGraphData();
             var enabledToggleLabels = RightPanel.ToggleGroup.GetEnabledToggleLabels();
@@ -324,8 +324,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
 
                 DeserializeData(new WellboreDataParameters
                 {
-                    XAttribute = attributeAndGraphType.attributes1[0],
-                    YAttribute = attributeAndGraphType.attributes2[0],
+                    XAttribute = attributeAndGraphType.xAttributes[0],
+                    YAttribute = attributeAndGraphType.yAttributes[0],
                     Categories = zonesGraphData.Categories,
                     XValues = xValues,
                     YValues = yValues,

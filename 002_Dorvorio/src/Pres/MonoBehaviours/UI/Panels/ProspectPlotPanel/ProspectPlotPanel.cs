@@ -243,34 +243,34 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.ProspectPlotPanel
         }
         
         public override ZonesGraphData GetMapobjectGraphData(
-            (string[] xAttribute, string[] yAttribute, E2Chart.ChartType graphType) attributeAndGraphType)
+            (string[] xAttributes, string[] yAttributes, E2Chart.ChartType chartType) attributeAndGraphType)
         {
             var newGraphData = new ZonesGraphData();
 
-            if (attributeAndGraphType.yAttribute.Length != 0)
+            if (attributeAndGraphType.yAttributes.Length != 0)
             {
                 int toggleIndex = 0;
 
-                for (int i = 0; i < attributeAndGraphType.yAttribute.Length; i++)
+                for (int i = 0; i < attributeAndGraphType.yAttributes.Length; i++)
                 {
                     var xValues = new List<float>();
                     var yValues = new List<float>();
 
                     DeserializeData(new ProspectDataParameters
                     {
-                        XAttribute = attributeAndGraphType.xAttribute[toggleIndex],
-                        YAttribute = attributeAndGraphType.yAttribute[i],
+                        XAttribute = attributeAndGraphType.xAttributes[toggleIndex],
+                        YAttribute = attributeAndGraphType.yAttributes[i],
                         Categories = newGraphData.Categories,
                         XValues = xValues,
                         YValues = yValues,
-                        Series = (int)attributeAndGraphType.graphType == 0 ? newGraphData.Series : newGraphData.ScatterSeries,
+                        Series = (int)attributeAndGraphType.chartType == 0 ? newGraphData.Series : newGraphData.ScatterSeries,
                         CustomLabelInfos = newGraphData.CustomLabels
                     });
 
                     // The x attribute index advances only while more than i + 2 x entries exist,
                     // so with fewer x attributes than y attributes the last x is reused for the
                     // remaining y values.
-                    if (attributeAndGraphType.xAttribute.Length > i + 2)
+                    if (attributeAndGraphType.xAttributes.Length > i + 2)
                     {
                         toggleIndex++;
                     }
@@ -284,12 +284,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.ProspectPlotPanel
                 var yValues = new List<float>();
                 DeserializeData(new ProspectDataParameters
                 {
-                    XAttribute = attributeAndGraphType.xAttribute[0],
-                    YAttribute = attributeAndGraphType.yAttribute[0],
+                    XAttribute = attributeAndGraphType.xAttributes[0],
+                    YAttribute = attributeAndGraphType.yAttributes[0],
                     Categories = newGraphData.Categories,
                     XValues = xValues,
                     YValues = yValues,
-                    Series = (int)attributeAndGraphType.graphType == 0 ? newGraphData.Series : newGraphData.ScatterSeries,
+                    Series = (int)attributeAndGraphType.chartType == 0 ? newGraphData.Series : newGraphData.ScatterSeries,
                     CustomLabelInfos = newGraphData.CustomLabels
                 });
             }

@@ -561,6 +561,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments
 
     public enum ProdSortType
     {
+        ProfileSetName,
         ProfileName,
         ResourceClassName,
         SheetNumber,
