@@ -16,7 +16,7 @@ namespace Dorvorio.Utils
         
         public void OnMessage<T>(T value)
         {
-            Debug.LogWarningFormat("AOTResolver initialized", value);
+            Debug.LogWarning(string.Format("AOTResolver initialized", value));
         }
         
         /// <summary>

@@ -37,7 +37,7 @@ namespace Dorvorio.Pres.Factories
                     if(mapObject.DataType == Shared.Models.Internal.DataManagement.DataType.Surface)
                         return VisualizerFactory.GetSurfaceVisualizer(parent);
                     return VisualizerFactory.GetPolygonVisualizer(parent);
-                case GeoType.LineString:
+                case GeoType.Line:
                     return VisualizerFactory.GetLineVisualizer(parent);
 
                 case GeoType.Point:
@@ -61,7 +61,7 @@ namespace Dorvorio.Pres.Factories
                     else
                         VisualizerFactory.ReturnPolygonVisualizer((vis as PolygonVisualizer)!);
                     break;
-                case GeoType.LineString:
+                case GeoType.Line:
                     VisualizerFactory.ReturnLineVisualizer((vis as LineVisualizer)!);
                     break;
 

@@ -26,7 +26,7 @@ namespace Dorvorio.Pres.Layers
         /// <summary>
         /// Any name containing "poly", in any case, gets the polygon icon regardless of data type.
         /// </summary>
-        public virtual Sprite Icon => Name.ToLower().Contains("poly") ? GeoType.PolygonCollection.Sprite() : DataType.Sprite();
+        public virtual Sprite Icon => Name.ToLower().Contains("poly") ? GeoType.Polygon.Sprite() : DataType.Sprite();
         public DataType DataType { get; }
         public MainLayer Parent { get; }
 

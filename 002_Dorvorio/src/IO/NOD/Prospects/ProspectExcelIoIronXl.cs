@@ -230,11 +230,11 @@ namespace Dorvorio.IO.NOD.Prospects
                 case "1 of 3":
                     return Case.ProspectCaseNumber.OneOfThree;
                 case "2 of 2":
-                    return Case.ProspectCaseNumber.Second2ndCase;
+                    return Case.ProspectCaseNumber.TwoOfTwo;
                 case "2 of 3":
-                    return Case.ProspectCaseNumber.Second3rdCase;
+                    return Case.ProspectCaseNumber.TwoOfThree;
                 case "3 of 3":
-                    return Case.ProspectCaseNumber.Third3rdCase;
+                    return Case.ProspectCaseNumber.ThreeOfThree;
                 default:
                     // Unknown or empty text falls back to First, so a typo makes the sheet read as
                     // a single-case prospect instead of raising an error.

@@ -109,7 +109,7 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
         {
             // A source naming neither a type nor a file falls back to the first log, yet the
             // method then returns false.
-            var hasLogType = source.FileData.Type != LogType.Unknown;
+            var hasLogType = source.FileData.Type != LogType.None;
             var hasFile = !source.FileData.FileName.IsNullOrWhitespace();
 
             var log = GetLogFromSpecPlotSource() as LogInfo;

@@ -306,7 +306,7 @@ namespace Dorvorio.Pres.MapObjects.GeoJson.Visualizers {
 
             // Marker layers always render with the icon material type, whatever type the colour
             // attribute asks for.
-            if (Layer.DataType.GeoType() == GeoType.Marker) {
+            if (Layer.DataType.GeoType() == GeoType.Point) {
                 properties = new MaterialProperties(properties.Colors, MaterialType.Icon);
             }
 
@@ -329,7 +329,7 @@ namespace Dorvorio.Pres.MapObjects.GeoJson.Visualizers {
                     _material = properties.GetMaterial(guid, "");
                 }
 
-                if (Layer.DataType.GeoType() == GeoType.Marker) {
+                if (Layer.DataType.GeoType() == GeoType.Point) {
                     _contrastMaterial = ContrastParts.HasAny()
                         ? MaterialFactory.UnlitCircle(guid, layer?.ColorableAttribute?.ActiveAttribute.ValueName)
                         : null;

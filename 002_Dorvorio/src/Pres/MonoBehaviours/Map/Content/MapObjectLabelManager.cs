@@ -116,7 +116,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content
           return false;
 
         var mode = (ViewType)CameraManager.Instance.CurrentViewType;
-        if (mode != ViewType.Explore && mode != ViewType.Document)
+        if (mode != ViewType.Map && mode != ViewType.Document)
           return false;
 
         // Removed objects are dropped here; the swap-remove reorders _assignees, so an entry may

@@ -325,7 +325,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
         }
 
         /// <summary>
-        /// Throws ArgumentOutOfRangeException for any type not listed. NotSet gives GeoType.NOT_SET
+        /// Throws ArgumentOutOfRangeException for any type not listed. NotSet gives GeoType.None
         /// rather than throwing.
         /// </summary>
         public static GeoType GeoType(this DataType dataType)
@@ -368,7 +368,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
 
                 // unable to determine
                 case DataType.NotSet:
-                    return Dorvorio.Shared.Models.GeoJson.GeoType.NOT_SET;
+                    return Dorvorio.Shared.Models.GeoJson.GeoType.None;
 
                 default:
                     throw new ArgumentOutOfRangeException(nameof(dataType), dataType, null);

@@ -601,7 +601,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
             if (_toggleSelectionButton != null && _toggleSelectionButton.isActiveAndEnabled)
             {
                 _toggleSelectionButton.GetComponent<MultiGraphicsColorTintSelectable>()
-                    .ForceSetState(hovered ? MultiGraphicsColorTintSelectable.SelectableState.Hovered : MultiGraphicsColorTintSelectable.SelectableState.Normal);
+                    .ForceSetState(hovered ? MultiGraphicsColorTintSelectable.SelectableState.Highlighted : MultiGraphicsColorTintSelectable.SelectableState.Idle);
             }
         }
         

@@ -289,10 +289,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
 
             bool containsFractionYUnit = String.Equals(
                 _possibleAttributesGraph.Find(x => x.AttributeName == _yAxisTitle)?.GetUnitSymbol(),
-                ProspectUnitType.FRACTION.ToString(), StringComparison.OrdinalIgnoreCase);
+                ProspectUnitType.Fraction.ToString(), StringComparison.OrdinalIgnoreCase);
 
             bool containsFractionXUnit2 =
-                String.Equals(xAttribute?.GetUnitSymbol(), ProspectUnitType.FRACTION.ToString(),
+                String.Equals(xAttribute?.GetUnitSymbol(), ProspectUnitType.Fraction.ToString(),
                     StringComparison.OrdinalIgnoreCase);
 
             if (containsFractionXUnit || containsFractionYUnit || containsFractionXUnit2)
@@ -620,7 +620,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
 
             var attribute = _possibleAttributesGraph.Find(x => x.AttributeName == titleY);
             bool attributeIsFraction =
-                String.Equals(attribute?.GetUnitSymbol(), ProspectUnitType.FRACTION.ToString(),
+                String.Equals(attribute?.GetUnitSymbol(), ProspectUnitType.Fraction.ToString(),
                     StringComparison.OrdinalIgnoreCase);
 
 
@@ -652,10 +652,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
             SetAxisUnits(xAttribute?.GetUnitSymbol(), yAttribute?.GetUnitSymbol());
 
             bool isXFraction =
-                String.Equals(xAttribute?.GetUnitSymbol(), ProspectUnitType.FRACTION.ToString(),
+                String.Equals(xAttribute?.GetUnitSymbol(), ProspectUnitType.Fraction.ToString(),
                     StringComparison.OrdinalIgnoreCase);
             bool isYFraction =
-                String.Equals(yAttribute?.GetUnitSymbol(), ProspectUnitType.FRACTION.ToString(),
+                String.Equals(yAttribute?.GetUnitSymbol(), ProspectUnitType.Fraction.ToString(),
                     StringComparison.OrdinalIgnoreCase);
 
             CalculateSingleAxisFormat(_activeE2Chart.chartOptions.xAxis, isXFraction);
@@ -1085,7 +1085,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
             // push past 100%.
             if (attributeX != null)
             {
-                if ((attributeX.GetUnitSymbol().Equals(ProspectUnitType.FRACTION.ToString(),
+                if ((attributeX.GetUnitSymbol().Equals(ProspectUnitType.Fraction.ToString(),
                          StringComparison.OrdinalIgnoreCase) &&
                      chartMaxX > 1))
                 {
@@ -1095,7 +1095,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
 
             if (attributeY != null)
             {
-                if ((attributeY.GetUnitSymbol().Equals(ProspectUnitType.FRACTION.ToString(),
+                if ((attributeY.GetUnitSymbol().Equals(ProspectUnitType.Fraction.ToString(),
                          StringComparison.OrdinalIgnoreCase) &&
                      chartMaxY > 1))
                 {

@@ -515,8 +515,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel
             if (_isInitialized)
             {
                 TabsRect.Settings.ScrollDirection = isInCompare
-                    ? TabsSetupSettings.ScrollDirectionOptions.onlyHorizontal
-                    : TabsSetupSettings.ScrollDirectionOptions.onlyVertial;
+                    ? TabsSetupSettings.ScrollDirectionOptions.Horizontal
+                    : TabsSetupSettings.ScrollDirectionOptions.Vertical;
                 TabsRect.Settings.TabNavigationDisplay = isInCompare
                     ? TabsSetupSettings.TabNavigationDisplayOptions.ScrollToTab
                     : TabsSetupSettings.TabNavigationDisplayOptions.NoNavigation;

@@ -340,8 +340,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars {
             var hasManySlides = HasActivePresentation && _renderedPresentation.SlideCount > 1;
 
             _slideControllers.RaycastSettings = hasManySlides
-                ? FadeableElement.RaycastSetting.TargetIfVisible
-                : FadeableElement.RaycastSetting.DontTarget;
+                ? FadeableElement.RaycastSetting.MatchVisibility
+                : FadeableElement.RaycastSetting.AlwaysOff;
             _copySlideButton.interactable = hasSlides;
             _deleteSlideButton.interactable = hasSlides;
             _slideControllers.SetVisible(HasActivePresentation && hasManySlides);

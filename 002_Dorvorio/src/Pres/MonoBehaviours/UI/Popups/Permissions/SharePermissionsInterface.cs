@@ -383,7 +383,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups.Permissions
         /// </summary>
         private void SetUserPendingAdded(IPermissionInfo info, bool isAdded)
         {
-            var addedState = isAdded? AddedState.Added : AddedState.Removed;
+            var addedState = isAdded? AddedState.Added : AddedState.PendingRemoved;
 
             var pendingChange = SetHasPendingUserPermission(info, isAdded);
 
@@ -457,7 +457,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups.Permissions
 
             if (TryGetAddedUserModelByPermission(permission, out var model))
             {
-                model.AddedState.Value = pendingRemoved ? AddedState.Removed : AddedState.Added;
+                model.AddedState.Value = pendingRemoved ? AddedState.PendingRemoved : AddedState.Added;
             }
 
             SyncUsersAndPermissions();

@@ -120,7 +120,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
             if (!_isProductionOrRnrTab) return 1f;
             switch (hcUnit)
             {
-                case HcUnit.KBOEPD:
+                case HcUnit.kboepd:
                 case HcUnit.KBBLPD:
                     // Uses the first conversion that matches both unit and type. With no match,
                     // the rate stays 1.
@@ -413,7 +413,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
             _mouseOffsetOnGrabbedHierarchyResizeX = _hierarchyResizeDragHandler.RectTr.position.x - InputHandler.MousePosition.x;
             _hierarchyResizeIsGrabbed = grabbed;
 
-            InputHandler.SetCursor(grabbed ? InputHandler.MouseSprite.ResizeHorizontal : InputHandler.MouseSprite.Normal);
+            InputHandler.SetCursor(grabbed ? InputHandler.MouseSprite.ScaleHorizontal : InputHandler.MouseSprite.Idle);
         }
 
         private void ToggleHierarchyExpanded() => SetHierarchyExpanded(!_hierarchyIsExpanded);

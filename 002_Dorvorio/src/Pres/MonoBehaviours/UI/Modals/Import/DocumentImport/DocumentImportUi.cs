@@ -139,7 +139,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
 			var assignValid = ValidateFileImport();
 			// The summary tab opens only once the state has reached UploadFeatures or later. This
 			// relies on the ordering of the State values.
-			var uploadValid = ImportState.Value >= State.UploadFeatures;
+			var uploadValid = ImportState.Value >= State.Uploading;
 			_tabIndexValidationPairs = new List<(int, bool)>
 			{
 				(FileTabIndex, true),
@@ -158,7 +158,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
 
 		protected override void RefreshCreateButtonEnabled()
 		{
-			_importModalContent.SidePanel.gameObject.SetActive(ImportState.Value >= State.FileValid);
+			_importModalContent.SidePanel.gameObject.SetActive(ImportState.Value >= State.ImportDataValid);
 			_importModalContent.CreateButton.gameObject.SetActive(
 				ActiveTabIndex == TabButtons.Length - 2 && ImportState.Value == State.AssetValid);
 		}
@@ -267,7 +267,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
 
 		protected override PreviewState GetState()
 		{
-			if (ImportState.Value >= State.UploadFeatures)
+			if (ImportState.Value >= State.Uploading)
 				return PreviewState.Uploading;
 			if (ImportState.Value == State.AssetValid)
 				return PreviewState.Editable;
@@ -278,7 +278,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
 		protected override float GetSize(PreviewState state)
 		{
 			// Hidden
-			if (ImportState.Value < State.FileValid)
+			if (ImportState.Value < State.ImportDataValid)
 				return 0;
 
 			// Editable
@@ -287,7 +287,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
 				switch (ImportState.Value)
 				{
 
-					case State.FileValid:
+					case State.ImportDataValid:
 					case State.AssetValid:
 						return FeaturePreviewEditableSize;
 				}

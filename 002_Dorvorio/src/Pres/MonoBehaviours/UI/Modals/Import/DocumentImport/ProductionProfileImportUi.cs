@@ -390,7 +390,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
         /// </summary>
         private void RefreshSidePreview()
         {
-            if (ImportState.Value is State.None or >= State.Uploading)
+            if (ImportState.Value is State.Empty or >= State.Uploading)
                 return;
             var existingProfiles = new List<string>();
             if (_selectedProfileSet != null)

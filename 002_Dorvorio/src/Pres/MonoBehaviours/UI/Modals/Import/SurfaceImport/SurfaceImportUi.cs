@@ -192,7 +192,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.SurfaceImport
         {
             // State values from UploadInProgress onward all count as uploading, so this relies on
             // the enum's order.
-            if (ImportState.Value >= State.UploadInProgress) return PreviewState.Uploading;
+            if (ImportState.Value >= State.Uploading) return PreviewState.Uploading;
             if (DataTypeValid) return PreviewState.Editable;
             if (FileImportValid) return PreviewState.Small;
             return PreviewState.None;

@@ -91,7 +91,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets
                             new(1, 1),
                         });
                     break;
-                case RatioFormula.Division:
+                case RatioFormula.Ratio:
                 case RatioFormula.Difference:
                     var symbol = elementRatio.Formula.GetSymbol();
                     _formulaText.text = symbol;
@@ -326,7 +326,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets
                 switch (ratio.Formula)
                 {
                     case RatioFormula.None: return _getDisplayName(ratio.Element1);
-                    case RatioFormula.Division:
+                    case RatioFormula.Ratio:
                     case RatioFormula.Difference:
                         return $"{ratio.Symbol}: " +
                                $"{_getDisplayName(ratio.Element1)} " +

@@ -10,7 +10,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.ViewModels.Gen
     {
         public string Name { get; }
 
-        public InfoPanelTabType TabType => InfoPanelTabType.Info;
+        public InfoPanelTabType TabType => InfoPanelTabType.TextListAndImage;
 
 
         public bool HasImage { get; }

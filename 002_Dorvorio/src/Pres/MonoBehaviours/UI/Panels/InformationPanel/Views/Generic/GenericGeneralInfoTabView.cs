@@ -22,7 +22,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Views.Generic
         }
 
         public InfoPanelTabType TabType =>
-            InfoPanelTabType.TextWithImageList;
+            InfoPanelTabType.TextListAndImage;
 
         protected override InfoPanelList.ItemData[] GetList(GenericTextListAndImageTabViewModel model)
         {

@@ -59,7 +59,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Views.Generic.
             var e = tab.TabType;
             switch (e)
             {
-                case InfoPanelTabType.TextWithImageList:
+                case InfoPanelTabType.TextListAndImage:
                     // If building from the first stored class throws, the same tab is tried as the
                     // newer stored class. A failed `as` cast passes null, which is what lets the
                     // first attempt fail and the second one run.
@@ -90,7 +90,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Views.Generic.
                     }
 
 
-                case InfoPanelTabType.SingleImage:
+                case InfoPanelTabType.ImageOnly:
                     return new GenericImageOnlyTabView(
                         new GenericImageOnlyTabViewModel(tab as SerializableImageOnlyViewModel));
 

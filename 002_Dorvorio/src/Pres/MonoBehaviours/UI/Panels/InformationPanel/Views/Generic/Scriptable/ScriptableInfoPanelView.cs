@@ -35,7 +35,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Views.Generic.
         /// </summary>
         private static ITabView CreateTabViewFromViewModel(IInfoPanelTab tab)
         {
-            if (tab.TabType.Equals(InfoPanelTabType.TextWithImageList))
+            if (tab.TabType.Equals(InfoPanelTabType.TextListAndImage))
             {
                 var textListTab = (ScriptableTextListAndImageTab)tab;
                 return new GenericGeneralInfoTabView(new GenericTextListAndImageTabViewModel(tab.Name, textListTab.Content, textListTab.ImageUrl));
@@ -47,7 +47,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Views.Generic.
                 return new GenericGeneralInfoTabView(new GenericTextListAndImageTabViewModel(tab.Name, textListTab.Content));
             }
 
-            if (tab.TabType.Equals(InfoPanelTabType.SingleImage))
+            if (tab.TabType.Equals(InfoPanelTabType.ImageOnly))
             {
                 var imageOnlyTab = (ScriptableImageOnlyTab)tab;
                 return new GenericImageOnlyTabView(new GenericImageOnlyTabViewModel(tab.Name, imageOnlyTab.Url));
