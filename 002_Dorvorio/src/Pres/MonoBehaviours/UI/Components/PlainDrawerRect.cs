@@ -38,7 +38,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
         private RectTransform _rectTr;
         public RectTransform RectTr => _rectTr ?? (_rectTr = GetComponent<RectTransform>());
 
-        private Tooltip.TooltipState _errorTooltip;
+        private TooltipState _errorTooltip;
 
         /// <summary>
         /// Holds the open state for outside watchers; it is kept in step with _isOpen on every open
@@ -231,7 +231,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
 
             if (_errorIcon != null)
             {
-                _errorTooltip = Tooltip.TooltipState.PointToRectTransform("Error", _errorIcon.rectTransform, Alignment.Top);
+                _errorTooltip = TooltipState.PointToRectTransform("Error", _errorIcon.rectTransform, Alignment.Top);
                 
                 _errorIcon.rectTransform.SetTooltip(_errorTooltip);
             }

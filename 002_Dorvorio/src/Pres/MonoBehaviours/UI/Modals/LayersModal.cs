@@ -34,7 +34,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
                 ApplicationSettings.UserPreferences.HideDataSourcesOnStartup = isOn;
             });
 
-            _layersInput.SetSelectionType(ListSelectionInput.SelectionType.None);
+            _layersInput.SetSelectionType(Components.ListSelectionInput.SelectionType.None);
             
             // Heavy layer setup is delayed until the first open; later opens only refresh the data
             // source list.

@@ -36,7 +36,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
         //-------------------------------------------------
         public override void Init()
         {
-            _fitSelectionLayout.SetSelectionType(ListSelectionInput.SelectionType.Single);
+            _fitSelectionLayout.SetSelectionType(Components.ListSelectionInput.SelectionType.Single);
             _fitSelectionLayout.SetLayout(new[]
             {
                 ImageFitSetting.Fit,

@@ -89,7 +89,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups
             }
             _baseInitialized = true;
 
-            _layersInput.SetSelectionType(ListSelectionInput.SelectionType.Single);
+            _layersInput.SetSelectionType(Components.ListSelectionInput.SelectionType.Single);
             // Selection changes are deferred to the next frame, so several changes within one
             // frame cause a single refresh.
             _layersInput.OnSelectionChanged += _ =>

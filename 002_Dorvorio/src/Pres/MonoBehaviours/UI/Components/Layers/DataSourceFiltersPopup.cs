@@ -18,11 +18,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
     {
         [Header("Permissions")]
         [SerializeField] private TMP_Text _permissionsHeader;
-        [SerializeField] private ListSelectionInput _permissionsInput;
+        [SerializeField] private ListSelectionInput.ListSelectionInput _permissionsInput;
         
         [Header("Sources")]
         [SerializeField] private TMP_Text _sourcesHeader;
-        [SerializeField] private ListSelectionInput _sourcesInput;
+        [SerializeField] private ListSelectionInput.ListSelectionInput _sourcesInput;
         
         [Header("Data types")]
         [SerializeField] private TMP_Text _dataTypesHeader;

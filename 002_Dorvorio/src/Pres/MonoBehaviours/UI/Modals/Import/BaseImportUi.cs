@@ -927,7 +927,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import
             if (!DataTypeValid)
                 return;
 
-            _importModalContent.LayerInput.SetSelectionType(ListSelectionInput.SelectionType.Single);
+            _importModalContent.LayerInput.SetSelectionType(Components.ListSelectionInput.SelectionType.Single);
             // The layer list is restricted to writable data sources and to the chosen data type,
             // so the user can only target a layer that accepts these features.
             _importModalContent.LayerInput.Init(new LayersLayout.Settings()

@@ -1819,7 +1819,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
         {
             PlottableProspectAttributeValue[] properties =
                 _possibleAttributesGraph.OfType<PlottableProspectAttributeValue>().ToArray();
-            _prospectPlotSelectionInputPopup.SelectionInput.SetSelectionType(ListSelectionInput.SelectionType
+            _prospectPlotSelectionInputPopup.SelectionInput.SetSelectionType(Components.ListSelectionInput.SelectionType
                 .Multiple);
             _prospectPlotSelectionInputPopup.PreferredAlignment = Alignment.Right;
 

@@ -65,12 +65,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.HeatmapPanel
                 _content.SetHasContent(false);
             });
 
-            PeriodicTableSelection.SetSelectionType(ListSelectionInput.SelectionType.Single);
+            PeriodicTableSelection.SetSelectionType(Components.ListSelectionInput.SelectionType.Single);
             PeriodicTableSelection.SetInactiveFromXrf();
             PeriodicTableSelection.OnSelectionChanged += LoadHeatmap;
             
             _moleculesWidget.InitBase();
-            _moleculesWidget.InitSelection(ListSelectionInput.SelectionType.Single);
+            _moleculesWidget.InitSelection(Components.ListSelectionInput.SelectionType.Single);
             _moleculesWidget.SelectionInput.OnSelectionChanged += LoadHeatmap;
 
             OnDestroying += () =>

@@ -239,7 +239,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LoadingScreen
             // A single tenant is still shown in the picker, but it is selected automatically.
             bool isSelectable = tenants.Length > 1;
             _multiTenantLayout.SetLayout(tenants);
-            _multiTenantLayout.SetSelectionType(ListSelectionInput.SelectionType.Single);
+            _multiTenantLayout.SetSelectionType(Components.ListSelectionInput.SelectionType.Single);
             _multiTenantLayout.OnSelectionChanged = TenantSelectionChanged;
             
             int savedTenantId = LocalApplicationSettings.LocalUserSettings.UserTenant;

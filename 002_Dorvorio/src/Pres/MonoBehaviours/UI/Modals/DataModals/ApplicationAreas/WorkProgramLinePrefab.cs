@@ -283,8 +283,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ApplicationAreas
             // also write into that row's input.
             ListSelectionPopup.SelectionInput.ClearEvents();
             // SingleAndNone allows deselecting. A deselect leaves the input text unchanged.
-            ListSelectionPopup.SelectionInput.SetSelectionType(ListSelectionInput.SelectionType.SingleAndNone);
-            ListSelectionPopup.SelectionInput.SetLayout(templates, ListSelectionInput.LayoutSettings.VerticalDefault);
+            ListSelectionPopup.SelectionInput.SetSelectionType(Components.ListSelectionInput.SelectionType.SingleAndNone);
+            ListSelectionPopup.SelectionInput.SetLayout(templates, Components.ListSelectionInput.LayoutSettings.VerticalDefault);
             ListSelectionPopup.SelectionInput.OnSelectedChanged = (item, isSelected) =>
             {
                 if (isSelected && item != null)

@@ -125,7 +125,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
                 }
             }
 
-            // Four selections per available tab, one for each ListSelectionInput.SelectionType
+            // Four selections per available tab, one for each Components.ListSelectionInput.SelectionType
             // value cast from 0 to 3; with three available tabs this adds twelve entries.
             const int c = 4;
             foreach (var t in _availableTabs)
@@ -133,7 +133,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
                 for (var j = 0; j < c; j++)
                 {
                     var tab = t;
-                    _savedPlotSelection.Add(new PlotSelection(tab, (ListSelectionInput.SelectionType)j));
+                    _savedPlotSelection.Add(new PlotSelection(tab, (Components.ListSelectionInput.SelectionType)j));
                 }
             }
 

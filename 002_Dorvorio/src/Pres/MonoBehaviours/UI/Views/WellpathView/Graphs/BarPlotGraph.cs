@@ -135,7 +135,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Graphs {
 
 		public object SelectionParameters { get; private set; }
 
-		public ListSelectionInput.SelectionType SelectionType => ListSelectionInput.SelectionType.Multiple;
+		public Components.ListSelectionInput.SelectionType SelectionType => Components.ListSelectionInput.SelectionType.Multiple;
 		public PlotSource Source => LogSource.Value;
 		
 		public bool IsUsingInput => _selectionWidgets.IsUser(this);

@@ -49,8 +49,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets {
     /// Multiple selection shows the ratios trigger and squares off part of the corners to fit it.
     /// Single selection uses a uniform radius of 40 and a shorter panel, 165 instead of 190.
     /// </summary>
-    public void InitSelection(ListSelectionInput.SelectionType selectionType) {
-      bool isMultiple = selectionType == ListSelectionInput.SelectionType.Multiple;
+    public void InitSelection(Components.ListSelectionInput.SelectionType selectionType) {
+      bool isMultiple = selectionType == Components.ListSelectionInput.SelectionType.Multiple;
       _ratiosTrigger.gameObject.SetActive(isMultiple);
       _bg.CornerBoxRadius = isMultiple ? 
         new RoundedRect.BoxRadius( 16, 16, 40, 40 ) : 

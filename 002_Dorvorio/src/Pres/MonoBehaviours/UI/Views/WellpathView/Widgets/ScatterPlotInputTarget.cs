@@ -60,7 +60,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets
         public IPlotItem Selected { get; private set; }
         public IEnumerable<IPlotItem> Selection => Selected == null ? null : new[] { Selected };
         public object SelectionParameters { get; private set; }
-        public ListSelectionInput.SelectionType SelectionType => ListSelectionInput.SelectionType.Single;
+        public Components.ListSelectionInput.SelectionType SelectionType => Components.ListSelectionInput.SelectionType.Single;
         public PlotSource Source => LogSource.Value;
         public Axis Axis { get; private set; }
         //Setup

@@ -117,9 +117,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView.Hierar
             _fader.HiddenAlpha = 0.5f;
             _fader.RaycastSettings = FadeableElement.RaycastSetting.AlwaysOn;
             
-            _noDataIndicator.rectTransform.SetTooltip(Tooltip.TooltipState.PointToRectTransform("No data available", _noDataIndicator.rectTransform, Alignment.Top));
+            _noDataIndicator.rectTransform.SetTooltip(TooltipState.PointToRectTransform("No data available", _noDataIndicator.rectTransform, Alignment.Top));
             _dataErrorIndicator.rectTransform.SetTooltip(
-                Tooltip.TooltipState.PointToRectTransform("Failed loading data. \nPlease contact support", _dataErrorIndicator.rectTransform, Alignment.Top));
+                TooltipState.PointToRectTransform("Failed loading data. \nPlease contact support", _dataErrorIndicator.rectTransform, Alignment.Top));
             
             _expandButton.onClick.AddListener(ToggleIsExpanded);
 

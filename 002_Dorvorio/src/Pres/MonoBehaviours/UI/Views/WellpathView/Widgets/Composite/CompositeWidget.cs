@@ -35,7 +35,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets.Composite
 
         protected override UiWidget InitWidget()
         {
-            _selectionInput.SetSelectionType(ListSelectionInput.SelectionType.Single);
+            _selectionInput.SetSelectionType(Components.ListSelectionInput.SelectionType.Single);
             _selectionInput.RectTr.Stretch();
             _selectionInput.RectTr.SetOffset(10f);
             RectTr.sizeDelta = new Vector2(160, 0f);

@@ -18,7 +18,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets.Mineralogy
     /// Button for one mineral group: shows its colour, name and mineral count, and can expand,
     /// scroll through its minerals and show a selected state.
     /// </summary>
-    public class MineralGroupInput : HoverHandler, IMineralInput, ListSelectionInput.IListItemSelectable
+    public class MineralGroupInput : HoverHandler, IMineralInput, Components.ListSelectionInput.IListItemSelectable
     {
         [SerializeField]
         private RectTransform _parentButtonRectTr;

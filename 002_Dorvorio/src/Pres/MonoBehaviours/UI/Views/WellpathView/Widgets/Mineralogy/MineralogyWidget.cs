@@ -37,7 +37,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets.Mineralogy 
         [SerializeField] private Button _selectAllChildrenButton;
         [SerializeField] private Button _ratiosTrigger;
         [SerializeField] private RectTransform _mainFilters;
-        [SerializeField] private ListSelectionInput.ListSelectionInput _filters;
+        [SerializeField] private Components.ListSelectionInput.ListSelectionInput _filters;
         [Space]
         [SerializeField] private ScrollRect _selectionScrollRect;
         [SerializeField] private MineralogySelectionInput _selectionInput;
@@ -70,9 +70,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets.Mineralogy 
 
         protected override UiWidget InitWidget()
         {
-            void SetSelectionTypeComponents(ListSelectionInput.SelectionType type)
+            void SetSelectionTypeComponents(Components.ListSelectionInput.SelectionType type)
             {
-                var multi = type == ListSelectionInput.SelectionType.Multiple;
+                var multi = type == Components.ListSelectionInput.SelectionType.Multiple;
                 _clearButton.gameObject.SetActive(multi);
             }
             
@@ -91,8 +91,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets.Mineralogy 
             
             _ratiosTrigger.EnsureComponent<EventTrigger>().SetHoverEvents(ShowRatios);
             
-            _filters.SetSelectionType(ListSelectionInput.SelectionType.Single);
-            _selectionInput.SetSelectionType(ListSelectionInput.SelectionType.Multiple);
+            _filters.SetSelectionType(Components.ListSelectionInput.SelectionType.Single);
+            _selectionInput.SetSelectionType(Components.ListSelectionInput.SelectionType.Multiple);
 
             SetSelectionTypeComponents(_selectionInput.CurrentSelectionType);
             
