@@ -162,7 +162,7 @@ namespace Dorvorio.Pres.MapObjects
         public bool HasOptions => true;
 
         public bool HasProductionProfile => DataType
-            is DataType.NpdProspect
+            is DataType.Prospect
             or DataType.Field
             or DataType.Discovery;
 
@@ -1004,7 +1004,7 @@ namespace Dorvorio.Pres.MapObjects
                 // to true and never cleared here.
                 _permissionDependentOptions.Clear();
 
-                bool isRefreshable = DataType == DataType.NpdProspect || (DataType == DataType.Licence && ContentType == "ApplicationArea");
+                bool isRefreshable = DataType == DataType.Prospect || (DataType == DataType.Licence && ContentType == "ApplicationArea");
                 bool isRFTReadingRefreshable = DataType == DataType.RFTData;
 
                 Func<ChangeObjectLayerPopup> getLayerChangePopup = UiManager.Instance.Canvases.MainCanvas.PopupsContainer.GetPopup<ChangeObjectLayerPopup>;
@@ -1027,7 +1027,7 @@ namespace Dorvorio.Pres.MapObjects
                         }));
                     }
 
-                    if (DataType == DataType.NpdProspect)
+                    if (DataType == DataType.Prospect)
                     {
                         var prospect = this as Prospect;
 

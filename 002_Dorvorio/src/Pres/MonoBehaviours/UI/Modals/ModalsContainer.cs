@@ -410,7 +410,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
         {
             if (mapObject.DataType == DataType.Prospect) GetModal<ProspectDataModal>().OpenAndSetCurrent(mapObject, allowEdit);
             
-            if (mapObject.DataType == DataType.Area && mapObject.ContentType == "ApplicationArea") GetModal<ApplicationAreaDataModal>().OpenAndSetCurrent(mapObject, allowEdit);
+            if (mapObject.DataType == DataType.Licence && mapObject.ContentType == "ApplicationArea") GetModal<ApplicationAreaDataModal>().OpenAndSetCurrent(mapObject, allowEdit);
         }
 
         private float _tweenRatio = 1;

@@ -619,7 +619,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import
             _selectedLayer = null;
             ImportSource = null;
             _importModel = null;
-            TargetDataType = DataType.Unspecified;
+            TargetDataType = DataType.NotSet;
             ImportState.Value = State.Empty;
             AssetSelected = null;
             LatestSearch = "";
@@ -845,7 +845,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import
                 // This guarded case must stay above the plain ImportDataValid case. The reverse
                 // order would make it unreachable and fail to compile. Well imports skip the data
                 // type dropdown, so the type is set as soon as the file is valid.
-                case State.ImportDataValid when AvailableDataTypes.Contains(DataType.Well):
+                case State.ImportDataValid when AvailableDataTypes.Contains(DataType.Wellbore):
                     OnInputDataTypeChanged();
                     break;
 
@@ -872,16 +872,16 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import
             if (_importModel == null)
                 return;
 
-            if (AvailableDataTypes.Contains(DataType.Well))
+            if (AvailableDataTypes.Contains(DataType.Wellbore))
             {
-                TargetDataType = DataType.Well;
+                TargetDataType = DataType.Wellbore;
             }
             else
             {
                 // -1 is to remove the "not found" option
                 TargetDataType = _importModalContent.ImportDataType.DropdownTmp.value > 0
                     ? AvailableDataTypes[_importModalContent.ImportDataType.DropdownTmp.value - 1]
-                    : DataType.Unspecified;
+                    : DataType.NotSet;
             }
 
             // An unknown or unavailable type stops here, leaving the model's data type unchanged.
@@ -944,7 +944,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import
 
             // Wells draw the mapping with an empty feature list. Other types draw from the
             // imported features and then apply the mapping right away, so the preview reflects it.
-            if (AvailableDataTypes.Contains(DataType.Well))
+            if (AvailableDataTypes.Contains(DataType.Wellbore))
             {
                 DrawAttributeMap(_importModel, new List<Feature>(), _importModel.ImportKeys,
                     _importModel.DataTypeKeys);
@@ -1324,7 +1324,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import
                 ShowLoading = true,
                 AvailableDataTypes = DataTypeExtensions.All,
                 RestrictDataTypeSelection = false,
-                RestrictedDataType = DataType.Unspecified,
+                RestrictedDataType = DataType.NotSet,
             };
 
             IEditableDataSource editableDataSource = null;

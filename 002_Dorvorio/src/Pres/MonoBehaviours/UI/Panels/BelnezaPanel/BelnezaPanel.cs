@@ -219,7 +219,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.BelnezaPanel
         /// </summary>
         private void CheckLoadedWellbore()
         {
-            var wellBoreIsInHierarchy = contentManager.TryGetDataTypeContent(Dorvorio.Shared.Models.Internal.DataManagement.DataType.BoreProjection, out var wellboreProjectionGroup);
+            var wellBoreIsInHierarchy = contentManager.TryGetDataTypeContent(Dorvorio.Shared.Models.Internal.DataManagement.DataType.Wellbore, out var wellboreProjectionGroup);
 
             if (wellboreProjectionGroup == null) return;
 
@@ -483,10 +483,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.BelnezaPanel
             chronostratigraphyIDs.Clear();
             sequencesIDs.Clear();
             mapObjectList.Clear();
-            contentManager.TryGetDataTypeContent(Dorvorio.Shared.Models.Internal.DataManagement.DataType.BoreProjection, out var wellboreProjectionGroup);
+            contentManager.TryGetDataTypeContent(Dorvorio.Shared.Models.Internal.DataManagement.DataType.Wellbore, out var wellboreProjectionGroup);
             if (wellboreProjectionGroup != null)
             {
-                FilterManager.Instance.ResetBelnezaFilter(Dorvorio.Shared.Models.Internal.DataManagement.DataType.BoreProjection, filterID);
+                FilterManager.Instance.ResetBelnezaFilter(Dorvorio.Shared.Models.Internal.DataManagement.DataType.Wellbore, filterID);
                 foreach (MapObject map in wellboreProjectionGroup.MapObjects)
                 {
                     map.showStratigraphy.Value = null;
@@ -524,7 +524,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.BelnezaPanel
         {
             if (_content.MapObjectList.ListItemCount == 0)
             {
-                contentManager.TryGetDataTypeContent(Dorvorio.Shared.Models.Internal.DataManagement.DataType.BoreProjection, out var wellboreProjectionGroup);
+                contentManager.TryGetDataTypeContent(Dorvorio.Shared.Models.Internal.DataManagement.DataType.Wellbore, out var wellboreProjectionGroup);
                 if (wellboreProjectionGroup != null)
                 {
                     foreach (MapObject map in wellboreProjectionGroup.MapObjects)
@@ -1362,7 +1362,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.BelnezaPanel
 
             // The result is not checked. A missing well projection group would throw in the loop
             // below.
-            Singleton<ContentManager>.Instance.TryGetDataTypeContent(Dorvorio.Shared.Models.Internal.DataManagement.DataType.BoreProjection, out DataTypeContent wellboreProjectionGroup);
+            Singleton<ContentManager>.Instance.TryGetDataTypeContent(Dorvorio.Shared.Models.Internal.DataManagement.DataType.Wellbore, out DataTypeContent wellboreProjectionGroup);
             foreach (MapObject item in wellboreProjectionGroup.MapObjects)
             {
                 bool availableCheck = false;

@@ -2722,7 +2722,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
         /// </summary>
         private void GetPossibleLicenceRefValues()
         {
-            Singleton<ContentManager>.Instance.TryGetDataTypeContent(DataType.PL, out var content);
+            Singleton<ContentManager>.Instance.TryGetDataTypeContent(DataType.Licence, out var content);
             if (content != null && content.HasMapObjects)
             {
                 _possibleLicenceContentIdentifiers.Clear();
@@ -2742,7 +2742,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
                 "properties.Name",
             };
             
-            SessionManager.Instance.WebClient.GetAllCosmosItemsOfDataType(DataType.PL, req,
+            SessionManager.Instance.WebClient.GetAllCosmosItemsOfDataType(DataType.Licence, req,
                 (_, res) =>
                 {
                     if (res.IsNonNullAndSuccess())
@@ -2761,7 +2761,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
                             // unparsable Guid throws inside the callback.
                             if (!string.IsNullOrEmpty(name))
                             {
-                                var contentIdentifier = new ContentIdentifier(name, name, contentType, DataType.PL,
+                                var contentIdentifier = new ContentIdentifier(name, name, contentType, DataType.Licence,
                                     contentId);
                                 _possibleLicenceContentIdentifiers.Add(contentIdentifier);
                             }

@@ -49,7 +49,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView.Hierar
         {
             Asset = asset;
 
-            if (Asset.DataType == Shared.Models.Internal.DataManagement.DataType.NpdProspect)
+            if (Asset.DataType == Shared.Models.Internal.DataManagement.DataType.Prospect)
             {
                 DataManagerFactory.GetProspectManager().GetNpdProspectRawFromCloud(Asset.ContentId, (prospect, success) =>
                 {
