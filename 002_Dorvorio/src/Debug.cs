@@ -56,7 +56,7 @@ namespace Dorvorio
             LogInternal(LogType.LogWarning, message?.ToString(), contextPairs);
         }
 
-        public static void LogError(object message, (string key, string value)[] contextPairs = null)
+        public static void LogError(object message, params (string key, string value)[] contextPairs)
         {
             LogInternal(LogType.LogError, message?.ToString(), contextPairs);
         }

@@ -328,8 +328,8 @@ namespace Dorvorio.Core.Managers.AppManagers {
             // Each inner ring is derived from 90% of the ring outside it; with an outer radius of
             // 1000 the helper is asked for lengths near 900 and then near the value returned for
             // that.
-            var eventualRadius1 = RulerExtensions.GetAutoGeoLength(c_worldScale: -1, outerRadius * 0.9f);
-            var eventualRadius2 = RulerExtensions.GetAutoGeoLength(c_worldScale: -1, eventualRadius1 * 0.9f);
+            var eventualRadius1 = RulerExtensions.GetAutoGeoLength(maxPixelLength: -1, outerRadius * 0.9f);
+            var eventualRadius2 = RulerExtensions.GetAutoGeoLength(maxPixelLength: -1, eventualRadius1 * 0.9f);
 
             newRadiusRuler.SetRadiusSegments(new[] {
                 outerRadius, eventualRadius1, eventualRadius2

@@ -39,7 +39,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
         public void Init(Action onPointerEnter, Action onPointerExit) =>
             Init(onPointerEnter, _standardEnterDelay, onPointerExit, _standardExitDelay);
 
-        public void Init(Action onPointerEnter, float enterDelay, Action onPointerExit, float exitDelay)
+        public void Init(Action onPointerEnter, float enterDelay, Action onPointerExit, float exitDelay = 0f)
         {
             // Null callbacks become no-ops so the timers can invoke them without checks.
             _onEnter = onPointerEnter ?? (() => { });

@@ -23,7 +23,7 @@ public class WarningModal : ModalBase
     /// Opens the warning modal and rebinds both buttons, so callbacks from an earlier warning never
     /// fire again.
     /// </summary>
-    public void SetWarning(string message, Action onConfirm, Action onCancel = null)
+    public void SetWarning(string message, Action onConfirm = null, Action onCancel = null)
     {
         MainCanvas.ModalsContainer.Open<WarningModal>();
 

@@ -234,7 +234,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups
             InitMultiple(mapObject.DataType, dictionaryMapObjectsAndSublayerIds, isAdmin);
         }
 
-        public void InitMultiple(DataType restrictedDataType, Dictionary<Guid, Guid> dictionaryMapObjectsAndSublayerIds, bool currentLayerIsAdmin)
+        public void InitMultiple(DataType restrictedDataType, Dictionary<Guid, Guid> dictionaryMapObjectsAndSublayerIds, bool currentLayerIsAdmin = false)
         {
             // Clear runs first so handlers added by outside callers to OnMoveLayer are dropped
             // before a new set of objects is shown.

@@ -124,7 +124,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility
                     _outline?.gameObject.SetActive(false);
                     selectable.targetGraphic = background;
                     _tintTargetCache.Add(new TintTarget(background, ComponentStyling.BackgroundColors.Standard));
-                    _tintTargetCache.Add(new TintTarget(graphics: graphics, tint: ComponentStyling.GraphicsColors.HoverContrast));
+                    _tintTargetCache.Add(new TintTarget(graphics: graphics, colors: ComponentStyling.GraphicsColors.HoverContrast));
                     selectable.EnsureComponent<MultiGraphicsColorTintSelectable>().TintTargets = _tintTargetCache.ToArray();
                     break;
                 case DropdownStyle.Secondary:

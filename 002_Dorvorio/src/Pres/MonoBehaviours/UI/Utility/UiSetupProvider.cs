@@ -234,7 +234,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility
             return dropdown;
         }
 
-        public static TMP_InputField NewInputFieldObject(string name, RectTransform parent, string text)
+        public static TMP_InputField NewInputFieldObject(string name, RectTransform parent, string text = "")
         {
             var go = Object.Instantiate(AppManagers.UiManager.Instance.UiContainer.UnderlinedInputFieldPrefab, parent).GetComponent<TMP_InputField>();
             go.gameObject.name = name;
@@ -425,7 +425,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility
             return textObject.GetComponent<RectTransform>();
         }
         
-        public static TextMeshProUGUI NewTextObjectTMP(string name, RectTransform parent, string text, bool raycast = false)
+        public static TextMeshProUGUI NewTextObjectTMP(string name, RectTransform parent, string text = "", bool raycast = false)
         {
             var textObject = CreateUiElement<TextMeshProUGUI>(name, parent);
             

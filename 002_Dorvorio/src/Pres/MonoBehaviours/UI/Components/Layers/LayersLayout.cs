@@ -182,7 +182,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
             // returned also returns any active NewLayerDrawer nested under it, so the drawer does
             // not go back to the pool still attached to a recycled row.
             _inputPool = new Pool<LayerInputButton>(
-                constructor: () => Instantiate(_inputButtonPrefab, _poolContainer),
+                create: () => Instantiate(_inputButtonPrefab, _poolContainer),
                 spawner: i => i.SetIsNarrow(_isNarrowLayout),
                 despawner: i =>
                            {
@@ -198,7 +198,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
             // Drawers are cleared of hierarchy and event handlers on return, so a reused drawer
             // keeps no callbacks from its previous folder.
             _newLayerDrawerPool = new Pool<NewLayerDrawer>(
-                constructor: () => Instantiate(_newLayerDrawerPrefab, Layout),
+                create: () => Instantiate(_newLayerDrawerPrefab, Layout),
                 spawner: i => { },
                 despawner: i =>
                            {
@@ -208,7 +208,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
                            });
 
             _sourceButtonPool = new Pool<SourceButton>(
-                constructor: () => Instantiate(_sourceButtonPrefab, _sourcesLayout.RectTr),
+                create: () => Instantiate(_sourceButtonPrefab, _sourcesLayout.RectTr),
                 spawner: i => { },
                 despawner: i =>
                            {

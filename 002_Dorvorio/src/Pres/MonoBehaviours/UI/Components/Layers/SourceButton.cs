@@ -17,7 +17,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
         /// Shows either the logo or the text label, never both. A null logo falls back to the
         /// label.
         /// </summary>
-        public void Init(string source, Sprite logo)
+        public void Init(string source, Sprite logo = null)
         {
             _logo.Sprite = logo;
             _sourceLabel.text = source;

@@ -171,7 +171,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Styling
         /// Turns off the Selectable's own transition so it does not tint over these colours.
         /// Colours are then applied directly, whether or not the state value changed.
         /// </summary>
-        public void ForceRefreshColors(bool tryTween)
+        public void ForceRefreshColors(bool tryTween = false)
         {
             //Trick off the selectable so we can change states without tints
             Selectable.transition = Selectable.Transition.None;

@@ -28,7 +28,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.ApaApplication {
     public int Year;
     public Guid[] ApplicationPriority;
     
-    public ApplicationPriorityPreferences(string company, int year, Guid[] applicationPriority) {
+    public ApplicationPriorityPreferences(string company, int year, Guid[] applicationPriority = null) {
       Company = company;
       Year = year;
       ApplicationPriority = applicationPriority;

@@ -154,7 +154,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataSources
 
             if (!_hasObjects) _toggle.isOn = false;
 
-            _dataTypeText.text = $"{objectCount} {Model.Layer.DataTypeInfo.Type.Name(objectCount: objectCount)}";
+            _dataTypeText.text = $"{objectCount} {Model.Layer.DataTypeInfo.Type.Name(count: objectCount)}";
         }
 
         public void SetSourceState(ContentLoadingState state) => SetSourceState(state.LoadingState());

@@ -399,7 +399,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import
             RefreshNextButton();
         }
 
-        protected void SetTabInteractive(int tabIndex, bool interactive)
+        protected void SetTabInteractive(int tabIndex, bool interactive = true)
         {
             var button = Tabs.Keys.ToArray()[tabIndex];
             button.interactable = interactive;

@@ -301,11 +301,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.BelnezaPanel
         /// </summary>
         private void DeserializeObjects()
         {
-            QueryParameterDto queryParam1 = new QueryParameterDto(operatorValue: "and", fieldName: "ContentType", comparer: "=", fieldValues: Dorvorio.Shared.Models.Internal.ContentTypeConstants.WellboreMetaData);
-            QueryParameterDto queryParam2 = new QueryParameterDto(operatorValue: "and", fieldName: "Source", comparer: "=", fieldValues: "BELNEZA");
-            QueryParameterDto queryParam3 = new QueryParameterDto(operatorValue: "and", fieldName: "Type", comparer: "=", fieldValues: "Lithostratigraphy");
-            QueryParameterDto queryParam4 = new QueryParameterDto(operatorValue: "or", fieldName: "Type", comparer: "=", fieldValues: "Chronostratigraphy");
-            QueryParameterDto queryParam5 = new QueryParameterDto(operatorValue: "or", fieldName: "Type", comparer: "=", fieldValues: "Sequencestratigraphy");
+            QueryParameterDto queryParam1 = new QueryParameterDto(logicalOperator: "and", propertyName: "ContentType", comparisonOperator: "=", value: Dorvorio.Shared.Models.Internal.ContentTypeConstants.WellboreMetaData);
+            QueryParameterDto queryParam2 = new QueryParameterDto(logicalOperator: "and", propertyName: "Source", comparisonOperator: "=", value: "BELNEZA");
+            QueryParameterDto queryParam3 = new QueryParameterDto(logicalOperator: "and", propertyName: "Type", comparisonOperator: "=", value: "Lithostratigraphy");
+            QueryParameterDto queryParam4 = new QueryParameterDto(logicalOperator: "or", propertyName: "Type", comparisonOperator: "=", value: "Chronostratigraphy");
+            QueryParameterDto queryParam5 = new QueryParameterDto(logicalOperator: "or", propertyName: "Type", comparisonOperator: "=", value: "Sequencestratigraphy");
 
             QueryParameterDto[] queryParams = new QueryParameterDto[] { queryParam1, queryParam2, queryParam3, queryParam4, queryParam5 };
             SearchFilterDto dto = new SearchFilterDto(new List<string>() { "ReferenceContentId", "Type", "Values" }, queryParams);

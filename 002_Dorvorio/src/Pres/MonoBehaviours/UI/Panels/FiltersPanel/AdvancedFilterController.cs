@@ -101,7 +101,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.FiltersPanel
             _header.richText = false;
             _header.font = style.MediumUiFontTmp;
 
-            _filterInfoText.StyleTextCustomSize(fontMaxSize: 10);
+            _filterInfoText.StyleTextCustomSize(fontSize: 10);
             _filterInfoText.richText = false;
             _filterInfoText.font = style.RegularUiFontTmp;
 

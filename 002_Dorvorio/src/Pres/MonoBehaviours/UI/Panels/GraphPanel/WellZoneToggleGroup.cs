@@ -40,7 +40,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
     /// </summary>
     private bool _isModifyingTogglesStates = false;
 
-    public void Init(List<ToggleGroupData> toggleGroupData, bool defaultValue)
+    public void Init(List<ToggleGroupData> toggleGroupData, bool defaultValue = true)
     {
       // Copied so later removals don't change the caller's list.
       _toggleGroupData = new List<ToggleGroupData>(toggleGroupData);
@@ -303,7 +303,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
 
       public IMapObjectIdentifier MapObjectReference { get; private set; }
 
-      public ToggleGroupData(string label, bool dataIsValid, Sprite sprite, IMapObjectIdentifier mapObjectReference = null)
+      public ToggleGroupData(string label, bool dataIsValid, Sprite sprite = null, IMapObjectIdentifier mapObjectReference = null)
       {
         Label = label;
         DataIsValid = dataIsValid;

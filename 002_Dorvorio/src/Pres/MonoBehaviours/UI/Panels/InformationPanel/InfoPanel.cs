@@ -503,7 +503,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel
         /// Compare mode locks dragging and resizing, hides the trail and scrolls tabs sideways;
         /// leaving it restores vertical scroll and resets graphs.
         /// </summary>
-        public void SetCompared(bool isInCompare)
+        public void SetCompared(bool isInCompare = true)
         {
             IsInCompare = isInCompare;
             GrabAllowed = !isInCompare;
@@ -576,7 +576,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel
         public static InfoPanel GetInfoPanel(MapObject mapObject) => GetInfoPanel(mapObject, forceNew: true);
         public static InfoPanel GetInfoPanel(MapObjectIdentifier mapObject) => GetInfoPanel(mapObject, forceNew: true);
 
-        public static void OpenInfoPanel(MapObject mapObject, bool forceNew) => GetInfoPanel(mapObject, forceNew).SetFocused();
+        public static void OpenInfoPanel(MapObject mapObject, bool forceNew = false) => GetInfoPanel(mapObject, forceNew).SetFocused();
 
         public static InfoPanel GetInfoPanel(MapObject mapObject, bool forceNew)
         {

@@ -376,8 +376,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars {
         /// have an item in UiItems, or the indexer throws.
         /// </summary>
         private void DeleteSlide(Slide slide) {
-            WarningUi.SetWarning(target: _slidesLayout.UiItems[slide].RectTr,
-                onConfirm: () => PresMan.DeleteSlide(slide),
+            WarningUi.SetWarning(targetElement: _slidesLayout.UiItems[slide].RectTr,
+                confirmAction: () => PresMan.DeleteSlide(slide),
                 confirmText: "Delete",
                 cancelText: "Cancel");
         }

@@ -1869,7 +1869,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 		/// samples whose depth lies in the welltop's range. The Balance mineral is skipped, so the
 		/// array can end with unset default entries.
 		/// </summary>
-		public PieGraphModel GetWelltopPieChartModel(IWelltop welltop, PlotSource plotSource, object parameters)
+		public PieGraphModel GetWelltopPieChartModel(IWelltop welltop, PlotSource plotSource, object parameters = null)
 		{
 			Dictionary<string, IEnumerable<IPlotItem>> availableItems = this.GetAllAvailableItems(plotSource);
 			IPlotItem[] availableItems2 = availableItems.Values.First<IEnumerable<IPlotItem>>().ToArray<IPlotItem>();

@@ -421,7 +421,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
         /// _profilesCache is shared and cleared on each call, so the returned copy must be taken
         /// before calling another method that uses it.
         /// </summary>
-        public ProfileState[] GetAllProfilesStates(TabType? tab, bool includeInvalid = false)
+        public ProfileState[] GetAllProfilesStates(TabType? tab = null, bool includeInvalid = false)
         {
             _profilesCache.Clear();
             foreach (var asset in _assetData)
@@ -456,7 +456,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
         /// A profile in a known profile set counts only when the matching set and case is active; a
         /// profile whose set is unlisted always counts. On the reserves tab only errors filter.
         /// </summary>
-        public ProfileState[] GetActiveProfileStates(AssetData asset, TabType? tab)
+        public ProfileState[] GetActiveProfileStates(AssetData asset, TabType? tab = null)
         {
             var activeProfiles = asset.Profiles;
 

@@ -92,7 +92,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
             _importModalContent.GeometryTypeText.gameObject.SetActive(false);
             _importModalContent.ItemInputFieldSearch.onEndEdit.AddListener(text =>
             {
-                SearchForAsset(text, true, contentFilter: x => SupportedDataTypes.Contains(x.DataType));
+                SearchForAsset(text, true, filter: x => SupportedDataTypes.Contains(x.DataType));
             });	
             _importModalContent.ClearSearchButton.onClick.AddListener(ClearSearchForAsset);
             _importModalContent.HomeButton.onClick.AddListener(() =>
@@ -266,7 +266,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
                 // searched before.
                 LatestSearch = "";
                 SearchForAsset(ProductionProfiles[0].ReferenceContentName, true,
-                    contentFilter: x => SupportedDataTypes.Contains(x.DataType));
+                    filter: x => SupportedDataTypes.Contains(x.DataType));
             }
 
             ValidateTabs();

@@ -191,7 +191,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.PresentationPanel.Slide_Ui
             _attachImageButton.onClick.AddListener(SetImageByFileBrowser);
             // Removing the image first asks for confirmation; RemoveImage runs only if the user
             // picks "Remove".
-            _removeImageButton.onClick.AddListener(() => WarningUi.SetWarning(_removeImageButton.RectTr(), RemoveImage, "Remove", "Cancel", xPos: 125f));
+            _removeImageButton.onClick.AddListener(() => WarningUi.SetWarning(_removeImageButton.RectTr(), RemoveImage, "Remove", "Cancel", warningWidth: 125f));
             _imagePreviewHoverElements.HideImmediate();
             // The three hover flags are kept apart so the overlay stays visible while the pointer
             // moves from the preview onto one of its buttons. It hides only when none of the three
@@ -413,8 +413,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.PresentationPanel.Slide_Ui
             _positionMeta.SetAttachedMetaLabel(maybeAttached, Slide.HasNavigationMeta && Slide.NavigationProperties.ViewType == ViewType.Map);
             _wellViewMeta.SetAttachedMetaLabel(maybeAttached, isWellView);
             _filtersMeta.SetAttachedMetaLabel(filtersMeta ? FilterSettings.ShortSummary(Slide.FilterSettings) : "None attached", filtersMeta);
-            _surfacesMeta.SetAttachedMetaLabel(surfaceMeta ? "Surface settings attached" : "None attached", hasAttached: surfaceMeta);
-            _layerSettingsMeta.SetAttachedMetaLabel(layerMeta ? Slide.LayerSettings.ShortSummary() : "None attached", hasAttached: Slide.HasLayersMeta);
+            _surfacesMeta.SetAttachedMetaLabel(surfaceMeta ? "Surface settings attached" : "None attached", hasData: surfaceMeta);
+            _layerSettingsMeta.SetAttachedMetaLabel(layerMeta ? Slide.LayerSettings.ShortSummary() : "None attached", hasData: Slide.HasLayersMeta);
             _uiLayoutMeta.SetAttachedMetaLabel(uiLayoutMeta ? Slide.UiLayoutSettings.ShortSummary() : "None attached", Slide.HasUiLayoutMeta);
             _uiWidgetsMeta.SetAttachedMetaLabel(uiWidgetsMeta ? Slide.UiWidgetsSettings.ShortSummary() : "None attached", Slide.HasUiWidgetsMeta);
 

@@ -91,7 +91,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.Selection
 			_clearSelectionButton.onClick.AddListener(_selectionMan.ClearSelection);
 			
 			_dataTypeOptionsDrawerPool = new Pool<DataTypeOptionsDrawer>(
-				createNew: () =>
+				create: () =>
 				{
 					DataTypeOptionsDrawer instance = Instantiate(_dataTypeOptionsDrawerPrefab, _selectionActionDrawersContainer);
 					// Each pooled drawer resizes the selection drawer when it expands; this

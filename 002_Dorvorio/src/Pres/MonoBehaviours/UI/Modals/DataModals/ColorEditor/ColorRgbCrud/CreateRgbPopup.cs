@@ -233,7 +233,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor.ColorRgb
         /// In update mode, if no preset colour has rgbContentId, the fields and the picker keep
         /// their previous values, while the header already says update/delete.
         /// </summary>
-        public void InitializeComponents(string sectionName, bool isUpdate, Guid rgbContentId)
+        public void InitializeComponents(string sectionName = null, bool isUpdate = false, Guid rgbContentId = default)
         {
             SetUpdateVisibility(isUpdate);
             _isEditMode = isUpdate;

@@ -710,11 +710,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.QuanorenData.Licence
             SearchFilterDto searchFilter = new SearchFilterDto(new[]
             {
                 new QueryParameterDto(
-                    conjunction: "and", paramName: "ContentType", symbol: "=", value: "LicenceData"),
+                    logicalOperator: "and", propertyName: "ContentType", comparisonOperator: "=", value: "LicenceData"),
                 new QueryParameterDto(
-                    conjunction: "and", paramName: "Type", symbol: "=", value: "BD Book licence data"),
+                    logicalOperator: "and", propertyName: "Type", comparisonOperator: "=", value: "BD Book licence data"),
                 new QueryParameterDto(
-                    conjunction: "and", paramName: "ReferenceContentId", symbol: "=", value: _model!.DorvorioId),
+                    logicalOperator: "and", propertyName: "ReferenceContentId", comparisonOperator: "=", value: _model!.DorvorioId),
             });
 
             SessionManager.Instance.WebClient.Search(searchFilter, (HTTPRequest request, HTTPResponse? res) =>
