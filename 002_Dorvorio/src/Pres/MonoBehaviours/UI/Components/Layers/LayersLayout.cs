@@ -183,8 +183,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
             // not go back to the pool still attached to a recycled row.
             _inputPool = new Pool<LayerInputButton>(
                 create: () => Instantiate(_inputButtonPrefab, _poolContainer),
-                spawner: i => i.SetIsNarrow(_isNarrowLayout),
-                despawner: i =>
+                onGet: i => i.SetIsNarrow(_isNarrowLayout),
+                onReturn: i =>
                            {
                                i.gameObject.SetActive(false);
                                i.RectTr.SetParent(_poolContainer);
@@ -199,8 +199,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
             // keeps no callbacks from its previous folder.
             _newLayerDrawerPool = new Pool<NewLayerDrawer>(
                 create: () => Instantiate(_newLayerDrawerPrefab, Layout),
-                spawner: i => { },
-                despawner: i =>
+                onGet: i => { },
+                onReturn: i =>
                            {
                                i.ClearHierarchyAndEvents();
                                i.gameObject.SetActive(false);
@@ -209,8 +209,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
 
             _sourceButtonPool = new Pool<SourceButton>(
                 create: () => Instantiate(_sourceButtonPrefab, _sourcesLayout.RectTr),
-                spawner: i => { },
-                despawner: i =>
+                onGet: i => { },
+                onReturn: i =>
                            {
                                i.gameObject.SetActive(false);
                            }

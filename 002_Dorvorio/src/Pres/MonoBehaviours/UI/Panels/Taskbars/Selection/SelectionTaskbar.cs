@@ -99,8 +99,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.Selection
 					instance.IsExpanded.OnValueChanged += _selectionDrawer.RefreshHeight;
 					return instance;
 				},
-				doOnGet: _ => {},
-				doOnReturn: i => i.gameObject.SetActive(false)
+				onGet: _ => {},
+				onReturn: i => i.gameObject.SetActive(false)
 			);
 
 			_visibilityRadioButtons.OnValueChanged += OnVisibilityRadioButtonsValueChanged;
