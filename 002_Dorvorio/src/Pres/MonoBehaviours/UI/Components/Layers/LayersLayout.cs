@@ -182,9 +182,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
             // returned also returns any active NewLayerDrawer nested under it, so the drawer does
             // not go back to the pool still attached to a recycled row.
             _inputPool = new Pool<LayerInputButton>(
-                constructor: () => Instantiate(_inputButtonPrefab, _poolContainer),
-                spawner: i => i.SetIsNarrow(_isNarrowLayout),
-                despawner: i =>
+                create: () => Instantiate(_inputButtonPrefab, _poolContainer),
+                onGet: i => i.SetIsNarrow(_isNarrowLayout),
+                onReturn: i =>
                            {
                                i.gameObject.SetActive(false);
                                i.RectTr.SetParent(_poolContainer);
@@ -198,9 +198,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
             // Drawers are cleared of hierarchy and event handlers on return, so a reused drawer
             // keeps no callbacks from its previous folder.
             _newLayerDrawerPool = new Pool<NewLayerDrawer>(
-                constructor: () => Instantiate(_newLayerDrawerPrefab, Layout),
-                spawner: i => { },
-                despawner: i =>
+                create: () => Instantiate(_newLayerDrawerPrefab, Layout),
+                onGet: i => { },
+                onReturn: i =>
                            {
                                i.ClearHierarchyAndEvents();
                                i.gameObject.SetActive(false);
@@ -208,9 +208,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
                            });
 
             _sourceButtonPool = new Pool<SourceButton>(
-                constructor: () => Instantiate(_sourceButtonPrefab, _sourcesLayout.RectTr),
-                spawner: i => { },
-                despawner: i =>
+                create: () => Instantiate(_sourceButtonPrefab, _sourcesLayout.RectTr),
+                onGet: i => { },
+                onReturn: i =>
                            {
                                i.gameObject.SetActive(false);
                            }

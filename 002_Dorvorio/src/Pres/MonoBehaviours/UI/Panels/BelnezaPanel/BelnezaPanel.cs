@@ -219,7 +219,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.BelnezaPanel
         /// </summary>
         private void CheckLoadedWellbore()
         {
-            var wellBoreIsInHierarchy = contentManager.TryGetDataTypeContent(Dorvorio.Shared.Models.Internal.DataManagement.DataType.BoreProjection, out var wellboreProjectionGroup);
+            var wellBoreIsInHierarchy = contentManager.TryGetDataTypeContent(Dorvorio.Shared.Models.Internal.DataManagement.DataType.Wellbore, out var wellboreProjectionGroup);
 
             if (wellboreProjectionGroup == null) return;
 
@@ -301,11 +301,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.BelnezaPanel
         /// </summary>
         private void DeserializeObjects()
         {
-            QueryParameterDto queryParam1 = new QueryParameterDto(operatorValue: "and", fieldName: "ContentType", comparer: "=", fieldValues: Dorvorio.Shared.Models.Internal.ContentTypeConstants.WellboreMetaData);
-            QueryParameterDto queryParam2 = new QueryParameterDto(operatorValue: "and", fieldName: "Source", comparer: "=", fieldValues: "BELNEZA");
-            QueryParameterDto queryParam3 = new QueryParameterDto(operatorValue: "and", fieldName: "Type", comparer: "=", fieldValues: "Lithostratigraphy");
-            QueryParameterDto queryParam4 = new QueryParameterDto(operatorValue: "or", fieldName: "Type", comparer: "=", fieldValues: "Chronostratigraphy");
-            QueryParameterDto queryParam5 = new QueryParameterDto(operatorValue: "or", fieldName: "Type", comparer: "=", fieldValues: "Sequencestratigraphy");
+            QueryParameterDto queryParam1 = new QueryParameterDto(logicalOperator: "and", propertyName: "ContentType", comparisonOperator: "=", value: Dorvorio.Shared.Models.Internal.ContentTypeConstants.WellboreMetaData);
+            QueryParameterDto queryParam2 = new QueryParameterDto(logicalOperator: "and", propertyName: "Source", comparisonOperator: "=", value: "BELNEZA");
+            QueryParameterDto queryParam3 = new QueryParameterDto(logicalOperator: "and", propertyName: "Type", comparisonOperator: "=", value: "Lithostratigraphy");
+            QueryParameterDto queryParam4 = new QueryParameterDto(logicalOperator: "or", propertyName: "Type", comparisonOperator: "=", value: "Chronostratigraphy");
+            QueryParameterDto queryParam5 = new QueryParameterDto(logicalOperator: "or", propertyName: "Type", comparisonOperator: "=", value: "Sequencestratigraphy");
 
             QueryParameterDto[] queryParams = new QueryParameterDto[] { queryParam1, queryParam2, queryParam3, queryParam4, queryParam5 };
             SearchFilterDto dto = new SearchFilterDto(new List<string>() { "ReferenceContentId", "Type", "Values" }, queryParams);
@@ -483,10 +483,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.BelnezaPanel
             chronostratigraphyIDs.Clear();
             sequencesIDs.Clear();
             mapObjectList.Clear();
-            contentManager.TryGetDataTypeContent(Dorvorio.Shared.Models.Internal.DataManagement.DataType.BoreProjection, out var wellboreProjectionGroup);
+            contentManager.TryGetDataTypeContent(Dorvorio.Shared.Models.Internal.DataManagement.DataType.Wellbore, out var wellboreProjectionGroup);
             if (wellboreProjectionGroup != null)
             {
-                FilterManager.Instance.ResetBelnezaFilter(Dorvorio.Shared.Models.Internal.DataManagement.DataType.BoreProjection, filterID);
+                FilterManager.Instance.ResetBelnezaFilter(Dorvorio.Shared.Models.Internal.DataManagement.DataType.Wellbore, filterID);
                 foreach (MapObject map in wellboreProjectionGroup.MapObjects)
                 {
                     map.showStratigraphy.Value = null;
@@ -524,7 +524,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.BelnezaPanel
         {
             if (_content.MapObjectList.ListItemCount == 0)
             {
-                contentManager.TryGetDataTypeContent(Dorvorio.Shared.Models.Internal.DataManagement.DataType.BoreProjection, out var wellboreProjectionGroup);
+                contentManager.TryGetDataTypeContent(Dorvorio.Shared.Models.Internal.DataManagement.DataType.Wellbore, out var wellboreProjectionGroup);
                 if (wellboreProjectionGroup != null)
                 {
                     foreach (MapObject map in wellboreProjectionGroup.MapObjects)
@@ -1362,7 +1362,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.BelnezaPanel
 
             // The result is not checked. A missing well projection group would throw in the loop
             // below.
-            Singleton<ContentManager>.Instance.TryGetDataTypeContent(Dorvorio.Shared.Models.Internal.DataManagement.DataType.BoreProjection, out DataTypeContent wellboreProjectionGroup);
+            Singleton<ContentManager>.Instance.TryGetDataTypeContent(Dorvorio.Shared.Models.Internal.DataManagement.DataType.Wellbore, out DataTypeContent wellboreProjectionGroup);
             foreach (MapObject item in wellboreProjectionGroup.MapObjects)
             {
                 bool availableCheck = false;

@@ -340,8 +340,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars {
             var hasManySlides = HasActivePresentation && _renderedPresentation.SlideCount > 1;
 
             _slideControllers.RaycastSettings = hasManySlides
-                ? FadeableElement.RaycastSetting.TargetIfVisible
-                : FadeableElement.RaycastSetting.DontTarget;
+                ? FadeableElement.RaycastSetting.MatchVisibility
+                : FadeableElement.RaycastSetting.AlwaysOff;
             _copySlideButton.interactable = hasSlides;
             _deleteSlideButton.interactable = hasSlides;
             _slideControllers.SetVisible(HasActivePresentation && hasManySlides);
@@ -376,8 +376,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars {
         /// have an item in UiItems, or the indexer throws.
         /// </summary>
         private void DeleteSlide(Slide slide) {
-            WarningUi.SetWarning(target: _slidesLayout.UiItems[slide].RectTr,
-                onConfirm: () => PresMan.DeleteSlide(slide),
+            WarningUi.SetWarning(targetElement: _slidesLayout.UiItems[slide].RectTr,
+                confirmAction: () => PresMan.DeleteSlide(slide),
                 confirmText: "Delete",
                 cancelText: "Cancel");
         }
