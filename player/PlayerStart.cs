@@ -1,0 +1,200 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Dorvorio.Startup;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Dorvorio.Player
+{
+    /// <summary>
+    /// The host's part of a start, which Unity does for a built game: builds the main scene's objects in code,
+    /// starts them through the engine's frame loop, signs in through the login panel and lets MainSceneInit run.
+    /// The program's startup classes are reached by name, as the scene file names them.
+    /// </summary>
+    public static class PlayerStart
+    {
+        private const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        private static readonly Assembly Program = typeof(DorvorioConstants).Assembly;
+
+        /// <summary>Components the prefabs carry without a field for them (the code looks them up with GetComponent).</summary>
+        private static readonly Dictionary<string, Type[]> ExtraComponents = new Dictionary<string, Type[]>
+        {
+            ["LoadingScreenCanvas"] = new[] { T("UnityEngine.UI.CanvasScaler, UnityEngine.UI") },
+            ["LogInPanelUi"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.SelectableTabber") },
+        };
+
+        /// <summary>The scene's MainSceneInit, once built.</summary>
+        public static MonoBehaviour SceneInit { get; private set; }
+
+        /// <summary>A type of the program (or, with an assembly name, of another assembly) by its full name; null when not compiled.</summary>
+        public static Type T(string name) => name.Contains(',') ? Type.GetType(name) : Program.GetType(name);
+
+        /// <summary>Whether SceneInitBase.InitializationFinished is set.</summary>
+        public static bool InitializationFinished => Get(T("Dorvorio.Startup.SceneInitBase"), "InitializationFinished") as bool? == true;
+
+        /// <summary>Points the program at the API, sets the data folder and builds the scene.</summary>
+        public static void BuildScene(string apiBaseUrl, string dataFolder)
+        {
+            var url = apiBaseUrl.TrimEnd('/') + "/";
+            DorvorioConstants.DevBaseUrl = DorvorioConstants.BetaBaseUrl = DorvorioConstants.ProdBaseUrl = url;
+            Application.persistentDataPath = dataFolder;
+            var builder = new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value));
+
+            var managers = new GameObject("Managers");
+            builder.AddToScene("ScreenshotManager", false, null, typeof(AlmostEngine.Screenshot.ScreenshotManager)).transform.SetParent(managers.transform);
+            builder.AddToScene("EventSystem", false, null, T("UnityEngine.EventSystems.EventSystem, UnityEngine.UI"));
+            builder.AddToScene("PrefabContainer", true, null, T("Dorvorio.Pres.MonoBehaviours.Container.PrefabContainer"));
+            var map = builder.AddToScene("MapNavigation", false, null, T("Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers.MapNavigationHandler"));
+            builder.AddToScene("WellpathNavigation", false, null, T("Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers.WellpathNavigationHandler"));
+            foreach (var camera in map.GetComponentsInChildren<Camera>(true))
+            {
+                camera.gameObject.tag = "MainCamera";
+            }
+
+            builder.AddToScene("UpdaterController", false, go =>
+            {
+                var config = Get(go.GetComponent(T("Dorvorio.Updater.Scripts.Core.UpdaterController")), "ConfigFile");
+                Set(config, "BaseUrl", url.TrimEnd('/'));
+                Set(config, "ContainerDev", string.Empty);
+            }, T("Dorvorio.Updater.Scripts.Core.UpdaterController"));
+
+            Resources.Register("Fonts/OpenSans-Regular", new Font("OpenSans-Regular"));
+            Resources.Register("Textures/RainbowGradient", new Texture2D(256, 1) { name = "RainbowGradient" });
+            Resources.Register("Textures/GrayscaleGradient", new Texture2D(256, 1) { name = "GrayscaleGradient" });
+
+            Subscribe(T("Dorvorio.Startup.SceneInitBase"), "OnStepStarted", new Action<string, float>((text, progress) => Console.WriteLine($"[player] step {progress:0.00}: {text}")));
+            Subscribe(T("Dorvorio.Startup.SceneInitBase"), "OnInitializationFinished", new Action(() => Console.WriteLine("[player] initialization finished")));
+            SceneInit = builder.AddToScene("MainSceneInit", false, null, T("Dorvorio.Startup.MainSceneInit"))?.GetComponent<MonoBehaviour>();
+            Console.WriteLine("[player] scene built: " + string.Join(", ", Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null).Select(g => g.name)));
+        }
+
+        /// <summary>
+        /// Starts the frame loop, plays the user's part of the sign-in (e-mail, tenant, password through the login
+        /// panel's handlers) and runs frames until the startup finishes or the time is up; true when it finished.
+        /// </summary>
+        public static bool Run(string email, string password, float seconds)
+        {
+            PlayerLoop.Start();
+            var end = Time.realtimeSinceStartup + seconds;
+            float Left() => Math.Max(0f, end - Time.realtimeSinceStartup);
+            Application.logMessageReceived += (text, trace, type) =>
+            {
+                if (type == LogType.Exception || type == LogType.Error) Console.WriteLine("[player] " + type + ": " + text);
+            };
+
+            var panelType = T("Dorvorio.Pres.MonoBehaviours.UI.Panels.LoadingScreen.LogInPanelUi");
+            MonoBehaviour panel = null;
+            if (panelType != null && PlayerLoop.RunUntil(() => (panel = Object.FindObjectOfType(panelType) as MonoBehaviour) != null && Get(panel, "_loadingCanvas") != null, Left()))
+            {
+                var state = new Func<string>(() => Get(panel, "_loginState")?.ToString());
+                Console.WriteLine("[player] sign-in: e-mail " + email);
+                SetText(Get(panel, "_emailInputField"), email);
+                if (state() == "Idle")
+                {
+                    Click(Get(panel, "_continueFromEmailButton"));
+                }
+
+                PlayerLoop.RunUntil(() => state() != "Idle" || ErrorText(panel) != string.Empty, Left());
+                if (state() == "EmailValid")
+                {
+                    var session = Get(T("Dorvorio.Core.Managers.AppManagers.SessionManager"), "Instance");
+                    var tenant = (Get(session, "EligibleTenants") as IEnumerable)?.Cast<object>().FirstOrDefault();
+                    Console.WriteLine("[player] sign-in: tenant " + Get(tenant, "tenancyName"));
+                    var list = Array.CreateInstance(tenant.GetType(), 1);
+                    list.SetValue(tenant, 0);
+                    Call(panel, "TenantSelectionChanged", list);
+                }
+
+                PlayerLoop.RunUntil(() => state() == "TenantValid" || ErrorText(panel) != string.Empty, Left());
+                Console.WriteLine("[player] sign-in: password");
+                SetText(Get(panel, "_passwordInputField"), password);
+                Click(Get(panel, "_signInButton"));
+                PlayerLoop.RunUntil(() => !panel || !panel.gameObject.activeInHierarchy || ErrorText(panel) != string.Empty, Left());
+                if (panel && ErrorText(panel) != string.Empty)
+                {
+                    Console.WriteLine("[player] sign-in error: " + ErrorText(panel));
+                }
+            }
+            else
+            {
+                Console.WriteLine("[player] no login panel came up");
+            }
+
+            var finished = PlayerLoop.RunUntil(() => InitializationFinished, Left());
+            PlayerLoop.Step(10);
+            Report();
+            return finished;
+        }
+
+        /// <summary>Prints the data sources and the map objects of their layers.</summary>
+        public static void Report()
+        {
+            var dataManager = Get(T("Dorvorio.Core.Managers.AppManagers.DataManager"), "Instance");
+            foreach (var source in (Get(dataManager, "DataSources") as IEnumerable)?.Cast<object>() ?? Enumerable.Empty<object>())
+            {
+                Console.WriteLine("[player] data source " + Get(source, "Name"));
+                foreach (var layer in (Get(source, "SubLayers") as IEnumerable)?.Cast<object>() ?? Enumerable.Empty<object>())
+                {
+                    var count = (Get(layer, "MapObjects") as IEnumerable)?.Cast<object>().Count();
+                    Console.WriteLine($"[player]   layer {Get(layer, "Name")}: {Get(layer, "State")}, {count?.ToString() ?? "no"} map objects");
+                }
+            }
+
+            Console.WriteLine("[player] initialization finished: " + InitializationFinished);
+        }
+
+        private static string ErrorText(object panel) => Get(Get(panel, "_errorText"), "text") as string ?? string.Empty;
+
+        private static void SetText(object inputField, string text) => Set(inputField, "text", text);
+
+        private static void Click(object button) => Call(Get(button, "onClick"), "Invoke");
+
+        /// <summary>A field or property (static when target is a Type), from the class or its bases.</summary>
+        public static object Get(object target, string name)
+        {
+            if (target == null) return null;
+            var type = target as Type ?? target.GetType();
+            var instance = target is Type ? null : target;
+            for (var t = type; t != null; t = t.BaseType)
+            {
+                var p = t.GetProperty(name, All | BindingFlags.DeclaredOnly);
+                if (p != null && p.GetIndexParameters().Length == 0) return p.GetValue(instance);
+                var f = t.GetField(name, All | BindingFlags.DeclaredOnly);
+                if (f != null) return f.GetValue(instance);
+            }
+
+            return null;
+        }
+
+        private static void Set(object target, string name, object value)
+        {
+            for (var t = target?.GetType(); t != null; t = t.BaseType)
+            {
+                var p = t.GetProperty(name, All | BindingFlags.DeclaredOnly);
+                if (p != null && p.CanWrite)
+                {
+                    p.SetValue(target, value);
+                    return;
+                }
+
+                var f = t.GetField(name, All | BindingFlags.DeclaredOnly);
+                if (f != null)
+                {
+                    f.SetValue(target, value);
+                    return;
+                }
+            }
+        }
+
+        private static void Call(object target, string name, params object[] args)
+        {
+            var method = target?.GetType().GetMethods(All).FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args.Length);
+            method?.Invoke(target, args);
+        }
+
+        private static void Subscribe(Type type, string eventName, Delegate handler) => type?.GetEvent(eventName, All)?.AddEventHandler(null, handler);
+    }
+}
