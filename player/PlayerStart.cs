@@ -49,7 +49,7 @@ namespace Dorvorio.Player
             builder.AddToScene("PrefabContainer", true, null, T("Dorvorio.Pres.MonoBehaviours.Container.PrefabContainer"));
             var map = builder.AddToScene("MapNavigation", false, null, T("Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers.MapNavigationHandler"));
             builder.AddToScene("WellpathNavigation", false, null, T("Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers.WellpathNavigationHandler"));
-            foreach (var camera in map.GetComponentsInChildren<Camera>(true))
+            foreach (var camera in map?.GetComponentsInChildren<Camera>(true) ?? Array.Empty<Camera>())
             {
                 camera.gameObject.tag = "MainCamera";
             }

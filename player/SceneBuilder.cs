@@ -164,7 +164,8 @@ namespace Dorvorio.Player
 
             if (type.IsAbstract || type.IsInterface)
             {
-                type = ConcreteTypes(type).FirstOrDefault();
+                var ui = owner != null && owner.transform is RectTransform;
+                type = ConcreteTypes(type).OrderBy(t => IsUi(t) == ui ? 0 : 1).FirstOrDefault();
                 if (type == null)
                 {
                     return null;
