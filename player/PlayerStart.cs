@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using Dorvorio.Startup;
 using UnityEngine;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 namespace Dorvorio.Player
@@ -22,8 +23,13 @@ namespace Dorvorio.Player
         /// <summary>Components the prefabs carry without a field for them (the code looks them up with GetComponent).</summary>
         private static readonly Dictionary<string, Type[]> ExtraComponents = new Dictionary<string, Type[]>
         {
-            ["LoadingScreenCanvas"] = new[] { T("UnityEngine.UI.CanvasScaler, UnityEngine.UI") },
+            ["LoadingScreenCanvas"] = new[] { typeof(CanvasScaler) },
+            ["MainCanvas"] = new[] { typeof(CanvasScaler) },
             ["LogInPanelUi"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.SelectableTabber") },
+            ["SendPasswordRequestUi1"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.SelectableTabber") },
+            ["Slider.m_FillRect"] = new[] { typeof(Image) },
+            ["LoadingSettingsUi1.SettingsTransformBg"] = new[] { typeof(Image) },
+            ["MainCanvas.GraphTooltip"] = new[] { typeof(Image) },
         };
 
         /// <summary>The scene's MainSceneInit, once built.</summary>

@@ -26,8 +26,9 @@ namespace Dorvorio.Player
         private readonly Dictionary<string, Type[]> _extraComponents;
 
         /// <summary>
-        /// A builder for the types of the given assemblies. extraComponents names, per component class name,
-        /// the components a prefab of it carries without a field for them (looked up with GetComponent).
+        /// A builder for the types of the given assemblies. extraComponents names, per component class name
+        /// ("Class") or field ("Class.field"), the components its object carries without a field for them (the
+        /// code looks them up with GetComponent).
         /// </summary>
         public SceneBuilder(IEnumerable<Assembly> program, Dictionary<string, Type[]> extraComponents = null)
         {
@@ -120,6 +121,13 @@ namespace Dorvorio.Player
 
                     var asPrefab = fieldsArePrefabs || go == null || field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
                     var value = MakeValue(go, field.FieldType, field.Name, depth, asPrefab);
+                    if (value is Component made && _extraComponents.TryGetValue(t.Name + "." + field.Name, out var extra))
+                    {
+                        foreach (var e in extra.Where(e => made.gameObject.GetComponent(e) == null))
+                        {
+                            made.gameObject.AddComponent(e);
+                        }
+                    }
                     if (value != null)
                     {
                         field.SetValue(target, value);
@@ -165,7 +173,8 @@ namespace Dorvorio.Player
             if (type.IsAbstract || type.IsInterface)
             {
                 var ui = owner != null && owner.transform is RectTransform;
-                type = ConcreteTypes(type).OrderBy(t => IsUi(t) == ui ? 0 : 1).FirstOrDefault();
+                var declared = type.Assembly;
+                type = ConcreteTypes(type).OrderBy(t => IsUi(t) == ui ? 0 : 1).ThenBy(t => t.Assembly == declared ? 0 : 1).FirstOrDefault();
                 if (type == null)
                 {
                     return null;
