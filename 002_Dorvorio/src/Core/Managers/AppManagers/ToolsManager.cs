@@ -29,6 +29,7 @@ using TMPro;
 using UnityEngine;
 using Vector2 = UnityEngine.Vector2;
 using ToolType = Dorvorio.Pres.MonoBehaviours.Map.MapTools.ToolType;
+using MainCanvasUtility = Dorvorio.Pres.MonoBehaviours.UI.Canvases.MainCanvasUtility;
 
 namespace Dorvorio.Core.Managers.AppManagers {
     /// <summary>

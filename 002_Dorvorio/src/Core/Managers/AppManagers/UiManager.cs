@@ -62,6 +62,7 @@ using Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Views.Generic;
 using Application = UnityEngine.Application;
 using Object = System.Object;
 using Range = System.Range;
+using MainCanvasUtility = Dorvorio.Pres.MonoBehaviours.UI.Canvases.MainCanvasUtility;
 
 // ReSharper disable UseStringInterpolation
 

@@ -25,6 +25,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using DateTime = System.DateTime;
+using MainCanvasUtility = Dorvorio.Pres.MonoBehaviours.UI.Canvases.MainCanvasUtility;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.ApaApplication
 {

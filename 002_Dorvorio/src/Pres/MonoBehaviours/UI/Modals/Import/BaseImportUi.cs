@@ -47,6 +47,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
 using Exception = System.Exception;
+using MainCanvasUtility = Dorvorio.Pres.MonoBehaviours.UI.Canvases.MainCanvasUtility;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import
 {

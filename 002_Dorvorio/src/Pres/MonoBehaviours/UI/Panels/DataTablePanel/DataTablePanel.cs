@@ -29,6 +29,7 @@ using Sirenix.Utilities;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using MainCanvasUtility = Dorvorio.Pres.MonoBehaviours.UI.Canvases.MainCanvasUtility;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.DataTablePanel
 {

@@ -52,6 +52,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using TMPro;
+using MainCanvasUtility = Dorvorio.Pres.MonoBehaviours.UI.Canvases.MainCanvasUtility;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
 {

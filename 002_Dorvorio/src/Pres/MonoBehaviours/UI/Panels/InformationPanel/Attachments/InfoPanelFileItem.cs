@@ -30,6 +30,7 @@ using UnityEngine.Events;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
+using MainCanvasUtility = Dorvorio.Pres.MonoBehaviours.UI.Canvases.MainCanvasUtility;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments
 {
