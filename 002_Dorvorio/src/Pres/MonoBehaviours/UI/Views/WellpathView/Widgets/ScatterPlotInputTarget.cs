@@ -17,6 +17,7 @@ using Dorvorio.Models.Enums.WellLogs;
 using Dorvorio.Models.Noroo;
 using Dorvorio.Models.WellLogs;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
+using ListSelectionInput = Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets
 {
