@@ -12,7 +12,7 @@ using Dorvorio.Startup;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using static Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput;
+using Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput;
 using ContentIdentifier = Dorvorio.Shared.Models.Internal.DataManagement.ContentIdentifier;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Components

@@ -7,6 +7,7 @@ using Dorvorio.Startup;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using ListSelectionInput = Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
 {

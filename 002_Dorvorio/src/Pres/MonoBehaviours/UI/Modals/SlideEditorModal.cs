@@ -8,6 +8,7 @@ using JetBrains.Annotations;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using ListSelectionInput = Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
 {

@@ -17,6 +17,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Action = System.Action;
+using ListSelectionInput = Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Popups
 {

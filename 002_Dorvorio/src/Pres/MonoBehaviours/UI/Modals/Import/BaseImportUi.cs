@@ -48,6 +48,7 @@ using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
 using Exception = System.Exception;
 using MainCanvasUtility = Dorvorio.Pres.MonoBehaviours.UI.Canvases.MainCanvasUtility;
+using ListSelectionInput = Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import
 {

@@ -26,6 +26,7 @@ using static E2C.E2ChartOptions;
 using static E2C.E2ChartData;
 
 using E2C.ChartBuilder;
+using ListSelectionInput = Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
 {

@@ -22,6 +22,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Sirenix.Utilities;
 using UnityEngine;
+using ListSelectionInput = Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.HeatmapPanel
 {

@@ -18,6 +18,7 @@ using UnityEngine.UI;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs.Data;
 using Dorvorio.Pres.Plots.PlotModels;
 using Dorvorio.Shared.Models.ProductionProfiles;
+using ListSelectionInput = Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
 {

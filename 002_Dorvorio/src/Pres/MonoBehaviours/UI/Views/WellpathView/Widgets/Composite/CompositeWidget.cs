@@ -10,6 +10,7 @@ using Dorvorio.Pres.Utils;
 using Dorvorio.Startup;
 using UnityEngine;
 using UnityEngine.UI;
+using ListSelectionInput = Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets.Composite
 {
