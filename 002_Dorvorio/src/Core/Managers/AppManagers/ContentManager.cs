@@ -219,7 +219,7 @@ namespace Dorvorio.Core.Managers.AppManagers
 			DataManager.Instance.OnDataSourcesUpdated += CheckIfPreviouslyLoaded;
 			DataManager.Instance.GetDataSources();
 			CustomPolygonsContent = new MapObjectContent("Custom polygons");
-			CustomPolygonsContent.OverrideCreateSubLayer("Polygons", DataType.Polygon);
+			CustomPolygonsContent.OverrideCreateSubLayer("Polygons", DataType.NotSet);
 			CustomPolygonsContent.Layer.Settings.LayerName = "Custom polygons";
 			RulersContent = new ToolsContent("Rulers");
 			// The tools are loaded on a later frame rather than in this call, so they are set up
