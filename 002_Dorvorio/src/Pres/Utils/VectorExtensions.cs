@@ -20,11 +20,6 @@ namespace Dorvorio.Pres.Utils
         public static Vector3 SetZ(this Vector3 vector, float z) => new Vector3(vector.x, vector.y, z);
 
         /// <summary>
-        /// (x, z): the map point of a world position.
-        /// </summary>
-        public static Vector2 ToVector2xz(this Vector3 vector) => new Vector2(vector.x, vector.z);
-
-        /// <summary>
         /// (x, y), dropping z.
         /// </summary>
         public static Vector2 ToVector2xy(this Vector3 vector) => new Vector2(vector.x, vector.y);
@@ -38,11 +33,6 @@ namespace Dorvorio.Pres.Utils
         /// (x, y, 0).
         /// </summary>
         public static Vector3 ToVector3xy0(this Vector3 vector) => new Vector3(vector.x, vector.y, 0);
-
-        /// <summary>
-        /// (x, 0, y): the world position of a map point.
-        /// </summary>
-        public static Vector3 ToVector3xz(this Vector2 vector) => new Vector3(vector.x, 0, vector.y);
 
         /// <summary>
         /// (x, 0, y): the world position of a map point.
