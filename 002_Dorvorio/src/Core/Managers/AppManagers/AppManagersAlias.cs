@@ -1,3 +1,3 @@
-// The files name the managers as `AppManagers.X` while importing Dorvorio.Core.Managers, which
-// does not bring its nested namespace into scope; this alias joins the two.
+// The files name the managers as `AppManagers.X`; six files declared this alias themselves and
+// the rest use it without it, so it is declared once for the whole program.
 global using AppManagers = Dorvorio.Core.Managers.AppManagers;

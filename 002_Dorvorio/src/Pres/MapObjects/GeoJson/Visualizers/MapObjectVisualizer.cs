@@ -22,7 +22,6 @@ using Dorvorio.Startup;
 using JetBrains.Annotations;
 using Mapbox.Unity.Utilities;
 using UnityEngine;
-using AppManagers = Dorvorio.Core.Managers.AppManagers;
 
 namespace Dorvorio.Pres.MapObjects.GeoJson.Visualizers {
     /// <summary>

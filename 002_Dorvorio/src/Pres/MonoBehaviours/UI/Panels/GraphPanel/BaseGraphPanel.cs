@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using UnityEngine;
 using UnityEngine.UI;
-using AppManagers = Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Startup;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel

@@ -40,7 +40,6 @@ using Dorvorio.Startup;
 using Sentry;
 using UnityEngine;
 using IMenuRow = Dorvorio.Pres.Utils.IMenuRow;
-using AppManagers = Dorvorio.Core.Managers.AppManagers;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars {
 

@@ -32,7 +32,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using AppManagers = Dorvorio.Core.Managers.AppManagers;
 using Color = UnityEngine.Color;
 using Random = UnityEngine.Random;
 

@@ -12,7 +12,6 @@ using Dorvorio.Startup;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using AppManagers = Dorvorio.Core.Managers.AppManagers;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor.ColorRgbCrud
 {

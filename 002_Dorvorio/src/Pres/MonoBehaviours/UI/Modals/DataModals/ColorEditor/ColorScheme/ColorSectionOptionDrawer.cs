@@ -14,7 +14,6 @@ using Dorvorio.Pres.Theme;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using AppManagers = Dorvorio.Core.Managers.AppManagers;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor.ColorScheme
 {
