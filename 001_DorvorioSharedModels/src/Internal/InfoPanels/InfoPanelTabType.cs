@@ -12,6 +12,9 @@ namespace Dorvorio.Shared.Models.Internal.InfoPanels
         BarGraph,
         PieGraph,
         TaskList,
-        Description
+        Description,
+        TextWithImageList,
+        SingleImage,
+        Info
     }
 }

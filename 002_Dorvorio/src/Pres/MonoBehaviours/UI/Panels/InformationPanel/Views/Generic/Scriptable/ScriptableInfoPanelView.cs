@@ -44,7 +44,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Views.Generic.
             if (tab.TabType.Equals(InfoPanelTabType.TextList))
             {
                 var textListTab = (ScriptableTextListTab)tab;
-                return new GenericGeneralInfoTabView(new GenericTextListAndImageTabViewModel(tab.Name, textListTab.Content));
+                return new GenericGeneralInfoTabView(new GenericTextListAndImageTabViewModel(tab.Name, textListTab.Content, string.Empty));
             }
 
             if (tab.TabType.Equals(InfoPanelTabType.SingleImage))
