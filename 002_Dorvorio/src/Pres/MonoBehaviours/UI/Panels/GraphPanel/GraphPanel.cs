@@ -13,7 +13,7 @@ using Dorvorio.Pres.Input;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MapObjects.Content.ContentReferencing;
 using Dorvorio.Pres.MapObjects.Tags;
-using Dorvorio.Pres.MonoBehaviours.UI.Dockables.UiBlock;
+using Dorvorio.Pres.MonoBehaviours.UI.Dockables;
 using Dorvorio.Shared.Models.API.Content;
 using Dorvorio.Shared.Models.API.Content.Wells;
 using Dorvorio.Shared.Models.Generic.Plotting;
