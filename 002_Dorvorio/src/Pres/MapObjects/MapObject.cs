@@ -63,6 +63,7 @@ using Mapbox.Unity.Utilities;
 using Mapbox.Utils;
 using Newtonsoft.Json;
 using UnityEngine;
+using SubLayer = Dorvorio.Pres.Layers.SubLayer;
 using Vector2 = UnityEngine.Vector2;
 
 namespace Dorvorio.Pres.MapObjects
@@ -161,7 +162,7 @@ namespace Dorvorio.Pres.MapObjects
         public bool HasOptions => true;
 
         public bool HasProductionProfile => DataType
-            is DataType.NpdProspect
+            is DataType.Prospect
             or DataType.Field
             or DataType.Discovery;
 
@@ -1003,7 +1004,7 @@ namespace Dorvorio.Pres.MapObjects
                 // to true and never cleared here.
                 _permissionDependentOptions.Clear();
 
-                bool isRefreshable = DataType == DataType.NpdProspect || (DataType == DataType.Licence && ContentType == "ApplicationArea");
+                bool isRefreshable = DataType == DataType.Prospect || (DataType == DataType.Licence && ContentType == "ApplicationArea");
                 bool isRFTReadingRefreshable = DataType == DataType.RFTData;
 
                 Func<ChangeObjectLayerPopup> getLayerChangePopup = UiManager.Instance.Canvases.MainCanvas.PopupsContainer.GetPopup<ChangeObjectLayerPopup>;
@@ -1026,7 +1027,7 @@ namespace Dorvorio.Pres.MapObjects
                         }));
                     }
 
-                    if (DataType == DataType.NpdProspect)
+                    if (DataType == DataType.Prospect)
                     {
                         var prospect = this as Prospect;
 

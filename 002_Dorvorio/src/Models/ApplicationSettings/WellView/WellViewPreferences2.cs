@@ -1,6 +1,5 @@
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils;
-using Dorvorio.Models.ApplicationSettings.Layout;
 using Dorvorio.Pres.MapObjects;
 using static Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.MapObjectTaskbar.Wellpath.WellpathTaskbar;
 using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Graphs;

@@ -89,7 +89,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups
             }
             _baseInitialized = true;
 
-            _layersInput.SetSelectionType(ListSelectionInput.SelectionType.Single);
+            _layersInput.SetSelectionType(Components.ListSelectionInput.SelectionType.Single);
             // Selection changes are deferred to the next frame, so several changes within one
             // frame cause a single refresh.
             _layersInput.OnSelectionChanged += _ =>
@@ -234,7 +234,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups
             InitMultiple(mapObject.DataType, dictionaryMapObjectsAndSublayerIds, isAdmin);
         }
 
-        public void InitMultiple(DataType restrictedDataType, Dictionary<Guid, Guid> dictionaryMapObjectsAndSublayerIds, bool currentLayerIsAdmin)
+        public void InitMultiple(DataType restrictedDataType, Dictionary<Guid, Guid> dictionaryMapObjectsAndSublayerIds, bool currentLayerIsAdmin = false)
         {
             // Clear runs first so handlers added by outside callers to OnMoveLayer are dropped
             // before a new set of objects is shown.

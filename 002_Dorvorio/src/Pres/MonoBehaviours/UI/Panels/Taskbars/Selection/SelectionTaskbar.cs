@@ -91,7 +91,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.Selection
 			_clearSelectionButton.onClick.AddListener(_selectionMan.ClearSelection);
 			
 			_dataTypeOptionsDrawerPool = new Pool<DataTypeOptionsDrawer>(
-				createNew: () =>
+				create: () =>
 				{
 					DataTypeOptionsDrawer instance = Instantiate(_dataTypeOptionsDrawerPrefab, _selectionActionDrawersContainer);
 					// Each pooled drawer resizes the selection drawer when it expands; this
@@ -99,8 +99,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.Selection
 					instance.IsExpanded.OnValueChanged += _selectionDrawer.RefreshHeight;
 					return instance;
 				},
-				doOnGet: _ => {},
-				doOnReturn: i => i.gameObject.SetActive(false)
+				onGet: _ => {},
+				onReturn: i => i.gameObject.SetActive(false)
 			);
 
 			_visibilityRadioButtons.OnValueChanged += OnVisibilityRadioButtonsValueChanged;
@@ -259,7 +259,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.Selection
 			_openProductionProfilesButton.interactable = anyProductionProfilesSupported;
 
 			// Ownerships
-			bool anyOwnershipSupported = _selectionMan.SelectedMapObjects.Any(identifier => identifier.DataType == DataType.Wells ||
+			bool anyOwnershipSupported = _selectionMan.SelectedMapObjects.Any(identifier => identifier.DataType == DataType.Wellbore ||
 																							 identifier.DataType == DataType.Unitization ||
 																							 identifier.DataType == DataType.Lease ||
 																							 identifier.DataType == DataType.Concession ||
