@@ -32,6 +32,9 @@ namespace Dorvorio.Player
             ["MainCanvas.GraphTooltip"] = new[] { typeof(Image) },
         };
 
+        /// <summary>Errors and exceptions logged since Run started.</summary>
+        public static int Errors { get; private set; }
+
         /// <summary>The scene's MainSceneInit, once built.</summary>
         public static MonoBehaviour SceneInit { get; private set; }
 
@@ -84,12 +87,9 @@ namespace Dorvorio.Player
         public static bool Run(string email, string password, float seconds)
         {
             PlayerLoop.Start();
+            Application.logMessageReceived += (text, trace, type) => Errors += type == LogType.Error || type == LogType.Exception ? 1 : 0;
             var end = Time.realtimeSinceStartup + seconds;
             float Left() => Math.Max(0f, end - Time.realtimeSinceStartup);
-            Application.logMessageReceived += (text, trace, type) =>
-            {
-                if (type == LogType.Exception || type == LogType.Error) Console.WriteLine("[player] " + type + ": " + text);
-            };
 
             var panelType = T("Dorvorio.Pres.MonoBehaviours.UI.Panels.LoadingScreen.LogInPanelUi");
             MonoBehaviour panel = null;
@@ -104,10 +104,12 @@ namespace Dorvorio.Player
                 }
 
                 PlayerLoop.RunUntil(() => state() != "Idle" || ErrorText(panel) != string.Empty, Left());
+                // A saved tenant is picked by the panel itself in the next frame.
+                PlayerLoop.Step(2);
                 if (state() == "EmailValid")
                 {
                     var session = Get(T("Dorvorio.Core.Managers.AppManagers.SessionManager"), "Instance");
-                    var tenant = (Get(session, "EligibleTenants") as IEnumerable)?.Cast<object>().FirstOrDefault();
+                    var tenant = (Get(session, "EligibleTenants") as IEnumerable)?.Cast<object>().FirstOrDefault() ?? new object();
                     Console.WriteLine("[player] sign-in: tenant " + Get(tenant, "tenancyName"));
                     var list = Array.CreateInstance(tenant.GetType(), 1);
                     list.SetValue(tenant, 0);
@@ -149,7 +151,7 @@ namespace Dorvorio.Player
                 }
             }
 
-            Console.WriteLine("[player] initialization finished: " + InitializationFinished);
+            Console.WriteLine($"[player] initialization finished: {InitializationFinished}, {Errors} errors logged");
         }
 
         private static string ErrorText(object panel) => Get(Get(panel, "_errorText"), "text") as string ?? string.Empty;
