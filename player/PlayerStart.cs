@@ -106,10 +106,10 @@ namespace Dorvorio.Player
                 PlayerLoop.RunUntil(() => state() != "Idle" || ErrorText(panel) != string.Empty, Left());
                 // A saved tenant is picked by the panel itself in the next frame.
                 PlayerLoop.Step(2);
-                if (state() == "EmailValid")
+                var session = Get(T("Dorvorio.Core.Managers.AppManagers.SessionManager"), "Instance");
+                var tenant = (Get(session, "EligibleTenants") as IEnumerable)?.Cast<object>().FirstOrDefault();
+                if (state() == "EmailValid" && tenant != null)
                 {
-                    var session = Get(T("Dorvorio.Core.Managers.AppManagers.SessionManager"), "Instance");
-                    var tenant = (Get(session, "EligibleTenants") as IEnumerable)?.Cast<object>().FirstOrDefault() ?? new object();
                     Console.WriteLine("[player] sign-in: tenant " + Get(tenant, "tenancyName"));
                     var list = Array.CreateInstance(tenant.GetType(), 1);
                     list.SetValue(tenant, 0);
