@@ -135,15 +135,20 @@ namespace Dorvorio.Core.Managers.AppManagers
         {
             foreach (var dto in dtos)
             {
-                _cloudJson[dto.ContentId] = JsonConvert.SerializeObject(dto);
-                var existing = _dataSources.FirstOrDefault(d => d.ContentId.Equals(dto.ContentId));
-                if (existing != null)
+                var dataSource = _dataSources.FirstOrDefault(d => d.ContentId.Equals(dto.ContentId));
+                if (dataSource != null)
                 {
-                    existing.UpdateFromDto(dto);
-                    MarkLayersKnown(existing);
+                    dataSource.UpdateFromDto(dto);
+                    MarkLayersKnown(dataSource);
                 }
                 else
-                    AddDataSource(FromDto(dto));
+                {
+                    dataSource = FromDto(dto);
+                    AddDataSource(dataSource);
+                }
+
+                // What the cloud holds, in the form Upload compares against.
+                _cloudJson[dto.ContentId] = JsonConvert.SerializeObject(ToDto(dataSource));
             }
 
             foreach (var gone in _dataSources.Where(d => dtos.All(dto => !dto.ContentId.Equals(d.ContentId))).ToArray())
@@ -201,17 +206,26 @@ namespace Dorvorio.Core.Managers.AppManagers
             if (exists && cloudJson == json)
                 return;
 
+            source.UpdatedOn = DateTime.UtcNow;
+            json = JsonConvert.SerializeObject(ToDto(source));
+
             var data = Encoding.UTF8.GetBytes(json);
+            // Recorded before the reply, so a change in the next frame updates instead of
+            // creating the source again.
+            _cloudJson[source.ContentId] = json;
             OnRequestFinishedDelegate onDone = (req, res) =>
             {
                 if (IsOk(res))
                 {
-                    _cloudJson[source.ContentId] = json;
                     DataSourceUploaded?.Invoke(source);
                 }
                 else
                 {
                     Debug.LogError($"DataManager: failed writing data source {source.Name}. {res?.DataAsText}");
+                    if (!exists)
+                        _cloudJson.Remove(source.ContentId);
+                    else
+                        _cloudJson[source.ContentId] = cloudJson;
                 }
             };
 

@@ -400,7 +400,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel
                 return false;
             return MapObject.DataType == DataType.Wellbore ||
                    MapObject.DataType == DataType.WellPad ||
-                   MapObject.DataType == DataType.Well;
+                   MapObject.DataType == DataType.Wellbore;
         }
 
         private void SetTheme(IUiStyle style)
@@ -503,7 +503,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel
         /// Compare mode locks dragging and resizing, hides the trail and scrolls tabs sideways;
         /// leaving it restores vertical scroll and resets graphs.
         /// </summary>
-        public void SetCompared(bool isInCompare)
+        public void SetCompared(bool isInCompare = true)
         {
             IsInCompare = isInCompare;
             GrabAllowed = !isInCompare;
@@ -515,8 +515,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel
             if (_isInitialized)
             {
                 TabsRect.Settings.ScrollDirection = isInCompare
-                    ? TabsSetupSettings.ScrollDirectionOptions.onlyHorizontal
-                    : TabsSetupSettings.ScrollDirectionOptions.onlyVertial;
+                    ? TabsSetupSettings.ScrollDirectionOptions.Horizontal
+                    : TabsSetupSettings.ScrollDirectionOptions.Vertical;
                 TabsRect.Settings.TabNavigationDisplay = isInCompare
                     ? TabsSetupSettings.TabNavigationDisplayOptions.ScrollToTab
                     : TabsSetupSettings.TabNavigationDisplayOptions.NoNavigation;
@@ -576,7 +576,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel
         public static InfoPanel GetInfoPanel(MapObject mapObject) => GetInfoPanel(mapObject, forceNew: true);
         public static InfoPanel GetInfoPanel(MapObjectIdentifier mapObject) => GetInfoPanel(mapObject, forceNew: true);
 
-        public static void OpenInfoPanel(MapObject mapObject, bool forceNew) => GetInfoPanel(mapObject, forceNew).SetFocused();
+        public static void OpenInfoPanel(MapObject mapObject, bool forceNew = false) => GetInfoPanel(mapObject, forceNew).SetFocused();
 
         public static InfoPanel GetInfoPanel(MapObject mapObject, bool forceNew)
         {
