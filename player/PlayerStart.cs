@@ -77,6 +77,7 @@ namespace Dorvorio.Player
             Subscribe(T("Dorvorio.Startup.SceneInitBase"), "OnStepStarted", new Action<string, float>((text, progress) => Console.WriteLine($"[player] step {progress:0.00}: {text}")));
             Subscribe(T("Dorvorio.Startup.SceneInitBase"), "OnInitializationFinished", new Action(() => Console.WriteLine("[player] initialization finished")));
             SceneInit = builder.AddToScene("MainSceneInit", false, null, T("Dorvorio.Startup.MainSceneInit"))?.GetComponent<MonoBehaviour>();
+            builder.ActivateScene();
             Console.WriteLine("[player] scene built: " + string.Join(", ", Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null).Select(g => g.name)));
         }
 

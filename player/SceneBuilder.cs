@@ -24,6 +24,7 @@ namespace Dorvorio.Player
         private readonly Assembly[] _program;
         private readonly Dictionary<Type, object> _assets = new Dictionary<Type, object>();
         private readonly Dictionary<string, Type[]> _extraComponents;
+        private readonly List<GameObject> _scene = new List<GameObject>();
 
         /// <summary>
         /// A builder for the types of the given assemblies. extraComponents names, per component class name
@@ -37,8 +38,8 @@ namespace Dorvorio.Player
         }
 
         /// <summary>
-        /// A scene object with the given components: made inactive, filled, then activated, so Awake and OnEnable
-        /// see their fields set as in a loaded scene. With fieldsArePrefabs the objects of its fields are prefab
+        /// A scene object with the given components, made inactive and filled; ActivateScene activates it, so Awake
+        /// and OnEnable see the fields set as in a loaded scene. With fieldsArePrefabs the objects of its fields are prefab
         /// assets (a container of prefabs) instead of scene children. configure runs before activation. Null
         /// when a component type is missing (not compiled).
         /// </summary>
@@ -59,8 +60,15 @@ namespace Dorvorio.Player
             }
 
             configure?.Invoke(go);
-            go.SetActive(true);
+            _scene.Add(go);
             return go;
+        }
+
+        /// <summary>Activates the scene objects made so far, in order (Awake and OnEnable run), as a scene load does once all are read.</summary>
+        public void ActivateScene()
+        {
+            _scene.ForEach(go => go.SetActive(true));
+            _scene.Clear();
         }
 
         /// <summary>A prefab asset (outside the scene) of the component type, made once per type.</summary>
@@ -114,7 +122,10 @@ namespace Dorvorio.Player
             {
                 foreach (var field in t.GetFields(InstanceFields).Where(IsSerialized))
                 {
-                    if (field.GetValue(target) is Object present && present)
+                    // What the class itself sets up stays (objects already there, plain values from initializers),
+                    // except empty lists and arrays of objects, which the loader fills.
+                    var present = field.GetValue(target);
+                    if (present is Object o ? o : present != null && !(present is ICollection c && c.Count == 0 && IsReference(ElementType(field.FieldType))))
                     {
                         continue;
                     }
@@ -142,9 +153,9 @@ namespace Dorvorio.Player
         /// <summary>The value Unity's loader would give a field of this type (null: leave it).</summary>
         private object MakeValue(GameObject owner, Type type, string name, int depth, bool asPrefab)
         {
-            if (type.IsArray || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)))
+            var element = ElementType(type);
+            if (element != null)
             {
-                var element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
                 var items = IsReference(element) && depth < MaxDepth
                     ? ConcreteTypes(element).Select(t => MakeValue(owner, t, name, depth, asPrefab)).Where(v => v != null).ToList()
                     : new List<object>();
@@ -167,7 +178,8 @@ namespace Dorvorio.Player
 
             if (typeof(ScriptableObject).IsAssignableFrom(type) || (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject)))
             {
-                return typeof(ScriptableObject).IsAssignableFrom(type) ? Prefab(ConcreteTypes(type).FirstOrDefault() ?? type, depth) : Placeholder(type);
+                var made = ConcreteTypes(type).FirstOrDefault();
+                return made == null ? null : typeof(ScriptableObject).IsAssignableFrom(type) ? Prefab(made, depth) : Placeholder(made);
             }
 
             if (type.IsAbstract || type.IsInterface)
@@ -193,7 +205,8 @@ namespace Dorvorio.Player
                 return null;
             }
 
-            if (asPrefab && owner != null)
+            // A ScriptableObject (no owner object) can only reference assets.
+            if (asPrefab || owner == null)
             {
                 return Prefab(type, depth + 1);
             }
@@ -218,7 +231,8 @@ namespace Dorvorio.Player
         private object MakePlain(Type type, GameObject owner, int depth, bool asPrefab)
         {
             if (!type.IsClass || type == typeof(string) || type.IsAbstract || type.IsGenericType ||
-                type.GetCustomAttribute<SerializableAttribute>() == null || typeof(Delegate).IsAssignableFrom(type) || depth >= MaxDepth)
+                type.GetCustomAttribute<SerializableAttribute>() == null || typeof(Delegate).IsAssignableFrom(type) || depth >= MaxDepth ||
+                type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
             {
                 return null;
             }
@@ -228,7 +242,9 @@ namespace Dorvorio.Player
             return plain;
         }
 
-        private static bool IsReference(Type t) => typeof(Object).IsAssignableFrom(t) || (t.IsClass && t != typeof(string) && t.GetCustomAttribute<SerializableAttribute>() != null);
+        private static Type ElementType(Type t) => t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
+
+        private static bool IsReference(Type t) => t != null && ( typeof(Object).IsAssignableFrom(t) || (t.IsClass && t != typeof(string) && t.GetCustomAttribute<SerializableAttribute>() != null));
 
         private static bool IsUi(Type t) => t != typeof(Transform) && (typeof(RectTransform).IsAssignableFrom(t) ||
             t.GetCustomAttributes<RequireComponent>(true).Any(r => r.m_Type0 == typeof(RectTransform)) ||
