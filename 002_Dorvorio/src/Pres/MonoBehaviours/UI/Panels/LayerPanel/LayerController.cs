@@ -33,6 +33,7 @@ using SubLayer = Dorvorio.Pres.Layers.SubLayer;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using MainCanvasUtility = Dorvorio.Pres.MonoBehaviours.UI.Canvases.MainCanvasUtility;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LayerPanel
 {
