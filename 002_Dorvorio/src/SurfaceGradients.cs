@@ -1,4 +1,3 @@
-using Dorvorio.Shared.Entities;
 using Dorvorio.Surfaces;
 using Newtonsoft.Json;
 using UnityEngine;

@@ -1,10 +1,6 @@
 using EGIS.ShapeFileLib;
-using Dorvorio.Models.Web;
 using Dorvorio.Shared.Models.Internal.DataManagement;
-using Dorvorio.Shared.Models.Raster;
 using Dorvorio.Shared.Models.Surfaces;
-using Dorvorio.Shared.Models.Web;
-using Dorvorio.Shared.Utils;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 using UnityEngine;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using GeoJSON.Net.Feature;
 using Dorvorio.Core.Utils;
-using Dorvorio.IO.import;
 using Dorvorio.IO.Import.FileParsers;
 using Dorvorio.IO.utils;
 using Dorvorio.Pres.Utils;

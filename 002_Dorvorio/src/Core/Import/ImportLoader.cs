@@ -6,7 +6,6 @@ using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.Core.Watchables;
 using Dorvorio.IO.DataSources;
-using Dorvorio.Models.API.Production;
 using Dorvorio.Pres.MonoBehaviours.Map.MapLayers;
 using Dorvorio.Shared.Models.Generic.Assets;
 using Dorvorio.Shared.Models.Internal.DataManagement;

@@ -1,5 +1,4 @@
 using Dorvorio.Core.PermissionHandling;
-using Dorvorio.Models.API.Custom;
 using Dorvorio.Shared.Models.Internal.Colors;
 using Dorvorio.Shared.Models.Internal.DataManagement;
 using System;

@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using BestHTTP;
 using BestHTTP.Extensions;
-using Dorvorio.Core.Local;
 using Dorvorio.Core.Managers.AppManagers;
-using Dorvorio.Core.Session;
-using Dorvorio.IO.Web;
 using Newtonsoft.Json;
 
 namespace Dorvorio.Models.WellLogs

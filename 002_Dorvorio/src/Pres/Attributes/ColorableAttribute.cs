@@ -5,7 +5,6 @@ using Dorvorio.Pres.Attributes;
 using Dorvorio.Pres.Layers;
 using Dorvorio.Shared.Models.Internal.Colors;
 using Dorvorio.Shared.Models.Internal.DataManagement;
-using Dorvorio.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Dorvorio.Core.Filters.New;
 using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Pres.Layers;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MapObjects.Tags;
-using Dorvorio.Shared.Models.Internal.Coordinate;
 using Dorvorio.Shared.Models.Internal.DataManagement;
 using Dorvorio.Pres.Input;
 using Dorvorio.Startup;

@@ -1,5 +1,4 @@
 using System;
-using Dorvorio.Core.Adapter;
 using Dorvorio.Core.Managers;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils.Collections;

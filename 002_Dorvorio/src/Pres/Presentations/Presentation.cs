@@ -8,7 +8,6 @@ using Dorvorio.Core.PermissionHandling;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Models.ApplicationSettings.Layout;
-using Dorvorio.Pres.Annotations.SlideGraphicOverlay;
 using Dorvorio.Pres.Layers;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
 using Dorvorio.Pres.MonoBehaviours.UI.Dockables;

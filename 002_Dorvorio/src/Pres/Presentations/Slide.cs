@@ -6,7 +6,6 @@ using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Models.ApplicationSettings.Layout;
 using Dorvorio.Pres.Layers;
-using Dorvorio.Pres.Layers.Settings;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
 using Dorvorio.Pres.MonoBehaviours.UI.Dockables;
 using UnityEngine;

@@ -1,18 +1,13 @@
 using System;
 using System.Globalization;
 using System.IO;
-using Dorvorio.Pres.LayersManagement;
-using Dorvorio.Shared.Models.Geometry;
 using Dorvorio.Shared.Models.Surfaces;
 using Newtonsoft.Json;
 using UnityEngine;
-using Dorvorio.Pres.Catalogues;
 using UnityEngine.Networking;
-using Dorvorio.Pres.ApplicationSettings;
 using Sirenix.Utilities;
 using System.Linq;
 using Dorvorio.Core.DataTypes.ZMapPlus;
-using Dorvorio.Pres.BucketHandler;
 namespace Dorvorio.Pres.Surfaces
 {
     public class SurfaceTextureCreation

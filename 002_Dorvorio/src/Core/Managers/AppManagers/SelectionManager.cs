@@ -1,6 +1,3 @@
-using Dorvorio.Core.Managers.AppManagers.Data;
-using Dorvorio.Core.ProcessingPipeline;
-using Dorvorio.Core.ProcessingPipeline.Generated;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Pres.Input;
@@ -8,7 +5,6 @@ using Dorvorio.Pres.Input.Selection;
 using Dorvorio.Pres.Input.Tools;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MapObjects.Tags;
-using Dorvorio.Pres.MonoBehaviours.InfoPanels.Utils;
 using Dorvorio.Pres.MonoBehaviours.Map.MapTools;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;

@@ -8,7 +8,6 @@ using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Models.Comments;
 using Dorvorio.Shared.Models.API.Content;
 using Dorvorio.Pres.MapObjects;
-using Dorvorio.Pres.MonoBehaviours.AppMonoBehaviours;
 using Newtonsoft.Json;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dorvorio.Core.Managers.AppManagers;
-using Dorvorio.Core.Models;
 using Dorvorio.Core.Utils;
 using Dorvorio.IO.NPD.Licences;
 using Dorvorio.Models.API.Filter;
@@ -10,9 +9,7 @@ using Dorvorio.Models.NPD.Licences;
 using Dorvorio.Shared.Models.API.Content;
 using Dorvorio.Shared.Models.API.Content.SearchFilter;
 using Dorvorio.Shared.Models.Internal;
-using Dorvorio.Shared.Models.NPD;
 using Newtonsoft.Json;
-using Dorvorio.Shared.Models.NPD.Licences;
 using Newtonsoft.Json.Linq;
 
 namespace Dorvorio.Core.Managers.ContentManagers

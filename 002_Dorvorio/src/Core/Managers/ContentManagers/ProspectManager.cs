@@ -10,7 +10,6 @@ using Dorvorio.Models.API.Content;
 using Dorvorio.Models.API.Filter;
 using Dorvorio.Shared.Models.API.Content;
 using Dorvorio.Shared.Models.API.Content.SearchFilter;
-using Dorvorio.Shared.Models.API.Files;
 using Dorvorio.Shared.Models.Internal;
 using Dorvorio.Shared.Models.Internal.DataManagement;
 using Dorvorio.Shared.Models.NOD.Prospect;

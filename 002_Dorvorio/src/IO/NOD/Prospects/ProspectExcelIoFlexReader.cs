@@ -1,7 +1,6 @@
 using Dorvorio.Core.ExceptionHandling;
 using Dorvorio.IO.utils;
 using Dorvorio.Pres.Utils;
-using Dorvorio.Shared.Models.NOD.Collections;
 using Dorvorio.Shared.Models.NOD.Prospect;
 using System;
 using System.Collections.Generic;

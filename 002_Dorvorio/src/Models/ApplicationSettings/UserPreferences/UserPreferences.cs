@@ -15,7 +15,6 @@ using Dorvorio.Pres.MonoBehaviours.Navigation;
 using Dorvorio.Pres.MonoBehaviours.UI.Dockables;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.ApaApplication;
 using Dorvorio.Pres.Utils;
-using Dorvorio.Shapefile.FilterSettings.Utils;
 using Dorvorio.Startup;
 using UnityEngine;
 

@@ -5,7 +5,6 @@ using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Pres.MonoBehaviours.UI.Dockables;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.ApaApplication;
 using Dorvorio.Pres.Utils;
-using Dorvorio.Shapefile.FilterSettings.Utils;
 using UnityEngine;
 using Dorvorio.Models.ApplicationSettings.WellView;
 using Dorvorio.Models.Colors;

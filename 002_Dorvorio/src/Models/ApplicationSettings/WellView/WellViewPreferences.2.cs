@@ -8,7 +8,6 @@ using static Dorvorio.Core.Utils.EnumExtensions;
 
 using Dorvorio.Models.WellLogs;
 using Dorvorio.Pres.MapObjects.Tags;
-using Dorvorio.Pres.MapObjects.Wellpath;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.MapObjectTaskbar.Wellpath;
 using Dorvorio.Pres.Utils;
 using Sirenix.Utilities;

@@ -2,7 +2,7 @@ using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils;
 using Dorvorio.Models.ApplicationSettings.Layout;
 using Dorvorio.Pres.MapObjects;
-using Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.MapObjectTaskbar.Wellpath.WellpathTaskbar;
+using static Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.MapObjectTaskbar.Wellpath.WellpathTaskbar;
 using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Graphs;
 using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets;
 using Dorvorio.Pres.Utils;

@@ -4,7 +4,6 @@ using Dorvorio.Pres.Layers;
 using Dorvorio.Pres.Presentations;
 using Dorvorio.IO.Serialization;
 using Dorvorio.Models.Media;
-using Dorvorio.Pres.Presentations.Lookdev.MapLayers.DesignLayers;
 using Dorvorio.Shared.Models.API.Content;
 using UnityEngine;
 

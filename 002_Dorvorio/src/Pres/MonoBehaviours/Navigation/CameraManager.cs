@@ -8,14 +8,12 @@ using Dorvorio.Core.Watchables;
 using Dorvorio.Pres.Input;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MapObjects.Tags;
-using Dorvorio.Pres.Modals;
 using Dorvorio.Pres.MonoBehaviours.Map.Content;
-using Dorvorio.Pres.MonoBehaviours.Navigation.Navigation2D;
 using Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Startup;
-using Dorvorio.Startup.ApplicationSettings;
+using static Dorvorio.Startup.ApplicationSettings;
 using JetBrains.Annotations;
 using UnityEngine;
 

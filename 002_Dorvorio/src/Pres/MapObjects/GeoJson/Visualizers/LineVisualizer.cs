@@ -3,7 +3,6 @@ using Dorvorio.Pres.Layers;
 using Dorvorio.Pres.MapObjects.GeoJson.Models;
 using Dorvorio.Pres.MonoBehaviours.Map.Content;
 using Dorvorio.Pres.MonoBehaviours.Map.Content.Modifiers;
-using Dorvorio.Pres.Providers;
 using UnityEngine;
 using VisualizerFactory = Dorvorio.Pres.Factories.VisualizerFactory;
 

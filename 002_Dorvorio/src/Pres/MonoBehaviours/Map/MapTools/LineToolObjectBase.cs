@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dorvorio.Core.Managers;
-using Dorvorio.Core.Sentry;
 using Dorvorio.Core.Utils;
 using Dorvorio.Pres.Input;
 using Dorvorio.Pres.Layers;

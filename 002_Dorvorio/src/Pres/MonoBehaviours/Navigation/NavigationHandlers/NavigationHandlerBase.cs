@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using DG.Tweening;
 using Dorvorio.Core.Managers.AppManagers;
-using Dorvorio.Core.Services.Common;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Models.ApplicationSettings.WellView;
 using Dorvorio.Pres.MapObjects;

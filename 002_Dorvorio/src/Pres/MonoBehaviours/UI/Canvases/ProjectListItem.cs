@@ -1,4 +1,3 @@
-using Dorvorio.Core.Models.Projects;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using Dorvorio.Pres.Input;
-using Dorvorio.Pres.MonoBehaviours.UI.Components.TableView;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using JetBrains.Annotations;

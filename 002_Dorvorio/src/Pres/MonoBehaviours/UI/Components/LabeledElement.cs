@@ -1,5 +1,4 @@
 using Dorvorio.Pres.MonoBehaviours.UI.Components.SearchableList;
-using Dorvorio.Pres.MonoBehaviours.UI.Layout;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using TMPro;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Dorvorio.Core.Utils.Collections;
-using Dorvorio.Pres.MonoBehaviours.UI.Components.Styling.TextEffects;
 using Dorvorio.Pres.Utils;
 using JetBrains.Annotations;
 using TMPro;

@@ -1,4 +1,3 @@
-using Dorvorio.Pres.MonoBehaviours.UI.Panels.Dockables;
 using UnityEngine;
 using IGraphic = UnityEngine.UI.Graphic;
 

@@ -5,7 +5,6 @@ using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Pres.MonoBehaviours.UI.Canvases;
-using Dorvorio.Pres.MonoBehaviours.UI.Panels.Dockables;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel;
 using UnityEngine;
 

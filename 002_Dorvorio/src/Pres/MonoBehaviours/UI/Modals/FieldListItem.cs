@@ -1,6 +1,5 @@
 using System;
 using Dorvorio.Models.NPD.Fields;
-using Dorvorio.Pres.UI.Views.Models;
 using JetBrains.Annotations;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Modals

@@ -1,6 +1,5 @@
 using Dorvorio.Models.NPD.Fields;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
-using Dorvorio.Pres.UI.Views.Models;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Startup;

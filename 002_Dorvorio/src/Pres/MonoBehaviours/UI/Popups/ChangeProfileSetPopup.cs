@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Dorvorio.Core.Managers;
-using Dorvorio.Core.Managers.DataManagerInterfaces;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments;
 using Dorvorio.Pres.Theme;

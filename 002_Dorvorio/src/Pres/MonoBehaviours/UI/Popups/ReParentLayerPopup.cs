@@ -1,4 +1,3 @@
-using Dorvorio.Client.Models.Helpers;
 using Dorvorio.Core.DataLayer;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils;

@@ -1,6 +1,5 @@
 using System;
 using Dorvorio.Core.DataLayer;
-using Dorvorio.Core.Debug;
 using Dorvorio.Core.Managers;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Managers.ContentManagers;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Dorvorio.Core.Managers;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
-using Dorvorio.Pres.MonoBehaviours.UI.Toolsets.Base;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Startup;

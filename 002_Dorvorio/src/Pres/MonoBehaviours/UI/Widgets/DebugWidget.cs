@@ -3,7 +3,6 @@ using System.Linq;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Models.ApplicationSettings.Layout;
 using Dorvorio.Pres.Utils.WebGlUtils;
-using Dorvorio.Pres.Info;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
 using Dorvorio.Pres.MonoBehaviours.UI.Dockables;
 using Dorvorio.Startup;

@@ -1,5 +1,4 @@
 using System;
-using Dorvorio.Core.Controllers;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Pres.MonoBehaviours.Map.Content.Modifiers;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
@@ -7,7 +6,6 @@ using Dorvorio.Pres.MonoBehaviours.UI.Dockables;
 using Dorvorio.Models.ApplicationSettings.Layout;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
-using Dorvorio.Shared.Definitions.Static;
 using Dorvorio.Startup;
 using TMPro;
 using UnityEngine;

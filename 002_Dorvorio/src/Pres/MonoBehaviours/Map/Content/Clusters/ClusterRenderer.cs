@@ -9,7 +9,6 @@ using Dorvorio.Pres.Clusters;
 using Dorvorio.Pres.Content;
 using Dorvorio.Pres.Input;
 using Dorvorio.Pres.Layers;
-using Dorvorio.Pres.Map.MapObjects;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MonoBehaviours.Map.MapLayers;
 using Dorvorio.Pres.MonoBehaviours.Map.MapTools;

@@ -5,7 +5,6 @@ using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Pres.Input;
-using Dorvorio.Pres.MonoBehaviours.Fly;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars;
 using Dorvorio.Pres.Theme;

@@ -5,7 +5,6 @@ using Dorvorio.Core.PermissionHandling;
 using Dorvorio.Core.Utils;
 using Dorvorio.Pres.MonoBehaviours.Map.MapLayers;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput;
-using Dorvorio.Pres.MonoBehaviours.UI.Components.Popups.Base;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models.Internal.DataManagement;

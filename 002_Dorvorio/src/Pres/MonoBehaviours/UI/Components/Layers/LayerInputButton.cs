@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using Dorvorio.Core.DataLayer;
-using Dorvorio.Core.LoginHandling;
 using Dorvorio.Core.Managers;
 using Dorvorio.Core.PermissionHandling;
 using Dorvorio.Core.Utils;

@@ -1,6 +1,5 @@
 using System;
 using DG.Tweening;
-using Dorvorio.Core.Events;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;

@@ -1,10 +1,8 @@
 using Dorvorio.Core.Watchables;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.MultiSelectLayout;
-using Dorvorio.Pres.MonoBehaviours.UI.Properties;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
-using Dorvorio.Shared.Interfaces;
 using Dorvorio.Startup;
 using System;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using Dorvorio.Core.Managers.Constants;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Core.Watchables;

@@ -8,7 +8,6 @@ using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Pres.Input;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.Styling;
 using Dorvorio.Pres.MonoBehaviours.UI.Dockables.PanelComponents.SearchableList;
-using Dorvorio.Pres.MonoBehaviours.UI.Tweening;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;

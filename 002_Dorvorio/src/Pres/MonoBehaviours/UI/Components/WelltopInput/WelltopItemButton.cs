@@ -1,5 +1,4 @@
 using Dorvorio.Pres.MapObjects.WellboreData;
-using Dorvorio.Pres.MonoBehaviours.UI.Components.LogTrackData.FluidData;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using System;

@@ -10,7 +10,6 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables.PanelComponents
   using Startup;
   using Theme;
   using UI.Components;
-  using UI.Windows;
   using Utils;
   using UnityEngine;
   using UnityEngine.EventSystems;

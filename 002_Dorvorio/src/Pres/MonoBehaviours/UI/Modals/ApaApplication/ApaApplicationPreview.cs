@@ -6,8 +6,6 @@ using Dorvorio.Core.Utils.Collections;
 using Dorvorio.IO.NOD.Applications;
 using Dorvorio.Pres.MonoBehaviours.Map.MapLayers;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
-using Dorvorio.Pres.MonoBehaviours.UI.Datasets;
-using Dorvorio.Pres.MonoBehaviours.UI.Datasets.Applications;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
 using Dorvorio.Pres.Theme;

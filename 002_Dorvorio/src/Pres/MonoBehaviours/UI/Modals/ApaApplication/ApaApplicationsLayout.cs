@@ -1,6 +1,5 @@
 using Dorvorio.Core.Utils;
 using Dorvorio.Pres.MapObjects.Tags;
-using Dorvorio.Pres.MonoBehaviours.UI.Datasets;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel;
 using Dorvorio.Pres.Theme;
 using TMPro;

@@ -1,7 +1,6 @@
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.IO.NOD.Applications;
-using Dorvorio.Pres.MonoBehaviours.UI.Datasets;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ApplicationAreas;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
 using Dorvorio.Pres.Theme;

@@ -1,5 +1,4 @@
 using Dorvorio.Core.Utils;
-using Dorvorio.Pres.MonoBehaviours.UI.Datasets;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
 using Dorvorio.Pres.Theme;

@@ -1,9 +1,6 @@
 using System;
-using Dorvorio.Core.Localization;
-using Dorvorio.Core.Localization.Terms;
 using Dorvorio.IO.DataSources;
 using Dorvorio.Models.DataSourceLayer;
-using Dorvorio.Pres.Localization;
 using Dorvorio.Pres.MonoBehaviours.Map.MapLayers;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.Theme;

@@ -1,14 +1,4 @@
-using Dorvorio.Core.Exceptions;
-using Dorvorio.Core.Models;
-using Dorvorio.Core.Services;
-using Dorvorio.MapLib.Services.GeoJsonHelpers;
-using Dorvorio.Pres.MonoBehaviours.Common;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
-using Dorvorio.Pres.MonoBehaviours.UI.Modals.AdvancedDataEditor;
-using Dorvorio.Pres.MonoBehaviours.UI.Modals.AttributeParameterEditor;
-using Dorvorio.Pres.MonoBehaviours.UI.Modals.FilterEditor.ComplexElements;
-using Dorvorio.Pres.MonoBehaviours.UI.PropertyPanel;
-using Dorvorio.Pres.MonoBehaviours.Utils;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models.Internal.Filters;

@@ -1,8 +1,6 @@
 using Dorvorio.Core.Watchables;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.Layouts;
-using Dorvorio.Pres.MonoBehaviours.UI.Modals.FilterEditor.ComplexElements;
-using Dorvorio.Pres.MonoBehaviours.Utils;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Startup;
@@ -11,13 +9,9 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Dorvorio.Pres.MonoBehaviours.UI.Modals.AttributeParameterEditor;
-using Dorvorio.Pres.MonoBehaviours.UI.PropertyPanel;
 using Dorvorio.Shared.Models.Internal.Filters;
-using Dorvorio.Shared.Models.Projects;
 using TMPro;
 using System;
-using Dorvorio.Core.Models;
 using System.Linq.Expressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq; // For JArray, JObject, JToken

@@ -1,8 +1,6 @@
 using DG.Tweening;
 using Dorvorio.Core.Managers;
 using Dorvorio.Core.Managers.AppManagers;
-using Dorvorio.Data;
-using Dorvorio.Data.Adapters.UnityAdapters;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.Layers;

@@ -14,7 +14,6 @@ using Dorvorio.Pres.MonoBehaviours.UI.Popups.Permissions;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
-using Dorvorio.Shared.Interfaces;
 using Dorvorio.Shared.Models.Generic.Assets.Ownership;
 using Dorvorio.Startup;
 using Sirenix.Utilities;

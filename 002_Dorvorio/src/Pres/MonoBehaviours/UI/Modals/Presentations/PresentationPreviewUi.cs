@@ -1,6 +1,5 @@
 using System.Linq;
 using DG.Tweening;
-using Dorvorio.Core.Cloud.Actions.PresActions;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.Core.PermissionHandling;

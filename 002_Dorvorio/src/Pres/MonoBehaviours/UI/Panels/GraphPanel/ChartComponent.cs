@@ -12,7 +12,6 @@ using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models.Generic.Plotting;
 using Dorvorio.Shared.Models.NOD.Prospect;
-using Dorvorio.Shared.Models.NOD.SubsurfaceData.ZonePlanning;
 
 using Dorvorio.Startup;
 using TMPro;

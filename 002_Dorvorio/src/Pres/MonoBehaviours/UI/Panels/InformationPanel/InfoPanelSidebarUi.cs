@@ -1,4 +1,3 @@
-using Dorvorio.Core.Models;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MapObjects.Tags;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;

@@ -1,7 +1,6 @@
 using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.Core.Utils;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
-using Dorvorio.Pres.MonoBehaviours.UI.Components.ContextComponents;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.PresentationPanel.Slide_Ui;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;

@@ -5,7 +5,6 @@ using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Models.ApplicationSettings;
-using Dorvorio.Pres.MonoBehaviours.ContentLoaders.Map;
 using Dorvorio.Pres.MonoBehaviours.UI.Canvases;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.MapObjectTaskbar;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using DG.Tweening;
-using Dorvorio.Core.Localization;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Pres.Input;

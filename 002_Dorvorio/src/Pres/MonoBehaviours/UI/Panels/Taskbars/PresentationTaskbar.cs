@@ -2,7 +2,6 @@ using System;
 using DG.Tweening;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Managers.ContentManagers;
-using Dorvorio.Core.Managers.StateManagers;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Models.Permissions;

@@ -1,12 +1,10 @@
 using System;
-using Dorvorio.Core.Base.InstanceBases;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils;
 using Dorvorio.Pres.Content;
 using Dorvorio.Pres.MonoBehaviours.Map.MapLayers;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility.Tooltip;
-using Dorvorio.Pres.MonoBehaviours.VisibilitySection.CustomFilters;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models.Internal.DataManagement;

@@ -1,4 +1,3 @@
-using Dorvorio.Pres.MonoBehaviour.UI.ComponentWrappers;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility.Mineralogy;
 using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Plotting;
 using Dorvorio.Pres.Theme;

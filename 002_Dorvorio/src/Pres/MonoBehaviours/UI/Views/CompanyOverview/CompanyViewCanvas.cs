@@ -1,15 +1,11 @@
 using DG.Tweening;
 using Dorvorio.Core.Managers;
 using Dorvorio.Core.Managers.AppManagers;
-using Dorvorio.MapObjects.Tags;
 using Dorvorio.Models.NPD.Companies;
-using Dorvorio.Models.WellBore;
 using Dorvorio.Pres.MapObjects.Tags;
-using Dorvorio.Pres.MonoBehaviours.Map.Renderers.Meshes;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
 using Dorvorio.Pres.MonoBehaviours.UI.Canvases;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals;
-using Dorvorio.Pres.MonoBehaviours.UI.Panels.DetailsView;
 using Dorvorio.Pres.Theme;
 using System.Collections.Generic;
 using UnityEngine;

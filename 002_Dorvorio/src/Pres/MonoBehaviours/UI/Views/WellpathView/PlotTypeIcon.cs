@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Dorvorio.Core.Utils;
-using Dorvorio.Models.Saveable;
 using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Plotting;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;

@@ -11,7 +11,6 @@ using Dorvorio.Pres.MonoBehaviours.UI.Dockables;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Startup;
-using Dorvorio.UnityWebGL;
 using PrimitiveUI;
 using TMPro;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.Models.ApplicationSettings.Layout;
 using Dorvorio.Pres.MonoBehaviours.UI.Dockables;
-using Dorvorio.Pres.MonoBehaviours.UI.Widgets.Menubar;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Startup;

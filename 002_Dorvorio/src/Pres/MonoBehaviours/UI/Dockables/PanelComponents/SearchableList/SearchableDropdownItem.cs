@@ -3,7 +3,6 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables.PanelComponents.SearchableLi
   using System;
   using Core.Utils;
   using JetBrains.Annotations;
-  using Pres.UI.Dockables.PanelComponents.SearchableList;
   using Pres.Utils;
   using Startup;
   using Theme;

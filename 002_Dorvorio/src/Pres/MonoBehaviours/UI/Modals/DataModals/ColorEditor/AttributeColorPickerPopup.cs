@@ -1,11 +1,8 @@
-using Dorvorio.Core.Connectivity;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.Models.DataSourceLayer;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
-using Dorvorio.Pres.MonoBehaviours.UI.Modals.Management;
-using Dorvorio.Pres.MonoBehaviours.UI.Panels.PlayerFundamentals;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Startup;

@@ -1,15 +1,10 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using DG.Tweening;
-using Dorvorio.Core.HierarchyView;
 using Dorvorio.Core.Managers;
-using Dorvorio.Pres.AppControllers.Edit.Business;
 using Dorvorio.Pres.Input;
-using Dorvorio.Pres.MonoBehaviours.Input;
 using Dorvorio.Pres.Theme;
-using Dorvorio.Pres.MonoBehaviours.UI.Components.ContextMenus;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.OptionsLayout;
-using Dorvorio.Pres.MonoBehaviours.UI.Modals.Shared;
 using Dorvorio.Pres.Utils;
 using Michsky.UI.ModernUIPack;
 using TMPro;
@@ -17,16 +12,9 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using Dorvorio.Pres.MonoBehaviours.UI.Components.ProgressBars;
-using Dorvorio.Core.EventBus;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor.HierarchyView;
-using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorMap;
-using Dorvorio.Pres.AppCores.Colors;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor.ColorRgbCrud;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor.ColorScheme;
-using Dorvorio.Pres.MonoBehaviours.UI.Modals.Shared.Edit;
-using Dorvorio.Pres.MonoBehaviours.UI.Modals.Shared.NotificationModal;
-using Dorvorio.Pres.OptionsLayout;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Dorvorio.Core.Models.Cloud.Content;
 using Dorvorio.Core.Portfolio;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView.Hierarchy;

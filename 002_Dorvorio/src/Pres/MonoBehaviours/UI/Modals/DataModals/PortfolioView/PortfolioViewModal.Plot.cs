@@ -1,22 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Dorvorio.Core.Plots;
 using Dorvorio.Core.Utils.Collections;
-using Dorvorio.Pres.AppManager;
-using Dorvorio.Pres.Data;
 using Dorvorio.Pres.Input;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView.Hierarchy;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs;
-using Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs.Unity.Axis;
-using Dorvorio.Pres.Repository;
 using Dorvorio.Pres.Utils;
 using Sentry;
 using UnityEngine;
 using UnityEngine.UI;
-using Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs.Data;
-using Dorvorio.Pres.Plots.PlotModels;
 using Dorvorio.Shared.Models.ProductionProfiles;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView

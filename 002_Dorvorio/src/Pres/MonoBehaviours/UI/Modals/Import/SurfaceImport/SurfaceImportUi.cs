@@ -4,8 +4,6 @@ using System.Linq;
 using GeoJSON.Net.Feature;
 using Dorvorio.Core.Import;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.Layers;
-using Dorvorio.Pres.MonoBehaviours.UI.Components.Skeletons;
-using Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.AbstractImport;
 using Dorvorio.Shared.Models.Internal.DataManagement;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Pres.MonoBehaviours.UI.Dockables;
-using Dorvorio.Pres.MonoBehaviours.UI.Windows;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models;
 using Dorvorio.Shared.Models.Internal.Colors;

@@ -1,5 +1,4 @@
 using System;
-using Dorvorio.Core.Presentations;
 using Dorvorio.Core.Filters;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Shared.Models.Internal.DataManagement;

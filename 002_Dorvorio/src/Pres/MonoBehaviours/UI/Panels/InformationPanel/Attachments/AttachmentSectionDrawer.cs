@@ -1,8 +1,6 @@
 using Michsky.UI.ModernUIPack;
 using Dorvorio.Pres.Theme;
-using Dorvorio.Pres.UI.Selectable.Overlay;
 using Dorvorio.Pres.Utils;
-using Dorvorio.Shared.Models.Portfolio;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -6,8 +6,6 @@ using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
-using Dorvorio.Pres.MonoBehaviours.UI.Components.Sections;
-using Dorvorio.Pres.MonoBehaviours.UI.Panels.PopupManager;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Michsky.UI.ModernUIPack;

@@ -1,8 +1,5 @@
-using Dorvorio.Core.Internals;
-using Dorvorio.Pres.MonoBehaviours.UI.Panels.General;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs;
-using Dorvorio.Pres.Sprites;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Startup;
 using TMPro;

@@ -1,5 +1,4 @@
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
-using Dorvorio.Pres.Sprites;
 using Dorvorio.Startup;
 using UnityEngine;
 using UnityEngine.UI;

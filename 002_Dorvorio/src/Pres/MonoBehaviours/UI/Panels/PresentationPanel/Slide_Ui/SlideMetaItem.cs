@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Dorvorio.Pres.MonoBehaviours.UI.Common;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;

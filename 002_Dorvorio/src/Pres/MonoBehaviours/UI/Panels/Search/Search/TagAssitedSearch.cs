@@ -4,8 +4,6 @@ using System.Linq;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
-using Dorvorio.Pres.MonoBehaviours.UI.Elements;
-using Dorvorio.Pres.MonoBehaviours.UI.Panels.Data;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.Search.Search.Extensions;
 using Dorvorio.Shared.Models.Internal.DataManagement;
 using JetBrains.Annotations;

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Dorvorio.Core.MapObject;
 using Dorvorio.Core.Portfolio;
-using Dorvorio.Core.Profiles;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Pres.MapObjects.Tags;
-using Dorvorio.Pres.ViewModels.Models;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView.Hierarchy
 {

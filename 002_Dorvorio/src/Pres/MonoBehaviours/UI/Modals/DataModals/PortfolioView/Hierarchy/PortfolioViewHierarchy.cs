@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Dorvorio.Core.Load;
 using Dorvorio.Core.Portfolio;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;
@@ -11,7 +10,6 @@ using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
-using Dorvorio.Pres.ViewModels.Models;
 using Dorvorio.Startup;
 using TMPro;
 using UnityEngine;
