@@ -43,11 +43,11 @@ namespace Dorvorio.Shared.Models.NOD.Applications
                 string name = "N/A";
                 if (npdJsonProperties.TryGetValue("Name", out var value))
                 {
-                    name = Utils.TryParseString(value);
+                    name = GeoJsonParsingUtils.TryParseString(value);
                 }
                 else if (npdJsonProperties.TryGetValue("ApplicationName", out object valueAppName))
                 {
-                    name = Utils.TryParseString(valueAppName);
+                    name = GeoJsonParsingUtils.TryParseString(valueAppName);
                 }
 
                 // The content id is taken from ContentId, then Id. If the key is missing or its
@@ -58,7 +58,7 @@ namespace Dorvorio.Shared.Models.NOD.Applications
                 {
                     if (!string.IsNullOrEmpty(valueContentId.ToString()))
                     {
-                        contentId = new Guid(Utils.TryParseString(valueContentId));
+                        contentId = new Guid(GeoJsonParsingUtils.TryParseString(valueContentId));
                     }
                     else
                     {
@@ -69,7 +69,7 @@ namespace Dorvorio.Shared.Models.NOD.Applications
                 {
                     if (!string.IsNullOrEmpty(valueId.ToString()))
                     {
-                        contentId = new Guid(Utils.TryParseString(valueId));
+                        contentId = new Guid(GeoJsonParsingUtils.TryParseString(valueId));
                     }
                     else
                     {
@@ -102,11 +102,11 @@ namespace Dorvorio.Shared.Models.NOD.Applications
                 string operatorName = "NotSet";
                 if (npdJsonProperties.TryGetValue("Operator", out var valueOperator))
                 {
-                    operatorName = Utils.TryParseString(valueOperator);
+                    operatorName = GeoJsonParsingUtils.TryParseString(valueOperator);
                 }
                 else if (npdJsonProperties.TryGetValue("OperatorApplicantName", out var valueAltOperator))
                 {
-                    operatorName = Utils.TryParseString(valueAltOperator);
+                    operatorName = GeoJsonParsingUtils.TryParseString(valueAltOperator);
                 }
 
                 appLicence = new ApplicationArea(name, objectId, operatorName, countryCode, contentId,
@@ -114,7 +114,7 @@ namespace Dorvorio.Shared.Models.NOD.Applications
                 
                 if (npdJsonProperties.TryGetValue("Blocks", out var valueBlocks))
                 {
-                    var blocks = Utils.TryParseStringArray(valueBlocks);
+                    var blocks = GeoJsonParsingUtils.TryParseStringArray(valueBlocks);
                     appLicence.Blocks = blocks;
                 }
 
@@ -125,19 +125,19 @@ namespace Dorvorio.Shared.Models.NOD.Applications
                 
                 if (npdJsonProperties.TryGetValue("Region", out var valueRegion))
                 {
-                    appLicence.Region = Utils.TryParseString(valueRegion);
+                    appLicence.Region = GeoJsonParsingUtils.TryParseString(valueRegion);
                 }
 
-                appLicence.Stratigraphic = Utils.TryParseString(npdJsonProperties["Stratigraphic"]);
+                appLicence.Stratigraphic = GeoJsonParsingUtils.TryParseString(npdJsonProperties["Stratigraphic"]);
                 
                 if (npdJsonProperties.TryGetValue("StratigraphicDelimitation", out var valueStrat))
                 {
-                    appLicence.StratigraphicDelimitation = Utils.TryParseString(valueStrat);
+                    appLicence.StratigraphicDelimitation = GeoJsonParsingUtils.TryParseString(valueStrat);
                 }
                 
                 if (npdJsonProperties.TryGetValue("LicenseReferenceForAdditionalAcreage", out var valueLicensePhase))
                 {
-                    appLicence.LicenseReferenceForAdditionalAcreage = Utils.TryParseString(valueLicensePhase);
+                    appLicence.LicenseReferenceForAdditionalAcreage = GeoJsonParsingUtils.TryParseString(valueLicensePhase);
                 }
                 
                 appLicence.ApplicationYear = Conversions.ParseInt(npdJsonProperties["ApplicationYear"].ToString());
@@ -145,12 +145,12 @@ namespace Dorvorio.Shared.Models.NOD.Applications
 
                 if (npdJsonProperties.TryGetValue("ApplicationDeliveredBy", out var valueApplicationDel))
                 {
-                    appLicence.ApplicationDeliveredBy = Utils.TryParseString(valueApplicationDel);
+                    appLicence.ApplicationDeliveredBy = GeoJsonParsingUtils.TryParseString(valueApplicationDel);
                 }
 
                 if (npdJsonProperties.TryGetValue("FeePaidBy", out var valueFee))
                 {
-                    appLicence.FeePaidBy = Utils.TryParseString(valueFee);
+                    appLicence.FeePaidBy = GeoJsonParsingUtils.TryParseString(valueFee);
                 }
 
                 if (npdJsonProperties.TryGetValue("ExpectedDateGranted", out var valueDateGr) && DateTime.TryParse(valueDateGr.ToString(), out DateTime dateGr))
@@ -218,7 +218,7 @@ namespace Dorvorio.Shared.Models.NOD.Applications
                 }
                 
                 // Comments is assigned last, through the appending setter.
-                appLicence.Comments = Utils.TryParseString(npdJsonProperties["Comments"]);
+                appLicence.Comments = GeoJsonParsingUtils.TryParseString(npdJsonProperties["Comments"]);
             }
             catch (KeyNotFoundException eKeyNotFound)
             {

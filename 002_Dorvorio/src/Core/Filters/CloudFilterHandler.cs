@@ -8,7 +8,7 @@ using BestHTTP;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils;
 using Newtonsoft.Json;
-using Debug = Dorvorio.Core.Managers.InformationManager.Debug;
+using Debug = Dorvorio.Debug;
 
 namespace Dorvorio.Core.Filters
 {

@@ -47,7 +47,7 @@ namespace Dorvorio.Models.DataSourceLayer
         /// The array is stored as given, not copied, and may be null.
         /// </summary>
         public MainLayerSettings(Guid contentId, string name, int orderIndex, bool isExpanded, bool idEditable,
-            bool isEnabled, Dorvorio.Pres.Layers.SubLayerSettings[] subLayers)
+            bool isEnabled, Dorvorio.Pres.MonoBehaviours.Map.Content.SubLayerSettings[] subLayers)
         {
             ContentId = contentId;
             LayerName = name;

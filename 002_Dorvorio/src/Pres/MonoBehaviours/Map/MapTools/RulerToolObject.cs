@@ -114,7 +114,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapTools
 
             SettingsPanel = new GameObject("Ruler settings").AddComponent<ToolSettingsPanel>();
             SettingsPanel.InitSettingsPanel(this, SettingsOpened);
-            SettingsPanel.transform.position = Input.mousePosition;
+            SettingsPanel.transform.position = UnityEngine.Input.mousePosition;
 
 
             // Custom fields

@@ -275,11 +275,11 @@ namespace Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers
         /// </summary>
         protected float UpdateZoom()
         {
-            if(Input.touchCount == 2)
+            if(UnityEngine.Input.touchCount == 2)
             {
                 _isPinchZooming = true;
-                var touchZero = Input.GetTouch(0);
-                var touchOne = Input.GetTouch(1);
+                var touchZero = UnityEngine.Input.GetTouch(0);
+                var touchOne = UnityEngine.Input.GetTouch(1);
                 var touchZeroPrevPos = touchZero.position - touchZero.deltaPosition;
                 var touchOnePrevPos = touchOne.position - touchOne.deltaPosition;
                 var prevTouchDeltaMag = (touchZeroPrevPos - touchOnePrevPos).magnitude;
@@ -294,7 +294,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers
             return CameraZoom + MouseWheelScrolledBy * MouseZoomSpeed;
         }
 
-        protected static float MouseWheelScrolledBy => Input.GetAxis("Mouse ScrollWheel");
+        protected static float MouseWheelScrolledBy => UnityEngine.Input.GetAxis("Mouse ScrollWheel");
 
         #endregion
 

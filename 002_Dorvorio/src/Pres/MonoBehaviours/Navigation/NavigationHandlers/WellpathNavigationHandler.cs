@@ -192,7 +192,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers
                     // field of view by 30, and at 4.5 by only 3.
                     CameraZoom -= scroll * MouseZoomSpeed * (CameraZoom / CameraZoomRange.To);
                 }
-                if (InputHandler.IsOverMap && Input.GetMouseButtonDown(0))
+                if (InputHandler.IsOverMap && UnityEngine.Input.GetMouseButtonDown(0))
                 {
                     // Depth under the pointer at press; dragging moves the view so this depth
                     // stays under the cursor.
@@ -399,7 +399,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers
             // keep that depth under the cursor while the field of view animates.
             if (_zoomingByInput)
             {
-                _mousePositionAtZoomStart = Input.mousePosition;
+                _mousePositionAtZoomStart = UnityEngine.Input.mousePosition;
                 _mouseDepthAtZoomStart = MousePositionToWorldY();
             }
             _zoomTween?.Kill();
@@ -443,7 +443,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers
 
         public float MousePositionToWorldY()
         {
-            return ScreenPositionToWorldY(Input.mousePosition);
+            return ScreenPositionToWorldY(UnityEngine.Input.mousePosition);
         }
 
         public float ScreenPositionToWorldY(Vector2 screenPt)

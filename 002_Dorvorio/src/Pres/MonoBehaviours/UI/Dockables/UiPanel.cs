@@ -396,7 +396,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables
             bool IsHovered(Alignment alignment)
             {
                 if (IsHoveredExtras == false) return false;
-                var mousePos = Input.mousePosition;
+                var mousePos = UnityEngine.Input.mousePosition;
                 if (!RectTr.IntersectsWithMargin(mousePos, ResizeEdgeOffset)) return false;
                 // The corner trigger sits at the bottom-right, so hovering it counts as both the
                 // Bottom and Right edges.
@@ -488,7 +488,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables
             // Right after undocking, the cursor is put near the header instead of keeping the grab
             // offset. The pivot is centred, so with Height 300 at scale 1 the centre sits 140 px
             // below the cursor and the top edge 10 px above it.
-            RectTr.position = Input.mousePosition + 
+            RectTr.position = UnityEngine.Input.mousePosition + 
                               (_undockedDrag ? new Vector3(0, -Height * MainCanvas.CanvasScale / 2 + 10) : _dragHeaderOffset);
             KeepPanelInsideWindow();
             OnMoved?.Invoke();
@@ -559,7 +559,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables
             // The pivot is centred before the offset is taken, so the grab offset is relative to
             // the panel centre, which Drag relies on.
             RectTr.SetPivot(Vector2.one * 0.5f);
-            _dragHeaderOffset = RectTr.position - Input.mousePosition;
+            _dragHeaderOffset = RectTr.position - UnityEngine.Input.mousePosition;
             if (DockAllowed && IsDocked)
             {
                 UnDock();

@@ -316,7 +316,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables
             RectBounds bounds = RectTr.GetRectBounds();
             // The offset is from the cursor to the panel's bottom-left corner, so the panel keeps
             // its grip point instead of jumping to the cursor.
-            _dragOffset = bounds.LeftBottom - Input.mousePosition.ToVector2xy();
+            _dragOffset = bounds.LeftBottom - UnityEngine.Input.mousePosition.ToVector2xy();
             transform.SetAsLastSibling();
             _isDragged = true;
             _slideSpeed = 0;
@@ -347,7 +347,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables
             
             // The pivot-to-bottom-left offset is added back, so the result places the bottom-left
             // at cursor + _dragOffset whatever the current pivot is.
-            RectTr.position = _dragOffset + anchoredPositionRelativeToParentBound + Input.mousePosition.ToVector2xy() + _snapDragOffset;
+            RectTr.position = _dragOffset + anchoredPositionRelativeToParentBound + UnityEngine.Input.mousePosition.ToVector2xy() + _snapDragOffset;
 
             StickyBehaviour();
         }

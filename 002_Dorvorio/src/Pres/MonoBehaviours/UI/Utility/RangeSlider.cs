@@ -270,7 +270,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility
             var draggableMaxCoordinate = _draggedHandle == MinHandle ? maxHandleX - valueSpacingNormalized : handleRectXMax;
 
             // Allow the player to "grab" the slider even if they are not entirely on it
-            var snappedPosition = Mathf.Clamp((Input.mousePosition.x + _grabOffset) / MainCanvas.CanvasScale,
+            var snappedPosition = Mathf.Clamp((UnityEngine.Input.mousePosition.x + _grabOffset) / MainCanvas.CanvasScale,
                 draggableMinCoordinate,
                 draggableMaxCoordinate);
 
@@ -306,7 +306,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility
 
             // Ends the drag when the button is already released, because PointerUp is not raised
             // if the release happens off the handle.
-            if (!Input.GetMouseButton(0))
+            if (!UnityEngine.Input.GetMouseButton(0))
             {
                 OnHandleMouseUp();
             }
@@ -421,7 +421,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility
             _draggedHandle = handle;
             // Stores the distance between the handle and the pointer, so the handle does not jump
             // to the cursor when the drag starts.
-            _grabOffset = handle.RectTr().position.x - Input.mousePosition.x;
+            _grabOffset = handle.RectTr().position.x - UnityEngine.Input.mousePosition.x;
         }
 
         private void OnHandleMouseUp()

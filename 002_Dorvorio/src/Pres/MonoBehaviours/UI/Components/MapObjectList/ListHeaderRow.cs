@@ -366,7 +366,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
 		/// <returns></returns>
 		private int GetIndexTarget()
 		{
-			var mouseX = Input.mousePosition.x;
+			var mouseX = UnityEngine.Input.mousePosition.x;
 			var attributeCells = _attributesView.Cells.OrderBy(c => c.Column.OrderIndex).ToArray();
 			var cellMiddlePoints = new float[attributeCells.Length];
 			for (var i = 0; i < attributeCells.Length; i++)
@@ -424,7 +424,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
 
 			if (IsResizingColumn)
 			{
-				var mouseX = Input.mousePosition.x;
+				var mouseX = UnityEngine.Input.mousePosition.x;
 				var uncappedWidth = mouseX - _leftTableBounds;
 				// Only a lower limit is applied; the upper bound is the value itself. Example:
 				// table edge at 300 and cursor at 310 gives 10, which is raised to MinWidth.

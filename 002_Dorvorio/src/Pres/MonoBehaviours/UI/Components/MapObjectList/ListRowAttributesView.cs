@@ -159,7 +159,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
             {
                 // The width is the mouse distance from the cell's left edge captured at grab time;
                 // for example a left edge at 200 and mouse at 320 give 120.
-                float length = Input.mousePosition.x - _leftTableBounds;
+                float length = UnityEngine.Input.mousePosition.x - _leftTableBounds;
 
                 // Only the lower bound applies: the upper limit is the length itself, so widths
                 // below MinWidth become MinWidth and anything wider is kept.

@@ -230,7 +230,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
             {
                 // Keeps at least LeftContainerMinSize on both sides; with width 500 and min 120
                 // the divider stays within 120 to 380.
-                var leftWidth = Mathf.Clamp(Input.mousePosition.x - _leftTableBounds, LeftContainerMinSize, RectTr.rect.width - LeftContainerMinSize);
+                var leftWidth = Mathf.Clamp(UnityEngine.Input.mousePosition.x - _leftTableBounds, LeftContainerMinSize, RectTr.rect.width - LeftContainerMinSize);
                 _attributesSizeController.anchoredPosition = Vector2.right * leftWidth;
                 _gridModel.LeftViewSize.Value = leftWidth;
 

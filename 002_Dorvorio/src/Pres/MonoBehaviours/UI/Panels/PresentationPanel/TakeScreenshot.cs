@@ -21,7 +21,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.PresentationPanel
         
         public void Update()
         {
-            if (Input.GetKeyDown(KeyCode.KeypadEnter))
+            if (UnityEngine.Input.GetKeyDown(KeyCode.KeypadEnter))
             {
                 // Runs as a coroutine so capture waits for the end of the frame.
                 StartCoroutine(TakeScreenShot());

@@ -403,7 +403,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.TagsPanel
         {
             if (!VisibilityControllerDragged) return;
             // The dummy follows the cursor only while a controller is being dragged.
-            _content.DragTagDummy.RectTr().position = Input.mousePosition;
+            _content.DragTagDummy.RectTr().position = UnityEngine.Input.mousePosition;
         }
 
         private bool VisibilityControllerDragged => _draggedTag != null;

@@ -16,7 +16,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
-using GraphModel = Dorvorio.Shared.Models.Internal.InfoPanels.GraphModel.GraphModel;
+using GraphModel = Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs.GraphModel;
 using IUiStyle = Dorvorio.Pres.Theme.IUiStyle;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs

@@ -150,7 +150,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Tooltip
 				case TooltipTargetType.Pointer:
 					// Subtracting (-12, -12) places the tooltip 12 pixels right of and above the
 					// cursor.
-					_rectTr.position = Input.mousePosition - _mouseOffsetPosition;
+					_rectTr.position = UnityEngine.Input.mousePosition - _mouseOffsetPosition;
 					break;
 				case TooltipTargetType.RectTransform:
 					_rectTr.PlaceOnSide(_state.ArrowTarget, _state.Alignment, _placementSettings);

@@ -264,7 +264,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
             {
                 // A passive label fades while the mouse is over it, so it does not cover what is
                 // underneath.
-                var isHeld = RectTr.Intersects(Input.mousePosition);
+                var isHeld = RectTr.Intersects(UnityEngine.Input.mousePosition);
                 Fader.SetVisible(!isHeld);
             }
         }

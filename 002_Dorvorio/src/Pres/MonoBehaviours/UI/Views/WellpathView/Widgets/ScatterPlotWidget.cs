@@ -880,7 +880,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets
 								var split = selected.Split('_');
 								selected = string.Join("_", split.Take(split.Length - 1));
 							}
-							Mineralogy.TryParseByName(selected, group, out Mineral mineral);
+							Dorvorio.Pres.MonoBehaviours.UI.Utility.Mineralogy.Mineralogy.TryParseByName(selected, group, out Mineral mineral);
 							return mineral;
 						case PlotItemType.Lithotype:
 							Lithotypes.TryParse(selected, out Lithotype lithotype);
