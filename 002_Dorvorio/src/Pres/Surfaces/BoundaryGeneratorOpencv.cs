@@ -67,13 +67,13 @@ namespace Dorvorio.Pres.Surfaces
         private Mat ConvertTextureToMat(Texture2D texture)
         {
             var mat = new Mat(texture.height, texture.width, CvType.CV_8UC3);
-            Utils.texture2DToMat(texture, mat);
+            OpenCVForUnity.UnityUtils.Utils.texture2DToMat(texture, mat);
             return mat;
         }
         private Texture2D ConvertMatToTexture(Mat material)
         {
             var texture = new Texture2D(material.cols(), material.rows());
-            Utils.matToTexture2D(material, texture);
+            OpenCVForUnity.UnityUtils.Utils.matToTexture2D(material, texture);
             return texture;
         }
 
@@ -141,14 +141,14 @@ namespace Dorvorio.Pres.Surfaces
         private Mat LoadImage(Texture2D inputTexture)
         {
             var image = new Mat(inputTexture.height, inputTexture.width, CvType.CV_8UC4);
-            Utils.texture2DToMat(inputTexture, image);
+            OpenCVForUnity.UnityUtils.Utils.texture2DToMat(inputTexture, image);
             return image;
         }
 
         private Mat CreateBinaryImage(Mat image)
         {
             var channels = new List<Mat>();
-            Core.split(image, channels);
+            OpenCVForUnity.CoreModule.Core.split(image, channels);
             // Alpha is the only input to the outline; colour channels are ignored, and a texture
             // without a fourth channel would fail here.
             var alpha = channels[3].clone(); // Get alpha channel for contours
@@ -171,7 +171,7 @@ namespace Dorvorio.Pres.Surfaces
             }
             
             // Invert the binary image
-            Core.bitwise_not(alpha, alpha);
+            OpenCVForUnity.CoreModule.Core.bitwise_not(alpha, alpha);
             
             return alpha;
         }

@@ -239,7 +239,7 @@ namespace Dorvorio.IO.Import.FileParsers
 
             var texture = surfaceOriginalPng.GetOriginalImagePngTexture();
             var originalMat = new Mat(texture.height, texture.width, CvType.CV_8UC4);
-            Utils.texture2DToMat(texture, originalMat);
+            OpenCVForUnity.UnityUtils.Utils.texture2DToMat(texture, originalMat);
             // Downscaling starts once either side exceeds 4999 pixels.
             if (originalMat.width() > 4999 || originalMat.height() > 4999)
             {
@@ -268,7 +268,7 @@ namespace Dorvorio.IO.Import.FileParsers
             var resultMat = new Mat(resultHeight, resultWidth, CvType.CV_8UC4);
             Imgproc.resize(src,resultMat,new Size(resultMat.width(),resultMat.height()));
             var texture = new Texture2D(resultMat.width(), resultMat.height(), TextureFormat.RGBA32, false);
-            Utils.matToTexture2D(resultMat, texture);
+            OpenCVForUnity.UnityUtils.Utils.matToTexture2D(resultMat, texture);
             return Convert.ToBase64String(texture.EncodeToPNG());
         }
         /// <summary>
