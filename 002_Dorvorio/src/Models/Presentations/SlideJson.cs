@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Dorvorio.Core.ExternalDependecies.Sirenix.FixedSerializer.Converters;
 using Dorvorio.Core.Filters;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.IO.Serialization;

@@ -1,11 +1,8 @@
 using Dorvorio.Pres.MonoBehaviours.UI.Modals;
 using System;
 using Dorvorio.Core.Watchables;
-using Dorvorio.Pres.Annotations.SlideGraphicOverlay.ColorSettings;
 using UnityEngine.Networking;
-using Dorvorio.Pres.BucketHandler;
 using UnityEngine;
-using Dorvorio.Core.BucketHandler;
 
 namespace Dorvorio.Pres.Presentations
 {

@@ -1,15 +1,10 @@
 namespace Dorvorio.Core.Managers.ContentManagers
 {
     using Dorvorio.IO;
-    using Dorvorio.IO.Csv;
     using Dorvorio.IO.LAS;
-    using Dorvorio.IO.Xlsx;
     using Dorvorio.Models.API.Content;
-    using Dorvorio.Models.CursorTool;
     using Dorvorio.Models.Media;
     using Dorvorio.Models.WellLogs;
-    using Dorvorio.Models.WellLogs.CoreImages;
-    using Dorvorio.Pres.CursorTool;
     using Dorvorio.Pres.MapObjects;
     using Dorvorio.Pres.MapObjects.WellboreData;
     using Dorvorio.Pres.Utils;
@@ -23,7 +18,6 @@ namespace Dorvorio.Core.Managers.ContentManagers
     using LogType = Dorvorio.Models.WellLogs.LogType;
     using Dorvorio.Models.API.UserContent;
     using Core.Managers.AppManagers;
-    using Pres.MapObjects.Seismic;
     using Newtonsoft.Json;
     using Dorvorio.Core.Utils;
     using Dorvorio.Shared.Models.Internal.DataManagement;

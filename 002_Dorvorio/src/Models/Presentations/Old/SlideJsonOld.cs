@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Dorvorio.Pres.Layers;
 using Dorvorio.Pres.Presentations;
-using Dorvorio.Core.ExternalDependecies.Sirenix.FixedSerializer.Converters;
 using Dorvorio.Core.Filters;
 using Dorvorio.IO.Serialization;
 using Dorvorio.Models.ApplicationSettings.Layout;
@@ -11,7 +10,6 @@ using Dorvorio.Models.DataSourceLayer;
 using Dorvorio.Models.Filters;
 using Dorvorio.Models.Media;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals;
-using Dorvorio.Pres.Presentations.Lookdev.MapLayers.DesignLayers;
 using Newtonsoft.Json;
 using UnityEngine;
 

@@ -17,7 +17,6 @@ using Dorvorio.Pres.MonoBehaviours.UI.Popups;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models.API.Content;
-using Dorvorio.Shared.Models.API.Files;
 using Dorvorio.Startup;
 using Michsky.UI.ModernUIPack;
 using Newtonsoft.Json;

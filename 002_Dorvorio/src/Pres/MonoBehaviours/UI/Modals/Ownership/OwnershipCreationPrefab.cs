@@ -6,8 +6,6 @@ using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Ownership;
 using Dorvorio.Core.Utils;
 using Dorvorio.Pres.Content;
-using Dorvorio.Pres.Leasing.Offers;
-using Dorvorio.Pres.Managers;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ApplicationAreas;

@@ -21,22 +21,15 @@ using Dorvorio.Shared.Models.API.Content.SearchFilter;
 using Dorvorio.Pres.Utils;
 using System.Linq;
 using UnityEngine.UI;
-using Dorvorio.Core.Managers.ProjectManagers;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MapObjects.WellboreData;
-using Dorvorio.Pres.Data;
-using Dorvorio.Models.API.SearchFilter;
 using TMPro;
 using UnityEngine.Events;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList;
 using CoordinateSharp;
-using Dorvorio.Pres.CameraController;
 using Dorvorio.Shared.Models;
 using Dorvorio.Startup;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
-using Dorvorio.Pres.MonoBehaviours.UI.Popups.Popup;
-using Dorvorio.Core.Managers.AppManagers.Theme;
-using Dorvorio.Pres.MonoBehaviours.Theme;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.BelnezaPanel
 {

@@ -36,7 +36,6 @@ using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models.API.Content;
 using Dorvorio.Shared.Models.API.Content.SearchFilter;
-using Dorvorio.Shared.Models.API.Files;
 using Dorvorio.Shared.Models.GeoJson.Models;
 using Dorvorio.Shared.Models.Internal.DataManagement;
 using Dorvorio.Shared.Models.Internal.Utils;

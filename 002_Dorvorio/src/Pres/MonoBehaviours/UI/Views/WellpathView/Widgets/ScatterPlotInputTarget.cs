@@ -13,8 +13,6 @@ using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Startup;
 using Dorvorio.Core.Watchables;
-using Dorvorio.Models.Enums.WellLogs;
-using Dorvorio.Models.Noroo;
 using Dorvorio.Models.WellLogs;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
 

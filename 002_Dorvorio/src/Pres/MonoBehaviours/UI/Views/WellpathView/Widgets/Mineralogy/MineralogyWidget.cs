@@ -7,7 +7,6 @@ using Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput;
 using Dorvorio.Pres.MonoBehaviours.UI.Dockables;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility.Mineralogy;
 using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Plotting;
-using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets.CustomPoints;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using TMPro;
