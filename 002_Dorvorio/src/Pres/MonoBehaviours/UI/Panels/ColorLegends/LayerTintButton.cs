@@ -1,6 +1,6 @@
 using System;
 using Dorvorio.Core.Managers.AppManagers;
-using Dorvorio.Pres.MonoBehaviours.UI.Tooltips;
+using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Startup;
 using TMPro;

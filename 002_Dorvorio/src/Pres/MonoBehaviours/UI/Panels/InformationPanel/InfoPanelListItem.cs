@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils;
-using Dorvorio.IO.KeywordTags;
 using Dorvorio.Models.Tags;
 using Dorvorio.Pres.Input;
 using Dorvorio.Pres.MapObjects;

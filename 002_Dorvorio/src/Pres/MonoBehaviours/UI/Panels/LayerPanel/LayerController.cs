@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using Dorvorio.Core.Debugging;
 using Dorvorio.Core.DataLayer;
 using Dorvorio.Core.Managers;
 using Dorvorio.Core.Managers.AppManagers;

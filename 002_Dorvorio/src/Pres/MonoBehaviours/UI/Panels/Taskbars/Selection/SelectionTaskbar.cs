@@ -6,7 +6,6 @@ using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Pres.Input;
-using Dorvorio.Pres.Input.KeyboardInput;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MapObjects.Tags;
 using Dorvorio.Pres.MonoBehaviours.Map.MapLayers;
