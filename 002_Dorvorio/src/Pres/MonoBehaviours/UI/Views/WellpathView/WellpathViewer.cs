@@ -35,7 +35,7 @@ using Dorvorio.Startup;
 using Sirenix.Utilities;
 using UnityEngine;
 using LogType = Dorvorio.Models.WellLogs.LogType;
-using CuttingsRgb = Dorvorio.Models.WellLogs.CuttingsRgb;
+using CuttingsRgb = Dorvorio.Pres.MapObjects.WellboreData.CuttingsRgb;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 {
