@@ -4,9 +4,6 @@ using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Pres.Input;
 using Dorvorio.Pres.MapObjects.Tags;
-using Dorvorio.Pres.MonoBehaviours.Mbt;
-using Dorvorio.Pres.MonoBehaviours.UI.Componentproperties.MaterialSymbols;
-using Dorvorio.Pres.MonoBehaviours.UI.Components.Grid;
 using Dorvorio.Pres.MonoBehaviours.UI.Popups;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
@@ -233,7 +230,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
             {
                 // Keeps at least LeftContainerMinSize on both sides; with width 500 and min 120
                 // the divider stays within 120 to 380.
-                var leftWidth = Mathf.Clamp(Input.mousePosition.x - _leftTableBounds, LeftContainerMinSize, RectTr.rect.width - LeftContainerMinSize);
+                var leftWidth = Mathf.Clamp(UnityEngine.Input.mousePosition.x - _leftTableBounds, LeftContainerMinSize, RectTr.rect.width - LeftContainerMinSize);
                 _attributesSizeController.anchoredPosition = Vector2.right * leftWidth;
                 _gridModel.LeftViewSize.Value = leftWidth;
 
