@@ -24,5 +24,18 @@ namespace Dorvorio.Core.Utils
             result = default;
             return !string.IsNullOrWhiteSpace(value) && Enum.TryParse(value.Trim(), true, out result) && Enum.IsDefined(typeof(T), result);
         }
+
+        /// <summary>
+        /// The text of the value's Description attribute; the value's name if it has none.
+        /// </summary>
+        public static string GetDescription(this Enum value)
+        {
+            if (value == null) return null;
+            var name = value.ToString();
+            var field = value.GetType().GetField(name);
+            var attribute = field == null ? null
+                : (System.ComponentModel.DescriptionAttribute)Attribute.GetCustomAttribute(field, typeof(System.ComponentModel.DescriptionAttribute));
+            return attribute?.Description ?? name;
+        }
     }
 }

@@ -43,5 +43,13 @@ namespace Dorvorio.Core.Watchables
             OnTrue = null;
             OnFalse = null;
         }
+
+        /// <summary>
+        /// Flips the value (and notifies, as any change does).
+        /// </summary>
+        public void Toggle()
+        {
+            Value = !Value;
+        }
     }
 }

@@ -81,7 +81,7 @@ namespace Dorvorio.Models.WellLogs
 		/// first sample deeper than utmDepth, or the sample before it if that one is strictly
 		/// closer. Depths 100, 110, 120 with utmDepth -113 give (-110, 1). An empty array throws.
 		/// </summary>
-		public static IndexValue GetIndexAtDepth(double utmDepth, double[] depthValues)
+		public static IndexValue GetIndexAtDepth(this double utmDepth, double[] depthValues)
 		{
 			double? depth = null;
 			var count = depthValues.Length;
@@ -111,7 +111,7 @@ namespace Dorvorio.Models.WellLogs
 		/// A range that contains the depth wins at once. Otherwise the range with the nearest end
 		/// wins, and on ties the earlier range stays. An empty array throws at the final lookup.
 		/// </summary>
-		public static IndexValue GetIndexAtDepth(float utmDepth, Dorvorio.Pres.Utils.FloatRange[] depthRanges)
+		public static IndexValue GetIndexAtDepth(this float utmDepth, Dorvorio.Pres.Utils.FloatRange[] depthRanges)
 		{
 			utmDepth = -Mathf.Abs(utmDepth);
 			var closestIndex = 0;

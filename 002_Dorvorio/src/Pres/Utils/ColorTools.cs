@@ -39,7 +39,7 @@ namespace Dorvorio.Pres.Utils
         /// <summary>
         /// RGB with channels 0 to 255, rounded; alpha is dropped.
         /// </summary>
-        public static RGB ToRbg(Color color)
+        public static RGB ToRbg(this Color color)
         {
             return new RGB(Mathf.RoundToInt(Mathf.Clamp01(color.r) * 255), Mathf.RoundToInt(Mathf.Clamp01(color.g) * 255),
                 Mathf.RoundToInt(Mathf.Clamp01(color.b) * 255));
@@ -66,7 +66,7 @@ namespace Dorvorio.Pres.Utils
         /// A color of the same hue that stands out against the given one: darker for a light color,
         /// lighter for a dark one.
         /// </summary>
-        public static Color GetTintedContrastColor(Color color)
+        public static Color GetTintedContrastColor(this Color color)
         {
             Color.RGBToHSV(color, out var h, out var s, out var v);
             var contrastValue = v > 0.5f ? v * 0.5f : v + (1 - v) * 0.5f;

@@ -721,7 +721,7 @@ namespace Dorvorio.Pres.Utils
 			}
 		}
 
-		public static void TweenTogglePop(RectTransform rectTr, bool isOn)
+		public static void TweenTogglePop(this RectTransform rectTr, bool isOn)
 		{
 			void ResetScale() => rectTr.localScale = Vector3.one;
 
@@ -746,7 +746,7 @@ namespace Dorvorio.Pres.Utils
 		/// <summary>
 		/// Submenu-header type icon; rotate/tween between closed and open rotations. Rotation is Counter-clockwise.
 		/// </summary>
-		public static void TweenRotateArrowIcon(RectTransform icon, bool open, bool tween = true)
+		public static void TweenRotateArrowIcon(this RectTransform icon, bool open, bool tween = true)
 		{
 			RotateArrowIcon(icon, open, 0, 180, tween);
 		}
@@ -754,7 +754,7 @@ namespace Dorvorio.Pres.Utils
 		/// <summary>
 		/// Submenu-header type icon; rotate/tween between closed and open rotations. Rotation is Counter-clockwise.
 		/// </summary>
-		public static void RotateArrowIcon(RectTransform icon, bool open, float closedAngle = 0, float openAngle = 180, bool tween = true)
+		public static void RotateArrowIcon(this RectTransform icon, bool open, float closedAngle = 0, float openAngle = 180, bool tween = true)
 		{
 			var rotation = open ? openAngle : closedAngle;
 			if (tween)

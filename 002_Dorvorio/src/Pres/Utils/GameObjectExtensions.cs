@@ -35,5 +35,34 @@ namespace Dorvorio.Pres.Utils
             child.transform.SetParent(parent.transform, false);
             return child;
         }
+
+        /// <summary>
+        /// Destroys the object's component of the type if it has one; true when one was found.
+        /// </summary>
+        public static bool TryRemoveComponent<T>(this GameObject gameObject) where T : Component
+        {
+            if (gameObject == null) return false;
+            var component = gameObject.GetComponent<T>();
+            if (component == null) return false;
+            Object.Destroy(component);
+            return true;
+        }
+
+        /// <summary>
+        /// Destroys the component of the type on the component's object, if there is one; true when
+        /// one was found.
+        /// </summary>
+        public static bool TryRemoveComponent<T>(this Component component) where T : Component
+        {
+            return component != null && component.gameObject.TryRemoveComponent<T>();
+        }
+
+        /// <summary>
+        /// The reciprocal, 1 / value (0.5 gives 2).
+        /// </summary>
+        public static float Inverse(this float value)
+        {
+            return 1f / value;
+        }
     }
 }

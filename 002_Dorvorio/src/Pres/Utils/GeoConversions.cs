@@ -88,7 +88,7 @@ namespace Dorvorio.Pres.Utils
             return GeoCon.GetUtmZone(latitude, longitude);
         }
 
-        public static Vector2[] LatLonToMercatorMapbox(Vector2[] points)
+        public static Vector2[] LatLonToMercatorMapbox(this Vector2[] points)
         {
             // Converts in place: the caller's array is overwritten and also returned.
             for (var i = 0; i < points.Length; i++)

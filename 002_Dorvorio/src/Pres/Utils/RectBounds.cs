@@ -178,7 +178,7 @@ namespace Dorvorio.Pres.Utils
         /// holds the smallest y and bottom the largest. Checking left alone is enough because all
         /// four are updated together.
         /// </summary>
-        public static Rect Combine(IEnumerable<Rect> rects)
+        public static Rect Combine(this IEnumerable<Rect> rects)
         {
             float left = Mathf.Infinity;
             float right = Mathf.NegativeInfinity;

@@ -81,5 +81,14 @@ namespace Dorvorio.Pres.Utils
         {
             transform.localPosition = transform.localPosition.SetY(0);
         }
+
+        /// <summary>
+        /// True when each component is approximately equal (Mathf.Approximately).
+        /// </summary>
+        public static bool EqualsApprox(this Vector3 vector, Vector3 other)
+        {
+            return Mathf.Approximately(vector.x, other.x) && Mathf.Approximately(vector.y, other.y)
+                && Mathf.Approximately(vector.z, other.z);
+        }
     }
 }

@@ -73,5 +73,26 @@ namespace Dorvorio.Core.Utils.Collections
 
             return list;
         }
+
+        /// <summary>
+        /// Index of the first item equal to the value; -1 if there is none.
+        /// </summary>
+        public static int GetIndex<T>(this T[] array, T value)
+        {
+            return array == null ? -1 : Array.IndexOf(array, value);
+        }
+
+        /// <summary>
+        /// Index of the first item that matches; -1 if there is none.
+        /// </summary>
+        public static int GetIndex<T>(this T[] array, Func<T, bool> predicate)
+        {
+            if (array == null) return -1;
+            for (var i = 0; i < array.Length; i++)
+            {
+                if (predicate(array[i])) return i;
+            }
+            return -1;
+        }
     }
 }

@@ -69,5 +69,29 @@ namespace Dorvorio.Core.Utils.Collections
                 }
             }
         }
+
+        /// <summary>
+        /// Brings a mirror collection up to date with the source: calls onAdd for each source item
+        /// missing from current, onRemove for each item of current no longer in the source, and
+        /// onExisting for items in both. Works on snapshots, so the actions may change current.
+        /// </summary>
+        public static void SyncCollection<T>(this IEnumerable<T> source, IEnumerable<T> current, Action<T> onAdd,
+            Action<T> onRemove, Action<T> onExisting = null)
+        {
+            var wantedItems = source?.ToArray() ?? Array.Empty<T>();
+            var existing = current?.ToArray() ?? Array.Empty<T>();
+            var wanted = new HashSet<T>(wantedItems);
+            foreach (var item in existing)
+            {
+                if (!wanted.Contains(item)) onRemove?.Invoke(item);
+            }
+
+            var had = new HashSet<T>(existing);
+            foreach (var item in wantedItems.Distinct())
+            {
+                if (had.Contains(item)) onExisting?.Invoke(item);
+                else onAdd?.Invoke(item);
+            }
+        }
     }
 }

@@ -176,7 +176,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
         /// "polygon" from falling through to a data type match. Anything else unmatched gets the
         /// Boulder icon through NotSet.
         /// </summary>
-        public static Sprite TryGetSprite(string dataTypeName)
+        public static Sprite TryGetSprite(this string dataTypeName)
         {
             var typeLower = dataTypeName?.ToLower() ?? string.Empty;
             if (typeLower.Contains("poly")) return ApplicationSettings.Theme.UiStyle.UiIcons.Polygon;
@@ -253,7 +253,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
         /// Exact, case-sensitive match on the data source's type strings. Several spellings map to
         /// one type. Unknown strings are logged as errors and give NotSet.
         /// </summary>
-        public static DataType GetDataType(string dataTypeString)
+        public static DataType GetDataType(this string dataTypeString)
         {
             switch (dataTypeString)
             {

@@ -255,7 +255,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapTools
             return ((radians * 180 / Math.PI) + 360) % 360;
         }
 
-        public static double GetGeoDistance(Vector2d pt1, Vector2d pt2)
+        public static double GetGeoDistance(this Vector2d pt1, Vector2d pt2)
         {
             double lat1 = ToRadians(pt1.x);
             double lat2 = ToRadians(pt2.x);

@@ -28,7 +28,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs
 		/// <summary>
 		/// Method to calculate specified rounded graph ticks values.
 		/// </summary>
-		public static float[] GetRoundedTicks(FloatRange valueRange, int maxTicks)
+		public static float[] GetRoundedTicks(this FloatRange valueRange, int maxTicks)
 		{
 			// Picks a "nice" step of 1, 2, 5 or 10 times a power of ten; e.g. delta 340 gives base
 			// 100, scale 3.4, so 5 * 100 = 500 when rounding, or also 500 when taking the ceiling.
@@ -80,7 +80,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs
 		/// <summary>
 		/// Method for value remapping from start-end range to the (scale) range according to the scaleType.
 		/// </summary>
-		public static float TransformValueByScaleType(float value, float scale, GraphScaleType scaleType)
+		public static float TransformValueByScaleType(this float value, float scale, GraphScaleType scaleType)
 		{
 			// The lower bound is AlmostZero rather than zero so the logarithmic branch never takes
 			// Log10 of zero.
@@ -90,7 +90,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs
 		/// <summary>
 		/// Method for value remapping from start-end range to the (scale) range according to the scaleType.
 		/// </summary>
-		public static float TransformValueByScaleType(float value, FloatRange scale, GraphScaleType scaleType)
+		public static float TransformValueByScaleType(this float value, FloatRange scale, GraphScaleType scaleType)
 		{
 			// Zero maps to zero on both scales, which keeps it out of Log10 on the logarithmic
 			// branch.
