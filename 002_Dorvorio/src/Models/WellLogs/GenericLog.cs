@@ -74,7 +74,7 @@ namespace Dorvorio.Models.WellLogs
 		/// Adds the standard null to the log's own nulls without duplicates; {-999.25} gives
 		/// {-999.25, 9925.5}.
 		/// </summary>
-		public static double[] GetNullValues(double[] logNulls) => logNulls.Union(new[] { StandardNullValue }).Distinct().ToArray();
+		public static double[] GetNullValues(this double[] logNulls) => logNulls.Union(new[] { StandardNullValue }).Distinct().ToArray();
 
 		/// <summary>
 		/// Depths are made negative (downwards) and utmDepth is expected negative too. Returns the

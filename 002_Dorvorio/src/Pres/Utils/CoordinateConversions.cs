@@ -14,7 +14,7 @@ namespace Dorvorio.Pres.Utils
         /// </summary>
         public static readonly NumberFormatInfo NFI = new CultureInfo("en-US", false).NumberFormat;
 
-        public static string Format(double angle, GlobeAxis axis, CoordinateFormatting format, NumberFormatInfo nfi)
+        public static string Format(this double angle, GlobeAxis axis, CoordinateFormatting format, NumberFormatInfo nfi)
         {
             switch (format)
             {

@@ -173,7 +173,7 @@ namespace Dorvorio.Pres.Utils
             return GeoCon.LatLonToUtm(point);
         }
 
-        public static List<Vector2> LatLonToUtm(IEnumerable<Vector2> points, float scaleFactor,
+        public static List<Vector2> LatLonToUtm(this IEnumerable<Vector2> points, float scaleFactor,
             string datum = "ED50")
         {
             // Any conversion failure is logged and gives an empty list, so one bad point discards
@@ -269,7 +269,7 @@ namespace Dorvorio.Pres.Utils
         /// <param name="pointsList"></param>
         /// <param name="tolerance"></param>
         /// <returns></returns>
-        public static Vector2[] DouglasPeuckerReduction(Vector2[] pointsList, double tolerance)
+        public static Vector2[] DouglasPeuckerReduction(this Vector2[] pointsList, double tolerance)
         {
             // A zero tolerance is raised to 1e-5 before the reduction is called.
             if (tolerance == 0d)

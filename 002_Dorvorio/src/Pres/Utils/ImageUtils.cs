@@ -87,9 +87,9 @@ namespace Dorvorio.Pres.Utils
         /// <summary>
         /// The 2x2 size is a placeholder; LoadImage resizes the texture to match the image.
         /// </summary>
-        public static Texture2D LoadTextureFromBytes(byte[] imageBytes) => LoadTextureFromBytes(imageBytes, 2, 2);
+        public static Texture2D LoadTextureFromBytes(this byte[] imageBytes) => LoadTextureFromBytes(imageBytes, 2, 2);
 
-        public static Texture2D LoadTextureFromBytes(byte[] imageBytes, int width, int height)
+        public static Texture2D LoadTextureFromBytes(this byte[] imageBytes, int width, int height)
         {
             var tex = new Texture2D(width, height, TextureFormat.RGB24, false);
             tex.LoadImage(imageBytes);

@@ -226,7 +226,7 @@ namespace Dorvorio.Pres.Utils
         /// <summary>
         /// An empty sequence returns Rect.zero.
         /// </summary>
-        public static Rect CreateFrom(IEnumerable<Vector2> points)
+        public static Rect CreateFrom(this IEnumerable<Vector2> points)
         {
             float left = Mathf.Infinity;
             float right = Mathf.NegativeInfinity;

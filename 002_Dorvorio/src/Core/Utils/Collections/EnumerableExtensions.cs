@@ -71,26 +71,26 @@ namespace Dorvorio.Core.Utils.Collections
         }
 
         /// <summary>
-        /// Brings a mirror collection up to date with the source: calls onAdd for each source item
-        /// missing from current, onRemove for each item of current no longer in the source, and
-        /// onExisting for items in both. Works on snapshots, so the actions may change current.
+        /// Brings a mirror collection up to date with the source: calls doOnAdd for each source item
+        /// missing from current, doOnRemove for each item of current no longer in the source, and
+        /// doOnExisting for items in both. Works on snapshots, so the actions may change current.
         /// </summary>
-        public static void SyncCollection<T>(this IEnumerable<T> source, IEnumerable<T> current, Action<T> onAdd,
-            Action<T> onRemove, Action<T> onExisting = null)
+        public static void SyncCollection<T>(this IEnumerable<T> source, IEnumerable<T> current, Action<T> doOnAdd,
+            Action<T> doOnRemove, Action<T> doOnExisting = null, IEqualityComparer<T> comparer = null)
         {
             var wantedItems = source?.ToArray() ?? Array.Empty<T>();
             var existing = current?.ToArray() ?? Array.Empty<T>();
-            var wanted = new HashSet<T>(wantedItems);
+            var wanted = new HashSet<T>(wantedItems, comparer);
             foreach (var item in existing)
             {
-                if (!wanted.Contains(item)) onRemove?.Invoke(item);
+                if (!wanted.Contains(item)) doOnRemove?.Invoke(item);
             }
 
-            var had = new HashSet<T>(existing);
-            foreach (var item in wantedItems.Distinct())
+            var had = new HashSet<T>(existing, comparer);
+            foreach (var item in wantedItems.Distinct(comparer))
             {
-                if (had.Contains(item)) onExisting?.Invoke(item);
-                else onAdd?.Invoke(item);
+                if (had.Contains(item)) doOnExisting?.Invoke(item);
+                else doOnAdd?.Invoke(item);
             }
         }
     }

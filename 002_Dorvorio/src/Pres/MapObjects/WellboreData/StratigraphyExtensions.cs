@@ -243,7 +243,7 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
 		/// "GP", then "FM" suffixes, then _additionalColors, then FallbackColor. This method
 		/// therefore always returns true.
 		/// </summary>
-		public static bool TryGetStratigraphyColor(string name, out Color color)
+		public static bool TryGetStratigraphyColor(this string name, out Color color)
 		{
 			string text = name.ToLower();
 			if (_copyColors.TryGetValue(text, out var value))

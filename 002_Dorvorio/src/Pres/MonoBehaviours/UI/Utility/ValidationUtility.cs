@@ -26,6 +26,6 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility
         /// Values the IsValidValue helper rejects pass without running the rule; only valid numbers
         /// are checked.
         /// </summary>
-        public static bool ValidateWhenValidNumber(double value, Func<double, bool> validate) => !value.IsValidValue() || validate(value);
+        public static bool ValidateWhenValidNumber(this double value, Func<double, bool> validate) => !value.IsValidValue() || validate(value);
     }
 }
