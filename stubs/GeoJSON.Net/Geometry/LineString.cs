@@ -28,5 +28,24 @@ namespace GeoJSON.Net.Geometry
         /// The positions, in order.
         /// </summary>
         public ReadOnlyCollection<IPosition> Coordinates { get; }
+
+        /// <summary>
+        /// True when the first and last positions are the same.
+        /// </summary>
+        public bool IsClosed()
+        {
+            if (Coordinates.Count == 0) return false;
+            var first = Coordinates[0];
+            var last = Coordinates[Coordinates.Count - 1];
+            return first.Latitude == last.Latitude && first.Longitude == last.Longitude && first.Altitude == last.Altitude;
+        }
+
+        /// <summary>
+        /// True for a closed line of at least four positions (a ring of a polygon).
+        /// </summary>
+        public bool IsLinearRing()
+        {
+            return Coordinates.Count >= 4 && IsClosed();
+        }
     }
 }

@@ -43,6 +43,14 @@ namespace Dorvorio.Pres.Utils
         }
 
         /// <summary>
+        /// True while the input field has the focus (is being edited).
+        /// </summary>
+        public static bool IsSelected(this TMP_InputField inputField)
+        {
+            return inputField != null && inputField.isFocused;
+        }
+
+        /// <summary>
         /// True when the text does not fit its rect, so part of it is cut off: wider than the rect
         /// for text without wrapping, taller than it for wrapped text.
         /// </summary>
