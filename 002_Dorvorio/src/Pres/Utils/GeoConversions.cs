@@ -88,7 +88,7 @@ namespace Dorvorio.Pres.Utils
             return GeoCon.GetUtmZone(latitude, longitude);
         }
 
-        public static Vector2[] LatLonToMercatorMapbox(Vector2[] points)
+        public static Vector2[] LatLonToMercatorMapbox(this Vector2[] points)
         {
             // Converts in place: the caller's array is overwritten and also returned.
             for (var i = 0; i < points.Length; i++)
@@ -173,7 +173,7 @@ namespace Dorvorio.Pres.Utils
             return GeoCon.LatLonToUtm(point);
         }
 
-        public static List<Vector2> LatLonToUtm(IEnumerable<Vector2> points, float scaleFactor,
+        public static List<Vector2> LatLonToUtm(this IEnumerable<Vector2> points, float scaleFactor,
             string datum = "ED50")
         {
             // Any conversion failure is logged and gives an empty list, so one bad point discards
@@ -269,7 +269,7 @@ namespace Dorvorio.Pres.Utils
         /// <param name="pointsList"></param>
         /// <param name="tolerance"></param>
         /// <returns></returns>
-        public static Vector2[] DouglasPeuckerReduction(Vector2[] pointsList, double tolerance)
+        public static Vector2[] DouglasPeuckerReduction(this Vector2[] pointsList, double tolerance)
         {
             // A zero tolerance is raised to 1e-5 before the reduction is called.
             if (tolerance == 0d)

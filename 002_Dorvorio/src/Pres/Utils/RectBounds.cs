@@ -178,7 +178,7 @@ namespace Dorvorio.Pres.Utils
         /// holds the smallest y and bottom the largest. Checking left alone is enough because all
         /// four are updated together.
         /// </summary>
-        public static Rect Combine(IEnumerable<Rect> rects)
+        public static Rect Combine(this IEnumerable<Rect> rects)
         {
             float left = Mathf.Infinity;
             float right = Mathf.NegativeInfinity;
@@ -226,7 +226,7 @@ namespace Dorvorio.Pres.Utils
         /// <summary>
         /// An empty sequence returns Rect.zero.
         /// </summary>
-        public static Rect CreateFrom(IEnumerable<Vector2> points)
+        public static Rect CreateFrom(this IEnumerable<Vector2> points)
         {
             float left = Mathf.Infinity;
             float right = Mathf.NegativeInfinity;

@@ -69,5 +69,29 @@ namespace Dorvorio.Core.Utils.Collections
                 }
             }
         }
+
+        /// <summary>
+        /// Brings a mirror collection up to date with the source: calls doOnAdd for each source item
+        /// missing from current, doOnRemove for each item of current no longer in the source, and
+        /// doOnExisting for items in both. Works on snapshots, so the actions may change current.
+        /// </summary>
+        public static void SyncCollection<T>(this IEnumerable<T> source, IEnumerable<T> current, Action<T> doOnAdd,
+            Action<T> doOnRemove, Action<T> doOnExisting = null, IEqualityComparer<T> comparer = null)
+        {
+            var wantedItems = source?.ToArray() ?? Array.Empty<T>();
+            var existing = current?.ToArray() ?? Array.Empty<T>();
+            var wanted = new HashSet<T>(wantedItems, comparer);
+            foreach (var item in existing)
+            {
+                if (!wanted.Contains(item)) doOnRemove?.Invoke(item);
+            }
+
+            var had = new HashSet<T>(existing, comparer);
+            foreach (var item in wantedItems.Distinct(comparer))
+            {
+                if (had.Contains(item)) doOnExisting?.Invoke(item);
+                else doOnAdd?.Invoke(item);
+            }
+        }
     }
 }
