@@ -59,6 +59,56 @@ namespace Dorvorio.Shared.Models.Internal.DataManagement
         /// </summary>
         DrillingEvent,
         DrillingEvent2016,
-        Seismic3D
+        Seismic3D,
+
+        /// <summary>
+        /// Data types the program names beyond the ones above (filters, generic and document
+        /// objects, renewables, ownership and contract kinds, production profiles, attachments,
+        /// sketches and images); added last so no stored integer changes.
+        /// </summary>
+        Spatial,
+        Point,
+        Feature,
+        MapObject,
+        ContainerGeneral,
+        Document,
+        ProductionProfile,
+        EstimatedRAM,
+        WellHead,
+        DirectionalProfile,
+        Behindpoint,
+        RFTData,
+        AppraisalWells,
+        ProspectCandidate,
+        LeadCandidate,
+        WellPad,
+        WindFarm,
+        SolarFarm,
+        BessProject,
+        Contract,
+        Jurisdiction,
+        OilGasContract,
+        ExecutedContract,
+        ConcludedContract,
+        PipelineContract,
+        Lease,
+        Unitization,
+        OilTransportation,
+        ProcessingFacility,
+        GasTransportation,
+        Newfile,
+        Existing,
+        Ivar,
+        Tracking,
+        VectorMap,
+        Images,
+        SKETCH,
+        FileData,
+        WellViewSurfaces,
+        Expenditures2024,
+        Expenditures2025,
+        Workflow,
+        Project,
+        PhotoBased
     }
 }

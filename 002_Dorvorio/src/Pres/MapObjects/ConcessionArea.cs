@@ -9,7 +9,7 @@ namespace Dorvorio.Pres.MapObjects
 	/// </summary>
 	public class ConcessionArea : GeoJson.Models.AbstractPolygonMapObject
 	{
-		public override DataType DataType { get; } = DataType.Concession;
+		public override DataType DataType { get; } = DataType.ConcessionArea;
 
 		public ConcessionArea(Feature f, SubLayer layer) : base(f, layer) { }
 	}

@@ -11,7 +11,7 @@ namespace Dorvorio.Pres.MapObjects
 		/// </summary>
 		public override bool LoopLine { get { return false; } }
 
-		public override DataType DataType { get; } = DataType.FaultBoundary;
+		public override DataType DataType { get; } = DataType.FaultsBoundary;
 
 		public FaultBoundary(Feature faultBoundary, SubLayer layer) : base(faultBoundary, layer) { }
 

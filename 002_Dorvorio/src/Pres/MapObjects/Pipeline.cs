@@ -20,7 +20,7 @@ namespace Dorvorio.Pres.MapObjects
         public Facility ToFacility { get; private set; }
 
         public override bool LoopLine => false;
-        public override DataType DataType { get;} = DataType.Csv_08_Pipelines;
+        public override DataType DataType { get;} = DataType.Pipeline;
 
         public Pipeline(GeoJSON.Net.Feature.Feature pipeline, SubLayer layer) : base(pipeline, layer)
         {
@@ -32,7 +32,7 @@ namespace Dorvorio.Pres.MapObjects
 
         private Facility TryGetFacilityFromName(string facilityName)
         {
-            if (ContentManager.Instance.TryGetDataTypeContent(DataType.Csv_06_Facilities,
+            if (ContentManager.Instance.TryGetDataTypeContent(DataType.Facility,
                     out DataTypeContent facilitiesContent) &&
                 facilitiesContent.FindByName(facilityName) is Facility facility)
             {

@@ -12,7 +12,7 @@ namespace Dorvorio.Pres.MapObjects
     /// </summary>
     public class PowerLine : AbstractLineMapObject
     {
-        public override DataType DataType => DataType.Csv_19_PowerLines;
+        public override DataType DataType => DataType.PowerLine;
         public override bool LoopLine => false;
 
         public PowerLine(Feature f, SubLayer layer) : base(f, layer)

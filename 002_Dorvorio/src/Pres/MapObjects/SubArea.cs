@@ -11,7 +11,7 @@ namespace Dorvorio.Pres.MapObjects
     /// </summary>
     public class SubArea : AbstractPolygonMapObject
     {
-        public override DataType DataType { get; } = DataType._5YearSubAreaPolygon;
+        public override DataType DataType { get; } = DataType.SubArea;
 
         public SubArea(Feature f, SubLayer layer) : base(f, layer)
         {

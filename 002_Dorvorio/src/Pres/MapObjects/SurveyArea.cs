@@ -11,7 +11,7 @@ namespace Dorvorio.Pres.MapObjects
     /// </summary>
     public class SurveyArea : AbstractPolygonMapObject
     {
-        public override DataType DataType => DataType.IndicatedSurveyArea;
+        public override DataType DataType => DataType.SurveyArea;
 
         public SurveyArea(Feature f, SubLayer layer) : base(f, layer) { }
     }

@@ -117,9 +117,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Search.Search
                 {
                     () => _groupActivationTags
                     ,() => layerManager.SubLayers.Select(layer => new LayerToggleTag(layer))
-                    ,GetTagsFromMapObjects(contentManager.ContentFactory.GetAllObjectsOfType(DataType.MAP_FEATURE_AREA_SHAPE_POLYGON_FIELD), TagGrouping.Fields)
-                    ,GetTagsFromMapObjects(contentManager.ContentFactory.GetAllObjectsOfType(DataType.MAP_FEATURE_AREA_SHAPE_POLYGON_FACILITY), TagGrouping.Facilities)
-                    ,GetTagsFromMapObjects(contentManager.ContentFactory.GetAllObjectsOfType(DataType.MAP_FEATURE_LINE_SHAPE_POLYLINE_LICENCE), TagGrouping.Licences)
+                    ,GetTagsFromMapObjects(contentManager.ContentFactory.GetAllObjectsOfType(DataType.Field), TagGrouping.Fields)
+                    ,GetTagsFromMapObjects(contentManager.ContentFactory.GetAllObjectsOfType(DataType.Facility), TagGrouping.Facilities)
+                    ,GetTagsFromMapObjects(contentManager.ContentFactory.GetAllObjectsOfType(DataType.Licence), TagGrouping.Licences)
                 };
 
             foreach (var provider in lambdaTags.Select(f => new LambdaTagProvider(f)))

@@ -262,7 +262,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.Selection
 			bool anyOwnershipSupported = _selectionMan.SelectedMapObjects.Any(identifier => identifier.DataType == DataType.Wellbore ||
 																							 identifier.DataType == DataType.Unitization ||
 																							 identifier.DataType == DataType.Lease ||
-																							 identifier.DataType == DataType.Concession ||
+																							 identifier.DataType == DataType.ConcessionArea ||
 																							 identifier.DataType == DataType.OilTransportation ||
 																							 identifier.DataType == DataType.ProcessingFacility ||
 																							 identifier.DataType == DataType.GasTransportation);
