@@ -36,4 +36,18 @@ public enum FacilityKind
     Transformer,
     Vessel,
     WindTurbine,
+
+    /// <summary>
+    /// Kinds of the power data (upper case, with underscored variants) the icons are chosen for;
+    /// appended so no stored value changes.
+    /// </summary>
+    FPSO_,
+    SUBSEA,
+    SUBSEA_,
+    GENERATION,
+    GENERATION_,
+    GRID,
+    GRID_,
+    WIND,
+    WIND_,
 }

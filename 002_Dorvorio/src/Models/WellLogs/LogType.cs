@@ -15,5 +15,10 @@ namespace Dorvorio.Models.WellLogs
         Rgb,
         DrllingParameterLog,
         CompositeLog,
+
+        /// <summary>
+        /// A log the user plots from a file of their own.
+        /// </summary>
+        Custom,
     }
 }

@@ -21,7 +21,7 @@ namespace Dorvorio.Pres.Factories
         private static Sprite SpritePathByFacilityKind(FacilityKind facilityKind) =>
             facilityKind switch
             {
-                FacilityKind.FPSO or FacilityKind.FPSO_ => Startup.ApplicationSettings.Theme.UiStyle.DataTypeIcons.FpsoFacility,
+                FacilityKind.Fpso or FacilityKind.FPSO_ => Startup.ApplicationSettings.Theme.UiStyle.DataTypeIcons.FpsoFacility,
                 FacilityKind.SUBSEA or FacilityKind.SUBSEA_ => Startup.ApplicationSettings.Theme.UiStyle.DataTypeIcons.SubseaFacility,
                 FacilityKind.GENERATION or FacilityKind.GENERATION_ => Startup.ApplicationSettings.Theme.UiStyle.DataTypeIcons.Factory,
                 FacilityKind.GRID or FacilityKind.GRID_ => Startup.ApplicationSettings.Theme.UiStyle.DataTypeIcons.PowerTransformer,

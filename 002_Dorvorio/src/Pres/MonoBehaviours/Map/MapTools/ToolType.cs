@@ -8,5 +8,11 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapTools
         Polygon,
         LinearRuler,
         RadiusRuler,
+
+        /// <summary>
+        /// Map pins (which the tools list skips) and the polygon tool editing an existing polygon.
+        /// </summary>
+        Tag,
+        EditPolygon,
     }
 }

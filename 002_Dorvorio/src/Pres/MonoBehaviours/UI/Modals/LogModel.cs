@@ -10,7 +10,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
         /// <summary>
         /// Compares against an empty string only, so a null WellboreName still counts as valid.
         /// </summary>
-        public bool IsValid => WellboreName != string.Empty && LogType != LogType.Unknown && IsBaseValid;
+        public bool IsValid => WellboreName != string.Empty && LogType != LogType.None && IsBaseValid;
 
         public abstract LogType LogType { get; }
         protected abstract bool IsBaseValid { get; }

@@ -97,14 +97,14 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Widgets.HoverInfoWidget
                 colorsSections = (int)surfaceObject2D.AmountOfColors;
                 minMaxDepth = new Vector2(surfaceObject2D.SurfacePopupUserSettings.DepthRangeMinValue,
                     surfaceObject2D.SurfacePopupUserSettings.DepthRangeMaxValue);
-                // A domain that is None or not a named enum value gets no unit suffix.
+                // A domain that is Unknown or not a named enum value gets no unit suffix.
                 string[] domainArray = Enum.GetNames(typeof(Domain));
-                if (surfaceObject2D.SurfaceClient.Domain != Shared.Models.Surfaces.Domain.None &&
+                if (surfaceObject2D.SurfaceClient.Domain != Shared.Models.Surfaces.Domain.Unknown &&
                     domainArray.Contains(surfaceObject2D.SurfaceClient.Domain.ToString()))
                 {
-                    if (surfaceObject2D.SurfaceClient.Domain == Domain.Depths)
+                    if (surfaceObject2D.SurfaceClient.Domain == Domain.Meter)
                         unit = " m";
-                    else if (surfaceObject2D.SurfaceClient.Domain == Domain.Time)
+                    else if (surfaceObject2D.SurfaceClient.Domain == Domain.Millisecond)
                         unit = " ms";
                     else if (surfaceObject2D.SurfaceClient.Domain == Domain.Feet)
                         unit = " ft";

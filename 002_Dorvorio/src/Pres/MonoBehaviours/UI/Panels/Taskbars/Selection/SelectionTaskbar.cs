@@ -104,12 +104,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.Selection
 			);
 
 			_visibilityRadioButtons.OnValueChanged += OnVisibilityRadioButtonsValueChanged;
-			// Any selection change resets the visibility mode to Shared, both in the manager and
+			// Any selection change resets the visibility mode to None, both in the manager and
 			// on the radio buttons.
 			SelectionManager.Instance.OnSelectionChanged += () =>
 			{
-				OnVisibilityRadioButtonsValueChanged((int)TagVisibilityControlType.Shared);
-				_visibilityRadioButtons.Value = (int)TagVisibilityControlType.Shared;
+				OnVisibilityRadioButtonsValueChanged((int)TagVisibilityControlType.None);
+				_visibilityRadioButtons.Value = (int)TagVisibilityControlType.None;
 			};
 			
 			// Tooltips use child positions 1 and 2 of the radio group, so reordering its children
@@ -119,13 +119,13 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.Selection
 			showSelectedRectTransform.SetTooltip(TooltipState.PointToRectTransform("Show only selected", showSelectedRectTransform, Alignment.Top));
 			hideSelectedRectTransform.SetTooltip(TooltipState.PointToRectTransform("Hide selected", hideSelectedRectTransform, Alignment.Top));
 
-			// When the tag visibility mode leaves Shared elsewhere, the radio buttons go back to
-			// Shared so they never show a stale mode.
+			// When the tag visibility mode leaves None elsewhere, the radio buttons go back to
+			// None so they never show a stale mode.
 			TagsManager.Instance.VisibilityType.OnChanged += type =>
 			{
-				if (type != TagVisibilityControlType.Shared)
+				if (type != TagVisibilityControlType.None)
 				{
-					_visibilityRadioButtons.Value = (int)TagVisibilityControlType.Shared;
+					_visibilityRadioButtons.Value = (int)TagVisibilityControlType.None;
 				}
 			};
 			
