@@ -138,7 +138,7 @@ namespace Dorvorio.Shared.Models.Internal.InfoPanels
     {
         [JsonProperty("TabType")]
         public override InfoPanelTabType TabType => InfoPanelTabType.PieGraph;
-        public enum PieType { HalfPie, WholePie, Rings }
+        public enum PieType { HalfPie, WholePie, Rings, Disconnected, Coloured, Donut, Generic }
 
         [JsonProperty("Type")]
         public PieType Type { get; }

@@ -129,10 +129,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs
 
             switch (model.Type)
             {
-                case PieGraphModel.PieType.HalfPie:
+                case SerializablePieGraphModel.PieType.HalfPie:
                     SetHalfPiePreset();
                     break;
-                case PieGraphModel.PieType.Ring:
+                case SerializablePieGraphModel.PieType.Rings:
                     // The ring is refreshed once before its layout fields are set.
                     PieGraph.Refresh();
 
@@ -827,7 +827,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs
                 _customPieGraphLegend.anchorMax = Vector2.one;
                 _customPieGraphLegend.ResetOffset();
 
-                if (_pieGraphModel.Type == PieGraphModel.PieType.HalfPie)
+                if (_pieGraphModel.Type == SerializablePieGraphModel.PieType.HalfPie)
                 {
                     var watcher = RectTr.EnsureComponent<RectTransformDimensionChangeWatcher>();
                     watcher.OnDimensionsChanged = RefreshCustomPieLegendFit;

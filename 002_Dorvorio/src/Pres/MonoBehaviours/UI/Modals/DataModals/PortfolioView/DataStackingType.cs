@@ -9,5 +9,13 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
         Profile,
         Asset,
         Phase,
+
+        /// <summary>
+        /// Unstacked lines, stacking by licensee, and the scenario and results views.
+        /// </summary>
+        Linear,
+        Licensee,
+        Scenario,
+        Results,
     }
 }

@@ -249,8 +249,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
             RefreshStackingOptions();
 
             // An applied scenario keeps its rendered stacking. Otherwise a single asset is stacked
-            // Simple and several assets are stacked by Owner.
-            int refreshedActiveStackingType = _hasScenarioApplied ? (int)_renderedStackingType : SingleAssetView ? (int)DataStackingType.Simple : (int)DataStackingType.Owner;
+            // Linear and several assets are stacked by Company.
+            int refreshedActiveStackingType = _hasScenarioApplied ? (int)_renderedStackingType : SingleAssetView ? (int)DataStackingType.Linear : (int)DataStackingType.Company;
             _stackByGroup.Value = refreshedActiveStackingType;
             
             // Headers, legend and stacking are updated even while assets are loading. The plot

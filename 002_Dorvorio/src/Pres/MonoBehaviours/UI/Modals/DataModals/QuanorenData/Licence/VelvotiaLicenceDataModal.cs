@@ -556,7 +556,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.QuanorenData.Licence
                     GetColor(ownership.NpdName));
             }
 
-            _JallatorOwnershipGraph.InitPieGraph(new PieGraphModel(PieGraphModel.PieType.Generic, items));
+            _JallatorOwnershipGraph.InitPieGraph(new PieGraphModel(Shared.Models.Internal.InfoPanels.SerializablePieGraphModel.PieType.Generic, items));
 
             // Rows from the previous licence go back to their pools before the new rows are drawn.
             // Otherwise the layouts would keep stale entries.
