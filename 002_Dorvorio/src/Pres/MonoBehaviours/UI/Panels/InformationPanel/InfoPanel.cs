@@ -518,8 +518,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel
                     ? TabsSetupSettings.ScrollDirectionOptions.Horizontal
                     : TabsSetupSettings.ScrollDirectionOptions.Vertical;
                 TabsRect.Settings.TabNavigationDisplay = isInCompare
-                    ? TabsSetupSettings.TabNavigationDisplayOptions.ScrollToTab
-                    : TabsSetupSettings.TabNavigationDisplayOptions.NoNavigation;
+                    ? TabsSetupSettings.TabNavigationDisplayOptions.Headers
+                    : TabsSetupSettings.TabNavigationDisplayOptions.Buttons;
                 TabsRect.UpdateTabHeaders();
             }
             if(!isInCompare)

@@ -101,14 +101,14 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Widgets.Minimap
             _minimapUi.Init();
             _minimapUi.OnRedraw += UpdateUi;
 
-            // Point rendering has no single center, so the lat/long labels are hidden; image and
-            // world modes place them at the center ratio.
+            // Point rendering has no single center, so the lat/long labels are hidden; area and
+            // position modes place them at the center ratio.
             _minimapUi.CurrentType.OnChanged += t =>
             {
                 switch (t)
                 {
-                    case MinimapUi.RenderType.Image:
-                    case MinimapUi.RenderType.World:
+                    case MinimapUi.RenderType.Area:
+                    case MinimapUi.RenderType.Position:
                         UpdateLatLongTextPosition(true, MinimapUi.CenterRatio);
                         break;
                     case MinimapUi.RenderType.Points:
