@@ -40,6 +40,15 @@ namespace Dorvorio.Core.Watchables
         }
 
         /// <summary>
+        /// Reads the current value, so a watchable can be passed where its value is expected. A
+        /// null watchable reads as the default value.
+        /// </summary>
+        public static implicit operator T(Watchable<T> watchable)
+        {
+            return watchable is null ? default : watchable.Value;
+        }
+
+        /// <summary>
         /// Sets the value and notifies the listeners when it differs from the current one.
         /// </summary>
         public void Set(T value)

@@ -372,7 +372,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
         /// Several targets are combined into one bounds area; the arrow only shows when there is
         /// exactly one, since it cannot point at several.
         /// </summary>
-        public void TargetMultiple(RectTransform[] rectTrs) {
+        public void TargetMultiple(params RectTransform[] rectTrs) {
             BaseInit();
             _pointerTarget = null;
             _pointerTargetArea = rectTrs.GetCombinedRectBounds();

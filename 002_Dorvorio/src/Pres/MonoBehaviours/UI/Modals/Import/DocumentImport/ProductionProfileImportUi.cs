@@ -634,7 +634,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
             foreach (var profile in SelectedProductionProfiles)
             {
                 profile.AssignAsset(new ContentReference(AssetSelected.ContentType,
-                    AssetSelected.ContentId.ToGuid(), AssetSelected.DataType.ToString(), AssetSelected.Name));
+                    AssetSelected.ContentId.ToGuid(), AssetSelected.DataType, AssetSelected.Name));
             }
 
             RefreshProfileSets();
