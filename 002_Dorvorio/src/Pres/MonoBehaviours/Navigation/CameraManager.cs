@@ -315,7 +315,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Navigation {
                 return;
             }
 
-            WellpathCamera.SetWellbores(wellbores: wellbores.Select(w => new MapObjectIdentifier(w)).ToArray());
+            WellpathCamera.SetWellbores(null, wellbores.Select(w => new MapObjectIdentifier(w)).ToArray());
             ActivateCamera(WellpathCamera);
         }
 
@@ -325,7 +325,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Navigation {
                 return;
             }
             
-            WellpathCamera.SetWellbores(wellbores: new[] { wellbore });
+            WellpathCamera.SetWellbores(null, new[] { wellbore });
             ActivateCamera(WellpathCamera);
         }
 

@@ -33,7 +33,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Navigation
         public int Year { get; }
         public ViewType ViewType { get; }
 
-        public NavigationProperties(ViewType viewType, Vector3 position, float zoom = 0) : this(viewType, position, 0, 0, zoom) {}
+        public NavigationProperties(ViewType viewType, Vector3 position, float zoom = 0) : this(viewType, position, 0, 0, zoom, 0) {}
 
         public NavigationProperties(ViewType viewType, Vector3 position, float rotation, float tilt, float zoom, int year, MapObjectIdentifier[] mapObjectIdentifiers = null, WellViewPreferences wellViewSettings = null)
         {
