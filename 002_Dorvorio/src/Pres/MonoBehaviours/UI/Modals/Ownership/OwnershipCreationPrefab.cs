@@ -536,7 +536,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Ownership
                     {
                         DataTypeContent dataTypeContent;
                         Singleton<ContentManager>.Instance
-                            .TryGetDataTypeContent(DataType.ApplicationArea,
+                            .TryGetDataTypeContent(DataType.Application,
                                 out dataTypeContent);
                         // dataTypeContent is used as the out value without checking whether
                         // TryGetDataTypeContent succeeded.
