@@ -8,5 +8,11 @@ public enum GeoType
     Point,
     Line,
     Polygon,
-    None
+    None,
+
+    /// <summary>
+    /// A single feature and a collection of features (their icons); added last so no value changes.
+    /// </summary>
+    Feature,
+    FeatureCollection
 }

@@ -960,7 +960,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 			rangeGraphModel.HasValues = true;
 			// Casing is drawn as outlines plus shoe markers at the casing base depth; bit size is
 			// drawn as filled ranges only.
-			rangeGraphModel.Coloring = (itemType == PlotItemType.Casing) ? RangeColoring.Line : RangeColoring.Fill;
+			rangeGraphModel.Coloring = (itemType == PlotItemType.Casing) ? RangeColoring.Outline : RangeColoring.Fill;
 			rangeGraphModel.Ranges = (from c in collection
 				select new RangeGraphModel.Range(c.CasingType, c.GetDepthRange(itemType), setWidthAddition(c), Color.gray)).ToArray<RangeGraphModel.Range>();
 			switch (itemType)

@@ -6,6 +6,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
     public enum HcUnit
     {
         kboepd,
-        millSm3oe
+        millSm3oe,
+
+        /// <summary>
+        /// Thousand barrels per day, a rate like kboepd.
+        /// </summary>
+        KBBLPD
     }
 }
