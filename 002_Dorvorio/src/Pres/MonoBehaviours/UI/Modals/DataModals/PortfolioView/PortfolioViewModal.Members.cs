@@ -8,6 +8,7 @@ using Dorvorio.Core.Managers;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.Core.Portfolio;
+using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Pres.Api.AppManagers;
@@ -21,7 +22,7 @@ using Dorvorio.Pres.MonoBehaviours.UI.Utility.Tooltip;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models.Generic.Assets.Ownership;
-using Dorvorio.Shared.Models.Internal.Common;
+using Dorvorio.Shared.Models.Internal.DataManagement;
 using Dorvorio.Shared.Models.ProductionProfiles;
 using TMPro;
 using UnityEngine;
@@ -452,7 +453,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
                 }
                 else
                 {
-                    _assetsWithMissingOwnerships.Add(asset.Asset.Name);
+                    _assetsWithMissingOwnerships.Add(asset.Asset.NameRef);
                 }
             }
 
@@ -573,7 +574,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
                 });
             }
 
-            return new AxisGraphModel(AxisType.Bar, series.ToArray()) { Name = profile.Profile.Name };
+            return new AxisGraphModel(AxisGraphModel.AxisType.Bar, series.ToArray()) { Name = profile.Profile.Name };
         }
 
         /// <summary>
