@@ -18,6 +18,7 @@ using Sirenix.Utilities;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using SearchFilter = Dorvorio.Shared.Models.API.Content.SearchFilter;
 
 #endregion
 
