@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using Dorvorio.Models.NOD.Wells;
 using UnityEngine;
 
 namespace Dorvorio.Core.Managers.ContentManagers
@@ -8,5 +11,10 @@ namespace Dorvorio.Core.Managers.ContentManagers
     public interface IWellsManager
     {
         Sprite WellSprite(int symbolId);
+    
+        /// <summary>
+        /// Loads the metadata records (welltops, stratigraphy, cores, ...) of one wellbore.
+        /// </summary>
+        void GetWellMetadataFromCloud(Guid id, Action<List<WellMetadata>> onLoaded, Action onFailed);
     }
 }
