@@ -111,6 +111,7 @@ namespace Dorvorio.Pres.MapObjects
         public string ReferenceContentType => ContentType;
         public Guid ReferenceContentId => ContentId;
         public string ReferenceDataType => DataType.ToString();
+        DataType IContentReference.ReferenceDataType => DataType;
         public string ReferenceContentName => NameRef;
 
         private static readonly List<MapObject> _highlightedMapObjects = new List<MapObject>();

@@ -40,6 +40,7 @@ namespace Dorvorio.Pres.MapObjects.Tags
         public string ReferenceContentType => ContentType;
         public Guid ReferenceContentId => ContentId;
         public string ReferenceDataType => DataType.ToString();
+        DataType IContentReference.ReferenceDataType => DataType;
         public string ReferenceContentName => NameRef;
         
         public MapObject Reference { get; private set; }

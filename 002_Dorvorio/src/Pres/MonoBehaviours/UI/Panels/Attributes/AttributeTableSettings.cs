@@ -1,6 +1,6 @@
 using Dorvorio.Core.Utils;
 using Dorvorio.Models.MapObjects;
-using Dorvorio.Pres.MapObjects.MapObjectIdentifier;
+using Dorvorio.Pres.MapObjects.Tags;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.TableRenderer;
 using Dorvorio.Shared.Models.Internal.DataManagement;
 using System.Linq;

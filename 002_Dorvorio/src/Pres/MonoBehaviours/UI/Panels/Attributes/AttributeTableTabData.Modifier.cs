@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils.Collections;
-using Dorvorio.Pres.MapObjects.MapObjectIdentifier;
+using Dorvorio.Pres.MapObjects.Tags;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.TableRenderer;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Attributes

@@ -9,7 +9,7 @@ using Dorvorio.Data.Managers;
 using Dorvorio.Pres.Content;
 using Dorvorio.Pres.Content.DocumentContent;
 using Dorvorio.Pres.MapObjects;
-using Dorvorio.Pres.MapObjects.MapObjectIdentifier;
+using Dorvorio.Pres.MapObjects.Tags;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.TableRenderer;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
 using Dorvorio.Pres.Theme;
