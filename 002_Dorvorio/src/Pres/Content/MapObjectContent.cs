@@ -143,6 +143,9 @@ namespace Dorvorio.Pres.Content
                 case DataType.Company: return new Company(feature, layer);
                 case DataType.Block: return new Block(feature, layer);
                 case DataType.Baa: return new Baa(feature, layer);
+                case DataType.Field: return new Field(feature, layer);
+                case DataType.Licence: return new Licence(feature, layer);
+                case DataType.Prospect: return new Prospect(feature, layer);
                 case DataType.ApaArea: return new ApaArea(feature, layer);
                 case DataType.SubArea: return new SubArea(feature, layer);
                 case DataType.ConcessionArea: return new ConcessionArea(feature, layer);

@@ -2042,7 +2042,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
                                     // An Undefined polygon type replaces the main outline. Any
                                     // other type sets the P10 or P90 outline and makes those extra
                                     // outlines visible.
-                                    if (_overwritePolygonWindow.SelectedPolygonType == Shared.Models.NOD.Prospect.Polygon.Undefined)
+                                    if (_overwritePolygonWindow.SelectedPolygonType == Prospect.PolygonType.Base)
                                     {
                                         _currentProspect.UpdateGeometry(selectedIGeoObject);
                                     }
