@@ -34,6 +34,13 @@ public class GenericLicensee : ILicensee
         ToDate = DateTime.MaxValue;
     }
 
+    /// <summary>
+    /// A licensee read from wire form (company and share), open-ended like a new one.
+    /// </summary>
+    public GenericLicensee(Dorvorio.Shared.Models.API.Content.Ownership.GenericLicenseeDto dto) : this(dto.CompanyName, dto.CompanyShare)
+    {
+    }
+
     public string CompanyName { get; }
     public double CompanyShare { get; }
     public DateTime FromDate { get; }
