@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Dorvorio.Core.Managers;
 using Dorvorio.IO.Serialization;
 using Dorvorio.IO.ValueStorage;
 using Dorvorio.Models.ApplicationSettings;
