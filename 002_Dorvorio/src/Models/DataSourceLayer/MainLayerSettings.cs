@@ -5,6 +5,7 @@ using Dorvorio.IO.Serialization;
 using Dorvorio.Pres.Layers;
 using Dorvorio.Shared.Models.Generic;
 using Dorvorio.Shared.Models.Internal.DataManagement;
+using Dorvorio.Pres.MonoBehaviours.Map.Content;
 
 namespace Dorvorio.Models.DataSourceLayer
 {
@@ -47,7 +48,7 @@ namespace Dorvorio.Models.DataSourceLayer
         /// The array is stored as given, not copied, and may be null.
         /// </summary>
         public MainLayerSettings(Guid contentId, string name, int orderIndex, bool isExpanded, bool idEditable,
-            bool isEnabled, Dorvorio.Pres.Layers.SubLayerSettings[] subLayers)
+            bool isEnabled, SubLayerSettings[] subLayers)
         {
             ContentId = contentId;
             LayerName = name;

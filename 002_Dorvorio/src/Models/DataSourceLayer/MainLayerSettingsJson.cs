@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Dorvorio.IO.Serialization;
 using Dorvorio.Pres.Layers;
+using Dorvorio.Pres.MonoBehaviours.Map.Content;
 
 namespace Dorvorio.Models.DataSourceLayer
 {

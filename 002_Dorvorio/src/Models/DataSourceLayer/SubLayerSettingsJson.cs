@@ -6,6 +6,7 @@ using Dorvorio.IO.Serialization;
 using Dorvorio.Pres.Layers;
 using Dorvorio.Pres.MonoBehaviours.Map.MapLayers;
 using Dorvorio.Pres.Utils;
+using Dorvorio.Pres.MonoBehaviours.Map.Content;
 
 namespace Dorvorio.Models.DataSourceLayer
 {

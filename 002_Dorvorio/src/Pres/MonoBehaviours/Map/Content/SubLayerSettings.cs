@@ -4,6 +4,7 @@ using Dorvorio.Models.DataSourceLayer;
 using Dorvorio.Pres.Factories;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models.Internal.DataManagement;
+using Dorvorio.Pres.Layers;
 
 namespace Dorvorio.Pres.MonoBehaviours.Map.Content
 {
