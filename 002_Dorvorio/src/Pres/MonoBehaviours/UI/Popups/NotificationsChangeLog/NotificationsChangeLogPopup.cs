@@ -8,6 +8,7 @@ using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using UnityEngine;
+using Dorvorio.Shared.Models.Internal.DataManagement;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Popups.NotificationsChangeLog
 {
