@@ -6,6 +6,7 @@ using System.Text;
 using BestHTTP;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Models.API.Content;
+using Dorvorio.Shared.Models.API.Content;
 using Dorvorio.Models.API.Filter;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models.API.Content.SearchFilter;

@@ -11,6 +11,7 @@ using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Models;
 using Dorvorio.Models.API.Content;
+using Dorvorio.Shared.Models.API.Content;
 using Dorvorio.Models.Presentations;
 using Dorvorio.Models.Presentations.Old;
 using Dorvorio.Pres.Input;
