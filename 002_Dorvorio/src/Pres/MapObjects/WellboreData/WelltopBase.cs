@@ -21,7 +21,7 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
         /// <summary>
         /// The colour is looked up once and then cached.
         /// </summary>
-        public Color Color => (_color ??= GetColor()).GetValueOrDefault();
+        public Color Color => _color ??= GetColor();
 
         Color? _color;
 
