@@ -9,6 +9,7 @@ using Dorvorio.IO.DataSources;
 using Dorvorio.Pres.Input;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor;
+using Dorvorio.Pres.Attributes;
 
 namespace Dorvorio.Pres.Layers
 {
