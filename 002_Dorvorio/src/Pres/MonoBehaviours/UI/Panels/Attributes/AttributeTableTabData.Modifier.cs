@@ -4,6 +4,7 @@ using System.Linq;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Pres.MapObjects.Tags;
+using MapObjectIdentifier = Dorvorio.Pres.MapObjects.Tags;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.TableRenderer;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Attributes

@@ -10,6 +10,7 @@ using Dorvorio.Pres.Content;
 using Dorvorio.Pres.Content.DocumentContent;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MapObjects.Tags;
+using MapObjectIdentifier = Dorvorio.Pres.MapObjects.Tags;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.TableRenderer;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
 using Dorvorio.Pres.Theme;
