@@ -41,6 +41,7 @@ namespace Dorvorio.Shared.Models.Internal
 
         public static string ContentIdLookup = "ContentIdLookup";
 
+        public static string Prospect = "Prospect";
         public static string ProspectUpdateStatus = "ProspectUpdateStatus";
 
         public static string ChronostratigraphicChartData = "Chronostratigraphy";

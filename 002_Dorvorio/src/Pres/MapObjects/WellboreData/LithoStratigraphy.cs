@@ -48,7 +48,7 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
         }
 
         private static bool IsLevel(LithoStratigraphy s, string level) =>
-            s.LevelName != null && s.LevelName.Trim().Equals(level, StringComparison.OrdinalIgnoreCase);
+            s.Level != null && s.Level.Trim().Equals(level, StringComparison.OrdinalIgnoreCase);
 
         public LithoStratigraphy[] GetData(PlotItemType itemType)
         {
@@ -78,7 +78,7 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
     public class LithoStratigraphy : IWelltop
     {
         [JsonProperty("Formation Name")] public string FormationName { get; set; }
-        [JsonProperty("Level")] public string LevelName { get; set; }
+        [JsonProperty("Level")] public string Level { get; set; }
         [JsonProperty("Base Depth")] public double BaseDepth { get; set; }
         [JsonProperty("Top Depth")] public double TopDepth { get; set; }
         public string Name => FormationName;

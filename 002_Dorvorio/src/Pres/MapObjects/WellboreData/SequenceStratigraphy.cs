@@ -51,7 +51,7 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
 
         private static bool IsOrder(SequenceStratigraphy s, string digit, string word)
         {
-            string level = s.LevelName?.ToLowerInvariant() ?? string.Empty;
+            string level = s.Level?.ToLowerInvariant() ?? string.Empty;
             return level.Contains(digit) || level.Contains(word);
         }
 
@@ -86,7 +86,7 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
     public class SequenceStratigraphy : IWelltop
     {
         [JsonProperty("Sequence Name")] public string SequenceName { get; set; }
-        [JsonProperty("Level")] public string LevelName { get; set; }
+        [JsonProperty("Level")] public string Level { get; set; }
         [JsonProperty("Base Depth")] public double BaseDepth { get; set; }
         [JsonProperty("Top Depth")] public double TopDepth { get; set; }
         public string Name => SequenceName;
