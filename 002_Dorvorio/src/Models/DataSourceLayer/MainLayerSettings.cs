@@ -5,6 +5,7 @@ using Dorvorio.IO.Serialization;
 using Dorvorio.Pres.Layers;
 using Dorvorio.Shared.Models.Generic;
 using Dorvorio.Shared.Models.Internal.DataManagement;
+using Dorvorio.Pres.MonoBehaviours.Map.Content;
 
 namespace Dorvorio.Models.DataSourceLayer
 {
