@@ -15,6 +15,15 @@ namespace Dorvorio.Pres.Utils
         }
 
         /// <summary>
+        /// FloatRange.RemapValueFixed called on the source range: the value mapped from the source
+        /// onto the target range, both taken in ascending order.
+        /// </summary>
+        public static float RemapValueFixed(this FloatRange source, FloatRange target, float value)
+        {
+            return FloatRange.RemapValueFixed(source, target, value);
+        }
+
+        /// <summary>
         /// Same mapping as RemapValue.
         /// </summary>
         public static float RemapFloatRange(FloatRange source, FloatRange target, float value)

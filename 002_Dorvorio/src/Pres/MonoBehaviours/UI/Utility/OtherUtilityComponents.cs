@@ -95,7 +95,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility
                 _outline = UiSetupProvider.NewImageObject(
                     name: "Outline",
                     parent: background.rectTransform, 
-                    color: Color.white,
+                    imageColor: Color.white,
                     sprite: style.UiElements.ButtonOutline,
                     sliced: false);
 

@@ -6,7 +6,6 @@ using JetBrains.Annotations;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Utils.DeveloperFriendliness;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Utility {
 	public class ToggleRangeSlider : MonoBehaviour {

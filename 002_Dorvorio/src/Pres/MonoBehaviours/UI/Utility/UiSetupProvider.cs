@@ -106,7 +106,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility
             return layoutRt;
         }
         
-        public static RectTransform NewVerticalLayout(string name, RectTransform parent, List<RectTransform> elements, LayoutSettings layoutSettings = null)
+        public static RectTransform NewVerticalLayout(string name, RectTransform parent = null, List<RectTransform> elements = null, LayoutSettings layoutSettings = null)
         {
             var layoutGr = CreateUiElement<VerticalLayoutGroup>(name, parent);
 

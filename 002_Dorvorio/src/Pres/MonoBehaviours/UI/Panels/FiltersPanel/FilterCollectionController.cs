@@ -198,7 +198,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.FiltersPanel
 				RefreshSubDrawer(subSection);
 			}
 
-			IFilterController FindController(int filterGroupKey)
+			IFilterController FindController(Guid filterGroupKey)
 			{
 				IFilterController output = null;
 				foreach (var controller in _filters) {

@@ -23,7 +23,6 @@ using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Utils;
 using Vector2 = UnityEngine.Vector2;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
@@ -275,8 +274,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
                                 RefreshGraphs();
                                 // The graphs are sized at once and again on the next frame, after
                                 // the layout has updated.
-                                AdjustGraphsSize(instant: true);
-                                InputHandler.Instance.CallNextFrame(() => { AdjustGraphsSize(); });
+                                AdjustGraphsSize(true);
+                                InputHandler.Instance.CallNextFrame(() => { AdjustGraphsSize(false); });
                             }
                             else
                             {

@@ -19,7 +19,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Navigation = Dorvorio.Pres.MonoBehaviours.Navigation.Navigation;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars {
     /// <summary>
@@ -511,7 +510,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars {
         /// </summary>
         private void SetExpanded(bool expanded, bool updateHeight = true) {
             IsExpanded = expanded;
-            _expandArrow.rectTransform.RotateArrowIcon(expanded, startAngle: 0f, endAngle: 180f);
+            _expandArrow.rectTransform.RotateArrowIcon(expanded, closedAngle: 0f, openAngle: 180f);
             if (updateHeight && IsActive)
                 SetHeight(expanded ? (CanEdit && !PresMan.PresentationModeActive ? HeightMaximizedEditable : HeightMaximizedLocked) : TaskbarHeight);
         }

@@ -65,7 +65,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups.NotificationsChangeLog
             foreach (var change in changes)
             {
                 var historyItem = _historyItemPool.Get();
-                historyItem.Init(changelog.ReferenceDataType.Parse(), change.Key, change.Value);
+                historyItem.Init(changelog.ReferenceDataType, change.Key, change.Value);
                 historyItem.RectTr.SetAsFirstSibling();
                 historyItem.gameObject.SetActive(true);
                 

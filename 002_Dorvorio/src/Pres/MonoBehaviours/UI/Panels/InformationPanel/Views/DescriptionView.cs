@@ -1,3 +1,4 @@
+using Dorvorio.Shared.Models.Internal.InfoPanels;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.ViewModels.Generic;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
 using Dorvorio.Pres.Utils;

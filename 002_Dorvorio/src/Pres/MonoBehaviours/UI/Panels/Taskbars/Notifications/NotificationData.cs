@@ -13,7 +13,6 @@ using Dorvorio.Shared.Models.API.Content;
 using Dorvorio.Shared.Models.API.Notification;
 using Dorvorio.Shared.Models.Internal.DataManagement;
 using Sirenix.Utilities;
-using Utils;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.Notifications
 {

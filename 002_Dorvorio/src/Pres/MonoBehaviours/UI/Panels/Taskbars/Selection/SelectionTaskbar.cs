@@ -21,7 +21,6 @@ using Dorvorio.Shared.Models.Internal.DataManagement;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Utils;
 using DataType = Dorvorio.Shared.Models.Internal.DataManagement.DataType;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.Selection
