@@ -659,7 +659,7 @@ namespace Dorvorio.Pres.Utils
 		{
 			StyleIconToggle(toggle, toggle.isOn, style, overrideColors, overrideSprites, tween);
 		}
-		public static void StyleIconToggle(Selectable selectable, bool isOn, IUiStyle style, bool overrideColors = false, bool overrideSprites = false, bool tween = false)
+		public static void StyleIconToggle(this Selectable selectable, bool isOn, IUiStyle style, bool overrideColors = false, bool overrideSprites = false, bool tween = false)
 		{
 			// The colour changes at once while keeping the current alpha, then alpha fades to 1
 			// over 0.2 seconds, so a half faded icon becomes fully visible.

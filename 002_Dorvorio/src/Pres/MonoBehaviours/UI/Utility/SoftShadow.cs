@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Dorvorio.Unity_UI;
+using UnityEngine_Core_Utility = Dorvorio.Unity_UI.UnityEngine_Core_Utility;
 using UnityEngine;
 using UnityEngine.UI;
 using UIVertex = UnityEngine.UIVertex;

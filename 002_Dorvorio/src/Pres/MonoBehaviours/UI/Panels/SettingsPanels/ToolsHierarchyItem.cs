@@ -10,6 +10,7 @@ using Dorvorio.Pres.MonoBehaviours.UI.Popups;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
+using Dorvorio.Startup;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
