@@ -67,7 +67,7 @@ namespace Dorvorio.IO.utils
         /// and each closed ring repeats its first position at the end, so a square ring yields five
         /// coordinates. Unlisted types, GeometryCollection among them, throw FormatException.
         /// </summary>
-        public static IEnumerable<LatLonCoordinate> GetCoordinates(IGeometryObject geo)
+        public static IEnumerable<LatLonCoordinate> GetCoordinates(this IGeometryObject geo)
         {
             switch (geo.Type)
             {

@@ -203,7 +203,7 @@ namespace Dorvorio.Pres.Utils
             return Rect.zero;
         }
 
-        public static Rect CreateFrom(Vector2 point)
+        public static Rect CreateFrom(this Vector2 point)
         {
             float left = Mathf.Infinity;
             float right = Mathf.NegativeInfinity;
