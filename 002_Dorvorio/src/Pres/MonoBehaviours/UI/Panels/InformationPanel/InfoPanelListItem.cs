@@ -13,6 +13,7 @@ using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList;
 using Dorvorio.Pres.MonoBehaviours.UI.Popups;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
+using Tooltip = Dorvorio.Pres.MonoBehaviours.UI.Utility.Tooltip;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Pres.Utils.WebGlUtils;

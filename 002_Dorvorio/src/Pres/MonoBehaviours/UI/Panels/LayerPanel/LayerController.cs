@@ -19,6 +19,7 @@ using Dorvorio.Pres.MonoBehaviours.UI.Panels.ColorLegends;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.SettingsPanels;
 using Dorvorio.Pres.MonoBehaviours.UI.Popups;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
+using Tooltip = Dorvorio.Pres.MonoBehaviours.UI.Utility.Tooltip;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models.Internal.DataManagement;
