@@ -27,7 +27,9 @@ namespace Dorvorio.Core.Managers.AppManagers
 
         public void FindCpiLogToUpload(Action<bool, string> onDone) => Find("Select CPI log", CpiLogExtensions, onDone);
 
-        public void FindFileToUploadGeneric(Action<bool, string> onDone) => Find("Select file", null, onDone);
+        /// <summary>Any file, or one with the given extensions (with or without the dot); null allows all.</summary>
+        public void FindFileToUploadGeneric(Action<bool, string> onDone, string[] supportedFileTypes = null) =>
+            Find("Select file", supportedFileTypes?.Select(e => e.TrimStart('.')).ToArray(), onDone);
 
         /// <summary>A file with one of the given extensions (with or without the dot).</summary>
         public void FindFileToUpload(string[] supportedFileTypes, Action<bool, string> onDone) =>
