@@ -29,6 +29,8 @@ namespace Dorvorio.Core.PermissionHandling
         string SecondaryInfo { get; }
         long OwnerId { get; }
         ContentPermissionType Type { get; }
+        /// <summary>The picture shown beside the name; null for none.</summary>
+        UnityEngine.Sprite Image { get; }
     }
 
     /// <summary>

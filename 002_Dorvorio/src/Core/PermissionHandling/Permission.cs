@@ -16,6 +16,8 @@ namespace Dorvorio.Core.PermissionHandling
         public int TenantId { get; }
         public bool CanWrite { get; }
         public bool IsAdmin { get; }
+        /// <summary>True while a change to this grant is being saved.</summary>
+        public Dorvorio.Core.Watchables.Watchable<bool> IsLoading { get; } = new Dorvorio.Core.Watchables.Watchable<bool>(false);
 
         /// <summary>
         /// The dto's numeric type follows the order of ContentPermissionType's API numbering:

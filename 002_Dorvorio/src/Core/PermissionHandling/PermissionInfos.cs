@@ -12,6 +12,8 @@ namespace Dorvorio.Core.PermissionHandling
     {
         public abstract string Name { get; }
         public virtual string SecondaryInfo => string.Empty;
+        /// <summary>The picture shown beside the name; none unless a kind provides one.</summary>
+        public virtual UnityEngine.Sprite Image => null;
         public abstract long OwnerId { get; }
         public abstract ContentPermissionType Type { get; }
 

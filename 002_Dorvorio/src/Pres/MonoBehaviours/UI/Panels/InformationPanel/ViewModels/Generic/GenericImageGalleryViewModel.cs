@@ -48,6 +48,15 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.ViewModels.Gen
             Urls = dto.Urls ?? new List<string>();
         }
 
+        /// <summary>
+        /// Drops all listeners, so downloads still under way report to no one.
+        /// </summary>
+        public void Dispose()
+        {
+            _infoImageReady = null;
+            ImageError = null;
+        }
+
         private void RequestImages()
         {
             if (_requested)

@@ -47,6 +47,15 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.ViewModels.Gen
             Url = url;
         }
 
+        /// <summary>
+        /// Drops all listeners, so downloads still under way report to no one.
+        /// </summary>
+        public void Dispose()
+        {
+            _infoImageReady = null;
+            ImageError = null;
+        }
+
         private void RequestImage()
         {
             if (_requested || string.IsNullOrEmpty(Url))
