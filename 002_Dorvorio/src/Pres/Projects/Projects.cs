@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Dorvorio.Core.Authentication;
-using Dorvorio.Core.Folder;
 using Dorvorio.Core.Managers.AppManagers;
 
 namespace Dorvorio.Pres.Projects

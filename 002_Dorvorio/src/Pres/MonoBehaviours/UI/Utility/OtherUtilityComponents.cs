@@ -8,8 +8,6 @@ using Dorvorio.Pres.Input;
 using Dorvorio.Pres.MonoBehaviours.Map;
 using Dorvorio.Pres.MonoBehaviours.UI.Canvases;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
-using Dorvorio.Pres.MonoBehaviours.UI.Components.Buttons;
-using Dorvorio.Pres.MonoBehaviours.UI.Components.Extras;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.Styling;
 using Dorvorio.Pres.MonoBehaviours.UI.Dockables;
 using Dorvorio.Pres.MonoBehaviours.UI.Views;
@@ -22,6 +20,8 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
+using MapTools = Dorvorio.Pres.MonoBehaviours.Map.MapTools;
+using PolygonEditView = Dorvorio.Pres.MonoBehaviours.UI.Views.PolygonEditView;
 namespace Dorvorio.Pres.MonoBehaviours.UI.Utility
 {
     public class WhereDidItGo : MonoBehaviour
@@ -574,7 +574,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility
             string input = field.text.Replace(',', '.');
 
             // Try parsing according to the current format
-            if (PolygonEditView.PolygonEditViewTaskbar.CurrentCoordinateFormat == CoordinateFormat.Decimal)
+            if (PolygonEditView.PolygonEditViewTaskbar.CurrentCoordinateFormat == CoordinateFormatting.DD)
             {
                 if (double.TryParse(input, System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowLeadingSign, System.Globalization.CultureInfo.InvariantCulture, out double result))
                     decimalDegrees = result;

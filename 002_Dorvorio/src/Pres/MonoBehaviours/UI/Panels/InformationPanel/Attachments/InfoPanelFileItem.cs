@@ -1,15 +1,12 @@
 using BestHTTP;
 using Dorvorio.Core.Managers;
 using Dorvorio.Core.Managers.AppManagers;
-using Dorvorio.Core.Managers.Data;
 using Dorvorio.Core.PermissionHandling;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Models.Media;
-using Dorvorio.Pres.Handlers.MapObjects.SelectInteraction;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MonoBehaviours.UI.Canvases;
-using Dorvorio.Pres.MonoBehaviours.UI.Canvases.Main;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Popups;
 using Dorvorio.Pres.MonoBehaviours.UI.Popups.Permissions;

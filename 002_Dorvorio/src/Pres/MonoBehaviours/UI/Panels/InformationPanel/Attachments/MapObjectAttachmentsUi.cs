@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Code.Dorvorio.Basemap;
 using Dorvorio.Core.Comments;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Managers.ContentManagers;
