@@ -1,6 +1,7 @@
 using Dorvorio.Pres.MonoBehaviours.Map.MapLayers;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
 using Dorvorio.Pres.MonoBehaviours.UI.Widgets;
+using SearchWidget = Dorvorio.Pres.MonoBehaviours.UI.Widgets.SearchWidget;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using TMPro;
