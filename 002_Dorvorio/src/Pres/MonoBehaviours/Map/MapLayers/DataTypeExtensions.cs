@@ -396,7 +396,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
         /// attributes and prospect plotting depend on the type. Save to cloud is offered only for
         /// NotSet.
         /// </summary>
-        public static IMenuRow[] GetDataTypeMultiObjectActions(DataType dataType, IEnumerable<MapObject> mapObjects)
+        public static IMenuRow[] GetDataTypeMultiObjectActions(this DataType dataType, IEnumerable<MapObject> mapObjects)
         {
             // The row list is one static list shared by every call, so it is emptied first. The
             // ToArray at the end hands the caller its own array, which later calls do not change.
