@@ -37,6 +37,23 @@ namespace Dorvorio.Models.ApplicationSettings.Layout
             Logo = logo;
         }
 
+        /// <summary>
+        /// How many widgets are open, e.g. "3 widgets are open", "1 widget is open" or
+        /// "No widgets are open"; missing prefs count as closed.
+        /// </summary>
+        public string ShortSummary()
+        {
+            int openCount = 0;
+            foreach (var prefs in new[] { Toolbar, Presentation, HoverInfo, FilterInfo, Minimap, NorthArrow, MapRuler,
+                         ColorLegend, SurfaceLegend, Debug, MapboxAttribution, Logo })
+            {
+                if (prefs != null && prefs.Open) openCount++;
+            }
+
+            string suffix = openCount > 1 ? "widgets are" : "widget is";
+            return openCount != 0 ? $"{openCount} {suffix} open" : "No widgets are open";
+        }
+
         /// <summary>Copies saved settings.</summary>
         public WidgetLayout(IWidgetLayoutSettings source)
             : this(source?.Toolbar, source?.Presentation, source?.HoverInfo, source?.FilterInfo, source?.Minimap,

@@ -460,7 +460,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel
             if (dragged == this || IsInCompare)
                 return DockValidation.None;
 
-            if (GetHoverArea() == DropArea.None)
+            if (GetHoverArea() == Alignment.None)
             {
                 if (dragged is InfoPanel info)
                 {
