@@ -678,7 +678,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.MapObjectTaskbar.Wellp
             _welltops = welltops;
             // When there are no welltops the range dropdowns are hidden and keep their old options
             // and handlers.
-            bool valid = ListExtensions.HasContent(welltops);
+            bool valid = welltops.HasContent();
             _cpiFromWelltopDropdown.RectTr.parent.gameObject.SetActive(valid);
             _cpiToWelltopDropdown.RectTr.parent.gameObject.SetActive(valid);
             if (!valid) return;
