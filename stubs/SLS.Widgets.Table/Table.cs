@@ -32,7 +32,7 @@ namespace SLS.Widgets.Table
         public Sprite spinnerSprite;
 
         /// <summary>Text font.</summary>
-        public Font font;
+        public TMPro.TMP_FontAsset font;
 
         /// <summary>Text size.</summary>
         public int defaultFontSize = 14;

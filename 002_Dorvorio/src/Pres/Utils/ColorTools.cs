@@ -91,5 +91,22 @@ namespace Dorvorio.Pres.Utils
             var v = (float)Rng.NextDouble();
             return new Color(v, v, v, 1f);
         }
+
+        /// <summary>
+        /// The color as a grey of the same brightness, keeping its alpha.
+        /// </summary>
+        public static Color Gray(this Color color)
+        {
+            var v = color.grayscale;
+            return new Color(v, v, v, color.a);
+        }
+
+        /// <summary>
+        /// The color moved toward its grey by the amount (0 keeps it, 1 is fully grey).
+        /// </summary>
+        public static Color Desaturated(this Color color, float amount)
+        {
+            return Color.Lerp(color, color.Gray(), amount);
+        }
     }
 }
