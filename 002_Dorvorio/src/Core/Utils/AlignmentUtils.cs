@@ -109,5 +109,47 @@ namespace Dorvorio.Core.Utils
                 default: return Vector2.zero;
             }
         }
+    
+
+        /// <summary>
+        /// The axis a side lies across: Left and Right are horizontal, the rest vertical.
+        /// </summary>
+        public static AlignmentAxis GetAxis(this Alignment alignment)
+        {
+            return alignment == Alignment.Left || alignment == Alignment.Right
+                ? AlignmentAxis.Horizontal
+                : AlignmentAxis.Vertical;
+        }
+
+        /// <summary>
+        /// Unit steps towards the sides of the value (y up); a corner gives both steps.
+        /// </summary>
+        public static Vector2 Vector(this CornerAlignment alignment)
+        {
+            var x = ((alignment & CornerAlignment.Right) != 0 ? 1 : 0) - ((alignment & CornerAlignment.Left) != 0 ? 1 : 0);
+            var y = ((alignment & CornerAlignment.Top) != 0 ? 1 : 0) - ((alignment & CornerAlignment.Bottom) != 0 ? 1 : 0);
+            return new Vector2(x, y);
+        }
+
+        /// <summary>
+        /// The sides or corner across; None stays None.
+        /// </summary>
+        public static CornerAlignment Opposite(this CornerAlignment alignment)
+        {
+            var result = CornerAlignment.None;
+            if ((alignment & CornerAlignment.Left) != 0) result |= CornerAlignment.Right;
+            if ((alignment & CornerAlignment.Right) != 0) result |= CornerAlignment.Left;
+            if ((alignment & CornerAlignment.Top) != 0) result |= CornerAlignment.Bottom;
+            if ((alignment & CornerAlignment.Bottom) != 0) result |= CornerAlignment.Top;
+            return result;
+        }
+
+        /// <summary>
+        /// True when the sides join into a corner (one vertical and one horizontal side).
+        /// </summary>
+        public static bool IsValidCorner(this Alignment[] alignments)
+        {
+            return alignments.GetCornerAlignment().IsCorner();
+        }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
-using Dorvorio.Pres.MonoBehaviour.UI.ComponentWrappers;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Core.Managers;
 using Dorvorio.Core.Utils;
