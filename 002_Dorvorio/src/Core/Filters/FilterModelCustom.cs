@@ -79,7 +79,7 @@ namespace Dorvorio.Core.Filters
             ContentId = dto.ContentId;
             Name = dto.Name;
             Description = dto.Description;
-            DataType = dto.DataType.Parse();
+            DataType = dto.DataType.GetDataType();
             ContentTypes = dto.ContentTypes;
             FilterGroupId = dto.FilterGroupId;
 

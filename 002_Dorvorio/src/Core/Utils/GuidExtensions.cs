@@ -15,5 +15,21 @@ namespace Dorvorio.Core.Utils
         {
             return string.IsNullOrEmpty(id) ? Guid.Empty : Guid.Parse(id);
         }
+
+        /// <summary>
+        /// The id itself, for ids already held as a Guid.
+        /// </summary>
+        public static Guid ToGuid(this Guid id)
+        {
+            return id;
+        }
+
+        /// <summary>
+        /// Parses the id; text that is not a Guid gives Guid.Empty.
+        /// </summary>
+        public static Guid TryParse(this string id)
+        {
+            return Guid.TryParse(id, out var guid) ? guid : Guid.Empty;
+        }
     }
 }

@@ -637,7 +637,7 @@ namespace Dorvorio.Core.Managers.AppManagers
                             var pkString = split[1];
                             var sourceType = split[2];
                             var layerDataType = split[3];
-                            idents[i] = new MapObjectIdentifier(dataType, Guid.Parse(pkString), sourceType, layerDataType.Parse());
+                            idents[i] = new MapObjectIdentifier(dataType, Guid.Parse(pkString), sourceType, layerDataType.GetDataType());
                         }
 
                         return ComparePanel.Create(idents);

@@ -26,7 +26,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
 
         private bool FalseTimerActive => _timerFalse != null;
 
-        public DelayedBool(float delayTrue, float delayFalse, bool defaultValue = false)
+        public DelayedBool(float delayTrue, float delayFalse = 0f, bool defaultValue = false)
         {
             DelayTrue = delayTrue;
             DelayFalse = delayFalse;

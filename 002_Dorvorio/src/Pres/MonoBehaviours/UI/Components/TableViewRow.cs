@@ -1,5 +1,6 @@
 using Dorvorio.Pres.Theme;
 using Tacticsoft;
+using UnityEngine;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Components
 {
@@ -9,7 +10,19 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
     /// </summary>
     public abstract class TableViewRow<TItem> : TableViewCell 
     {
+        /// <summary>
+        /// The cell's rect transform.
+        /// </summary>
+        public RectTransform RectTr => (RectTransform)transform;
+
         public virtual void InitBase()
+        {
+        }
+
+        /// <summary>
+        /// Clears the cell when it goes back to its pool.
+        /// </summary>
+        public virtual void OnPooled()
         {
         }
         
