@@ -97,7 +97,7 @@ namespace Dorvorio.Pres.Layers
 
         public MapObject FindById(System.Guid id) => MapObjects.FirstOrDefault(m => m.ContentId.Equals(id));
 
-        public void AddMapObjects(IEnumerable<MapObject> mapObjects)
+        public void AddMapObjects(params IEnumerable<MapObject> mapObjects)
         {
             // Materialised once so the sequence is not enumerated several times below.
             var mapObjectCollection = mapObjects as MapObject[] ?? mapObjects.ToArray();
@@ -122,7 +122,7 @@ namespace Dorvorio.Pres.Layers
             CountMapObjects();
         }
 
-        public void RemoveAndDeleteMapObjects(IEnumerable<MapObject> mapObjects)
+        public void RemoveAndDeleteMapObjects(params IEnumerable<MapObject> mapObjects)
         {
             _removedCache.Clear();
             

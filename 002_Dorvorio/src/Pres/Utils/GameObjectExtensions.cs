@@ -37,6 +37,15 @@ namespace Dorvorio.Pres.Utils
         }
 
         /// <summary>
+        /// Creates an empty object with the name as the last child of the object, at its origin
+        /// and on its layer.
+        /// </summary>
+        public static GameObject AddChildObject(this GameObject parent, string name)
+        {
+            return parent.transform.AddChildObject(name);
+        }
+
+        /// <summary>
         /// Destroys the object's component of the type if it has one; true when one was found.
         /// </summary>
         public static bool TryRemoveComponent<T>(this GameObject gameObject) where T : Component
