@@ -142,7 +142,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
 
             _isInited = true;
 
-            _arrowImage = UiSetupProvider.NewImageObject("Arrow", RectTr, Color.white, TooltipExtensions.ArrowSprite, preserveAspectRatio: false);
+            _arrowImage = UiSetupProvider.NewImageObject("Arrow", RectTr, Color.white, TooltipExtensions.ArrowSprite);
             _arrowImage.raycastTarget = false;
 
             _arrow = _arrowImage.rectTransform;

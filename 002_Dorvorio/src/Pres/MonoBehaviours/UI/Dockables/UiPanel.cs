@@ -211,7 +211,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables
             OnDestroying += () => IsHovered.OnValueChanged -= ValidateResize;
 
             BackgroundImage.type = Image.Type.Sliced;
-            _panelBorder = UiSetupProvider.NewImageObject("Border", RectTr, default, raycastTarget: false);
+            _panelBorder = UiSetupProvider.NewImageObject("Border", RectTr, default);
             _panelBorder.type = Image.Type.Sliced;
             _panelBorder.raycastTarget = false;
             _panelBorder.gameObject.AddComponent<RectMask2D>();
