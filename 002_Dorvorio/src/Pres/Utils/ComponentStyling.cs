@@ -388,6 +388,14 @@ namespace Dorvorio.Pres.Utils
 			}
 		}
 
+		/// <summary>
+		/// Styles each text, keeping its size.
+		/// </summary>
+		public static void StyleTextKeepSize(params TMP_Text[] texts)
+		{
+			((IEnumerable<TMP_Text>)texts).StyleTextKeepSize();
+		}
+
 		public static void StyleTextKeepSize(this Text text)
 		{
 			if (!text) return;
