@@ -109,7 +109,6 @@ namespace Dorvorio.Core.Utils
                 default: return Vector2.zero;
             }
         }
-    
 
         /// <summary>
         /// The axis a side lies across: Left and Right are horizontal, the rest vertical.

@@ -14,5 +14,13 @@ namespace Dorvorio.Pres.Utils
         {
             lineRenderer.SetWidth(width, width);
         }
+
+        /// <summary>
+        /// The same color at the start and end of the line.
+        /// </summary>
+        public static void SetColor(this LineRenderer lineRenderer, Color color)
+        {
+            lineRenderer.SetColors(color, color);
+        }
     }
 }

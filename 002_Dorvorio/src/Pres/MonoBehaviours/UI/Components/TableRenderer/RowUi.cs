@@ -178,7 +178,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.TableRenderer
 	        // visible right edge, e.g. width 500 and content x -120 gives 620.
 	        var position = Model.TableModel.TableScrollRect.content.anchoredPosition.x;
 	        var width = Model.TableModel.TableScrollRect.RectTr().Width();
-	        _removeRowFader.RectTr.anchoredPosition = Vector2.right * (width - position);
+	        _removeRowFader.RectTr().anchoredPosition = Vector2.right * (width - position);
         }
 
         private void SetIsHighlighted(bool isHighlighted)
