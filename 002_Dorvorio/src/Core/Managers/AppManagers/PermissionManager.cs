@@ -12,7 +12,6 @@ using Dorvorio.Models.Permissions;
 using Dorvorio.Pres.Input;
 using Newtonsoft.Json;
 using UnityEngine;
-using DebugX = Dorvorio.Core.DebugX;
 
 namespace Dorvorio.Core.Managers.AppManagers
 {

@@ -20,7 +20,6 @@ using Dorvorio.Pres.MonoBehaviours.UI.Dockables;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals;
 using Dorvorio.Pres.MonoBehaviours.UI.Popups;
 using Dorvorio.Pres.Presentations;
-using Dorvorio.Pres.UI;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models.Generic.AuditInfo;
 using Dorvorio.Shared.Models.Internal;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Dorvorio.Core.Managers.AppManagers;
-using Dorvorio.Core.StaticScripts;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Pres.Input;
