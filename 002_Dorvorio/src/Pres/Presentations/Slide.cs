@@ -131,6 +131,42 @@ namespace Dorvorio.Pres.Presentations
 
         #endregion
         
+        #region Constructors
+
+        /// <summary>
+        /// A slide holding the saved state; any later change to a value raises OnChanged.
+        /// </summary>
+        public Slide(State state)
+        {
+            _wName = new Watchable<string>();
+            _wNumber = new IntWatchable();
+            _wThumbnail = new Watchable<Texture2D>();
+            _wNavigationProperties = new Watchable<NavigationProperties>();
+            _wEnterSpeed = new FloatWatchable();
+            _wLayerSettings = new Watchable<LayerStates>();
+            _wFilterSettings = new SWatchable<FilterSettings>();
+            _wSurfaceSettings = new SWatchable<SurfaceSettingsPresentation>();
+            _wUiLayoutSettings = new Watchable<UiLayoutSettings>();
+            _wUiWidgetSettings = new Watchable<WidgetLayout>();
+            GraphicsOverlay = new SlideGraphicsOverlay();
+
+            ChangeTo(state);
+
+            _wName.OnValueChanged += NotifyChanged;
+            _wNumber.OnValueChanged += NotifyChanged;
+            _wThumbnail.OnValueChanged += OnImageChanged;
+            _wNavigationProperties.OnValueChanged += NotifyChanged;
+            _wEnterSpeed.OnValueChanged += NotifyChanged;
+            _wLayerSettings.OnValueChanged += NotifyChanged;
+            _wFilterSettings.OnValueChanged += NotifyChanged;
+            _wSurfaceSettings.OnValueChanged += NotifyChanged;
+            _wUiLayoutSettings.OnValueChanged += NotifyChanged;
+            _wUiWidgetSettings.OnValueChanged += NotifyChanged;
+            GraphicsOverlay.OnAnyChange += NotifyChanged;
+        }
+
+        #endregion
+
         #region Methods
 
         /// <summary>
