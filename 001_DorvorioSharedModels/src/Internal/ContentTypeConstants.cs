@@ -43,6 +43,7 @@ namespace Dorvorio.Shared.Models.Internal
 
         public static string Prospect = "Prospect";
         public static string ProspectUpdateStatus = "ProspectUpdateStatus";
+        public static string ProspectRaw = "ProspectRaw";
 
         public static string ChronostratigraphicChartData = "Chronostratigraphy";
         public static string LithostratigraphyData = "Lithostratigraphy";
