@@ -119,7 +119,7 @@ namespace Dorvorio.Core.Managers.AppManagers
       // see the current value.
       _selectedMapObjects.OnValueChanged += () =>
       {
-        AnySelected.Value = _selectedMapObjects.HasContent;
+        AnySelected.Value = _selectedMapObjects.HasContent();
         OnSelectionChanged?.Invoke();
       };
 
