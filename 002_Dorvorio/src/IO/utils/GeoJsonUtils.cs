@@ -150,7 +150,7 @@ namespace Dorvorio.IO.utils
         /// its flattened positions, ring closing points included. Unlisted types return (0, 0)
         /// instead of throwing, so (0, 0) can mean either a real origin or an unhandled type.
         /// </summary>
-        public static LatLonCoordinate FindMidPointLatLonPosition(IGeometryObject geo)
+        public static LatLonCoordinate FindMidPointLatLonPosition(this IGeometryObject geo)
         {
             switch (geo.Type)
             {
