@@ -6,7 +6,6 @@ using DG.Tweening;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Core.Watchables;
-using Dorvorio.Pres.Coroutins;
 using Dorvorio.Pres.Input;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
 using Dorvorio.Pres.Theme;
@@ -143,7 +142,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
 
             _isInited = true;
 
-            _arrowImage = UiSetupProvider.NewImageObject("Arrow", RectTr, Color.white, TooltipExtensions.ArrowSprite, preserveAspectRatio: false);
+            _arrowImage = UiSetupProvider.NewImageObject("Arrow", RectTr, Color.white, TooltipExtensions.ArrowSprite);
             _arrowImage.raycastTarget = false;
 
             _arrow = _arrowImage.rectTransform;
