@@ -25,11 +25,21 @@ namespace Dorvorio.Core.Utils
         /// <summary>
         /// True when the file name ends with a supported data extension (case ignored).
         /// </summary>
-        public static bool HasApprovedDataExtension(string fileName)
+        public static bool HasApprovedDataExtension(this string fileName)
         {
             if (string.IsNullOrEmpty(fileName)) return false;
             var lower = fileName.ToLowerInvariant();
             return SupportedDataExtensions.Any(ext => lower.EndsWith("." + ext));
+        }
+
+        /// <summary>
+        /// True when the extension (with or without the dot) is a supported image extension (case ignored).
+        /// </summary>
+        public static bool HasImageExtension(this string extension)
+        {
+            if (string.IsNullOrEmpty(extension)) return false;
+            var lower = extension.ToLowerInvariant().TrimStart('.');
+            return SupportedImageExtensions.Contains(lower);
         }
     }
 }

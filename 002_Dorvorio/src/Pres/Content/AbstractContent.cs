@@ -7,6 +7,7 @@ using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Models.DataSourceLayer;
 using Dorvorio.Pres.Layers;
 using Dorvorio.Shared.Models.Internal;
+using DataManagement = Dorvorio.Shared.Models.Internal.DataManagement;
 using GeoJSON.Net.Feature;
 using Dorvorio.Startup;
 

@@ -8,6 +8,7 @@ using Dorvorio.Models.DataSourceLayer;
 using Dorvorio.Pres.Layers;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Shared.Models.Internal;
+using DataManagement = Dorvorio.Shared.Models.Internal.DataManagement;
 
 
 namespace Dorvorio.Pres.Content

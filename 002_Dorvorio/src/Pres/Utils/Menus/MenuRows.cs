@@ -113,6 +113,9 @@ namespace Dorvorio.Pres.Utils
 
         /// <summary>Runs the row's action.</summary>
         public void CallAction() => _action?.Invoke();
+
+        /// <summary>Changes the row's label.</summary>
+        public void SetLabel(string label) => Label = label ?? string.Empty;
     }
 
     /// <summary>

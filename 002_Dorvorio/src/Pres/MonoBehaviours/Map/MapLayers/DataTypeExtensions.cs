@@ -565,7 +565,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
                 return dataKind;
             }
 
-            return DataKind.Standard;
+            return DataKind.Visualizable;
         }
 
         /// <summary>

@@ -98,10 +98,10 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content.Clusters
             };
             SetInteractible(true);
 
-            _hoverController.Init(onEnter: () =>
+            _hoverController.Init(onPointerEnter: () =>
             {
                 _clusterController.SetUser(_clusterElement);
-            });
+            }, null);
 
 
             Action<ITheme> setThemeAction = SetTheme;
