@@ -19,6 +19,8 @@ namespace Dorvorio.Core.Filters
         public List<string> ContentTypes { get; } = new List<string>();
         public Guid FilterGroupId { get; }
         public QueryParameterDto[] FilterQuery { get; }
+        /// <summary>Query for the items the filter's values are chosen from; empty when there are none.</summary>
+        public QueryParameterDto[] QuerySide { get; } = Array.Empty<QueryParameterDto>();
         public Dictionary<string, object> Settings { get; } = new Dictionary<string, object>();
 
         public LegacyFilter(Guid contentId, string name, DataType dataType, Guid filterGroupId, QueryParameterDto[] filterQuery, FilterType type, string description = "")
@@ -30,6 +32,24 @@ namespace Dorvorio.Core.Filters
             FilterQuery = filterQuery ?? Array.Empty<QueryParameterDto>();
             Type = type;
             Description = description;
+        }
+
+        /// <summary>
+        /// A filter whose values are picked from the items that <paramref name="querySide"/> returns.
+        /// </summary>
+        public LegacyFilter(Guid contentId, string name, DataType dataType, Guid filterGroupId, QueryParameterDto[] querySide, QueryParameterDto[] filterQuery, FilterType type, string description = "")
+            : this(contentId, name, dataType, filterGroupId, filterQuery, type, description)
+        {
+            QuerySide = querySide ?? Array.Empty<QueryParameterDto>();
+        }
+
+        /// <summary>
+        /// A filter that applies only to the given content types.
+        /// </summary>
+        public LegacyFilter(Guid contentId, string name, DataType dataType, List<string> contentTypes, Guid filterGroupId, QueryParameterDto[] filterQuery, FilterType type, string description = "")
+            : this(contentId, name, dataType, filterGroupId, filterQuery, type, description)
+        {
+            ContentTypes = contentTypes ?? new List<string>();
         }
 
         /// <summary>Sets a setting, replacing an earlier value of the key.</summary>

@@ -64,5 +64,21 @@ namespace Dorvorio.Pres.Utils
         {
             return 1f / value;
         }
+
+        /// <summary>
+        /// Copies the sprite's area of its (sprite sheet) texture into a texture of its own; null
+        /// for a null sprite.
+        /// </summary>
+        public static Texture2D GenerateSubTextureFromSpriteSheet(Sprite sprite)
+        {
+            if (sprite == null || sprite.texture == null) return null;
+            var rect = sprite.textureRect;
+            int x = Mathf.RoundToInt(rect.x), y = Mathf.RoundToInt(rect.y);
+            int width = Mathf.RoundToInt(rect.width), height = Mathf.RoundToInt(rect.height);
+            var texture = new Texture2D(width, height);
+            texture.SetPixels(sprite.texture.GetPixels(x, y, width, height));
+            texture.Apply();
+            return texture;
+        }
     }
 }

@@ -13,7 +13,6 @@ using Dorvorio.Pres.MonoBehaviours.Map.Content.Modifiers;
 using Dorvorio.Pres.MonoBehaviours.Map.MapLayers;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
 using Dorvorio.Pres.Theme;
-using Dorvorio.Pres.ThemeColors;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models;
 using Dorvorio.Shared.Models.GeoJson;

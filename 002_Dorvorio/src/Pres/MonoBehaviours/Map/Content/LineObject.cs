@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Dorvorio.Pres.MapObjects;
-using Dorvorio.Pres.MapObjects.Utility;
 using Dorvorio.Pres.MonoBehaviours.Map.Content.Modifiers;
 using Dorvorio.Pres.Utils;
 using UnityEngine;
