@@ -23,6 +23,15 @@ namespace Dorvorio
             }
         }
 
+        /// <summary>
+        /// Splits the coordinate into latitude and longitude, in the constructor's order.
+        /// </summary>
+        public void Deconstruct(out double latitude, out double longitude)
+        {
+            latitude = Latitude;
+            longitude = Longitude;
+        }
+
         public bool Equals(LatLonCoordinate other)
         {
             return Latitude.Equals(other.Latitude) && Longitude.Equals(other.Longitude);

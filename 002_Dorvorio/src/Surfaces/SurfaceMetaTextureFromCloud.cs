@@ -16,6 +16,21 @@ namespace Dorvorio.Surfaces
         /// </summary>
         public Guid ContentId { get; set; }
 
+        /// <summary>
+        /// Empty images, for filling in by property (as the JSON reader does).
+        /// </summary>
+        public SurfaceMetaTextureFromCloud()
+        {
+        }
+
+        /// <summary>
+        /// Empty images of the given surface.
+        /// </summary>
+        public SurfaceMetaTextureFromCloud(Guid contentId)
+        {
+            ContentId = contentId;
+        }
+
         public GdalMetaData Metadata { get; set; }
 
         /// <summary>

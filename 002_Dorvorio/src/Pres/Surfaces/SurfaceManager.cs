@@ -10,6 +10,7 @@ using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils;
 using Dorvorio.IO.utils;
 using Dorvorio.Models.API.Content;
+using Dorvorio.Models.API.UserContent;
 using Dorvorio.Pres.Layers;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MapObjects.Geometry;
