@@ -80,5 +80,13 @@ namespace Dorvorio.Pres.Utils
             return Mathf.Approximately(vector.x, other.x) && Mathf.Approximately(vector.y, other.y)
                 && Mathf.Approximately(vector.z, other.z);
         }
+
+        /// <summary>
+        /// The vector with x and y swapped, e.g. (lon, lat) into (lat, lon).
+        /// </summary>
+        public static Mapbox.Utils.Vector2d Reverse(this Mapbox.Utils.Vector2d vector)
+        {
+            return new Mapbox.Utils.Vector2d(vector.y, vector.x);
+        }
     }
 }
