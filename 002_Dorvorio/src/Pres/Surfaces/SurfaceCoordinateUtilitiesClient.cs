@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using Dorvorio.Core.DataTypes.ZMapPlus;
 using Dorvorio.Surfaces;
 using Dorvorio.Shared.Models.Surfaces;
 using UnityEngine;
@@ -36,6 +37,30 @@ namespace Dorvorio.Pres.Surfaces
             InvertMinMaxDepth();
         }
         
+        /// <summary>
+        /// The grid of a ZMap+ file, from its header's bounds, node counts and depth range; the
+        /// scales follow the GDAL constructor (nodes per unit, y running from top to bottom).
+        /// </summary>
+        public SurfaceCoordinateUtilitiesClient(ZMapPlusHeaderDTO header) :
+            base(header.MinX, header.MaxX, header.MaxY, header.MinY,
+                header.MinDepth, header.MaxDepth,
+                header.NumColumns, header.NumRows,
+                (header.NumColumns - 1) / (header.MaxX - header.MinX),
+                (header.NumRows - 1) / (header.MinY - header.MaxY),
+                new GdalMetaData.CornerCoordinatesClass
+                {
+                    UpperLeft = FormatCoordinate(header.MinX, header.MaxY),
+                    LowerLeft = FormatCoordinate(header.MinX, header.MinY),
+                    UpperRight = FormatCoordinate(header.MaxX, header.MaxY),
+                    LowerRight = FormatCoordinate(header.MaxX, header.MinY)
+                })
+        {
+            InvertMinMaxDepth();
+        }
+
+        private static string FormatCoordinate(float x, float y) =>
+            x.ToString(CultureInfo.InvariantCulture) + "," + y.ToString(CultureInfo.InvariantCulture);
+
         public SurfaceCoordinateUtilitiesClient(GdalMetaData surfaceMetadata, SurfaceObject2D surfaceObject2D) : 
             base(DeserializeCoordinate(surfaceMetadata.CornerCoordinates.LowerLeft).x,
                 DeserializeCoordinate(surfaceMetadata.CornerCoordinates.UpperRight).x,
