@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using UnityEngine;
 using UnityEngine.EventSystems;
 
 namespace Dorvorio.Pres.Utils
@@ -28,6 +30,27 @@ namespace Dorvorio.Pres.Utils
         public static EventTrigger SetHoverEvents(this EventTrigger trigger, Action<bool> onHoverChanged)
         {
             return trigger.SetHoverEvents(() => onHoverChanged?.Invoke(true), () => onHoverChanged?.Invoke(false));
+        }
+
+        /// <summary>
+        /// Like <see cref="SetHoverEvents(EventTrigger, Action{bool})"/>, but each change is passed
+        /// on only after the pointer has stayed in (or out) for delay seconds.
+        /// </summary>
+        public static EventTrigger SetHoverEvents(this EventTrigger trigger, Action<bool> onHoverChanged, float delay)
+        {
+            Coroutine pending = null;
+            void Change(bool hovered)
+            {
+                if (pending != null) trigger.StopCoroutine(pending);
+                pending = trigger.StartCoroutine(Delayed(hovered));
+            }
+            IEnumerator Delayed(bool hovered)
+            {
+                yield return new WaitForSeconds(delay);
+                pending = null;
+                onHoverChanged?.Invoke(hovered);
+            }
+            return trigger.SetHoverEvents(() => Change(true), () => Change(false));
         }
 
         /// <summary>

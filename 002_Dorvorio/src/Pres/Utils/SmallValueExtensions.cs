@@ -23,6 +23,14 @@ namespace Dorvorio.Pres.Utils
         }
 
         /// <summary>
+        /// True for null or "".
+        /// </summary>
+        public static bool IsNullOrEmpty(this string text)
+        {
+            return string.IsNullOrEmpty(text);
+        }
+
+        /// <summary>
         /// The text without its markup tags ("&lt;b&gt;Well&lt;/b&gt;" gives "Well").
         /// </summary>
         public static string TrimHtmlTags(this string text)

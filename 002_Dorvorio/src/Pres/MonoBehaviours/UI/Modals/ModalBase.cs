@@ -38,6 +38,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
             Behind,
             Above,
             OverlayOnMouseMove,
+            Default,
         }
 
         public readonly BoolWatchable IsOpen = new BoolWatchable();
