@@ -16,45 +16,6 @@ namespace Dorvorio.Pres.Theme
     }
 
     /// <summary>
-    /// Colour schemes a selectable (button, toggle) can be tinted with.
-    /// </summary>
-    public enum SelectableStyle
-    {
-        Standard,
-        Active,
-        Dark,
-        DarkSubtle,
-        Medium,
-        MediumSubtle,
-        ListItem,
-        Icon,
-        InvisibleIdle,
-        Link,
-        InvalidLink,
-        Primary,
-        Secondary,
-        PrimarySelected,
-        Normal,
-        Inversed,
-        Inactive,
-        ActiveGrayBtn,
-        Accent,
-        Selected,
-        Clicked,
-        Focus,
-        Unfocus
-    }
-
-    /// <summary>
-    /// Look of a dropdown: the regular one or the secondary (lighter) one.
-    /// </summary>
-    public enum DropdownStyle
-    {
-        Regular,
-        Secondary
-    }
-
-    /// <summary>
     /// When the graphics inside a selectable switch to the contrasting font colour.
     /// </summary>
     public enum GraphicsContrast

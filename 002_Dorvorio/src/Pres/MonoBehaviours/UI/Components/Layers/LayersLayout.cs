@@ -29,7 +29,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Utils;
 using Debug = UnityEngine.Debug;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
