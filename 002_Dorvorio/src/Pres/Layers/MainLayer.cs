@@ -30,7 +30,7 @@ namespace Dorvorio.Pres.Layers
         public Sprite Icon => Content.GetDataSource()?.Icon ?? Name.TryGetSprite();
         public IContent Content { get; }
         public EditableMainLayerSettings Settings { get; }
-        public bool HasChildren => ChildLayers.HasContent;
+        public bool HasChildren => ChildLayers.HasContent();
 
         protected MainLayer(Guid layerId, string name, EditableMainLayerSettings settings, IContent content)
         {

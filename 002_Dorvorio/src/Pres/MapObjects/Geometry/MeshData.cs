@@ -133,6 +133,30 @@ namespace Dorvorio.Pres.MapObjects.Geometry
 
         public static bool Intersects(MeshData[] polygons, Vector2 position) => polygons.Any(x => x.Intersects2D(position));
 
+        /// <summary>
+        /// True when the projected position lies inside the original outer ring and in none of
+        /// its holes.
+        /// </summary>
+        public bool Intersects2D(Vector2 position)
+        {
+            if (!RingContains(OriginalPolygon.OuterRing, position)) return false;
+            return OriginalPolygon.Holes == null || !OriginalPolygon.Holes.Any(hole => RingContains(hole, position));
+        }
+
+        private static bool RingContains(Vector2[] ring, Vector2 p)
+        {
+            if (ring == null || ring.Length < 3) return false;
+            var inside = false;
+            for (int i = 0, j = ring.Length - 1; i < ring.Length; j = i++)
+            {
+                var a = ring[i];
+                var b = ring[j];
+                if ((a.y > p.y) != (b.y > p.y) && p.x < (b.x - a.x) * (p.y - a.y) / (b.y - a.y) + a.x)
+                    inside = !inside;
+            }
+            return inside;
+        }
+
         public Vector3[] GetVertices() => _vertices;
 
         public int[] GetTriangles() => _triangles;

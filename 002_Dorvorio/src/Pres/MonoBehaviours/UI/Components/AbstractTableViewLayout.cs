@@ -247,7 +247,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
 
                 if (item == null)
                 {
-                    item = Instantiate(_prefab, tableView.RectTr);
+                    item = Instantiate(_prefab, tableView.RectTr());
                     item.InitBase();
                     UiItems.Add(item);
                 }
