@@ -34,5 +34,10 @@ namespace Dorvorio.Core.DataLayer
         public override bool Equals(object obj) => obj is DataSetInfo other && Equals(other);
 
         public override int GetHashCode() => HashCode.Combine(SourceName, FileName, Owner);
+
+        /// <summary>
+        /// The owner's name, or the stored owner name when there is no owner.
+        /// </summary>
+        public string GetOwnerName() => Owner?.Name ?? OwnerName;
     }
 }

@@ -13,7 +13,6 @@ using UnityEngine;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
 {
-    using ListSelectionInput = Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput.ListSelectionInput;
     public class DataSourceFiltersPopup : PopupPanel
     {
         [Header("Permissions")]

@@ -905,7 +905,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
 
             // When selection is enabled, the newly created layer becomes the selection. This only
             // works if its row is already registered as an item.
-            if (CurrentSelectionType != ListSelectionType.NoSelection)
+            if (CurrentSelectionType != SelectionType.None)
             {
                 var item = LayoutItems.FirstOrDefault(l => l.Layer.Equals(newLayer));
                 SetSelected(item);
