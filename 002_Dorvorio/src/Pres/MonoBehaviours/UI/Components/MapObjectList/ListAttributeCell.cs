@@ -1,7 +1,7 @@
 using System;
 using DG.Tweening;
 using Dorvorio.Core.Utils;
-using GridModel;
+using static Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList.GridModel;
 using Dorvorio.Pres.Input;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;

@@ -17,7 +17,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using GridElement = Dorvorio.Pres.MonoBehaviours.UI.Utility.GridElement;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
 {
