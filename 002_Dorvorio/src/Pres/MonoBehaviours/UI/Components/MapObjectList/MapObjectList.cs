@@ -84,7 +84,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
         {
             // Reference comparison: only the exact content-manager list counts as the inspector,
             // not a copy holding the same objects.
-            _isInspector = allMapObjects == AppManagers.ContentManager.AllLoadedMapObjects;
+            _isInspector = allMapObjects == AppManagers.ContentManager.Instance.AllLoadedMapObjects;
 
             _settings = settings;
             _gridModel = new GridModel(settings.UseAttributesView, settings.Type, _isInspector);
@@ -139,7 +139,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
             searchField?.onValueChanged.AddListener(_ => TryRefresh());
             clearSearchButton?.onClick.AddListener(ClearSearch);
 
-            AppManagers.ContentManager.ActiveMapObjectCount.OnValueChanged += TryRefresh;
+            AppManagers.ContentManager.Instance.ActiveMapObjectCount.OnValueChanged += TryRefresh;
 
             // Refresh is deferred until the scene has initialized.
             SceneInitBase.CallOnInitialized(TryRefresh);
