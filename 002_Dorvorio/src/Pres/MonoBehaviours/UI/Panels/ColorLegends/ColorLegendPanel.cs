@@ -267,7 +267,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.ColorLegends
                         .First(x => x.FilterDataType == layer.DataType.ToString()).Attributes
                         .First(y => y.Name == attribute);
                     var namedRGBPairs = ColorManager.Instance.GetSectionColorsDictionary(activeSection);
-                    foreach (var v in fAtt.Value)
+                    foreach (var v in (System.Collections.IEnumerable)fAtt.Value)
                     {
                         // Config keys are looked up in lower case, so the value "Gas" finds the
                         // key "gas".

@@ -1055,7 +1055,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
             {
                 foreach (var attribute in attributeValues)
                 {
-                    foreach ( var attributeValue in attribute.Value)
+                    foreach ( var attributeValue in (System.Collections.IEnumerable)attribute.Value)
                     {
                         var attrVal = attributeValue.ToString();
                         if (CheckForPresetColorValue(attributeNameWithPresetColor, attrVal))
@@ -1110,7 +1110,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
                         }
                         else
                         {
-                            foreach (var attributeValue in attribute.Value)
+                            foreach (var attributeValue in (System.Collections.IEnumerable)attribute.Value)
                             {
                                 _attributeValueWithNoPresetColor.Add((attributeValue.ToString()));
                             }
@@ -1151,7 +1151,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
             {
                 foreach (var attribute in attributeValues)
                 {
-                    foreach ( var attributeValue in attribute.Value)
+                    foreach ( var attributeValue in (System.Collections.IEnumerable)attribute.Value)
                     {
                         var attrVal = attributeValue.ToString();
 
