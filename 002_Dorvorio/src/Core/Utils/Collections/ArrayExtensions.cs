@@ -8,6 +8,11 @@ namespace Dorvorio.Core.Utils.Collections
     /// </summary>
     public static class ArrayExtensions
     {
+        /// <summary>
+        /// Index of the first element equal to value, or -1.
+        /// </summary>
+        public static int IndexOf<T>(this T[] array, T value) => Array.IndexOf(array, value);
+
         public static T[] CreateCopy<T>(this T[] arrayToCopy)
         {
             var length = arrayToCopy.Length;

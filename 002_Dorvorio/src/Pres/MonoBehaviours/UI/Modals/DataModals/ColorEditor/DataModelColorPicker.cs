@@ -67,7 +67,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
             SetTheme(ApplicationSettings.Theme.UiStyle);
         }
 
-        protected override void SetTheme(IUiStyle style)
+        protected override void SetTheme2(IUiStyle style)
         {
             _setRandomColorButton.StyleButton(style, SelectableStyle.Standard);
             _resetColorButton.StyleButton(style, SelectableStyle.Standard);
