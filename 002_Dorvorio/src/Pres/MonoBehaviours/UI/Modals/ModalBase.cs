@@ -14,8 +14,6 @@ using Button = UnityEngine.UI.Button;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
 {
-    using Maps.MapPresentations;
-    using Maps.Readouts;
     using Widgets;
 
     /// <summary>
