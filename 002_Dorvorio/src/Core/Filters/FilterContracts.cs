@@ -89,10 +89,8 @@ namespace Dorvorio.Core.Filters
     }
 
     /// <summary>An advanced filter as its panel uses it.</summary>
-    public interface IAdvancedFilter
+    public interface IAdvancedFilter : IFilterModel
     {
-        Guid ContentId { get; }
-        DataType DataType { get; }
         /// <summary>Text describing what the filter does.</summary>
         string FilterInfo { get; }
         void MakeActive();

@@ -18,6 +18,7 @@ using Dorvorio.Shared.Models.Internal.DataManagement;
 using Dorvorio.Shared.Models.Internal.Filters;
 using Dorvorio.Startup;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Sirenix.Utilities;
