@@ -39,7 +39,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import
             _button.onClick.AddListener(()=>OnClick?.Invoke());
             // Shows with no delay, hides after 0.2 s; the arrow is then hidden at once so it never
             // shows before the first hover.
-            Init(_arrowFader.Show, 0f , _arrowFader.Hide, hoverRestDelay : 0.2f);
+            Init(_arrowFader.Show, 0f , _arrowFader.Hide, exitDelay : 0.2f);
             _arrowFader.HideImmediate();
         }
 

@@ -184,7 +184,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.ColorLegends
                 "You will permanently delete this color. This action cannot be undone";
             AppManagers.UiManager.Instance.Canvases.MainCanvas.DeleteWarning.SetWarning(
                 _deleteButton.RectTr(),
-                action: () =>
+                confirmAction: () =>
                 {
                     // The delete request rebuilds the color from the current swatch; when the
                     // swatch image is hidden this falls back to grey.
