@@ -37,5 +37,18 @@ namespace Dorvorio.Core.Utils
                 : (System.ComponentModel.DescriptionAttribute)Attribute.GetCustomAttribute(field, typeof(System.ComponentModel.DescriptionAttribute));
             return attribute?.Description ?? name;
         }
+
+        /// <summary>
+        /// The Value of the value's EnumMember attribute; the value's name if it has none.
+        /// </summary>
+        public static string GetEnumMemberValue(this Enum value)
+        {
+            if (value == null) return null;
+            var name = value.ToString();
+            var field = value.GetType().GetField(name);
+            var attribute = field == null ? null
+                : (System.Runtime.Serialization.EnumMemberAttribute)Attribute.GetCustomAttribute(field, typeof(System.Runtime.Serialization.EnumMemberAttribute));
+            return attribute?.Value ?? name;
+        }
     }
 }
