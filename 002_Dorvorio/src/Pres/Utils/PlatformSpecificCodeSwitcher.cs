@@ -43,7 +43,7 @@ namespace Dorvorio.Pres.Utils
             FileBrowser.OpenFilePanel("Import data file", LastFolder, DataFileExtensions, "Import", Remember(onDone));
 
         /// <summary>Any file, or one with the given extensions.</summary>
-        public static void ImportDocumentGeneric(Action<bool, string> onDone, string[] extensions = null) =>
+        public static void ImportDocumentGeneric(Action<bool, string> onDone, params string[] extensions) =>
             FileBrowser.OpenFilePanel("Select file", LastFolder, extensions, "Select", Remember(onDone));
 
         public static void ImportMultipleDocumentGeneric(Action<bool, string[]> onDone, string[] extensions = null) =>
