@@ -28,6 +28,10 @@ namespace Dorvorio.Core.DataLayer
         bool CanUnload();
         void LoadAndDrawData(IEnumerable<IEditableSublayer> layers);
         void UnloadData(IEnumerable<IEditableSublayer> layers);
+        /// <summary>
+        /// Unloads the one layer.
+        /// </summary>
+        void UnloadData(IEditableSublayer layer) => UnloadData(new[] { layer });
         void UnloadAllData();
         IEnumerable<KeyValuePair<string, Texture2D>> GetSources();
     }

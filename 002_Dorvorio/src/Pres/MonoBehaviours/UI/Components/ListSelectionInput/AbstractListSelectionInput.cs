@@ -288,6 +288,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput {
         public void SelectAll(bool invokeChanged = false) => SetSelected(LayoutItems, invokeChanged);
 
         /// <summary>
+        /// <see cref="TrySetSelected(IEnumerable{TItem})"/> with the single item.
+        /// </summary>
+        public void TrySetSelected(TItem item) => TrySetSelected(new[] { item });
+
+        /// <summary>
         /// Checks if the selection is valid before deciding to change it.
         /// </summary>
         /// <param name="selection"></param>
