@@ -14,8 +14,6 @@ using Button = UnityEngine.UI.Button;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
 {
-    using Maps.MapPresentations;
-    using Maps.Readouts;
     using Widgets;
 
     /// <summary>
@@ -38,6 +36,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
             Behind,
             Above,
             OverlayOnMouseMove,
+            Default,
         }
 
         public readonly BoolWatchable IsOpen = new BoolWatchable();
