@@ -9,9 +9,9 @@ namespace Dorvorio.Core.Utils.Collections
     public static class ListExtensions
     {
         /// <summary>
-        /// Returns every item of the list to the pool, then empties the list.
+        /// Returns every item of the list (or set) to the pool, then empties it.
         /// </summary>
-        public static void ReturnToPoolAndClear<T>(this List<T> list, Pool<T> pool)
+        public static void ReturnToPoolAndClear<T>(this ICollection<T> list, Pool<T> pool)
         {
             if (list == null) return;
             foreach (var item in list)

@@ -308,7 +308,7 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
 			return color;
 		}
 
-		public static bool TryGetAbbreviation(string name, string dataset, out string abbveration)
+		public static bool TryGetAbbreviation(this string name, string dataset, out string abbveration)
 		{
 			// Names are matched lower-cased, so the abbreviation dictionaries delivered by the
 			// service need lower-case keys. The dataset key is matched exactly.

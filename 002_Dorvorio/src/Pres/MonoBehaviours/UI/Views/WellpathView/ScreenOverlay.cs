@@ -1348,7 +1348,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
         
         public bool IsUsingLog(WellpathViewer well)
         {
-            return _uiComponents.TryGetValue(well, out UiComponents c) && (c.LogGraphs.HasContent || c.PieCharts.HasContent || c.ScatterPlots.HasContent);
+            return _uiComponents.TryGetValue(well, out UiComponents c) && (c.LogGraphs.HasContent() || c.PieCharts.HasContent() || c.ScatterPlots.HasContent());
         }
 
         /// <summary>

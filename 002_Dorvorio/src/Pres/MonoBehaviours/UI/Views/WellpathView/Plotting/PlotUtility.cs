@@ -267,6 +267,14 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Plotting
             }
         }
 
+        /// <summary>
+        /// A sample with no type: missing when not finite or equal to the standard null value.
+        /// </summary>
+        public static bool IsNull(this float value)
+        {
+            return !value.IsValidValue() || GenericLog.IsNull(value);
+        }
+
         public static bool IsNull(this PlotSource source, double value)
         {
             return IsNull(source.ItemType, value);

@@ -25,7 +25,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets
         object SelectionParameters { get; }
 
         /// <summary>Whether the plot takes one item or several.</summary>
-        ListSelectionInput.SelectionType SelectionType { get; }
+        Components.ListSelectionInput.SelectionType SelectionType { get; }
 
         /// <summary>Replaces the selection.</summary>
         void SetSelection(IEnumerable<IPlotItem> selection, object parameters = null);

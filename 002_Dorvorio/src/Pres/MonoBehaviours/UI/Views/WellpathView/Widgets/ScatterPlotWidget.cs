@@ -51,7 +51,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets
 		[SerializeField] private PrimitiveCanvas _plotCanvas;
 		[SerializeField] private RectTransform _labelsContainer;
 		[Space]
-		[SerializeField] private WelltopInput.WelltopInput _welltopDropdown;
+		[SerializeField] private Components.WelltopInput.WelltopInput _welltopDropdown;
 		[Space]
 		[SerializeField] private TMP_Text _origoLabel;
 		[SerializeField] private TMP_Text _plotHint;

@@ -1,5 +1,6 @@
 using System.Linq;
 using Dorvorio.Models.WellLogs;
+using Dorvorio.Pres.MapObjects.WellboreData;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput;
 using Dorvorio.Pres.MonoBehaviours.UI.Dockables;
 using Dorvorio.Pres.Theme;
