@@ -63,6 +63,14 @@ namespace Dorvorio.Pres.Utils
         }
 
         /// <summary>
+        /// The color with its red, green and blue scaled by the factor (below 1 darker), alpha kept.
+        /// </summary>
+        public static Color Tint(this Color color, float factor)
+        {
+            return new Color(color.r * factor, color.g * factor, color.b * factor, color.a);
+        }
+
+        /// <summary>
         /// A color of the same hue that stands out against the given one: darker for a light color,
         /// lighter for a dark one.
         /// </summary>

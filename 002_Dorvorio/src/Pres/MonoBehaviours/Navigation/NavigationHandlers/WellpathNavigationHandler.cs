@@ -12,12 +12,10 @@ using Dorvorio.Pres.MapObjects.Tags;
 using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView;
 using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Entry;
 using Dorvorio.Pres.Theme;
-using Dorvorio.Pres.Theme.BuiltIn;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Startup;
 using Mapbox.Utils;
 using UnityEngine;
-using QualitySettings = Dorvorio.Pres.MonoBehaviours.Rendering.QualitySettings;
 
 namespace Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers
 {

@@ -1,17 +1,13 @@
 using System;
-using Core.Utils.Extensions;
 using DG.Tweening;
 using Dorvorio.Core.Managers.AppManagers;
-using Dorvorio.Core.Services;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Pres.Content;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MonoBehaviours.Map.Content;
-using Dorvorio.Pres.MonoBehaviours.Map.FoundLocations;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList;
-using Dorvorio.Pres.MonoBehaviours.UI.Components.Misc;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.FiltersPanel;
 using Dorvorio.Pres.MonoBehaviours.UI.Widgets.Minimap;
 using Dorvorio.Pres.Theme;
@@ -19,7 +15,6 @@ using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models.Internal.DataManagement;
 using Dorvorio.Shared.Models.Internal.Filters;
 using TMPro;
-using Shared.Models.Internal.Filters;
 using UnityEngine;
 using UnityEngine.UI;
 

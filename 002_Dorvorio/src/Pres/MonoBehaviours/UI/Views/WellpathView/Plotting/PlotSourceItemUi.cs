@@ -93,7 +93,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Plotting
                 if (_isBroken)
                 {
                     _errorIndicator.rectTransform.SetTooltip(
-                        Tooltip.TooltipState.PointToRectTransform(
+                        Utility.Tooltip.TooltipState.PointToRectTransform(
                             _errorMessage, _errorIndicator.rectTransform, Alignment.Top));
                 }
 
