@@ -110,6 +110,9 @@ namespace Dorvorio.Core.Utils
         /// <summary>The value shown beside the label.</summary>
         public string Content { get; }
 
+        /// <summary>The value as a number when it was given as one (sums of tooltip rows), else null.</summary>
+        public float? ContentFloat { get; }
+
         /// <inheritdoc />
         public LabelPairType Type => LabelPairType.Content;
 
@@ -117,6 +120,13 @@ namespace Dorvorio.Core.Utils
         public LabelContentPair(ILabelPair label, object content)
         {
             LabelPair = label ?? new SingleLabel(string.Empty);
+            ContentFloat = content switch
+            {
+                float f => f,
+                double d => (float)d,
+                int i => i,
+                _ => null
+            };
             Content = content switch
             {
                 null => string.Empty,

@@ -17,5 +17,9 @@ namespace Dorvorio.Core.Managers.ContentManagers
         void GetFileDataSasTokenFix(string oldUrl, Guid fileId, string fileName, Action<string, bool> onGotData);
         ICpiLog LoadCpiRawLogFromText(string text);
         Action<Guid, CuttingsImageStrip> OnGotCuttingsImageStrip { get; set; }
+        /// <summary>Called with each CPI log that loads, whichever wellbore it belongs to.</summary>
+        Action<ICpiLog> OnCpiLogLoaded { get; set; }
+        /// <summary>Loads the CPI log files of the wellbore with this content id.</summary>
+        void GetCpiLogFromCloud(Guid id);
     }
 }

@@ -102,7 +102,7 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
         /// <summary>
         /// The colour is looked up by name once and then cached.
         /// </summary>
-        public Color Color => (_color ??= StratigraphyExtensions.GetStratigraphyColor(Name)).GetValueOrDefault();
+        public Color Color => (_color ??= StratigraphyExtensions.GetStratigraphyColor(Name));
         public FloatRange DepthRange => new FloatRange((float)TopDepth, (float)BaseDepth);
 
         Color? _color;

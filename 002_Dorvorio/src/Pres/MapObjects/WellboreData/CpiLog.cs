@@ -54,7 +54,7 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
         private void FilterCallback(ICpiLog log)
         {
             if (IsLoaded || log == null
-                || !string.Equals(log.WellboreName?.Trim(), Wellbore.Name?.Trim(), StringComparison.OrdinalIgnoreCase))
+                || !string.Equals(log.WellboreName?.Trim(), Wellbore.Name?.Value?.Trim(), StringComparison.OrdinalIgnoreCase))
             {
                 return;
             }

@@ -50,7 +50,7 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
 				}
 			}
 
-			public Welltop(IWelltop welltop)
+			public Welltop(Models.NPD.Welltops.IWelltop welltop)
 				: this(welltop.Name, (float)welltop.Top, (float)welltop.Base, (float)welltop.MdThickness, welltop.Level)
 			{
 			}

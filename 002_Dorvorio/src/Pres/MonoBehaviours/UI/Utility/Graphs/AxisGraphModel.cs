@@ -123,7 +123,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs
         /// </summary>
         public class Point
         {
-            public Vector2 Position { get; set; }
+            public Vector2 Position;
             public string Name { get; set; }
             public Color Color { get; set; }
             public bool IsValid { get; set; } = true;

@@ -721,7 +721,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Graphs
                             if (!stackGraphs)
                             {
                                 #region Draw drawCache
-                                switch (DrawSettings.GraphPlotType)
+                                switch (DrawSettings.GraphPlotType.Value)
                                 {
                                     case GraphPlotType.Line:
                                         for (int elementIndex = 0; elementIndex < _axisModel.Graphs.Length; elementIndex++)
