@@ -190,7 +190,7 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
 			}
 		};
 
-		public static bool IsValidWelltopSource(PlotSource source)
+		public static bool IsValidWelltopSource(this PlotSource source)
 		{
 			// An empty source is never a valid welltop source, whatever its item type.
 			if (!source.IsEmpty)

@@ -771,7 +771,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 
             if (UsingFlatOn)
             {
-                _screenOverlay.SetFlatOnState(new RulerPoint(0, welltop));
+                _screenOverlay.SetFlatOnState(new[] { new RulerPoint(0, welltop) });
             }
             else
             {
