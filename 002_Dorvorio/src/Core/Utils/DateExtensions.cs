@@ -30,5 +30,13 @@ namespace Dorvorio.Core.Utils
         {
             return dateTime != DateTime.MinValue && dateTime != DateTime.MaxValue;
         }
+
+        /// <summary>
+        /// The date alone, in the current culture's short form.
+        /// </summary>
+        public static string FormatDate(this DateTime dateTime)
+        {
+            return dateTime.ToShortDateString();
+        }
     }
 }
