@@ -1192,7 +1192,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs
 
                         foreach (var subStackModel in tickStack.SubStacks)
                         {
-                            TooltipData subStackParent = Dorvorio.Pres.Utils.StringExtensions.IsNullOrEmpty(subStackModel.Name) ? null : new(GetSubStackTooltip(subStackModel), new FloatRange(stackPosX, stackPosX + stackWidth), FloatRange.One);
+                            TooltipData subStackParent = string.IsNullOrEmpty(subStackModel.Name) ? null : new(GetSubStackTooltip(subStackModel), new FloatRange(stackPosX, stackPosX + stackWidth), FloatRange.One);
 
                             if (subStackParent != null) _tooltipDataStack.Push(subStackParent);
 

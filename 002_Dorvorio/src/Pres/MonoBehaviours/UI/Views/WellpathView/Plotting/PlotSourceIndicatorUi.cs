@@ -45,7 +45,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Plotting
             _periodicTypeLabel.margin = new Vector4(hasIcon ? 20 : 0, 0, 2, 0);
 
             // The log type tag is hidden when the file has no data type.
-            bool showLogType = source.FileData.Type != LogType.None;
+            bool showLogType = source.FileData.Type != Dorvorio.Models.WellLogs.LogType.None;
             _logTypeText.gameObject.SetActive(showLogType);
             if (showLogType) _logTypeText.text = source.FileData.Type.Name();
 

@@ -272,7 +272,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Plotting
         /// </summary>
         public static bool IsNull(this float value)
         {
-            return !value.IsValidValue() || GenericLog.IsNull(value);
+            return !value.IsValidValue() || value == GenericLog.StandardNullValue;
         }
 
         public static bool IsNull(this PlotSource source, double value)

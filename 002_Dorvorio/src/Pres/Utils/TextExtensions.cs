@@ -3,7 +3,7 @@ namespace Dorvorio.Pres.Utils
     /// <summary>
     /// String checks for the presentation code.
     /// </summary>
-    public static class StringExtensions
+    public static class TextExtensions
     {
         /// <summary>
         /// True for null or empty.
