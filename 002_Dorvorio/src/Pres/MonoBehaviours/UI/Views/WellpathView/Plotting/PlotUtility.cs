@@ -272,7 +272,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Plotting
         /// </summary>
         public static bool IsNull(this float value)
         {
-            return !value.IsValidValue() || value == GenericLog.StandardNullValue;
+            return !value.IsValidValue() || value == LogExtensions.StandardNullValue;
         }
 
         public static bool IsNull(this PlotSource source, double value)
