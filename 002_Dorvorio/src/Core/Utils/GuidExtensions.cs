@@ -15,5 +15,13 @@ namespace Dorvorio.Core.Utils
         {
             return string.IsNullOrEmpty(id) ? Guid.Empty : Guid.Parse(id);
         }
+
+        /// <summary>
+        /// The id itself, for ids that are already a Guid.
+        /// </summary>
+        public static Guid ToGuid(this Guid id)
+        {
+            return id;
+        }
     }
 }

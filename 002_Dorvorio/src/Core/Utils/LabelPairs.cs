@@ -181,6 +181,12 @@ namespace Dorvorio.Core.Utils
         /// <summary>A separator line.</summary>
         public static Separator Line => new Separator();
 
+        /// <summary>A blank gap between rows.</summary>
+        public static Separator Space => new Separator { IsSpace = true };
+
+        /// <summary>True for a blank gap instead of a line.</summary>
+        public bool IsSpace { get; private set; }
+
         /// <inheritdoc />
         public string Label => string.Empty;
 

@@ -69,14 +69,14 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups
 			_applyButton.StyleSelectable(style, DropdownStyle.Regular);
 		}
 
-		public void InitDropdown(string label, string[] options, string currentValue, bool applyDirectly)
+		public void InitDropdown(string label, string[] options, string currentValue, bool applyDirectly = false)
 		{
 			// A null options array reaches the overload below as null, and options.Length then
 			// throws there.
 			InitDropdown(label, options?.Select(o => (ILabelPair)new IconLabelPair(o)).ToArray(), currentValue, applyDirectly);
 		}
 
-		public void InitDropdown(string label, ILabelPair[] options, string currentValue, bool applyDirectly)
+		public void InitDropdown(string label, ILabelPair[] options, string currentValue, bool applyDirectly = false)
 		{
 			InitBase();
 			Clear();

@@ -7,6 +7,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Canvases.MainCanvasUtility
     {
         None,
         OpenFolder,
-        Error
+        Error,
+
+        /// <summary>The message offers to try the failed action again.</summary>
+        Retry
     }
 }

@@ -205,7 +205,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.ApaApplication
                 
                 if (success)
                 {
-                    var companyOptions = ParticipantLinePrefab.GetCompanyColorPairs(_availableCompanies);
+                    var companyOptions = ParticipantLinePrefab.GetCompanyColorPairs(_availableCompanies, false);
 
                     var popup = UiManager.Instance.Canvases.MainCanvas.PopupsContainer.GetPopup<DropdownPopup>();
                     popup.AddTrigger(_editCompanyButton.EnsureComponent<EventTrigger>(), () =>

@@ -123,9 +123,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.ApaApplication {
       _priorityUpButton.StyleButton(style);
       _priorityDownButton.StyleButton(style);
       
-      _applicationIdText.StyleTextKeepAlpha();
-      _regionText.StyleTextKeepAlpha();
-      _plText.StyleTextKeepAlpha();
+      _applicationIdText.StyleTextKeepAlpha(TextType.Regular);
+      _regionText.StyleTextKeepAlpha(TextType.Regular);
+      _plText.StyleTextKeepAlpha(TextType.Regular);
 
       _participantsDrawer.SetTheme(style);
       _prospectsDrawer.SetTheme(style);

@@ -95,6 +95,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import
         public enum State
         {
             Empty,
+            DataParsedWithErrors,
             ImportDataValid,
             DataTypeValid,
             AssetSelection,

@@ -229,7 +229,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ApplicationAreas
             _errorIcon.color = style.UiYellow;
             foreach (var resInAcreageInput in _resInAcreageAppliedFor)
             {
-                resInAcreageInput.StyleInputField(style, ghostLook: false);
+                resInAcreageInput.StyleInputField(style);
             }
 
             // Light backgrounds
