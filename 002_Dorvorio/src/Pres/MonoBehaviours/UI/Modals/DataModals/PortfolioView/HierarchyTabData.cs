@@ -135,6 +135,29 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
         // DATA_STORAGE <- Cached NPV
         public float? NPV { get; private set; }
         private readonly List<float> _npvCache = new List<float>();
+
+        /// <summary>
+        /// State of one loaded profile: active, unrisked (100 %), with its year range spanning the
+        /// time values of all its production, cash flow and emissions data (null without any).
+        /// </summary>
+        public ProfileState(ProductionProfile profile)
+        {
+            Profile = profile;
+            IsActive = new Dorvorio.Core.Watchables.BoolWatchable(true);
+            DefaultRiskingPercentage = 100f;
+            RiskingPercentage = new Dorvorio.Core.Watchables.FloatWatchable(DefaultRiskingPercentage);
+
+            _hasData = profile.HasData();
+            HasValidProductionData = profile.HasProductionData();
+            HasValidCashFlowData = profile.HasCashFlowData();
+            HasValidEmissionsData = profile.HasEmissionsData();
+
+            var years = new List<int>();
+            if (HasValidProductionData) years.AddRange(profile.ProductionValues.TimeValues);
+            if (HasValidCashFlowData) years.AddRange(profile.CashFlowValues.TimeValues);
+            if (HasValidEmissionsData) years.AddRange(profile.EmissionValues.TimeValues);
+            if (years.Count > 0) YearRange = new Dorvorio.Pres.Utils.IntRange(years.Min(), years.Max());
+        }
         
         /// <summary>
         /// All three must hold. A profile with data but no year range, or no valid production, cash

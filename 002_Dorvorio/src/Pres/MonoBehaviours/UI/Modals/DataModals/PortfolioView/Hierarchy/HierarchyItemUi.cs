@@ -153,7 +153,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView.Hierar
             _expandButton.StyleButton(style, SelectableStyle.Icon);
             _applyProspectPgButton.StyleButton(style, SelectableStyle.Dark);
             _riskingInput.StyleInputField(style);
-            _riskingPercentageLabel.StyleText(TextType.Regular).SetAlpha(0.8f);
+            _riskingPercentageLabel.StyleText(TextType.Regular); _riskingPercentageLabel.SetAlpha(0.8f);
             _rcLabel.StyleText(TextType.Regular);
             
             foreach (var bg in _bg)

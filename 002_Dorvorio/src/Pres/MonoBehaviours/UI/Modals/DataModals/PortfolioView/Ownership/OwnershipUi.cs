@@ -361,7 +361,7 @@ public class OwnershipUi : MonoBehaviour
         }
     }
 
-    private IEnumerable<LicenseeShareState> OrderedShares(IEnumerable<LicenseeShareState> shares) => shares?.OrderByDescending(s => s.CompanyName) ?? Array.Empty<LicenseeShareState>();
+    private IEnumerable<LicenseeShareState> OrderedShares(IEnumerable<LicenseeShareState> shares) => shares?.OrderByDescending(s => s.CompanyName) ?? Enumerable.Empty<LicenseeShareState>();
     
     private PieGraphModel GetPlotModel(LicenseeShareState[] shares)
     {
