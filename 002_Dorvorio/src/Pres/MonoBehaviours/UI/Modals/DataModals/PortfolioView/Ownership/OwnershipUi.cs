@@ -361,6 +361,15 @@ public class OwnershipUi : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// The licensees of the asset from its source of highest priority; null for an asset that
+    /// has none or is not in the current ownership data.
+    /// </summary>
+    public LicenseesState GetAssetState(Hierarchy.AssetData asset)
+    {
+        return asset != null && _sharesByAssetCache.TryGetValue(asset.Asset, out var state) ? state : null;
+    }
+
     private IEnumerable<LicenseeShareState> OrderedShares(IEnumerable<LicenseeShareState> shares) => shares?.OrderByDescending(s => s.CompanyName) ?? Enumerable.Empty<LicenseeShareState>();
     
     private PieGraphModel GetPlotModel(LicenseeShareState[] shares)
