@@ -151,6 +151,15 @@ namespace Dorvorio.Core.Utils.Collections
         }
 
         /// <summary>
+        /// Moves the item to toIndex, shifting the items between; nothing happens if it is absent.
+        /// </summary>
+        public void MoveItem(T item, int toIndex)
+        {
+            var index = _items.IndexOf(item);
+            if (index >= 0) MoveItem(index, toIndex);
+        }
+
+        /// <summary>
         /// Moves the item one place towards the start; nothing happens if it is first or absent.
         /// </summary>
         public void MoveUp(T item)

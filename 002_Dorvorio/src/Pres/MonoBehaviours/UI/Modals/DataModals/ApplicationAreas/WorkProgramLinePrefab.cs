@@ -145,7 +145,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ApplicationAreas
             var validationDataInt = new ValidationData<int>("This needs to be larger than 0", string.Empty, ValidatePhase);
             var validationDataNonEmptyString = new ValidationData<string>("This can't be empty", string.Empty, ValidateWorkProgram);
 
-            InputValidationElement<int> phaseElement = new(
+            InputValidationElement<int> phaseElement = new InputValidationElement<int>(
                     _phaseText.rectTransform,
                     isLoadingData, _hasData,
                     validationDataInt,
@@ -158,7 +158,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ApplicationAreas
             _inputValidators.Add(phaseElement);
 
             var callOutDuration = new ValidationData<int>("This can't exceed 10", string.Empty, v => v <= 10);
-            InputValidationElement<int> durationElement = new(
+            InputValidationElement<int> durationElement = new InputValidationElement<int>(
                     _durationInput.RectTr(),
                     isLoadingData, _hasData,
                     callOutDuration,
@@ -168,7 +168,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ApplicationAreas
                 .SubscribeInputField(_durationInput);
             _inputValidators.Add(durationElement);
 
-            InputValidationElement<string> workProgramElement = new(
+            InputValidationElement<string> workProgramElement = new InputValidationElement<string>(
                     _workProgramInput.RectTr(),
                     isLoadingData, _hasData,
                     validationDataNonEmptyString,
@@ -178,7 +178,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ApplicationAreas
                 .SubscribeInputField(_workProgramInput);
             _inputValidators.Add(workProgramElement);
 
-            InputValidationElement<string> decisionElement = new(
+            InputValidationElement<string> decisionElement = new InputValidationElement<string>(
                     _decisionInput.RectTr(),
                     isLoadingData, _hasData,
                     validationDataNonEmptyString,
