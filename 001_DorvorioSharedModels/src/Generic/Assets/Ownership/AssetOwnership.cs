@@ -21,7 +21,7 @@ namespace Dorvorio.Shared.Models.Generic.Assets.Ownership
         /// <summary>The data provider's name, or empty without one.</summary>
         public string Source => DataProvider?.Name ?? string.Empty;
         /// <summary>The content id of the ownership set this ownership belongs to.</summary>
-        public Guid ParentSet { get; }
+        public Guid ParentSet { get; private set; }
         public List<GenericLicensee> Licensees { get; }
         public AuditInfo.AuditInfo AuditInfo { get; }
         /// <summary>The content id of this ownership.</summary>
@@ -41,6 +41,14 @@ namespace Dorvorio.Shared.Models.Generic.Assets.Ownership
             Licensees = licensees ?? new List<GenericLicensee>();
             AuditInfo = auditInfo;
             ContentId = contentId;
+        }
+
+        /// <summary>
+        /// Makes the ownership belong to the set.
+        /// </summary>
+        public void AssignParentSet(OwnershipSet set)
+        {
+            ParentSet = set.ContentId;
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Dorvorio.Core.Managers;
 using Dorvorio.Core.Ownership;
+using Dorvorio.Pres.MonoBehaviours.Map.MapLayers;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models.Generic.Assets.Ownership;
@@ -113,7 +114,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Ownership
         public void CreateAssetOwnership(Guid ownershipContentId, DataProvider newOwnershipProvider, OwnershipSet ownershipSet, List<GenericLicensee> licensees)
         {
             AuditInfo auditInfo = new AuditInfo(AppManagers.SessionManager.Instance.CurrentUserTenantId.ToString(), DateTime.Now);
-            AssetOwnership ownership = new AssetOwnership(AssetContentType,AssetId, AssetDataType, AssetName.text, newOwnershipProvider, ownershipSet.ContentId, licensees, auditInfo, ownershipContentId);
+            AssetOwnership ownership = new AssetOwnership(AssetContentType,AssetId, AssetDataType.GetDataType(), AssetName.text, newOwnershipProvider, ownershipSet.ContentId, licensees, auditInfo, ownershipContentId);
             ownership.AssignParentSet(ownershipSet);
             DataManagerFactory.GetPortfolioManager().UploadAssetOwnership(ownership, (guid, createdSuccessfully, arg3) =>
             {

@@ -450,7 +450,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
 
             RefreshHierarchyResizeVisuals();
             _showHierarchySidebarArrow.rectTransform.RotateArrowIcon(_hierarchyIsExpanded);
-            _hideHierarchyFaders.SetMultipleVisible(_hierarchyIsExpanded);
+            FadeableElement.SetMultipleVisible(_hideHierarchyFaders, _hierarchyIsExpanded);
 
             var containerLeft = _hierarchyIsExpanded ? width + MainContainersSpacing : 0f;
             // The tabs move 28 units right when the list is collapsed.
