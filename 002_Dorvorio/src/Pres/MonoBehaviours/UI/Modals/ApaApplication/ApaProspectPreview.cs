@@ -8,8 +8,7 @@ using UnityEngine;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.ApaApplication {
   /// <summary>
-  /// One prospect row. Only the theme is applied here, and nothing in this file sets the prospect
-  /// data.
+  /// One prospect row: the prospect's map object and type.
   /// </summary>
   public class ApaProspectPreview : MonoBehaviour {
     #region PROPERTIES
@@ -26,6 +25,14 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.ApaApplication {
      public ApaProspectPreview BaseInit() {
       SetTheme(ApplicationSettings.Theme.UiStyle);
       return this;
+    }
+    
+    /// <summary>
+    /// Shows the prospect: its map object button and its type (Discovery, Prospect, Lead, ...).
+    /// </summary>
+    public void Init(ApaModel.ProspectData data) {
+      _mapObjectRefUi.Init(data.MapObjectId);
+      _prospectTypeLabel.Init(new IconLabelPair(data.Type.ToString()));
     }
     
     public void SetTheme(IUiStyle style) {
