@@ -132,6 +132,13 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs
             {
             }
 
+            /// <summary>
+            /// A white, unnamed point at (x, y).
+            /// </summary>
+            public Point(float x, float y) : this(new Vector2(x, y))
+            {
+            }
+
             public Point(Vector2 position, string name, Color color)
             {
                 Position = position;

@@ -206,7 +206,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
                                     continue;
                                 
                                 if (rcGroupRestriction.IsNullOrEmpty() == false
-                                    && rcGroupRestriction != global::Utility.GetResourceClassGroup(profileState.Profile.ResourceClass))
+                                    && rcGroupRestriction != Utility.GetResourceClassGroup(profileState.Profile.ResourceClass))
                                     continue;
 
                                 if (!assetData.ProfilePlotModels[tab].TryGetValue(profileState, out var plotModel))
@@ -321,7 +321,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
             var profiles = assetData.Profiles.Where(p => profileSetRestriction == null || p.Key == profileSetRestriction)
                                     .SelectMany(p => p.Value)
                                     .Where(p => p.IsActive && (rcGroupRestriction.IsNullOrEmpty()
-                                                               || global::Utility.GetResourceClassGroup(p.Profile.ResourceClass)
+                                                               || Utility.GetResourceClassGroup(p.Profile.ResourceClass)
                                                                == rcGroupRestriction))
                                     .ToArray();
             
@@ -547,7 +547,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
             
             // In sm3oe mode every sum is scaled by 0.36525. For example, a summed value of 1000
             // becomes 365.25.
-            var unitConv = _dep.HcUnit == PortfolioViewPanel.PanelOptionsState.HydrocarbonUnit.sm3oe ? 0.36525f : 1;
+            var unitConv = _dep.HcUnit == HcUnit.millSm3oe ? 0.36525f : 1;
             
             return _dep.StackGroups switch
             {
@@ -824,7 +824,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
 
                             foreach (var p in kvp.Value)
                             {
-                                var rcGroupProfile = global::Utility.GetResourceClassGroup(p.Profile.ResourceClass);
+                                var rcGroupProfile = Utility.GetResourceClassGroup(p.Profile.ResourceClass);
 
                                 if (rcGroupProfile != rcGroup) continue;
 
