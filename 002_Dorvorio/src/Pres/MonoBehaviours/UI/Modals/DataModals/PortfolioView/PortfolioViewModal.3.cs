@@ -207,11 +207,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
         /// These are TextMesh Pro rich text tags that render the superscript 3. The unit depends on
         /// whether production is shown in Sm3 o.e. or barrels.
         /// </summary>
-        private string HcLabel => _hcUnit == ProductionUnit.Sm3OE
+        private string HcLabel => _hcUnit == HcUnit.millSm3oe
             ? "mill. Sm<sup><size=16>3</size></sup> o.e."
             : "kboepd";
 
-        private string RnrLabel => _hcUnit == ProductionUnit.Sm3OE
+        private string RnrLabel => _hcUnit == HcUnit.millSm3oe
             ? "mill. Sm<sup><size=16>3</size></sup> o.e."
             : "mmboe";
 
