@@ -458,7 +458,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Ownership
                         {
                             var ownershipAsset = Instantiate(AssetOwnershipPrefab, _contentOwnership);
                             ownershipAsset.Init(asset.ReferenceContentId.ToGuid(), asset.ReferenceContentName,
-                                asset.Sprite, asset.ReferenceContentType, asset.ReferenceDataType,
+                                asset.Sprite, asset.ReferenceContentType, asset.ReferenceDataType.ToString(),
                                 _companyNames, _onAssetRemoved, _onOwnershipModalLayoutNeedsRebuild);
 
                             _assetOwnerships[asset] = ownershipAsset;
@@ -610,7 +610,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Ownership
                 {
                     var ownershipAsset = Instantiate(AssetOwnershipPrefab, _contentOwnership);
                     ownershipAsset.Init(asset.ReferenceContentId.ToGuid(), asset.ReferenceContentName, asset.Sprite,
-                        asset.ReferenceContentType, asset.ReferenceDataType,
+                        asset.ReferenceContentType, asset.ReferenceDataType.ToString(),
                         _companyNames, _onAssetRemoved, _onOwnershipModalLayoutNeedsRebuild);
 
                     _assetOwnerships[asset] = ownershipAsset;
