@@ -1,32 +1,21 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Dorvorio.Asset.Plugin.Services;
-using Dorvorio.Asset.Plugin.Utilities;
 using Dorvorio.Core.Managers;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Portfolio;
-using Dorvorio.Core.Portfolio.Services;
-using Dorvorio.Core.Trends.Services;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Core.Watchables;
 using Dorvorio.IO.API;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MapObjects.Tags;
-using Dorvorio.Pres.Messages;
-using Dorvorio.Pres.Messages.Handling;
-using Dorvorio.Pres.Messages.ServerTime;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView.Hierarchy;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView.Ownership;
-using Dorvorio.Pres.MonoBehaviours.UI.Modals.SaveLoad.Portfolio.Settings;
-using Dorvorio.Pres.MonoBehaviours.UI.Modals.SaveLoad.Portfolio.View;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs;
 using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Graphs;
-using Dorvorio.Pres.Policies;
 using Dorvorio.Pres.Utils;
-using Dorvorio.Shared.Models.Portfolio;
 using Dorvorio.Shared.Models.ProductionProfiles;
 using Sentry.Unity;
 using UnityEngine;
@@ -207,11 +196,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
         /// These are TextMesh Pro rich text tags that render the superscript 3. The unit depends on
         /// whether production is shown in Sm3 o.e. or barrels.
         /// </summary>
-        private string HcLabel => _hcUnit == ProductionUnit.Sm3OE
+        private string HcLabel => _hcUnit == HcUnit.millSm3oe
             ? "mill. Sm<sup><size=16>3</size></sup> o.e."
             : "kboepd";
 
-        private string RnrLabel => _hcUnit == ProductionUnit.Sm3OE
+        private string RnrLabel => _hcUnit == HcUnit.millSm3oe
             ? "mill. Sm<sup><size=16>3</size></sup> o.e."
             : "mmboe";
 
