@@ -1,3 +1,5 @@
+using System;
+using Dorvorio.Core.Utils;
 using UnityEngine;
 
 namespace Dorvorio.Pres.Theme
@@ -68,6 +70,19 @@ namespace Dorvorio.Pres.Theme
         [SerializeField]
         private Sprite _cornerTriangle;
 
+        /// <summary>
+        /// A fill sprite for one side or corner: its rounded corners are on that side.
+        /// </summary>
+        [Serializable]
+        public struct AlignedSprite
+        {
+            public CornerAlignment Alignment;
+            public Sprite Sprite;
+        }
+
+        [SerializeField]
+        private AlignedSprite[] _alignedFills;
+
         /// <summary>ButtonFill (blank when unassigned).</summary>
         public Sprite ButtonFill => _buttonFill.OrBlank();
 
@@ -127,5 +142,23 @@ namespace Dorvorio.Pres.Theme
 
         /// <summary>CornerTriangle (blank when unassigned).</summary>
         public Sprite CornerTriangle => _cornerTriangle.OrBlank();
+
+        /// <summary>
+        /// The fill whose rounded corners face the given side or corner; ButtonFill for None or
+        /// when no sprite is set for that alignment.
+        /// </summary>
+        public Sprite GetSpriteFromAlignment(CornerAlignment alignment)
+        {
+            if (_alignedFills != null)
+            {
+                foreach (var aligned in _alignedFills)
+                {
+                    if (aligned.Alignment == alignment && aligned.Sprite != null)
+                        return aligned.Sprite;
+                }
+            }
+
+            return ButtonFill;
+        }
     }
 }

@@ -134,12 +134,26 @@ namespace Dorvorio.Pres.Utils
         }
         
         /// <summary>
-        /// Style whole button like a default themed button, with hover/press color box
+        /// Style whole button like a default themed button, with hover/press color box.
+        /// showGlow adds a soft glow in the active colour around the button; hover makes its text
+        /// and icons switch to the contrast colour on hover whatever the style's own contrast.
         /// </summary>
-        public static void StyleButton(this Button button, IUiStyle style, SelectableStyle selectableStyle = SelectableStyle.Standard, bool setBackgroundSprite = true)
+        public static void StyleButton(this Button button, IUiStyle style, SelectableStyle selectableStyle = SelectableStyle.Standard, bool setBackgroundSprite = true,
+	        bool showGlow = false, bool hover = false)
         {
 	        button.StyleSubElements(style);
-	        SetSelectableColors(button, selectableStyle);
+	        if (hover)
+		        SetSelectableColors(button, selectableStyle, GraphicsContrast.Hover, button.GetSubGraphics().ToArray());
+	        else
+		        SetSelectableColors(button, selectableStyle);
+
+	        if (showGlow)
+	        {
+		        var glow = button.EnsureComponent<SoftShadow>();
+		        glow.effectColor = style.UiActivePrimary.Alpha(0.35f);
+		        glow.effectPosition = Vector2.zero;
+		        glow.effectDistance = Vector2.one * 4f;
+	        }
 
 	        if (!setBackgroundSprite) return;
 	        // Transparent, icon and link styles have no filled background, so their sprite is left
@@ -279,7 +293,7 @@ namespace Dorvorio.Pres.Utils
         /// <summary>
         /// Sets selectable colors for button type, background target graphic and adjacent text and icon children
         /// </summary>
-        public static void SetSelectableColors(this Selectable selectable, SelectableStyle selectableStyle)
+        public static void SetSelectableColors(this Selectable selectable, SelectableStyle selectableStyle = SelectableStyle.Standard)
         {
 	        // Styles whose contrast type is None get a null list, so only the background is tinted
 	        // and child text keeps its colour.

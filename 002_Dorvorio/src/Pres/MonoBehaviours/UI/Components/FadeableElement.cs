@@ -76,7 +76,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
         {
             MatchVisibility,
             AlwaysOn,
-            AlwaysOff
+            AlwaysOff,
+            /// <summary>
+            /// The element itself always takes raycasts (so a click on it still reaches the input
+            /// handling), but its children are not interactable.
+            /// </summary>
+            OnlyRaycastIfRootElement
         }
 
         public void ToggleVisible()
@@ -147,13 +152,14 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
                     RaycastSetting.MatchVisibility => QueuedVisible,
                     RaycastSetting.AlwaysOn => true,
                     RaycastSetting.AlwaysOff => false,
+                    RaycastSetting.OnlyRaycastIfRootElement => true,
                     _ => throw new ArgumentOutOfRangeException()
                 };
             }
 
             var raycast = GetRaycast();
             CanvasGroup.blocksRaycasts = raycast;
-            CanvasGroup.interactable = raycast;
+            CanvasGroup.interactable = raycast && _raycastSettings != RaycastSetting.OnlyRaycastIfRootElement;
             CanvasGroup.enabled = true;
         }
 

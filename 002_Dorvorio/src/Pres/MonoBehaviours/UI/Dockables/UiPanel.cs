@@ -125,7 +125,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables
 
         public virtual UiPanel InitPanel() => this;
 
-        public void InitUiPanel(RectTransform content)
+        public void InitUiPanel(RectTransform content = null)
         {
             // Initialisation runs at most once per instance.
             if (IsInitialized) return;

@@ -51,6 +51,8 @@ public class PanelTrail
 
 		private bool _showInCurrentView = true;
 		private bool _active;
+		/// <summary>Last state asked for through SetActive, before the current view may override it.</summary>
+		private bool _requestedActive = true;
 		private bool _isDestroyed;
 
 		/// <summary>
@@ -260,6 +262,15 @@ public class PanelTrail
 			_pathCanvas.DrawCircle(_pointsCache[0], 6f / resolutionVec.x, _trailColor);
 		}
 
+		/// <summary>
+		/// Shows or hides the trail for the current view; when the view allows it again, the trail
+		/// returns to the state last asked for (e.g. shown while the panel floats).
+		/// </summary>
+		public void SetActiveInView(bool active)
+		{
+			SetActiveInView(active, _requestedActive);
+		}
+
 		public void SetActiveInView(bool active, bool isActiveNow)
 		{
 			_showInCurrentView = active;
@@ -278,6 +289,7 @@ public class PanelTrail
 		
 		public void SetActive(bool active)
 		{
+			_requestedActive = active;
 			// A trail hidden for the current view stays inactive whatever is requested.
 			if (!_showInCurrentView)
 				active = false;

@@ -20,21 +20,6 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility
         public static float StandardSpacing => 10f;
 
         /// <summary>
-        /// True when a rect of the size fits on the side of the bounds without leaving the screen.
-        /// </summary>
-        public static bool HasRoomOnSide(this RectBounds bounds, Vector2 size, Alignment side)
-        {
-            switch (side)
-            {
-                case Alignment.Left: return bounds.Left - size.x >= 0;
-                case Alignment.Right: return bounds.Right + size.x <= Screen.width;
-                case Alignment.Top: return bounds.Top + size.y <= Screen.height;
-                case Alignment.Bottom: return bounds.Bottom - size.y >= 0;
-                default: return true;
-            }
-        }
-
-        /// <summary>
         /// The middle of the side of the bounds, moved out by the spacing; None gives the center.
         /// </summary>
         public static Vector2 GetAlignmentPosition(this Alignment alignment, RectBounds bounds, float spacing)

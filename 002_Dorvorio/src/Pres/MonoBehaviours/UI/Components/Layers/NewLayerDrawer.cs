@@ -137,7 +137,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
             return this;
         }
 
-        public NewLayerDrawer InitSubLayer(LayersLayout.Settings settings, IEditableDataSource dataSource)
+        public NewLayerDrawer InitSubLayer(LayersLayout.Settings settings, IEditableDataSource dataSource = null)
         {
             _inputSettings = settings;
             // Init runs InitSettings, which sets the dropdown selection. SubLayerReset reads that

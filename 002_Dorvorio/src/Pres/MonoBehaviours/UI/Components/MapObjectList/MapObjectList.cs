@@ -392,6 +392,14 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
             public bool HideDrawerHeaders;
             public bool SortAlphabetically;
 
+            /// <summary>
+            /// The list type with the Simple options: empty data types hidden, no attributes view,
+            /// drawers open.
+            /// </summary>
+            public Settings(Type type) : this(type, true, false, true)
+            {
+            }
+
             public Settings(Type type, bool hideEmptyDataTypes, bool useAttributesView, bool startDrawersOpen, bool hideDrawerHeaders = false)
             {
                 Type = type;

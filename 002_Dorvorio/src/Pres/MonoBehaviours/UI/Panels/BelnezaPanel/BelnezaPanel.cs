@@ -188,7 +188,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.BelnezaPanel
             _content._labelSizeRadioGroup.OnValueChanged += ChangeVisualizationZones;
 
             _content.MapObjectList.Init(mapObjectList, new MapObjectList.Settings(
-                MapObjectList.Type.Standard, showFilterToggles: true, hideAll: false, useApplyFilter: true), null, null, null);
+                MapObjectList.Type.Standard, true, false, true), null, null, null);
 
             _content.MapObjectList.OnRefreshed += () => { _content.MapObjectList.TryRefresh(); };
 
