@@ -5,6 +5,12 @@ namespace Dorvorio.Shared.Models.API.Content
         public string id { get; set; }
         public string contentType { get; set; }
         /// <summary>
+        /// contentType under the name the search queries use for it ("ContentType"); not part of
+        /// the JSON.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public string ContentType => contentType;
+        /// <summary>
         /// Typed as object, so any JSON value, including null, is accepted as is.
         /// </summary>
         public object url { get; set; }

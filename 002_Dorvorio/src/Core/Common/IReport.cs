@@ -11,5 +11,11 @@ namespace Dorvorio.Core.Common
         /// Appends a row; the row is kept as given, not copied.
         /// </summary>
         void AddRow(IDictionary<string, string> row);
+
+        /// <summary>The number of rows.</summary>
+        int NumRows { get; }
+
+        /// <summary>The row at the index, in the order the rows were added.</summary>
+        IDictionary<string, string> this[int index] { get; }
     }
 }

@@ -39,6 +39,10 @@ namespace Dorvorio.Core.Common
             _rows.Add(row);
         }
 
+        public int NumRows => _rows.Count;
+
+        public IDictionary<string, string> this[int index] => _rows[index];
+
         public IEnumerator<IDictionary<string, string>> GetEnumerator()
         {
             return _rows.GetEnumerator();

@@ -187,6 +187,21 @@ namespace Dorvorio.Core.Filters
             RefreshIsLoading();
         }
 
+        /// <summary>
+        /// Sets the filter's own switch and its value. The value is first brought within the
+        /// options (RestrictedValue); one the options do not include is ignored. The value is set
+        /// before the switch is applied, so turning the filter on runs the new value, not the old.
+        /// </summary>
+        public void SetValue(TValue value, bool isActive)
+        {
+            var restricted = RestrictedValue(value);
+            if (!Includes(restricted)) return;
+
+            IsActiveSelf = isActive;
+            CurrentValue = restricted;
+            RefreshActive();
+        }
+
         public void SetValue(TValue value)
         {
             SetValue(value, IsActive);

@@ -98,7 +98,7 @@ namespace Dorvorio.Pres.Layers
                     return HasDrawData;
                 // Non-polygon layers count as active as soon as loading has started or content
                 // exists, even with nothing drawn yet.
-                return HasDrawData || state.HasContent || state.Loading.Value is not LoadingState.NotStarted;
+                return HasDrawData || state.HasContent || state.Loading.Value is not ContentLoadingState.NotInitialized;
             }
 
             return !GetIsActive();

@@ -180,7 +180,7 @@ namespace Dorvorio.Pres.Layers
                 if (parentAsMapObject is {IsPolygonLayer: true})
                     return HasDrawData;
 
-                return HasDrawData || state.HasContent || state.Loading.Value is not LoadingState.NotStarted;
+                return HasDrawData || state.HasContent || state.Loading.Value is not ContentLoadingState.NotInitialized;
             }
 
             return !GetIsActive();

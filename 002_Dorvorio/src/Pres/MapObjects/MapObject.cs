@@ -84,6 +84,8 @@ namespace Dorvorio.Pres.MapObjects
             None = 0,
             Custom = 1,
             Secondary = 2,
+            /// <summary>Hidden by a tag in the tags' Hidden mode; follows the tags like Secondary.</summary>
+            Hidden = 3,
         }
 
         public event Action<DocumentReferenceFull[]> OnGotDocuments;
@@ -422,6 +424,7 @@ namespace Dorvorio.Pres.MapObjects
                     IsActive.Value = !_isOverridden;
                     break;
                 case OverrideStateType.Secondary:
+                case OverrideStateType.Hidden:
                     IsActive.Value = _isActiveByTags.Value;
                     break;
                 default:
@@ -651,6 +654,14 @@ namespace Dorvorio.Pres.MapObjects
         public void SetActiveByTags(bool active)
         {
             _isActiveByTags.Value = active;
+        }
+
+        /// <summary>
+        /// Runs the check once, now, and takes its answer as the active state.
+        /// </summary>
+        public void SetActiveByTags(Func<bool> isActive)
+        {
+            SetActiveByTags(isActive());
         }
         #endregion
 

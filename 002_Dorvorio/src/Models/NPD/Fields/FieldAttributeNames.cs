@@ -31,7 +31,12 @@ namespace Dorvorio.Models.NPD.Fields
     /// </summary>
     public static class FieldOutlineAttributes
     {
-        public const string WellboreName = "wlbName";
+        /// <summary>
+        /// The outline table's wlbName column. The field table has a wlbName column too
+        /// (FieldAttributes.DiscoveryWellbore), so this key carries the table's fldArea prefix to
+        /// keep the two apart in one report.
+        /// </summary>
+        public const string WellboreName = "fldAreaWlbName";
         public const string FieldHydrocarbonType = "fldHcType";
         public const string CurrentActivityStatus = "fldCurrentActivitySatus";
     }

@@ -41,11 +41,13 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
 
         /// <summary>
         /// Any count other than 1 gives the plural. Both 0 and 5 give "fields", and only 1 gives
-        /// "field".
+        /// "field". With includeRaw the enum member's own name follows in brackets, e.g.
+        /// "field [Field]".
         /// </summary>
-        public static string Name(this DataType dataType, bool capitalized = false, int count = 1)
+        public static string Name(this DataType dataType, bool capitalized = false, int count = 1, bool includeRaw = false)
         {
-            return Name(dataType, capitalized, count != 1);
+            var name = Name(dataType, capitalized, count != 1);
+            return includeRaw ? $"{name} [{dataType}]" : name;
         }
 
         public static string Name(this DataType dataType, bool capitalized, bool plural)

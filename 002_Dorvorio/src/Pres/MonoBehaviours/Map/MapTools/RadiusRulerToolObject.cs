@@ -47,6 +47,10 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapTools
         private Pool<LineRenderer> _editLinePool;
         private readonly List<LineRenderer> _editLines = new();
         private bool _isEditing;
+        /// <summary>
+        /// Whether the dotted line from the centre to the cursor is drawn while a radius is edited.
+        /// </summary>
+        private bool _showRadiusLine = true;
 
         private float BaseScale => _orthoScaler.Value;
 
@@ -94,9 +98,15 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapTools
         /// </summary>
         private IEnumerable<LineRenderer> AllEditLines => _editLinePool?.GetAllPooled().Union(_editLines) ?? _editLines;
 
-        public RadiusRulerToolObject Init(bool drawingRadius = false, bool showPoint = true)
+        /// <summary>
+        /// With editable false the circles cannot be hovered or grabbed until SetEdiatble(true);
+        /// with showRadiusLine false no guide line is drawn while editing.
+        /// </summary>
+        public RadiusRulerToolObject Init(bool drawingRadius = false, bool showPoint = true, bool editable = true, bool showRadiusLine = true)
         {
             _geoPoint = gameObject.AddComponent<GeoPoint>().Init(showPoint);
+            _showRadiusLine = showRadiusLine;
+            if (!editable) SetEdiatble(false);
 
             // Starts with one circle of radius 0.
             SetRadiusSegments(new double[1]);
@@ -333,7 +343,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapTools
                 line.material.mainTextureScale = new(1 / line.widthMultiplier, 1);
             }
 
-            if (_isEditing)
+            if (_isEditing && _showRadiusLine)
             {
                 RulerExtensions.DrawPath(new[] { GeoPosition, InputHandler.MousePositionLatLong },
                     _editLinePool, _editLines);

@@ -13,6 +13,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
     {
         public readonly float DelayTrue;
         public readonly float DelayFalse;
+        /// <summary>
+        /// When set, the delay starts counting from the frame after the request, so the time
+        /// left in the requesting frame (e.g. a long frame) does not count towards it.
+        /// </summary>
+        public readonly bool ShouldIncludeFrames;
         public readonly BoolWatchable IsOn;
         private Coroutine _timerTrue;
         private Coroutine _timerFalse;
@@ -26,10 +31,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
 
         private bool FalseTimerActive => _timerFalse != null;
 
-        public DelayedBool(float delayTrue, float delayFalse = 0f, bool defaultValue = false)
+        public DelayedBool(float delayTrue, float delayFalse = 0f, bool defaultValue = false, bool shouldIncludeFrames = false)
         {
             DelayTrue = delayTrue;
             DelayFalse = delayFalse;
+            ShouldIncludeFrames = shouldIncludeFrames;
             IsOn = new BoolWatchable(defaultValue);
         }
         
@@ -76,6 +82,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
 
         private IEnumerator TrueTimer()
         {
+            if (ShouldIncludeFrames) yield return null;
             yield return new WaitForSeconds(DelayTrue);
 
             IsOn.Value = true;
@@ -93,6 +100,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
 
         private IEnumerator FalseTimer()
         {
+            if (ShouldIncludeFrames) yield return null;
             yield return new WaitForSeconds(DelayFalse);
 
             IsOn.Value = false;

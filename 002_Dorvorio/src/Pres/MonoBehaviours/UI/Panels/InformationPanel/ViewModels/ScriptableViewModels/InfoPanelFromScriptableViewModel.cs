@@ -1,3 +1,4 @@
+using Dorvorio.Shared.Models.Internal.DataManagement;
 using Dorvorio.Shared.Models.Internal.InfoPanels;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.ViewModels.ScriptableViewModels
@@ -11,9 +12,17 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.ViewModels.Scr
         /// <summary>The tabs, in display order.</summary>
         public IInfoPanelTab[] Tabs { get; }
 
+        /// <summary>The panel's title: the asset's name (empty without an asset).</summary>
+        public string Name { get; }
+
+        /// <summary>The data type the panel is shown as, set on the asset (NotSet without one).</summary>
+        public DataType DataType { get; }
+
         public InfoPanelFromScriptableViewModel(ScriptableInfoPanelViewModel viewModel)
         {
             Tabs = viewModel != null ? viewModel.GetTabs() : new IInfoPanelTab[0];
+            Name = viewModel != null ? viewModel.name : string.Empty;
+            DataType = viewModel != null ? viewModel.DataType : DataType.NotSet;
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Dorvorio.Shared.Models.Internal.DataManagement;
 using Dorvorio.Shared.Models.Internal.InfoPanels;
 using UnityEngine;
 
@@ -12,6 +13,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.ViewModels.Scr
     [CreateAssetMenu(menuName = "Dorvorio/Custom/InfoPanelViewModel")]
     public class ScriptableInfoPanelViewModel : ScriptableObject
     {
+        /// <summary>The data type the panel is shown as; a custom pin is usually none (NotSet).</summary>
+        public DataType DataType = DataType.NotSet;
+
         public List<ScriptableTextListAndImageTab> TextListAndImageTabs = new List<ScriptableTextListAndImageTab>();
         public List<ScriptableTextListTab> TextListTabs = new List<ScriptableTextListTab>();
         public List<ScriptableImageOnlyTab> ImageOnlyTabs = new List<ScriptableImageOnlyTab>();
