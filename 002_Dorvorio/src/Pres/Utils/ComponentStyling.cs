@@ -963,52 +963,55 @@ namespace Dorvorio.Pres.Utils
 		private static float ScrollbarThickness => 6;
 		private static float ScrollbarPadding => 2;
 		/// <summary>
+		/// Style a scrollbar as a thin handle along the given edge, without a background
+		/// </summary>
+		public static void StyleScrollbar(this Scrollbar scrollbar, IUiStyle style, AlignmentAxis alignment)
+		{
+			var isVertical = alignment == AlignmentAxis.Vertical;
+			var scrollbarBg = scrollbar.GetComponent<Image>();
+			scrollbarBg.enabled = false; // Hide background
+			var scrollbarRectTr = scrollbar.RectTr();
+			// The handle is inset 2 units along the scroll axis at each end so it does not
+			// touch the bar ends.
+			var handleOffset = (isVertical ? Vector2.up : Vector2.right) * 2;
+			scrollbar.handleRect.SetOffset(-handleOffset, handleOffset);
+			var handle = scrollbar.handleRect.GetComponent<Image>();
+			handle.sprite = style.UiElements.ScrollbarHandle;
+			handle.color = style.UiMainFontColor.Alpha(0.5f);
+			handle.type = Image.Type.Sliced;
+
+			var handleSlideArea = scrollbar.transform.GetChild(0).RectTr();
+			handleSlideArea.Stretch();
+			handleSlideArea.pivot = isVertical ? new(1, 0.5f) : new(0.5f, 0);
+
+			switch (alignment)
+			{
+				case AlignmentAxis.Horizontal:
+					handleSlideArea.pivot = new(0.5f, 0);
+					scrollbarRectTr.SetAnchorAlignment(Alignment.Bottom, false, true);
+					scrollbarRectTr.anchoredPosition = Vector2.up * ScrollbarPadding;
+					scrollbarRectTr.SetOffsetMinX(ScrollbarPadding);
+					scrollbarRectTr.SetOffsetMaxX(-ScrollbarPadding);
+					scrollbarRectTr.SetDeltaHeight(ScrollbarThickness);
+					break;
+				case AlignmentAxis.Vertical:
+					handleSlideArea.pivot = new(1, 0.5f);
+					scrollbarRectTr.SetAnchorAlignment(Alignment.Right, false, true);
+					scrollbarRectTr.anchoredPosition = Vector2.left * ScrollbarPadding;
+					scrollbarRectTr.SetOffsetMinY(ScrollbarPadding);
+					scrollbarRectTr.SetOffsetMaxY(-ScrollbarPadding);
+					scrollbarRectTr.SetDeltaWidth(ScrollbarThickness);
+					break;
+				default:
+					throw new ArgumentOutOfRangeException(nameof(alignment), alignment, null);
+			}
+		}
+
+		/// <summary>
 		/// Style scroll rect with usersettings-chosen colors and discrete scrollbars
 		/// </summary>
 		public static void StyleScrollRect(this ScrollRect scrollRect, IUiStyle style, bool autoHideAndExpandLayout = false)
 		{
-			void StyleScrollbar(Scrollbar scrollbar, AlignmentAxis alignment)
-			{
-				var isVertical = alignment == AlignmentAxis.Vertical;
-				var scrollbarBg = scrollbar.GetComponent<Image>();
-				scrollbarBg.enabled = false; // Hide background
-				var scrollbarRectTr = scrollbar.RectTr();
-				// The handle is inset 2 units along the scroll axis at each end so it does not
-				// touch the bar ends.
-				var handleOffset = (isVertical ? Vector2.up : Vector2.right) * 2;
-				scrollbar.handleRect.SetOffset(-handleOffset, handleOffset);
-				var handle = scrollbar.handleRect.GetComponent<Image>();
-				handle.sprite = style.UiElements.ScrollbarHandle;
-				handle.color = style.UiMainFontColor.Alpha(0.5f);
-				handle.type = Image.Type.Sliced;
-
-				var handleSlideArea = scrollbar.transform.GetChild(0).RectTr();
-				handleSlideArea.Stretch();
-				handleSlideArea.pivot = isVertical ? new(1, 0.5f) : new(0.5f, 0);
-
-				switch (alignment)
-				{
-					case AlignmentAxis.Horizontal:
-						handleSlideArea.pivot = new(0.5f, 0);
-						scrollbarRectTr.SetAnchorAlignment(Alignment.Bottom, false, true);
-						scrollbarRectTr.anchoredPosition = Vector2.up * ScrollbarPadding;
-						scrollbarRectTr.SetOffsetMinX(ScrollbarPadding);
-						scrollbarRectTr.SetOffsetMaxX(-ScrollbarPadding);
-						scrollbarRectTr.SetDeltaHeight(ScrollbarThickness);
-						break;
-					case AlignmentAxis.Vertical:
-						handleSlideArea.pivot = new(1, 0.5f);
-						scrollbarRectTr.SetAnchorAlignment(Alignment.Right, false, true);
-						scrollbarRectTr.anchoredPosition = Vector2.left * ScrollbarPadding;
-						scrollbarRectTr.SetOffsetMinY(ScrollbarPadding);
-						scrollbarRectTr.SetOffsetMaxY(-ScrollbarPadding);
-						scrollbarRectTr.SetDeltaWidth(ScrollbarThickness);
-						break;
-					default:
-						throw new ArgumentOutOfRangeException(nameof(alignment), alignment, null);
-				}
-			}
-			
 			var svRectTr = scrollRect.RectTr();
 			// A clear but raycast-enabled Image on the scroll rect lets scroll and drag input be
 			// caught across the whole area, even in empty gaps.
@@ -1049,7 +1052,7 @@ namespace Dorvorio.Pres.Utils
 			{
 				if (!scrollbar) continue;
 				var isVertical = scrollbar == scrollRect.verticalScrollbar;
-				StyleScrollbar(scrollbar, isVertical ? AlignmentAxis.Vertical : AlignmentAxis.Horizontal);
+				scrollbar.StyleScrollbar(style, isVertical ? AlignmentAxis.Vertical : AlignmentAxis.Horizontal);
 			}
 		}
 

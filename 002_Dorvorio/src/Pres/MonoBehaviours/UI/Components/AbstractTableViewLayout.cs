@@ -76,7 +76,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
 
             // The data source holds a reference to _filteredData rather than a copy. That list
             // must therefore be mutated in place and never reassigned.
-            _dataSource = new DataSource(_filteredData, _itemPrefab, GetRowHeight);
+            _dataSource = new DataSource(_filteredData, _itemPrefab, GetRowHeight, OnItemUiInstantiated, OnItemUiInitialized);
             _tableView.dataSource = _dataSource;
         }
 
@@ -188,6 +188,16 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
         protected virtual void OnSearched(string searchText)
         {
         }
+
+        /// <summary>Called once for each newly created row ui, after its InitBase.</summary>
+        protected virtual void OnItemUiInstantiated(TItemUi newItemUi)
+        {
+        }
+
+        /// <summary>Called each time a row ui is bound to an item, after its Init.</summary>
+        protected virtual void OnItemUiInitialized(TItemUi itemUi, TItem item)
+        {
+        }
         
         public void EnsureLayoutHeight()
         {
@@ -220,11 +230,16 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
             private readonly TItemUi _prefab;
             private readonly List<TItem> _data;
             private readonly Func<int, float> _getRowHeight;
+            private readonly Action<TItemUi>? _onInstantiated;
+            private readonly Action<TItemUi, TItem>? _onInitialized;
 
             public readonly List<TItemUi> UiItems = new List<TItemUi>();
 
-            public DataSource(List<TItem> data, TItemUi prefab, Func<int, float> getRowHeight)
+            public DataSource(List<TItem> data, TItemUi prefab, Func<int, float> getRowHeight,
+                Action<TItemUi>? onInstantiated = null, Action<TItemUi, TItem>? onInitialized = null)
             {
+                _onInstantiated = onInstantiated;
+                _onInitialized = onInitialized;
                 _prefab = prefab;
                 _data = data;
                 _getRowHeight = getRowHeight;
@@ -249,6 +264,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
                 {
                     item = Instantiate(_prefab, tableView.RectTr());
                     item.InitBase();
+                    _onInstantiated?.Invoke(item);
                     UiItems.Add(item);
                 }
 
@@ -258,6 +274,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
                 
                 var data = _data[row];
                 item.Init(data);
+                _onInitialized?.Invoke(item, data);
                 item.gameObject.SetActive(true);
                 return item;
             }

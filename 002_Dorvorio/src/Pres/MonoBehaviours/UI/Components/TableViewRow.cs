@@ -28,12 +28,5 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
         
         public abstract void Init(TItem data);
         public abstract void SetTheme(IUiStyle style);
-
-        /// <summary>
-        /// Runs when the row goes back to its pool; rows reset their state here.
-        /// </summary>
-        public virtual void OnPooled()
-        {
-        }
     }
 }

@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Dorvorio.Core.Utils;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.Theme;
@@ -54,6 +56,17 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups
 
 		public TPopup GetPopup<TPopup>() where TPopup : PopupPanel =>
 			GetPopup<TPopup>(RectTr);
+
+		/// <summary>
+		/// Makes clicks on the trigger toggle the popup of that type; onShow sets the popup up each
+		/// time it is shown.
+		/// </summary>
+		public TPopup AddPopupTrigger<TPopup>(EventTrigger trigger, Action<TPopup> onShow) where TPopup : PopupPanel
+		{
+			var popup = GetPopup<TPopup>();
+			popup.AddTrigger(trigger, () => onShow?.Invoke(popup));
+			return popup;
+		}
 		
 		public TPopup GetPopup<TPopup>(RectTransform parent) where TPopup : PopupPanel
 		{
