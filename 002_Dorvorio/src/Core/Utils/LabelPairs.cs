@@ -137,6 +137,14 @@ namespace Dorvorio.Core.Utils
             };
         }
 
+        /// <summary>A row from a label pair and a value already written as text, keeping its number.</summary>
+        public LabelContentPair(ILabelPair label, string content, float? contentFloat)
+        {
+            LabelPair = label ?? new SingleLabel(string.Empty);
+            Content = content ?? string.Empty;
+            ContentFloat = contentFloat;
+        }
+
         /// <summary>A row from a text label and a value.</summary>
         public LabelContentPair(string label, object content) : this(new SingleLabel(label), content)
         {

@@ -140,7 +140,7 @@ namespace Dorvorio.Pres.Utils
         public LabeledToggleAction(ILabelPair label, Action<bool> setValue, Func<bool> getValue)
             : this(label?.Label, setValue, getValue)
         {
-            Icon = label?.Icon;
+            Icon = (label as IconLabelPair)?.Icon;
         }
 
         /// <summary>The current value, read from the getter.</summary>

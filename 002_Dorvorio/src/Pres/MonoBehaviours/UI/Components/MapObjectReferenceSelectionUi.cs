@@ -140,8 +140,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
             Vector2 rowPreferredSize = new Vector2(120, 16);
             int preferredRowCount = 3;
             
-            // The popup width is sized for three cells of 120 wide in a row, with 8 spacing.
-            ListSelectionPopup.RectTr.SetDeltaWidth(RectTransformExtensions.CalculateLayoutSize(spacing: 8, verticalSpacing: 2, preferredRowCount, rowPreferredSize.x));
+            // The popup width is sized for three cells of 120 wide in a row, 2 apart, plus 8 margin.
+            ListSelectionPopup.RectTr.SetDeltaWidth(RectTransformExtensions.CalculateLayoutSize(margin: 8, spacing: 2, preferredRowCount, rowPreferredSize.x));
             ListSelectionPopup.SetDetailsAndControls(string.Empty, true, "Clear selected");
             ListSelectionPopup.PreferredAlignment = Alignment.Right;
             

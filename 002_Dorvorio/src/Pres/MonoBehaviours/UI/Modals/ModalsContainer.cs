@@ -4,6 +4,7 @@ using System.Linq;
 using DG.Tweening;
 using Dorvorio.Core.Managers;
 using Dorvorio.Core.Utils;
+using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Pres.Input;
 using Dorvorio.Pres.MapObjects;
@@ -233,7 +234,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
 
             // Only a Dark background is partly transparent (0.6 alpha); any other value gives an
             // opaque black backdrop.
-            var backgroundOpacity = modal.Background == LightboxBackground.Dark ? BackgroundOpacity : 1;
+            var backgroundOpacity = modal.Background == ModalBase.BackgroundSetting.Transparent ? BackgroundOpacity : 1;
             _backgroundImage.color = Color.black.Alpha(backgroundOpacity);
             
             BackgroundColor.Value = _backgroundImage.color;

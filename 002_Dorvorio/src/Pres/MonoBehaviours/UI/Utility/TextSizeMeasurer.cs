@@ -182,6 +182,16 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility
             _textRectTr.SetDeltaWidth(width);
             return MeasureHeight(text);
         }
+
+        /// <summary>
+        /// Height of the text wrapped at the component's own width, counting only its first
+        /// maxCharacters characters.
+        /// </summary>
+        public static float MeasureHeight(TMP_Text copyTextComponent, string text, int maxCharacters)
+        {
+            if (text != null && text.Length > maxCharacters) text = text.Substring(0, maxCharacters);
+            return MeasureHeight(copyTextComponent, text, copyTextComponent.rectTransform.rect.width);
+        }
     }
 
 }

@@ -441,9 +441,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility
         }
         
         /// <summary>
-        /// Creates a <see cref="Image"/> component element on RectTransform level 
+        /// Creates a <see cref="Image"/> component element on RectTransform level. With sliced the
+        /// sprite is drawn 9-sliced.
         /// </summary>
-        public static Image NewImageObject(string name, RectTransform parent = null, Color imageColor = default, Sprite sprite = null, bool addAspectRatioFitter = false, AspectRatioFitter.AspectMode aspectMode = default, float aspectRatio = 1f)
+        public static Image NewImageObject(string name, RectTransform parent = null, Color imageColor = default, Sprite sprite = null, bool addAspectRatioFitter = false, AspectRatioFitter.AspectMode aspectMode = default, float aspectRatio = 1f, bool sliced = false)
         {
             var imageObject = CreateUiElement<Image>(name, parent);
 
@@ -458,6 +459,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility
             // A default colour (all components zero) falls back to the theme's icon colour.
             // Because of this, fully transparent black can't be requested through this parameter.
             imageObject.color = imageColor != default ? imageColor : ApplicationSettings.Theme.UiStyle.IconColor;
+
+            if (sliced)
+            {
+                imageObject.type = Image.Type.Sliced;
+            }
 
             if (addAspectRatioFitter)
             {

@@ -59,6 +59,14 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput
             };
         }
 
+        /// <summary>
+        /// A grid without padding.
+        /// </summary>
+        public static LayoutSettings Grid(Vector2 spacing, Vector2 cellSize, GridLayoutGroup.Constraint constraint, int constraintCount)
+        {
+            return Grid(null, spacing, cellSize, constraint, constraintCount);
+        }
+
         private LayoutSettings(LayoutType layoutType, RectOffset padding, float spacing, Vector2 spacingV2)
         {
             LayoutType = layoutType;

@@ -17,6 +17,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Tooltip = Dorvorio.Pres.MonoBehaviours.UI.Utility.Tooltip;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
 {
