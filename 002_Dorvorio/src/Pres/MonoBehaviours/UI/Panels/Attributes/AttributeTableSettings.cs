@@ -49,6 +49,22 @@ public class AttributeTableSettings
             SortDirection = sortDirection;
         }
 
+        /// <summary>
+        /// A tab's settings taken from a table's render settings: its columns, sort column and
+        /// sort direction.
+        /// </summary>
+        public TabSettings(DataType dataType, MapObjectIdentifier[] mapObjects, RenderSettings renderSettings)
+            : this(
+                dataType,
+                mapObjects,
+                renderSettings?.OrderedColumns?
+                    .Select(c => new AttributeColumnSettings(c.Label, c.IsVisible, c.Width))
+                    .ToArray(),
+                renderSettings?.SortByColumn,
+                renderSettings?.SortByColumnDirection ?? ColumnSortDirection.Down)
+        {
+        }
+
         public class AttributeColumnSettings
         {
             public string Attribute;
