@@ -36,6 +36,11 @@ public class ProductionProfile: IProductionProfile, IAuditable
     public ICashFlowValues CashFlowValues { get; }
     public IEmissionValues EmissionValues { get; }
     public AuditInfo AuditInfo { get; }
+    /// <summary>
+    /// The case (for example low, base or high) the profile gives within its profile set; null
+    /// when the set is not split into cases.
+    /// </summary>
+    public string CaseName { get; set; }
 
     /// <summary>
     /// Starts with empty value containers. ProfileSet keeps its default Guid until AssignProfileSet

@@ -8,6 +8,12 @@ namespace Dorvorio.Shared.Models.NOD.Prospect
         Discovery,
         Prospect,
         Lead,
-        NotSet
+        NotSet,
+
+        /// <summary>
+        /// The type an APA application gives its prospects when the stored type is not recognised
+        /// (the median, P50, case).
+        /// </summary>
+        P50
     }
 }

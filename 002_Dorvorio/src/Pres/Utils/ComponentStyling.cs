@@ -277,6 +277,14 @@ namespace Dorvorio.Pres.Utils
         }
         
         /// <summary>
+        /// Sets the colors of the standard selectable style (the style given when none is named).
+        /// </summary>
+        public static void SetSelectableColors(this Selectable selectable)
+        {
+	        selectable.SetSelectableColors(SelectableStyle.Standard);
+        }
+
+        /// <summary>
         /// Sets selectable colors for button type, background target graphic and adjacent text and icon children
         /// </summary>
         public static void SetSelectableColors(this Selectable selectable, SelectableStyle selectableStyle)
@@ -963,9 +971,12 @@ namespace Dorvorio.Pres.Utils
 		private static float ScrollbarThickness => 6;
 		private static float ScrollbarPadding => 2;
 		/// <summary>
-		/// Style scroll rect with usersettings-chosen colors and discrete scrollbars
+		/// Style scroll rect with usersettings-chosen colors and discrete scrollbars. With
+		/// toggleScrollbars off the scrollbars' visibility is left as it is (no auto hide); with
+		/// restartPosition on the content is scrolled back to its start (top left).
 		/// </summary>
-		public static void StyleScrollRect(this ScrollRect scrollRect, IUiStyle style, bool autoHideAndExpandLayout = false)
+		public static void StyleScrollRect(this ScrollRect scrollRect, IUiStyle style, bool autoHideAndExpandLayout = false,
+			bool toggleScrollbars = true, bool restartPosition = false)
 		{
 			void StyleScrollbar(Scrollbar scrollbar, AlignmentAxis alignment)
 			{
@@ -1033,8 +1044,15 @@ namespace Dorvorio.Pres.Utils
 			scrollRect.scrollSensitivity = 15;
 			scrollRect.movementType = ScrollRect.MovementType.Clamped;
 
-			scrollRect.horizontalScrollbarVisibility = autoHideAndExpandLayout ? ScrollRect.ScrollbarVisibility.AutoHideAndExpandViewport : ScrollRect.ScrollbarVisibility.AutoHide;
-			scrollRect.verticalScrollbarVisibility = autoHideAndExpandLayout ? ScrollRect.ScrollbarVisibility.AutoHideAndExpandViewport : ScrollRect.ScrollbarVisibility.AutoHide;
+			if (toggleScrollbars)
+			{
+				scrollRect.horizontalScrollbarVisibility = autoHideAndExpandLayout ? ScrollRect.ScrollbarVisibility.AutoHideAndExpandViewport : ScrollRect.ScrollbarVisibility.AutoHide;
+				scrollRect.verticalScrollbarVisibility = autoHideAndExpandLayout ? ScrollRect.ScrollbarVisibility.AutoHideAndExpandViewport : ScrollRect.ScrollbarVisibility.AutoHide;
+			}
+			if (restartPosition)
+			{
+				scrollRect.normalizedPosition = new Vector2(0, 1);
+			}
 			if (autoHideAndExpandLayout)
 			{
 				// With auto hide and expand, the content gives up 4 units for each scrollbar

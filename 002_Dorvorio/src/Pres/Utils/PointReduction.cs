@@ -34,6 +34,14 @@ namespace Dorvorio.Pres.Utils {
         }
         
         /// <summary>
+        /// Tolerance in degrees when none is given: a thousandth of a degree (about 100 m), fine
+        /// enough for shapes drawn as previews.
+        /// </summary>
+        public const double DefaultTolerance = 0.001;
+
+        public static IGeometryObject PointReduced(IGeometryObject geo) => PointReduced(geo, DefaultTolerance);
+
+        /// <summary>
         /// Only line and polygon types are reduced; every other type comes back as the same
         /// instance.
         /// </summary>

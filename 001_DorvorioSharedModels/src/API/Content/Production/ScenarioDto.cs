@@ -8,7 +8,7 @@ namespace Dorvorio.Shared.Models.API.Content.Production
 	/// <summary>
 	/// A saved portfolio view with its settings.
 	/// </summary>
-	public class ScenarioDto
+	public partial class ScenarioDto
 	{
 		#region Properties
 

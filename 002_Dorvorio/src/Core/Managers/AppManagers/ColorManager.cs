@@ -210,9 +210,13 @@ namespace Dorvorio.Core.Managers.AppManagers
 
         public RGB GetWelltopColor(string welltopName) => GetColor(WelltopsSection, welltopName);
 
-        public RGB GetSectionElementRGBFromId(Guid contentId) => FindRgb(contentId) ?? FallbackGrayColor;
+        /// <summary>
+        /// The library colour with the id; an unknown id gives an unnamed entry in the fallback grey.
+        /// </summary>
+        public ColorRGB GetSectionElementRGBFromId(Guid contentId) =>
+            PresetRGBColor.FirstOrDefault(c => c.ContentId.Equals(contentId)) ?? new ColorRGB(contentId, null, null, FallbackGrayColor);
 
-        public RGB GetSectionElementColorFromId(Guid contentId) => GetSectionElementRGBFromId(contentId);
+        public RGB GetSectionElementColorFromId(Guid contentId) => FindRgb(contentId) ?? FallbackGrayColor;
 
         /// <summary>Names of the library colours of a section.</summary>
         public string[] GetSectionElementNames(string sectionName)

@@ -155,7 +155,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
         public void SetChildrenAuto(bool refreshLayout = true) => SetChildren(
             transform.Children().Cast<RectTransform>().ToArray(), refreshLayout);
 
-        public void SetChildren(RectTransform[] children, bool refreshLayout = true)
+        /// <summary>
+        /// With immediate set, the layout is rebuilt at once instead of on the next frame.
+        /// </summary>
+        public void SetChildren(RectTransform[] children, bool refreshLayout = true, bool immediate = false)
         {
             _children = children;
             // With no forced height, the first child that is not a layout item sets the shared row
@@ -179,7 +182,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
             }
 
             _childHeight = forceItemHeight ?? 0;
-            if (refreshLayout)
+            if (immediate)
+                RebuildLayout();
+            else if (refreshLayout)
                 SetLayoutDirty();
         }
 

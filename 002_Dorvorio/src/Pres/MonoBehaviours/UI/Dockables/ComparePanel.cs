@@ -5,7 +5,6 @@ using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Watchables;
 using Dorvorio.Pres.MapObjects;
-using Dorvorio.Pres.MapObjects.Handles.Xlsx;
 using Dorvorio.Pres.MapObjects.Tags;
 using Dorvorio.Pres.MonoBehaviours.Map.MapLayers;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
@@ -13,19 +12,16 @@ using Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel;
 using Dorvorio.Pres.MonoBehaviours.UI.Popups;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.Utility;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility;
-using Dorvorio.Pres.MonoBehaviours.UI.Utility.Excel;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs;
-using Dorvorio.Pres.MonoBehaviours.UI.Utility.Web;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models.Internal.DataManagement;
-using Dorvorio.Shared.Utility;
 using Dorvorio.Startup;
 using UnityEngine;
 using UnityEngine.UI;
-using DropdownWindow = Dorvorio.Pres.MonoBehaviours.UI.Utility.DropdownWindow;
 using Image = UnityEngine.UI.Image;
 using Object = UnityEngine.Object;
+using Tooltip = Dorvorio.Pres.MonoBehaviours.UI.Utility.Tooltip;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables
 {

@@ -3,7 +3,6 @@ using Dorvorio.Core.Import;
 using Dorvorio.Pres.MapObjects.Geometry;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Utility.Tooltip;
-using Dorvorio.Pres.MonoBehaviours.UI.Utility.Trigger;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Startup;

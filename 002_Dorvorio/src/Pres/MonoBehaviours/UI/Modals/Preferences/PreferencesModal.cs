@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using Dorvorio.Core.Factories;
 using Dorvorio.Core.Managers;
-using Dorvorio.Models.Entities.Presentations;
-using Dorvorio.Models.Entities.Presentations.Layers;
 using Dorvorio.Pres.MonoBehaviours.UI.Canvases;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.Preferences.Categories;

@@ -8,5 +8,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
         AttributeMapping,
         MappingLayers,
         ViewingLibrary,
+
+        /// <summary>
+        /// The colour scheme entries are shown to edit a legend: hovering tints the whole entry
+        /// and the options button is not shown.
+        /// </summary>
+        Legend,
     }
 }

@@ -81,6 +81,18 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
 
         public float? NPV { get; private set; }
 
+        /// <summary>The set's name; empty for a missing set.</summary>
+        public string Name => Set?.Name ?? "";
+
+        /// <summary>
+        /// The case of the set this state stands for; null when it stands for the profiles
+        /// that have no case.
+        /// </summary>
+        public ProfileSetOption ProfileSetOption { get; set; }
+
+        /// <summary>Whether the set's profiles are shown; a set starts shown.</summary>
+        public bool IsActive { get; set; } = true;
+
         public ProfileSetState(ProfileSet set)
         {
             Set = set;
@@ -121,6 +133,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
     public class ProfileState : IHierarchyItemContent, IDisposable, IComparer<ProfileState>, IComparable<ProfileState>
     {
         public readonly ProductionProfile Profile;
+        /// <summary>The set state the profile was added under (AssetData.AddProfile).</summary>
+        public ProfileSetState ProfileSet { get; set; }
         public Dorvorio.Core.Watchables.BoolWatchable IsActive { get; }
         public readonly Dorvorio.Pres.Utils.IntRange YearRange;
 

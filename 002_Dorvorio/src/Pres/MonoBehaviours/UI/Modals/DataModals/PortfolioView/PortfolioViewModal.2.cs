@@ -6,7 +6,6 @@ using Dorvorio.Core;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Core.Watchables;
-using Dorvorio.Datalayer.Util;
 using Dorvorio.Pres.Input;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView.Hierarchy;

@@ -14,7 +14,6 @@ using Dorvorio.Pres.MonoBehaviours.UI.Utility;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Startup;
-using Dorvorio.Startup.Themes;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -233,6 +233,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView.Hierar
 
         public void AddProfile(ProfileSetState setState, ProfileState profileState)
         {
+            profileState.ProfileSet = setState;
             Profiles[setState].AddAlphabetically(profileState);
 
             // Applying risking on every add overwrites any risking percentage a user changed on

@@ -8,6 +8,7 @@ using System.Linq;
 using BestHTTP;
 using Dorvorio.Core.Managers;
 using Dorvorio.Core.Managers.AppManagers;
+using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Utils.Collections;
 using Dorvorio.Models.API.Filter;
@@ -746,7 +747,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.QuanorenData.Licence
                     VelvotiaLicenceModel model = VelvotiaLicenceModel.ParseModel(
                         JsonConvert.DeserializeObject<Dictionary<string, object>>(
                             parsed.Result.First().Values.ToString()),
-                        licence: _model!.Licence, _model!.DorvorioId);
+                        name: _model!.Licence, _model!.DorvorioId);
                     SetLicence(model);
                 }
                 else
