@@ -20,5 +20,11 @@ namespace Dorvorio.Models.WellLogs
         /// A log the user plots from a file of their own.
         /// </summary>
         Custom,
+
+        /// <summary>
+        /// Lithology interval data (depth ranges with a lithology name), which has no shared unit
+        /// and is shown in a tooltip without a fraction.
+        /// </summary>
+        Lithology,
     }
 }

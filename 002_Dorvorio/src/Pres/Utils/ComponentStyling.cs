@@ -136,9 +136,10 @@ namespace Dorvorio.Pres.Utils
         /// <summary>
         /// Style whole button like a default themed button, with hover/press color box
         /// </summary>
-        public static void StyleButton(this Button button, IUiStyle style, SelectableStyle selectableStyle = SelectableStyle.Standard, bool setBackgroundSprite = true)
+        /// <param name="hasIcon">False leaves the colour of icon children as it is; only texts are styled.</param>
+        public static void StyleButton(this Button button, IUiStyle style, SelectableStyle selectableStyle = SelectableStyle.Standard, bool setBackgroundSprite = true, bool hasIcon = true)
         {
-	        button.StyleSubElements(style);
+	        button.StyleSubElements(style, hasIcon);
 	        SetSelectableColors(button, selectableStyle);
 
 	        if (!setBackgroundSprite) return;
@@ -184,7 +185,7 @@ namespace Dorvorio.Pres.Utils
 	        }
         }
 
-        public static void StyleSubElements(this Selectable button, IUiStyle style)
+        public static void StyleSubElements(this Selectable button, IUiStyle style, bool styleIcons = true)
         {
 
             foreach (Transform child in button.transform)
@@ -193,7 +194,7 @@ namespace Dorvorio.Pres.Utils
                 var icon = child.GetComponent<Image>();
 
                 if (text) StyleText(text);
-                if (IsIcon(icon)) icon.color = style.IconColor;
+                if (styleIcons && IsIcon(icon)) icon.color = style.IconColor;
             }
         }
 
@@ -537,7 +538,8 @@ namespace Dorvorio.Pres.Utils
 			}
 		}
 		
-		public static void StyleInputField(this TMP_InputField inputField, IUiStyle style, bool useRichText = false)
+		/// <param name="hasPlaceHolder">False leaves the placeholder as it is.</param>
+		public static void StyleInputField(this TMP_InputField inputField, IUiStyle style, bool useRichText = false, bool hasPlaceHolder = true)
 		{
 			inputField.isRichTextEditingAllowed = useRichText;
 			inputField.richText = useRichText;
@@ -557,7 +559,7 @@ namespace Dorvorio.Pres.Utils
 			inputField.textComponent.raycastTarget = false; // Disable raycast on the text so mouse input can pass through to input field
 			
 			// Placeholder
-			var placeholder = inputField.placeholder?.GetComponent<TMP_Text>();
+			var placeholder = hasPlaceHolder ? inputField.placeholder?.GetComponent<TMP_Text>() : null;
 			if (placeholder)
 			{
 				placeholder.StyleText(TextType.InputElement);
@@ -965,7 +967,8 @@ namespace Dorvorio.Pres.Utils
 		/// <summary>
 		/// Style scroll rect with usersettings-chosen colors and discrete scrollbars
 		/// </summary>
-		public static void StyleScrollRect(this ScrollRect scrollRect, IUiStyle style, bool autoHideAndExpandLayout = false)
+		/// <param name="hasStandardScrollbar">False leaves the scroll rect's own scrollbars unstyled.</param>
+		public static void StyleScrollRect(this ScrollRect scrollRect, IUiStyle style, bool autoHideAndExpandLayout = false, bool hasStandardScrollbar = true)
 		{
 			void StyleScrollbar(Scrollbar scrollbar, AlignmentAxis alignment)
 			{
@@ -1047,7 +1050,7 @@ namespace Dorvorio.Pres.Utils
 			var scrollbars = new []{ scrollRect.horizontalScrollbar, scrollRect.verticalScrollbar };
 			foreach (var scrollbar in scrollbars)
 			{
-				if (!scrollbar) continue;
+				if (!scrollbar || !hasStandardScrollbar) continue;
 				var isVertical = scrollbar == scrollRect.verticalScrollbar;
 				StyleScrollbar(scrollbar, isVertical ? AlignmentAxis.Vertical : AlignmentAxis.Horizontal);
 			}

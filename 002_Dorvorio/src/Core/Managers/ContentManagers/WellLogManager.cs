@@ -260,10 +260,10 @@ namespace Dorvorio.Core.Managers.ContentManagers
 
                     if (content.success)
                     {
-                        Dorvorio.Models.API.Content.File[] files = content.result.files;
+                        Dorvorio.Shared.Models.API.Content.FileDto[] files = content.result.files;
                         for (int i = 0; i < files.Length; i++)
                         {
-                            Dorvorio.Models.API.Content.File file = files[i];
+                            Dorvorio.Shared.Models.API.Content.FileDto file = files[i];
                             string fileName = file.fileName;
 
                             if (loader.Cpi && CpiFileNameMatchesCriteria(fileName))

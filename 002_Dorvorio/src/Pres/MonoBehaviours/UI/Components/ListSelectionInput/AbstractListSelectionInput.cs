@@ -316,7 +316,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput {
         /// <summary>
         /// Sets the current selection to be only these items. Deselects/selects respectively
         /// </summary>
-        public void SetSelected(IEnumerable<TItem> selection, bool invokeChanged = false) {
+        /// <param name="movePanel">Scrolls the scroll rect the list sits in so the first selected
+        /// item is in view.</param>
+        public void SetSelected(IEnumerable<TItem> selection, bool invokeChanged = false, bool movePanel = false) {
             BaseInit();
             // Null input becomes an empty array, so a null selection clears everything and then
             // returns without notifying.
@@ -348,6 +350,14 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput {
                 // Items not in the layout or null are dropped silently. Per-item notification is
                 // off, so listeners get at most one call below.
                 AddSelected(item, false);
+            }
+
+            if (movePanel) {
+                var first = Selection.FirstOrDefault();
+                var scrollRect = GetComponentInParent<ScrollRect>();
+                if (first != null && scrollRect && UiItems.TryGetValue(first, out var firstUi)) {
+                    scrollRect.ScrollTo(firstUi.RectTr);
+                }
             }
 
             if (invokeChanged) {

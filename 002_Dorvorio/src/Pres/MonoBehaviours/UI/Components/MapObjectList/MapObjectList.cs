@@ -392,7 +392,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
             public bool HideDrawerHeaders;
             public bool SortAlphabetically;
 
-            public Settings(Type type, bool hideEmptyDataTypes, bool useAttributesView, bool startDrawersOpen, bool hideDrawerHeaders = false)
+            public Settings(Type type, bool hideEmptyDataTypes = false, bool useAttributesView = false, bool startDrawersOpen = false, bool hideDrawerHeaders = false)
             {
                 Type = type;
                 HideEmptyDataTypes = hideEmptyDataTypes;

@@ -49,6 +49,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.FiltersPanel
 		/// before Subscribe because Subscribe runs UpdateCanReset and the counter refresh straight
 		/// away.
 		/// </summary>
+		/// <summary>
+		/// Init for a layout without a counter text.
+		/// </summary>
+		public FilterCollectionController Init(FilterCollection filters, Button resetButton) => Init(filters, null, resetButton);
+
 		public FilterCollectionController Init(FilterCollection filters, TMP_Text counterText, Button resetButton)
 		{
 			_countText   = counterText;

@@ -146,7 +146,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 
             _selection = items;
             _selectionCount = items?.Length ?? 0;
-            _hasContent = source.FileData.Type == LogFileType.Lithology ||
+            _hasContent = source.FileData.Type == Dorvorio.Models.WellLogs.LogType.Lithology ||
                           items.HasContent() ||
                           PlotUtility.HasSinglePlotItem(source.ItemType);
 
@@ -154,7 +154,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
             {
                 // Lithology and ratio sources have no shared unit in the header. Ratio rows carry
                 // their own unit.
-                var showFraction = _source.FileData.Type != LogFileType.Lithology && !(_source.ItemType == PlotItemType.RatioElement);
+                var showFraction = _source.FileData.Type != Dorvorio.Models.WellLogs.LogType.Lithology && !(_source.ItemType == PlotItemType.RatioElement);
                 if (showFraction)
                 {
                     // When the selection mixes units, each row shows its own unit and the header

@@ -728,9 +728,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 
         /// <summary>
         /// If Init throws, the graph is removed again and null is returned, so a broken source
-        /// never leaves a half-built graph in the lists.
+        /// never leaves a half-built graph in the lists. A graph added without saying otherwise
+        /// (from the well label) takes the selection input, so its items can be picked at once.
         /// </summary>
-        public BarPlotGraph AddBarPlots(WellpathViewer well, PlotSource plotSource, bool targetInput)
+        public BarPlotGraph AddBarPlots(WellpathViewer well, PlotSource plotSource, bool targetInput = true)
         {
             // Throws KeyNotFoundException if AddWell was not called for this well.
             BarPlotGraph graph = _barPlotGraphPool.Get();
@@ -828,7 +829,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
             return AddScatterPlot(well, model.plotSourceX, model.plotSourceY, targetInputX, targetInputY)?.SetSettings(model);
         }
         
-        public ScatterPlotWidget AddScatterPlot(WellpathViewer well, PlotSource source, bool targetInputX, bool targetInputY)
+        /// <summary>
+        /// Both axes plot the one source. Added without saying otherwise (from the well label), the
+        /// x axis takes the selection input, since one input serves one target at a time.
+        /// </summary>
+        public ScatterPlotWidget AddScatterPlot(WellpathViewer well, PlotSource source, bool targetInputX = true, bool targetInputY = false)
         {
             return AddScatterPlot(well, source, source, targetInputX, targetInputY);
         }

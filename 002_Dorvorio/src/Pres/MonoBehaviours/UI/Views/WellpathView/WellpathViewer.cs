@@ -1553,8 +1553,14 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 			return new ValueTuple<double[], double[]>(item, item2);
 		}
 
-		public bool HasSource(PlotSource source, bool softMatch = true)
+		/// <param name="considerLengthRange">Also requires the source's data in this well to reach into
+		/// the depth range of this well's path.</param>
+		public bool HasSource(PlotSource source, bool softMatch = true, bool considerLengthRange = false)
 		{
+			if (considerLengthRange && !this.SourceInPathRange(source))
+			{
+				return false;
+			}
 			if (SourceListContainsItem(this.LanmedexPlotSources, source, softMatch))
 			{
 				return true;
@@ -1564,6 +1570,61 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 				return true;
 			}
 			return false;
+		}
+
+		/// <summary>
+		/// Whether the list holds the source. An exact match compares file and item type; a soft
+		/// match only needs the same item type and log type, so the same kind of data from another
+		/// file (or another well) counts.
+		/// </summary>
+		private static bool SourceListContainsItem(IEnumerable<PlotSource> sources, PlotSource source, bool softMatch)
+		{
+			return sources.Any((PlotSource s) => s.Equals(source) || (softMatch && s.ItemType == source.ItemType && s.FileData.Type == source.FileData.Type));
+		}
+
+		/// <summary>
+		/// Whether the data this well has for the source overlaps the depth range of its path.
+		/// </summary>
+		private bool SourceInPathRange(PlotSource source)
+		{
+			IPlottableMetaData data = this.GetPlotMetaData(this.GetClosestLogSource(source), true);
+			return data != null && data.DepthRange.Overlaps(this.UtmDepthRangeAbs);
+		}
+
+		/// <summary>
+		/// The depth intervals of an interval source (lithology, facies or environments) from its
+		/// data source.
+		/// </summary>
+		public IEnumerable<WelltopBase> GetSinglePlotItems(PlotSource source)
+		{
+			switch (source.ItemType)
+			{
+				case PlotItemType.Lithology:
+					return this.Metadata.GetLithology(source.FileData.Source).All;
+				case PlotItemType.Facies:
+					return this.Metadata.GetFacies(source.FileData.Source).All;
+				case PlotItemType.Environments:
+					return this.Metadata.GetEnvironments(source.FileData.Source).All;
+				default:
+					throw new NotSupportedException(source.ItemType.ToString());
+			}
+		}
+
+		/// <summary>
+		/// The values of one item of the source; false, with values null, when the log has no
+		/// values for it.
+		/// </summary>
+		public bool TryGetPlotItemValues(PlotSource source, IPlotItem item, object parameters, out double[] values)
+		{
+			try
+			{
+				values = this.GetValues(source, item, parameters);
+			}
+			catch (KeyNotFoundException)
+			{
+				values = null;
+			}
+			return values != null;
 		}
 
 		public bool CheckForBrokenData(PlotSource source)

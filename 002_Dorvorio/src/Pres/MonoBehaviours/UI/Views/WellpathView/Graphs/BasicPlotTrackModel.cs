@@ -13,10 +13,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Graphs
         public PlotSource PlotSource { get; }
 
         /// <summary>The items drawn.</summary>
-        public IPlotItem[] Selection { get; }
+        public IPlotItem[] Selection { get; private set; }
 
         /// <summary>Extra selection parameters (for minerals the lithotype name), or null.</summary>
-        public object Parameters { get; }
+        public object Parameters { get; private set; }
 
         /// <summary>The fixed scale, or null when the scale follows the data.</summary>
         public FloatRange? LockedScale { get; }
@@ -34,6 +34,13 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Graphs
             Parameters = parameters;
             LockedScale = lockedScale;
             CanChangeSelection = canChangeSelection;
+        }
+
+        /// <summary>Replaces the items drawn and their parameters.</summary>
+        public void SetInput(IPlotItem[] selection, object parameters)
+        {
+            Selection = selection;
+            Parameters = parameters;
         }
     }
 }

@@ -1,6 +1,7 @@
 using Dorvorio.Models.WellLogs;
 using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Plotting;
 using Dorvorio.Pres.Utils;
+using UnityEngine;
 
 namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Graphs
 {
@@ -21,10 +22,26 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Graphs
         public float GridDepthIntervalUtmMeters { get; set; }
         public PlotSettingsDto Settings { get; set; }
 
+        /// <summary>
+        /// Colouring of the areas where the curves cross each other, or null for none.
+        /// </summary>
+        public Crossover CrossoverSettings { get; set; }
+
         public MultiScalePlotTrackModel(PlotSource plotSource, ItemScale[] selection)
         {
             PlotSource = plotSource;
             Selection = selection ?? new ItemScale[0];
+        }
+
+        /// <summary>How the areas between crossing curves are filled.</summary>
+        public class Crossover
+        {
+            public Color Color { get; }
+
+            public Crossover(Color color)
+            {
+                Color = color;
+            }
         }
 
         /// <summary>A curve and the scale it is drawn on.</summary>

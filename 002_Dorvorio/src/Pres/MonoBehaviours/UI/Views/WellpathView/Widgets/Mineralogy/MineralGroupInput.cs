@@ -170,7 +170,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets.Mineralogy
         {
             IsExpanded.Value = expanded;
             _layout.gameObject.SetActive(expanded);
-            _expandArrow.rectTransform.RotateArrowIcon(expanded, rotDownDeg: -90, rotUpDeg: 90, tween: tween);
+            _expandArrow.rectTransform.RotateArrowIcon(expanded, closedAngle: 90, openAngle: -90, tween: tween);
         }
 
         public void SetSelectedVisuals(bool isSelected)
