@@ -138,10 +138,11 @@ namespace Dorvorio.Pres.Utils
         /// showGlow adds a soft glow in the active colour around the button; hover makes its text
         /// and icons switch to the contrast colour on hover whatever the style's own contrast.
         /// </summary>
+        /// <param name="hasIcon">False leaves the colour of icon children as it is; only texts are styled.</param>
         public static void StyleButton(this Button button, IUiStyle style, SelectableStyle selectableStyle = SelectableStyle.Standard, bool setBackgroundSprite = true,
-	        bool showGlow = false, bool hover = false)
+	        bool showGlow = false, bool hover = false, bool hasIcon = true)
         {
-	        button.StyleSubElements(style);
+	        button.StyleSubElements(style, hasIcon);
 	        if (hover)
 		        SetSelectableColors(button, selectableStyle, GraphicsContrast.Hover, button.GetSubGraphics().ToArray());
 	        else
@@ -198,7 +199,7 @@ namespace Dorvorio.Pres.Utils
 	        }
         }
 
-        public static void StyleSubElements(this Selectable button, IUiStyle style)
+        public static void StyleSubElements(this Selectable button, IUiStyle style, bool styleIcons = true)
         {
 
             foreach (Transform child in button.transform)
@@ -207,7 +208,7 @@ namespace Dorvorio.Pres.Utils
                 var icon = child.GetComponent<Image>();
 
                 if (text) StyleText(text);
-                if (IsIcon(icon)) icon.color = style.IconColor;
+                if (styleIcons && IsIcon(icon)) icon.color = style.IconColor;
             }
         }
 
@@ -559,7 +560,8 @@ namespace Dorvorio.Pres.Utils
 			}
 		}
 		
-		public static void StyleInputField(this TMP_InputField inputField, IUiStyle style, bool useRichText = false)
+		/// <param name="hasPlaceHolder">False leaves the placeholder as it is.</param>
+		public static void StyleInputField(this TMP_InputField inputField, IUiStyle style, bool useRichText = false, bool hasPlaceHolder = true)
 		{
 			inputField.isRichTextEditingAllowed = useRichText;
 			inputField.richText = useRichText;
@@ -579,7 +581,7 @@ namespace Dorvorio.Pres.Utils
 			inputField.textComponent.raycastTarget = false; // Disable raycast on the text so mouse input can pass through to input field
 			
 			// Placeholder
-			var placeholder = inputField.placeholder?.GetComponent<TMP_Text>();
+			var placeholder = hasPlaceHolder ? inputField.placeholder?.GetComponent<TMP_Text>() : null;
 			if (placeholder)
 			{
 				placeholder.StyleText(TextType.InputElement);
@@ -1034,8 +1036,9 @@ namespace Dorvorio.Pres.Utils
 		/// toggleScrollbars off the scrollbars' visibility is left as it is (no auto hide); with
 		/// restartPosition on the content is scrolled back to its start (top left).
 		/// </summary>
+		/// <param name="hasStandardScrollbar">False leaves the scroll rect's own scrollbars unstyled.</param>
 		public static void StyleScrollRect(this ScrollRect scrollRect, IUiStyle style, bool autoHideAndExpandLayout = false,
-			bool toggleScrollbars = true, bool restartPosition = false)
+			bool toggleScrollbars = true, bool restartPosition = false, bool hasStandardScrollbar = true)
 		{
 			var svRectTr = scrollRect.RectTr();
 			// A clear but raycast-enabled Image on the scroll rect lets scroll and drag input be
@@ -1082,7 +1085,7 @@ namespace Dorvorio.Pres.Utils
 			var scrollbars = new []{ scrollRect.horizontalScrollbar, scrollRect.verticalScrollbar };
 			foreach (var scrollbar in scrollbars)
 			{
-				if (!scrollbar) continue;
+				if (!scrollbar || !hasStandardScrollbar) continue;
 				var isVertical = scrollbar == scrollRect.verticalScrollbar;
 				scrollbar.StyleScrollbar(style, isVertical ? AlignmentAxis.Vertical : AlignmentAxis.Horizontal);
 			}
