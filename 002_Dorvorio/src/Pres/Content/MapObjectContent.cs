@@ -155,6 +155,7 @@ namespace Dorvorio.Pres.Content
                 case DataType.Pipeline: return new Pipeline(feature, layer);
                 case DataType.PowerLine: return new PowerLine(feature, layer);
                 case DataType.FaultsBoundary: return new FaultBoundary(feature, layer);
+                case DataType.Surface: return new GeologicalSurface(feature, layer);
             }
 
             switch (feature.Geometry.GetGeoType())

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 namespace Dorvorio.Pres.Utils
@@ -21,6 +22,16 @@ namespace Dorvorio.Pres.Utils
         public static void SetColor(this LineRenderer lineRenderer, Color color)
         {
             lineRenderer.SetColors(color, color);
+        }
+
+        /// <summary>
+        /// Replaces the line's positions with the map points, each 2D point (x, y) becoming the
+        /// point (x, 0, y) on the map plane.
+        /// </summary>
+        public static void SetPoints(this LineRenderer lineRenderer, Vector2[] points)
+        {
+            lineRenderer.positionCount = points.Length;
+            lineRenderer.SetPositions(points.Select(point => point.ToVector3x0y()).ToArray());
         }
     }
 }

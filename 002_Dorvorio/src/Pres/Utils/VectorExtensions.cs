@@ -65,6 +65,11 @@ namespace Dorvorio.Pres.Utils
         public static Vector3 Center(this Vector3 a, Vector3 b) => (a + b) / 2f;
 
         /// <summary>
+        /// The vector multiplied component by component with the scale.
+        /// </summary>
+        public static Vector3 ScaledTo(this Vector3 vector, Vector3 scale) => Vector3.Scale(vector, scale);
+
+        /// <summary>
         /// Sets the local y position to 0.
         /// </summary>
         public static void ResetLocalPositionY(this Transform transform)

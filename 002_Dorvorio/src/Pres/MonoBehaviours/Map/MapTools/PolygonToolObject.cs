@@ -89,7 +89,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapTools
         /// </summary>
         private void StartEdit()
         {
-            if (CurrentEditType == EditPointType.Mouse)
+            if (CurrentEditType == EditType.AddPoints)
             {
                 LoopLine = false;
             }

@@ -346,8 +346,32 @@ namespace Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers
             return CameraZoom;
         }
 
-        public Rect GetCameraRect(bool withMargin = false)
+        public Rect GetCameraRect(bool withMargin = false, bool orthographic = true)
         {
+            // Not orthographic: the rect spans where the corners of the camera's view meet the
+            // map plane (y = 0), so it holds for any projection; a corner whose ray misses the
+            // plane falls back to the orthographic extents.
+            if (!orthographic)
+            {
+                var ground = new Plane(Vector3.up, Vector3.zero);
+                float minX = float.MaxValue, minZ = float.MaxValue, maxX = float.MinValue, maxZ = float.MinValue;
+                foreach (var corner in new[] { new Vector3(0, 0), new Vector3(1, 0), new Vector3(0, 1), new Vector3(1, 1) })
+                {
+                    var ray = Camera.ViewportPointToRay(corner);
+                    if (!ground.Raycast(ray, out var enter))
+                        return GetCameraRect(withMargin);
+                    var point = ray.GetPoint(enter);
+                    minX = Mathf.Min(minX, point.x);
+                    maxX = Mathf.Max(maxX, point.x);
+                    minZ = Mathf.Min(minZ, point.z);
+                    maxZ = Mathf.Max(maxZ, point.z);
+                }
+                var groundRect = Rect.MinMaxRect(minX, minZ, maxX, maxZ);
+                if (!withMargin) return groundRect;
+                var margin = groundRect.size * 0.25f;
+                return new Rect(groundRect.position - margin, groundRect.size * 1.5f);
+            }
+
             // Extents are half sizes; with the margin the rect is 1.5 times the visible area.
             var extents = new Vector2(Camera.aspect, 1) * Camera.orthographicSize * (withMargin ? 1.5f : 1f); // Make a bit extra size when using margin
             var camPos = this.Camera.transform.position;
