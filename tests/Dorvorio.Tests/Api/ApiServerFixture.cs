@@ -6,6 +6,10 @@ using System.Net.Sockets;
 using System.Threading;
 using UnityEngine;
 using Dorvorio.Startup;
+using Xunit;
+
+// The engine stand-in runs one frame loop per process, so tests that drive it must not run side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Dorvorio.Tests.Api
 {
