@@ -27,9 +27,37 @@ namespace Dorvorio.Player
             ["MainCanvas"] = new[] { typeof(CanvasScaler) },
             ["LogInPanelUi"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.SelectableTabber") },
             ["SendPasswordRequestUi1"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.SelectableTabber") },
-            ["Slider.m_FillRect"] = new[] { typeof(Image) },
             ["LoadingSettingsUi1.SettingsTransformBg"] = new[] { typeof(Image) },
             ["MainCanvas.GraphTooltip"] = new[] { typeof(Image) },
+            // A bare rect of a prefab is mostly a panel or a bar with its Image; Unity's UI menu gives these controls an Image as their background.
+            ["RectTransform"] = new[] { typeof(Image) },
+            ["Button"] = new[] { typeof(Image) },
+            ["TMP_Dropdown"] = new[] { typeof(Image) },
+            ["Dropdown"] = new[] { typeof(Image) },
+            ["Scrollbar"] = new[] { typeof(Image) },
+            ["TMP_InputField"] = new[] { typeof(Image) },
+        };
+
+        /// <summary>Children that Unity's UI menu gives a control and that the code finds with GetComponentInChildren.</summary>
+        private static readonly Dictionary<string, (string, Type[])[]> ExtraChildren = new Dictionary<string, (string, Type[])[]>
+        {
+            ["Button"] = new[] { ("Text (TMP)", new[] { typeof(TMPro.TextMeshProUGUI) }) },
+            ["Scrollbar"] = new[] { ("Sliding Area/HandleRect", new[] { typeof(Image) }) },
+            ["Slider"] = new[] { ("Background", new[] { typeof(Image) }), ("Fill Area/FillRect", new[] { typeof(Image) }), ("Handle Slide Area/HandleRect", new[] { typeof(Image) }) },
+            ["Toggle"] = new[] { ("Background", new[] { typeof(Image) }), ("Label", new[] { typeof(TMPro.TextMeshProUGUI) }) },
+            // The dropdown as the project's prefabs lay it out: caption, arrow, and a template whose second child holds the item.
+            ["TMP_Dropdown"] = new[]
+            {
+                ("CaptionText", new[] { typeof(TMPro.TextMeshProUGUI) }), ("Arrow", new[] { typeof(Image) }), ("Template", new[] { typeof(Image), typeof(ScrollRect) }),
+                ("Template/Scrollbar", new[] { typeof(Image), typeof(Scrollbar) }), ("Template/Viewport/Content/Item", new[] { typeof(Toggle) }),
+                ("Template/Viewport/Content/Item/Item Background", new[] { typeof(Image) }), ("Template/Viewport/Content/Item/ItemText", new[] { typeof(TMPro.TextMeshProUGUI) }),
+            },
+            ["Dropdown"] = new[]
+            {
+                ("CaptionText", new[] { typeof(Text) }), ("Arrow", new[] { typeof(Image) }), ("Template", new[] { typeof(Image), typeof(ScrollRect) }),
+                ("Template/Scrollbar", new[] { typeof(Image), typeof(Scrollbar) }), ("Template/Viewport/Content/Item", new[] { typeof(Toggle) }),
+                ("Template/Viewport/Content/Item/Item Background", new[] { typeof(Image) }), ("Template/Viewport/Content/Item/ItemText", new[] { typeof(Text) }),
+            },
         };
 
         /// <summary>Errors and exceptions logged since Run started.</summary>
@@ -50,14 +78,15 @@ namespace Dorvorio.Player
             var url = apiBaseUrl.TrimEnd('/') + "/";
             DorvorioConstants.DevBaseUrl = DorvorioConstants.BetaBaseUrl = DorvorioConstants.ProdBaseUrl = url;
             Application.persistentDataPath = dataFolder;
-            var builder = new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value));
+            var builder = new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value), ExtraChildren);
 
             var managers = new GameObject("Managers");
             builder.AddToScene("ScreenshotManager", false, null, typeof(AlmostEngine.Screenshot.ScreenshotManager)).transform.SetParent(managers.transform);
             builder.AddToScene("EventSystem", false, null, T("UnityEngine.EventSystems.EventSystem, UnityEngine.UI"));
             builder.AddToScene("PrefabContainer", true, null, T("Dorvorio.Pres.MonoBehaviours.Container.PrefabContainer"));
             var map = builder.AddToScene("MapNavigation", false, null, T("Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers.MapNavigationHandler"));
-            builder.AddToScene("WellpathNavigation", false, null, T("Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers.WellpathNavigationHandler"));
+            builder.AddToScene("WellpathNavigation", false, null, T("Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers.WellpathNavigationHandler"),
+                T("Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.WellpathViewHandler"));
             foreach (var camera in map?.GetComponentsInChildren<Camera>(true) ?? Array.Empty<Camera>())
             {
                 camera.gameObject.tag = "MainCamera";

@@ -18,23 +18,27 @@ namespace Dorvorio.Player
     /// </summary>
     public sealed class SceneBuilder
     {
-        private const int MaxDepth = 6;
+        private const int MaxDepth = 12;
         private const BindingFlags InstanceFields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         private readonly Assembly[] _program;
         private readonly Dictionary<Type, object> _assets = new Dictionary<Type, object>();
         private readonly Dictionary<string, Type[]> _extraComponents;
+        private readonly Dictionary<string, (string Name, Type[] Components)[]> _extraChildren;
         private readonly List<GameObject> _scene = new List<GameObject>();
 
         /// <summary>
         /// A builder for the types of the given assemblies. extraComponents names, per component class name
         /// ("Class") or field ("Class.field"), the components its object carries without a field for them (the
-        /// code looks them up with GetComponent).
+        /// code looks them up with GetComponent). extraChildren names, per component class name, the children its
+        /// object carries as Unity's UI menu makes them (a button's label, a toggle's background and label).
         /// </summary>
-        public SceneBuilder(IEnumerable<Assembly> program, Dictionary<string, Type[]> extraComponents = null)
+        public SceneBuilder(IEnumerable<Assembly> program, Dictionary<string, Type[]> extraComponents = null,
+            Dictionary<string, (string Name, Type[] Components)[]> extraChildren = null)
         {
             _program = program.ToArray();
             _extraComponents = extraComponents ?? new Dictionary<string, Type[]>();
+            _extraChildren = extraChildren ?? new Dictionary<string, (string Name, Type[] Components)[]>();
         }
 
         /// <summary>
@@ -111,6 +115,29 @@ namespace Dorvorio.Player
                 }
             }
 
+            // All the children first, then their components, so that their fields can reference each other.
+            var made = new List<(Transform, Type[])>();
+            foreach (var (path, components) in _extraChildren.TryGetValue(type.Name, out var children) ? children : Array.Empty<(string, Type[])>())
+            {
+                var parent = go.transform;
+                foreach (var name in path.Split('/'))
+                {
+                    var child = parent.Find(name);
+                    if (child == null)
+                    {
+                        child = new GameObject(name, typeof(RectTransform)).transform;
+                        child.SetParent(parent, false);
+                    }
+
+                    parent = child;
+                }
+
+                made.Add((parent, components));
+            }
+
+            made.ForEach(m => m.Item2.ToList().ForEach(t => AddComponent(m.Item1.gameObject, t)));
+            made.ForEach(m => m.Item2.ToList().ForEach(t => Fill(m.Item1.GetComponent(t), t, MaxDepth, false)));
+
             return component;
         }
 
@@ -122,6 +149,7 @@ namespace Dorvorio.Player
             {
                 foreach (var field in t.GetFields(InstanceFields).Where(IsSerialized))
                 {
+
                     // What the class itself sets up stays (objects already there, plain values from initializers),
                     // except empty lists and arrays of objects, which the loader fills.
                     var present = field.GetValue(target);
@@ -200,6 +228,15 @@ namespace Dorvorio.Player
                 return ancestor;
             }
 
+            var childName = string.IsNullOrEmpty(name) ? type.Name : name.TrimStart('_');
+            // A child that the object already has under the field's name (a control's template, label...) is referenced.
+            var named = owner?.GetComponentsInChildren<Transform>(true)?.FirstOrDefault(c => c != owner.transform &&
+                string.Equals(c.name.Replace(" ", ""), childName.StartsWith("m_") ? childName.Substring(2) : childName, StringComparison.OrdinalIgnoreCase));
+            if (named != null && (type == typeof(GameObject) ? true : named.GetComponent(type) != null))
+            {
+                return type == typeof(GameObject) ? named.gameObject : named.GetComponent(type);
+            }
+
             if (depth >= MaxDepth)
             {
                 return null;
@@ -211,7 +248,6 @@ namespace Dorvorio.Player
                 return Prefab(type, depth + 1);
             }
 
-            var childName = string.IsNullOrEmpty(name) ? type.Name : name.TrimStart('_');
             var child = IsUi(type) ? new GameObject(childName, typeof(RectTransform)) : new GameObject(childName);
             if (owner != null)
             {

@@ -20,7 +20,8 @@ namespace Azure.StorageServices
             Account = account;
             Version = version;
             _key = Convert.FromBase64String(accessKey ?? string.Empty);
-            BlobEndpoint = new Uri("https://" + account + ".blob.core.windows.net/");
+            // Without an account (none configured) there is no endpoint; UpdaterController logs that.
+            BlobEndpoint = string.IsNullOrEmpty(account) ? null : new Uri("https://" + account + ".blob.core.windows.net/");
         }
 
         /// <summary>Storage account name.</summary>

@@ -16,18 +16,19 @@ namespace Dorvorio.Pres.Utils
         InvisibleIdle,
         Link,
         InvalidLink,
-        Primary,
-        Secondary,
-        PrimarySelected,
-        Normal,
-        Inversed,
-        Inactive,
-        ActiveGrayBtn,
-        Accent,
-        Selected,
-        Clicked,
-        Focus,
-        Unfocus
+        // Other names the screens use for the styles above (a tab or toggle's idle and selected look).
+        Primary = Standard,
+        Secondary = MediumSubtle,
+        PrimarySelected = Active,
+        Normal = Standard,
+        Inversed = Active,
+        Inactive = Standard,
+        ActiveGrayBtn = Medium,
+        Accent = Active,
+        Selected = Active,
+        Clicked = Active,
+        Focus = Active,
+        Unfocus = Standard
     }
 
     /// <summary>
