@@ -29,6 +29,9 @@ namespace Dorvorio.Player
             ["SendPasswordRequestUi1"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.SelectableTabber") },
             ["LoadingSettingsUi1.SettingsTransformBg"] = new[] { typeof(Image) },
             ["MainCanvas.GraphTooltip"] = new[] { typeof(Image) },
+            ["WellpathNavigationHandler._cursorIndicator"] = new[] { typeof(MeshFilter), typeof(MeshRenderer) },
+            ["WellpathNavigationHandler._flatOnIndicator"] = new[] { typeof(MeshFilter), typeof(MeshRenderer) },
+            ["WellpathLabel"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.FadeableElement") },
             // A bare rect of a prefab is mostly a panel or a bar with its Image; Unity's UI menu gives these controls an Image as their background.
             ["RectTransform"] = new[] { typeof(Image) },
             ["Button"] = new[] { typeof(Image) },
@@ -60,6 +63,9 @@ namespace Dorvorio.Player
             },
         };
 
+        /// <summary>Fields that hold a prefab (the code instantiates them) without "prefab" in their name.</summary>
+        private static readonly string[] PrefabFields = { "WellpathViewHandler._pathLabel" };
+
         /// <summary>Errors and exceptions logged since Run started.</summary>
         public static int Errors { get; private set; }
 
@@ -78,12 +84,12 @@ namespace Dorvorio.Player
             var url = apiBaseUrl.TrimEnd('/') + "/";
             DorvorioConstants.DevBaseUrl = DorvorioConstants.BetaBaseUrl = DorvorioConstants.ProdBaseUrl = url;
             Application.persistentDataPath = dataFolder;
-            var builder = new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value), ExtraChildren);
+            var builder = new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value), ExtraChildren, PrefabFields);
 
             var managers = new GameObject("Managers");
             builder.AddToScene("ScreenshotManager", false, null, typeof(AlmostEngine.Screenshot.ScreenshotManager)).transform.SetParent(managers.transform);
             builder.AddToScene("EventSystem", false, null, T("UnityEngine.EventSystems.EventSystem, UnityEngine.UI"));
-            builder.AddToScene("PrefabContainer", true, null, T("Dorvorio.Pres.MonoBehaviours.Container.PrefabContainer"));
+            builder.AddToScene("PrefabContainer", false, null, T("Dorvorio.Pres.MonoBehaviours.Container.PrefabContainer"));
             var map = builder.AddToScene("MapNavigation", false, null, T("Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers.MapNavigationHandler"));
             builder.AddToScene("WellpathNavigation", false, null, T("Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers.WellpathNavigationHandler"),
                 T("Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.WellpathViewHandler"));

@@ -25,6 +25,7 @@ namespace Dorvorio.Player
         private readonly Dictionary<Type, object> _assets = new Dictionary<Type, object>();
         private readonly Dictionary<string, Type[]> _extraComponents;
         private readonly Dictionary<string, (string Name, Type[] Components)[]> _extraChildren;
+        private readonly HashSet<string> _prefabFields;
         private readonly List<GameObject> _scene = new List<GameObject>();
 
         /// <summary>
@@ -32,10 +33,12 @@ namespace Dorvorio.Player
         /// ("Class") or field ("Class.field"), the components its object carries without a field for them (the
         /// code looks them up with GetComponent). extraChildren names, per component class name, the children its
         /// object carries as Unity's UI menu makes them (a button's label, a toggle's background and label).
+        /// prefabFields ("Class.field") are fields that hold a prefab without saying so in their name.
         /// </summary>
         public SceneBuilder(IEnumerable<Assembly> program, Dictionary<string, Type[]> extraComponents = null,
-            Dictionary<string, (string Name, Type[] Components)[]> extraChildren = null)
+            Dictionary<string, (string Name, Type[] Components)[]> extraChildren = null, IEnumerable<string> prefabFields = null)
         {
+            _prefabFields = new HashSet<string>(prefabFields ?? Enumerable.Empty<string>());
             _program = program.ToArray();
             _extraComponents = extraComponents ?? new Dictionary<string, Type[]>();
             _extraChildren = extraChildren ?? new Dictionary<string, (string Name, Type[] Components)[]>();
@@ -107,6 +110,11 @@ namespace Dorvorio.Player
         private Component AddComponent(GameObject go, Type type)
         {
             var component = go.GetComponent(type) ?? go.AddComponent(type);
+            foreach (var t in FetchedComponents(type).Where(t => go.GetComponent(t) == null && !(t == typeof(Transform) || t == typeof(RectTransform))))
+            {
+                Fill(go.AddComponent(t), t, MaxDepth, false);
+            }
+
             if (_extraComponents.TryGetValue(type.Name, out var extra))
             {
                 foreach (var t in extra.Where(t => go.GetComponent(t) == null))
@@ -141,6 +149,132 @@ namespace Dorvorio.Player
             return component;
         }
 
+        private readonly Dictionary<Type, Type[]> _fetched = new Dictionary<Type, Type[]>();
+        private readonly Dictionary<FieldInfo, Type[]> _fieldFetched = new Dictionary<FieldInfo, Type[]>();
+
+        /// <summary>The field of the class whose object the call at the offset is made on (this._field.GetComponent, or through .gameObject).</summary>
+        private static FieldInfo OnField(MethodBase method, byte[] il, int at)
+        {
+            FieldInfo Field(int end)
+            {
+                try
+                {
+                    return end >= 6 && il[end - 5] == 0x7B && il[end - 6] == 0x02 ? method.Module.ResolveField(BitConverter.ToInt32(il, end - 4)) : null;
+                }
+                catch (Exception)
+                {
+                    return null;
+                }
+            }
+
+            var direct = Field(at);
+            if (direct != null || at < 5 || (il[at - 5] != 0x28 && il[at - 5] != 0x6F))
+            {
+                return direct;
+            }
+
+            try
+            {
+                return method.Module.ResolveMember(BitConverter.ToInt32(il, at - 4), null, null).Name == "get_gameObject" ? Field(at - 5) : null;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The concrete components that a program class fetches with GetComponent&lt;T&gt;() (read off its IL, lambdas and
+        /// coroutines included): its prefab carries them, though no field names them.
+        /// </summary>
+        private Type[] FetchedComponents(Type type)
+        {
+            if (!_program.Contains(type.Assembly))
+            {
+                return Type.EmptyTypes;
+            }
+
+            if (_fetched.TryGetValue(type, out var known))
+            {
+                return known;
+            }
+
+            var found = new HashSet<Type>();
+            var types = new List<Type>();
+            for (var t = type; t != null && _program.Contains(t.Assembly); t = t.BaseType)
+            {
+                types.Add(t);
+            }
+
+            for (var i = 0; i < types.Count; i++)
+            {
+                types.AddRange(types[i].GetNestedTypes(BindingFlags.NonPublic | BindingFlags.Public));
+                foreach (var method in types[i].GetMethods(InstanceFields | BindingFlags.Static).Cast<MethodBase>().Concat(types[i].GetConstructors(InstanceFields)))
+                {
+                    var il = method.GetMethodBody()?.GetILAsByteArray() ?? Array.Empty<byte>();
+                    for (var at = 0; at + 4 < il.Length; at++)
+                    {
+                        if (il[at] != 0x28 && il[at] != 0x6F)
+                        {
+                            continue;
+                        }
+
+                        try
+                        {
+                            var called = method.Module.ResolveMethod(BitConverter.ToInt32(il, at + 1), types[i].IsGenericType ? types[i].GetGenericArguments() : null, method.IsGenericMethod ? method.GetGenericArguments() : null);
+                            if (called.Name == "GetComponent" && called.IsGenericMethod && (called.DeclaringType == typeof(Component) || called.DeclaringType == typeof(GameObject)))
+                            {
+                                var fetched = called.GetGenericArguments()[0];
+                                if (!fetched.IsAbstract && !fetched.IsInterface && !fetched.IsGenericParameter && typeof(Component).IsAssignableFrom(fetched))
+                                {
+                                    if (OnOwnObject(method, il, at))
+                                    {
+                                        found.Add(fetched);
+                                    }
+                                    else if (OnField(method, il, at) is FieldInfo field)
+                                    {
+                                        _fieldFetched[field] = (_fieldFetched.TryGetValue(field, out var list) ? list : Type.EmptyTypes).Append(fetched).Distinct().ToArray();
+                                    }
+                                }
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            // Not a method token.
+                        }
+                    }
+                }
+            }
+
+            // A base class asking for one of its other subclasses (am I the wellpath one?) is a check, not a part.
+            var bases = types.Where(t => t != type && !t.IsNested).ToList();
+            return _fetched[type] = found.Where(f => !bases.Any(b => b.IsAssignableFrom(f))).ToArray();
+        }
+
+        /// <summary>
+        /// Whether the call at the offset is made on the class's own object: this.GetComponent, this.gameObject.GetComponent,
+        /// or the same through a lambda's or coroutine's captured this.
+        /// </summary>
+        private static bool OnOwnObject(MethodBase method, byte[] il, int at)
+        {
+            bool Resolves(int offset, Func<MemberInfo, bool> check)
+            {
+                try
+                {
+                    return offset > 0 && check(method.Module.ResolveMember(BitConverter.ToInt32(il, offset), null, null));
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            }
+
+            bool IsThis(int end) => end >= 1 && (il[end - 1] == 0x02 ||
+                (end >= 6 && il[end - 5] == 0x7B && il[end - 6] == 0x02 && Resolves(end - 4, m => m.Name.EndsWith("__this", StringComparison.Ordinal))));
+            var afterGameObject = at >= 5 && (il[at - 5] == 0x28 || il[at - 5] == 0x6F) && Resolves(at - 4, m => m.Name == "get_gameObject");
+            return IsThis(at) || (afterGameObject && IsThis(at - 5));
+        }
+
         /// <summary>Gives each serialized field of the object (its own class and its bases) its value.</summary>
         private void Fill(object target, Type type, int depth, bool fieldsArePrefabs)
         {
@@ -158,8 +292,21 @@ namespace Dorvorio.Player
                         continue;
                     }
 
-                    var asPrefab = fieldsArePrefabs || go == null || field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+                    // A container of the scene (a class named *Container) holds prefabs, and its sub-containers as children.
+                    var ofContainer = type.Name.EndsWith("Container", StringComparison.Ordinal);
+                    var isContainer = (ElementType(field.FieldType) ?? field.FieldType).Name.EndsWith("Container", StringComparison.Ordinal);
+                    var asPrefab = (ofContainer ? !isContainer : fieldsArePrefabs) || go == null || field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 ||
+                        _prefabFields.Contains(t.Name + "." + field.Name);
                     var value = MakeValue(go, field.FieldType, field.Name, depth, asPrefab);
+                    FetchedComponents(t);
+                    if (value is Component fetchedOn && _fieldFetched.TryGetValue(field, out var fetchedTypes))
+                    {
+                        foreach (var e in fetchedTypes.Where(e => fetchedOn.gameObject.GetComponent(e) == null))
+                        {
+                            Fill(fetchedOn.gameObject.AddComponent(e), e, MaxDepth, false);
+                        }
+                    }
+
                     if (value is Component made && _extraComponents.TryGetValue(t.Name + "." + field.Name, out var extra))
                     {
                         foreach (var e in extra.Where(e => made.gameObject.GetComponent(e) == null))
@@ -185,7 +332,7 @@ namespace Dorvorio.Player
             if (element != null)
             {
                 var items = IsReference(element) && depth < MaxDepth
-                    ? ConcreteTypes(element).Select(t => MakeValue(owner, t, name, depth, asPrefab)).Where(v => v != null).ToList()
+                    ? ConcreteTypes(element, true).Select(t => MakeValue(owner, t, name, depth, asPrefab)).Where(v => v != null).ToList()
                     : new List<object>();
                 var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
                 items.ForEach(i => list.Add(i));
@@ -287,15 +434,16 @@ namespace Dorvorio.Player
             t.Namespace?.Contains("UI") == true || t.Namespace == "TMPro");
 
         /// <summary>The type itself when it can be made, else one of each concrete class of the program deriving from it.</summary>
-        private IEnumerable<Type> ConcreteTypes(Type type)
+        private IEnumerable<Type> ConcreteTypes(Type type, bool subclasses = false)
         {
-            if (!type.IsAbstract && !type.IsInterface)
+            // A list of a program class that others derive from (popups, widgets...) holds one of each.
+            if (!type.IsAbstract && !type.IsInterface && !(subclasses && _program.Contains(type.Assembly) && typeof(Object).IsAssignableFrom(type)))
             {
                 return new[] { type };
             }
 
             return _program.Append(type.Assembly).Distinct().SelectMany(Types)
-                .Where(t => !t.IsAbstract && !t.IsGenericTypeDefinition && type.IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
+                .Where(t => !t.IsAbstract && !t.IsGenericTypeDefinition && !t.ContainsGenericParameters && type.IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
                 .OrderBy(t => t.FullName);
         }
 
