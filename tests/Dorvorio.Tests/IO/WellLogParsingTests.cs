@@ -1,0 +1,74 @@
+using Dorvorio.Core.Utils;
+using Dorvorio.Models.WellLogs;
+using Xunit;
+
+namespace Dorvorio.Tests.IO
+{
+    /// <summary>
+    /// GenericLog.Parse, which every log type's Parse goes through: LAS text by LogIoDev, CSV by LogIoCsv.
+    /// </summary>
+    public class WellLogParsingTests
+    {
+        [Fact]
+        public void LasTextBecomesCurvesWithUnitsAndNulls()
+        {
+            const string las =
+                "~Version information\n" +
+                " VERS.   2.0 : CWLS LAS version 2.0\n" +
+                " WRAP.   NO  : One line per depth step\n" +
+                "~Well information\n" +
+                " STRT.M  1000.0 : Start depth\n" +
+                " STOP.M  1001.0 : Stop depth\n" +
+                " STEP.M  0.5    : Step\n" +
+                " NULL.   -999.25 : Null value\n" +
+                " WELL.   15/9-F-11 : Well name\n" +
+                "~Curve information\n" +
+                " DEPT.M     : Depth\n" +
+                " GR  .GAPI  : Gamma ray\n" +
+                "# data follows\n" +
+                "~A  DEPT  GR\n" +
+                " 1000.0  55.5\n" +
+                " 1000.5  -999.25\n" +
+                " 1001.0  61.0\n";
+
+            var log = GenericLog.Parse("well.A.LAS", las);
+
+            Assert.Equal("well.A.LAS", log.FileName);
+            Assert.Equal("15/9-F-11", log.WellboreName);
+            Assert.Equal(UnitSystem.Metric, log.DepthUnitSystem);
+            Assert.Equal("GAPI", log.Units["GR"]);
+            Assert.Equal(new[] { 1000.0, 1000.5, 1001.0 }, log.Values["DEPT"]);
+            Assert.Equal(55.5, log.Values["GR"][0]);
+            // The file's null value becomes NaN.
+            Assert.True(double.IsNaN(log.Values["GR"][1]));
+            Assert.Equal(61.0, log.Values["GR"][2]);
+        }
+
+        [Fact]
+        public void CsvTextBecomesNumericCurvesAndTextTypes()
+        {
+            const string csv =
+                "Wellbore,Depth,D_unit,GR,Ltype,Qtz\n" +
+                "25/8-C-20,1500.5,m,80.25,Sandstone,45\n" +
+                "25/8-C-20,1501.5,m,90.5,Shale,12.5\n";
+
+            var log = GenericLog.Parse("cuttings.csv", csv);
+
+            Assert.Equal("25/8-C-20", log.WellboreName);
+            Assert.Equal(UnitSystem.Metric, log.DepthUnitSystem);
+            Assert.Equal(new[] { 1500.5, 1501.5 }, log.Values["Depth"]);
+            Assert.Equal(new[] { 80.25, 90.5 }, log.Values["GR"]);
+            Assert.Equal("GAPI", log.Units["GR"]);
+            Assert.Equal("%", log.Units["Qtz"]);
+            Assert.Equal(new[] { "Sandstone", "Shale" }, log.ValuesString["Ltype"]);
+            Assert.False(log.Values.ContainsKey("Wellbore"));
+        }
+
+        [Fact]
+        public void EmptyTextOrAnUnknownFileTypeIsRefused()
+        {
+            Assert.Throws<UnityEngine.MissingReferenceException>(() => GenericLog.Parse("a.las", "  "));
+            Assert.Throws<System.NotImplementedException>(() => GenericLog.Parse("a.txt", "x"));
+        }
+    }
+}

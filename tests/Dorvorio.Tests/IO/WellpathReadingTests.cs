@@ -1,0 +1,52 @@
+using Dorvorio.Core.Managers.ContentManagers;
+using Dorvorio.Models.Wellpath;
+using Xunit;
+
+namespace Dorvorio.Tests.IO
+{
+    /// <summary>
+    /// Petrel ASCII well traces read by WellpathManager.LoadWellpathRawFromText (WellpathIoPetrelDev), as the
+    /// cloud download hands them over.
+    /// </summary>
+    public class WellpathReadingTests
+    {
+        [Fact]
+        public void PetrelTraceTextBecomesAWellpathFoundByWellboreName()
+        {
+            const string trace =
+                "# WELL TRACE FROM PETREL\n" +
+                "# WELL NAME:              15/9-F-11\n" +
+                "# WELL HEAD X-COORDINATE: 435050.21 (m)\n" +
+                "# WELL DATUM (KB, Kelly bushing, from MSL): 54.9 m\n" +
+                "# WELL OFFSET (MD ) REFERENCED TO: MAP ZERO POINT\n" +
+                "# XYZ TRACE IS GIVEN IN COORDINATE SYSTEM ED50-UTM31 Zone 31N\n" +
+                "#======================================================================\n" +
+                "      MD              X               Y              Z\n" +
+                "  0.00  435050.21  6478572.05  54.90\n" +
+                "  100.50  435051.00  6478573.50  -45.60\n" +
+                "  250.00  435060.75  6478590.25  -195.10\n";
+
+            var manager = new WellpathManager();
+            var wellpath = manager.LoadWellpathRawFromText(trace);
+
+            Assert.NotSame(WellpathRaw.NoneExisting, wellpath);
+            Assert.Equal("15/9-F-11", wellpath.Wellbore);
+            Assert.Equal(54.9, wellpath.KellyBushing);
+            Assert.Equal(31, wellpath.UtmZone);
+            Assert.Equal(new[] { 0.0, 100.5, 250.0 }, wellpath.Md);
+            Assert.Equal(435060.75, wellpath.X[2]);
+            Assert.Equal(6478573.5, wellpath.Y[1]);
+            Assert.Equal(-195.1, wellpath.Z[2]);
+            Assert.Same(wellpath, manager.GetWellpath("15/9-F-11"));
+        }
+
+        [Fact]
+        public void TextWithoutThePetrelHeaderOrWithABadRowGivesNoneExisting()
+        {
+            var manager = new WellpathManager();
+
+            Assert.Same(WellpathRaw.NoneExisting, manager.LoadWellpathRawFromText("MD X Y Z\n1 2 3 4\n"));
+            Assert.Same(WellpathRaw.NoneExisting, manager.LoadWellpathRawFromText("# WELL TRACE FROM PETREL\n MD X Y Z\n1 2 3\n"));
+        }
+    }
+}
