@@ -45,6 +45,8 @@ namespace Dorvorio.Player
         private static readonly Dictionary<string, (string, Type[])[]> ExtraChildren = new Dictionary<string, (string, Type[])[]>
         {
             ["Button"] = new[] { ("Text (TMP)", new[] { typeof(TMPro.TextMeshProUGUI) }) },
+            // The hidden-text overlay sits in a holder that MainCanvas switches off (its parent).
+            ["MainCanvas"] = new[] { ("HiddenTextOverlayHolder/HiddenTextOverlay", new[] { typeof(TMPro.TextMeshProUGUI) }) },
             ["Scrollbar"] = new[] { ("Sliding Area/HandleRect", new[] { typeof(Image) }) },
             ["Slider"] = new[] { ("Background", new[] { typeof(Image) }), ("Fill Area/FillRect", new[] { typeof(Image) }), ("Handle Slide Area/HandleRect", new[] { typeof(Image) }) },
             ["Toggle"] = new[] { ("Background", new[] { typeof(Image) }), ("Label", new[] { typeof(TMPro.TextMeshProUGUI) }) },
@@ -66,6 +68,9 @@ namespace Dorvorio.Player
         /// <summary>Fields that hold a prefab (the code instantiates them) without "prefab" in their name.</summary>
         private static readonly string[] PrefabFields = { "WellpathViewHandler._pathLabel" };
 
+        /// <summary>Arrays whose elements the code reads by index, with the length their prefab gives them.</summary>
+        private static readonly Dictionary<string, int> ArrayLengths = new Dictionary<string, int> { ["SelectionTaskbar._borders"] = 2, ["RadioButtonGroup._buttons"] = 3 };
+
         /// <summary>Errors and exceptions logged since Run started.</summary>
         public static int Errors { get; private set; }
 
@@ -84,11 +89,12 @@ namespace Dorvorio.Player
             var url = apiBaseUrl.TrimEnd('/') + "/";
             DorvorioConstants.DevBaseUrl = DorvorioConstants.BetaBaseUrl = DorvorioConstants.ProdBaseUrl = url;
             Application.persistentDataPath = dataFolder;
-            var builder = new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value), ExtraChildren, PrefabFields);
+            var builder = new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value), ExtraChildren, PrefabFields, ArrayLengths);
 
             var managers = new GameObject("Managers");
             builder.AddToScene("ScreenshotManager", false, null, typeof(AlmostEngine.Screenshot.ScreenshotManager)).transform.SetParent(managers.transform);
             builder.AddToScene("EventSystem", false, null, T("UnityEngine.EventSystems.EventSystem, UnityEngine.UI"));
+            builder.AddToScene("TextSizeMeasurer", false, null, typeof(RectTransform), T("Dorvorio.Pres.MonoBehaviours.UI.Utility.TextSizeMeasurer"));
             builder.AddToScene("PrefabContainer", false, null, T("Dorvorio.Pres.MonoBehaviours.Container.PrefabContainer"));
             var map = builder.AddToScene("MapNavigation", false, null, T("Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers.MapNavigationHandler"));
             builder.AddToScene("WellpathNavigation", false, null, T("Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers.WellpathNavigationHandler"),

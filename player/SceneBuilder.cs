@@ -18,7 +18,7 @@ namespace Dorvorio.Player
     /// </summary>
     public sealed class SceneBuilder
     {
-        private const int MaxDepth = 12;
+        private const int MaxDepth = 16;
         private const BindingFlags InstanceFields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         private readonly Assembly[] _program;
@@ -26,6 +26,7 @@ namespace Dorvorio.Player
         private readonly Dictionary<string, Type[]> _extraComponents;
         private readonly Dictionary<string, (string Name, Type[] Components)[]> _extraChildren;
         private readonly HashSet<string> _prefabFields;
+        private readonly Dictionary<string, int> _arrayLengths;
         private readonly List<GameObject> _scene = new List<GameObject>();
 
         /// <summary>
@@ -33,11 +34,14 @@ namespace Dorvorio.Player
         /// ("Class") or field ("Class.field"), the components its object carries without a field for them (the
         /// code looks them up with GetComponent). extraChildren names, per component class name, the children its
         /// object carries as Unity's UI menu makes them (a button's label, a toggle's background and label).
-        /// prefabFields ("Class.field") are fields that hold a prefab without saying so in their name.
+        /// prefabFields ("Class.field") are fields that hold a prefab without saying so in their name; arrayLengths
+        /// gives the length of arrays whose elements the code reads by index (otherwise one of each kind).
         /// </summary>
         public SceneBuilder(IEnumerable<Assembly> program, Dictionary<string, Type[]> extraComponents = null,
-            Dictionary<string, (string Name, Type[] Components)[]> extraChildren = null, IEnumerable<string> prefabFields = null)
+            Dictionary<string, (string Name, Type[] Components)[]> extraChildren = null, IEnumerable<string> prefabFields = null,
+            Dictionary<string, int> arrayLengths = null)
         {
+            _arrayLengths = arrayLengths ?? new Dictionary<string, int>();
             _prefabFields = new HashSet<string>(prefabFields ?? Enumerable.Empty<string>());
             _program = program.ToArray();
             _extraComponents = extraComponents ?? new Dictionary<string, Type[]>();
@@ -112,14 +116,14 @@ namespace Dorvorio.Player
             var component = go.GetComponent(type) ?? go.AddComponent(type);
             foreach (var t in FetchedComponents(type).Where(t => go.GetComponent(t) == null && !(t == typeof(Transform) || t == typeof(RectTransform))))
             {
-                Fill(go.AddComponent(t), t, MaxDepth, false);
+                Fill(AddComponent(go, t), t, MaxDepth, false);
             }
 
             if (_extraComponents.TryGetValue(type.Name, out var extra))
             {
                 foreach (var t in extra.Where(t => go.GetComponent(t) == null))
                 {
-                    Fill(go.AddComponent(t), t, MaxDepth, false);
+                    Fill(AddComponent(go, t), t, MaxDepth, false);
                 }
             }
 
@@ -225,6 +229,12 @@ namespace Dorvorio.Player
                             if (called.Name == "GetComponent" && called.IsGenericMethod && (called.DeclaringType == typeof(Component) || called.DeclaringType == typeof(GameObject)))
                             {
                                 var fetched = called.GetGenericArguments()[0];
+                                if ((fetched.IsAbstract || fetched.IsInterface) && !fetched.IsGenericParameter && typeof(Component).IsAssignableFrom(fetched))
+                                {
+                                    // An abstract one (a TMP_Text) is the concrete kind that fits the object.
+                                    fetched = ConcreteTypes(fetched).OrderBy(c => IsUi(c) == IsUi(type) ? 0 : 1).ThenBy(c => c.Assembly == fetched.Assembly ? 0 : 1).FirstOrDefault() ?? fetched;
+                                }
+
                                 if (!fetched.IsAbstract && !fetched.IsInterface && !fetched.IsGenericParameter && typeof(Component).IsAssignableFrom(fetched))
                                 {
                                     if (OnOwnObject(method, il, at))
@@ -298,12 +308,20 @@ namespace Dorvorio.Player
                     var asPrefab = (ofContainer ? !isContainer : fieldsArePrefabs) || go == null || field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 ||
                         _prefabFields.Contains(t.Name + "." + field.Name);
                     var value = MakeValue(go, field.FieldType, field.Name, depth, asPrefab);
+                    for (var n = (value as Array)?.Length ?? 0; n > 0 && _arrayLengths.TryGetValue(t.Name + "." + field.Name, out var length) && n < length; n++)
+                    {
+                        var longer = Array.CreateInstance(field.FieldType.GetElementType(), n + 1);
+                        ((Array)value).CopyTo(longer, 0);
+                        longer.SetValue(MakeValue(go, field.FieldType.GetElementType(), field.Name + n, depth, asPrefab), n);
+                        value = longer;
+                    }
+
                     FetchedComponents(t);
                     if (value is Component fetchedOn && _fieldFetched.TryGetValue(field, out var fetchedTypes))
                     {
                         foreach (var e in fetchedTypes.Where(e => fetchedOn.gameObject.GetComponent(e) == null))
                         {
-                            Fill(fetchedOn.gameObject.AddComponent(e), e, MaxDepth, false);
+                            Fill(AddComponent(fetchedOn.gameObject, e), e, MaxDepth, false);
                         }
                     }
 
@@ -311,7 +329,7 @@ namespace Dorvorio.Player
                     {
                         foreach (var e in extra.Where(e => made.gameObject.GetComponent(e) == null))
                         {
-                            made.gameObject.AddComponent(e);
+                            AddComponent(made.gameObject, e);
                         }
                     }
                     if (value != null)
@@ -357,6 +375,7 @@ namespace Dorvorio.Player
                 return made == null ? null : typeof(ScriptableObject).IsAssignableFrom(type) ? Prefab(made, depth) : Placeholder(made);
             }
 
+            var declaredType = type;
             if (type.IsAbstract || type.IsInterface)
             {
                 var ui = owner != null && owner.transform is RectTransform;
@@ -379,9 +398,9 @@ namespace Dorvorio.Player
             // A child that the object already has under the field's name (a control's template, label...) is referenced.
             var named = owner?.GetComponentsInChildren<Transform>(true)?.FirstOrDefault(c => c != owner.transform &&
                 string.Equals(c.name.Replace(" ", ""), childName.StartsWith("m_") ? childName.Substring(2) : childName, StringComparison.OrdinalIgnoreCase));
-            if (named != null && (type == typeof(GameObject) ? true : named.GetComponent(type) != null))
+            if (named != null && (type == typeof(GameObject) ? true : named.GetComponent(declaredType) != null))
             {
-                return type == typeof(GameObject) ? named.gameObject : named.GetComponent(type);
+                return type == typeof(GameObject) ? named.gameObject : named.GetComponent(declaredType);
             }
 
             if (depth >= MaxDepth)
@@ -431,7 +450,7 @@ namespace Dorvorio.Player
 
         private static bool IsUi(Type t) => t != typeof(Transform) && (typeof(RectTransform).IsAssignableFrom(t) ||
             t.GetCustomAttributes<RequireComponent>(true).Any(r => r.m_Type0 == typeof(RectTransform)) ||
-            t.Namespace?.Contains("UI") == true || t.Namespace == "TMPro");
+            t.Namespace?.Contains("UI") == true || (t.Namespace == "TMPro" && t.Name != "TextMeshPro"));
 
         /// <summary>The type itself when it can be made, else one of each concrete class of the program deriving from it.</summary>
         private IEnumerable<Type> ConcreteTypes(Type type, bool subclasses = false)

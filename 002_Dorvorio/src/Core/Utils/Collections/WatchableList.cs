@@ -167,27 +167,7 @@ namespace Dorvorio.Core.Utils.Collections
             Notify();
         }
 
-        /// <summary>
-        /// Brings a mirror of this list up to date: calls onAdd for each item of this list missing
-        /// from current, and onRemove for each item of current no longer in this list.
-        /// </summary>
-        public void SyncCollection(IEnumerable<T> current, Action<T> onAdd, Action<T> onRemove)
-        {
-            var existing = current?.ToList() ?? new List<T>();
-            var wanted = new HashSet<T>(_items);
-            foreach (var item in existing)
-            {
-                if (!wanted.Contains(item)) onRemove?.Invoke(item);
-            }
-
-            var had = new HashSet<T>(existing);
-            foreach (var item in _items.ToArray())
-            {
-                if (!had.Contains(item)) onAdd?.Invoke(item);
-            }
-        }
-
-        /// <summary>
+/// <summary>
         /// Runs the action on each item (over a snapshot, so the action may change the list).
         /// </summary>
         public void ForEach(Action<T> action)
