@@ -31,6 +31,9 @@ namespace Dorvorio.Player
             ["MainCanvas.GraphTooltip"] = new[] { typeof(Image) },
             ["WellpathNavigationHandler._cursorIndicator"] = new[] { typeof(MeshFilter), typeof(MeshRenderer) },
             ["WellpathNavigationHandler._flatOnIndicator"] = new[] { typeof(MeshFilter), typeof(MeshRenderer) },
+            ["WellpathTaskbar._colorWellpthToggle"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Utility.ToggleButtonSpriteSwap") },
+            ["WellpathTaskbar._labelWellpathColorsToggle"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Utility.ToggleButtonSpriteSwap") },
+            ["WellpathTaskbar._cuttingsPhotoToggle"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Utility.ToggleButtonSpriteSwap") },
             ["WellpathLabel"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.FadeableElement") },
             // A bare rect of a prefab is mostly a panel or a bar with its Image; Unity's UI menu gives these controls an Image as their background.
             ["RectTransform"] = new[] { typeof(Image) },
