@@ -36,8 +36,9 @@ namespace Dorvorio.Core.DataLayer
         public override int GetHashCode() => HashCode.Combine(SourceName, FileName, Owner);
 
         /// <summary>
-        /// The owner's name, or the stored owner name when there is no owner.
+        /// The owner's name, or the stored owner name when there is no owner or it has no name
+        /// (the empty provider of a data set the user made).
         /// </summary>
-        public string GetOwnerName() => Owner?.Name ?? OwnerName;
+        public string GetOwnerName() => string.IsNullOrEmpty(Owner?.Name) ? OwnerName : Owner.Name;
     }
 }

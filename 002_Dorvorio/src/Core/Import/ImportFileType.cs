@@ -8,10 +8,14 @@ namespace Dorvorio.Core.Import
         Unknown,
         ShapeFile,
         Json,
-        GeoJson,
         Surface,
         Attachment,
         ProductionProfile,
-        Las
+        Las,
+        /// <summary>
+        /// The same kind as Json: the file check gives .json and .geojson files Json, and the
+        /// attribute mapping of the shape import asks for GeoJson.
+        /// </summary>
+        GeoJson = Json
     }
 }

@@ -43,6 +43,16 @@ namespace Dorvorio.Core.Managers.AppManagers
         /// <summary>The JSON last read from or written to the cloud per source, to skip unchanged writes.</summary>
         private readonly Dictionary<Guid, string> _cloudJson = new Dictionary<Guid, string>();
 
+        /// <summary>Sources with a write in flight, and those changed meanwhile (written again after it).</summary>
+        private readonly HashSet<Guid> _uploading = new HashSet<Guid>();
+        private readonly HashSet<Guid> _uploadAgain = new HashSet<Guid>();
+
+        /// <summary>
+        /// Sources made here that no fetch has listed yet: a fetch sent before their creation
+        /// reached the cloud must not remove them.
+        /// </summary>
+        private readonly HashSet<Guid> _createdHere = new HashSet<Guid>();
+
         private bool _dependenciesLoaded;
         private Action _onDependenciesLoaded;
 
@@ -135,6 +145,7 @@ namespace Dorvorio.Core.Managers.AppManagers
         {
             foreach (var dto in dtos)
             {
+                _createdHere.Remove(dto.ContentId);
                 var dataSource = _dataSources.FirstOrDefault(d => d.ContentId.Equals(dto.ContentId));
                 if (dataSource != null)
                 {
@@ -151,7 +162,7 @@ namespace Dorvorio.Core.Managers.AppManagers
                 _cloudJson[dto.ContentId] = JsonConvert.SerializeObject(ToDto(dataSource));
             }
 
-            foreach (var gone in _dataSources.Where(d => dtos.All(dto => !dto.ContentId.Equals(d.ContentId))).ToArray())
+            foreach (var gone in _dataSources.Where(d => !_createdHere.Contains(d.ContentId) && dtos.All(dto => !dto.ContentId.Equals(d.ContentId))).ToArray())
             {
                 _dataSources.Remove(gone);
                 gone.OnUpdated -= Upload;
@@ -197,10 +208,18 @@ namespace Dorvorio.Core.Managers.AppManagers
 
         /// <summary>
         /// Writes the source to the cloud unless it equals what the cloud holds. The first write
-        /// of a source creates its content.
+        /// of a source creates its content. One write per source at a time: a change while one is
+        /// in flight (an update could otherwise reach the server before the creation) is written
+        /// when it has finished.
         /// </summary>
         private void Upload(IEditableDataSource source)
         {
+            if (_uploading.Contains(source.ContentId))
+            {
+                _uploadAgain.Add(source.ContentId);
+                return;
+            }
+
             var json = JsonConvert.SerializeObject(ToDto(source));
             var exists = _cloudJson.TryGetValue(source.ContentId, out var cloudJson);
             if (exists && cloudJson == json)
@@ -213,8 +232,10 @@ namespace Dorvorio.Core.Managers.AppManagers
             // Recorded before the reply, so a change in the next frame updates instead of
             // creating the source again.
             _cloudJson[source.ContentId] = json;
+            _uploading.Add(source.ContentId);
             OnRequestFinishedDelegate onDone = (req, res) =>
             {
+                _uploading.Remove(source.ContentId);
                 if (IsOk(res))
                 {
                     DataSourceUploaded?.Invoke(source);
@@ -227,6 +248,9 @@ namespace Dorvorio.Core.Managers.AppManagers
                     else
                         _cloudJson[source.ContentId] = cloudJson;
                 }
+
+                if (_uploadAgain.Remove(source.ContentId))
+                    Upload(source);
             };
 
             if (exists)
@@ -246,6 +270,7 @@ namespace Dorvorio.Core.Managers.AppManagers
         {
             var dto = new DataSourceDto(contentId, name, description, DateTime.UtcNow, subLayers);
             var dataSource = FromDto(dto);
+            _createdHere.Add(contentId);
             AddDataSource(dataSource);
             Upload(dataSource);
             OnDataSourcesUpdated?.Invoke(_dataSources);
@@ -305,6 +330,7 @@ namespace Dorvorio.Core.Managers.AppManagers
             }
 
             _cloudJson.Remove(dataSource.ContentId);
+            _createdHere.Remove(dataSource.ContentId);
             OnDataSourcesUpdated?.Invoke(_dataSources);
         }
 
