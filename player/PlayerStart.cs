@@ -34,6 +34,8 @@ namespace Dorvorio.Player
             ["WellpathTaskbar._colorWellpthToggle"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Utility.ToggleButtonSpriteSwap") },
             ["WellpathTaskbar._labelWellpathColorsToggle"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Utility.ToggleButtonSpriteSwap") },
             ["WellpathTaskbar._cuttingsPhotoToggle"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Utility.ToggleButtonSpriteSwap") },
+            ["WellpathTaskbar"] = new[] { typeof(Image) },
+            ["TableView"] = new[] { typeof(ScrollRect) },
             ["WellpathLabel"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.FadeableElement") },
             // A bare rect of a prefab is mostly a panel or a bar with its Image; Unity's UI menu gives these controls an Image as their background.
             ["RectTransform"] = new[] { typeof(Image) },
@@ -49,7 +51,10 @@ namespace Dorvorio.Player
         {
             ["Button"] = new[] { ("Text (TMP)", new[] { typeof(TMPro.TextMeshProUGUI) }) },
             // The hidden-text overlay sits in a holder that MainCanvas switches off (its parent).
-            ["MainCanvas"] = new[] { ("HiddenTextOverlayHolder/HiddenTextOverlay", new[] { typeof(TMPro.TextMeshProUGUI) }) },
+            ["MainCanvas"] = new[] { ("HiddenTextOverlayHolder", new[] { typeof(Image) }), ("HiddenTextOverlayHolder/HiddenTextOverlay", new[] { typeof(TMPro.TextMeshProUGUI) }) },
+            ["ModalsContainer"] = new[] { ("Header", new[] { typeof(Image) }), ("Header/ModalLabel", new[] { typeof(TMPro.TextMeshProUGUI) }) },
+            ["MainCanvas.GraphTooltip"] = new[] { ("Text", new[] { typeof(TMPro.TextMeshProUGUI) }) },
+            ["SearchableDropdown"] = new[] { ("Background", new[] { typeof(Image) }) },
             ["Scrollbar"] = new[] { ("Sliding Area/HandleRect", new[] { typeof(Image) }) },
             ["Slider"] = new[] { ("Background", new[] { typeof(Image) }), ("Fill Area/FillRect", new[] { typeof(Image) }), ("Handle Slide Area/HandleRect", new[] { typeof(Image) }) },
             ["Toggle"] = new[] { ("Background", new[] { typeof(Image) }), ("Label", new[] { typeof(TMPro.TextMeshProUGUI) }) },

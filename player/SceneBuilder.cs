@@ -127,9 +127,16 @@ namespace Dorvorio.Player
                 }
             }
 
+            AddChildren(go, type.Name);
+            return component;
+        }
+
+        /// <summary>The children that extraChildren names for the key (a class, or "Class.field").</summary>
+        private void AddChildren(GameObject go, string key)
+        {
             // All the children first, then their components, so that their fields can reference each other.
             var made = new List<(Transform, Type[])>();
-            foreach (var (path, components) in _extraChildren.TryGetValue(type.Name, out var children) ? children : Array.Empty<(string, Type[])>())
+            foreach (var (path, components) in _extraChildren.TryGetValue(key, out var children) ? children : Array.Empty<(string, Type[])>())
             {
                 var parent = go.transform;
                 foreach (var name in path.Split('/'))
@@ -150,7 +157,6 @@ namespace Dorvorio.Player
             made.ForEach(m => m.Item2.ToList().ForEach(t => AddComponent(m.Item1.gameObject, t)));
             made.ForEach(m => m.Item2.ToList().ForEach(t => Fill(m.Item1.GetComponent(t), t, MaxDepth, false)));
 
-            return component;
         }
 
         private readonly Dictionary<Type, Type[]> _fetched = new Dictionary<Type, Type[]>();
@@ -325,12 +331,18 @@ namespace Dorvorio.Player
                         }
                     }
 
-                    if (value is Component made && _extraComponents.TryGetValue(t.Name + "." + field.Name, out var extra))
+                    var madeObject = (value as Component)?.gameObject ?? value as GameObject;
+                    if (madeObject != null && _extraComponents.TryGetValue(t.Name + "." + field.Name, out var extra))
                     {
-                        foreach (var e in extra.Where(e => made.gameObject.GetComponent(e) == null))
+                        foreach (var e in extra.Where(e => madeObject.GetComponent(e) == null))
                         {
-                            AddComponent(made.gameObject, e);
+                            AddComponent(madeObject, e);
                         }
+                    }
+
+                    if (madeObject != null)
+                    {
+                        AddChildren(madeObject, t.Name + "." + field.Name);
                     }
                     if (value != null)
                     {

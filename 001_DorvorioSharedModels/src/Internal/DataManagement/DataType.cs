@@ -10,6 +10,11 @@ namespace Dorvorio.Shared.Models.Internal.DataManagement
         /// position.
         /// </summary>
         NotSet,
+
+        /// <summary>
+        /// Another name for NotSet: an unknown or missing data type, as read from text that names no member.
+        /// </summary>
+        None = NotSet,
         StructuralElement,
         FaultsBoundary,
         PlayOutline,
@@ -47,11 +52,6 @@ namespace Dorvorio.Shared.Models.Internal.DataManagement
         DeepSeaMineral,
         Baa,
         Coral,
-
-        /// <summary>
-        /// An unknown or missing data type, as read from text that names no member.
-        /// </summary>
-        None,
 
         /// <summary>
         /// Import data types the import loader names and refuses; added last so no stored integer
