@@ -188,18 +188,21 @@ namespace Dorvorio.Player
             return finished;
         }
 
-        /// <summary>Prints the data sources and the map objects of their layers.</summary>
+        /// <summary>Prints the data sources with their layers, and the map layers with their map objects.</summary>
         public static void Report()
         {
             var dataManager = Get(T("Dorvorio.Core.Managers.AppManagers.DataManager"), "Instance");
             foreach (var source in (Get(dataManager, "DataSources") as IEnumerable)?.Cast<object>() ?? Enumerable.Empty<object>())
             {
-                Console.WriteLine("[player] data source " + Get(source, "Name"));
-                foreach (var layer in (Get(source, "SubLayers") as IEnumerable)?.Cast<object>() ?? Enumerable.Empty<object>())
-                {
-                    var count = (Get(layer, "MapObjects") as IEnumerable)?.Cast<object>().Count();
-                    Console.WriteLine($"[player]   layer {Get(layer, "Name")}: {Get(layer, "State")}, {count?.ToString() ?? "no"} map objects");
-                }
+                Console.WriteLine("[player] data source " + Get(source, "Name") + ": " + string.Join(", ",
+                    ((Get(source, "SubLayers") as IEnumerable)?.Cast<object>() ?? Enumerable.Empty<object>()).Select(l => $"{Get(l, "Name")} {Get(Get(l, "State"), "Value")}")));
+            }
+
+            var layerManager = Get(T("Dorvorio.Core.Managers.AppManagers.LayerManager"), "Instance");
+            foreach (var layer in (Get(layerManager, "SubLayers") as IEnumerable)?.Cast<object>() ?? Enumerable.Empty<object>())
+            {
+                var count = (Get(layer, "MapObjects") as IEnumerable)?.Cast<object>().Count();
+                Console.WriteLine($"[player] map layer {Get(layer, "Name")}: {count?.ToString() ?? "no"} map objects");
             }
 
             Console.WriteLine($"[player] initialization finished: {InitializationFinished}, {Errors} errors logged");

@@ -29,42 +29,41 @@ namespace Dorvorio.Tests.Player
         {
             var sourceId = Guid.NewGuid();
             var layerId = Guid.NewGuid();
-            var featuresId = Guid.NewGuid();
             var store = Path.Combine(_server.DataFolder, "store");
-            Content(store, featuresId, "Facility", "features.geojson", @"{ ""type"": ""FeatureCollection"", ""features"": [
-  { ""type"": ""Feature"", ""properties"": { ""name"": ""A"" }, ""geometry"": { ""type"": ""Point"", ""coordinates"": [ 2.1, 60.1 ] } },
-  { ""type"": ""Feature"", ""properties"": { ""name"": ""B"" }, ""geometry"": { ""type"": ""Point"", ""coordinates"": [ 2.5, 60.4 ] } },
-  { ""type"": ""Feature"", ""properties"": { ""name"": ""C"" }, ""geometry"": { ""type"": ""Point"", ""coordinates"": [ 3.0, 61.0 ] } } ] }");
-            Content(store, sourceId, "DataSource", null, null);
-            Directory.CreateDirectory(Path.Combine(store, "cosmos", sourceId.ToString()));
-            File.WriteAllText(Path.Combine(store, "cosmos", sourceId.ToString(), "DataSource.json.json"), $@"{{
-  ""ContentId"": ""{sourceId}"", ""ContentType"": ""DataSource"", ""FileName"": ""DataSource.json"", ""TenantId"": {ApiServerFixture.TenantId},
-  ""Name"": ""Test source"", ""Description"": """", ""UpdatedOn"": ""2026-01-01T00:00:00Z"",
+            var features = new[] { ("A", "2.1, 60.1"), ("B", "2.5, 60.4"), ("C", "3.0, 61.0") }.Select(f =>
+            {
+                var id = Guid.NewGuid();
+                Item(store, id, "Facility", "Facility", $@"{{ ""type"": ""Feature"", ""geometry"": {{ ""type"": ""Point"", ""coordinates"": [ {f.Item2} ] }},
+  ""properties"": {{ ""ContentId"": ""{id}"", ""ContentType"": ""Facility"", ""DataType"": ""Facility"", ""Name"": ""{f.Item1}"", ""Kind"": ""Concrete Structure"" }} }}");
+                return $@"""{id}""";
+            }).ToList();
+            Item(store, sourceId, "DataSource", "DataSource.json", $@"{{ ""Name"": ""Test source"", ""Description"": """", ""UpdatedOn"": ""2026-01-01T00:00:00Z"",
   ""SubLayers"": [ {{ ""ContentId"": ""{layerId}"", ""Name"": ""Facilities"", ""Description"": """", ""NumberOfObjects"": 3,
     ""DataTypeInfoDto"": {{ ""Type"": ""Facility"", ""Kind"": ""Visualizable"", ""ContentType"": ""Facility"" }},
-    ""SetInfos"": [], ""LayerContent"": [ ""{featuresId}"" ] }} ]
-}}");
+    ""SetInfos"": [], ""LayerContent"": [ {string.Join(", ", features)} ] }} ] }}");
+            // The user's last session had the layer loaded, so the start loads and draws it.
+            Directory.CreateDirectory(Path.Combine(store, "prefs", "11"));
+            File.WriteAllText(Path.Combine(store, "prefs", "11", "DataModalSettings.json"),
+                $@"{{ ""DataModalSettings"": {{ ""LoadedData"": {{ ""{sourceId}"": [ ""{layerId}"" ] }} }} }}");
 
             PlayerLoop.Reset();
             PlayerStart.BuildScene(_server.BaseUrl, Path.Combine(_server.DataFolder, "player"));
             Assert.True(PlayerStart.Run(ApiServerFixture.Email, ApiServerFixture.Password, 90f));
 
             Assert.True(SceneInitBase.InitializationFinished);
-            var layer = DataManager.Instance.DataSources.Single().SubLayers.OfType<MapObjectSubLayer>().Single();
-            Assert.Equal(3, layer.MapObjects.Count());
+            var layer = LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Facilities");
+            Assert.Equal(new[] { "A", "B", "C" }, layer.MapObjects.Select(m => m.NameRef).OrderBy(n => n));
         }
 
-        /// <summary>A content record of the stand-in's store, with one file.</summary>
-        private static void Content(string store, Guid id, string type, string fileName, string file)
+        /// <summary>A content record of the stand-in's store with one document-store item.</summary>
+        private static void Item(string store, Guid id, string type, string fileName, string json)
         {
             Directory.CreateDirectory(Path.Combine(store, "content"));
             File.WriteAllText(Path.Combine(store, "content", id + ".json"), $@"{{ ""id"": ""{id}"", ""contentType"": ""{type}"",
-  ""tenantId"": {ApiServerFixture.TenantId}, ""creatorUserId"": 11, ""creationTime"": ""2026-01-01T00:00:00Z"", ""files"": [{(fileName == null ? "" : $@"""{fileName}""")}] }}");
-            if (fileName != null)
-            {
-                Directory.CreateDirectory(Path.Combine(store, "files", id.ToString()));
-                File.WriteAllText(Path.Combine(store, "files", id.ToString(), fileName), file);
-            }
+  ""tenantId"": {ApiServerFixture.TenantId}, ""creatorUserId"": 11, ""creationTime"": ""2026-01-01T00:00:00Z"", ""files"": [] }}");
+            Directory.CreateDirectory(Path.Combine(store, "cosmos", id.ToString()));
+            var item = json.TrimEnd().TrimEnd('}') + $@", ""ContentId"": ""{id}"", ""ContentType"": ""{type}"", ""FileName"": ""{fileName}"", ""TenantId"": {ApiServerFixture.TenantId} }}";
+            File.WriteAllText(Path.Combine(store, "cosmos", id.ToString(), fileName + ".json"), item);
         }
     }
 }
