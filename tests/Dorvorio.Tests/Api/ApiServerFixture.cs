@@ -37,20 +37,15 @@ namespace Dorvorio.Tests.Api
                 ""name"": ""Ann"", ""surname"": ""Smith"", ""timezone"": ""UTC"" }} ]
 }}");
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            BaseUrl = $"http://127.0.0.1:{port}/";
-
+            // Port 0: the server binds a free port itself and names it, so no other process can take it in between.
             _server = Process.Start(new ProcessStartInfo("dotnet")
             {
-                ArgumentList = { ServerAssembly(), "--port", port.ToString(), "--data", DataFolder },
+                ArgumentList = { ServerAssembly(), "--port", "0", "--data", DataFolder },
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
                 UseShellExecute = false
             });
-            WaitUntilListening(port);
+            BaseUrl = ReadServerUrl() + "/";
 
             DorvorioConstants.DevBaseUrl = BaseUrl;
             DorvorioConstants.BetaBaseUrl = BaseUrl;
@@ -95,26 +90,26 @@ namespace Dorvorio.Tests.Api
             return Path.Combine(root.FullName, "stubs", "DorvorioApiServer", "bin", configuration, testBin.Name, "DorvorioApiServer.dll");
         }
 
-        private void WaitUntilListening(int port)
+        private string ReadServerUrl()
         {
-            var watch = Stopwatch.StartNew();
-            while (watch.ElapsedMilliseconds < 20000)
+            const string marker = "Dorvorio API stand-in on ";
+            var line = _server.StandardOutput.ReadLineAsync();
+            while (line.Wait(20000) && line.Result != null)
             {
-                if (_server.HasExited)
+                if (line.Result.StartsWith(marker))
                 {
-                    throw new InvalidOperationException("The API stand-in stopped: " + _server.StandardError.ReadToEnd());
+                    // The server keeps writing; draining its output keeps it from blocking on a full pipe.
+                    _ = _server.StandardOutput.ReadToEndAsync();
+                    _ = _server.StandardError.ReadToEndAsync();
+                    return line.Result.Substring(marker.Length).Split(',')[0];
                 }
 
-                try
-                {
-                    using var client = new TcpClient();
-                    client.Connect(IPAddress.Loopback, port);
-                    return;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
+                line = _server.StandardOutput.ReadLineAsync();
+            }
+
+            if (_server.HasExited)
+            {
+                throw new InvalidOperationException("The API stand-in stopped: " + _server.StandardError.ReadToEnd());
             }
 
             throw new TimeoutException("The API stand-in did not start listening.");

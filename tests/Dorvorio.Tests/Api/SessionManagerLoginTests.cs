@@ -7,7 +7,8 @@ namespace Dorvorio.Tests.Api
     /// <summary>
     /// Sign-in through the session manager against the API stand-in.
     /// </summary>
-    public class SessionManagerLoginTests : IClassFixture<ApiServerFixture>
+    [Collection(SignedInSession.Name)]
+    public class SessionManagerLoginTests
     {
         public SessionManagerLoginTests(ApiServerFixture server)
         {
