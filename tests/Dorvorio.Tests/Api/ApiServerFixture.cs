@@ -25,7 +25,7 @@ namespace Dorvorio.Tests.Api
         public const string TenancyName = "acme";
         public const int TenantId = 3;
 
-        private readonly Process _server;
+        private Process _server;
 
         public ApiServerFixture()
         {
@@ -38,14 +38,26 @@ namespace Dorvorio.Tests.Api
 }}");
 
             // Port 0: the server binds a free port itself and names it, so no other process can take it in between.
-            _server = Process.Start(new ProcessStartInfo("dotnet")
+            // A server that stops before naming its address (seen rarely, with no output) is started again, up to three times.
+            for (var attempt = 1; ; attempt++)
             {
-                ArgumentList = { ServerAssembly(), "--port", "0", "--data", DataFolder },
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                UseShellExecute = false
-            });
-            BaseUrl = ReadServerUrl() + "/";
+                _server = Process.Start(new ProcessStartInfo("dotnet")
+                {
+                    ArgumentList = { ServerAssembly(), "--port", "0", "--data", DataFolder },
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true,
+                    UseShellExecute = false
+                });
+                try
+                {
+                    BaseUrl = ReadServerUrl() + "/";
+                    break;
+                }
+                catch (InvalidOperationException) when (attempt < 3)
+                {
+                    _server.Dispose();
+                }
+            }
 
             DorvorioConstants.DevBaseUrl = BaseUrl;
             DorvorioConstants.BetaBaseUrl = BaseUrl;
@@ -109,7 +121,7 @@ namespace Dorvorio.Tests.Api
 
             if (_server.HasExited)
             {
-                throw new InvalidOperationException("The API stand-in stopped: " + _server.StandardError.ReadToEnd());
+                throw new InvalidOperationException($"The API stand-in stopped ({_server.ExitCode}): " + _server.StandardError.ReadToEnd());
             }
 
             throw new TimeoutException("The API stand-in did not start listening.");
