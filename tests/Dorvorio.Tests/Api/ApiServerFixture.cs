@@ -25,7 +25,7 @@ namespace Dorvorio.Tests.Api
         public const string TenancyName = "acme";
         public const int TenantId = 3;
 
-        private readonly Process _server;
+        private Process _server;
 
         public ApiServerFixture()
         {
@@ -37,20 +37,27 @@ namespace Dorvorio.Tests.Api
                 ""name"": ""Ann"", ""surname"": ""Smith"", ""timezone"": ""UTC"" }} ]
 }}");
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            BaseUrl = $"http://127.0.0.1:{port}/";
-
-            _server = Process.Start(new ProcessStartInfo("dotnet")
+            // Port 0: the server binds a free port itself and names it, so no other process can take it in between.
+            // A server that stops before naming its address (seen rarely, with no output) is started again, up to three times.
+            for (var attempt = 1; ; attempt++)
             {
-                ArgumentList = { ServerAssembly(), "--port", port.ToString(), "--data", DataFolder },
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                UseShellExecute = false
-            });
-            WaitUntilListening(port);
+                _server = Process.Start(new ProcessStartInfo("dotnet")
+                {
+                    ArgumentList = { ServerAssembly(), "--port", "0", "--data", DataFolder },
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true,
+                    UseShellExecute = false
+                });
+                try
+                {
+                    BaseUrl = ReadServerUrl() + "/";
+                    break;
+                }
+                catch (InvalidOperationException) when (attempt < 3)
+                {
+                    _server.Dispose();
+                }
+            }
 
             DorvorioConstants.DevBaseUrl = BaseUrl;
             DorvorioConstants.BetaBaseUrl = BaseUrl;
@@ -95,26 +102,26 @@ namespace Dorvorio.Tests.Api
             return Path.Combine(root.FullName, "stubs", "DorvorioApiServer", "bin", configuration, testBin.Name, "DorvorioApiServer.dll");
         }
 
-        private void WaitUntilListening(int port)
+        private string ReadServerUrl()
         {
-            var watch = Stopwatch.StartNew();
-            while (watch.ElapsedMilliseconds < 20000)
+            const string marker = "Dorvorio API stand-in on ";
+            var line = _server.StandardOutput.ReadLineAsync();
+            while (line.Wait(20000) && line.Result != null)
             {
-                if (_server.HasExited)
+                if (line.Result.StartsWith(marker))
                 {
-                    throw new InvalidOperationException("The API stand-in stopped: " + _server.StandardError.ReadToEnd());
+                    // The server keeps writing; draining its output keeps it from blocking on a full pipe.
+                    _ = _server.StandardOutput.ReadToEndAsync();
+                    _ = _server.StandardError.ReadToEndAsync();
+                    return line.Result.Substring(marker.Length).Split(',')[0];
                 }
 
-                try
-                {
-                    using var client = new TcpClient();
-                    client.Connect(IPAddress.Loopback, port);
-                    return;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
+                line = _server.StandardOutput.ReadLineAsync();
+            }
+
+            if (_server.HasExited)
+            {
+                throw new InvalidOperationException($"The API stand-in stopped ({_server.ExitCode}): " + _server.StandardError.ReadToEnd());
             }
 
             throw new TimeoutException("The API stand-in did not start listening.");
