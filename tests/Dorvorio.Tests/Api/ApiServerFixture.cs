@@ -59,6 +59,12 @@ namespace Dorvorio.Tests.Api
                 }
             }
 
+            PointProgramAtServer();
+        }
+
+        /// <summary>Points DorvorioConstants' base URLs (what a new SessionManager's API client uses) at this stand-in.</summary>
+        public void PointProgramAtServer()
+        {
             DorvorioConstants.DevBaseUrl = BaseUrl;
             DorvorioConstants.BetaBaseUrl = BaseUrl;
             DorvorioConstants.ProdBaseUrl = BaseUrl;

@@ -1,5 +1,4 @@
 using Dorvorio.Core.Managers.AppManagers;
-using UnityEngine;
 using Xunit;
 
 namespace Dorvorio.Tests.Api
@@ -12,10 +11,8 @@ namespace Dorvorio.Tests.Api
     {
         public SessionManagerLoginTests(ApiServerFixture server)
         {
-            if (GameObject.Find("Managers") == null)
-            {
-                new GameObject("Managers");
-            }
+            // A fresh session for this collection's server, not yet signed in.
+            SignedInSession.Renew(server);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using Dorvorio.Core.Managers.AppManagers;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 
 namespace Dorvorio.Tests.Api
@@ -13,15 +14,39 @@ namespace Dorvorio.Tests.Api
     {
         public const string Name = "Signed-in session";
 
-        /// <summary>The session manager, signed in as the fixture's user.</summary>
-        public static SessionManager SignIn()
+        private static SessionManager _session;
+
+        /// <summary>Drops the session there is, so the next SessionManager.Instance is made anew for this server.</summary>
+        public static void Renew(ApiServerFixture server)
         {
             if (GameObject.Find("Managers") == null)
             {
                 new GameObject("Managers");
             }
 
-            var session = SessionManager.Instance;
+            server.PointProgramAtServer();
+            var existing = Object.FindObjectOfType<SessionManager>();
+            if (existing)
+            {
+                Object.DestroyImmediate(existing.gameObject);
+            }
+        }
+
+        /// <summary>
+        /// The session manager, signed in as the fixture's user against this collection's server. A session that
+        /// another test class left (made for another server) is dropped first, so the next one is made anew.
+        /// </summary>
+        public static SessionManager SignIn(ApiServerFixture server)
+        {
+
+            var existing = Object.FindObjectOfType<SessionManager>();
+            if (existing && (existing != _session || existing.CurrentUserInfo == null))
+            {
+                Renew(server);
+            }
+
+            server.PointProgramAtServer();
+            var session = _session = SessionManager.Instance;
             if (session.CurrentUserInfo == null)
             {
                 session.SetCurrentUserEmail(ApiServerFixture.Email);

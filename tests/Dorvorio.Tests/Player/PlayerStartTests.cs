@@ -46,13 +46,22 @@ namespace Dorvorio.Tests.Player
             File.WriteAllText(Path.Combine(store, "prefs", "11", "DataModalSettings.json"),
                 $@"{{ ""DataModalSettings"": {{ ""LoadedData"": {{ ""{sourceId}"": [ ""{layerId}"" ] }} }} }}");
 
-            PlayerLoop.Reset();
-            PlayerStart.BuildScene(_server.BaseUrl, Path.Combine(_server.DataFolder, "player"));
-            Assert.True(PlayerStart.Run(ApiServerFixture.Email, ApiServerFixture.Password, 90f));
+            // The program keeps paths under its data folder after the test, so that folder outlives this class's server.
+            var dataPath = Application.persistentDataPath;
+            try
+            {
+                PlayerLoop.Reset();
+                PlayerStart.BuildScene(_server.BaseUrl, Path.Combine(dataPath, "player-" + Guid.NewGuid()));
+                Assert.True(PlayerStart.Run(ApiServerFixture.Email, ApiServerFixture.Password, 90f));
 
-            Assert.True(SceneInitBase.InitializationFinished);
-            var layer = LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Facilities");
-            Assert.Equal(new[] { "A", "B", "C" }, layer.MapObjects.Select(m => m.NameRef).OrderBy(n => n));
+                Assert.True(SceneInitBase.InitializationFinished);
+                var layer = LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Facilities");
+                Assert.Equal(new[] { "A", "B", "C" }, layer.MapObjects.Select(m => m.NameRef).OrderBy(n => n));
+            }
+            finally
+            {
+                Application.persistentDataPath = dataPath;
+            }
         }
 
         /// <summary>A content record of the stand-in's store with one document-store item.</summary>

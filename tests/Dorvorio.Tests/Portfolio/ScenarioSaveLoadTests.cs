@@ -20,10 +20,14 @@ namespace Dorvorio.Tests.Portfolio
     [Collection(SignedInSession.Name)]
     public class ScenarioSaveLoadTests
     {
+        private readonly ApiServerFixture _server;
+
+        public ScenarioSaveLoadTests(ApiServerFixture server) => _server = server;
+
         [Fact]
         public void ASavedScenarioIsReadBackWithItsSettingsAndRenamedInPlace()
         {
-            SignedInSession.SignIn();
+            SignedInSession.SignIn(_server);
             var portfolio = (PortfolioManager)DataManagerFactory.GetPortfolioManager();
             var setId = Guid.NewGuid();
             var fieldId = Guid.NewGuid();

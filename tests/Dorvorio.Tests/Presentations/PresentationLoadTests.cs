@@ -14,12 +14,16 @@ namespace Dorvorio.Tests.Presentations
     [Collection(SignedInSession.Name)]
     public class PresentationLoadTests
     {
+        private readonly ApiServerFixture _server;
+
+        public PresentationLoadTests(ApiServerFixture server) => _server = server;
+
         private const string Audit = @"""AuditInfo"": { ""CreatedBy"": ""Ann"", ""DateCreated"": ""2024-05-02T10:00:00Z"", ""LastUpdated"": ""2024-05-03T10:00:00Z"", ""LastUpdatedBy"": ""Ann"" }";
 
         [Fact]
         public void CurrentAndOldPresentationFilesAreLoaded()
         {
-            var session = SignedInSession.SignIn();
+            var session = SignedInSession.SignIn(_server);
             var currentId = Guid.NewGuid();
             var oldId = Guid.NewGuid();
             Upload(session, currentId, $@"{{ ""ContentId"": ""{currentId}"", ""Name"": ""Q3 review"", {Audit},

@@ -11,10 +11,14 @@ namespace Dorvorio.Tests.Settings
     [Collection(SignedInSession.Name)]
     public class CloudJsonValueStorageTests
     {
+        private readonly ApiServerFixture _server;
+
+        public CloudJsonValueStorageTests(ApiServerFixture server) => _server = server;
+
         [Fact]
         public void ValuesSavedToTheCloudAreReadBackByANewStorage()
         {
-            SignedInSession.SignIn();
+            SignedInSession.SignIn(_server);
 
             // No file yet: the storage starts empty.
             var first = Load();
