@@ -303,7 +303,8 @@ namespace Dorvorio.Player
                     // What the class itself sets up stays (objects already there, plain values from initializers),
                     // except empty lists and arrays of objects, which the loader fills.
                     var present = field.GetValue(target);
-                    if (present is Object o ? o : present != null && !(present is ICollection c && c.Count == 0 && IsReference(ElementType(field.FieldType))))
+                    var programStruct = field.FieldType.IsValueType && !field.FieldType.IsPrimitive && !field.FieldType.IsEnum && _program.Contains(field.FieldType.Assembly);
+                    if (present is Object o ? o : present != null && !programStruct && !(present is ICollection c && c.Count == 0 && IsReference(ElementType(field.FieldType))))
                     {
                         continue;
                     }
@@ -444,9 +445,11 @@ namespace Dorvorio.Player
 
         private object MakePlain(Type type, GameObject owner, int depth, bool asPrefab)
         {
-            if (!type.IsClass || type == typeof(string) || type.IsAbstract || type.IsGenericType ||
+            // [Serializable] classes and structs of the program (a struct is filled boxed).
+            var isStruct = type.IsValueType && !type.IsPrimitive && !type.IsEnum && _program.Contains(type.Assembly);
+            if (!(type.IsClass || isStruct) || type == typeof(string) || type.IsAbstract || type.IsGenericType ||
                 type.GetCustomAttribute<SerializableAttribute>() == null || typeof(Delegate).IsAssignableFrom(type) || depth >= MaxDepth ||
-                type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+                (!isStruct && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null))
             {
                 return null;
             }

@@ -66,7 +66,7 @@ namespace DG.Tweening
             if (!_started)
             {
                 _started = true;
-                Startup();
+                if (!SafeStartup()) return;
                 Invoke(onStart);
                 if (!isActive) return;
             }
@@ -88,7 +88,7 @@ namespace DG.Tweening
             if (!_started)
             {
                 _started = true;
-                Startup();
+                if (!SafeStartup()) return;
                 Invoke(onStart);
                 if (!isActive) return;
             }
@@ -120,6 +120,22 @@ namespace DG.Tweening
         private bool IsTargetDestroyed()
         {
             return target is UnityEngine.Object unityObject && unityObject == null;
+        }
+
+        /// <summary>Reads the start value; like SafeApply, a target that throws kills the tween (false).</summary>
+        private bool SafeStartup()
+        {
+            try
+            {
+                Startup();
+                return true;
+            }
+            catch (Exception e)
+            {
+                Debug.LogWarning("DOTween: a tween's target threw and the tween was killed: " + e.Message);
+                Kill(false);
+                return false;
+            }
         }
 
         private void SafeApply(float eased, float raw)
