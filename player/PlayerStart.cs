@@ -42,6 +42,7 @@ namespace Dorvorio.Player
             ["RectTransform"] = new[] { typeof(Image) },
             ["Button"] = new[] { typeof(Image) },
             ["TMP_Dropdown"] = new[] { typeof(Image) },
+            ["Toggle"] = new[] { typeof(Image) },
             ["Dropdown"] = new[] { typeof(Image) },
             ["Scrollbar"] = new[] { typeof(Image) },
             ["TMP_InputField"] = new[] { typeof(Image) },
@@ -54,6 +55,7 @@ namespace Dorvorio.Player
             // The hidden-text overlay sits in a holder that MainCanvas switches off (its parent).
             ["MainCanvas"] = new[] { ("HiddenTextOverlayHolder", new[] { typeof(Image) }), ("HiddenTextOverlayHolder/HiddenTextOverlay", new[] { typeof(TMPro.TextMeshProUGUI) }) },
             ["ModalsContainer"] = new[] { ("Header", new[] { typeof(Image) }), ("Header/ModalLabel", new[] { typeof(TMPro.TextMeshProUGUI) }) },
+            ["LayerController._popupButtonIcon"] = new[] { ("Dot", new[] { typeof(Image) }), ("Icon", new[] { typeof(Image) }) },
             ["MainCanvas.GraphTooltip"] = new[] { ("Text", new[] { typeof(TMPro.TextMeshProUGUI) }) },
             ["SearchableDropdown"] = new[] { ("Background", new[] { typeof(Image) }) },
             ["Scrollbar"] = new[] { ("Sliding Area/HandleRect", new[] { typeof(Image) }) },
