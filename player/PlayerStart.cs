@@ -36,6 +36,7 @@ namespace Dorvorio.Player
             ["WellpathTaskbar._cuttingsPhotoToggle"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Utility.ToggleButtonSpriteSwap") },
             ["WellpathTaskbar"] = new[] { typeof(Image) },
             ["TableView"] = new[] { typeof(ScrollRect) },
+            ["ProgressBar"] = new[] { T("Michsky.UI.ModernUIPack.UIManagerProgressBar, ModernUIPack") },
             ["ScrollRect.m_Content"] = new[] { typeof(VerticalLayoutGroup) },
             ["WellpathLabel"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.FadeableElement") },
             // A bare rect of a prefab is mostly a panel or a bar with its Image; Unity's UI menu gives these controls an Image as their background.
@@ -56,11 +57,16 @@ namespace Dorvorio.Player
             ["MainCanvas"] = new[] { ("HiddenTextOverlayHolder", new[] { typeof(Image) }), ("HiddenTextOverlayHolder/HiddenTextOverlay", new[] { typeof(TMPro.TextMeshProUGUI) }) },
             ["ModalsContainer"] = new[] { ("Header", new[] { typeof(Image) }), ("Header/ModalLabel", new[] { typeof(TMPro.TextMeshProUGUI) }) },
             ["LayerController._popupButtonIcon"] = new[] { ("Dot", new[] { typeof(Image) }), ("Icon", new[] { typeof(Image) }) },
+            ["LayerSettingsPopup"] = new[] { "Label", "Layer" }.SelectMany(n => new[]
+            {
+                ($"{n}Range/{n}RangeSlider", new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Utility.RangeSlider") }),
+                ($"{n}Range/Min", new[] { typeof(Image) }), ($"{n}Range/Max", new[] { typeof(Image) }),
+            }).ToArray(),
             ["MainCanvas.GraphTooltip"] = new[] { ("Text", new[] { typeof(TMPro.TextMeshProUGUI) }) },
             ["SearchableDropdown"] = new[] { ("Background", new[] { typeof(Image) }) },
             ["Scrollbar"] = new[] { ("Sliding Area/HandleRect", new[] { typeof(Image) }) },
             ["Slider"] = new[] { ("Background", new[] { typeof(Image) }), ("Fill Area/FillRect", new[] { typeof(Image) }), ("Handle Slide Area/HandleRect", new[] { typeof(Image) }) },
-            ["Toggle"] = new[] { ("Background", new[] { typeof(Image) }), ("Label", new[] { typeof(TMPro.TextMeshProUGUI) }) },
+            ["Toggle"] = new[] { ("Background", new[] { typeof(Image) }), ("Background/Checkmark", new[] { typeof(Image) }), ("Label", new[] { typeof(TMPro.TextMeshProUGUI) }) },
             // The dropdown as the project's prefabs lay it out: caption, arrow, and a template whose second child holds the item.
             ["TMP_Dropdown"] = new[]
             {

@@ -116,14 +116,14 @@ namespace Dorvorio.Player
             var component = go.GetComponent(type) ?? go.AddComponent(type);
             foreach (var t in FetchedComponents(type).Where(t => go.GetComponent(t) == null && !(t == typeof(Transform) || t == typeof(RectTransform))))
             {
-                Fill(AddComponent(go, t), t, MaxDepth, false);
+                Fill(AddComponent(go, t), t, MaxDepth - 2, false);
             }
 
             if (_extraComponents.TryGetValue(type.Name, out var extra))
             {
                 foreach (var t in extra.Where(t => go.GetComponent(t) == null))
                 {
-                    Fill(AddComponent(go, t), t, MaxDepth, false);
+                    Fill(AddComponent(go, t), t, MaxDepth - 2, false);
                 }
             }
 
@@ -155,7 +155,7 @@ namespace Dorvorio.Player
             }
 
             made.ForEach(m => m.Item2.ToList().ForEach(t => AddComponent(m.Item1.gameObject, t)));
-            made.ForEach(m => m.Item2.ToList().ForEach(t => Fill(m.Item1.GetComponent(t), t, MaxDepth, false)));
+            made.ForEach(m => m.Item2.ToList().ForEach(t => Fill(m.Item1.GetComponent(t), t, MaxDepth - 2, false)));
 
         }
 
