@@ -1,3 +1,4 @@
+using Dorvorio.Core.ExceptionHandling;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -750,7 +751,12 @@ namespace Dorvorio.IO.API
 
         private HTTPRequest NewRequest(string route, HTTPMethods method, OnRequestFinishedDelegate callback, params (string Name, object Value)[] query)
         {
-            var req = new HTTPRequest(BuildUri(route, query), method, callback);
+            // A request without a response did not reach the server; NetworkHandler tells the UI when that changes.
+            var req = new HTTPRequest(BuildUri(route, query), method, (r, res) =>
+            {
+                NetworkHandler.ReportConnection(res != null);
+                callback?.Invoke(r, res);
+            });
             AddSessionHeaders(req);
             return req;
         }
