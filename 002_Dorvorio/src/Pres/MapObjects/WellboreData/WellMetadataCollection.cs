@@ -111,35 +111,6 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
         }
 
         /// <summary>
-        /// The metadata type that holds an item type's data (Group and Formation are welltops,
-        /// ChronoStage is chronostratigraphy, BitSize is casing, ...).
-        /// </summary>
-        private static PlotItemType GetMetadataType(PlotItemType itemType)
-        {
-            switch (itemType)
-            {
-                case PlotItemType.Group:
-                case PlotItemType.Formation:
-                    return PlotItemType.Welltop;
-                case PlotItemType.ChronoSystem:
-                case PlotItemType.ChronoSeries:
-                case PlotItemType.ChronoStage:
-                    return PlotItemType.Chrono;
-                case PlotItemType.LithoGroup:
-                case PlotItemType.LithoFormation:
-                    return PlotItemType.Litho;
-                case PlotItemType.SequenceSecond:
-                case PlotItemType.SequenceThird:
-                case PlotItemType.SequenceFourth:
-                    return PlotItemType.Sequence;
-                case PlotItemType.BitSize:
-                    return PlotItemType.Casing;
-                default:
-                    return itemType;
-            }
-        }
-
-        /// <summary>
         /// The first loaded object of type T from source; an empty source takes the first of type
         /// T. Null when there is none.
         /// </summary>
@@ -154,7 +125,7 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
         /// <summary>The metadata object that holds the plot source's data, or null.</summary>
         public IWellMetadataObject FindData(PlotSource source)
         {
-            PlotItemType type = GetMetadataType(source.ItemType);
+            PlotItemType type = source.ItemType.GetParentType();
             return _collection.FirstOrDefault(m => m.Type == type && m.Source == source.FileData.Source);
         }
 
@@ -186,7 +157,7 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
             }
             string name = source.FileData.Source;
             PlotItemType itemType = source.ItemType;
-            switch (GetMetadataType(itemType))
+            switch (itemType.GetParentType())
             {
                 case PlotItemType.Welltop:
                     return GetWelltops(name).GetData(itemType).Cast<IWelltop>();
@@ -229,7 +200,7 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
                 return result;
             }
             string name = source.FileData.Source;
-            switch (GetMetadataType(source.ItemType))
+            switch (source.ItemType.GetParentType())
             {
                 case PlotItemType.Welltop:
                     Welltops welltops = GetWelltops(name);
