@@ -37,7 +37,6 @@ namespace Dorvorio.Player
             ["WellpathTaskbar"] = new[] { typeof(Image) },
             ["TableView"] = new[] { typeof(ScrollRect) },
             ["ProgressBar"] = new[] { T("Michsky.UI.ModernUIPack.UIManagerProgressBar, ModernUIPack") },
-            ["ScrollRect.m_Content"] = new[] { typeof(VerticalLayoutGroup) },
             ["WellpathLabel"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.FadeableElement") },
             // A bare rect of a prefab is mostly a panel or a bar with its Image; Unity's UI menu gives these controls an Image as their background.
             ["RectTransform"] = new[] { typeof(Image) },
@@ -49,7 +48,7 @@ namespace Dorvorio.Player
             ["TMP_InputField"] = new[] { typeof(Image) },
         };
 
-        /// <summary>Children that Unity's UI menu gives a control and that the code finds with GetComponentInChildren.</summary>
+        /// <summary>Children that Unity's UI menu gives a control (by its names) and that the code finds with GetComponentInChildren.</summary>
         private static readonly Dictionary<string, (string, Type[])[]> ExtraChildren = new Dictionary<string, (string, Type[])[]>
         {
             ["Button"] = new[] { ("Text (TMP)", new[] { typeof(TMPro.TextMeshProUGUI) }) },
@@ -64,22 +63,61 @@ namespace Dorvorio.Player
             }).ToArray(),
             ["MainCanvas.GraphTooltip"] = new[] { ("Text", new[] { typeof(TMPro.TextMeshProUGUI) }) },
             ["SearchableDropdown"] = new[] { ("Background", new[] { typeof(Image) }) },
-            ["Scrollbar"] = new[] { ("Sliding Area/HandleRect", new[] { typeof(Image) }) },
-            ["Slider"] = new[] { ("Background", new[] { typeof(Image) }), ("Fill Area/FillRect", new[] { typeof(Image) }), ("Handle Slide Area/HandleRect", new[] { typeof(Image) }) },
+            ["Scrollbar"] = new[] { ("Sliding Area/Handle", new[] { typeof(Image) }) },
+            // The project's scroll contents carry their layout group.
+            ["ScrollRect"] = new[]
+            {
+                ("Viewport", new[] { typeof(Image), typeof(Mask) }), ("Viewport/Content", new[] { typeof(VerticalLayoutGroup) }),
+                ("Scrollbar Horizontal", new[] { typeof(Image), typeof(Scrollbar) }), ("Scrollbar Vertical", new[] { typeof(Image), typeof(Scrollbar) }),
+            },
+            ["Slider"] = new[] { ("Background", new[] { typeof(Image) }), ("Fill Area/Fill", new[] { typeof(Image) }), ("Handle Slide Area/Handle", new[] { typeof(Image) }) },
             ["Toggle"] = new[] { ("Background", new[] { typeof(Image) }), ("Background/Checkmark", new[] { typeof(Image) }), ("Label", new[] { typeof(TMPro.TextMeshProUGUI) }) },
-            // The dropdown as the project's prefabs lay it out: caption, arrow, and a template whose second child holds the item.
+            // The dropdown as the project's prefabs lay it out: a template whose second child holds the item, whose second child is its label.
             ["TMP_Dropdown"] = new[]
             {
-                ("CaptionText", new[] { typeof(TMPro.TextMeshProUGUI) }), ("Arrow", new[] { typeof(Image) }), ("Template", new[] { typeof(Image), typeof(ScrollRect) }),
-                ("Template/Scrollbar", new[] { typeof(Image), typeof(Scrollbar) }), ("Template/Viewport/Content/Item", new[] { typeof(Toggle) }),
-                ("Template/Viewport/Content/Item/Item Background", new[] { typeof(Image) }), ("Template/Viewport/Content/Item/ItemText", new[] { typeof(TMPro.TextMeshProUGUI) }),
+                ("Label", new[] { typeof(TMPro.TextMeshProUGUI) }), ("Arrow", new[] { typeof(Image) }), ("Template", new[] { typeof(Image), typeof(ScrollRect) }),
+                ("Template/Scrollbar Vertical", new[] { typeof(Image), typeof(Scrollbar) }), ("Template/Viewport/Content/Item", new[] { typeof(Toggle) }),
+                ("Template/Viewport/Content/Item/Item Background", new[] { typeof(Image) }), ("Template/Viewport/Content/Item/Item Label", new[] { typeof(TMPro.TextMeshProUGUI) }),
             },
             ["Dropdown"] = new[]
             {
-                ("CaptionText", new[] { typeof(Text) }), ("Arrow", new[] { typeof(Image) }), ("Template", new[] { typeof(Image), typeof(ScrollRect) }),
-                ("Template/Scrollbar", new[] { typeof(Image), typeof(Scrollbar) }), ("Template/Viewport/Content/Item", new[] { typeof(Toggle) }),
-                ("Template/Viewport/Content/Item/Item Background", new[] { typeof(Image) }), ("Template/Viewport/Content/Item/ItemText", new[] { typeof(Text) }),
+                ("Label", new[] { typeof(Text) }), ("Arrow", new[] { typeof(Image) }), ("Template", new[] { typeof(Image), typeof(ScrollRect) }),
+                ("Template/Scrollbar Vertical", new[] { typeof(Image), typeof(Scrollbar) }), ("Template/Viewport/Content/Item", new[] { typeof(Toggle) }),
+                ("Template/Viewport/Content/Item/Item Background", new[] { typeof(Image) }), ("Template/Viewport/Content/Item/Item Label", new[] { typeof(Text) }),
             },
+            ["TMP_InputField"] = new[]
+            {
+                ("Text Area", new[] { typeof(RectMask2D) }), ("Text Area/Placeholder", new[] { typeof(TMPro.TextMeshProUGUI) }), ("Text Area/Text", new[] { typeof(TMPro.TextMeshProUGUI) }),
+            },
+            ["InputField"] = new[] { ("Placeholder", new[] { typeof(Text) }), ("Text", new[] { typeof(Text) }) },
+        };
+
+        /// <summary>What Unity's UI menu wires into the fields of the controls it makes: a child by its path ("." the control's own object).</summary>
+        private static readonly Dictionary<string, string> MenuFields = new Dictionary<string, string>
+        {
+            ["Selectable.m_TargetGraphic"] = ".",
+            ["Toggle.m_TargetGraphic"] = "Background",
+            ["Toggle.graphic"] = "Background/Checkmark",
+            ["Slider.m_TargetGraphic"] = "Handle Slide Area/Handle",
+            ["Slider.m_FillRect"] = "Fill Area/Fill",
+            ["Slider.m_HandleRect"] = "Handle Slide Area/Handle",
+            ["Scrollbar.m_TargetGraphic"] = "Sliding Area/Handle",
+            ["Scrollbar.m_HandleRect"] = "Sliding Area/Handle",
+            ["ScrollRect.m_Viewport"] = "Viewport",
+            ["ScrollRect.m_Content"] = "Viewport/Content",
+            ["ScrollRect.m_HorizontalScrollbar"] = "Scrollbar Horizontal",
+            ["ScrollRect.m_VerticalScrollbar"] = "Scrollbar Vertical",
+            ["TMP_Dropdown.m_Template"] = "Template",
+            ["TMP_Dropdown.m_CaptionText"] = "Label",
+            ["TMP_Dropdown.m_ItemText"] = "Template/Viewport/Content/Item/Item Label",
+            ["Dropdown.m_Template"] = "Template",
+            ["Dropdown.m_CaptionText"] = "Label",
+            ["Dropdown.m_ItemText"] = "Template/Viewport/Content/Item/Item Label",
+            ["TMP_InputField.m_TextViewport"] = "Text Area",
+            ["TMP_InputField.m_TextComponent"] = "Text Area/Text",
+            ["TMP_InputField.m_Placeholder"] = "Text Area/Placeholder",
+            ["InputField.m_TextComponent"] = "Text",
+            ["InputField.m_Placeholder"] = "Placeholder",
         };
 
         /// <summary>Fields that hold a prefab (the code instantiates them) without "prefab" in their name.</summary>
@@ -106,14 +144,25 @@ namespace Dorvorio.Player
             var url = apiBaseUrl.TrimEnd('/') + "/";
             DorvorioConstants.DevBaseUrl = DorvorioConstants.BetaBaseUrl = DorvorioConstants.ProdBaseUrl = url;
             Application.persistentDataPath = dataFolder;
-            var builder = new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value), ExtraChildren, PrefabFields, ArrayLengths);
+            var builder = new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value), ExtraChildren, PrefabFields, ArrayLengths, MenuFields);
 
             var managers = new GameObject("Managers");
             builder.AddToScene("ScreenshotManager", false, null, typeof(AlmostEngine.Screenshot.ScreenshotManager)).transform.SetParent(managers.transform);
             builder.AddToScene("EventSystem", false, null, T("UnityEngine.EventSystems.EventSystem, UnityEngine.UI"));
             builder.AddToScene("TextSizeMeasurer", false, null, typeof(RectTransform), T("Dorvorio.Pres.MonoBehaviours.UI.Utility.TextSizeMeasurer"));
-            builder.AddToScene("PrefabContainer", false, null, T("Dorvorio.Pres.MonoBehaviours.Container.PrefabContainer"));
-            var map = builder.AddToScene("MapNavigation", false, null, T("Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers.MapNavigationHandler"));
+            builder.AddToScene("PrefabContainer", true, null, T("Dorvorio.Pres.MonoBehaviours.Container.PrefabContainer"));
+            // The map camera: orthographic, under the tilt pivot, above the map plane (y 0) looking straight down; the handler
+            // moves the root over the map and sets the orthographic size from the zoom.
+            var map = builder.AddToScene("MapNavigation", false, go =>
+            {
+                var tilt = (Transform)Get(go.GetComponent(T("Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers.MapNavigationHandler")), "_cameraTilt");
+                var camera = go.GetComponentInChildren<Camera>(true);
+                camera.transform.SetParent(tilt, false);
+                camera.transform.localPosition = new Vector3(0f, 1000f, 0f);
+                camera.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
+                camera.orthographic = true;
+                camera.farClipPlane = 5000f;
+            }, T("Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers.MapNavigationHandler"));
             builder.AddToScene("WellpathNavigation", false, null, T("Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers.WellpathNavigationHandler"),
                 T("Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.WellpathViewHandler"));
             foreach (var camera in map?.GetComponentsInChildren<Camera>(true) ?? Array.Empty<Camera>())
@@ -126,6 +175,9 @@ namespace Dorvorio.Player
                 var config = Get(go.GetComponent(T("Dorvorio.Updater.Scripts.Core.UpdaterController")), "ConfigFile");
                 Set(config, "BaseUrl", url.TrimEnd('/'));
                 Set(config, "ContainerDev", string.Empty);
+                // A storage account and its shared key (base64), as the updater's config asset holds them.
+                Set(config, "StorageAccount", "dorvorioupdates");
+                Set(config, "AccessKey", Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("dorvorio-updater-shared-key-0001")));
             }, T("Dorvorio.Updater.Scripts.Core.UpdaterController"));
 
             Resources.Register("Fonts/OpenSans-Regular", new Font("OpenSans-Regular"));
@@ -134,7 +186,30 @@ namespace Dorvorio.Player
 
             Subscribe(T("Dorvorio.Startup.SceneInitBase"), "OnStepStarted", new Action<string, float>((text, progress) => Console.WriteLine($"[player] step {progress:0.00}: {text}")));
             Subscribe(T("Dorvorio.Startup.SceneInitBase"), "OnInitializationFinished", new Action(() => Console.WriteLine("[player] initialization finished")));
-            SceneInit = builder.AddToScene("MainSceneInit", false, null, T("Dorvorio.Startup.MainSceneInit"))?.GetComponent<MonoBehaviour>();
+            // Two themes, dark and light (MainTaskbar's theme buttons pick them by index).
+            SceneInit = builder.AddToScene("MainSceneInit", false, go =>
+            {
+                var init = go.GetComponent(T("Dorvorio.Startup.MainSceneInit"));
+                var dark = ((Array)Get(init, "_themes")).GetValue(0) as ScriptableObject;
+                var light = Object.Instantiate(dark);
+                dark.name = "Dark";
+                light.name = "Light";
+                foreach (var (field, color) in new[]
+                {
+                    ("UiDark", new Color32(0xE4, 0xE7, 0xEB, 0xFF)), ("UiMediumDark", new Color32(0xEC, 0xEE, 0xF1, 0xFF)), ("UiMedium", new Color32(0xF4, 0xF5, 0xF7, 0xFF)),
+                    ("UiLight", new Color32(0xFF, 0xFF, 0xFF, 0xFF)), ("Button", new Color32(0xDD, 0xE1, 0xE6, 0xFF)), ("IconColor", new Color32(0x3A, 0x40, 0x48, 0xFF)),
+                    ("UiMainFontColor", new Color32(0x1E, 0x22, 0x28, 0xFF)), ("UiSecondaryFontColor", new Color32(0x5F, 0x67, 0x72, 0xFF)),
+                    ("UiBorderColor", new Color32(0xC4, 0xC9, 0xD0, 0xFF)), ("WidgetBackgroundColor", new Color32(0xF4, 0xF5, 0xF7, 0xE6)),
+                })
+                {
+                    Set(light, field, (Color)color);
+                }
+
+                var themes = Array.CreateInstance(dark.GetType(), 2);
+                themes.SetValue(dark, 0);
+                themes.SetValue(light, 1);
+                Set(init, "_themes", themes);
+            }, T("Dorvorio.Startup.MainSceneInit"))?.GetComponent<MonoBehaviour>();
             builder.ActivateScene();
             Console.WriteLine("[player] scene built: " + string.Join(", ", Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null).Select(g => g.name)));
         }

@@ -27,6 +27,10 @@ namespace Dorvorio.Player
         private readonly Dictionary<string, (string Name, Type[] Components)[]> _extraChildren;
         private readonly HashSet<string> _prefabFields;
         private readonly Dictionary<string, int> _arrayLengths;
+        private readonly Dictionary<string, string> _menuFields;
+
+        /// <summary>The engine's and UI library's own assemblies: their components' fields are left as Unity's UI menu leaves them.</summary>
+        private static readonly Assembly[] Library = { typeof(GameObject).Assembly, typeof(UnityEngine.UI.Graphic).Assembly, typeof(TMPro.TMP_Text).Assembly };
         private readonly List<GameObject> _scene = new List<GameObject>();
 
         /// <summary>
@@ -35,12 +39,15 @@ namespace Dorvorio.Player
         /// code looks them up with GetComponent). extraChildren names, per component class name, the children its
         /// object carries as Unity's UI menu makes them (a button's label, a toggle's background and label).
         /// prefabFields ("Class.field") are fields that hold a prefab without saying so in their name; arrayLengths
-        /// gives the length of arrays whose elements the code reads by index (otherwise one of each kind).
+        /// gives the length of arrays whose elements the code reads by index (otherwise one of each kind). menuFields
+        /// ("Class.field") names the child (path, "." for the control's own object) that Unity's UI menu wires into a
+        /// field of an engine or UI library component; its other fields keep their defaults (art gets placeholders).
         /// </summary>
         public SceneBuilder(IEnumerable<Assembly> program, Dictionary<string, Type[]> extraComponents = null,
             Dictionary<string, (string Name, Type[] Components)[]> extraChildren = null, IEnumerable<string> prefabFields = null,
-            Dictionary<string, int> arrayLengths = null)
+            Dictionary<string, int> arrayLengths = null, Dictionary<string, string> menuFields = null)
         {
+            _menuFields = menuFields ?? new Dictionary<string, string>();
             _arrayLengths = arrayLengths ?? new Dictionary<string, int>();
             _prefabFields = new HashSet<string>(prefabFields ?? Enumerable.Empty<string>());
             _program = program.ToArray();
@@ -82,8 +89,8 @@ namespace Dorvorio.Player
             _scene.Clear();
         }
 
-        /// <summary>A prefab asset (outside the scene) of the component type, made once per type.</summary>
-        public object Prefab(Type type, int depth = 0)
+        /// <summary>A prefab asset (outside the scene) of the component type, made once per type and filled whole wherever it is first met.</summary>
+        public object Prefab(Type type)
         {
             if (_assets.TryGetValue(type, out var made))
             {
@@ -95,7 +102,7 @@ namespace Dorvorio.Player
                 var asset = ScriptableObject.CreateInstance(type);
                 asset.name = type.Name;
                 _assets[type] = asset;
-                Fill(asset, type, depth + 1, true);
+                Fill(asset, type, 0, true);
                 return asset;
             }
 
@@ -107,7 +114,7 @@ namespace Dorvorio.Player
 
             var component = AddComponent(go, type);
             _assets[type] = component;
-            Fill(component, component.GetType(), depth + 1, false);
+            Fill(component, component.GetType(), 0, false);
             return component;
         }
 
@@ -119,15 +126,22 @@ namespace Dorvorio.Player
                 Fill(AddComponent(go, t), t, MaxDepth - 2, false);
             }
 
-            if (_extraComponents.TryGetValue(type.Name, out var extra))
+            // A subclass of a control (a Button, a Toggle) is made as the control is.
+            var names = new List<string>();
+            for (var t = type; t != null; t = t.BaseType)
             {
-                foreach (var t in extra.Where(t => go.GetComponent(t) == null))
+                names.Add(t.Name);
+            }
+
+            if (names.FirstOrDefault(_extraComponents.ContainsKey) is string withExtra)
+            {
+                foreach (var t in _extraComponents[withExtra].Where(t => go.GetComponent(t) == null))
                 {
                     Fill(AddComponent(go, t), t, MaxDepth - 2, false);
                 }
             }
 
-            AddChildren(go, type.Name);
+            AddChildren(go, names.FirstOrDefault(_extraChildren.ContainsKey) ?? type.Name);
             return component;
         }
 
@@ -309,17 +323,29 @@ namespace Dorvorio.Player
                         continue;
                     }
 
-                    // A container of the scene (a class named *Container) holds prefabs, and its sub-containers as children.
-                    var ofContainer = type.Name.EndsWith("Container", StringComparison.Ordinal);
-                    var isContainer = (ElementType(field.FieldType) ?? field.FieldType).Name.EndsWith("Container", StringComparison.Ordinal);
-                    var asPrefab = (ofContainer ? !isContainer : fieldsArePrefabs) || go == null || field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 ||
+                    // An engine or UI library component (a Button, a Toggle...) holds only what Unity's UI menu wires into it, and art.
+                    if (Library.Contains(t.Assembly))
+                    {
+                        var part = IsArt(field.FieldType) ? MakeValue(go, field.FieldType, field.Name, depth, true) : MenuPart(go, type, field);
+                        if (part != null)
+                        {
+                            field.SetValue(target, part);
+                        }
+
+                        continue;
+                    }
+
+                    // A container of prefabs (the scene's PrefabContainer) holds prefabs, and its sub-containers (classes named
+                    // *Container) as children that hold prefabs in turn.
+                    var isContainer = fieldsArePrefabs && go != null && (ElementType(field.FieldType) ?? field.FieldType).Name.EndsWith("Container", StringComparison.Ordinal);
+                    var asPrefab = (fieldsArePrefabs && !isContainer) || go == null || field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 ||
                         _prefabFields.Contains(t.Name + "." + field.Name);
-                    var value = MakeValue(go, field.FieldType, field.Name, depth, asPrefab);
+                    var value = MakeValue(go, field.FieldType, field.Name, depth, asPrefab, isContainer);
                     for (var n = (value as Array)?.Length ?? 0; n > 0 && _arrayLengths.TryGetValue(t.Name + "." + field.Name, out var length) && n < length; n++)
                     {
                         var longer = Array.CreateInstance(field.FieldType.GetElementType(), n + 1);
                         ((Array)value).CopyTo(longer, 0);
-                        longer.SetValue(MakeValue(go, field.FieldType.GetElementType(), field.Name + n, depth, asPrefab), n);
+                        longer.SetValue(MakeValue(go, field.FieldType.GetElementType(), field.Name + n, depth, asPrefab, isContainer), n);
                         value = longer;
                     }
 
@@ -353,17 +379,39 @@ namespace Dorvorio.Player
             }
         }
 
+        /// <summary>The child (or the control's own object) that Unity's UI menu wires into a field of a library control.</summary>
+        private object MenuPart(GameObject go, Type type, FieldInfo field)
+        {
+            for (var c = type; go != null && c != null; c = c.BaseType)
+            {
+                if (_menuFields.TryGetValue(c.Name + "." + field.Name, out var path))
+                {
+                    var part = path == "." ? go.transform : go.transform.Find(path);
+                    return part == null ? null : field.FieldType == typeof(GameObject) ? part.gameObject : part.GetComponent(field.FieldType);
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>Art: assets that are no scene object (sprites, materials, fonts...), or arrays of them.</summary>
+        private static bool IsArt(Type t)
+        {
+            var e = ElementType(t) ?? t;
+            return typeof(Object).IsAssignableFrom(e) && !typeof(Component).IsAssignableFrom(e) && e != typeof(GameObject);
+        }
+
         private static bool IsSerialized(FieldInfo f) =>
             !f.IsInitOnly && !f.IsLiteral && !f.IsNotSerialized && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null);
 
         /// <summary>The value Unity's loader would give a field of this type (null: leave it).</summary>
-        private object MakeValue(GameObject owner, Type type, string name, int depth, bool asPrefab)
+        private object MakeValue(GameObject owner, Type type, string name, int depth, bool asPrefab, bool holdsPrefabs = false)
         {
             var element = ElementType(type);
             if (element != null)
             {
                 var items = IsReference(element) && depth < MaxDepth
-                    ? ConcreteTypes(element, true).Select(t => MakeValue(owner, t, name, depth, asPrefab)).Where(v => v != null).ToList()
+                    ? ConcreteTypes(element, true).Select(t => MakeValue(owner, t, name, depth, asPrefab, holdsPrefabs)).Where(v => v != null).ToList()
                     : new List<object>();
                 var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
                 items.ForEach(i => list.Add(i));
@@ -385,7 +433,7 @@ namespace Dorvorio.Player
             if (typeof(ScriptableObject).IsAssignableFrom(type) || (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject)))
             {
                 var made = ConcreteTypes(type).FirstOrDefault();
-                return made == null ? null : typeof(ScriptableObject).IsAssignableFrom(type) ? Prefab(made, depth) : Placeholder(made);
+                return made == null ? null : typeof(ScriptableObject).IsAssignableFrom(type) ? Prefab(made) : Placeholder(made);
             }
 
             var declaredType = type;
@@ -400,8 +448,10 @@ namespace Dorvorio.Player
                 }
             }
 
-            // A part of a hierarchy that is already there (a panel's canvas, an object's own transform) is referenced.
-            var ancestor = owner == null || type == typeof(GameObject) || typeof(Transform).IsAssignableFrom(type) ? null : owner.transform.parent?.gameObject.GetComponentInParent(type, true);
+            // A part of a hierarchy that is already there (a panel's canvas, an object's own transform) is referenced; a
+            // control or graphic field is the object's own (an action bar's buttons are not the row's button).
+            var ancestor = owner == null || type == typeof(GameObject) || typeof(Transform).IsAssignableFrom(type) || typeof(UnityEngine.UI.Selectable).IsAssignableFrom(type) ||
+                typeof(UnityEngine.UI.Graphic).IsAssignableFrom(type) ? null : owner.transform.parent?.gameObject.GetComponentInParent(type, true);
             if (ancestor != null)
             {
                 return ancestor;
@@ -424,10 +474,11 @@ namespace Dorvorio.Player
             // A ScriptableObject (no owner object) can only reference assets.
             if (asPrefab || owner == null)
             {
-                return Prefab(type, depth + 1);
+                return Prefab(type);
             }
 
-            var child = IsUi(type) ? new GameObject(childName, typeof(RectTransform)) : new GameObject(childName);
+            // A GameObject field of a UI object is a UI object too.
+            var child = IsUi(type) || (type == typeof(GameObject) && owner?.transform is RectTransform) ? new GameObject(childName, typeof(RectTransform)) : new GameObject(childName);
             if (owner != null)
             {
                 child.transform.SetParent(owner.transform, false);
@@ -439,7 +490,7 @@ namespace Dorvorio.Player
             }
 
             var component = AddComponent(child, type);
-            Fill(component, component.GetType(), depth + 1, false);
+            Fill(component, component.GetType(), depth + 1, holdsPrefabs);
             return component;
         }
 
