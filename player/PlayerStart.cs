@@ -123,8 +123,31 @@ namespace Dorvorio.Player
         /// <summary>Fields that hold a prefab (the code instantiates them) without "prefab" in their name.</summary>
         private static readonly string[] PrefabFields = { "WellpathViewHandler._pathLabel" };
 
-        /// <summary>Arrays whose elements the code reads by index, with the length their prefab gives them.</summary>
-        private static readonly Dictionary<string, int> ArrayLengths = new Dictionary<string, int> { ["SelectionTaskbar._borders"] = 2, ["RadioButtonGroup._buttons"] = 3 };
+        /// <summary>Arrays whose elements the code reads by an enum or in step with another array, with the length their prefab gives them.</summary>
+        private static readonly Dictionary<string, int> ArrayLengths = new Dictionary<string, int>
+        {
+            ["RadioButtonGroup._buttons"] = 3,
+            ["MoleculesSelectionInput._fixedInputLayout"] = (Get(T("Dorvorio.Models.WellLogs.CuttingsXrfLog"), "AvailableMolecules") as Array)?.Length ?? 0,
+            ["PorPermSelectionInput._fixedLayout"] = (Get(T("Dorvorio.Pres.MapObjects.WellboreData.PorPermLibrary"), "All") as Array)?.Length ?? 0,
+            ["SlideImageFitSelection._fixedLayout"] = Enum.GetValues(T("Dorvorio.Pres.MonoBehaviours.UI.Modals.ImageFitSetting")).Length,
+            ["PortfolioViewModal._stackByButtons"] = Enum.GetValues(T("Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView.DataStackingType")).Length,
+            // The north arrow's model: its up and down halves.
+            ["Renderer.m_Materials"] = 2,
+        };
+
+        /// <summary>Arrays whose elements the code finds by name.</summary>
+        private static readonly Dictionary<string, string[]> ArrayNames = new Dictionary<string, string[]>
+        {
+            ["GraphPanelContent.MenusText"] = new[] { "Zones", "MapObjectType" },
+        };
+
+        /// <summary>Plain values the inspector sets in a field's struct: the ratio categories of the element ratio input, one of each.</summary>
+        private static readonly Dictionary<string, object> Values = new[] { ("_sand", "Sand"), ("_shaleCarb", "ShaleCarbonate"), ("_bioProd", "BiogenicProd"),
+            ("_orgPres", "OrganicPres"), ("_provDepos", "ProvDeposit"), ("_none", "NotSet") }
+            .ToDictionary(c => "ElementRatioSelectionInput." + c.Item1 + ".RatioCategory", c => Enum.Parse(T("Dorvorio.Pres.MonoBehaviours.UI.Utility.Elements.RatioCategory"), c.Item2));
+
+        /// <summary>Scene objects that the code finds with FindObjectOfType, with no field holding them.</summary>
+        private static readonly string[] SceneObjects = { "Dorvorio.Pres.MonoBehaviours.UI.Widgets.NorthArrowPrefab", "Dorvorio.Pres.Utils.BrowserBridge" };
 
         /// <summary>Errors and exceptions logged since Run started.</summary>
         public static int Errors { get; private set; }
@@ -144,7 +167,7 @@ namespace Dorvorio.Player
             var url = apiBaseUrl.TrimEnd('/') + "/";
             DorvorioConstants.DevBaseUrl = DorvorioConstants.BetaBaseUrl = DorvorioConstants.ProdBaseUrl = url;
             Application.persistentDataPath = dataFolder;
-            var builder = new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value), ExtraChildren, PrefabFields, ArrayLengths, MenuFields);
+            var builder = new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value), ExtraChildren, PrefabFields, ArrayLengths, MenuFields, Values, ArrayNames);
 
             var managers = new GameObject("Managers");
             builder.AddToScene("ScreenshotManager", false, null, typeof(AlmostEngine.Screenshot.ScreenshotManager)).transform.SetParent(managers.transform);
@@ -179,6 +202,11 @@ namespace Dorvorio.Player
                 Set(config, "StorageAccount", "dorvorioupdates");
                 Set(config, "AccessKey", Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("dorvorio-updater-shared-key-0001")));
             }, T("Dorvorio.Updater.Scripts.Core.UpdaterController"));
+
+            foreach (var name in SceneObjects)
+            {
+                builder.AddToScene(name.Substring(name.LastIndexOf('.') + 1), false, null, T(name));
+            }
 
             Resources.Register("Fonts/OpenSans-Regular", new Font("OpenSans-Regular"));
             Resources.Register("Textures/RainbowGradient", new Texture2D(256, 1) { name = "RainbowGradient" });

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -27,7 +28,9 @@ namespace Dorvorio.Player
         private readonly Dictionary<string, (string Name, Type[] Components)[]> _extraChildren;
         private readonly HashSet<string> _prefabFields;
         private readonly Dictionary<string, int> _arrayLengths;
+        private readonly Dictionary<string, string[]> _arrayNames;
         private readonly Dictionary<string, string> _menuFields;
+        private readonly Dictionary<string, object> _values;
 
         /// <summary>The engine's and UI library's own assemblies: their components' fields are left as Unity's UI menu leaves them.</summary>
         private static readonly Assembly[] Library = { typeof(GameObject).Assembly, typeof(UnityEngine.UI.Graphic).Assembly, typeof(TMPro.TMP_Text).Assembly };
@@ -41,12 +44,17 @@ namespace Dorvorio.Player
         /// prefabFields ("Class.field") are fields that hold a prefab without saying so in their name; arrayLengths
         /// gives the length of arrays whose elements the code reads by index (otherwise one of each kind). menuFields
         /// ("Class.field") names the child (path, "." for the control's own object) that Unity's UI menu wires into a
-        /// field of an engine or UI library component; its other fields keep their defaults (art gets placeholders).
+        /// field of an engine or UI library component; its other fields keep their defaults (art gets placeholders). values
+        /// ("Class.field.member") are plain values the inspector sets in a field's [Serializable] struct or class; arrayNames
+        /// gives the names of an array's elements, where the code finds them by name.
         /// </summary>
         public SceneBuilder(IEnumerable<Assembly> program, Dictionary<string, Type[]> extraComponents = null,
             Dictionary<string, (string Name, Type[] Components)[]> extraChildren = null, IEnumerable<string> prefabFields = null,
-            Dictionary<string, int> arrayLengths = null, Dictionary<string, string> menuFields = null)
+            Dictionary<string, int> arrayLengths = null, Dictionary<string, string> menuFields = null, Dictionary<string, object> values = null,
+            Dictionary<string, string[]> arrayNames = null)
         {
+            _arrayNames = arrayNames ?? new Dictionary<string, string[]>();
+            _values = values ?? new Dictionary<string, object>();
             _menuFields = menuFields ?? new Dictionary<string, string>();
             _arrayLengths = arrayLengths ?? new Dictionary<string, int>();
             _prefabFields = new HashSet<string>(prefabFields ?? Enumerable.Empty<string>());
@@ -120,6 +128,11 @@ namespace Dorvorio.Player
 
         private Component AddComponent(GameObject go, Type type)
         {
+            if (_ownReach == null)
+            {
+                ReadReaches();
+            }
+
             var component = go.GetComponent(type) ?? go.AddComponent(type);
             foreach (var t in FetchedComponents(type).Where(t => go.GetComponent(t) == null && !(t == typeof(Transform) || t == typeof(RectTransform))))
             {
@@ -142,6 +155,11 @@ namespace Dorvorio.Player
             }
 
             AddChildren(go, names.FirstOrDefault(_extraChildren.ContainsKey) ?? type.Name);
+            for (var t = type; t != null && _program.Contains(t.Assembly); t = t.BaseType)
+            {
+                MakeReached(go, _ownReach.TryGetValue(t, out var reaches) ? reaches.Where(r => r.Path.Length > 0 || r.InChildren) : Enumerable.Empty<Reach>(), null, MaxDepth - 2);
+            }
+
             return component;
         }
 
@@ -173,17 +191,160 @@ namespace Dorvorio.Player
 
         }
 
-        private readonly Dictionary<Type, Type[]> _fetched = new Dictionary<Type, Type[]>();
-        private readonly Dictionary<FieldInfo, Type[]> _fieldFetched = new Dictionary<FieldInfo, Type[]>();
-
-        /// <summary>The field of the class whose object the call at the offset is made on (this._field.GetComponent, or through .gameObject).</summary>
-        private static FieldInfo OnField(MethodBase method, byte[] il, int at)
+        /// <summary>
+        /// A part the code reaches from an object, read off the IL: a path of child indexes (GetChild), child names
+        /// (transform.Find) and ".." (transform.parent), then the component it fetches there with GetComponent&lt;T&gt;(),
+        /// or, with InChildren, anywhere below with GetComponentInChildren&lt;T&gt;().
+        /// </summary>
+        private sealed class Reach
         {
-            FieldInfo Field(int end)
+            public object[] Path;
+            public Type Component;
+            public bool InChildren;
+        }
+
+        private static readonly Dictionary<short, OpCode> OpCodesByValue = typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static)
+            .Select(f => (OpCode)f.GetValue(null)).ToDictionary(o => o.Value);
+
+        private readonly Dictionary<Type, Type[]> _fetched = new Dictionary<Type, Type[]>();
+        private readonly HashSet<Transform> _holders = new HashSet<Transform>();
+        private Dictionary<Type, List<Reach>> _ownReach;
+        private Dictionary<string, List<Reach>> _fieldReach;
+        private readonly Dictionary<string, List<string>> _copies = new Dictionary<string, List<string>>();
+        private readonly Dictionary<string, int> _minLengths = new Dictionary<string, int>();
+        private readonly HashSet<string> _parentFields = new HashSet<string>();
+        private readonly Dictionary<MethodInfo, FieldInfo> _getters = new Dictionary<MethodInfo, FieldInfo>();
+
+        private static string Key(FieldInfo f) => f.DeclaringType?.FullName + "." + f.Name;
+
+        /// <summary>The instructions of a method body: opcode, and the operand as a number (a token, a constant, a local's index).</summary>
+        private static List<(OpCode Op, long Operand)> Decode(byte[] il)
+        {
+            var list = new List<(OpCode, long)>();
+            for (var i = 0; i < il.Length;)
+            {
+                var value = il[i] == 0xFE && i + 1 < il.Length ? unchecked((short)(0xFE00 | il[i + 1])) : il[i];
+                if (!OpCodesByValue.TryGetValue(value, out var op))
+                {
+                    break;
+                }
+
+                i += op.Size;
+                long operand = 0;
+                switch (op.OperandType)
+                {
+                    case OperandType.InlineNone:
+                        break;
+                    case OperandType.ShortInlineBrTarget:
+                    case OperandType.ShortInlineVar:
+                        operand = il[i++];
+                        break;
+                    case OperandType.ShortInlineI:
+                        operand = (sbyte)il[i++];
+                        break;
+                    case OperandType.InlineVar:
+                        operand = BitConverter.ToUInt16(il, i);
+                        i += 2;
+                        break;
+                    case OperandType.InlineI8:
+                    case OperandType.InlineR:
+                        operand = BitConverter.ToInt64(il, i);
+                        i += 8;
+                        break;
+                    case OperandType.InlineSwitch:
+                        i += 4 + 4 * BitConverter.ToInt32(il, i);
+                        break;
+                    default:
+                        operand = BitConverter.ToInt32(il, i);
+                        i += 4;
+                        break;
+                }
+
+                list.Add((op, operand));
+            }
+
+            return list;
+        }
+
+        /// <summary>
+        /// Reads every method of the program once for the parts its classes reach: from their own object (this.GetComponent,
+        /// this.transform.GetChild(0)...), from a field's object (_button.transform.GetChild(0).GetComponent&lt;Image&gt;()),
+        /// through a local that holds a field, a copy of a field's prefab (Instantiate) or an element of an array of fields.
+        /// </summary>
+        private void ReadReaches()
+        {
+            _ownReach = new Dictionary<Type, List<Reach>>();
+            _fieldReach = new Dictionary<string, List<Reach>>();
+            foreach (var type in _program.SelectMany(Types))
+            {
+                // A lambda's or coroutine's class acts for the class it is nested in.
+                var own = type;
+                while (own.IsNested && own.Name.StartsWith("<", StringComparison.Ordinal))
+                {
+                    own = own.DeclaringType;
+                }
+
+                foreach (var method in type.GetMethods(InstanceFields | BindingFlags.Static).Cast<MethodBase>().Concat(type.GetConstructors(InstanceFields)))
+                {
+                    try
+                    {
+                        ReadReaches(method, own);
+                    }
+                    catch (Exception)
+                    {
+                        // A body that can't be read holds no parts.
+                    }
+                }
+            }
+        }
+
+        /// <summary>The field a property getter returns as it is (get => _field), or null.</summary>
+        private FieldInfo GetterField(MemberInfo member)
+        {
+            if (!(member is MethodInfo m) || !m.Name.StartsWith("get_", StringComparison.Ordinal) || m.IsStatic || m.GetParameters().Length > 0 || !_program.Contains(m.Module.Assembly))
+            {
+                return null;
+            }
+
+            if (_getters.TryGetValue(m, out var known))
+            {
+                return known;
+            }
+
+            FieldInfo field = null;
+            var il = m.GetMethodBody()?.GetILAsByteArray();
+            var ins = il == null ? new List<(OpCode Op, long Operand)>() : Decode(il).Where(i => i.Op != OpCodes.Nop && i.Op != OpCodes.Stloc_0 && i.Op != OpCodes.Ldloc_0 && i.Op != OpCodes.Br_S).ToList();
+            if (ins.Count == 3 && ins[0].Op == OpCodes.Ldarg_0 && ins[1].Op == OpCodes.Ldfld && ins[2].Op == OpCodes.Ret)
             {
                 try
                 {
-                    return end >= 6 && il[end - 5] == 0x7B && il[end - 6] == 0x02 ? method.Module.ResolveField(BitConverter.ToInt32(il, end - 4)) : null;
+                    field = m.Module.ResolveField((int)ins[1].Operand, m.DeclaringType.IsGenericType ? m.DeclaringType.GetGenericArguments() : null, null);
+                }
+                catch (Exception)
+                {
+                    field = null;
+                }
+            }
+
+            return _getters[m] = field;
+        }
+
+        private void ReadReaches(MethodBase method, Type own)
+        {
+            var il = method.GetMethodBody()?.GetILAsByteArray();
+            if (il == null)
+            {
+                return;
+            }
+
+            var ins = Decode(il);
+            var module = method.Module;
+            var generic = method.DeclaringType.IsGenericType ? method.DeclaringType.GetGenericArguments() : null;
+            MemberInfo Member(int k)
+            {
+                try
+                {
+                    return k >= 0 && k < ins.Count ? module.ResolveMember((int)ins[k].Operand, generic, method.IsGenericMethod ? method.GetGenericArguments() : null) : null;
                 }
                 catch (Exception)
                 {
@@ -191,25 +352,316 @@ namespace Dorvorio.Player
                 }
             }
 
-            var direct = Field(at);
-            if (direct != null || at < 5 || (il[at - 5] != 0x28 && il[at - 5] != 0x6F))
+            bool Is(int k, OpCode op) => k >= 0 && k < ins.Count && ins[k].Op == op;
+            bool IsCall(int k) => Is(k, OpCodes.Call) || Is(k, OpCodes.Callvirt);
+            bool IsClosureThis(int k) => Is(k, OpCodes.Ldfld) && Member(k)?.Name.EndsWith("__this", StringComparison.Ordinal) == true;
+            // A captured variable: a field of a lambda's or coroutine's class.
+            bool IsCaptured(int k) => (Is(k, OpCodes.Ldfld) || Is(k, OpCodes.Stfld)) && !IsClosureThis(k) && Member(k)?.DeclaringType?.Name.StartsWith("<", StringComparison.Ordinal) == true;
+            // ldarg.0 (or a lambda's captured this) then ldfld F.
+            bool IsThisField(int k) => Is(k, OpCodes.Ldsfld) || ((Is(k, OpCodes.Ldfld) || Is(k, OpCodes.Ldflda)) && !IsClosureThis(k) && !IsCaptured(k) &&
+                (Is(k - 1, OpCodes.Ldarg_0) || (IsClosureThis(k - 1) && Is(k - 2, OpCodes.Ldarg_0))));
+            // A local variable (its index) or a captured one (its field) stored or loaded at k.
+            object Local(int k, bool store)
             {
-                return direct;
+                if (k < 0 || k >= ins.Count)
+                {
+                    return null;
+                }
+
+                if (IsCaptured(k) && Is(k, store ? OpCodes.Stfld : OpCodes.Ldfld))
+                {
+                    return Member(k);
+                }
+
+                var v = ins[k].Op.Value;
+                if (store)
+                {
+                    return v >= OpCodes.Stloc_0.Value && v <= OpCodes.Stloc_3.Value ? v - OpCodes.Stloc_0.Value : ins[k].Op == OpCodes.Stloc_S || ins[k].Op == OpCodes.Stloc ? (object)(int)ins[k].Operand : null;
+                }
+
+                return v >= OpCodes.Ldloc_0.Value && v <= OpCodes.Ldloc_3.Value ? v - OpCodes.Ldloc_0.Value : ins[k].Op == OpCodes.Ldloc_S || ins[k].Op == OpCodes.Ldloc ? (object)(int)ins[k].Operand : null;
             }
 
-            try
+            long? Constant(int k)
             {
-                return method.Module.ResolveMember(BitConverter.ToInt32(il, at - 4), null, null).Name == "get_gameObject" ? Field(at - 5) : null;
+                var v = ins[k].Op.Value;
+                return v >= OpCodes.Ldc_I4_0.Value && v <= OpCodes.Ldc_I4_8.Value ? v - OpCodes.Ldc_I4_0.Value : ins[k].Op == OpCodes.Ldc_I4_S || ins[k].Op == OpCodes.Ldc_I4 ? ins[k].Operand : (long?)null;
             }
-            catch (Exception)
+
+            var locals = new Dictionary<object, (List<FieldInfo> Fields, object[] Prefix)>();
+
+            // What an Instantiate call at c copies: the last field of the first argument's chain of loads, or what a local holds.
+            (List<FieldInfo> Fields, object[] Prefix)? PrefabOf(int c)
             {
-                return null;
+                var s = c;
+                while (s > 0 && c - s < 12 && (Is(s - 1, OpCodes.Ldarg_0) || Is(s - 1, OpCodes.Ldfld) || Is(s - 1, OpCodes.Ldflda) || IsCall(s - 1) || Local(s - 1, false) != null || Constant(s - 1) != null))
+                {
+                    s--;
+                }
+
+                if ((Is(c + 1, OpCodes.Stfld) && Is(s, OpCodes.Ldarg_0)) || (Local(c + 1, true) is FieldInfo && Local(s, false) is int))
+                {
+                    s++;
+                }
+
+                if (Local(s, false) is object slot && locals.TryGetValue(slot, out var held))
+                {
+                    return held;
+                }
+
+                if (!(Is(s, OpCodes.Ldarg_0) || (IsCall(s) && (Member(s) as MethodBase)?.IsStatic == true)))
+                {
+                    return null;
+                }
+
+                FieldInfo last = null;
+                for (var j = s; j < c; j++)
+                {
+                    if ((Is(j, OpCodes.Ldfld) || Is(j, OpCodes.Ldflda)) && !IsClosureThis(j))
+                    {
+                        last = Member(j) as FieldInfo;
+                    }
+                    else if (j > s && !(IsCall(j) && Member(j) is MethodInfo m && !m.IsStatic && m.Name.StartsWith("get_", StringComparison.Ordinal)) && !IsClosureThis(j))
+                    {
+                        break;
+                    }
+                    else if (j > s && IsCall(j))
+                    {
+                        last = GetterField(Member(j)) ?? last;
+                    }
+                }
+
+                return last != null && (typeof(Component).IsAssignableFrom(last.FieldType) || last.FieldType == typeof(GameObject)) ? (new List<FieldInfo> { last }, Array.Empty<object>()) : null;
+            }
+
+            // Locals hold a field's object (or own object, Fields null) with a path from it.
+            var pending = new Dictionary<int, (List<FieldInfo>, object[])>();
+            List<FieldInfo> array = null;
+            for (var k = 0; k < ins.Count; k++)
+            {
+                // Locals that hold a field, a copy of a field's prefab, an array of fields or an element of one, or a part reached from one.
+                if (Is(k, OpCodes.Newarr))
+                {
+                    array = new List<FieldInfo>();
+                }
+                else if (array != null && Is(k, OpCodes.Stelem_Ref) && IsThisField(k - 1) && Member(k - 1) is FieldInfo element)
+                {
+                    array.Add(element);
+                }
+                else if (Local(k, true) is object stored)
+                {
+                    locals.Remove(stored);
+                    if (pending.TryGetValue(k, out var reached))
+                    {
+                        locals[stored] = reached;
+                    }
+                    else if (array != null && array.Count > 0 && Is(k - 1, OpCodes.Stelem_Ref))
+                    {
+                        locals[stored] = (array, Array.Empty<object>());
+                    }
+                    else if (IsThisField(k - 1) && Member(k - 1) is FieldInfo held)
+                    {
+                        locals[stored] = (new List<FieldInfo> { held }, Array.Empty<object>());
+                    }
+                    else if (Is(k - 1, OpCodes.Ldelem_Ref) && k >= 3 && Local(k - 3, false) is object arrayLocal && locals.TryGetValue(arrayLocal, out var fromArray))
+                    {
+                        locals[stored] = fromArray;
+                    }
+                    else if (Local(k - 1, false) is object copiedLocal && locals.TryGetValue(copiedLocal, out var sameAs))
+                    {
+                        locals[stored] = sameAs;
+                    }
+                    else if (IsCall(k - 1) && Member(k - 1)?.Name == "Instantiate" && PrefabOf(k - 1) is { } prefab)
+                    {
+                        locals[stored] = prefab;
+                    }
+
+                    array = null;
+                }
+                else if ((Is(k, OpCodes.Stfld) || Is(k, OpCodes.Stsfld)) && IsCall(k - 1) && Member(k - 1)?.Name == "Instantiate" && Member(k) is FieldInfo copy && PrefabOf(k - 1) is { } copied &&
+                         copied.Prefix.Length == 0)
+                {
+                    // A field that holds a copy of a prefab: what the code reaches from it, the prefab carries.
+                    foreach (var key in copied.Fields.Select(Key))
+                    {
+                        (_copies.TryGetValue(key, out var list) ? list : _copies[key] = new List<string>()).Add(Key(copy));
+                    }
+                }
+                else if (array != null && !(Is(k, OpCodes.Dup) || Constant(k) != null || Is(k, OpCodes.Ldarg_0) || Is(k, OpCodes.Ldfld) || Is(k, OpCodes.Stelem_Ref)))
+                {
+                    array = null;
+                }
+
+                // A field that the object itself is put under (transform.SetParent(_parent)) holds the place it lives in: its parent.
+                if (IsCall(k) && Member(k)?.Name == "SetParent")
+                {
+                    var argument = Constant(k - 1) != null ? k - 2 : k - 1;
+                    var start = argument - (IsClosureThis(argument - 1) ? 2 : 1);
+                    var moved = Member(start - 1)?.Name;
+                    if (IsThisField(argument) && Member(argument) is FieldInfo place && (moved == "get_transform" || moved == "get_RectTr" || moved == "get_rectTransform") &&
+                        (Is(start - 2, OpCodes.Ldarg_0) || IsClosureThis(start - 2)))
+                    {
+                        _parentFields.Add(Key(place));
+                    }
+                }
+
+                // The start of a chain: this (own object), a field of this (or a property that returns one), or a local.
+                List<FieldInfo> subjects;
+                var path = new List<object>();
+                int next;
+                if (IsThisField(k) && Member(k) is FieldInfo field)
+                {
+                    subjects = new List<FieldInfo> { field };
+                    next = k + 1;
+                }
+                else if ((Is(k, OpCodes.Ldarg_0) || IsClosureThis(k)) && !IsClosureThis(k + 1) && IsCall(k + 1) && GetterField(Member(k + 1)) is FieldInfo returned)
+                {
+                    subjects = new List<FieldInfo> { returned };
+                    next = k + 2;
+                }
+                else if (Local(k, false) is object loaded && locals.TryGetValue(loaded, out var held2))
+                {
+                    subjects = held2.Fields;
+                    path.AddRange(held2.Prefix);
+                    next = k + 1;
+                }
+                else if (((Is(k, OpCodes.Ldarg_0) && method.DeclaringType == own && !method.IsStatic) || (IsClosureThis(k) && Is(k - 1, OpCodes.Ldarg_0))) && IsCall(k + 1))
+                {
+                    subjects = null;
+                    next = k + 1;
+                }
+                else
+                {
+                    continue;
+                }
+
+                long? number = null;
+                string text = null;
+                Reach reach = null;
+                var j = next;
+                for (; j < ins.Count; j++)
+                {
+                    if (Constant(j) is long c)
+                    {
+                        number = c;
+                        continue;
+                    }
+
+                    if (Is(j, OpCodes.Ldstr))
+                    {
+                        text = module.ResolveString((int)ins[j].Operand);
+                        continue;
+                    }
+
+                    // A field (or a property that returns one) of the component reached: the chain goes on from its object.
+                    var inner = Is(j, OpCodes.Ldfld) || Is(j, OpCodes.Ldflda) ? Member(j) as FieldInfo : IsCall(j) ? GetterField(Member(j)) : null;
+                    if (inner != null && !inner.Name.EndsWith("__this", StringComparison.Ordinal))
+                    {
+                        subjects = new List<FieldInfo> { inner };
+                        path.Clear();
+                        continue;
+                    }
+
+                    // An element read by a constant index: the array is at least that long.
+                    if ((Is(j, OpCodes.Ldelem_Ref) || Is(j, OpCodes.Ldelema)) && number != null && path.Count == 0)
+                    {
+                        foreach (var key in subjects?.Select(Key) ?? Enumerable.Empty<string>())
+                        {
+                            _minLengths[key] = Math.Max(_minLengths.TryGetValue(key, out var min) ? min : 0, (int)number.Value + 1);
+                        }
+
+                        break;
+                    }
+
+                    if (!IsCall(j) || !(Member(j) is MethodInfo called))
+                    {
+                        break;
+                    }
+
+                    var name = called.Name;
+                    if (name == "get_transform" || name == "get_gameObject" || name == "get_rectTransform" || name == "get_RectTr" || name == "RectTr")
+                    {
+                        continue;
+                    }
+
+                    if (name == "get_content" && called.DeclaringType == typeof(UnityEngine.UI.ScrollRect))
+                    {
+                        path.Add("Viewport/Content");
+                        continue;
+                    }
+
+                    if (name == "GetChild" && number != null)
+                    {
+                        path.Add((int)number.Value);
+                        number = null;
+                        continue;
+                    }
+
+                    if (name == "Find" && called.DeclaringType == typeof(Transform) && text != null)
+                    {
+                        path.Add(text);
+                        text = null;
+                        continue;
+                    }
+
+                    if (name == "get_parent")
+                    {
+                        path.Add("..");
+                        continue;
+                    }
+
+                    if ((name == "GetComponent" || name == "GetComponentInChildren") && called.IsGenericMethod &&
+                        (called.DeclaringType == typeof(Component) || called.DeclaringType == typeof(GameObject)))
+                    {
+                        reach = new Reach { Component = called.GetGenericArguments()[0], InChildren = name == "GetComponentInChildren" };
+                    }
+
+                    break;
+                }
+
+                // A chain kept in a local (the object reached, or its component) goes on from the local.
+                var keptAt = reach == null ? j : reach.InChildren ? -1 : j + 1;
+                if (keptAt >= 0 && Local(keptAt, true) != null)
+                {
+                    pending[keptAt] = (subjects, path.ToArray());
+                }
+
+                if (reach == null && path.Count == 0)
+                {
+                    continue;
+                }
+
+                reach = reach ?? new Reach();
+                reach.Path = path.ToArray();
+                if (reach.Component != null && (reach.Component.IsGenericParameter || !typeof(Component).IsAssignableFrom(reach.Component)))
+                {
+                    reach.Component = null;
+                    if (path.Count == 0)
+                    {
+                        continue;
+                    }
+                }
+
+                foreach (var key in subjects?.Select(Key) ?? Enumerable.Empty<string>())
+                {
+                    (_fieldReach.TryGetValue(key, out var list) ? list : _fieldReach[key] = new List<Reach>()).Add(reach);
+                }
+
+                if (subjects == null)
+                {
+                    (_ownReach.TryGetValue(own, out var list) ? list : _ownReach[own] = new List<Reach>()).Add(reach);
+                }
             }
         }
 
+        /// <summary>A concrete component class for a fetched type (an abstract TMP_Text: the kind that fits a UI object or not).</summary>
+        private Type Concrete(Type fetched, bool ui) => fetched.IsAbstract || fetched.IsInterface
+            ? ConcreteTypes(fetched).OrderBy(c => IsUi(c) == ui ? 0 : 1).ThenBy(c => c.Assembly == fetched.Assembly ? 0 : 1).FirstOrDefault()
+            : fetched;
+
         /// <summary>
-        /// The concrete components that a program class fetches with GetComponent&lt;T&gt;() (read off its IL, lambdas and
-        /// coroutines included): its prefab carries them, though no field names them.
+        /// The concrete components that a program class fetches from its own object with GetComponent&lt;T&gt;() (read off its IL,
+        /// lambdas and coroutines included): its prefab carries them, though no field names them.
         /// </summary>
         private Type[] FetchedComponents(Type type)
         {
@@ -223,92 +675,115 @@ namespace Dorvorio.Player
                 return known;
             }
 
-            var found = new HashSet<Type>();
+            if (_ownReach == null)
+            {
+                ReadReaches();
+            }
+
             var types = new List<Type>();
             for (var t = type; t != null && _program.Contains(t.Assembly); t = t.BaseType)
             {
                 types.Add(t);
             }
 
-            for (var i = 0; i < types.Count; i++)
-            {
-                types.AddRange(types[i].GetNestedTypes(BindingFlags.NonPublic | BindingFlags.Public));
-                foreach (var method in types[i].GetMethods(InstanceFields | BindingFlags.Static).Cast<MethodBase>().Concat(types[i].GetConstructors(InstanceFields)))
-                {
-                    var il = method.GetMethodBody()?.GetILAsByteArray() ?? Array.Empty<byte>();
-                    for (var at = 0; at + 4 < il.Length; at++)
-                    {
-                        if (il[at] != 0x28 && il[at] != 0x6F)
-                        {
-                            continue;
-                        }
-
-                        try
-                        {
-                            var called = method.Module.ResolveMethod(BitConverter.ToInt32(il, at + 1), types[i].IsGenericType ? types[i].GetGenericArguments() : null, method.IsGenericMethod ? method.GetGenericArguments() : null);
-                            if (called.Name == "GetComponent" && called.IsGenericMethod && (called.DeclaringType == typeof(Component) || called.DeclaringType == typeof(GameObject)))
-                            {
-                                var fetched = called.GetGenericArguments()[0];
-                                if ((fetched.IsAbstract || fetched.IsInterface) && !fetched.IsGenericParameter && typeof(Component).IsAssignableFrom(fetched))
-                                {
-                                    // An abstract one (a TMP_Text) is the concrete kind that fits the object.
-                                    fetched = ConcreteTypes(fetched).OrderBy(c => IsUi(c) == IsUi(type) ? 0 : 1).ThenBy(c => c.Assembly == fetched.Assembly ? 0 : 1).FirstOrDefault() ?? fetched;
-                                }
-
-                                if (!fetched.IsAbstract && !fetched.IsInterface && !fetched.IsGenericParameter && typeof(Component).IsAssignableFrom(fetched))
-                                {
-                                    if (OnOwnObject(method, il, at))
-                                    {
-                                        found.Add(fetched);
-                                    }
-                                    else if (OnField(method, il, at) is FieldInfo field)
-                                    {
-                                        _fieldFetched[field] = (_fieldFetched.TryGetValue(field, out var list) ? list : Type.EmptyTypes).Append(fetched).Distinct().ToArray();
-                                    }
-                                }
-                            }
-                        }
-                        catch (Exception)
-                        {
-                            // Not a method token.
-                        }
-                    }
-                }
-            }
+            var found = types.SelectMany(t => _ownReach.TryGetValue(t, out var r) ? r : Enumerable.Empty<Reach>())
+                .Where(r => r.Path.Length == 0 && !r.InChildren && r.Component != null).Select(r => Concrete(r.Component, IsUi(type)))
+                .Where(f => f != null && !f.IsAbstract && !f.IsInterface).Distinct().ToList();
 
             // A base class asking for one of its other subclasses (am I the wellpath one?) is a check, not a part.
-            var bases = types.Where(t => t != type && !t.IsNested).ToList();
+            var bases = types.Where(t => t != type).ToList();
             return _fetched[type] = found.Where(f => !bases.Any(b => b.IsAssignableFrom(f))).ToArray();
         }
 
         /// <summary>
-        /// Whether the call at the offset is made on the class's own object: this.GetComponent, this.gameObject.GetComponent,
-        /// or the same through a lambda's or coroutine's captured this.
+        /// Makes what the code reaches from an object: the children on the path (an index beyond the children adds
+        /// children; a component that can't share a child's object gets a child of its own at that index), a holder of its
+        /// own where the code goes to the parent of an object that sits right under owner, and the component at the end.
         /// </summary>
-        private static bool OnOwnObject(MethodBase method, byte[] il, int at)
+        private void MakeReached(GameObject go, IEnumerable<Reach> reaches, Transform owner, int depth)
         {
-            bool Resolves(int offset, Func<MemberInfo, bool> check)
+            foreach (var reach in reaches)
             {
-                try
+                var at = go.transform;
+                for (var s = 0; at != null && s < reach.Path.Length; s++)
                 {
-                    return offset > 0 && check(method.Module.ResolveMember(BitConverter.ToInt32(il, offset), null, null));
+                    var last = s == reach.Path.Length - 1 && !reach.InChildren ? Concrete(reach.Component ?? typeof(Transform), at is RectTransform) : null;
+                    switch (reach.Path[s])
+                    {
+                        case "..":
+                            // Only up into holders made here: the parent of an object is not its part.
+                            if (owner != null && at.parent == owner)
+                            {
+                                var holder = new GameObject(at.name + "Holder", typeof(RectTransform)).transform;
+                                holder.SetParent(owner, false);
+                                holder.SetSiblingIndex(at.GetSiblingIndex());
+                                at.SetParent(holder, false);
+                                _holders.Add(holder);
+                            }
+
+                            at = _holders.Contains(at.parent) ? at.parent : null;
+                            break;
+                        case int index:
+                            var clash = last != null && index < at.childCount && at.GetChild(index).GetComponent(last) == null &&
+                                typeof(UnityEngine.UI.Graphic).IsAssignableFrom(last) && at.GetChild(index).GetComponent<UnityEngine.UI.Graphic>() != null;
+                            while (at.childCount <= index || clash)
+                            {
+                                var child = new GameObject(at.name + "Child" + at.childCount, typeof(RectTransform)).transform;
+                                child.SetParent(at, false);
+                                if (clash)
+                                {
+                                    child.SetSiblingIndex(index);
+                                    clash = false;
+                                }
+                            }
+
+                            at = at.GetChild(index);
+                            break;
+                        case string name:
+                            var named = at.Find(name);
+                            if (named == null)
+                            {
+                                named = new GameObject(name, typeof(RectTransform)).transform;
+                                named.SetParent(at, false);
+                            }
+
+                            at = named;
+                            break;
+                    }
                 }
-                catch (Exception)
+
+                var component = reach.Component == null ? null : Concrete(reach.Component, at is RectTransform);
+                if (at == null || component == null || component.IsAbstract || typeof(Transform).IsAssignableFrom(component))
                 {
-                    return false;
+                    continue;
+                }
+
+                if (reach.InChildren ? at.GetComponentInChildren(component, true) == null : at.GetComponent(component) == null)
+                {
+                    var host = at.gameObject;
+                    if (reach.InChildren)
+                    {
+                        host = new GameObject(component.Name, typeof(RectTransform));
+                        host.transform.SetParent(at, false);
+                    }
+
+                    Fill(AddComponent(host, component), component, depth, false);
                 }
             }
-
-            bool IsThis(int end) => end >= 1 && (il[end - 1] == 0x02 ||
-                (end >= 6 && il[end - 5] == 0x7B && il[end - 6] == 0x02 && Resolves(end - 4, m => m.Name.EndsWith("__this", StringComparison.Ordinal))));
-            var afterGameObject = at >= 5 && (il[at - 5] == 0x28 || il[at - 5] == 0x6F) && Resolves(at - 4, m => m.Name == "get_gameObject");
-            return IsThis(at) || (afterGameObject && IsThis(at - 5));
         }
 
-        /// <summary>Gives each serialized field of the object (its own class and its bases) its value.</summary>
-        private void Fill(object target, Type type, int depth, bool fieldsArePrefabs)
+        /// <summary>
+        /// Gives each serialized field of the object (its own class and its bases) its value; a [Serializable] class's
+        /// fields get children of owner, the object of the component that holds it, each its own.
+        /// </summary>
+        private void Fill(object target, Type type, int depth, bool fieldsArePrefabs, GameObject owner = null)
         {
-            var go = (target as Component)?.gameObject;
+            if (_ownReach == null)
+            {
+                ReadReaches();
+            }
+
+            var go = (target as Component)?.gameObject ?? owner;
             for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
             {
                 foreach (var field in t.GetFields(InstanceFields).Where(IsSerialized))
@@ -326,7 +801,7 @@ namespace Dorvorio.Player
                     // An engine or UI library component (a Button, a Toggle...) holds only what Unity's UI menu wires into it, and art.
                     if (Library.Contains(t.Assembly))
                     {
-                        var part = IsArt(field.FieldType) ? MakeValue(go, field.FieldType, field.Name, depth, true) : MenuPart(go, type, field);
+                        var part = IsArt(field.FieldType) ? Lengthen(go, t, field, MakeValue(go, field.FieldType, field.Name, depth, true), depth, true, false) : MenuPart(go, type, field);
                         if (part != null)
                         {
                             field.SetValue(target, part);
@@ -340,21 +815,21 @@ namespace Dorvorio.Player
                     var isContainer = fieldsArePrefabs && go != null && (ElementType(field.FieldType) ?? field.FieldType).Name.EndsWith("Container", StringComparison.Ordinal);
                     var asPrefab = (fieldsArePrefabs && !isContainer) || go == null || field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 ||
                         _prefabFields.Contains(t.Name + "." + field.Name);
-                    var value = MakeValue(go, field.FieldType, field.Name, depth, asPrefab, isContainer);
-                    for (var n = (value as Array)?.Length ?? 0; n > 0 && _arrayLengths.TryGetValue(t.Name + "." + field.Name, out var length) && n < length; n++)
-                    {
-                        var longer = Array.CreateInstance(field.FieldType.GetElementType(), n + 1);
-                        ((Array)value).CopyTo(longer, 0);
-                        longer.SetValue(MakeValue(go, field.FieldType.GetElementType(), field.Name + n, depth, asPrefab, isContainer), n);
-                        value = longer;
-                    }
+                    var value = _parentFields.Contains(Key(field)) && field.FieldType.IsInstanceOfType(go?.transform.parent) ? go.transform.parent
+                        : Lengthen(go, t, field, MakeValue(go, field.FieldType, field.Name, depth, asPrefab, isContainer), depth, asPrefab, isContainer);
 
-                    FetchedComponents(t);
-                    if (value is Component fetchedOn && _fieldFetched.TryGetValue(field, out var fetchedTypes))
+                    // The parts the code reaches from the field's object (or from each element's).
+                    var reaches = (_copies.TryGetValue(Key(field), out var copies) ? copies : new List<string>()).Prepend(Key(field))
+                        .SelectMany(k => _fieldReach.TryGetValue(k, out var r) ? r : Enumerable.Empty<Reach>()).ToList();
+                    if (reaches.Count > 0)
                     {
-                        foreach (var e in fetchedTypes.Where(e => fetchedOn.gameObject.GetComponent(e) == null))
+                        foreach (var reached in (value as IList)?.Cast<object>() ?? new[] { value })
                         {
-                            Fill(AddComponent(fetchedOn.gameObject, e), e, MaxDepth, false);
+                            var on = (reached as Component)?.gameObject ?? reached as GameObject;
+                            if (on != null)
+                            {
+                                MakeReached(on, reaches, go?.transform, depth + 1);
+                            }
                         }
                     }
 
@@ -371,12 +846,45 @@ namespace Dorvorio.Player
                     {
                         AddChildren(madeObject, t.Name + "." + field.Name);
                     }
+                    foreach (var set in _values.Where(v => value != null && v.Key.StartsWith(t.Name + "." + field.Name + ".", StringComparison.Ordinal)))
+                    {
+                        value.GetType().GetField(set.Key.Substring(t.Name.Length + field.Name.Length + 2))?.SetValue(value, set.Value);
+                    }
+
                     if (value != null)
                     {
                         field.SetValue(target, value);
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// An array the code reads by index or by name: as long as the highest constant index the code reads (off the IL), or as
+        /// arrayLengths says (an index from an enum or another array), its elements named as arrayNames says.
+        /// </summary>
+        private object Lengthen(GameObject go, Type t, FieldInfo field, object value, int depth, bool asPrefab, bool isContainer)
+        {
+            var key = t.Name + "." + field.Name;
+            var names = _arrayNames.TryGetValue(key, out var named) ? named : null;
+            var length = names?.Length ?? Math.Max(_arrayLengths.TryGetValue(key, out var l) ? l : 0, _minLengths.TryGetValue(Key(field), out var min) ? min : 0);
+            for (var n = (value as Array)?.Length ?? 0; n > 0 && n < length; n++)
+            {
+                var longer = Array.CreateInstance(field.FieldType.GetElementType(), n + 1);
+                ((Array)value).CopyTo(longer, 0);
+                longer.SetValue(MakeValue(go, field.FieldType.GetElementType(), names?[n] ?? field.Name + n, depth, asPrefab, isContainer), n);
+                value = longer;
+            }
+
+            for (var n = 0; names != null && n < ((value as Array)?.Length ?? 0); n++)
+            {
+                if (((Array)value).GetValue(n) is Component element && element.transform.parent == go?.transform)
+                {
+                    element.gameObject.name = names[n];
+                }
+            }
+
+            return value;
         }
 
         /// <summary>The child (or the control's own object) that Unity's UI menu wires into a field of a library control.</summary>
@@ -506,7 +1014,7 @@ namespace Dorvorio.Player
             }
 
             var plain = Activator.CreateInstance(type, true);
-            Fill(plain, type, depth + 1, asPrefab || owner == null);
+            Fill(plain, type, depth + 1, asPrefab || owner == null, owner);
             return plain;
         }
 
