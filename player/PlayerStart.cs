@@ -146,6 +146,9 @@ namespace Dorvorio.Player
             ("_orgPres", "OrganicPres"), ("_provDepos", "ProvDeposit"), ("_none", "NotSet") }
             .ToDictionary(c => "ElementRatioSelectionInput." + c.Item1 + ".RatioCategory", c => Enum.Parse(T("Dorvorio.Pres.MonoBehaviours.UI.Utility.Elements.RatioCategory"), c.Item2));
 
+        /// <summary>Parts that sibling objects share: the import modal's pages show one content.</summary>
+        private static readonly string[] SharedFields = { "BaseImportUi._importModalContent" };
+
         /// <summary>Scene objects that the code finds with FindObjectOfType, with no field holding them.</summary>
         private static readonly string[] SceneObjects = { "Dorvorio.Pres.MonoBehaviours.UI.Widgets.NorthArrowPrefab", "Dorvorio.Pres.Utils.BrowserBridge" };
 
@@ -167,7 +170,7 @@ namespace Dorvorio.Player
             var url = apiBaseUrl.TrimEnd('/') + "/";
             DorvorioConstants.DevBaseUrl = DorvorioConstants.BetaBaseUrl = DorvorioConstants.ProdBaseUrl = url;
             Application.persistentDataPath = dataFolder;
-            var builder = new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value), ExtraChildren, PrefabFields, ArrayLengths, MenuFields, Values, ArrayNames);
+            var builder = new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value), ExtraChildren, PrefabFields, ArrayLengths, MenuFields, Values, ArrayNames, SharedFields);
 
             var managers = new GameObject("Managers");
             builder.AddToScene("ScreenshotManager", false, null, typeof(AlmostEngine.Screenshot.ScreenshotManager)).transform.SetParent(managers.transform);

@@ -27,6 +27,7 @@ namespace Dorvorio.Player
         private readonly Dictionary<string, Type[]> _extraComponents;
         private readonly Dictionary<string, (string Name, Type[] Components)[]> _extraChildren;
         private readonly HashSet<string> _prefabFields;
+        private readonly HashSet<string> _sharedFields;
         private readonly Dictionary<string, int> _arrayLengths;
         private readonly Dictionary<string, string[]> _arrayNames;
         private readonly Dictionary<string, string> _menuFields;
@@ -46,13 +47,15 @@ namespace Dorvorio.Player
         /// ("Class.field") names the child (path, "." for the control's own object) that Unity's UI menu wires into a
         /// field of an engine or UI library component; its other fields keep their defaults (art gets placeholders). values
         /// ("Class.field.member") are plain values the inspector sets in a field's [Serializable] struct or class; arrayNames
-        /// gives the names of an array's elements, where the code finds them by name.
+        /// gives the names of an array's elements, where the code finds them by name; sharedFields ("Class.field") are parts
+        /// that sibling objects share: one object under their common parent.
         /// </summary>
         public SceneBuilder(IEnumerable<Assembly> program, Dictionary<string, Type[]> extraComponents = null,
             Dictionary<string, (string Name, Type[] Components)[]> extraChildren = null, IEnumerable<string> prefabFields = null,
             Dictionary<string, int> arrayLengths = null, Dictionary<string, string> menuFields = null, Dictionary<string, object> values = null,
-            Dictionary<string, string[]> arrayNames = null)
+            Dictionary<string, string[]> arrayNames = null, IEnumerable<string> sharedFields = null)
         {
+            _sharedFields = new HashSet<string>(sharedFields ?? Enumerable.Empty<string>());
             _arrayNames = arrayNames ?? new Dictionary<string, string[]>();
             _values = values ?? new Dictionary<string, object>();
             _menuFields = menuFields ?? new Dictionary<string, string>();
@@ -213,6 +216,8 @@ namespace Dorvorio.Player
         private readonly Dictionary<string, List<string>> _copies = new Dictionary<string, List<string>>();
         private readonly Dictionary<string, int> _minLengths = new Dictionary<string, int>();
         private readonly HashSet<string> _parentFields = new HashSet<string>();
+        private readonly Dictionary<MethodBase, Dictionary<int, List<FieldInfo>>> _argumentFields = new Dictionary<MethodBase, Dictionary<int, List<FieldInfo>>>();
+        private readonly Dictionary<string, List<FieldInfo>> _collections = new Dictionary<string, List<FieldInfo>>();
         private readonly Dictionary<MethodInfo, FieldInfo> _getters = new Dictionary<MethodInfo, FieldInfo>();
 
         private static string Key(FieldInfo f) => f.DeclaringType?.FullName + "." + f.Name;
@@ -275,24 +280,113 @@ namespace Dorvorio.Player
         {
             _ownReach = new Dictionary<Type, List<Reach>>();
             _fieldReach = new Dictionary<string, List<Reach>>();
-            foreach (var type in _program.SelectMany(Types))
-            {
-                // A lambda's or coroutine's class acts for the class it is nested in.
-                var own = type;
-                while (own.IsNested && own.Name.StartsWith("<", StringComparison.Ordinal))
-                {
-                    own = own.DeclaringType;
-                }
+            var methods = _program.SelectMany(Types).SelectMany(type => type.GetMethods(InstanceFields | BindingFlags.Static).Cast<MethodBase>()
+                .Concat(type.GetConstructors(InstanceFields))).ToList();
 
-                foreach (var method in type.GetMethods(InstanceFields | BindingFlags.Static).Cast<MethodBase>().Concat(type.GetConstructors(InstanceFields)))
+            // First the parameters that callers pass a field for (SetSortButton(_fileNameSortButton, ...)), then the chains.
+            foreach (var pass in new Action<MethodBase>[] { ReadArguments, method => ReadReaches(method, Owner(method.DeclaringType)) })
+            {
+                foreach (var method in methods)
                 {
                     try
                     {
-                        ReadReaches(method, own);
+                        pass(method);
                     }
                     catch (Exception)
                     {
                         // A body that can't be read holds no parts.
+                    }
+                }
+            }
+        }
+
+        /// <summary>The class a lambda's or coroutine's class acts for: the one it is nested in.</summary>
+        private static Type Owner(Type type)
+        {
+            while (type.IsNested && type.Name.StartsWith("<", StringComparison.Ordinal))
+            {
+                type = type.DeclaringType;
+            }
+
+            return type;
+        }
+
+        /// <summary>The argument index that an ldarg at the instruction loads, or null.</summary>
+        private static int? Argument((OpCode Op, long Operand) i) => i.Op.Value >= OpCodes.Ldarg_0.Value && i.Op.Value <= OpCodes.Ldarg_3.Value
+            ? i.Op.Value - OpCodes.Ldarg_0.Value : i.Op == OpCodes.Ldarg_S || i.Op == OpCodes.Ldarg ? (int)i.Operand : (int?)null;
+
+        /// <summary>Records, for calls to program methods, the arguments that are fields of the caller's object (each a simple load).</summary>
+        private void ReadArguments(MethodBase method)
+        {
+            var il = method.GetMethodBody()?.GetILAsByteArray();
+            var ins = il == null ? new List<(OpCode Op, long Operand)>() : Decode(il);
+            for (var c = 0; c < ins.Count; c++)
+            {
+                if (!(ins[c].Op == OpCodes.Call || ins[c].Op == OpCodes.Callvirt))
+                {
+                    continue;
+                }
+
+                MethodBase called;
+                try
+                {
+                    called = method.Module.ResolveMethod((int)ins[c].Operand, method.DeclaringType.IsGenericType ? method.DeclaringType.GetGenericArguments() : null,
+                        method.IsGenericMethod ? method.GetGenericArguments() : null);
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
+
+                // Back over the arguments, last first: a field of this takes two loads, anything else simple one.
+                var j = c - 1;
+                var program = _program.Contains(called.Module.Assembly);
+                FieldInfo added = null;
+                for (var a = called.GetParameters().Length - 1; a >= 0 && j >= 0; a--)
+                {
+                    var op = ins[j].Op;
+                    if (op == OpCodes.Ldfld && j >= 1 && ins[j - 1].Op == OpCodes.Ldarg_0)
+                    {
+                        try
+                        {
+                            var field = method.Module.ResolveField((int)ins[j].Operand, method.DeclaringType.IsGenericType ? method.DeclaringType.GetGenericArguments() : null, null);
+                            added = a == called.GetParameters().Length - 1 ? field : added;
+                            if (program && field != null)
+                            {
+                                var index = a + (called.IsStatic ? 0 : 1);
+                                var known = _argumentFields.TryGetValue(called, out var map) ? map : _argumentFields[called] = new Dictionary<int, List<FieldInfo>>();
+                                (known.TryGetValue(index, out var list) ? list : known[index] = new List<FieldInfo>()).Add(field);
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            break;
+                        }
+
+                        j -= 2;
+                    }
+                    else if (Argument(ins[j]) != null || op == OpCodes.Ldnull || op == OpCodes.Ldstr || op == OpCodes.Ldsfld || op == OpCodes.Ldloca_S || op == OpCodes.Ldloca ||
+                             (op.Value >= OpCodes.Ldc_I4_M1.Value && op.Value <= OpCodes.Ldc_I4.Value) || (op.Value >= OpCodes.Ldloc_0.Value && op.Value <= OpCodes.Ldloc_3.Value) || op == OpCodes.Ldloc_S)
+                    {
+                        j--;
+                    }
+                    else
+                    {
+                        break;
+                    }
+                }
+
+                // A collection field that the code adds fields to (_buttons.Add(PlotType.Bar, _barPlotButton)) holds their objects.
+                if (called.Name == "Add" && added != null && j >= 1 && ins[j].Op == OpCodes.Ldfld && ins[j - 1].Op == OpCodes.Ldarg_0)
+                {
+                    try
+                    {
+                        var collection = method.Module.ResolveField((int)ins[j].Operand, method.DeclaringType.IsGenericType ? method.DeclaringType.GetGenericArguments() : null, null);
+                        (_collections.TryGetValue(Key(collection), out var held) ? held : _collections[Key(collection)] = new List<FieldInfo>()).Add(added);
+                    }
+                    catch (Exception)
+                    {
+                        // Not a field of this class.
                     }
                 }
             }
@@ -327,6 +421,39 @@ namespace Dorvorio.Player
             }
 
             return _getters[m] = field;
+        }
+
+        /// <summary>The fields a property getter returns: one as it is, or an array made of them (get => new[] { _a, _b }).</summary>
+        private List<FieldInfo> GetterFields(MemberInfo member)
+        {
+            if (GetterField(member) is FieldInfo single)
+            {
+                return new List<FieldInfo> { single };
+            }
+
+            if (!(member is MethodInfo m) || !m.Name.StartsWith("get_", StringComparison.Ordinal) || m.IsStatic || !m.ReturnType.IsArray || !_program.Contains(m.Module.Assembly))
+            {
+                return null;
+            }
+
+            var ins = Decode(m.GetMethodBody()?.GetILAsByteArray() ?? Array.Empty<byte>());
+            var fields = new List<FieldInfo>();
+            for (var i = 0; i + 2 < ins.Count; i++)
+            {
+                if (ins[i].Op == OpCodes.Ldarg_0 && ins[i + 1].Op == OpCodes.Ldfld && ins[i + 2].Op == OpCodes.Stelem_Ref)
+                {
+                    try
+                    {
+                        fields.Add(m.Module.ResolveField((int)ins[i + 1].Operand, m.DeclaringType.IsGenericType ? m.DeclaringType.GetGenericArguments() : null, null));
+                    }
+                    catch (Exception)
+                    {
+                        return null;
+                    }
+                }
+            }
+
+            return fields.Count > 0 && ins.Any(i => i.Op == OpCodes.Newarr) ? fields : null;
         }
 
         private void ReadReaches(MethodBase method, Type own)
@@ -379,7 +506,8 @@ namespace Dorvorio.Player
                     return v >= OpCodes.Stloc_0.Value && v <= OpCodes.Stloc_3.Value ? v - OpCodes.Stloc_0.Value : ins[k].Op == OpCodes.Stloc_S || ins[k].Op == OpCodes.Stloc ? (object)(int)ins[k].Operand : null;
                 }
 
-                return v >= OpCodes.Ldloc_0.Value && v <= OpCodes.Ldloc_3.Value ? v - OpCodes.Ldloc_0.Value : ins[k].Op == OpCodes.Ldloc_S || ins[k].Op == OpCodes.Ldloc ? (object)(int)ins[k].Operand : null;
+                return v >= OpCodes.Ldloc_0.Value && v <= OpCodes.Ldloc_3.Value ? v - OpCodes.Ldloc_0.Value
+                    : ins[k].Op == OpCodes.Ldloc_S || ins[k].Op == OpCodes.Ldloc || ins[k].Op == OpCodes.Ldloca_S || ins[k].Op == OpCodes.Ldloca ? (object)(int)ins[k].Operand : null;
             }
 
             long? Constant(int k)
@@ -511,13 +639,19 @@ namespace Dorvorio.Player
                 int next;
                 if (IsThisField(k) && Member(k) is FieldInfo field)
                 {
-                    subjects = new List<FieldInfo> { field };
+                    subjects = _collections.TryGetValue(Key(field), out var elements) ? elements : new List<FieldInfo> { field };
                     next = k + 1;
                 }
-                else if ((Is(k, OpCodes.Ldarg_0) || IsClosureThis(k)) && !IsClosureThis(k + 1) && IsCall(k + 1) && GetterField(Member(k + 1)) is FieldInfo returned)
+                else if ((Is(k, OpCodes.Ldarg_0) || IsClosureThis(k)) && !IsClosureThis(k + 1) && IsCall(k + 1) && GetterFields(Member(k + 1)) is List<FieldInfo> returned)
                 {
-                    subjects = new List<FieldInfo> { returned };
+                    subjects = returned;
                     next = k + 2;
+                }
+                else if (Argument(ins[k]) is int parameter && (parameter > 0 || method.IsStatic) && _argumentFields.TryGetValue(method, out var arguments) &&
+                         arguments.TryGetValue(parameter, out var passed))
+                {
+                    subjects = passed;
+                    next = k + 1;
                 }
                 else if (Local(k, false) is object loaded && locals.TryGetValue(loaded, out var held2))
                 {
@@ -579,7 +713,9 @@ namespace Dorvorio.Player
                     }
 
                     var name = called.Name;
-                    if (name == "get_transform" || name == "get_gameObject" || name == "get_rectTransform" || name == "get_RectTr" || name == "RectTr")
+                    if (name == "get_transform" || name == "get_gameObject" || name == "get_rectTransform" || name == "get_RectTr" || name == "RectTr" ||
+                        (subjects != null && (subjects.Count > 1 || subjects.Any(f => typeof(IEnumerable).IsAssignableFrom(f.FieldType) && !typeof(Object).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(string))) &&
+                         (name == "GetEnumerator" || name == "get_Current" || name == "get_Value" || name == "get_Key" || name == "get_Item")))
                     {
                         continue;
                     }
@@ -613,7 +749,11 @@ namespace Dorvorio.Player
                     if ((name == "GetComponent" || name == "GetComponentInChildren") && called.IsGenericMethod &&
                         (called.DeclaringType == typeof(Component) || called.DeclaringType == typeof(GameObject)))
                     {
-                        reach = new Reach { Component = called.GetGenericArguments()[0], InChildren = name == "GetComponentInChildren" };
+                        // A fallback for a serialized field of that type (_dropdown ??= _element.GetComponent<Dropdown>()) is no part: the field has its own.
+                        var fetched = called.GetGenericArguments()[0];
+                        var fallback = Enumerable.Range(j + 1, 4).Any(x => Is(x, OpCodes.Stfld) && Member(x) is FieldInfo kept && IsSerialized(kept) && kept.FieldType.IsAssignableFrom(fetched));
+                        reach = fallback ? null : new Reach { Component = fetched, InChildren = name == "GetComponentInChildren" };
+                        path = fallback ? new List<object>() : path;
                     }
 
                     break;
@@ -645,6 +785,13 @@ namespace Dorvorio.Player
                 foreach (var key in subjects?.Select(Key) ?? Enumerable.Empty<string>())
                 {
                     (_fieldReach.TryGetValue(key, out var list) ? list : _fieldReach[key] = new List<Reach>()).Add(reach);
+                }
+
+                // A program class's prefab is the same wherever a field holds one: what the code reaches from the field, the class carries.
+                foreach (var held in subjects?.Select(f => ElementType(f.FieldType) ?? f.FieldType).Where(h => _program.Contains(h.Assembly) && !h.IsAbstract &&
+                             typeof(Component).IsAssignableFrom(h)) ?? Enumerable.Empty<Type>())
+                {
+                    (_ownReach.TryGetValue(held, out var list) ? list : _ownReach[held] = new List<Reach>()).Add(reach);
                 }
 
                 if (subjects == null)
@@ -816,7 +963,8 @@ namespace Dorvorio.Player
                     var asPrefab = (fieldsArePrefabs && !isContainer) || go == null || field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 ||
                         _prefabFields.Contains(t.Name + "." + field.Name);
                     var value = _parentFields.Contains(Key(field)) && field.FieldType.IsInstanceOfType(go?.transform.parent) ? go.transform.parent
-                        : Lengthen(go, t, field, MakeValue(go, field.FieldType, field.Name, depth, asPrefab, isContainer), depth, asPrefab, isContainer);
+                        : Lengthen(go, t, field, MakeValue(_sharedFields.Contains(t.Name + "." + field.Name) && go?.transform.parent != null ? go.transform.parent.gameObject : go,
+                            field.FieldType, field.Name, depth, asPrefab, isContainer, target is Component), depth, asPrefab, isContainer);
 
                     // The parts the code reaches from the field's object (or from each element's).
                     var reaches = (_copies.TryGetValue(Key(field), out var copies) ? copies : new List<string>()).Prepend(Key(field))
@@ -868,7 +1016,7 @@ namespace Dorvorio.Player
             var key = t.Name + "." + field.Name;
             var names = _arrayNames.TryGetValue(key, out var named) ? named : null;
             var length = names?.Length ?? Math.Max(_arrayLengths.TryGetValue(key, out var l) ? l : 0, _minLengths.TryGetValue(Key(field), out var min) ? min : 0);
-            for (var n = (value as Array)?.Length ?? 0; n > 0 && n < length; n++)
+            for (var n = (value as Array)?.Length ?? length; n < length; n++)
             {
                 var longer = Array.CreateInstance(field.FieldType.GetElementType(), n + 1);
                 ((Array)value).CopyTo(longer, 0);
@@ -913,13 +1061,13 @@ namespace Dorvorio.Player
             !f.IsInitOnly && !f.IsLiteral && !f.IsNotSerialized && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null);
 
         /// <summary>The value Unity's loader would give a field of this type (null: leave it).</summary>
-        private object MakeValue(GameObject owner, Type type, string name, int depth, bool asPrefab, bool holdsPrefabs = false)
+        private object MakeValue(GameObject owner, Type type, string name, int depth, bool asPrefab, bool holdsPrefabs = false, bool byName = true)
         {
             var element = ElementType(type);
             if (element != null)
             {
                 var items = IsReference(element) && depth < MaxDepth
-                    ? ConcreteTypes(element, true).Select(t => MakeValue(owner, t, name, depth, asPrefab, holdsPrefabs)).Where(v => v != null).ToList()
+                    ? ConcreteTypes(element, true).Select(t => MakeValue(owner, t, name, depth, asPrefab, holdsPrefabs, byName)).Where(v => v != null).ToList()
                     : new List<object>();
                 var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
                 items.ForEach(i => list.Add(i));
@@ -969,7 +1117,7 @@ namespace Dorvorio.Player
             // A child that the object already has under the field's name (a control's template, label...) is referenced.
             var named = owner?.GetComponentsInChildren<Transform>(true)?.FirstOrDefault(c => c != owner.transform &&
                 string.Equals(c.name.Replace(" ", ""), childName.StartsWith("m_") ? childName.Substring(2) : childName, StringComparison.OrdinalIgnoreCase));
-            if (named != null && (type == typeof(GameObject) ? true : named.GetComponent(declaredType) != null))
+            if (byName && named != null && (type == typeof(GameObject) ? true : named.GetComponent(declaredType) != null))
             {
                 return type == typeof(GameObject) ? named.gameObject : named.GetComponent(declaredType);
             }
@@ -985,8 +1133,8 @@ namespace Dorvorio.Player
                 return Prefab(type);
             }
 
-            // A GameObject field of a UI object is a UI object too.
-            var child = IsUi(type) || (type == typeof(GameObject) && owner?.transform is RectTransform) ? new GameObject(childName, typeof(RectTransform)) : new GameObject(childName);
+            // A child of a UI object is a UI object too.
+            var child = IsUi(type) || owner?.transform is RectTransform ? new GameObject(childName, typeof(RectTransform)) : new GameObject(childName);
             if (owner != null)
             {
                 child.transform.SetParent(owner.transform, false);

@@ -53,11 +53,11 @@ namespace UnityEngine
         {
             if (ReferenceEquals(newParent, null) == false && !IsAlive(newParent)) newParent = null;
             if (ReferenceEquals(newParent, m_Parent)) return;
+            // As in Unity, a parent inside the transform's own hierarchy (itself included) is refused without a message.
             for (Transform t = newParent; t != null; t = t.m_Parent)
             {
                 if (ReferenceEquals(t, this))
                 {
-                    Debug.LogError("Cannot make a transform its own descendant.");
                     return;
                 }
             }
