@@ -218,6 +218,7 @@ namespace Dorvorio.Player
         private readonly HashSet<string> _parentFields = new HashSet<string>();
         private readonly Dictionary<MethodBase, Dictionary<int, List<FieldInfo>>> _argumentFields = new Dictionary<MethodBase, Dictionary<int, List<FieldInfo>>>();
         private readonly Dictionary<string, List<FieldInfo>> _collections = new Dictionary<string, List<FieldInfo>>();
+        private readonly HashSet<string> _ownAliases = new HashSet<string>();
         private readonly Dictionary<MethodInfo, FieldInfo> _getters = new Dictionary<MethodInfo, FieldInfo>();
 
         private static string Key(FieldInfo f) => f.DeclaringType?.FullName + "." + f.Name;
@@ -328,6 +329,27 @@ namespace Dorvorio.Player
                 }
 
                 MethodBase called;
+                // A field that keeps the object's own transform (_rectTr = GetComponent<RectTransform>()) stands for the object itself.
+                for (var st = c + 1; st < Math.Min(ins.Count, c + 5) && c >= 1 && ins[c - 1].Op == OpCodes.Ldarg_0; st++)
+                {
+                    try
+                    {
+                        var own = method.Module.ResolveMethod((int)ins[c].Operand, method.DeclaringType.IsGenericType ? method.DeclaringType.GetGenericArguments() : null,
+                            method.IsGenericMethod ? method.GetGenericArguments() : null);
+                        if ((ins[st].Op == OpCodes.Stfld || ins[st].Op == OpCodes.Stsfld) && Enumerable.Range(c + 1, st - c - 1).All(x => ins[x].Op == OpCodes.Castclass || ins[x].Op == OpCodes.Isinst ||
+                                ins[x].Op == OpCodes.Dup || ins[x].Op.Name.StartsWith("stloc", StringComparison.Ordinal) || ins[x].Op.Name.StartsWith("ldloc", StringComparison.Ordinal)) &&
+                            (own.Name == "get_transform" || own.Name == "get_rectTransform" || own.Name == "get_RectTr" ||
+                            (own.Name == "GetComponent" && own.IsGenericMethod && typeof(Transform).IsAssignableFrom(own.GetGenericArguments()[0]))))
+                        {
+                            _ownAliases.Add(Key(method.Module.ResolveField((int)ins[st].Operand, method.DeclaringType.IsGenericType ? method.DeclaringType.GetGenericArguments() : null, null)));
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        break;
+                    }
+                }
+
                 try
                 {
                     called = method.Module.ResolveMethod((int)ins[c].Operand, method.DeclaringType.IsGenericType ? method.DeclaringType.GetGenericArguments() : null,
@@ -639,7 +661,7 @@ namespace Dorvorio.Player
                 int next;
                 if (IsThisField(k) && Member(k) is FieldInfo field)
                 {
-                    subjects = _collections.TryGetValue(Key(field), out var elements) ? elements : new List<FieldInfo> { field };
+                    subjects = _ownAliases.Contains(Key(field)) ? null : _collections.TryGetValue(Key(field), out var elements) ? elements : new List<FieldInfo> { field };
                     next = k + 1;
                 }
                 else if ((Is(k, OpCodes.Ldarg_0) || IsClosureThis(k)) && !IsClosureThis(k + 1) && IsCall(k + 1) && GetterFields(Member(k + 1)) is List<FieldInfo> returned)
@@ -751,7 +773,8 @@ namespace Dorvorio.Player
                     {
                         // A fallback for a serialized field of that type (_dropdown ??= _element.GetComponent<Dropdown>()) is no part: the field has its own.
                         var fetched = called.GetGenericArguments()[0];
-                        var fallback = Enumerable.Range(j + 1, 4).Any(x => Is(x, OpCodes.Stfld) && Member(x) is FieldInfo kept && IsSerialized(kept) && kept.FieldType.IsAssignableFrom(fetched));
+                        var fallback = Enumerable.Range(j + 1, 4).Any(x => Is(x, OpCodes.Stfld) && Member(x) is FieldInfo kept && IsSerialized(kept) && kept.FieldType.IsAssignableFrom(fetched) &&
+                            Enumerable.Range(Math.Max(0, k - 8), 8).Any(y => Is(y, OpCodes.Ldfld) && Equals(Member(y), kept) && Is(y + 1, OpCodes.Dup) && (Is(y + 2, OpCodes.Brtrue_S) || Is(y + 2, OpCodes.Brtrue))));
                         reach = fallback ? null : new Reach { Component = fetched, InChildren = name == "GetComponentInChildren" };
                         path = fallback ? new List<object>() : path;
                     }
