@@ -42,13 +42,17 @@ namespace UnityEngine
             set => m_Materials = value != null ? (Material[])value.Clone() : Array.Empty<Material>();
         }
 
-        /// <summary>This renderer's own copy of its material (made on first use, as Unity does).</summary>
+        /// <summary>
+        /// This renderer's own copy of its material (made on first use, as Unity does); a renderer without a
+        /// material gets a new default one, as in Unity.
+        /// </summary>
         public Material material
         {
             get
             {
                 MakeInstances();
-                return m_Materials.Length > 0 ? m_Materials[0] : null;
+                if (sharedMaterial == null) sharedMaterial = new Material(Shader.Find("Standard")) { name = "Default-Material (Instance)" };
+                return m_Materials[0];
             }
             set
             {

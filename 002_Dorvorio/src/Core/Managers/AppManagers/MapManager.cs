@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MonoBehaviours.Map.Plots;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
 using Dorvorio.Pres.MonoBehaviours.UI.Widgets.Minimap;
@@ -255,39 +256,67 @@ namespace Dorvorio.Core.Managers.AppManagers
 
     /// <summary>
     /// The overview map: shows where the map camera's view lies in the world on a minimap
-    /// element.
+    /// element (the minimap widget's, or the one set as render target), redrawn as the camera
+    /// moves; in the well view, the viewed wells' positions.
     /// </summary>
     public class MiniMap : MonoBehaviour
     {
         private MinimapUi _target;
 
-        /// <summary>The minimap element to draw on, or null to stop drawing.</summary>
+        private void Awake() => CameraManager.OnCameraChanged += UpdateMinimap;
+
+        private void OnDestroy() => CameraManager.OnCameraChanged -= UpdateMinimap;
+
+        /// <summary>The minimap element to draw on, or null to draw on the minimap widget's.</summary>
         public void SetRenderTarget(MinimapUi target)
         {
             _target = target;
             UpdateMinimap();
         }
 
+        /// <summary>The render target, else the open minimap widget's element (none when it is closed).</summary>
+        private MinimapUi Target
+        {
+            get
+            {
+                if (_target)
+                    return _target;
+                var widgets = UiManager.Instance.UiContainer.Widgets;
+                return widgets.IsOpen<MinimapWidget>() ? widgets.Minimap.MinimapUi : null;
+            }
+        }
+
         /// <summary>
-        /// Passes the camera view's centre and corners, as ratios of the world (0 to 1, y
-        /// north), to the minimap element.
+        /// Passes positions as ratios of the world (0 to 1, y north) to the minimap element: in the
+        /// well view the viewed wells (one: its position; several: all, with the hovered one), else
+        /// the camera view's centre and corners.
         /// </summary>
         public void UpdateMinimap()
         {
-            if (_target == null || !CameraManager.IsInitialized)
+            if (!CameraManager.IsInitialized || !UiManager.IsInitialized || Target is not MinimapUi target)
                 return;
 
             var mapManager = MapManager.Instance;
             var size = MapManager.MapWorldSize;
+            Vector2 Ratio(Vector3 world) => new Vector2(Mathf.Clamp01(world.x / size), Mathf.Clamp01(world.z / size));
+
+            var cameraManager = CameraManager.Instance;
+            if (cameraManager.CurrentViewType.Value == ViewType.Wellbore)
+            {
+                var viewHandler = cameraManager.WellpathCamera.UiController;
+                var wells = (viewHandler.ActiveWellbores ?? Array.Empty<Wellbore>())
+                    .Select(w => Ratio(mapManager.GeoToWorldPosition(w.BoundingBox.LatLonCoordinate.ToVector2D()))).ToList();
+                if (wells.Count == 1)
+                    target.UpdatePosition(wells[0]);
+                else
+                    target.UpdateMultiplePoints(wells, viewHandler.HoveredWellIndex.Value);
+                return;
+            }
+
             var bounds = mapManager.GetUiRelativeScreenBounds();
             var topLeft = mapManager.ScreenRayToWorldPosition(bounds.LeftTop);
             var bottomRight = mapManager.ScreenRayToWorldPosition(bounds.RightBottom);
-            var center = CameraManager.Instance.MapCamera.Position;
-
-            Vector2 Ratio(Vector3 world) => new Vector2(Mathf.Clamp01(world.x / size), Mathf.Clamp01(world.z / size));
-
-            _target.UpdateArea(Ratio(center), Ratio(topLeft), Ratio(bottomRight));
-            _target.OnRedraw?.Invoke();
+            target.UpdateArea(Ratio(cameraManager.MapCamera.Position), Ratio(topLeft), Ratio(bottomRight));
         }
     }
 }
