@@ -27,8 +27,8 @@ namespace Dorvorio.Tests.Excel
             var workbook = new XSSFWorkbook();
             var profiles = workbook.CreateSheet("NodProfiles");
             // Rows are 1-based addresses: data from row 7; the last used row is a footer.
-            Row(profiles, 7, ("E", "Alpha"), ("G", "Acme"), ("I", "x%y%P1%2030"), ("K", 5.0), ("T", 2.0));
-            Row(profiles, 8, ("E", "Alpha"), ("G", "Acme"), ("I", "x%y%P1%2032"), ("K", 4.0), ("T", 1.5));
+            Row(profiles, 7, ("E", "Alpha"), ("G", "Acme"), ("I", "x%y%P1%2030"), ("K", 5.0), ("T", 2.0), ("V", 0.5), ("W", 3.0));
+            Row(profiles, 8, ("E", "Alpha"), ("G", "Acme"), ("I", "x%y%P1%2032"), ("K", 4.0), ("T", 1.5), ("V", 0.25), ("W", 2.0));
             Row(profiles, 9, ("A", "End of profiles"));
             var scope = workbook.CreateSheet("C8RNBScopeOutput");
             Row(scope, 3, ("F", "P1"), ("J", "RC 2 - possible"), ("K", "A"));
@@ -49,6 +49,11 @@ namespace Dorvorio.Tests.Excel
                 Assert.Equal(ResourceClass.Two, profile.ResourceClass);
                 Assert.Equal(ProjectCategory.A, profile.ProjectCategory);
                 Assert.Equal(new[] { 2030, 2031, 2032 }, profile.ProductionValues.TimeValues.ToArray());
+                // Oil (K), sold gas (T), NGL (V) and water (W) each in its own series.
+                Assert.Equal(new[] { 5.0, 0, 4.0 }, profile.ProductionValues.OilValuesBase.ToArray());
+                Assert.Equal(new[] { 2.0, 0, 1.5 }, profile.ProductionValues.GasValuesBase.ToArray());
+                Assert.Equal(new[] { 0.5, 0, 0.25 }, profile.ProductionValues.NglValuesBase.ToArray());
+                Assert.Equal(new[] { 3.0, 0, 2.0 }, profile.ProductionValues.WaterValuesBase.ToArray());
             }
             finally
             {

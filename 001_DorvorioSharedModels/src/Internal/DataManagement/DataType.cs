@@ -70,7 +70,6 @@ namespace Dorvorio.Shared.Models.Internal.DataManagement
         Point,
         Feature,
         MapObject,
-        ContainerGeneral,
         Document,
         ProductionProfile,
         EstimatedRAM,

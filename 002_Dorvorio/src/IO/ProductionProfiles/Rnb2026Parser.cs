@@ -239,18 +239,20 @@ namespace Dorvorio.IO.ProductionProfiles
                     }
 
                     // Map to Profile data containers
+                    // The sheet gives base values only: oil, sold gas, NGL and water in their series, the
+                    // other gas streams through the summary; low, high and condensate stay 0.
                     profile.AddProductionValues(
                         year, 
-                        double.IsNaN(gasOth) ? 0 : gasOth, 
-                        double.IsNaN(gasInj) ? 0 : gasInj, 
-                        double.IsNaN(gasFl) ? 0 : gasFl, 
-                        double.IsNaN(gasEx) ? 0 : gasEx, 
-                        double.IsNaN(nglSt) ? 0 : nglSt,
-                        double.IsNaN(waterOth) ? 0 : waterOth, 
-                        double.IsNaN(gasSold) ? 0 : gasSold, 
-                        double.IsNaN(gasFuel) ? 0 : gasFuel, 
-                        double.IsNaN(oilSt) ? 0 : oilSt, 
-                        gasTotalCalc
+                        oilValueLow: 0,
+                        oilValueBase: double.IsNaN(oilSt) ? 0 : oilSt, 
+                        oilValueHigh: 0,
+                        gasValueLow: 0,
+                        gasValueBase: double.IsNaN(gasSold) ? 0 : gasSold, 
+                        gasValueHigh: 0,
+                        condValue: 0,
+                        nglValue: double.IsNaN(nglSt) ? 0 : nglSt,
+                        waterValue: double.IsNaN(waterOth) ? 0 : waterOth, 
+                        summaryValue: gasTotalCalc
                     );
 
                     profile.AddCashFlowValues(

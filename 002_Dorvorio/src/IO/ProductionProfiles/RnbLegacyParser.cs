@@ -213,18 +213,20 @@ namespace Dorvorio.IO.ProductionProfiles
                     // Example: oth 4, fuel 1, ex 2, ngl 1 gives 4 + 1 + 2 + 1 × 1.9 = 8.9.
                     totalGasCalc = gasOth + gasFuel + gasEx + (nglSt * 1.9);
 
+                    // The sheet gives base values only: oil, sold gas, NGL and water in their series, the
+                    // other gas streams through the summary; low, high and condensate stay 0.
                     profile.AddProductionValues(
                         year,
-                        double.IsNaN(oilSt) ? 0 : oilSt,
-                        double.IsNaN(gasOth) ? 0 : gasOth,
-                        double.IsNaN(gasInj) ? 0 : gasInj,
-                        double.IsNaN(gasFl) ? 0 : gasFl,
-                        double.IsNaN(gasFuel) ? 0 : gasFuel,
-                        double.IsNaN(gasSold) ? 0 : gasSold,
-                        double.IsNaN(gasEx) ? 0 : gasEx,
-                        double.IsNaN(nglSt) ? 0 : nglSt,
-                        double.IsNaN(opexFa) ? 0 : opexFa,
-                        totalGasCalc
+                        oilValueLow: 0,
+                        oilValueBase: double.IsNaN(oilSt) ? 0 : oilSt,
+                        oilValueHigh: 0,
+                        gasValueLow: 0,
+                        gasValueBase: double.IsNaN(gasSold) ? 0 : gasSold,
+                        gasValueHigh: 0,
+                        condValue: 0,
+                        nglValue: nglSt,
+                        waterValueBase: waterOth,
+                        summaryValue: totalGasCalc
                     );
 
 

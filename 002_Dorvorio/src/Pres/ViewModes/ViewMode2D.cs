@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Dorvorio.Core.Managers.AppManagers;
+using Dorvorio.IO.utils;
 using Dorvorio.Pres.Input;
 using Dorvorio.Pres.Layers;
 using Dorvorio.Pres.MapObjects;
@@ -90,9 +91,13 @@ namespace Dorvorio.Pres.ViewModes
                 mapManager.WorldToGeoPosition(new Vector3(area.xMax, 0f, area.yMax)),
                 mapManager.WorldToGeoPosition(new Vector3(area.xMin, 0f, area.yMax)),
             };
+            // Inside the area: a vertex of the object in the box, or the box within the object's outline.
+            var min = new Vector2d(geoBox.Min(g => g.x), geoBox.Min(g => g.y));
+            var max = new Vector2d(geoBox.Max(g => g.x), geoBox.Max(g => g.y));
+            bool InBox(Vector2d p) => p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y;
             return VisibleRenderers()
                 .SelectMany(r => r.GetVisibleInArea(area, true))
-                .Where(m => m.IsActive && m.IntersectsGeoBox(geoBox))
+                .Where(m => m.IsActive && (m.Feature.Geometry.GetPositions().Any(p => InBox(p.ToVector2d())) || m.IntersectsGeoBox(geoBox)))
                 .ToList();
         }
 

@@ -1115,13 +1115,12 @@ namespace Dorvorio.Core.Managers.AppManagers
 		}
 
 		/// <summary>
-		/// Compares the counter of finished URL requests, not the number of features collected. If
-		/// one download fails, or a content fetch finishes after the last URL reply, the file is
-		/// written early or not at all.
+		/// Collects each feature that arrived (null for one that failed) and writes the file once
+		/// every object's request has finished.
 		/// </summary>
 		private void TryExport(Feature f)
 		{
-			_exportObjects.Add(f);
+			if (f != null) _exportObjects.Add(f);
 			if (_numberOfObjectsDownloaded.Equals(_numberOfObjectsToExport))
 			{
 				var name = _exportName + ".geojson";
@@ -1138,21 +1137,21 @@ namespace Dorvorio.Core.Managers.AppManagers
 				FileNameConstants.RawDataFileName,
 				(_, getDownloadUrlRes) =>
 				{
-					// Counted before the success check, so failed URL requests still count towards
-					// completion.
-					_numberOfObjectsDownloaded++;
 					if (getDownloadUrlRes.IsNonNullAndSuccess())
 					{
 						var url = JsonConvert.DeserializeObject<GetDownloadUrlModel>(getDownloadUrlRes.DataAsText).result;
 
 						SessionManager.Instance.WebClient.GetContentFromUrl(url, (req2, res2) =>
 						{
-							if (res2.IsNonNullAndSuccess())
-							{
-								var mapObject = JsonConvert.DeserializeObject<Feature>(res2.DataAsText);
-								OnGotFeature?.Invoke(mapObject);
-							}
+							// Counted once the feature has arrived or failed, so the file waits for the last one.
+							_numberOfObjectsDownloaded++;
+							OnGotFeature?.Invoke(res2.IsNonNullAndSuccess() ? JsonConvert.DeserializeObject<Feature>(res2.DataAsText) : null);
 						});
+					}
+					else
+					{
+						_numberOfObjectsDownloaded++;
+						OnGotFeature?.Invoke(null);
 					}
 				});
 		}

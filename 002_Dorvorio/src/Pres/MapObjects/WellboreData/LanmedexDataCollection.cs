@@ -40,12 +40,13 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
 
         /// <summary>
         /// Progress counts finished logs against all logs, e.g. 3 of 5 done gives
-        /// LoadingProgress(5, 3), and IsLoading stays true until every log is done.
+        /// LoadingProgress(5, 3), and IsLoading stays true until every log is done; a well whose
+        /// fetch found no logs is done too.
         /// </summary>
         private void RefreshIsLoading()
         {
             DownloadProgress.Value = new LoadingProgress(_logs.Count, _logs.Count(l => !l.IsLoading));
-            IsLoading.Value = !HasFullyLoadedAllData;
+            IsLoading.Value = IsLoadingDataReferences.Value || _logs.Any(l => l.IsLoading.Value);
         }
 
         public LanmedexDataCollection(Wellbore wellbore)

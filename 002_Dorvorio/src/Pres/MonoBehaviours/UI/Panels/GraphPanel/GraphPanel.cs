@@ -357,10 +357,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
         {
             LeftPanel.SetSelectionButton.interactable = false;
             LeftPanel.SetSelectionButton.GetComponentInChildren<TMP_Text>().text = "Replace selection";
-            // Replace keeps only the ContainerGeneral objects from the map selection. Prospects
+            // Replace keeps only the wellbores from the map selection. Prospects
             // are read separately in InitData.
             SelectedMapObjectIdentifiers = SelectionManager.Instance.SelectedMapObjects
-                .Where(identifier => identifier.DataType == DataType.ContainerGeneral).ToList();
+                .Where(identifier => identifier.DataType == DataType.Wellbore).ToList();
 
             var toggleGroupData = new List<WellZoneToggleGroup.ToggleGroupData>();
             foreach (var mapObjectIdentifier in SelectedMapObjectIdentifiers)
@@ -378,10 +378,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
             LeftPanel.AddSelectionButton.interactable = false;
             LeftPanel.AddSelectionButton.GetComponentInChildren<TMP_Text>().text = "Add selection";
 
-            // Only ContainerGeneral objects not yet shown are appended, matched by ContentId.
+            // Only wellbores not yet shown are appended, matched by ContentId.
             // Existing wells keep their order.
             var enabledContentIds = SelectionManager.Instance.SelectedMapObjects
-                .Where(identifier => identifier.DataType == DataType.ContainerGeneral).Select(identifier => identifier.ContentId)
+                .Where(identifier => identifier.DataType == DataType.Wellbore).Select(identifier => identifier.ContentId)
                 .Except(SelectedMapObjectIdentifiers.Select(x => x.ContentId));
 
             foreach (var contentId in enabledContentIds)
@@ -411,17 +411,17 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
             }
 
             var selectedIds = SelectionManager.Instance.SelectedMapObjects
-                .Where(identifier => identifier.DataType == DataType.ContainerGeneral).Select(identifier => identifier.ReferenceContentId)
+                .Where(identifier => identifier.DataType == DataType.Wellbore).Select(identifier => identifier.ReferenceContentId)
                 .ToList();
 
-            // The count in the label covers only ContainerGeneral objects, not prospects in the
+            // The count in the label covers only wellbores, not prospects in the
             // selection.
             UpdateButton(LeftPanel.SetSelectionButton, $"Replace selection ({selectedIds.Count})", selectedIds.Count != 0);
 
             if (SelectedMapObjectIdentifiers != null && SelectedMapObjectIdentifiers.Any())
             {
                 var newEnabledIds = SelectionManager.Instance.SelectedMapObjects
-                    .Where(identifier => identifier.DataType == DataType.ContainerGeneral).Select(identifier => identifier.ContentId)
+                    .Where(identifier => identifier.DataType == DataType.Wellbore).Select(identifier => identifier.ContentId)
                     .Except(SelectedMapObjectIdentifiers.Select(x => x.ContentId)).ToList();
 
                 UpdateButton(LeftPanel.AddSelectionButton, $"Add selection ({newEnabledIds.Count})",
