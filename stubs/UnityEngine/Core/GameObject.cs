@@ -382,13 +382,25 @@ namespace UnityEngine
 
         private void DestroyTree()
         {
+            // Every OnDestroy of the subtree runs while the subtree is still alive (as in Unity, a parent's
+            // OnDestroy can still use its children), then the whole subtree is destroyed.
+            SendOnDestroy();
+            MarkDestroyed();
+        }
+
+        private void SendOnDestroy()
+        {
             foreach (Transform child in m_Transform.ChildList.ToArray())
-                if (IsAlive(child)) child.gameObject.DestroyTree();
+                if (IsAlive(child)) child.gameObject.SendOnDestroy();
             foreach (Component c in ComponentList.ToArray())
-            {
                 if (c is MonoBehaviour mb && IsAlive(mb)) mb.RunOnDestroy();
-                c.m_Destroyed = true;
-            }
+        }
+
+        private void MarkDestroyed()
+        {
+            foreach (Transform child in m_Transform.ChildList.ToArray())
+                if (IsAlive(child)) child.gameObject.MarkDestroyed();
+            foreach (Component c in ComponentList.ToArray()) c.m_Destroyed = true;
             m_Destroyed = true;
             lock (s_All) s_All.Remove(this);
         }

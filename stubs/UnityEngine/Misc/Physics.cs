@@ -92,14 +92,21 @@ namespace UnityEngine
         public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
         public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
 
-        /// <summary>Ray against this collider's world bounds.</summary>
+        /// <summary>Ray against this collider (its world bounds; a box collider's oriented box).</summary>
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
+            if (!Intersect(ray, out float d, out Vector3 normal) || d > maxDistance) return false;
+            hitInfo = new RaycastHit { point = ray.GetPoint(d), distance = d, normal = normal, collider = this };
+            return true;
+        }
+
+        internal virtual bool Intersect(Ray ray, out float distance, out Vector3 normal)
+        {
             Bounds b = bounds;
-            if (!b.IntersectRay(ray, out float d) || d > maxDistance) return false;
-            Vector3 p = ray.GetPoint(d);
-            hitInfo = new RaycastHit { point = p, distance = d, normal = FaceNormal(b, p), collider = this };
+            normal = default;
+            if (!b.IntersectRay(ray, out distance)) return false;
+            normal = FaceNormal(b, ray.GetPoint(distance));
             return true;
         }
 
@@ -119,6 +126,36 @@ namespace UnityEngine
         public Vector3 center { get; set; } = Vector3.zero;
         public Vector3 size { get; set; } = Vector3.one;
         internal override Bounds LocalBounds() => new Bounds(center, size);
+
+        /// <summary>The box turned and scaled with its transform, as Unity's box collider (slab test along its axes).</summary>
+        internal override bool Intersect(Ray ray, out float distance, out Vector3 normal)
+        {
+            Vector3 scale = Vector3.Scale(transform.lossyScale, size), delta = transform.TransformPoint(center) - ray.origin;
+            Vector3[] axes = { transform.right, transform.up, transform.forward };
+            float near = float.NegativeInfinity, far = float.PositiveInfinity;
+            distance = 0f;
+            normal = default;
+            for (int i = 0; i < 3; i++)
+            {
+                float half = Math.Abs(scale[i]) / 2f, e = Vector3.Dot(axes[i], delta), f = Vector3.Dot(axes[i], ray.direction);
+                if (Math.Abs(f) < 1e-9f)
+                {
+                    if (Math.Abs(e) > half) return false;
+                    continue;
+                }
+                float t1 = (e - half) / f, t2 = (e + half) / f;
+                if (t1 > t2) (t1, t2) = (t2, t1);
+                if (t1 > near)
+                {
+                    near = t1;
+                    normal = -Math.Sign(f) * axes[i];
+                }
+                far = Math.Min(far, t2);
+                if (near > far || far < 0f) return false;
+            }
+            distance = Math.Max(near, 0f);
+            return true;
+        }
     }
 
     /// <summary>A sphere collider.</summary>

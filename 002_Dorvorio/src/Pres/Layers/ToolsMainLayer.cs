@@ -49,19 +49,21 @@ namespace Dorvorio.Pres.Layers
 
         private void AddTool(ToolObject tool)
         {
-            GetTargetLayer(tool.ToolType).AddTool(tool);
+            // Polygon tools belong to the custom polygons content, not to a sublayer here.
+            if (tool.ToolType != ToolType.Polygon)
+                GetTargetLayer(tool.ToolType).AddTool(tool);
             RefreshHasContent();
         }
 
         private void RemoveTool(ToolObject tool)
         {
-            GetTargetLayer(tool.ToolType).RemoveTool(tool); 
+            if (tool.ToolType != ToolType.Polygon)
+                GetTargetLayer(tool.ToolType).RemoveTool(tool); 
             RefreshHasContent();
         }
 
         /// <summary>
-        /// Only ruler types map to a sublayer; polygon and any other type throw, so a manager event
-        /// with such a tool fails here.
+        /// Only ruler types map to a sublayer; polygon and any other type throw.
         /// </summary>
         private ToolsSubLayer GetTargetLayer(ToolType toolType) =>
             toolType switch
