@@ -105,6 +105,7 @@ namespace Dorvorio.Player
         {
             var url = apiBaseUrl.TrimEnd('/') + "/";
             DorvorioConstants.DevBaseUrl = DorvorioConstants.BetaBaseUrl = DorvorioConstants.ProdBaseUrl = url;
+            Azure.StorageServices.StorageServiceClient.BlobEndpointFormat = url + "blob/{0}/"; // the updater's storage account, served by the stand-in
             Application.persistentDataPath = dataFolder;
             var builder = new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value), ExtraChildren, PrefabFields, ArrayLengths);
 

@@ -18,6 +18,12 @@ namespace ModernProgramming
         private readonly string _url;
         private List<item> _items;
 
+        /// <summary>
+        /// Where feeds are fetched from: null for each feed's own address; a setting points it at a
+        /// server on this machine, which is asked for "/&lt;host&gt;&lt;path and query&gt;" of the feed's address.
+        /// </summary>
+        public static string FeedServer;
+
         /// <summary>Creates the reader for the feed at <paramref name="url"/>.</summary>
         public RSSReader(string url)
         {
@@ -66,7 +72,8 @@ namespace ModernProgramming
         {
             if (Uri.TryCreate(_url, UriKind.Absolute, out var uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
             {
-                return Client.GetStringAsync(uri).GetAwaiter().GetResult();
+                var from = FeedServer == null ? uri : new Uri(FeedServer.TrimEnd('/') + "/" + uri.Host + uri.PathAndQuery);
+                return Client.GetStringAsync(from).GetAwaiter().GetResult();
             }
             return System.IO.File.ReadAllText(_url);
         }

@@ -28,6 +28,8 @@ namespace Dorvorio.Tests.Api
             // The first call resolves the e-mail's single tenant, then logs in.
             session.TryLogin("not-the-password");
             Assert.True(ApiServerFixture.RunFramesUntil(() => loginError != null));
+            // The login panel reads the status code at the end of the text ("Wrong email or password" for 401).
+            Assert.EndsWith("401", loginError);
             Assert.False(signedIn);
             Assert.Equal(ApiServerFixture.TenantId, session.CurrentUserTenantId);
             Assert.Equal(ApiServerFixture.TenancyName, session.CurrentUserTenantName);

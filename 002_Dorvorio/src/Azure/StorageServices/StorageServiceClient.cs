@@ -21,8 +21,14 @@ namespace Azure.StorageServices
             Version = version;
             _key = Convert.FromBase64String(accessKey ?? string.Empty);
             // Without an account (none configured) there is no endpoint; UpdaterController logs that.
-            BlobEndpoint = string.IsNullOrEmpty(account) ? null : new Uri("https://" + account + ".blob.core.windows.net/");
+            BlobEndpoint = string.IsNullOrEmpty(account) ? null : new Uri(string.Format(BlobEndpointFormat, account));
         }
+
+        /// <summary>
+        /// The blob endpoint's address, "{0}" standing for the account: the storage cloud's by default;
+        /// a setting points it elsewhere, e.g. path-style at the API stand-in ("&lt;its address&gt;/blob/{0}/").
+        /// </summary>
+        public static string BlobEndpointFormat = "https://{0}.blob.core.windows.net/";
 
         /// <summary>Storage account name.</summary>
         public string Account { get; }

@@ -809,12 +809,9 @@ namespace Dorvorio.IO.API
             var error = envelope?["error"] as JObject;
             var message = error?["message"]?.ToString();
             var details = error?["details"]?.ToString();
-            if (string.IsNullOrEmpty(message))
-            {
-                return $"HTTP {res.StatusCode}: {res.Message}";
-            }
-
-            return string.IsNullOrEmpty(details) ? message : message + " " + details;
+            var text = string.IsNullOrEmpty(message) ? res.Message : string.IsNullOrEmpty(details) ? message : message + " " + details;
+            // Ends in the status code, which the login panel reads (401: wrong e-mail or password).
+            return $"{text}, HTTP {res.StatusCode}";
         }
 
         #endregion

@@ -4,7 +4,8 @@ using Dorvorio.IO.Serialization;
 namespace Dorvorio.Models.ApplicationSettings.Layout
 {
     /// <summary>
-    /// The JSON form of a widget's prefs. Made from null, it reads back as null.
+    /// The JSON form of a widget's prefs. Made from null (a widget not built yet), it reads back
+    /// as closed prefs, so a stored layout has an entry for every widget.
     /// </summary>
     [Serializable]
     public class WidgetPrefsJson : ISerializable<IWidgetPrefs>
@@ -13,15 +14,12 @@ namespace Dorvorio.Models.ApplicationSettings.Layout
         public bool Locked;
         public float X;
         public float Y;
-        /// <summary>False when made from null prefs.</summary>
-        public bool HasValue;
 
         public WidgetPrefsJson() { }
 
         public WidgetPrefsJson(IWidgetPrefs source)
         {
             if (source == null) return;
-            HasValue = true;
             Open = source.Open;
             Locked = source.Locked;
             X = source.Position.x;
@@ -30,7 +28,7 @@ namespace Dorvorio.Models.ApplicationSettings.Layout
 
         public IWidgetPrefs ToNiceObject()
         {
-            return HasValue ? new WidgetPrefs(Open, Locked, new UnityEngine.Vector2(X, Y)) : null;
+            return new WidgetPrefs(Open, Locked, new UnityEngine.Vector2(X, Y));
         }
     }
 }

@@ -17,11 +17,15 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels
 
             var uiContainer = UiManager.Instance.UiContainer.Widgets;
             // Saved layout settings win. With none saved, the current widget layout is applied
-            // back and becomes the starting point.
+            // back and becomes the starting point, stored as the user's layout.
             var widgetLayout =_settings.WidgetLayoutSettings != null
                 ? new WidgetLayout(_settings.WidgetLayoutSettings) : UiManager.Instance.UiContainer.Widgets.GetCurrentWidgetLayout();
 
             uiContainer.SetWidgetLayout(widgetLayout);
+            if (_settings.WidgetLayoutSettings == null)
+            {
+                _settings.WidgetLayoutSettings = widgetLayout;
+            }
             // Any change to widget preferences from here on writes the whole current layout back
             // to the user settings.
             UiWidget.OnWidgetPrefsChanged += SaveLayoutSettings;

@@ -65,6 +65,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LoadingScreen
         private bool _emailValid;
         private bool _hasMultipleTenants;
         private LoginState _loginState;
+        /// <summary>
+        /// Set by this panel's own tenant look-up (SetEmail) and cleared when the reset page opens:
+        /// the reset page's look-ups raise the same session event, and this panel leaves them alone.
+        /// </summary>
+        private bool _ownTenantLookup;
 
         private UnityEngine.EventSystems.EventSystem _system => UnityEngine.EventSystems.EventSystem.current;
         
@@ -113,7 +118,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LoadingScreen
             SessionManager.Instance.OnSetTenantSuccessfully += DisplaySingleSessionTenant;
             // Second handler on the same event; it sets the layout again after
             // DisplayMultipleTenants has already done so.
-            SessionManager.Instance.GetTenantNameManually += (email, tenants) => _multiTenantLayout.SetLayout(tenants);
+            SessionManager.Instance.GetTenantNameManually += (email, tenants) => { if (_ownTenantLookup) _multiTenantLayout.SetLayout(tenants); };
 
             FocusTmpInputField(_emailInputField);
 
@@ -216,6 +221,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LoadingScreen
             if (!_emailValid)
                 return;
 
+            _ownTenantLookup = true;
             SessionManager.Instance.SetCurrentUserEmail(_emailInputField.text);
             // The reply comes back later through GetTenantNameManually, OnSetTenantSuccessfully or
             // OnFoundNoEligibleTenants.
@@ -232,6 +238,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LoadingScreen
         
         private void DisplayMultipleTenants(string email, TenantIdNameModel[] tenants)
         {
+            if (!_ownTenantLookup)
+                return;
+
             _hasMultipleTenants = true;
             
             _selectedTenantFader.RaycastSettings = FadeableElement.RaycastSetting.AlwaysOn;
@@ -423,6 +432,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LoadingScreen
 
         private void OpenForgotCredentialsPanel()
         {
+            _ownTenantLookup = false;
             SetInputInteractable(false);
             
             _loadingCanvas.SendPwRequestPanel.SetEmailInput(SessionManager.Instance.GetCurrentUserEmail());

@@ -92,7 +92,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LoadingScreen
 			// Text without "@" is not sent; the panel shows the no-user state instead.
 			if (!email.Contains("@"))
 			{
-				SetTenantDataState(false, false);
+				SetTenantDataState(true, false);
 				return;
 			}
 
@@ -131,7 +131,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LoadingScreen
 			
 			bool hasMultipleTenants = tenants.Length > 1;
 			SetTenantDataState(!validList, hasMultipleTenants);
-			SelectTenantFromDropdown(0);
+			if (validList)
+				SelectTenantFromDropdown(0);
 		}
 
 		private void SetTenantDataState(bool noValidData, bool hasMultipleTenants)

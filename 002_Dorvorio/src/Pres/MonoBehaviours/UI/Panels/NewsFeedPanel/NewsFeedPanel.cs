@@ -138,11 +138,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.NewsFeedPanel
 
         /// <summary>
         /// Reapplies the theme on enable, since the panel stays alive while hidden and the theme
-        /// may have changed meanwhile.
+        /// may have changed meanwhile. The first enable comes before InitPanel has made the content.
         /// </summary>
         private void OnEnable()
         {
-            SetTheme(ApplicationSettings.Theme.UiStyle);
+            if (_content != null)
+                SetTheme(ApplicationSettings.Theme.UiStyle);
         }
 
         private void OnDestroy()

@@ -47,7 +47,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.MapObjectTaskbar
         public void SetTheme(IUiStyle style)
         {
             _exitButton.SetSelectableColors(SelectableStyle.Icon);
-            _exitButton.GetComponentInChildren<TMPro.TextMeshProUGUI>().color = style.UiMainFontColor;
+            _exitButton.GetComponentInChildren<TMPro.TextMeshProUGUI>(true).color = style.UiMainFontColor;
 
             _loadingBar.StyleProgressBarSubtile(style);
             _mainColor = style.UiDark;
