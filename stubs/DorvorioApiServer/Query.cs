@@ -10,7 +10,10 @@ namespace DorvorioApiServer
     /// Evaluates the client's query parameters (LogicalOperator, PropertyName,
     /// ComparisonOperator, Value, SubQuery) against a stored document. Terms are combined left
     /// to right with their logical operator; a term without a property name but with a
-    /// sub-query is a group; RANGE/BETWEEN requires every sub-term to hold.
+    /// sub-query is a group; RANGE/BETWEEN requires every sub-term to hold. The filter editor's
+    /// groups (LogicalOperator PRIMITIVE, ARRAY_CONTAINS or JOIN, named by the attribute) hold
+    /// sub-terms on the document's FilterValues; a JOIN's on the object (or any object of the
+    /// list) under that attribute.
     /// </summary>
     public static class Query
     {
@@ -38,6 +41,14 @@ namespace DorvorioApiServer
             var property = Str(term, "PropertyName");
             var op = (Str(term, "ComparisonOperator") ?? "=").Trim().ToUpperInvariant();
             var sub = Store.Get(term, "SubQuery") as JsonArray;
+            var group = (Str(term, "LogicalOperator") ?? string.Empty).ToUpperInvariant();
+            if (sub != null && sub.Count > 0 && group is "PRIMITIVE" or "ARRAY_CONTAINS" or "JOIN")
+            {
+                var values = Store.Get(item, "FilterValues") as JsonObject ?? item;
+                var scope = group == "JOIN" ? Store.Get(values, property) : values;
+                return scope is JsonArray list ? list.OfType<JsonObject>().Any(o => Matches(o, sub)) : scope is JsonObject o && Matches(o, sub);
+            }
+
             if (sub != null && sub.Count > 0)
             {
                 if (op == "RANGE" || op == "BETWEEN")

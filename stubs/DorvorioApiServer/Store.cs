@@ -65,7 +65,23 @@ namespace DorvorioApiServer
             Users = File.Exists(usersFile)
                 ? JsonSerializer.Deserialize<UserDirectory>(File.ReadAllText(usersFile), Json)
                 : new UserDirectory();
+
+            // Content records written into store/ by hand get their creator's admin grant, as new content does.
+            var granted = LoadPermissions().Select(p => (string)p["contentId"]).ToHashSet(StringComparer.OrdinalIgnoreCase);
+            var folder = Path.Combine(Root, "content");
+            foreach (var content in System.IO.Directory.Exists(folder) ? System.IO.Directory.GetFiles(folder, "*.json") : Array.Empty<string>())
+            {
+                if (JsonNode.Parse(File.ReadAllText(content)) is JsonObject c && !granted.Contains((string)c["id"]) && c["creatorUserId"] != null)
+                {
+                    AddPermission(OwnerGrant((string)c["id"], (int)c["creatorUserId"], (int)c["tenantId"]));
+                }
+            }
         }
+
+        private static JsonObject OwnerGrant(string contentId, int userId, int tenantId) => new JsonObject
+        {
+            ["contentId"] = contentId, ["type"] = 0, ["ownerId"] = userId, ["tenantId"] = tenantId, ["canWrite"] = true, ["isAdmin"] = true
+        };
 
         public string DataFolder { get; }
         public string Root { get; }
@@ -138,11 +154,7 @@ namespace DorvorioApiServer
                 };
                 SaveContent(id, content);
                 // The creator administers what they create.
-                AddPermission(new JsonObject
-                {
-                    ["contentId"] = id.ToString(), ["type"] = 0, ["ownerId"] = creator.Id, ["tenantId"] = creator.TenantId,
-                    ["canWrite"] = true, ["isAdmin"] = true
-                });
+                AddPermission(OwnerGrant(id.ToString(), creator.Id, creator.TenantId));
                 return content;
             }
         }

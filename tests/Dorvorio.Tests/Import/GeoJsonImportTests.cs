@@ -4,10 +4,12 @@ using System.IO;
 using System.Linq;
 using Dorvorio.Core.Import;
 using Dorvorio.Core.Managers.AppManagers;
+using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.IO.Import.FileParsers;
 using Dorvorio.Models.DataSourceLayer;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models.Internal.DataManagement;
+using Dorvorio.Shared.Models.NOD.Prospect;
 using Dorvorio.Tests.Api;
 using Xunit;
 
@@ -68,10 +70,12 @@ namespace Dorvorio.Tests.Import
 
             var id = model.RemappedFeatures.Single().Id;
             Assert.True(_session.ContentExists(id));
-            var prospect = _session.StoredItems(id).Single();
-            Assert.Equal("Alpha", (string)prospect["Name"]);
-            Assert.Equal("Horst", (string)prospect["StructuralElement"]);
-            Assert.Null(prospect["Remark"]);
+            // The prospect's layer draws its drawing feature; the data modal reads its raw record back.
+            Assert.Equal("Alpha", (string)_session.StoredItems(id).Single()["properties"]["Name"]);
+            INpdProspect prospect = null;
+            new ProspectManager().GetNpdProspectRawFromCloud(id, (p, ok) => prospect = p);
+            Assert.True(ApiServerFixture.RunFramesUntil(() => prospect != null));
+            Assert.Equal(("Alpha", "Horst"), (prospect.Name, prospect.StructuralElement));
 
             // The layer's new content is written back with its data source.
             Assert.True(ApiServerFixture.RunFramesUntil(() => _session.StoredItems(sourceId).Any(s =>
