@@ -65,12 +65,17 @@ namespace Dorvorio.Tests.Api
         }
 
         [Fact]
-        public void AFilterEditorGroupFindsTheProducingWells()
+        public void ASavedFilterEditorGroupFindsTheProducingWells()
         {
-            // As the filter editor saves it: the data type's INITIAL group, then the attribute's PRIMITIVE group.
-            var filter = new FilterSpecs(Guid.NewGuid(), DataType.Wellbore);
-            filter.FilterQueries.Add(new FilterQuery(true, new QueryParameterDto("PRIMITIVE", "Status", string.Empty, null,
+            // As the filter editor makes it (the data type's INITIAL group, then the attribute's PRIMITIVE group), saves it
+            // (FilterManager.SaveAndAddFilter) and the Advanced filters panel loads it back (FilterManager.LoadCustomFilters).
+            var made = new FilterSpecs(Guid.NewGuid(), DataType.Wellbore) { Name = "Producing" };
+            made.FilterQueries.Add(new FilterQuery(true, new QueryParameterDto("PRIMITIVE", "Status", string.Empty, null,
                 new[] { new QueryParameterDto("AND", "Status", "=", "PRODUCING") })));
+            Send(cb => SessionManager.Instance.WebClient.CreateAndAddToCosmos(made.ContentId, "Filter",
+                System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(made)), "Filter.json", cb));
+            var saved = Send(cb => SessionManager.Instance.WebClient.GetAllCosmosItemsOfType("Filter", cb)).result;
+            var filter = JsonConvert.DeserializeObject<FilterSpecs[]>(saved.ToString()).Single(f => f.ContentId == made.ContentId);
             Guid[] found = null;
             var handler = new CloudFilterHandler<bool>(filter);
             handler.OnGotFilterResult += (_, ids, success) => found = success ? ids : Array.Empty<Guid>();

@@ -25,6 +25,7 @@ namespace Dorvorio.Shared.Models.Generic.AuditInfo
         {
         }
 
+        [Newtonsoft.Json.JsonConstructor]
         public AuditInfo(string createdBy, DateTime dateCreated, DateTime dateUpdated, string lastUpdatedBy)
         {
             CreatedBy = createdBy;

@@ -140,10 +140,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
         public NewLayerDrawer InitSubLayer(LayersLayout.Settings settings, IEditableDataSource dataSource = null)
         {
             _inputSettings = settings;
-            // Init runs InitSettings, which sets the dropdown selection. SubLayerReset reads that
-            // selection, so the reset has to come after.
-            Init(settings, false);
+            // Init runs InitSettings, which sets the dropdown selection from this source's layers.
+            // SubLayerReset reads that selection, so the reset has to come after.
             _dataSource = dataSource;
+            Init(settings, false);
             SubLayerReset();
             return this;
         }
