@@ -260,21 +260,19 @@ namespace DorvorioApiServer
             }
         }
 
-        /// <summary>All items of a tenant.</summary>
+        /// <summary>All items of a tenant (read under the store's lock, so no item is read while it is written).</summary>
         public List<JsonObject> Items(int tenantId)
         {
             var result = new List<JsonObject>();
             var folder = Path.Combine(Root, "cosmos");
-            if (!System.IO.Directory.Exists(folder))
+            lock (_lock)
             {
-                return result;
-            }
-
-            foreach (var file in System.IO.Directory.GetFiles(folder, "*.json", SearchOption.AllDirectories))
-            {
-                if (JsonNode.Parse(File.ReadAllText(file)) is JsonObject item && (int?)Get(item, "TenantId") == tenantId)
+                foreach (var file in System.IO.Directory.Exists(folder) ? System.IO.Directory.GetFiles(folder, "*.json", SearchOption.AllDirectories) : Array.Empty<string>())
                 {
-                    result.Add(item);
+                    if (JsonNode.Parse(File.ReadAllText(file)) is JsonObject item && (int?)Get(item, "TenantId") == tenantId)
+                    {
+                        result.Add(item);
+                    }
                 }
             }
 
