@@ -46,8 +46,6 @@ namespace Dorvorio.Player
             ["Dropdown"] = new[] { typeof(Image) },
             ["Scrollbar"] = new[] { typeof(Image) },
             ["TMP_InputField"] = new[] { typeof(Image) },
-            // The ruler's buttons beside its label fade as a group (ToolSettingsPanel.ShowControllers).
-            ["UiContainer.ToolsWorldspaceButtonsPrefab"] = new[] { typeof(RectTransform), typeof(CanvasGroup) },
         };
 
         /// <summary>Children that Unity's UI menu gives a control (by its names) and that the code finds with GetComponentInChildren.</summary>
@@ -92,8 +90,6 @@ namespace Dorvorio.Player
                 ("Text Area", new[] { typeof(RectMask2D) }), ("Text Area/Placeholder", new[] { typeof(TMPro.TextMeshProUGUI) }), ("Text Area/Text", new[] { typeof(TMPro.TextMeshProUGUI) }),
             },
             ["InputField"] = new[] { ("Placeholder", new[] { typeof(Text) }), ("Text", new[] { typeof(Text) }) },
-            // Its drag handle and details button, by index (ToolSettingsPanel.SetContent).
-            ["UiContainer.ToolsWorldspaceButtonsPrefab"] = new[] { ("Drag", new[] { typeof(Image), typeof(Button) }), ("Details", new[] { typeof(Image), typeof(Button) }) },
         };
 
         /// <summary>What Unity's UI menu wires into the fields of the controls it makes: a child by its path ("." the control's own object).</summary>
