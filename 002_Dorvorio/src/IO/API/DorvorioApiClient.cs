@@ -561,9 +561,9 @@ namespace Dorvorio.IO.API
             SendJson(Routes.SurfaceSave, HTTPMethods.Post, JToken.FromObject(surface), callback, ("contentId", surface.ContentId));
         }
 
-        public void SurfaceTiffPngFromGdalZip(byte[] rawZip, string fileName, string datum, OnRequestFinishedDelegate callback)
+        public void SurfaceTiffPngFromGdalZip(byte[] rawZip, string fileName, int utmZone, string datum, OnRequestFinishedDelegate callback)
         {
-            var req = NewRequest(Routes.SurfaceTiffPng, HTTPMethods.Post, callback, ("datum", datum));
+            var req = NewRequest(Routes.SurfaceTiffPng, HTTPMethods.Post, callback, ("utmZone", utmZone), ("datum", datum));
             req.AddBinaryData("file", rawZip, fileName);
             req.Send();
         }

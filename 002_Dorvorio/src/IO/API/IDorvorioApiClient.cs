@@ -106,7 +106,7 @@ namespace Dorvorio.IO.API
         void CreateOrUpdateProspect(INpdProspect prospect, string folderName, string tenantName, Country country, string fileName, OnRequestFinishedDelegate callback);
         void TryFetchProspectDataFromGeox(string geoxToken, int geoxId, OnRequestFinishedDelegate callback);
         void CreateOrUpdateSurface(ISurface surface, OnRequestFinishedDelegate callback);
-        void SurfaceTiffPngFromGdalZip(byte[] rawZip, string fileName, string datum, OnRequestFinishedDelegate callback);
+        void SurfaceTiffPngFromGdalZip(byte[] rawZip, string fileName, int utmZone, string datum, OnRequestFinishedDelegate callback);
         void SurfaceHillShadeFromGdalZip(byte[] heightMap, ISurface surface, string datum, OnRequestFinishedDelegate callback);
         void SurfaceHeightMapHillShadeFromGdalZip(byte[] heightMap, ISurface surface, OnRequestFinishedDelegate callback);
         void ConvertSurfaceRawContoursZip(ISurface surface, int interval, string datum, OnRequestFinishedDelegate callback);

@@ -266,7 +266,7 @@ namespace Dorvorio.Pres.Surfaces
             bool isSouthernHemisphere, string datum, OnGettingOriginalImgFinishedDelegate callback)
         {
             SurfaceCloudServices surfacePngTiff = new SurfaceOriginalPng();
-            SessionManager.Instance.WebClient.SurfaceTiffPngFromGdalZip(rawXyzFileByte, fileName, datum, (req, res) =>
+            SessionManager.Instance.WebClient.SurfaceTiffPngFromGdalZip(rawXyzFileByte, fileName, utmZone, datum, (req, res) =>
             {
                 if (res.IsNonNullAndSuccess())
                 {

@@ -840,9 +840,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import
                     break;
 
                 // This guarded case must stay above the plain ImportDataValid case. The reverse
-                // order would make it unreachable and fail to compile. Well imports skip the data
-                // type dropdown, so the type is set as soon as the file is valid.
-                case State.ImportDataValid when AvailableDataTypes.Contains(DataType.Wellbore):
+                // order would make it unreachable and fail to compile. Well and surface imports skip
+                // the data type dropdown, so the type is set as soon as the file is valid.
+                case State.ImportDataValid when AvailableDataTypes.Contains(DataType.Wellbore) || AvailableDataTypes.Contains(DataType.Surface):
                     OnInputDataTypeChanged();
                     break;
 
@@ -872,6 +872,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import
             if (AvailableDataTypes.Contains(DataType.Wellbore))
             {
                 TargetDataType = DataType.Wellbore;
+            }
+            else if (AvailableDataTypes.Contains(DataType.Surface))
+            {
+                TargetDataType = DataType.Surface;
             }
             else
             {
