@@ -78,15 +78,8 @@ namespace Dorvorio.Surfaces
             ColorsRanges[Mathf.Clamp(SurfacePopupUserSettings.DepthRangeDropDownIndex, 0, ColorsRanges.Length - 1)];
 
         /// <summary>The map object of this surface; null while it is not on the map.</summary>
-        public GeologicalSurface GeologicalSurface
-        {
-            get
-            {
-                var subLayer = Singleton<ContentManager>.Instance.ContentFactory
-                    .GetSubLayerForContentId(SurfaceClient.ContentId) as MapObjectSubLayer;
-                return subLayer?.FindById(SurfaceClient.ContentId) as GeologicalSurface;
-            }
-        }
+        public GeologicalSurface GeologicalSurface =>
+            Singleton<ContentManager>.Instance.ContentFactory.FindMapObject(SurfaceClient.ContentId) as GeologicalSurface;
 
         /// <summary>The outline vertices of the surface in world coordinates.</summary>
         public Vector3[] Vertices => _vertices ??= SurfaceClient.GetMultiPolygon().Coordinates

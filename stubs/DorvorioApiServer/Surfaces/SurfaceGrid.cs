@@ -45,7 +45,8 @@ namespace DorvorioApiServer.Surfaces
 
         /// <summary>
         /// Points "x y z" (spaces, commas or semicolons) on a regular lattice, in any order; lines that are not three
-        /// numbers are passed over. Null with fewer than two columns or rows, or a point off the lattice.
+        /// numbers are passed over. Null with fewer than two columns or rows, a point off the lattice, or a lattice
+        /// more than 16 times larger than the points (scattered numbers, not a grid).
         /// </summary>
         private static SurfaceGrid FromXyz(string text)
         {
@@ -70,7 +71,7 @@ namespace DorvorioApiServer.Surfaces
             double minX = points.Min(p => p[0]), maxY = points.Max(p => p[1]);
             var cols = points.Select(p => (p[0] - minX) / dx).ToArray();
             var rows = points.Select(p => (maxY - p[1]) / dy).ToArray();
-            if (cols.Concat(rows).Any(k => Math.Abs(k - Math.Round(k)) > 1e-3))
+            if (cols.Concat(rows).Any(k => Math.Abs(k - Math.Round(k)) > 1e-3) || (cols.Max() + 1) * (rows.Max() + 1) > 16.0 * points.Count)
             {
                 return null;
             }

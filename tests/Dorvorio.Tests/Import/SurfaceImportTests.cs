@@ -68,7 +68,7 @@ namespace Dorvorio.Tests.Import
 
             var id = model.RemappedFeatures.Single().Id;
             // The service placed the grid in the zone the client sent.
-            Assert.Contains("UTM zone 31N", (string)_session.StoredItems(id).Single()["Metadata"]["CoordinateSystem"]);
+            Assert.Contains("UTM zone 31N", (string)_session.StoredItems(id).Single()["properties"]["Metadata"]["CoordinateSystem"]);
             var surface = DataManagerFactory.GetSurfaceManager().GetSurface(id);
             // The corners are the outer edges of the pixels around the nodes, as GDAL gives them.
             var grid = surface.SurfaceClient.SurfaceCoordinateUtilities;
