@@ -561,9 +561,9 @@ namespace Dorvorio.IO.API
             SendJson(Routes.SurfaceSave, HTTPMethods.Post, JToken.FromObject(surface), callback, ("contentId", surface.ContentId));
         }
 
-        public void SurfaceTiffPngFromGdalZip(byte[] rawZip, string fileName, string datum, OnRequestFinishedDelegate callback)
+        public void SurfaceTiffPngFromGdalZip(byte[] rawZip, string fileName, int utmZone, string datum, OnRequestFinishedDelegate callback)
         {
-            var req = NewRequest(Routes.SurfaceTiffPng, HTTPMethods.Post, callback, ("datum", datum));
+            var req = NewRequest(Routes.SurfaceTiffPng, HTTPMethods.Post, callback, ("utmZone", utmZone), ("datum", datum));
             req.AddBinaryData("file", rawZip, fileName);
             req.Send();
         }
@@ -809,12 +809,9 @@ namespace Dorvorio.IO.API
             var error = envelope?["error"] as JObject;
             var message = error?["message"]?.ToString();
             var details = error?["details"]?.ToString();
-            if (string.IsNullOrEmpty(message))
-            {
-                return $"HTTP {res.StatusCode}: {res.Message}";
-            }
-
-            return string.IsNullOrEmpty(details) ? message : message + " " + details;
+            var text = string.IsNullOrEmpty(message) ? res.Message : string.IsNullOrEmpty(details) ? message : message + " " + details;
+            // Ends in the status code, which the login panel reads (401: wrong e-mail or password).
+            return $"{text}, HTTP {res.StatusCode}";
         }
 
         #endregion
