@@ -100,7 +100,10 @@ namespace Dorvorio.Player
             _scene.Clear();
         }
 
-        /// <summary>A prefab asset (outside the scene) of the component type, made once per type and filled whole wherever it is first met.</summary>
+        /// <summary>
+        /// A prefab asset (outside the scene) of the component type, made once per type and filled whole wherever it is first met
+        /// (a bare GameObject prefab: one per field).
+        /// </summary>
         public object Prefab(Type type)
         {
             if (_assets.TryGetValue(type, out var made))
@@ -120,7 +123,8 @@ namespace Dorvorio.Player
             var go = PrefabAssets.Create(type.Name, IsUi(type) ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
             if (type == typeof(GameObject))
             {
-                return _assets[type] = go;
+                // A bare object has no class to tell one prefab from another: each field holds its own.
+                return go;
             }
 
             var component = AddComponent(go, type);
@@ -445,6 +449,27 @@ namespace Dorvorio.Player
             return _getters[m] = field;
         }
 
+        /// <summary>The field a property setter stores its value in as it is (set => _field = value), or null.</summary>
+        private FieldInfo SetterField(MemberInfo member)
+        {
+            if (!(member is MethodInfo m) || !m.Name.StartsWith("set_", StringComparison.Ordinal) || m.IsStatic || !_program.Contains(m.Module.Assembly))
+            {
+                return null;
+            }
+
+            var ins = Decode(m.GetMethodBody()?.GetILAsByteArray() ?? Array.Empty<byte>()).Where(i => i.Op != OpCodes.Nop).ToList();
+            try
+            {
+                return ins.Count == 4 && ins[0].Op == OpCodes.Ldarg_0 && ins[1].Op == OpCodes.Ldarg_1 && ins[2].Op == OpCodes.Stfld && ins[3].Op == OpCodes.Ret
+                    ? m.Module.ResolveField((int)ins[2].Operand, m.DeclaringType.IsGenericType ? m.DeclaringType.GetGenericArguments() : null, null)
+                    : null;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
         /// <summary>The fields a property getter returns: one as it is, or an array made of them (get => new[] { _a, _b }).</summary>
         private List<FieldInfo> GetterFields(MemberInfo member)
         {
@@ -549,7 +574,8 @@ namespace Dorvorio.Player
                     s--;
                 }
 
-                if ((Is(c + 1, OpCodes.Stfld) && Is(s, OpCodes.Ldarg_0)) || (Local(c + 1, true) is FieldInfo && Local(s, false) is int))
+                if (((Is(c + 1, OpCodes.Stfld) || (IsCall(c + 1) && Member(c + 1)?.Name.StartsWith("set_", StringComparison.Ordinal) == true)) && Is(s, OpCodes.Ldarg_0)) ||
+                    (Local(c + 1, true) is FieldInfo && Local(s, false) is int))
                 {
                     s++;
                 }
@@ -628,8 +654,8 @@ namespace Dorvorio.Player
 
                     array = null;
                 }
-                else if ((Is(k, OpCodes.Stfld) || Is(k, OpCodes.Stsfld)) && IsCall(k - 1) && Member(k - 1)?.Name == "Instantiate" && Member(k) is FieldInfo copy && PrefabOf(k - 1) is { } copied &&
-                         copied.Prefix.Length == 0)
+                else if ((Is(k, OpCodes.Stfld) || Is(k, OpCodes.Stsfld) || IsCall(k)) && IsCall(k - 1) && Member(k - 1)?.Name == "Instantiate" &&
+                         (Is(k, OpCodes.Stfld) || Is(k, OpCodes.Stsfld) ? Member(k) : SetterField(Member(k))) is FieldInfo copy && PrefabOf(k - 1) is { } copied && copied.Prefix.Length == 0)
                 {
                     // A field that holds a copy of a prefab: what the code reaches from it, the prefab carries.
                     foreach (var key in copied.Fields.Select(Key))
@@ -1153,7 +1179,7 @@ namespace Dorvorio.Player
             // A ScriptableObject (no owner object) can only reference assets.
             if (asPrefab || owner == null)
             {
-                return Prefab(type);
+                return type == typeof(GameObject) && owner?.transform is RectTransform ? PrefabAssets.Create(childName, typeof(RectTransform)) : Prefab(type);
             }
 
             // A child of a UI object is a UI object too.
