@@ -131,6 +131,10 @@ namespace Dorvorio.Player
             ["PorPermSelectionInput._fixedLayout"] = (Get(T("Dorvorio.Pres.MapObjects.WellboreData.PorPermLibrary"), "All") as Array)?.Length ?? 0,
             ["SlideImageFitSelection._fixedLayout"] = Enum.GetValues(T("Dorvorio.Pres.MonoBehaviours.UI.Modals.ImageFitSetting")).Length,
             ["PortfolioViewModal._stackByButtons"] = Enum.GetValues(T("Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView.DataStackingType")).Length,
+            // One size button per Size (small, medium, large), the radio group's value being the size.
+            ["LayerSettingsPopup._labelSizeButtons"] = Enum.GetValues(T("Dorvorio.Core.Utils.Size")).Length,
+            ["LayerSettingsPopup._pointSizeButtons"] = Enum.GetValues(T("Dorvorio.Core.Utils.Size")).Length,
+            ["BelnezaPanelContent._labelSizeButtons"] = Enum.GetValues(T("Dorvorio.Core.Utils.Size")).Length,
             // The north arrow's model: its up and down halves.
             ["Renderer.m_Materials"] = 2,
         };

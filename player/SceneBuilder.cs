@@ -643,6 +643,10 @@ namespace Dorvorio.Player
                     {
                         locals[stored] = fromArray;
                     }
+                    else if (Is(k - 1, OpCodes.Ldelem_Ref) && IsThisField(k - 3) && Member(k - 3) is FieldInfo arrayField)
+                    {
+                        locals[stored] = (new List<FieldInfo> { arrayField }, Array.Empty<object>());
+                    }
                     else if (Local(k - 1, false) is object copiedLocal && locals.TryGetValue(copiedLocal, out var sameAs))
                     {
                         locals[stored] = sameAs;
