@@ -25,10 +25,7 @@ namespace Dorvorio.Player
         {
             ["LoadingScreenCanvas"] = new[] { typeof(CanvasScaler) },
             ["MainCanvas"] = new[] { typeof(CanvasScaler) },
-            ["LogInPanelUi"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.SelectableTabber") },
             ["SendPasswordRequestUi1"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.SelectableTabber") },
-            ["LoadingSettingsUi1.SettingsTransformBg"] = new[] { typeof(Image) },
-            ["MainCanvas.GraphTooltip"] = new[] { typeof(Image) },
             ["WellpathNavigationHandler._cursorIndicator"] = new[] { typeof(MeshFilter), typeof(MeshRenderer) },
             ["WellpathNavigationHandler._flatOnIndicator"] = new[] { typeof(MeshFilter), typeof(MeshRenderer) },
             ["WellpathTaskbar._colorWellpthToggle"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Utility.ToggleButtonSpriteSwap") },
@@ -37,7 +34,6 @@ namespace Dorvorio.Player
             ["WellpathTaskbar"] = new[] { typeof(Image) },
             ["TableView"] = new[] { typeof(ScrollRect) },
             ["ProgressBar"] = new[] { T("Michsky.UI.ModernUIPack.UIManagerProgressBar, ModernUIPack") },
-            ["WellpathLabel"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.FadeableElement") },
             // A bare rect of a prefab is mostly a panel or a bar with its Image; Unity's UI menu gives these controls an Image as their background.
             ["RectTransform"] = new[] { typeof(Image) },
             ["Button"] = new[] { typeof(Image) },
@@ -61,7 +57,6 @@ namespace Dorvorio.Player
                 ($"{n}Range/{n}RangeSlider", new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Utility.RangeSlider") }),
                 ($"{n}Range/Min", new[] { typeof(Image) }), ($"{n}Range/Max", new[] { typeof(Image) }),
             }).ToArray(),
-            ["MainCanvas.GraphTooltip"] = new[] { ("Text", new[] { typeof(TMPro.TextMeshProUGUI) }) },
             ["SearchableDropdown"] = new[] { ("Background", new[] { typeof(Image) }) },
             ["Scrollbar"] = new[] { ("Sliding Area/Handle", new[] { typeof(Image) }) },
             // The project's scroll contents carry their layout group.
