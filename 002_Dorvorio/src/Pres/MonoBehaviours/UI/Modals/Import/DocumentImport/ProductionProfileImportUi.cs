@@ -36,11 +36,14 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
         protected override float FeaturePreviewEditableSize => 200;
         protected override DataType[] AvailableDataTypes => new[] { DataType.ProductionProfile };
 
+        /// <summary>
+        /// The asset types a profile is imported for: those MapObject.HasProductionProfile names.
+        /// </summary>
         public static readonly DataType[] SupportedDataTypes = new[]
         {
-            DataType.EstimatedRAM,
-            DataType.WellHead,
-            DataType.DirectionalProfile
+            DataType.Prospect,
+            DataType.Field,
+            DataType.Discovery
         };
 
         protected override int FileTabIndex => 0;

@@ -179,10 +179,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments
         {
             // Always show file and subItems when there is no map object because user is uploading new files
             //or if the layout contains files and the file has production profiles
-            if (_mapObject?.Reference == null)
+            if (_mapObject?.Reference == null || LayoutType == ProdLayoutType.Import)
             {
-                // With no map object reference, a set with no profiles is still kept, with an
-                // empty array, so that it shows up while uploading.
+                // With no map object reference, or in the import (also for an asset drawn on the
+                // map), a set with no profiles is still kept, with an empty array, so that it can
+                // take a first profile while uploading.
                 _profileSets.TryAdd(profileSet, profiles.HasContent() ? profiles : Array.Empty<ProductionProfile>());
             }
             else if (profiles.HasContent())

@@ -10,6 +10,7 @@ using Dorvorio.Models.Media;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.Import;
+using Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport;
 using Dorvorio.Pres.MonoBehaviours.UI.Popups;
 using Dorvorio.Pres.Theme;
 using Dorvorio.Pres.Utils;
@@ -103,8 +104,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments
 
         public Action<ImageCollectionLoader> OnImagesLoaded;
         /// <summary>
-        /// Production profiles only get a section for the Newfile, Existing and Ivar data types.
-        /// For other types the section is hidden and its add button gets no listener.
+        /// Production profiles only get a section for the data types the profile import takes as
+        /// assets (those MapObject.HasProductionProfile names). For other types the section is
+        /// hidden and its add button gets no listener.
         /// </summary>
         public void InitBase(DataType dataType)
         {
@@ -115,7 +117,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments
             
             _documentsLayout.InitBase(_filesDrawer);
             _dataLayout.InitBase(_dataDrawer);
-            if (dataType == DataType.Newfile || dataType == DataType.Existing || dataType == DataType.Ivar)
+            if (ProductionProfileImportUi.SupportedDataTypes.Contains(dataType))
             {
                 _prodProfileDrawer.InitBase();
                 _prodProfileLayout.InitBase(_prodProfileDrawer, ProdLayoutType.InfoPanel);

@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Dorvorio.Core.Managers.AppManagers;
+using Dorvorio.Core.PermissionHandling;
+using Dorvorio.Models.DataSourceLayer;
+using Dorvorio.Models.Permissions;
+using Dorvorio.Pres.MonoBehaviours.UI.Popups.Permissions;
+using Dorvorio.Tests.Api;
+using UnityEngine;
+using SignedInSession = Dorvorio.Tests.Import.SignedInSession;
+using Xunit;
+
+namespace Dorvorio.Tests.Permissions
+{
+    /// <summary>
+    /// Sharing a data source (row menu > Share): the owner's grants as the share popup reads them, shown at the share
+    /// dropdown's positions, and the grants it saves for another user and the tenant.
+    /// </summary>
+    public class SharingTests : IClassFixture<ApiServerFixture>, IDisposable
+    {
+        private readonly SignedInSession _session;
+
+        public SharingTests(ApiServerFixture server)
+        {
+            _session = new SignedInSession(server);
+        }
+
+        [Fact]
+        public void SharingWithAUserAsEditAndTheTenantKeepsTheOwnerAdmin()
+        {
+            // The share dropdown's rows, whose positions the popup turns into share levels and back.
+            var positions = (string[])typeof(UserPermissionPrefab).GetField("_permissionLevels", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(new GameObject("Row").AddComponent<UserPermissionPrefab>());
+            var source = Singleton<DataManager>.Instance.CreateAndUploadNewDataSource(Guid.NewGuid(), "Shared", string.Empty, new List<SubLayerDto>());
+            Assert.True(ApiServerFixture.RunFramesUntil(() => _session.ContentExists(source.ContentId)));
+            Assert.Equal("Admin", positions[(int)Load(source.ContentId).ShareLevel]);
+
+            // What Save sends for a new user row set to "Edit" (write, no admin) and the tenant row at "View".
+            var client = SessionManager.Instance.WebClient;
+            var saved = 0;
+            Assert.Equal(ShareLevel.Edit, (ShareLevel)Array.IndexOf(positions, "Edit"));
+            client.UserContentPermissions_Create(true, false, 12, source.ContentId, (_, res) => saved += res.IsSuccess ? 1 : 0);
+            client.TenantContentPermissions_Create(false, false, ApiServerFixture.TenantId, source.ContentId, (_, res) => saved += res.IsSuccess ? 1 : 0);
+            Assert.True(ApiServerFixture.RunFramesUntil(() => saved == 2));
+
+            var permissions = Load(source.ContentId);
+            Assert.Equal(ShareLevel.Admin, permissions.ShareLevel);
+            Assert.Contains(permissions.PermissionList, p => p.Type == ContentPermissionType.User && p.OwnerId == 12 && p.CanWrite && !p.IsAdmin);
+            Assert.Contains(permissions.PermissionList, p => p.Type == ContentPermissionType.Tenant && !p.CanWrite);
+        }
+
+        /// <summary>The content's permissions through its permission loader, as the share popup gets them.</summary>
+        private static IContentPermissions Load(Guid contentId)
+        {
+            var loader = new PermissionLoader(contentId, "Shared");
+            loader.Refresh();
+            Assert.True(ApiServerFixture.RunFramesUntil(() => loader.HasPermissionsLoaded));
+            return loader.Permissions;
+        }
+
+        public void Dispose()
+        {
+            _session.Dispose();
+        }
+    }
+}
