@@ -9,6 +9,7 @@ using Dorvorio.Models.Permissions;
 using Dorvorio.Pres.MonoBehaviours.UI.Popups.Permissions;
 using Dorvorio.Tests.Api;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using SignedInSession = Dorvorio.Tests.Import.SignedInSession;
 using Xunit;
 
@@ -25,14 +26,18 @@ namespace Dorvorio.Tests.Permissions
         public SharingTests(ApiServerFixture server)
         {
             _session = new SignedInSession(server);
+            // The permission manager keeps the API client of the session it was first made in (one per run of the
+            // program); a test class before this one may have made it for another server.
+            typeof(Singleton<PermissionManager>).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
 
         [Fact]
         public void SharingWithAUserAsEditAndTheTenantKeepsTheOwnerAdmin()
         {
             // The share dropdown's rows, whose positions the popup turns into share levels and back.
-            var positions = (string[])typeof(UserPermissionPrefab).GetField("_permissionLevels", BindingFlags.Instance | BindingFlags.NonPublic)
-                .GetValue(new GameObject("Row").AddComponent<UserPermissionPrefab>());
+            var row = new GameObject("Row").AddComponent<UserPermissionPrefab>();
+            var positions = (string[])typeof(UserPermissionPrefab).GetField("_permissionLevels", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(row);
+            Object.DestroyImmediate(row.gameObject);
             var source = Singleton<DataManager>.Instance.CreateAndUploadNewDataSource(Guid.NewGuid(), "Shared", string.Empty, new List<SubLayerDto>());
             Assert.True(ApiServerFixture.RunFramesUntil(() => _session.ContentExists(source.ContentId)));
             Assert.Equal("Admin", positions[(int)Load(source.ContentId).ShareLevel]);
