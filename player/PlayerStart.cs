@@ -122,6 +122,8 @@ namespace Dorvorio.Player
         private static readonly Dictionary<string, int> ArrayLengths = new Dictionary<string, int>
         {
             ["RadioButtonGroup._buttons"] = 3,
+            // One theme button per theme of MainSceneInit (dark and light).
+            ["MainTaskbar._themeRadioButtons._buttons"] = 2,
             ["MoleculesSelectionInput._fixedInputLayout"] = (Get(T("Dorvorio.Models.WellLogs.CuttingsXrfLog"), "AvailableMolecules") as Array)?.Length ?? 0,
             ["PorPermSelectionInput._fixedLayout"] = (Get(T("Dorvorio.Pres.MapObjects.WellboreData.PorPermLibrary"), "All") as Array)?.Length ?? 0,
             ["SlideImageFitSelection._fixedLayout"] = Enum.GetValues(T("Dorvorio.Pres.MonoBehaviours.UI.Modals.ImageFitSetting")).Length,
@@ -140,10 +142,16 @@ namespace Dorvorio.Player
             ["GraphPanelContent.MenusText"] = new[] { "Zones", "MapObjectType" },
         };
 
-        /// <summary>Plain values the inspector sets in a field's struct: the ratio categories of the element ratio input, one of each.</summary>
+        /// <summary>
+        /// Plain values the inspector sets in a field's part: the ratio categories of the element ratio input, one of each; the surface
+        /// settings' interval dropdown with its band counts (the code reads the selected option before it rebuilds them).
+        /// </summary>
         private static readonly Dictionary<string, object> Values = new[] { ("_sand", "Sand"), ("_shaleCarb", "ShaleCarbonate"), ("_bioProd", "BiogenicProd"),
             ("_orgPres", "OrganicPres"), ("_provDepos", "ProvDeposit"), ("_none", "NotSet") }
-            .ToDictionary(c => "ElementRatioSelectionInput." + c.Item1 + ".RatioCategory", c => Enum.Parse(T("Dorvorio.Pres.MonoBehaviours.UI.Utility.Elements.RatioCategory"), c.Item2));
+            .ToDictionary(c => "ElementRatioSelectionInput." + c.Item1 + ".RatioCategory", c => Enum.Parse(T("Dorvorio.Pres.MonoBehaviours.UI.Utility.Elements.RatioCategory"), c.Item2))
+            .Append(new KeyValuePair<string, object>("SurfaceSettingsPopup._labeledDropDownDepthInterval.DropdownTmp.options",
+                Enum.GetNames(T("Dorvorio.Surfaces.SurfaceObject2D+ColorsRange")).Select(n => new TMPro.TMP_Dropdown.OptionData(n.TrimStart('_'))).ToList()))
+            .ToDictionary(v => v.Key, v => v.Value);
 
         /// <summary>Parts that sibling objects share: the import modal's pages show one content.</summary>
         private static readonly string[] SharedFields = { "BaseImportUi._importModalContent" };

@@ -1049,7 +1049,12 @@ namespace Dorvorio.Player
                     }
                     foreach (var set in _values.Where(v => value != null && v.Key.StartsWith(t.Name + "." + field.Name + ".", StringComparison.Ordinal)))
                     {
-                        value.GetType().GetField(set.Key.Substring(t.Name.Length + field.Name.Length + 2))?.SetValue(value, set.Value);
+                        // A path of the value's fields or properties ("_x.Field", "Part.options"), the last one set.
+                        var path = set.Key.Substring(t.Name.Length + field.Name.Length + 2).Split('.');
+                        var on = path.Take(path.Length - 1).Aggregate(value, (o, name) => o == null ? null : PlayerStart.Get(o, name));
+                        var member = on?.GetType().GetMember(path.Last(), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).FirstOrDefault();
+                        (member as FieldInfo)?.SetValue(on, set.Value);
+                        (member as PropertyInfo)?.SetValue(on, set.Value);
                     }
 
                     if (value != null)
@@ -1067,6 +1072,8 @@ namespace Dorvorio.Player
         private object Lengthen(GameObject go, Type t, FieldInfo field, object value, int depth, bool asPrefab, bool isContainer)
         {
             var key = t.Name + "." + field.Name;
+            // An array of the part that one field of an owner holds ("Owner._part.array"), where that part's own class has another length.
+            key = go?.transform.parent?.GetComponents<Component>().Select(c => $"{c.GetType().Name}._{go.name}.{field.Name}").FirstOrDefault(_arrayLengths.ContainsKey) ?? key;
             var names = _arrayNames.TryGetValue(key, out var named) ? named : null;
             var length = names?.Length ?? Math.Max(_arrayLengths.TryGetValue(key, out var l) ? l : 0, _minLengths.TryGetValue(Key(field), out var min) ? min : 0);
             for (var n = (value as Array)?.Length ?? length; n < length; n++)
@@ -1223,9 +1230,10 @@ namespace Dorvorio.Player
 
         private static bool IsReference(Type t) => t != null && ( typeof(Object).IsAssignableFrom(t) || (t.IsClass && t != typeof(string) && t.GetCustomAttribute<SerializableAttribute>() != null));
 
-        private static bool IsUi(Type t) => t != typeof(Transform) && (typeof(RectTransform).IsAssignableFrom(t) ||
+        // TextMesh Pro's world text is no UI part, though its Graphic base asks for a RectTransform.
+        private static bool IsUi(Type t) => t != typeof(Transform) && !(t.Namespace == "TMPro" && t.Name == "TextMeshPro") && (typeof(RectTransform).IsAssignableFrom(t) ||
             t.GetCustomAttributes<RequireComponent>(true).Any(r => r.m_Type0 == typeof(RectTransform)) ||
-            t.Namespace?.Contains("UI") == true || (t.Namespace == "TMPro" && t.Name != "TextMeshPro"));
+            t.Namespace?.Contains("UI") == true || t.Namespace == "TMPro");
 
         /// <summary>The type itself when it can be made, else one of each concrete class of the program deriving from it.</summary>
         private IEnumerable<Type> ConcreteTypes(Type type, bool subclasses = false)
