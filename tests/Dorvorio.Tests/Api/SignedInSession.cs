@@ -40,7 +40,7 @@ namespace Dorvorio.Tests.Api
         {
 
             var existing = Object.FindObjectOfType<SessionManager>();
-            if (existing && (existing != _session || existing.CurrentUserInfo == null))
+            if (!existing || existing != _session || existing.CurrentUserInfo == null)
             {
                 Renew(server);
             }

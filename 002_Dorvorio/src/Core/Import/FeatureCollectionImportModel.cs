@@ -86,6 +86,8 @@ namespace Dorvorio.Core.Import
             switch (dataType)
             {
                 case DataType.Prospect:
+                case DataType.ProspectCandidate:
+                case DataType.LeadCandidate:
                     var prospectManager = DataManagerFactory.GetProspectManager();
                     DataTypeKeys = prospectManager.GetProspectKeys;
                     DataTypeAutoMapKeys = prospectManager.GetProspectAutoMapKeys;

@@ -78,6 +78,8 @@ namespace Dorvorio.Core.Import
                 case DataType.Seismic3D:
                     throw new System.NotSupportedException(dataType.ToString() ?? "" );
                 case DataType.Prospect:
+                case DataType.ProspectCandidate:
+                case DataType.LeadCandidate:
                     try
                     {
                         var prospect = _prospectIo.LoadFromText(serializedGeoJson);

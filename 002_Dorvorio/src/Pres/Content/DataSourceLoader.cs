@@ -150,7 +150,7 @@ namespace Dorvorio.Pres.Content
                     layer.State.Value = LoadingState.NotInitialized;
             }
 
-            Loading.Value = ContentLoadingState.Unloaded;
+            Loading.Value = ContentLoadingState.NotInitialized;
         }
     }
 }

@@ -433,15 +433,15 @@ namespace Dorvorio.Core.Managers.AppManagers
         }
 
         /// <summary>
-        /// Moves a whole sublayer, with its content ids, from one source to another.
+        /// Moves a whole sublayer, with its content ids, from one source to another; both sources
+        /// update their rows and write themselves back. The layer joins its new source after the
+        /// old source's update, whose refresh of the layers modal expects a row for every layer.
         /// </summary>
         public void MoveSubLayerToNewDataSource(IEditableSublayer layer, IEditableDataSource fromSource, IEditableDataSource toSource)
         {
             if (layer == null || toSource == null || ReferenceEquals(fromSource, toSource))
                 return;
 
-            var moved = new SubLayer(layer.ContentId, layer.Name, layer.Description, layer.DataTypeInfo, layer.SetInfos,
-                new List<Guid>(layer.LayerContent));
             if (fromSource != null)
             {
                 if (ContentManager.Instance.IsDataLoaded(fromSource.ContentId) && layer.State.Value == LoadingState.Loaded)
@@ -449,9 +449,7 @@ namespace Dorvorio.Core.Managers.AppManagers
                 fromSource.RemoveSubLayer(layer);
             }
 
-            moved.State.Value = LoadingState.NotInitialized;
-            toSource.AddSubLayer(moved);
-            OnDataSourcesUpdated?.Invoke(_dataSources);
+            Dorvorio.Pres.Input.InputHandler.Instance.CallNextFrameId($"move-layer_{layer.ContentId}", () => toSource.AddSubLayer(layer));
         }
 
         #endregion
@@ -546,7 +544,7 @@ namespace Dorvorio.Core.Managers.AppManagers
                     }
 
                     Client.CreateAndUploadFileToContentMapping(documentContentId, referenceContentType, referenceContentId, referenceDataType,
-                        referenceContentName, fileName, string.Empty, tag, source,
+                        referenceContentName, fileName, JsonConvert.DeserializeObject<CreateUploadResponseModel>(uploadRes.DataAsText).result, tag, source,
                         (mapReq, mapRes) => onDone?.Invoke(IsOk(mapRes)));
                 });
             });

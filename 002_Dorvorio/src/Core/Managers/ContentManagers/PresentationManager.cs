@@ -720,6 +720,7 @@ namespace Dorvorio.Core.Managers.ContentManagers
                    {
                        if(!cancelled)
                        {
+                           SavePresentationToPath(CurrentActive, System.IO.Path.Combine(path, CurrentActive.Name + ".json"));
                            UploadManager.Instance.SaveLastUsedPath(path);
                        }
                    }

@@ -188,12 +188,14 @@ namespace Dorvorio.Core.Utils.Collections
         }
 
         /// <summary>
-        /// Replaces the content with the given items. The per-item hooks are called for items that
-        /// leave or enter the list; OnValueChanged only if notify is set.
+        /// Replaces the content with the given items (sorted by the items' default comparer if
+        /// alphabetically is set) and notifies. The per-item hooks are called for items that
+        /// leave or enter the list.
         /// </summary>
-        public void ReplaceAllWith(IEnumerable<T> items, bool notify = true)
+        public void ReplaceAllWith(IEnumerable<T> items, bool alphabetically = false)
         {
             var newItems = items?.ToList() ?? new List<T>();
+            if (alphabetically) newItems.Sort();
             var oldItems = _items.ToArray();
             _items.Clear();
             _items.AddRange(newItems);
@@ -212,7 +214,7 @@ namespace Dorvorio.Core.Utils.Collections
                 }
             }
 
-            if (notify) Notify();
+            Notify();
         }
 
         /// <summary>

@@ -92,6 +92,15 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
                 case DataType.DeepSeaMineral: return "deep sea minerals";
                 case DataType.Baa: return "BAA";
                 case DataType.Coral: return "coral";
+                case DataType.ProspectCandidate: return "prospect candidate";
+                case DataType.LeadCandidate: return "lead candidate";
+                case DataType.Document: return "document";
+                case DataType.ProductionProfile: return "production profile";
+                case DataType.Jurisdiction: return "jurisdiction";
+                case DataType.OilGasContract: return "oil and gas contract";
+                case DataType.EstimatedRAM: return "estimated RAM";
+                case DataType.WellHead: return "wellhead";
+                case DataType.DirectionalProfile: return "directional profile";
                 case DataType.NotSet: return "not set";
                 default: throw new NotImplementedException(dataType.ToString());
             }
@@ -127,6 +136,15 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
                 case DataType.Baa: return "BAA";
                 case DataType.NotSet: return "not set";
                 case DataType.Coral: return "corals";
+                case DataType.ProspectCandidate: return "prospect candidates";
+                case DataType.LeadCandidate: return "lead candidates";
+                case DataType.Document: return "documents";
+                case DataType.ProductionProfile: return "production profiles";
+                case DataType.Jurisdiction: return "jurisdictions";
+                case DataType.OilGasContract: return "oil and gas contracts";
+                case DataType.EstimatedRAM: return "estimated RAM";
+                case DataType.WellHead: return "wellheads";
+                case DataType.DirectionalProfile: return "directional profiles";
                 default: throw new NotImplementedException(dataType.ToString());
             }
         }
@@ -340,6 +358,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
                 case DataType.Company:
                 case DataType.DeepSeaMineral:
                 case DataType.Coral:
+                case DataType.WellHead:
                     return Dorvorio.Shared.Models.GeoJson.GeoType.Point;
 
                 // polygons
@@ -359,6 +378,10 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
                 case DataType.StudyArea:
                 case DataType.SurveyArea:
                 case DataType.Baa:
+                case DataType.ProspectCandidate:
+                case DataType.LeadCandidate:
+                case DataType.Jurisdiction:
+                case DataType.OilGasContract:
                     return Dorvorio.Shared.Models.GeoJson.GeoType.Polygon;
 
                 // lines
@@ -370,6 +393,10 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
 
                 // unable to determine
                 case DataType.NotSet:
+                case DataType.Document:
+                case DataType.ProductionProfile:
+                case DataType.EstimatedRAM:
+                case DataType.DirectionalProfile:
                     return Dorvorio.Shared.Models.GeoJson.GeoType.None;
 
                 default:

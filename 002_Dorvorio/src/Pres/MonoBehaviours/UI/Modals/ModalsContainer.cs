@@ -303,7 +303,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
         /// </summary>
         private void AssignCurrentOpenModal(ModalBase modal)
         {
-            if (CurrentOpenModal != null)
+            if (CurrentOpenModal != null && CurrentOpenModal != modal)
             {
                 CurrentOpenModal.IsOpen.Value = false;
                 CurrentOpenModal.gameObject.SetActive(false);

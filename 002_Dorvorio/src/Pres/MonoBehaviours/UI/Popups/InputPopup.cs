@@ -52,7 +52,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups
             _labeledElement.Label = label;
             _labeledElement.InputFieldTmp.text = text ?? "";
             _labeledElement.InputFieldTmp.Select();
-            _confirmButton.GetComponentInChildren<TMP_Text>().text = confirmText;
+            _confirmButton.GetComponentInChildren<TMP_Text>(true).text = confirmText;
             SetError(null);
         }
 

@@ -203,8 +203,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import
             _importModalContent.LatLongSummaryText.StyleText(TextType.Regular);
             _importModalContent.GeometryTypeText.StyleText(TextType.Regular);
             _importModalContent.ApplyConversionToggle.StyleIconToggle(style, false);
-            _importModalContent.ApplyConversionToggle.GetComponentInChildren<TMP_Text>()
-                .StyleText(TextType.Regular);
+            _importModalContent.ApplyConversionToggleText.StyleText(TextType.Regular);
             _importModalContent.ImportDataType.SetTheme(style);
             _importModalContent.AttrScrollRect.StyleScrollRect(style);
             _importModalContent.LockMappingToggle.StyleSelectable(style);
@@ -660,7 +659,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import
             // ToggleDatum and SetDepthUnit.
             _importModalContent.DatumInput.Dropdown.value = 0;
             _importModalContent.DepthUnitDropdown.Dropdown.value = 0;
-            _importModalContent.ApplyConversionToggle.GetComponentInChildren<TMP_Text>().text = "Apply";
+            _importModalContent.ApplyConversionToggleText.text = "Apply";
             _importModalContent.ApplyConversionToggle.interactable = true;
             _importModalContent.ApplyConversionToggle.gameObject.SetActive(false);
             _importModalContent.UtmInputFader.Show();

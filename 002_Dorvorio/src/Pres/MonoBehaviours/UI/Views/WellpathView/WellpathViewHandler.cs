@@ -618,9 +618,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
                         HasCpi,
                         hasAnyCoal,
                         _activeViewers.Where(w => w.HasCpi).Select(w => w.Wellpath.Wellbore.Name.Value).ToArray(),
-                        GetRange(_activeViewers.SelectMany(w => w.CpiLog?.LogContent?.Phie).ToArray()),
-                        GetRange(_activeViewers.SelectMany(w => w.CpiLog?.LogContent?.Swe).ToArray()),
-                        GetRange(_activeViewers.SelectMany(w => w.CpiLog?.LogContent?.Vsh).ToArray())
+                        GetRange(_activeViewers.SelectMany(w => w.CpiLog?.LogContent?.Phie ?? new float[0]).ToArray()),
+                        GetRange(_activeViewers.SelectMany(w => w.CpiLog?.LogContent?.Swe ?? new float[0]).ToArray()),
+                        GetRange(_activeViewers.SelectMany(w => w.CpiLog?.LogContent?.Vsh ?? new float[0]).ToArray())
                     ),
                     new WellpathTaskbar.UiModel.Logs(
                         HasPlottableLogs,

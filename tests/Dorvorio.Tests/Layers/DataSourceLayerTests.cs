@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Dorvorio.Core.Managers.AppManagers;
+using Dorvorio.IO.DataSources;
+using Dorvorio.Models.DataSourceLayer;
+using Dorvorio.Pres.Content;
+using Dorvorio.Shared.Models.Internal.DataManagement;
+using Dorvorio.Tests.Api;
+using SignedInSession = Dorvorio.Tests.Import.SignedInSession;
+using Xunit;
+
+namespace Dorvorio.Tests.Layers
+{
+    /// <summary>
+    /// A data source's layers loaded, unloaded and loaded again, and a layer moved to another
+    /// source, through the data manager and loader the Layers modal uses.
+    /// </summary>
+    public class DataSourceLayerTests : IClassFixture<ApiServerFixture>, IDisposable
+    {
+        private readonly SignedInSession _session;
+
+        public DataSourceLayerTests(ApiServerFixture server)
+        {
+            _session = new SignedInSession(server);
+        }
+
+        [Fact]
+        public void ASourceLoadsAgainAfterItWasUnloaded()
+        {
+            var ids = new[] { Guid.NewGuid(), Guid.NewGuid() };
+            var stored = 0;
+            foreach (var id in ids)
+            {
+                var feature = $@"{{ ""type"": ""Feature"", ""geometry"": {{ ""type"": ""Point"", ""coordinates"": [ 2.1, 60.1 ] }},
+                    ""properties"": {{ ""ContentId"": ""{id}"", ""DataType"": ""Facility"", ""Name"": ""F {id}"" }} }}";
+                SessionManager.Instance.WebClient.CreateAndAddToCosmos(id, "Facility", Encoding.UTF8.GetBytes(feature), "Facility", (_, res) => stored += res.IsSuccess ? 1 : 0);
+            }
+            Assert.True(ApiServerFixture.RunFramesUntil(() => stored == 2));
+            var dataManager = Singleton<DataManager>.Instance;
+            var source = dataManager.CreateAndUploadNewDataSource(Guid.NewGuid(), "Rigs", string.Empty, new List<SubLayerDto>());
+            dataManager.CreateSubLayerForDataSource(source, Guid.NewGuid(), "Platforms", string.Empty, DataType.Facility, default, "rigs.geojson", ids.ToList());
+
+            var loader = new DataSourceLoader(source);
+            var drawn = 0;
+            loader.OnDataAdded += (features, _) => drawn += features.Count();
+            loader.LoadData(source.SubLayers);
+            Assert.True(ApiServerFixture.RunFramesUntil(() => loader.Loading.Value == ContentLoadingState.Loaded && drawn == 2));
+
+            loader.UnloadAll();
+            // The data sources modal reads the source's state as a layer state, which has one for "not loaded".
+            Assert.Equal(LoadingState.NotInitialized, source.State.Value.LoadingState());
+            loader.LoadData(source.SubLayers);
+            Assert.True(ApiServerFixture.RunFramesUntil(() => loader.Loading.Value == ContentLoadingState.Loaded && drawn == 4));
+        }
+
+        [Fact]
+        public void AMovedLayerIsUnderTheOtherSourceAndBothAreSaved()
+        {
+            var dataManager = Singleton<DataManager>.Instance;
+            var from = dataManager.CreateAndUploadNewDataSource(Guid.NewGuid(), "Old", string.Empty, new List<SubLayerDto>());
+            var to = dataManager.CreateAndUploadNewDataSource(Guid.NewGuid(), "New", string.Empty, new List<SubLayerDto>());
+            var contentId = Guid.NewGuid();
+            var layer = dataManager.CreateSubLayerForDataSource(from, Guid.NewGuid(), "Prospects", string.Empty, DataType.Prospect, default,
+                "p.geojson", new List<Guid> { contentId });
+            Assert.True(ApiServerFixture.RunFramesUntil(() => _session.StoredItems(from.ContentId).Any(s => s["SubLayers"]?.Any() == true)));
+
+            dataManager.MoveSubLayerToNewDataSource(layer, from, to);
+
+            Assert.True(ApiServerFixture.RunFramesUntil(() =>
+                _session.StoredItems(to.ContentId).Any(s => s["SubLayers"]?.Any(l => (string)l["Name"] == "Prospects") == true)
+                && _session.StoredItems(from.ContentId).Any(s => s["SubLayers"]?.Any() == false)), "both sources are written");
+            // The layer itself moves, so the rows and loaded content that know it follow.
+            Assert.Same(layer, to.SubLayers.Single());
+            Assert.Same(to, layer.Parent);
+            Assert.Empty(from.SubLayers);
+            Assert.Equal(new[] { contentId }, to.SubLayers.Single().LayerContent);
+        }
+
+        public void Dispose()
+        {
+            _session.Dispose();
+        }
+    }
+}

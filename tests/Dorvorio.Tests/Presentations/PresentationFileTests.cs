@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Linq;
+using Dorvorio.Core.AuditInfo;
+using Dorvorio.Core.Managers.ContentManagers;
+using Dorvorio.Pres.Presentations;
+using Dorvorio.Tests.Api;
+using Dorvorio.Tests.Excel;
+using Xunit;
+
+namespace Dorvorio.Tests.Presentations
+{
+    /// <summary>
+    /// A presentation written to a file and read back, and an image attached to a slide, through
+    /// PresentationManager and the slide's image reference.
+    /// </summary>
+    [Collection(SignedInSession.Name)]
+    public class PresentationFileTests
+    {
+        private readonly ApiServerFixture _server;
+
+        public PresentationFileTests(ApiServerFixture server) => _server = server;
+
+        [Fact]
+        public void AnExportedPresentationFileImportsBackWithItsSlides()
+        {
+            SignedInSession.SignIn(_server);
+            var presentations = PresentationManager.Instance;
+            var slides = new[] { "Overview", "Wells" }.Select((n, i) => new Slide(new Slide.State { Name = n, SlideNumber = i + 1, AuditInfo = AuditInfoUtils.GetCurrent() }));
+            presentations.ActivatePresentation(Presentation.Load(Guid.NewGuid(), AuditInfoUtils.GetCurrent(), "Q4 review", slides.ToArray()));
+
+            string file;
+            using (var folder = new SaveDialog(string.Empty))
+            {
+                presentations.ExportPresentationAsFileWithFileBrowser();
+                file = Path.Combine(folder.Target, "Q4 review.json");
+                Assert.True(ApiServerFixture.RunFramesUntil(() => File.Exists(file)), "the chosen folder gets <name>.json");
+                using (new SaveDialog(file))
+                {
+                    presentations.ImportPresentationWithFileBrowser();
+                    Assert.True(ApiServerFixture.RunFramesUntil(() => presentations.GetAll().Any(p => p.Name == "Q4 review")));
+                }
+            }
+
+            Assert.Equal(new[] { "Overview", "Wells" }, presentations.GetAll().Single(p => p.Name == "Q4 review").Slides.Select(s => s.Name));
+        }
+
+        [Fact]
+        public void AnImageAttachedToASlideGetsItsAddressAndShows()
+        {
+            SignedInSession.SignIn(_server);
+            var image = new ImageReference(Guid.Empty);
+            var png = new UnityEngine.Texture2D(40, 30).EncodeToPNG();
+            image.UploadNewImage("slide.png", png, Guid.NewGuid());
+            Assert.True(ApiServerFixture.RunFramesUntil(() => image.HasValidId && !string.IsNullOrEmpty(image.Url) && !image.IsLoading.Value), "the image's address");
+
+            image.SetKeepSpriteLoaded(true);
+            Assert.True(ApiServerFixture.RunFramesUntil(() => image.GetImage() != null));
+            Assert.Equal(40, image.GetImage().texture.width);
+        }
+    }
+}
