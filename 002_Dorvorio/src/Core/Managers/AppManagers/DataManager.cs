@@ -434,21 +434,16 @@ namespace Dorvorio.Core.Managers.AppManagers
 
         /// <summary>
         /// Moves a whole sublayer, with its content ids, from one source to another; both sources
-        /// update their rows and write themselves back. The layer joins its new source after the
-        /// old source's update, whose refresh of the layers modal expects a row for every layer.
+        /// update their rows, drawn layers and cloud copies themselves. The layer joins its new
+        /// source after the old source's update, whose refresh of the layers modal expects a row
+        /// for every layer.
         /// </summary>
         public void MoveSubLayerToNewDataSource(IEditableSublayer layer, IEditableDataSource fromSource, IEditableDataSource toSource)
         {
             if (layer == null || toSource == null || ReferenceEquals(fromSource, toSource))
                 return;
 
-            if (fromSource != null)
-            {
-                if (ContentManager.Instance.IsDataLoaded(fromSource.ContentId) && layer.State.Value == LoadingState.Loaded)
-                    fromSource.UnloadData(new[] { layer });
-                fromSource.RemoveSubLayer(layer);
-            }
-
+            fromSource?.RemoveSubLayer(layer);
             Dorvorio.Pres.Input.InputHandler.Instance.CallNextFrameId($"move-layer_{layer.ContentId}", () => toSource.AddSubLayer(layer));
         }
 
