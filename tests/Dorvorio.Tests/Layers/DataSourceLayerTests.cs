@@ -37,22 +37,24 @@ namespace Dorvorio.Tests.Layers
                     ""properties"": {{ ""ContentId"": ""{id}"", ""DataType"": ""Facility"", ""Name"": ""F {id}"" }} }}";
                 SessionManager.Instance.WebClient.CreateAndAddToCosmos(id, "Facility", Encoding.UTF8.GetBytes(feature), "Facility", (_, res) => stored += res.IsSuccess ? 1 : 0);
             }
-            Assert.True(ApiServerFixture.RunFramesUntil(() => stored == 2));
+            Assert.True(ApiServerFixture.RunFramesUntil(() => stored == 2), "stored");
             var dataManager = Singleton<DataManager>.Instance;
             var source = dataManager.CreateAndUploadNewDataSource(Guid.NewGuid(), "Rigs", string.Empty, new List<SubLayerDto>());
             dataManager.CreateSubLayerForDataSource(source, Guid.NewGuid(), "Platforms", string.Empty, DataType.Facility, default, "rigs.geojson", ids.ToList());
+            // The stand-in reads every stored file for a list, so the source's own write is let finish first.
+            Assert.True(ApiServerFixture.RunFramesUntil(() => _session.StoredItems(source.ContentId).Any(s => s["SubLayers"]?.Any() == true)), "source written");
 
             var loader = new DataSourceLoader(source);
             var drawn = 0;
             loader.OnDataAdded += (features, _) => drawn += features.Count();
             loader.LoadData(source.SubLayers);
-            Assert.True(ApiServerFixture.RunFramesUntil(() => loader.Loading.Value == ContentLoadingState.Loaded && drawn == 2));
+            Assert.True(ApiServerFixture.RunFramesUntil(() => loader.Loading.Value == ContentLoadingState.Loaded && drawn == 2), $"loaded: {loader.Loading.Value}, {drawn}");
 
             loader.UnloadAll();
             // The data sources modal reads the source's state as a layer state, which has one for "not loaded".
             Assert.Equal(LoadingState.NotInitialized, source.State.Value.LoadingState());
             loader.LoadData(source.SubLayers);
-            Assert.True(ApiServerFixture.RunFramesUntil(() => loader.Loading.Value == ContentLoadingState.Loaded && drawn == 4));
+            Assert.True(ApiServerFixture.RunFramesUntil(() => loader.Loading.Value == ContentLoadingState.Loaded && drawn == 4), $"loaded again: {loader.Loading.Value}, {drawn}");
         }
 
         [Fact]
@@ -64,17 +66,19 @@ namespace Dorvorio.Tests.Layers
             var contentId = Guid.NewGuid();
             var layer = dataManager.CreateSubLayerForDataSource(from, Guid.NewGuid(), "Prospects", string.Empty, DataType.Prospect, default,
                 "p.geojson", new List<Guid> { contentId });
-            Assert.True(ApiServerFixture.RunFramesUntil(() => _session.StoredItems(from.ContentId).Any(s => s["SubLayers"]?.Any() == true)));
+            var staying = dataManager.CreateSubLayerForDataSource(from, Guid.NewGuid(), "Leads", string.Empty, DataType.Prospect, default,
+                "l.geojson", new List<Guid>());
+            Assert.True(ApiServerFixture.RunFramesUntil(() => _session.StoredItems(from.ContentId).Any(s => s["SubLayers"]?.Count() == 2)));
 
             dataManager.MoveSubLayerToNewDataSource(layer, from, to);
 
             Assert.True(ApiServerFixture.RunFramesUntil(() =>
                 _session.StoredItems(to.ContentId).Any(s => s["SubLayers"]?.Any(l => (string)l["Name"] == "Prospects") == true)
-                && _session.StoredItems(from.ContentId).Any(s => s["SubLayers"]?.Any() == false)), "both sources are written");
+                && _session.StoredItems(from.ContentId).Any(s => s["SubLayers"]?.Count() == 1)), "both sources are written");
             // The layer itself moves, so the rows and loaded content that know it follow.
             Assert.Same(layer, to.SubLayers.Single());
             Assert.Same(to, layer.Parent);
-            Assert.Empty(from.SubLayers);
+            Assert.Same(staying, from.SubLayers.Single());
             Assert.Equal(new[] { contentId }, to.SubLayers.Single().LayerContent);
         }
 
