@@ -51,13 +51,14 @@ namespace Dorvorio.Tests.Import
             model.ApplyMapping();
 
             var loader = new ImportLoader(layer, model.GetMappedCollection().Features.ToArray());
+            // The import page disposes the loader as soon as it has finished (BaseImportUi.CheckFinishImport).
+            loader.AllFinished.OnTrue += loader.Dispose;
             Assert.True(ApiServerFixture.RunFramesUntil(() => loader.AllFinished.Value), "upload");
             Assert.Equal("Successfully uploaded 2 prospect candidates", loader.GetStatusMessage());
             var ids = model.RemappedFeatures.Select(f => f.Id).ToArray();
             Assert.Equal(new[] { "Beta", "Gamma" }, ids.Select(id => (string)_session.StoredItems(id).Single()["Name"]));
             Assert.True(ApiServerFixture.RunFramesUntil(() => _session.StoredItems(sourceId).Any(s =>
                 s["SubLayers"]?.Any(l => (string)l["Name"] == "Candidates" && l["LayerContent"].Count() == 2) == true)), "the layer lists both");
-            loader.Dispose();
         }
 
         public void Dispose()

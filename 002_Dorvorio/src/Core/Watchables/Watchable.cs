@@ -83,13 +83,13 @@ namespace Dorvorio.Core.Watchables
         /// </summary>
         public void Notify()
         {
-            OnValueNotified(_value);
             OnChanged?.Invoke(_value);
             OnValueChanged?.Invoke();
+            OnValueNotified(_value);
         }
 
         /// <summary>
-        /// Called before the listeners on each notification; derived watchables add their own events.
+        /// Called after the listeners on each notification; derived watchables add their own events.
         /// </summary>
         protected virtual void OnValueNotified(T value)
         {
