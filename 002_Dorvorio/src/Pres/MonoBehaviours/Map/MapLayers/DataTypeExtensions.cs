@@ -98,9 +98,6 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
                 case DataType.ProductionProfile: return "production profile";
                 case DataType.Jurisdiction: return "jurisdiction";
                 case DataType.OilGasContract: return "oil and gas contract";
-                case DataType.EstimatedRAM: return "estimated RAM";
-                case DataType.WellHead: return "wellhead";
-                case DataType.DirectionalProfile: return "directional profile";
                 case DataType.NotSet: return "not set";
                 default: throw new NotImplementedException(dataType.ToString());
             }
@@ -142,9 +139,6 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
                 case DataType.ProductionProfile: return "production profiles";
                 case DataType.Jurisdiction: return "jurisdictions";
                 case DataType.OilGasContract: return "oil and gas contracts";
-                case DataType.EstimatedRAM: return "estimated RAM";
-                case DataType.WellHead: return "wellheads";
-                case DataType.DirectionalProfile: return "directional profiles";
                 default: throw new NotImplementedException(dataType.ToString());
             }
         }
@@ -358,7 +352,6 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
                 case DataType.Company:
                 case DataType.DeepSeaMineral:
                 case DataType.Coral:
-                case DataType.WellHead:
                     return Dorvorio.Shared.Models.GeoJson.GeoType.Point;
 
                 // polygons
@@ -395,8 +388,6 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
                 case DataType.NotSet:
                 case DataType.Document:
                 case DataType.ProductionProfile:
-                case DataType.EstimatedRAM:
-                case DataType.DirectionalProfile:
                     return Dorvorio.Shared.Models.GeoJson.GeoType.None;
 
                 default:
