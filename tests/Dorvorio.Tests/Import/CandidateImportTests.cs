@@ -56,7 +56,7 @@ namespace Dorvorio.Tests.Import
             Assert.True(ApiServerFixture.RunFramesUntil(() => loader.AllFinished.Value), "upload");
             Assert.Equal("Successfully uploaded 2 prospect candidates", loader.GetStatusMessage());
             var ids = model.RemappedFeatures.Select(f => f.Id).ToArray();
-            Assert.Equal(new[] { "Beta", "Gamma" }, ids.Select(id => (string)_session.StoredItems(id).Single()["Name"]));
+            Assert.Equal(new[] { "Beta", "Gamma" }, ids.Select(id => (string)_session.StoredItems(id).Single()["properties"]["Name"]));
             Assert.True(ApiServerFixture.RunFramesUntil(() => _session.StoredItems(sourceId).Any(s =>
                 s["SubLayers"]?.Any(l => (string)l["Name"] == "Candidates" && l["LayerContent"].Count() == 2) == true)), "the layer lists both");
         }
