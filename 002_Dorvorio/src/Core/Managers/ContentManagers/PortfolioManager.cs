@@ -826,7 +826,7 @@ namespace Dorvorio.Core.Managers.ContentManagers
                         }
                         
                         // Only the first active share of the asset is used for the adjustment.
-                        var licensees = asset.Shares.FirstOrDefault(x => x.IsActive);
+                        var licensees = asset.Shares?.FirstOrDefault(x => x.IsActive);
                         var npvValue = 0f;
                         try
                         {

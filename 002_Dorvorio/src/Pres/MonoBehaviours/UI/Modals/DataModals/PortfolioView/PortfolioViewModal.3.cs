@@ -168,7 +168,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
 
         public PortfolioViewSettings GetCurrentViewSettings()
         {
-            var selectedTypes = _mainPlotRenderer.PlotLegendSelection.Selection.Select(s => s.Label).ToArray();
+            var selectedTypes = _mainPlotRenderer.PlotLegendSelection.Selection?.Select(s => s.Label).ToArray();
             // Locked axis bounds are stored as float positions but saved as whole years. For
             // example, 2030.6 is saved as 2031. An unset bound stays null.
             int? lockedFromValue = _yearRangeState.LockedFromValue.HasValue

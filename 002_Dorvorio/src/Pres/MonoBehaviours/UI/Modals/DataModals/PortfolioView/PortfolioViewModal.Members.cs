@@ -23,6 +23,7 @@ using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models.Generic.Assets.Ownership;
 using Dorvorio.Shared.Models.Internal.DataManagement;
 using Dorvorio.Shared.Models.ProductionProfiles;
+using Dorvorio.Startup;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -194,6 +195,16 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
         public override Vector2 ModalSize => new Vector2(1280f, 760f);
 
         public override bool AllowFullscreenStretch => true;
+
+        /// <summary>
+        /// Save the view as a scenario (the overlay asks for its name), and export the shown
+        /// assets' active profiles to Excel once there is plottable data.
+        /// </summary>
+        public override IMenuRow[] Options => new IMenuRow[]
+        {
+            new LabeledAction("Save scenario", LocalApplicationSettings.UiIcons.Save, _overlay.ShowSaveScenario) { IsInteractable = _hasContent },
+            new LabeledAction("Export Excel", LocalApplicationSettings.UiIcons.Export, ExportExcel) { IsInteractable = _hasPlottableData && !_isLoading }
+        };
 
         public override void Init()
         {

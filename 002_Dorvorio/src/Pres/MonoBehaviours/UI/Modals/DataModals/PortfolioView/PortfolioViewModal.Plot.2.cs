@@ -33,7 +33,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
                     DataStackingType.Linear
                         or DataStackingType.Company
                         or DataStackingType.Licensee => StackingType.Linear,
-                    DataStackingType.Phase => StackingType.SeriesName,
+                    DataStackingType.Phase or DataStackingType.Profile => StackingType.SeriesName,
                     _ => throw new ArgumentOutOfRangeException(nameof(ActiveStackingType), ActiveStackingType, null)
                 };
 
@@ -43,7 +43,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
                     DataStackingType.Linear
                         or DataStackingType.Company
                         or DataStackingType.Licensee => false,
-                    DataStackingType.Phase => true,
+                    DataStackingType.Phase or DataStackingType.Profile => true,
                     _ => throw new ArgumentOutOfRangeException(nameof(ActiveStackingType), ActiveStackingType, null)
                 };
 
@@ -54,6 +54,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
                             ? SelectionType.Single
                             : SelectionType.Multiple,
                     DataStackingType.Phase
+                        or DataStackingType.Profile
                         or DataStackingType.Company
                         or DataStackingType.Licensee => SelectionType.Multiple,
                     _ => throw new ArgumentOutOfRangeException(nameof(ActiveStackingType), ActiveStackingType, null)
