@@ -13,17 +13,17 @@ namespace Dorvorio.Tests.ApplicationAreas
     /// An application area saved as its data modal saves it (ApplicationManager.UpdateApplication) and read
     /// back as the modal loads it (GetApplicationAreaRawFromCloud).
     /// </summary>
-    [Collection(SignedInSession.Name)]
-    public class ApplicationAreaSaveTests
+    public class ApplicationAreaSaveTests : IClassFixture<ApiServerFixture>, IDisposable
     {
-        private readonly ApiServerFixture _server;
+        private readonly Import.SignedInSession _session;
 
-        public ApplicationAreaSaveTests(ApiServerFixture server) => _server = server;
+        public ApplicationAreaSaveTests(ApiServerFixture server) => _session = new Import.SignedInSession(server);
+
+        public void Dispose() => _session.Dispose();
 
         [Fact]
         public void AnAreaSavedAgainIsReadBackWithItsNewValues()
         {
-            SignedInSession.SignIn(_server);
             var applications = (ApplicationManager)DataManagerFactory.GetApplicationManager();
             var id = Guid.NewGuid();
             var outline = new MultiPolygon(new[] { new Polygon(new[] { new LineString(new IPosition[]
