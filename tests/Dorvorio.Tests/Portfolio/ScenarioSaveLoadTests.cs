@@ -59,7 +59,7 @@ namespace Dorvorio.Tests.Portfolio
             Assert.Equal((TabType.Economics, DataStackingType.Phase, StackGroups.CompareProfileSets, HcUnit.millSm3oe),
                 (read.Tab, read.StackingType, read.StackGroups, read.HcUnit));
             Assert.Equal((2025, 2030, true), (read.CustomYearFrom.Value, read.CustomYearTo.Value, read.NpvAllYears));
-            Assert.Equal(0.08, read.NpvDiscountRate, 5);
+            Assert.Equal(0.08, read.NpvDiscountRate);
             Assert.Equal(new[] { "Oil" }, read.LegendSelection);
             Assert.Equal(setId, read.Ownership.PrioritizedSets.Single().SetId);
             Assert.Equal(new[] { "Equinor" }, read.Ownership.SelectedCompanies);

@@ -63,7 +63,7 @@ namespace Dorvorio.Core.Portfolio
             return new PortfolioViewSettings(assets, hierarchy, ownership,
                 Parse<TabType>(s.Tab), Parse<DataStackingType>(s.StackingType), Parse<StackGroups>(s.StackGroups),
                 Parse<HcUnit>(s.HcUnit), s.LegendSelection, s.CustomYearFrom, s.CustomYearTo,
-                s.NpvDiscountRate ?? 0, s.NpvAllYears);
+                (double)(decimal)(s.NpvDiscountRate ?? 0), s.NpvAllYears);
         }
 
         private static HierarchyItemSettingsDto[] ToDto(HierarchyItemSettings[] items)

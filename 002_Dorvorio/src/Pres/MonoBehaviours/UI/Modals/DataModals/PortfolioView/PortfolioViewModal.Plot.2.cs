@@ -21,7 +21,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
         private void RefreshStacking()
         {
             _stackGroups = (StackGroups)_stackGroupsButtonGroup.Value;
-            _renderedStackingType = ActiveStackingType;
+            // A hidden control stacks by profile meanwhile; the chosen stacking (a loaded
+            // scenario's) is kept for DrawAssets to show once the control is back.
+            if (_stackByGroup.gameObject.activeInHierarchy)
+                _renderedStackingType = ActiveStackingType;
             // Blocks SaveLegendSelection while the legend is rebuilt below, so the interim
             // selections made here never overwrite the remembered selection for this tab. It is
             // cleared again before the redraw.
