@@ -92,6 +92,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ApplicationAreas
         public override Vector2 ModalSize => new Vector2(900, 600);
 
         /// <inheritdoc />
+        /// <inheritdoc />
         public override IMenuRow[] Options => new IMenuRow[]
         {
             new LabeledAction("Export Excel", _exportSprite, ExportExcelFile) { IsInteractable = _data != null }
@@ -135,7 +136,6 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ApplicationAreas
         public void OpenAndSetCurrent(MapObject area, bool allowEditing)
         {
             _current = area;
-            _data = null;
             _allowEditing = allowEditing;
             _header = area?.Name ?? "Application area";
             ModalsContainer.Open<ApplicationAreaDataModal>();
