@@ -25,10 +25,7 @@ namespace Dorvorio.Player
         {
             ["LoadingScreenCanvas"] = new[] { typeof(CanvasScaler) },
             ["MainCanvas"] = new[] { typeof(CanvasScaler) },
-            ["LogInPanelUi"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.SelectableTabber") },
             ["SendPasswordRequestUi1"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.SelectableTabber") },
-            ["LoadingSettingsUi1.SettingsTransformBg"] = new[] { typeof(Image) },
-            ["MainCanvas.GraphTooltip"] = new[] { typeof(Image) },
             ["WellpathNavigationHandler._cursorIndicator"] = new[] { typeof(MeshFilter), typeof(MeshRenderer) },
             ["WellpathNavigationHandler._flatOnIndicator"] = new[] { typeof(MeshFilter), typeof(MeshRenderer) },
             ["WellpathTaskbar._colorWellpthToggle"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Utility.ToggleButtonSpriteSwap") },
@@ -37,7 +34,6 @@ namespace Dorvorio.Player
             ["WellpathTaskbar"] = new[] { typeof(Image) },
             ["TableView"] = new[] { typeof(ScrollRect) },
             ["ProgressBar"] = new[] { T("Michsky.UI.ModernUIPack.UIManagerProgressBar, ModernUIPack") },
-            ["WellpathLabel"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.FadeableElement") },
             // A bare rect of a prefab is mostly a panel or a bar with its Image; Unity's UI menu gives these controls an Image as their background.
             ["RectTransform"] = new[] { typeof(Image) },
             ["Button"] = new[] { typeof(Image) },
@@ -61,7 +57,6 @@ namespace Dorvorio.Player
                 ($"{n}Range/{n}RangeSlider", new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Utility.RangeSlider") }),
                 ($"{n}Range/Min", new[] { typeof(Image) }), ($"{n}Range/Max", new[] { typeof(Image) }),
             }).ToArray(),
-            ["MainCanvas.GraphTooltip"] = new[] { ("Text", new[] { typeof(TMPro.TextMeshProUGUI) }) },
             ["SearchableDropdown"] = new[] { ("Background", new[] { typeof(Image) }) },
             ["Scrollbar"] = new[] { ("Sliding Area/Handle", new[] { typeof(Image) }) },
             // The project's scroll contents carry their layout group.
@@ -131,6 +126,10 @@ namespace Dorvorio.Player
             ["PorPermSelectionInput._fixedLayout"] = (Get(T("Dorvorio.Pres.MapObjects.WellboreData.PorPermLibrary"), "All") as Array)?.Length ?? 0,
             ["SlideImageFitSelection._fixedLayout"] = Enum.GetValues(T("Dorvorio.Pres.MonoBehaviours.UI.Modals.ImageFitSetting")).Length,
             ["PortfolioViewModal._stackByButtons"] = Enum.GetValues(T("Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView.DataStackingType")).Length,
+            // One size button per Size (small, medium, large), the radio group's value being the size.
+            ["LayerSettingsPopup._labelSizeButtons"] = Enum.GetValues(T("Dorvorio.Core.Utils.Size")).Length,
+            ["LayerSettingsPopup._pointSizeButtons"] = Enum.GetValues(T("Dorvorio.Core.Utils.Size")).Length,
+            ["BelnezaPanelContent._labelSizeButtons"] = Enum.GetValues(T("Dorvorio.Core.Utils.Size")).Length,
             // The north arrow's model: its up and down halves.
             ["Renderer.m_Materials"] = 2,
         };
@@ -145,6 +144,9 @@ namespace Dorvorio.Player
         private static readonly Dictionary<string, object> Values = new[] { ("_sand", "Sand"), ("_shaleCarb", "ShaleCarbonate"), ("_bioProd", "BiogenicProd"),
             ("_orgPres", "OrganicPres"), ("_provDepos", "ProvDeposit"), ("_none", "NotSet") }
             .ToDictionary(c => "ElementRatioSelectionInput." + c.Item1 + ".RatioCategory", c => Enum.Parse(T("Dorvorio.Pres.MonoBehaviours.UI.Utility.Elements.RatioCategory"), c.Item2));
+
+        /// <summary>Parts that sibling objects share: the import modal's pages show one content.</summary>
+        private static readonly string[] SharedFields = { "BaseImportUi._importModalContent" };
 
         /// <summary>Scene objects that the code finds with FindObjectOfType, with no field holding them.</summary>
         private static readonly string[] SceneObjects = { "Dorvorio.Pres.MonoBehaviours.UI.Widgets.NorthArrowPrefab", "Dorvorio.Pres.Utils.BrowserBridge" };
@@ -168,7 +170,7 @@ namespace Dorvorio.Player
             DorvorioConstants.DevBaseUrl = DorvorioConstants.BetaBaseUrl = DorvorioConstants.ProdBaseUrl = url;
             Azure.StorageServices.StorageServiceClient.BlobEndpointFormat = url + "blob/{0}/"; // the updater's storage account, served by the stand-in
             Application.persistentDataPath = dataFolder;
-            var builder = new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value), ExtraChildren, PrefabFields, ArrayLengths, MenuFields, Values, ArrayNames);
+            var builder = new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value), ExtraChildren, PrefabFields, ArrayLengths, MenuFields, Values, ArrayNames, SharedFields);
 
             var managers = new GameObject("Managers");
             builder.AddToScene("ScreenshotManager", false, null, typeof(AlmostEngine.Screenshot.ScreenshotManager)).transform.SetParent(managers.transform);
