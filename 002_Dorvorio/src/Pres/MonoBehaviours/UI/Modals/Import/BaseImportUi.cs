@@ -399,7 +399,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import
         {
             var button = Tabs.Keys.ToArray()[tabIndex];
             button.interactable = interactive;
-            var tmpText = button.GetComponentInChildren<TMP_Text>();
+            var tmpText = button.GetComponentInChildren<TMP_Text>(true);
             tmpText.color = tmpText.color.Alpha(interactive ? 1 : 0.5f);
             var image = button.GetComponentInChildren<Image>();
             if (image)
