@@ -153,9 +153,6 @@ namespace Dorvorio.Player
                 Enum.GetNames(T("Dorvorio.Surfaces.SurfaceObject2D+ColorsRange")).Select(n => new TMPro.TMP_Dropdown.OptionData(n.TrimStart('_'))).ToList()))
             .ToDictionary(v => v.Key, v => v.Value);
 
-        /// <summary>Parts that sibling objects share: the import modal's pages show one content.</summary>
-        private static readonly string[] SharedFields = { "BaseImportUi._importModalContent" };
-
         /// <summary>Scene objects that the code finds with FindObjectOfType, with no field holding them.</summary>
         private static readonly string[] SceneObjects = { "Dorvorio.Pres.MonoBehaviours.UI.Widgets.NorthArrowPrefab", "Dorvorio.Pres.Utils.BrowserBridge" };
 
@@ -178,7 +175,7 @@ namespace Dorvorio.Player
             DorvorioConstants.DevBaseUrl = DorvorioConstants.BetaBaseUrl = DorvorioConstants.ProdBaseUrl = url;
             Azure.StorageServices.StorageServiceClient.BlobEndpointFormat = url + "blob/{0}/"; // the updater's storage account, served by the stand-in
             Application.persistentDataPath = dataFolder;
-            var builder = new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value), ExtraChildren, PrefabFields, ArrayLengths, MenuFields, Values, ArrayNames, SharedFields);
+            var builder = new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value), ExtraChildren, PrefabFields, ArrayLengths, MenuFields, Values, ArrayNames);
 
             var managers = new GameObject("Managers");
             builder.AddToScene("ScreenshotManager", false, null, typeof(AlmostEngine.Screenshot.ScreenshotManager)).transform.SetParent(managers.transform);

@@ -27,7 +27,6 @@ namespace Dorvorio.Player
         private readonly Dictionary<string, Type[]> _extraComponents;
         private readonly Dictionary<string, (string Name, Type[] Components)[]> _extraChildren;
         private readonly HashSet<string> _prefabFields;
-        private readonly HashSet<string> _sharedFields;
         private readonly Dictionary<string, int> _arrayLengths;
         private readonly Dictionary<string, string[]> _arrayNames;
         private readonly Dictionary<string, string> _menuFields;
@@ -47,15 +46,13 @@ namespace Dorvorio.Player
         /// ("Class.field") names the child (path, "." for the control's own object) that Unity's UI menu wires into a
         /// field of an engine or UI library component; its other fields keep their defaults (art gets placeholders). values
         /// ("Class.field.member") are plain values the inspector sets in a field's [Serializable] struct or class; arrayNames
-        /// gives the names of an array's elements, where the code finds them by name; sharedFields ("Class.field") are parts
-        /// that sibling objects share: one object under their common parent.
+        /// gives the names of an array's elements, where the code finds them by name.
         /// </summary>
         public SceneBuilder(IEnumerable<Assembly> program, Dictionary<string, Type[]> extraComponents = null,
             Dictionary<string, (string Name, Type[] Components)[]> extraChildren = null, IEnumerable<string> prefabFields = null,
             Dictionary<string, int> arrayLengths = null, Dictionary<string, string> menuFields = null, Dictionary<string, object> values = null,
-            Dictionary<string, string[]> arrayNames = null, IEnumerable<string> sharedFields = null)
+            Dictionary<string, string[]> arrayNames = null)
         {
-            _sharedFields = new HashSet<string>(sharedFields ?? Enumerable.Empty<string>());
             _arrayNames = arrayNames ?? new Dictionary<string, string[]>();
             _values = values ?? new Dictionary<string, object>();
             _menuFields = menuFields ?? new Dictionary<string, string>();
@@ -1016,7 +1013,7 @@ namespace Dorvorio.Player
                     var asPrefab = (fieldsArePrefabs && !isContainer) || go == null || field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 ||
                         _prefabFields.Contains(t.Name + "." + field.Name);
                     var value = _parentFields.Contains(Key(field)) && field.FieldType.IsInstanceOfType(go?.transform.parent) ? go.transform.parent
-                        : Lengthen(go, t, field, MakeValue(_sharedFields.Contains(t.Name + "." + field.Name) && go?.transform.parent != null ? go.transform.parent.gameObject : go,
+                        : Lengthen(go, t, field, MakeValue(go,
                             field.FieldType, field.Name, depth, asPrefab, isContainer, target is Component), depth, asPrefab, isContainer);
 
                     // The parts the code reaches from the field's object (or from each element's).
