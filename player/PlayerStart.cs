@@ -56,6 +56,8 @@ namespace Dorvorio.Player
             // The hidden-text overlay sits in a holder that MainCanvas switches off (its parent).
             ["MainCanvas"] = new[] { ("HiddenTextOverlayHolder", new[] { typeof(Image) }), ("HiddenTextOverlayHolder/HiddenTextOverlay", new[] { typeof(TMPro.TextMeshProUGUI) }) },
             ["ModalsContainer"] = new[] { ("Header", new[] { typeof(Image) }), ("Header/ModalLabel", new[] { typeof(TMPro.TextMeshProUGUI) }) },
+            // A layer row's colour preview shows the first and last colour of its section in two swatches.
+            ["LayerController._colorPreviewContainer"] = new[] { ("First", new[] { typeof(Image) }), ("Last", new[] { typeof(Image) }) },
             ["LayerController._popupButtonIcon"] = new[] { ("Dot", new[] { typeof(Image) }), ("Icon", new[] { typeof(Image) }) },
             ["LayerSettingsPopup"] = new[] { "Label", "Layer" }.SelectMany(n => new[]
             {
@@ -64,6 +66,8 @@ namespace Dorvorio.Player
             }).ToArray(),
             ["MainCanvas.GraphTooltip"] = new[] { ("Text", new[] { typeof(TMPro.TextMeshProUGUI) }) },
             ["SearchableDropdown"] = new[] { ("Background", new[] { typeof(Image) }) },
+            // The top search's geocoder listens to the search field it sits in.
+            ["TopBarSearch._inputField"] = new[] { ("ForwardGeocoder", new[] { typeof(Mapbox.Examples.ForwardGeocodeUserInput) }) },
             ["Scrollbar"] = new[] { ("Sliding Area/HandleRect", new[] { typeof(Image) }) },
             ["Slider"] = new[] { ("Background", new[] { typeof(Image) }), ("Fill Area/FillRect", new[] { typeof(Image) }), ("Handle Slide Area/HandleRect", new[] { typeof(Image) }) },
             ["Toggle"] = new[] { ("Background", new[] { typeof(Image) }), ("Background/Checkmark", new[] { typeof(Image) }), ("Label", new[] { typeof(TMPro.TextMeshProUGUI) }) },
@@ -86,7 +90,7 @@ namespace Dorvorio.Player
         private static readonly string[] PrefabFields = { "WellpathViewHandler._pathLabel" };
 
         /// <summary>Arrays whose elements the code reads by index, with the length their prefab gives them.</summary>
-        private static readonly Dictionary<string, int> ArrayLengths = new Dictionary<string, int> { ["SelectionTaskbar._borders"] = 2, ["RadioButtonGroup._buttons"] = 3 };
+        private static readonly Dictionary<string, int> ArrayLengths = new Dictionary<string, int> { ["SelectionTaskbar._borders"] = 2, ["RadioButtonGroup._buttons"] = 3, ["ColorLegendItem._image"] = 2 };
 
         /// <summary>Errors and exceptions logged since Run started.</summary>
         public static int Errors { get; private set; }

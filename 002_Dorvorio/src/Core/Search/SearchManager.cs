@@ -24,8 +24,10 @@ namespace Dorvorio.Core.Search
     }
 
     /// <summary>
-    /// Finds loaded map objects whose name matches a text (ignoring case) and returns their
-    /// features. Objects removed with RemoveKeys are left out.
+    /// Finds loaded map objects whose name matches a text (ignoring case) and returns, per object,
+    /// a feature with its geometry and the properties the search list reads: "Name",
+    /// "SearchParameter" (the text searched for) and "Source" (the object's data type). Objects
+    /// removed with RemoveKeys are left out.
     /// </summary>
     public class SearchManager : ISearchManager
     {
@@ -44,7 +46,13 @@ namespace Dorvorio.Core.Search
                 .Where(m => m != null && m.Feature != null && !_removed.Contains(m.ContentId))
                 .Where(m => Matches(m.NameRef, query, options))
                 .GroupBy(m => m.ContentId)
-                .Select(g => g.First().Feature)
+                .Select(g => g.First())
+                .Select(m => new Feature(m.Feature.Geometry, new Dictionary<string, object>
+                {
+                    ["Name"] = m.NameRef,
+                    ["SearchParameter"] = query,
+                    ["Source"] = m.DataType.ToString()
+                }, m.ContentId.ToString()))
                 .ToList();
             return new FeatureCollection(features);
         }

@@ -71,10 +71,13 @@ namespace Dorvorio.Core.Managers.AppManagers
         #region Attribute to section
 
         /// <summary>
-        /// Fetches which colour section each attribute uses, and the user's mapping choices.
+        /// Fetches which colour section each attribute uses, and the user's mapping choices; starts
+        /// loading the colour library and the saved colour mappings.
         /// </summary>
         public void GetAttributeColorMapping()
         {
+            // The colour library and the saved mappings load with it, at the start.
+            var colorData = Singleton<Dorvorio.Core.Managers.ContentManagers.ColorDataModalServices>.Instance;
             LoadUserSettings();
             var filter = new SearchFilterDto(new[] { new QueryParameterDto("and", "ContentType", "=", AttributeColorMappingContentType) });
             SessionManager.Instance.WebClient.Search(filter, (req, res) =>

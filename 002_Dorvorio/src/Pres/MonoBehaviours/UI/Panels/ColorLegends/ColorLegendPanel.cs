@@ -59,9 +59,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.ColorLegends
                 }
             );
 
+        // New items are made under this panel, where returned ones wait: ColorLegendItem.Init reads
+        // its parent.
         Pool<ColorLegendItem> ItemsPool => _itemsPool ??=
             new Pool<ColorLegendItem>(
-                () => Instantiate(UiManager.Instance.UiContainer.Panels.ColorLegendItemPrefab),
+                () => Instantiate(UiManager.Instance.UiContainer.Panels.ColorLegendItemPrefab, transform),
                 _ => { },
                 (g) =>
                 {
@@ -253,7 +255,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.ColorLegends
         /// </summary>
         IEnumerable<NamedColor> GetPalette(string attribute, MapObjectSubLayer layer)
         {
-            if (layer.ColorableAttribute.ActiveAttribute.Equals(attribute)) //this layer uses this attribute space
+            if (layer.ColorableAttribute.ActiveAttribute.ValueName == attribute) //this layer uses this attribute space
             {
                 // A layer named "Faults" has the theme attribute "faultstheme"; that case is
                 // handled by the else branch.

@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using Dorvorio.Core.Managers.AppManagers;
+using Dorvorio.Shared.Models.Internal.Colors;
+using Dorvorio.Tests.Api;
+using Xunit;
+using SignedInSession = Dorvorio.Tests.Import.SignedInSession;
+
+namespace Dorvorio.Tests.Colors
+{
+    /// <summary>
+    /// The start's call into ColorManager (MainSceneInit.StartLoadAndDraw) loads the colour library and the saved
+    /// colour maps, so a well's HcType value has its saved colour before any screen opens.
+    /// </summary>
+    public class ColorManagerStartTests : IClassFixture<ApiServerFixture>, IDisposable
+    {
+        private readonly ApiServerFixture _server;
+        private readonly SignedInSession _session;
+
+        public ColorManagerStartTests(ApiServerFixture server)
+        {
+            _server = server;
+            _session = new SignedInSession(server);
+        }
+
+        [Fact]
+        public void StartLoadsTheLibraryAndTheSavedColourMap()
+        {
+            var dry = Guid.NewGuid();
+            Item(dry, "ColorRGB", "CustomRgb.json", @"{ ""Type"": ""HcType"", ""Name"": ""DRY"", ""Color"": { ""R"": 90, ""G"": 90, ""B"": 90 } }");
+            Item(Guid.NewGuid(), "ColorMap", "ColorMapping.json", $@"{{ ""Name"": ""Well HC types"", ""DataType"": ""Wellbore"", ""DataAttributeName"": ""HcType"",
+  ""MappedValues"": {{ ""OIL"": {{ ""ContentId"": ""{Guid.NewGuid()}"", ""Color"": {{ ""R"": 0, ""G"": 200, ""B"": 0 }} }}, ""DRY"": {{ ""ContentId"": ""{dry}"" }} }} }}");
+
+            var colors = ColorManager.Instance;
+            colors.GetAttributeColorMapping();
+
+            Assert.True(ApiServerFixture.RunFramesUntil(() => colors.ColorRgbSections.Contains("HcType")), "library loaded");
+            var section = colors.ColorAttributeName("HcType");
+            Assert.Equal(new RGB(0, 200, 0), colors.GetColor(section, "OIL"));
+            // A value mapped to a library colour takes the library's colour.
+            Assert.Equal(new RGB(90, 90, 90), colors.GetColor(section, "DRY"));
+        }
+
+        /// <summary>A content record of the stand-in's store with one document-store item.</summary>
+        private void Item(Guid id, string type, string fileName, string json)
+        {
+            var store = Path.Combine(_server.DataFolder, "store");
+            Directory.CreateDirectory(Path.Combine(store, "content"));
+            File.WriteAllText(Path.Combine(store, "content", id + ".json"), $@"{{ ""id"": ""{id}"", ""contentType"": ""{type}"",
+  ""tenantId"": {ApiServerFixture.TenantId}, ""creatorUserId"": 11, ""creationTime"": ""2026-01-01T00:00:00Z"", ""files"": [] }}");
+            Directory.CreateDirectory(Path.Combine(store, "cosmos", id.ToString()));
+            var item = json.TrimEnd().TrimEnd('}') + $@", ""ContentId"": ""{id}"", ""ContentType"": ""{type}"", ""FileName"": ""{fileName}"", ""TenantId"": {ApiServerFixture.TenantId} }}";
+            File.WriteAllText(Path.Combine(store, "cosmos", id.ToString(), fileName + ".json"), item);
+        }
+
+        public void Dispose() => _session.Dispose();
+    }
+}
