@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Dorvorio.Core.Managers.AppManagers;
+using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.Shared.Models.Internal.Colors;
 using Dorvorio.Tests.Api;
 using Xunit;
@@ -31,6 +33,9 @@ namespace Dorvorio.Tests.Colors
             Item(Guid.NewGuid(), "ColorMap", "ColorMapping.json", $@"{{ ""Name"": ""Well HC types"", ""DataType"": ""Wellbore"", ""DataAttributeName"": ""HcType"",
   ""MappedValues"": {{ ""OIL"": {{ ""ContentId"": ""{Guid.NewGuid()}"", ""Color"": {{ ""R"": 0, ""G"": 200, ""B"": 0 }} }}, ""DRY"": {{ ""ContentId"": ""{dry}"" }} }} }}");
 
+            // A start runs once per process: the colour singletons that an earlier test's start made are dropped.
+            Fresh<ColorManager>();
+            Fresh<ColorDataModalServices>();
             var colors = ColorManager.Instance;
             colors.GetAttributeColorMapping();
 
@@ -40,6 +45,9 @@ namespace Dorvorio.Tests.Colors
             // A value mapped to a library colour takes the library's colour.
             Assert.Equal(new RGB(90, 90, 90), colors.GetColor(section, "DRY"));
         }
+
+        private static void Fresh<T>() where T : new() =>
+            typeof(Singleton<T>).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
         /// <summary>A content record of the stand-in's store with one document-store item.</summary>
         private void Item(Guid id, string type, string fileName, string json)
