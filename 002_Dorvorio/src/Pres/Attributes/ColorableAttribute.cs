@@ -112,8 +112,9 @@ namespace Dorvorio.Pres.Attributes
 
             if (AttributeWithPresetColor.Length != 0)
             {
-                // Attribute values are fetched again whenever the layer's object collection
-                // changes.
+                // Attribute values are fetched for the objects the layer holds now, and again
+                // whenever the layer's object collection changes.
+                SetPresetColorValues();
                 _subLayer.OnMapObjectCollectionChanged += SetPresetColorValues;
             }
 
