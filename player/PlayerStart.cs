@@ -55,8 +55,6 @@ namespace Dorvorio.Player
             // The hidden-text overlay sits in a holder that MainCanvas switches off (its parent).
             ["MainCanvas"] = new[] { ("HiddenTextOverlayHolder", new[] { typeof(Image) }), ("HiddenTextOverlayHolder/HiddenTextOverlay", new[] { typeof(TMPro.TextMeshProUGUI) }) },
             ["ModalsContainer"] = new[] { ("Header", new[] { typeof(Image) }), ("Header/ModalLabel", new[] { typeof(TMPro.TextMeshProUGUI) }) },
-            // A layer row's colour preview shows the first and last colour of its section in two swatches.
-            ["LayerController._colorPreviewContainer"] = new[] { ("First", new[] { typeof(Image) }), ("Last", new[] { typeof(Image) }) },
             ["LayerController._popupButtonIcon"] = new[] { ("Dot", new[] { typeof(Image) }), ("Icon", new[] { typeof(Image) }) },
             ["LayerSettingsPopup"] = new[] { "Label", "Layer" }.SelectMany(n => new[]
             {
