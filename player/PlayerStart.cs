@@ -137,10 +137,12 @@ namespace Dorvorio.Player
             ["Renderer.m_Materials"] = 2,
         };
 
-        /// <summary>Arrays whose elements the code finds by name.</summary>
+        /// <summary>Arrays and lists whose elements the code finds by name.</summary>
         private static readonly Dictionary<string, string[]> ArrayNames = new Dictionary<string, string[]>
         {
             ["GraphPanelContent.MenusText"] = new[] { "Zones", "MapObjectType" },
+            // The colour editor's tabs: library, attribute mapping, mapping layers.
+            ["ColorEditorModalContent.TabButton"] = new[] { "Case1TabButton", "Case2TabButton", "Case3TabButton" },
         };
 
         /// <summary>Plain values the inspector sets in a field's struct: the ratio categories of the element ratio input, one of each.</summary>

@@ -884,6 +884,23 @@ namespace Dorvorio.Player
                 }
             }
 
+            // A list the code finds by name gets one element per name, as an array does.
+            if (value is IList list && !(value is Array) && names != null)
+            {
+                for (var n = list.Count; n < names.Length; n++)
+                {
+                    list.Add(MakeValue(go, ElementType(field.FieldType), names[n], depth, asPrefab, isContainer));
+                }
+
+                for (var n = 0; n < list.Count; n++)
+                {
+                    if (list[n] is Component element && element.transform.parent == go?.transform)
+                    {
+                        element.gameObject.name = names[n];
+                    }
+                }
+            }
+
             return value;
         }
 
