@@ -63,6 +63,8 @@ namespace Dorvorio.Player
             }).ToArray(),
             ["MainCanvas.GraphTooltip"] = new[] { ("Text", new[] { typeof(TMPro.TextMeshProUGUI) }) },
             ["SearchableDropdown"] = new[] { ("Background", new[] { typeof(Image) }) },
+            // The colour editor's attribute buttons: the hierarchy reads the attribute's label as child 0.
+            ["AttributeItemButton"] = new[] { ("AttributeLabel", new[] { typeof(TMPro.TextMeshProUGUI) }) },
             // The top search's geocoder listens to the search field it sits in.
             ["TopBarSearch._inputField"] = new[] { ("ForwardGeocoder", new[] { typeof(Mapbox.Examples.ForwardGeocodeUserInput) }) },
             ["Scrollbar"] = new[] { ("Sliding Area/Handle", new[] { typeof(Image) }) },
