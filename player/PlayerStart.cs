@@ -58,8 +58,6 @@ namespace Dorvorio.Player
                 ($"{n}Range/Min", new[] { typeof(Image) }), ($"{n}Range/Max", new[] { typeof(Image) }),
             }).ToArray(),
             ["SearchableDropdown"] = new[] { ("Background", new[] { typeof(Image) }) },
-            // The colour editor's attribute buttons: the hierarchy reads the attribute's label as child 0.
-            ["AttributeItemButton"] = new[] { ("AttributeLabel", new[] { typeof(TMPro.TextMeshProUGUI) }) },
             // The top search's geocoder listens to the search field it sits in.
             ["TopBarSearch._inputField"] = new[] { ("ForwardGeocoder", new[] { typeof(Mapbox.Examples.ForwardGeocodeUserInput) }) },
             ["Scrollbar"] = new[] { ("Sliding Area/Handle", new[] { typeof(Image) }) },
@@ -117,6 +115,8 @@ namespace Dorvorio.Player
             ["TMP_InputField.m_Placeholder"] = "Text Area/Placeholder",
             ["InputField.m_TextComponent"] = "Text",
             ["InputField.m_Placeholder"] = "Placeholder",
+            // The colour editor's attribute button is a button whose label (its first child, as the hierarchy reads it) is the attribute's.
+            ["AttributeItemButton.AttributeLabel"] = "Text (TMP)",
         };
 
         /// <summary>Fields that hold a prefab (the code instantiates them) without "prefab" in their name.</summary>

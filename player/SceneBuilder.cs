@@ -45,7 +45,7 @@ namespace Dorvorio.Player
         /// prefabFields ("Class.field") are fields that hold a prefab without saying so in their name; arrayLengths
         /// gives the length of arrays whose elements the code reads by index (otherwise one of each kind). menuFields
         /// ("Class.field") names the child (path, "." for the control's own object) that Unity's UI menu wires into a
-        /// field of an engine or UI library component; its other fields keep their defaults (art gets placeholders). values
+        /// field of an engine or UI library component (or of a program control made from one); the library component's other fields keep their defaults (art gets placeholders). values
         /// ("Class.field.member") are plain values the inspector sets in a field's [Serializable] struct or class; arrayNames
         /// gives the names of an array's elements, where the code finds them by name; sharedFields ("Class.field") are parts
         /// that sibling objects share: one object under their common parent.
@@ -1007,6 +1007,13 @@ namespace Dorvorio.Player
                             field.SetValue(target, part);
                         }
 
+                        continue;
+                    }
+
+                    // A program control made from a menu control holds the menu's part where menuFields names it (its label).
+                    if (MenuPart(go, type, field) is object menuPart)
+                    {
+                        field.SetValue(target, menuPart);
                         continue;
                     }
 
