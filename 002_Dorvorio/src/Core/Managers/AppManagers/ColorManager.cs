@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Dorvorio.IO.ValueStorage;
 using Dorvorio.Models.Colors;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor;
 using Dorvorio.Shared.Models.API.Content;
 using Dorvorio.Shared.Models.API.Content.SearchFilter;
 using Dorvorio.Shared.Models.Internal.Colors;
-using Newtonsoft.Json;
+using Dorvorio.Startup;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
@@ -21,7 +20,6 @@ namespace Dorvorio.Core.Managers.AppManagers
     /// </summary>
     public class ColorManager : Singleton<ColorManager>
     {
-        private const string SettingsFileName = "colorMappingSettings.json";
         private const string AttributeColorMappingContentType = "AttributeColorMapping";
         private const string CompaniesSection = "Companies";
         private const string HydrocarbonSection = "Hydrocarbon type";
@@ -66,7 +64,6 @@ namespace Dorvorio.Core.Managers.AppManagers
             .ToList();
 
         private readonly Dictionary<string, string> _attributeColorMappings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        private IValueStorage _settingsStorage;
 
         #region Attribute to section
 
@@ -296,12 +293,12 @@ namespace Dorvorio.Core.Managers.AppManagers
                 DefaultGuidActiveState[mappingId] = isActive;
         }
 
-        /// <summary>Saves a section's mapping choices to the user's cloud settings.</summary>
+        /// <summary>Keeps a section's mapping choices in the user's preferences (saved to the cloud with them).</summary>
         public void AddUpdateColorMappingUserSetting(string sectionName)
         {
             var setting = GetSectionLocalSetting(sectionName);
-            var storage = SettingsStorage;
-            if (storage == null || string.IsNullOrEmpty(sectionName))
+            var stored = ApplicationSettings.UserPreferences?.ColorMappingCloudUserSettings;
+            if (stored == null || string.IsNullOrEmpty(sectionName))
                 return;
 
             var cloudSetting = setting == null
@@ -309,46 +306,18 @@ namespace Dorvorio.Core.Managers.AppManagers
                 : new ColorMappingCloudUserSetting(setting.SectionName,
                     setting.ColorSectionLocalUserSetting.Keys.ToList(),
                     setting.ColorSectionLocalUserSetting.Values.ToList());
-            storage.SetString(sectionName, JsonConvert.SerializeObject(cloudSetting));
+            stored.RemoveAll(s => string.Equals(s.SectionName, sectionName, StringComparison.OrdinalIgnoreCase));
+            stored.Add(cloudSetting);
         }
 
-        private IValueStorage SettingsStorage
-        {
-            get
-            {
-                if (_settingsStorage == null && SessionManager.Instance?.CurrentUserInfo != null)
-                {
-                    _settingsStorage = new CloudJsonValueStorage(SettingsFileName);
-                    _settingsStorage.OnGotData += _ => ReadUserSettings();
-                }
-
-                return _settingsStorage;
-            }
-        }
-
+        /// <summary>The mapping choices kept in the user's preferences (ColorMappingCloudUserSettings).</summary>
         private void LoadUserSettings()
         {
-            if (SettingsStorage != null)
-                ReadUserSettings();
-        }
-
-        private void ReadUserSettings()
-        {
-            foreach (var section in ColorSections.Concat(_attributeColorMappings.Values).Distinct(StringComparer.OrdinalIgnoreCase).ToArray())
+            foreach (var cloud in ApplicationSettings.UserPreferences?.ColorMappingCloudUserSettings?.ToArray() ?? Array.Empty<ColorMappingCloudUserSetting>())
             {
-                var json = _settingsStorage.GetString(section, "");
-                if (string.IsNullOrEmpty(json)) continue;
-                try
-                {
-                    var cloud = JsonConvert.DeserializeObject<ColorMappingCloudUserSetting>(json);
-                    if (cloud?.ColorMapId == null) continue;
-                    for (var i = 0; i < cloud.ColorMapId.Count; i++)
-                        AddUpdateColorMappingSetting(section, cloud.ColorMapId[i], i < cloud.ColorMapPreference.Count && cloud.ColorMapPreference[i]);
-                }
-                catch (Exception e)
-                {
-                    Debug.LogWarning($"ColorManager: could not read the colour setting of {section}. {e.Message}");
-                }
+                if (cloud?.ColorMapId == null || string.IsNullOrEmpty(cloud.SectionName)) continue;
+                for (var i = 0; i < cloud.ColorMapId.Count; i++)
+                    AddUpdateColorMappingSetting(cloud.SectionName, cloud.ColorMapId[i], i < cloud.ColorMapPreference.Count && cloud.ColorMapPreference[i]);
             }
         }
 
