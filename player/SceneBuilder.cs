@@ -45,7 +45,8 @@ namespace Dorvorio.Player
         /// prefabFields ("Class.field") are fields that hold a prefab without saying so in their name; arrayLengths
         /// gives the length of arrays whose elements the code reads by index (otherwise one of each kind). menuFields
         /// ("Class.field") names the child (path, "." for the control's own object) that Unity's UI menu wires into a
-        /// field of an engine or UI library component (or of a program control made from one); the library component's other fields keep their defaults (art gets placeholders). values
+        /// field of an engine or UI library component (or of a program control made from one); the library component's
+        /// other fields keep their defaults (art gets placeholders). values
         /// ("Class.field.member") are plain values the inspector sets in a field's [Serializable] struct or class; arrayNames
         /// gives the names of an array's elements, where the code finds them by name; sharedFields ("Class.field") are parts
         /// that sibling objects share: one object under their common parent.
