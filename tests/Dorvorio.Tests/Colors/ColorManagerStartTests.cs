@@ -3,7 +3,9 @@ using System.IO;
 using System.Reflection;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Managers.ContentManagers;
+using Dorvorio.IO.ApplicationSettings;
 using Dorvorio.Shared.Models.Internal.Colors;
+using Dorvorio.Startup;
 using Dorvorio.Tests.Api;
 using Xunit;
 using SignedInSession = Dorvorio.Tests.Import.SignedInSession;
@@ -12,7 +14,8 @@ namespace Dorvorio.Tests.Colors
 {
     /// <summary>
     /// The start's call into ColorManager (MainSceneInit.StartLoadAndDraw) loads the colour library and the saved
-    /// colour maps, so a well's HcType value has its saved colour before any screen opens.
+    /// colour maps, so a well's HcType value has its saved colour before any screen opens; and the sections' mapping
+    /// choices it reads back, kept in the user's preferences.
     /// </summary>
     public class ColorManagerStartTests : IClassFixture<ApiServerFixture>, IDisposable
     {
@@ -44,6 +47,28 @@ namespace Dorvorio.Tests.Colors
             Assert.Equal(new RGB(0, 200, 0), colors.GetColor(section, "OIL"));
             // A value mapped to a library colour takes the library's colour.
             Assert.Equal(new RGB(90, 90, 90), colors.GetColor(section, "DRY"));
+        }
+
+        [Fact]
+        public void AMappingChoiceMadeInTheEditorIsReadBackAtTheNextStart()
+        {
+            var gotSettings = 0;
+            Action got = () => gotSettings++;
+            UserSettings.OnGotCloudUserSettings += got;
+            DataSettings.OnGotCloudDataSettings += got;
+            ApplicationSettings.Init();
+            Assert.True(ApiServerFixture.RunFramesUntil(() => gotSettings == 2), "user settings");
+            UserSettings.OnGotCloudUserSettings -= got;
+            DataSettings.OnGotCloudDataSettings -= got;
+
+            // The editor switches a mapping off and keeps the section's choices; the next start reads them back.
+            var mapping = Guid.NewGuid();
+            Fresh<ColorManager>();
+            ColorManager.Instance.AddUpdateColorMappingSetting("HcType", mapping, false);
+            ColorManager.Instance.AddUpdateColorMappingUserSetting("HcType");
+            Fresh<ColorManager>();
+            ColorManager.Instance.GetAttributeColorMapping();
+            Assert.False(ColorManager.Instance.GetSectionLocalSetting("HcType").ColorSectionLocalUserSetting[mapping]);
         }
 
         private static void Fresh<T>() where T : new() =>
