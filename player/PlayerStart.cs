@@ -58,6 +58,8 @@ namespace Dorvorio.Player
                 ($"{n}Range/Min", new[] { typeof(Image) }), ($"{n}Range/Max", new[] { typeof(Image) }),
             }).ToArray(),
             ["SearchableDropdown"] = new[] { ("Background", new[] { typeof(Image) }) },
+            // The top search's geocoder listens to the search field it sits in.
+            ["TopBarSearch._inputField"] = new[] { ("ForwardGeocoder", new[] { typeof(Mapbox.Examples.ForwardGeocodeUserInput) }) },
             ["Scrollbar"] = new[] { ("Sliding Area/Handle", new[] { typeof(Image) }) },
             // The project's scroll contents carry their layout group.
             ["ScrollRect"] = new[]
@@ -113,6 +115,8 @@ namespace Dorvorio.Player
             ["TMP_InputField.m_Placeholder"] = "Text Area/Placeholder",
             ["InputField.m_TextComponent"] = "Text",
             ["InputField.m_Placeholder"] = "Placeholder",
+            // The colour editor's attribute button is a button whose label (its first child, as the hierarchy reads it) is the attribute's.
+            ["AttributeItemButton.AttributeLabel"] = "Text (TMP)",
         };
 
         /// <summary>Fields that hold a prefab (the code instantiates them) without "prefab" in their name.</summary>
@@ -136,10 +140,12 @@ namespace Dorvorio.Player
             ["Renderer.m_Materials"] = 2,
         };
 
-        /// <summary>Arrays whose elements the code finds by name.</summary>
+        /// <summary>Arrays and lists whose elements the code finds by name.</summary>
         private static readonly Dictionary<string, string[]> ArrayNames = new Dictionary<string, string[]>
         {
             ["GraphPanelContent.MenusText"] = new[] { "Zones", "MapObjectType" },
+            // The colour editor's tabs: library, attribute mapping, mapping layers.
+            ["ColorEditorModalContent.TabButton"] = new[] { "Case1TabButton", "Case2TabButton", "Case3TabButton" },
         };
 
         /// <summary>

@@ -44,7 +44,8 @@ namespace Dorvorio.Player
         /// prefabFields ("Class.field") are fields that hold a prefab without saying so in their name; arrayLengths
         /// gives the length of arrays whose elements the code reads by index (otherwise one of each kind). menuFields
         /// ("Class.field") names the child (path, "." for the control's own object) that Unity's UI menu wires into a
-        /// field of an engine or UI library component; its other fields keep their defaults (art gets placeholders). values
+        /// field of an engine or UI library component (or of a program control made from one); the library component's
+        /// other fields keep their defaults (art gets placeholders). values
         /// ("Class.field.member") are plain values the inspector sets in a field's [Serializable] struct or class; arrayNames
         /// gives the names of an array's elements, where the code finds them by name.
         /// </summary>
@@ -1007,6 +1008,13 @@ namespace Dorvorio.Player
                         continue;
                     }
 
+                    // A program control made from a menu control holds the menu's part where menuFields names it (its label).
+                    if (MenuPart(go, type, field) is object menuPart)
+                    {
+                        field.SetValue(target, menuPart);
+                        continue;
+                    }
+
                     // A container of prefabs (the scene's PrefabContainer) holds prefabs, and its sub-containers (classes named
                     // *Container) as children that hold prefabs in turn.
                     var isContainer = fieldsArePrefabs && go != null && (ElementType(field.FieldType) ?? field.FieldType).Name.EndsWith("Container", StringComparison.Ordinal);
@@ -1086,6 +1094,23 @@ namespace Dorvorio.Player
                 if (((Array)value).GetValue(n) is Component element && element.transform.parent == go?.transform)
                 {
                     element.gameObject.name = names[n];
+                }
+            }
+
+            // A list the code finds by name gets one element per name, as an array does.
+            if (value is IList list && !(value is Array) && names != null)
+            {
+                for (var n = list.Count; n < names.Length; n++)
+                {
+                    list.Add(MakeValue(go, ElementType(field.FieldType), names[n], depth, asPrefab, isContainer));
+                }
+
+                for (var n = 0; n < list.Count; n++)
+                {
+                    if (list[n] is Component element && element.transform.parent == go?.transform)
+                    {
+                        element.gameObject.name = names[n];
+                    }
                 }
             }
 
