@@ -33,6 +33,7 @@ namespace Dorvorio.Player
             ["WellpathTaskbar._cuttingsPhotoToggle"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Utility.ToggleButtonSpriteSwap") },
             ["WellpathTaskbar"] = new[] { typeof(Image) },
             ["TableView"] = new[] { typeof(ScrollRect) },
+            ["ColorLegendItem"] = new[] { typeof(CanvasGroup) },
             ["ProgressBar"] = new[] { T("Michsky.UI.ModernUIPack.UIManagerProgressBar, ModernUIPack") },
             // A bare rect of a prefab is mostly a panel or a bar with its Image; Unity's UI menu gives these controls an Image as their background.
             ["RectTransform"] = new[] { typeof(Image) },

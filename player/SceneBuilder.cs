@@ -221,6 +221,7 @@ namespace Dorvorio.Player
         private readonly Dictionary<MethodBase, Dictionary<int, List<FieldInfo>>> _argumentFields = new Dictionary<MethodBase, Dictionary<int, List<FieldInfo>>>();
         private readonly Dictionary<string, List<FieldInfo>> _collections = new Dictionary<string, List<FieldInfo>>();
         private readonly HashSet<string> _ownAliases = new HashSet<string>();
+        private readonly HashSet<string> _filledByCode = new HashSet<string>();
         private readonly Dictionary<MethodInfo, FieldInfo> _getters = new Dictionary<MethodInfo, FieldInfo>();
 
         private static string Key(FieldInfo f) => f.DeclaringType?.FullName + "." + f.Name;
@@ -394,19 +395,32 @@ namespace Dorvorio.Player
                     {
                         j--;
                     }
+                    else if (op == OpCodes.Ldfld && j >= 1 && (ins[j - 1].Op == OpCodes.Ldloc_S || (ins[j - 1].Op.Value >= OpCodes.Ldloc_0.Value && ins[j - 1].Op.Value <= OpCodes.Ldloc_3.Value)))
+                    {
+                        // A field of a local (a variable a closure captures) takes two loads.
+                        j -= 2;
+                    }
                     else
                     {
                         break;
                     }
                 }
 
-                // A collection field that the code adds fields to (_buttons.Add(PlotType.Bar, _barPlotButton)) holds their objects.
-                if (called.Name == "Add" && added != null && j >= 1 && ins[j].Op == OpCodes.Ldfld && ins[j - 1].Op == OpCodes.Ldarg_0)
+                // A collection field that the code adds fields to (_buttons.Add(PlotType.Bar, _barPlotButton)) holds their objects;
+                // a list that it adds other objects to (ones it makes) starts empty.
+                if (called.Name == "Add" && j >= 1 && ins[j].Op == OpCodes.Ldfld && ins[j - 1].Op == OpCodes.Ldarg_0)
                 {
                     try
                     {
                         var collection = method.Module.ResolveField((int)ins[j].Operand, method.DeclaringType.IsGenericType ? method.DeclaringType.GetGenericArguments() : null, null);
-                        (_collections.TryGetValue(Key(collection), out var held) ? held : _collections[Key(collection)] = new List<FieldInfo>()).Add(added);
+                        if (added != null)
+                        {
+                            (_collections.TryGetValue(Key(collection), out var held) ? held : _collections[Key(collection)] = new List<FieldInfo>()).Add(added);
+                        }
+                        else if (called.DeclaringType is { IsGenericType: true } list && list.GetGenericTypeDefinition() == typeof(List<>))
+                        {
+                            _filledByCode.Add(Key(collection));
+                        }
                     }
                     catch (Exception)
                     {
@@ -1005,6 +1019,12 @@ namespace Dorvorio.Player
                             field.SetValue(target, part);
                         }
 
+                        continue;
+                    }
+
+                    if (_filledByCode.Contains(Key(field)) && !_collections.ContainsKey(Key(field)) && !_minLengths.ContainsKey(Key(field)) && !_arrayNames.ContainsKey(t.Name + "." + field.Name) && !field.FieldType.IsArray)
+                    {
+                        field.SetValue(target, Activator.CreateInstance(field.FieldType));
                         continue;
                     }
 
