@@ -62,6 +62,8 @@ namespace Dorvorio.Player
                 ($"{n}Range/Min", new[] { typeof(Image) }), ($"{n}Range/Max", new[] { typeof(Image) }),
             }).ToArray(),
             ["MainCanvas.GraphTooltip"] = new[] { ("Text", new[] { typeof(TMPro.TextMeshProUGUI) }) },
+            // An icon button: its icon first (WellZoneToggleGroup.SetTheme colours child 0's image of each button of a toggle).
+            ["LabeledWellboreToggle.DeleteButton"] = new[] { ("Icon", new[] { typeof(Image) }) },
             ["SearchableDropdown"] = new[] { ("Background", new[] { typeof(Image) }) },
             ["Scrollbar"] = new[] { ("Sliding Area/Handle", new[] { typeof(Image) }) },
             // The project's scroll contents carry their layout group.
@@ -131,6 +133,11 @@ namespace Dorvorio.Player
             ["PorPermSelectionInput._fixedLayout"] = (Get(T("Dorvorio.Pres.MapObjects.WellboreData.PorPermLibrary"), "All") as Array)?.Length ?? 0,
             ["SlideImageFitSelection._fixedLayout"] = Enum.GetValues(T("Dorvorio.Pres.MonoBehaviours.UI.Modals.ImageFitSetting")).Length,
             ["PortfolioViewModal._stackByButtons"] = Enum.GetValues(T("Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView.DataStackingType")).Length,
+            // A size per button: small, medium, large (LayerSettingsPopup casts the radio group's index to Size).
+            ["LayerSettingsPopup._labelSizeButtons"] = Enum.GetValues(T("Dorvorio.Core.Utils.Size")).Length,
+            ["LayerSettingsPopup._pointSizeButtons"] = Enum.GetValues(T("Dorvorio.Core.Utils.Size")).Length,
+            // A chart's two threshold lines, top and base of the reservoir (ChartComponent.InitializeThresholdLines).
+            ["E2ChartThresholdLines.thresholdInfo"] = 2,
             // The north arrow's model: its up and down halves.
             ["Renderer.m_Materials"] = 2,
         };

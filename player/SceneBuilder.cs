@@ -24,6 +24,7 @@ namespace Dorvorio.Player
 
         private readonly Assembly[] _program;
         private readonly Dictionary<Type, object> _assets = new Dictionary<Type, object>();
+        private readonly Dictionary<string, GameObject> _fieldPrefabs = new Dictionary<string, GameObject>();
         private readonly Dictionary<string, Type[]> _extraComponents;
         private readonly Dictionary<string, (string Name, Type[] Components)[]> _extraChildren;
         private readonly HashSet<string> _prefabFields;
@@ -168,6 +169,7 @@ namespace Dorvorio.Player
         {
             // All the children first, then their components, so that their fields can reference each other.
             var made = new List<(Transform, Type[])>();
+            var first = 0;
             foreach (var (path, components) in _extraChildren.TryGetValue(key, out var children) ? children : Array.Empty<(string, Type[])>())
             {
                 var parent = go.transform;
@@ -178,6 +180,11 @@ namespace Dorvorio.Player
                     {
                         child = new GameObject(name, typeof(RectTransform)).transform;
                         child.SetParent(parent, false);
+                        // A field's own children (an icon button's icon) come before those its control has from the UI menu (a label).
+                        if (parent == go.transform && key.Contains('.'))
+                        {
+                            child.SetSiblingIndex(first++);
+                        }
                     }
 
                     parent = child;
@@ -492,6 +499,15 @@ namespace Dorvorio.Player
                     array = null;
                 }
 
+                // A field that holds another field's object (_activeChart = CurrentGraph, or an element of a list: = charts[0]): what the
+                // code reaches from it, the other's object carries.
+                if (Is(k, OpCodes.Stfld) && Member(k) is FieldInfo holder && typeof(Component).IsAssignableFrom(holder.FieldType) &&
+                    (IsThisField(k - 1) ? Member(k - 1) : IsCall(k - 1) && Member(k - 1)?.Name == "get_Item" && k >= 3 && Constant(k - 2) != null && Is(k - 3, OpCodes.Ldfld) ? Member(k - 3) : null)
+                    is FieldInfo source && source != holder)
+                {
+                    (_copies.TryGetValue(Key(source), out var list) ? list : _copies[Key(source)] = new List<string>()).Add(Key(holder));
+                }
+
                 // A field that the object itself is put under (transform.SetParent(_parent)) holds the place it lives in: its parent.
                 if (IsCall(k) && Member(k)?.Name == "SetParent")
                 {
@@ -571,6 +587,19 @@ namespace Dorvorio.Player
                         }
 
                         break;
+                    }
+
+                    // An element of a list read by a constant index (charts[1]): the list is at least that long, and the chain goes on from it.
+                    if (IsCall(j) && Member(j) is MethodInfo item && item.Name == "get_Item" && item.DeclaringType?.IsGenericType == true &&
+                        item.DeclaringType.GetGenericTypeDefinition() == typeof(List<>) && number != null && path.Count == 0)
+                    {
+                        foreach (var key in subjects?.Select(Key) ?? Enumerable.Empty<string>())
+                        {
+                            _minLengths[key] = Math.Max(_minLengths.TryGetValue(key, out var min) ? min : 0, (int)number.Value + 1);
+                        }
+
+                        number = null;
+                        continue;
                     }
 
                     if (!IsCall(j) || !(Member(j) is MethodInfo called))
@@ -786,14 +815,26 @@ namespace Dorvorio.Player
             var go = (target as Component)?.gameObject ?? owner;
             for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
             {
-                foreach (var field in t.GetFields(InstanceFields).Where(IsSerialized))
+                // A field hidden from the inspector holds only what the code puts there.
+                foreach (var field in t.GetFields(InstanceFields).Where(f => IsSerialized(f) && f.GetCustomAttribute<HideInInspector>() == null))
                 {
 
                     // What the class itself sets up stays (objects already there, plain values from initializers),
                     // except empty lists and arrays of objects, which the loader fills.
                     var present = field.GetValue(target);
                     var programStruct = field.FieldType.IsValueType && !field.FieldType.IsPrimitive && !field.FieldType.IsEnum && _program.Contains(field.FieldType.Assembly);
-                    if (present is Object o ? o : present != null && !programStruct && !(present is ICollection c && c.Count == 0 && IsReference(ElementType(field.FieldType))))
+                    // A [Serializable] object that the class sets up itself keeps its values; its lists that the code reads by a constant
+                    // index hold that many elements, as the prefab's data does (a chart's series[0]).
+                    if (present != null && !(present is Object) && !(present is IEnumerable) && !present.GetType().IsValueType && present.GetType().GetCustomAttribute<SerializableAttribute>() != null)
+                    {
+                        foreach (var inner in present.GetType().GetFields(InstanceFields).Where(f => f.GetValue(present) is IList && _minLengths.ContainsKey(Key(f))))
+                        {
+                            inner.SetValue(present, Lengthen(go, inner.DeclaringType, inner, inner.GetValue(present), depth, fieldsArePrefabs || go == null, false));
+                        }
+                    }
+
+                    if ((present is Object o ? o : present != null && !programStruct && !(present is ICollection c && c.Count == 0 && IsReference(ElementType(field.FieldType)))) &&
+                        !(present is Array { Length: 0 } && _arrayLengths.ContainsKey(t.Name + "." + field.Name)))
                     {
                         continue;
                     }
@@ -815,7 +856,17 @@ namespace Dorvorio.Player
                     var isContainer = fieldsArePrefabs && go != null && (ElementType(field.FieldType) ?? field.FieldType).Name.EndsWith("Container", StringComparison.Ordinal);
                     var asPrefab = (fieldsArePrefabs && !isContainer) || go == null || field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 ||
                         _prefabFields.Contains(t.Name + "." + field.Name);
-                    var value = _parentFields.Contains(Key(field)) && field.FieldType.IsInstanceOfType(go?.transform.parent) ? go.transform.parent
+                    // A GameObject prefab is the field's own (one per field, as the class's prefab references it), made whole: what the
+                    // code reaches from it (a toggle prefab's Toggle and label) is its part, not that of every other GameObject prefab.
+                    var ownPrefab = asPrefab && go != null && field.FieldType == typeof(GameObject);
+                    if (ownPrefab && _fieldPrefabs.TryGetValue(Key(field), out var made))
+                    {
+                        field.SetValue(target, made);
+                        continue;
+                    }
+
+                    var value = ownPrefab ? _fieldPrefabs[Key(field)] = PrefabAssets.Create(field.Name, go.transform is RectTransform ? new[] { typeof(RectTransform) } : Type.EmptyTypes)
+                        : _parentFields.Contains(Key(field)) && field.FieldType.IsInstanceOfType(go?.transform.parent) ? go.transform.parent
                         : Lengthen(go, t, field, MakeValue(go, field.FieldType, field.Name, depth, asPrefab, isContainer), depth, asPrefab, isContainer);
 
                     // The parts the code reaches from the field's object (or from each element's).
@@ -828,7 +879,7 @@ namespace Dorvorio.Player
                             var on = (reached as Component)?.gameObject ?? reached as GameObject;
                             if (on != null)
                             {
-                                MakeReached(on, reaches, go?.transform, depth + 1);
+                                MakeReached(on, reaches, go?.transform, ownPrefab ? 0 : depth + 1);
                             }
                         }
                     }
@@ -874,6 +925,23 @@ namespace Dorvorio.Player
                 ((Array)value).CopyTo(longer, 0);
                 longer.SetValue(MakeValue(go, field.FieldType.GetElementType(), names?[n] ?? field.Name + n, depth, asPrefab, isContainer), n);
                 value = longer;
+            }
+
+            // A list grows the same way, and an empty array gets its length (of plain elements: a struct's defaults).
+            for (var n = (value as IList)?.Count ?? 0; value is IList && !(value is Array) && IsReference(ElementType(field.FieldType)) && n < length; n++)
+            {
+                ((IList)value).Add(MakeValue(go, ElementType(field.FieldType), names?[n] ?? field.Name + n, depth, asPrefab, isContainer));
+            }
+
+            if (value is Array { Length: 0 } && length > 0)
+            {
+                var filled = Array.CreateInstance(field.FieldType.GetElementType(), length);
+                for (var n = 0; n < length; n++)
+                {
+                    filled.SetValue(MakeValue(go, field.FieldType.GetElementType(), names?[n] ?? field.Name + n, depth, asPrefab, isContainer), n);
+                }
+
+                value = filled;
             }
 
             for (var n = 0; names != null && n < ((value as Array)?.Length ?? 0); n++)
@@ -985,8 +1053,8 @@ namespace Dorvorio.Player
                 return Prefab(type);
             }
 
-            // A GameObject field of a UI object is a UI object too.
-            var child = IsUi(type) || (type == typeof(GameObject) && owner?.transform is RectTransform) ? new GameObject(childName, typeof(RectTransform)) : new GameObject(childName);
+            // A child of a UI object is a UI object too (a chart, a GameObject or Transform field).
+            var child = IsUi(type) || owner?.transform is RectTransform ? new GameObject(childName, typeof(RectTransform)) : new GameObject(childName);
             if (owner != null)
             {
                 child.transform.SetParent(owner.transform, false);
