@@ -624,6 +624,11 @@ namespace Dorvorio.Player
                     {
                         locals[stored] = fromArray;
                     }
+                    else if (Is(k - 1, OpCodes.Ldelem_Ref) && k >= 3 && IsThisField(k - 3) && Member(k - 3) is FieldInfo arrayField)
+                    {
+                        // An element of an array field (_columns[i]).
+                        locals[stored] = (new List<FieldInfo> { arrayField }, Array.Empty<object>());
+                    }
                     else if (Local(k - 1, false) is object copiedLocal && locals.TryGetValue(copiedLocal, out var sameAs))
                     {
                         locals[stored] = sameAs;
