@@ -25,10 +25,7 @@ namespace Dorvorio.Player
         {
             ["LoadingScreenCanvas"] = new[] { typeof(CanvasScaler) },
             ["MainCanvas"] = new[] { typeof(CanvasScaler) },
-            ["LogInPanelUi"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.SelectableTabber") },
             ["SendPasswordRequestUi1"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.SelectableTabber") },
-            ["LoadingSettingsUi1.SettingsTransformBg"] = new[] { typeof(Image) },
-            ["MainCanvas.GraphTooltip"] = new[] { typeof(Image) },
             ["WellpathNavigationHandler._cursorIndicator"] = new[] { typeof(MeshFilter), typeof(MeshRenderer) },
             ["WellpathNavigationHandler._flatOnIndicator"] = new[] { typeof(MeshFilter), typeof(MeshRenderer) },
             ["WellpathTaskbar._colorWellpthToggle"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Utility.ToggleButtonSpriteSwap") },
@@ -37,7 +34,6 @@ namespace Dorvorio.Player
             ["WellpathTaskbar"] = new[] { typeof(Image) },
             ["TableView"] = new[] { typeof(ScrollRect) },
             ["ProgressBar"] = new[] { T("Michsky.UI.ModernUIPack.UIManagerProgressBar, ModernUIPack") },
-            ["WellpathLabel"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.FadeableElement") },
             // A bare rect of a prefab is mostly a panel or a bar with its Image; Unity's UI menu gives these controls an Image as their background.
             ["RectTransform"] = new[] { typeof(Image) },
             ["Button"] = new[] { typeof(Image) },
@@ -61,7 +57,6 @@ namespace Dorvorio.Player
                 ($"{n}Range/{n}RangeSlider", new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Utility.RangeSlider") }),
                 ($"{n}Range/Min", new[] { typeof(Image) }), ($"{n}Range/Max", new[] { typeof(Image) }),
             }).ToArray(),
-            ["MainCanvas.GraphTooltip"] = new[] { ("Text", new[] { typeof(TMPro.TextMeshProUGUI) }) },
             // An icon button: its icon first (WellZoneToggleGroup.SetTheme colours child 0's image of each button of a toggle).
             ["LabeledWellboreToggle.DeleteButton"] = new[] { ("Icon", new[] { typeof(Image) }) },
             ["SearchableDropdown"] = new[] { ("Background", new[] { typeof(Image) }) },
@@ -133,9 +128,10 @@ namespace Dorvorio.Player
             ["PorPermSelectionInput._fixedLayout"] = (Get(T("Dorvorio.Pres.MapObjects.WellboreData.PorPermLibrary"), "All") as Array)?.Length ?? 0,
             ["SlideImageFitSelection._fixedLayout"] = Enum.GetValues(T("Dorvorio.Pres.MonoBehaviours.UI.Modals.ImageFitSetting")).Length,
             ["PortfolioViewModal._stackByButtons"] = Enum.GetValues(T("Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView.DataStackingType")).Length,
-            // A size per button: small, medium, large (LayerSettingsPopup casts the radio group's index to Size).
+            // One size button per Size (small, medium, large), the radio group's value being the size.
             ["LayerSettingsPopup._labelSizeButtons"] = Enum.GetValues(T("Dorvorio.Core.Utils.Size")).Length,
             ["LayerSettingsPopup._pointSizeButtons"] = Enum.GetValues(T("Dorvorio.Core.Utils.Size")).Length,
+            ["BelnezaPanelContent._labelSizeButtons"] = Enum.GetValues(T("Dorvorio.Core.Utils.Size")).Length,
             // A chart's two threshold lines, top and base of the reservoir (ChartComponent.InitializeThresholdLines).
             ["E2ChartThresholdLines.thresholdInfo"] = 2,
             // The north arrow's model: its up and down halves.
