@@ -24,7 +24,6 @@ namespace Dorvorio.Player
 
         private readonly Assembly[] _program;
         private readonly Dictionary<Type, object> _assets = new Dictionary<Type, object>();
-        private readonly Dictionary<string, GameObject> _fieldPrefabs = new Dictionary<string, GameObject>();
         private readonly Dictionary<string, Type[]> _extraComponents;
         private readonly Dictionary<string, (string Name, Type[] Components)[]> _extraChildren;
         private readonly HashSet<string> _prefabFields;
@@ -1056,17 +1055,9 @@ namespace Dorvorio.Player
                     var isContainer = fieldsArePrefabs && go != null && (ElementType(field.FieldType) ?? field.FieldType).Name.EndsWith("Container", StringComparison.Ordinal);
                     var asPrefab = (fieldsArePrefabs && !isContainer) || go == null || field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 ||
                         _prefabFields.Contains(t.Name + "." + field.Name);
-                    // A GameObject prefab is the field's own (one per field, as the class's prefab references it), made whole: what the
-                    // code reaches from it (a toggle prefab's Toggle and label) is its part, not that of every other GameObject prefab.
+                    // A GameObject prefab (one per field) is made whole: what the code reaches from it (a toggle prefab's Toggle and label) is its part.
                     var ownPrefab = asPrefab && go != null && field.FieldType == typeof(GameObject);
-                    if (ownPrefab && _fieldPrefabs.TryGetValue(Key(field), out var made))
-                    {
-                        field.SetValue(target, made);
-                        continue;
-                    }
-
-                    var value = ownPrefab ? _fieldPrefabs[Key(field)] = PrefabAssets.Create(field.Name, go.transform is RectTransform ? new[] { typeof(RectTransform) } : Type.EmptyTypes)
-                        : _parentFields.Contains(Key(field)) && field.FieldType.IsInstanceOfType(go?.transform.parent) ? go.transform.parent
+                    var value = _parentFields.Contains(Key(field)) && field.FieldType.IsInstanceOfType(go?.transform.parent) ? go.transform.parent
                         : Lengthen(go, t, field, MakeValue(_sharedFields.Contains(t.Name + "." + field.Name) && go?.transform.parent != null ? go.transform.parent.gameObject : go,
                             field.FieldType, field.Name, depth, asPrefab, isContainer, target is Component), depth, asPrefab, isContainer);
 
