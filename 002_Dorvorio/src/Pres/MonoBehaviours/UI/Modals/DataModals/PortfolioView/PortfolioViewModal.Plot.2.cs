@@ -21,7 +21,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
         private void RefreshStacking()
         {
             _stackGroups = (StackGroups)_stackGroupsButtonGroup.Value;
-            _renderedStackingType = ActiveStackingType;
+            // A hidden control stacks by profile meanwhile; the chosen stacking (a loaded
+            // scenario's) is kept for DrawAssets to show once the control is back.
+            if (_stackByGroup.gameObject.activeInHierarchy)
+                _renderedStackingType = ActiveStackingType;
             // Blocks SaveLegendSelection while the legend is rebuilt below, so the interim
             // selections made here never overwrite the remembered selection for this tab. It is
             // cleared again before the redraw.
@@ -33,7 +36,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
                     DataStackingType.Linear
                         or DataStackingType.Company
                         or DataStackingType.Licensee => StackingType.Linear,
-                    DataStackingType.Phase => StackingType.SeriesName,
+                    DataStackingType.Phase or DataStackingType.Profile => StackingType.SeriesName,
                     _ => throw new ArgumentOutOfRangeException(nameof(ActiveStackingType), ActiveStackingType, null)
                 };
 
@@ -43,7 +46,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
                     DataStackingType.Linear
                         or DataStackingType.Company
                         or DataStackingType.Licensee => false,
-                    DataStackingType.Phase => true,
+                    DataStackingType.Phase or DataStackingType.Profile => true,
                     _ => throw new ArgumentOutOfRangeException(nameof(ActiveStackingType), ActiveStackingType, null)
                 };
 
@@ -54,6 +57,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
                             ? SelectionType.Single
                             : SelectionType.Multiple,
                     DataStackingType.Phase
+                        or DataStackingType.Profile
                         or DataStackingType.Company
                         or DataStackingType.Licensee => SelectionType.Multiple,
                     _ => throw new ArgumentOutOfRangeException(nameof(ActiveStackingType), ActiveStackingType, null)
