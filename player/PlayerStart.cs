@@ -57,6 +57,8 @@ namespace Dorvorio.Player
                 ($"{n}Range/{n}RangeSlider", new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Utility.RangeSlider") }),
                 ($"{n}Range/Min", new[] { typeof(Image) }), ($"{n}Range/Max", new[] { typeof(Image) }),
             }).ToArray(),
+            // An icon button: its icon first (WellZoneToggleGroup.SetTheme colours child 0's image of each button of a toggle).
+            ["LabeledWellboreToggle.DeleteButton"] = new[] { ("Icon", new[] { typeof(Image) }) },
             ["SearchableDropdown"] = new[] { ("Background", new[] { typeof(Image) }) },
             // The top search's geocoder listens to the search field it sits in.
             ["TopBarSearch._inputField"] = new[] { ("ForwardGeocoder", new[] { typeof(Mapbox.Examples.ForwardGeocodeUserInput) }) },
@@ -136,6 +138,8 @@ namespace Dorvorio.Player
             ["LayerSettingsPopup._labelSizeButtons"] = Enum.GetValues(T("Dorvorio.Core.Utils.Size")).Length,
             ["LayerSettingsPopup._pointSizeButtons"] = Enum.GetValues(T("Dorvorio.Core.Utils.Size")).Length,
             ["BelnezaPanelContent._labelSizeButtons"] = Enum.GetValues(T("Dorvorio.Core.Utils.Size")).Length,
+            // A chart's two threshold lines, top and base of the reservoir (ChartComponent.InitializeThresholdLines).
+            ["E2ChartThresholdLines.thresholdInfo"] = 2,
             // The north arrow's model: its up and down halves.
             ["Renderer.m_Materials"] = 2,
         };
