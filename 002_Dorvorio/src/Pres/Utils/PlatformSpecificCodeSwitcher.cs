@@ -15,7 +15,7 @@ namespace Dorvorio.Pres.Utils
         private static readonly string[] ImageExtensions = { "png", "jpg", "jpeg" };
         private static readonly string[] ExcelExtensions = { "xlsx", "xlsm", "xls" };
         private static readonly string[] PolygonExtensions = { "shp", "json", "geojson" };
-        private static readonly string[] SurfaceExtensions = { "xyz", "txt", "dat", "zmap", "grd", "json" };
+        private static readonly string[] SurfaceExtensions = { "xyz", "txt", "dat", "zmap", "grd", "json", "tif", "tiff" };
         private static readonly string[] DataFileExtensions = { "las", "csv" };
 
         private static string LastFolder => UploadManager.Instance != null ? UploadManager.Instance.GetLastUsedPath() : null;

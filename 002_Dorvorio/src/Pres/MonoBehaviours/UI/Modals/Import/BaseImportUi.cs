@@ -193,7 +193,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import
             _importModalContent.PanelLine.color = style.UiDark;
 
             _importModalContent.ImportFileButton.StyleSelectable(style);
-            _importModalContent.ImportFileButton.GetComponentInChildren<TextMeshProUGUI>()
+            _importModalContent.ImportFileButton.GetComponentInChildren<TextMeshProUGUI>(true)
                 .StyleText(TextType.Menu);
             _importModalContent.FileValidIndicator.color = style.UiGreen;
             _importModalContent.FilePathText.StyleText(TextType.Regular);
@@ -399,9 +399,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import
         {
             var button = Tabs.Keys.ToArray()[tabIndex];
             button.interactable = interactive;
-            var tmpText = button.GetComponentInChildren<TMP_Text>();
+            // Inactive parts too: the pages are themed and validated while the modal is closed.
+            var tmpText = button.GetComponentInChildren<TMP_Text>(true);
             tmpText.color = tmpText.color.Alpha(interactive ? 1 : 0.5f);
-            var image = button.GetComponentInChildren<Image>();
+            var image = button.GetComponentInChildren<Image>(true);
             if (image)
             {
                 image.color = tmpText.color.Alpha(interactive ? 1 : 0.5f);
