@@ -145,8 +145,9 @@ namespace Dorvorio.Player
             ("_orgPres", "OrganicPres"), ("_provDepos", "ProvDeposit"), ("_none", "NotSet") }
             .ToDictionary(c => "ElementRatioSelectionInput." + c.Item1 + ".RatioCategory", c => Enum.Parse(T("Dorvorio.Pres.MonoBehaviours.UI.Utility.Elements.RatioCategory"), c.Item2));
 
-        /// <summary>Parts that sibling objects share: the import modal's pages show one content.</summary>
-        private static readonly string[] SharedFields = { "BaseImportUi._importModalContent" };
+        /// <summary>Parts that sibling objects share. None now: each import page keeps its own content (each sets its own
+        /// file button text and adds its own file, create and tab handlers to it; shared, one click ran all four pages).</summary>
+        private static readonly string[] SharedFields = { };
 
         /// <summary>Scene objects that the code finds with FindObjectOfType, with no field holding them.</summary>
         private static readonly string[] SceneObjects = { "Dorvorio.Pres.MonoBehaviours.UI.Widgets.NorthArrowPrefab", "Dorvorio.Pres.Utils.BrowserBridge" };
