@@ -33,6 +33,8 @@ namespace Dorvorio.Player
             ["WellpathTaskbar._cuttingsPhotoToggle"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Utility.ToggleButtonSpriteSwap") },
             ["WellpathTaskbar"] = new[] { typeof(Image) },
             ["TableView"] = new[] { typeof(ScrollRect) },
+            // A list input's pooled items switch their own size fitter (ListSelectionInput.GetAndInitUiItem).
+            ["ListSelectionInput._itemPrefab"] = new[] { typeof(ContentSizeFitter) },
             ["ProgressBar"] = new[] { T("Michsky.UI.ModernUIPack.UIManagerProgressBar, ModernUIPack") },
             // A bare rect of a prefab is mostly a panel or a bar with its Image; Unity's UI menu gives these controls an Image as their background.
             ["RectTransform"] = new[] { typeof(Image) },
@@ -85,6 +87,10 @@ namespace Dorvorio.Player
                 ("Text Area", new[] { typeof(RectMask2D) }), ("Text Area/Placeholder", new[] { typeof(TMPro.TextMeshProUGUI) }), ("Text Area/Text", new[] { typeof(TMPro.TextMeshProUGUI) }),
             },
             ["InputField"] = new[] { ("Placeholder", new[] { typeof(Text) }), ("Text", new[] { typeof(Text) }) },
+            // The prospect plot's attribute slots, one per name BaseInit2 lists (four resource totals, eight resources, eight probabilities).
+            ["ProspectPlotSelectionInput._resourcesTotalsLayout"] = Slots(4),
+            ["ProspectPlotSelectionInput._resourcesLayout"] = Slots(8),
+            ["ProspectPlotSelectionInput._probabilityLayout"] = Slots(8),
         };
 
         /// <summary>What Unity's UI menu wires into the fields of the controls it makes: a child by its path ("." the control's own object).</summary>
@@ -150,6 +156,10 @@ namespace Dorvorio.Player
 
         /// <summary>Scene objects that the code finds with FindObjectOfType, with no field holding them.</summary>
         private static readonly string[] SceneObjects = { "Dorvorio.Pres.MonoBehaviours.UI.Widgets.NorthArrowPrefab", "Dorvorio.Pres.Utils.BrowserBridge" };
+
+        /// <summary>Children of a layout that each hold an IconTextItem, as many as given.</summary>
+        private static (string, Type[])[] Slots(int count) =>
+            Enumerable.Range(0, count).Select(i => ($"Item {i}", new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput.IconTextItem") })).ToArray();
 
         /// <summary>Errors and exceptions logged since Run started.</summary>
         public static int Errors { get; private set; }
