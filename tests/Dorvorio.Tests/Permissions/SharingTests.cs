@@ -39,7 +39,8 @@ namespace Dorvorio.Tests.Permissions
             var positions = (string[])typeof(UserPermissionPrefab).GetField("_permissionLevels", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(row);
             Object.DestroyImmediate(row.gameObject);
             var source = Singleton<DataManager>.Instance.CreateAndUploadNewDataSource(Guid.NewGuid(), "Shared", string.Empty, new List<SubLayerDto>());
-            Assert.True(ApiServerFixture.RunFramesUntil(() => _session.ContentExists(source.ContentId)));
+            // The stand-in writes the content record before the owner's grant and the document after both.
+            Assert.True(ApiServerFixture.RunFramesUntil(() => _session.StoredItems(source.ContentId).Any()));
             Assert.Equal("Admin", positions[(int)Load(source.ContentId).ShareLevel]);
 
             // What Save sends for a new user row set to "Edit" (write, no admin) and the tenant row at "View".
