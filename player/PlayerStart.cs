@@ -33,7 +33,10 @@ namespace Dorvorio.Player
             ["WellpathTaskbar._cuttingsPhotoToggle"] = new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Utility.ToggleButtonSpriteSwap") },
             ["WellpathTaskbar"] = new[] { typeof(Image) },
             ["TableView"] = new[] { typeof(ScrollRect) },
+            // The colour editor's legend items fade by their canvas group (ColorDataModal.SetLegendItemInteraction).
             ["ColorLegendItem"] = new[] { typeof(CanvasGroup) },
+            // A list input's pooled items switch their own size fitter (ListSelectionInput.GetAndInitUiItem).
+            ["ListSelectionInput._itemPrefab"] = new[] { typeof(ContentSizeFitter) },
             ["ProgressBar"] = new[] { T("Michsky.UI.ModernUIPack.UIManagerProgressBar, ModernUIPack") },
             // A bare rect of a prefab is mostly a panel or a bar with its Image; Unity's UI menu gives these controls an Image as their background.
             ["RectTransform"] = new[] { typeof(Image) },
@@ -58,6 +61,8 @@ namespace Dorvorio.Player
                 ($"{n}Range/{n}RangeSlider", new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Utility.RangeSlider") }),
                 ($"{n}Range/Min", new[] { typeof(Image) }), ($"{n}Range/Max", new[] { typeof(Image) }),
             }).ToArray(),
+            // An icon button: its icon first (WellZoneToggleGroup.SetTheme colours child 0's image of each button of a toggle).
+            ["LabeledWellboreToggle.DeleteButton"] = new[] { ("Icon", new[] { typeof(Image) }) },
             ["SearchableDropdown"] = new[] { ("Background", new[] { typeof(Image) }) },
             // The top search's geocoder listens to the search field it sits in.
             ["TopBarSearch._inputField"] = new[] { ("ForwardGeocoder", new[] { typeof(Mapbox.Examples.ForwardGeocodeUserInput) }) },
@@ -88,6 +93,10 @@ namespace Dorvorio.Player
                 ("Text Area", new[] { typeof(RectMask2D) }), ("Text Area/Placeholder", new[] { typeof(TMPro.TextMeshProUGUI) }), ("Text Area/Text", new[] { typeof(TMPro.TextMeshProUGUI) }),
             },
             ["InputField"] = new[] { ("Placeholder", new[] { typeof(Text) }), ("Text", new[] { typeof(Text) }) },
+            // The prospect plot's attribute slots, one per name BaseInit2 lists (four resource totals, eight resources, eight probabilities).
+            ["ProspectPlotSelectionInput._resourcesTotalsLayout"] = Slots(4),
+            ["ProspectPlotSelectionInput._resourcesLayout"] = Slots(8),
+            ["ProspectPlotSelectionInput._probabilityLayout"] = Slots(8),
         };
 
         /// <summary>What Unity's UI menu wires into the fields of the controls it makes: a child by its path ("." the control's own object).</summary>
@@ -137,6 +146,8 @@ namespace Dorvorio.Player
             ["LayerSettingsPopup._labelSizeButtons"] = Enum.GetValues(T("Dorvorio.Core.Utils.Size")).Length,
             ["LayerSettingsPopup._pointSizeButtons"] = Enum.GetValues(T("Dorvorio.Core.Utils.Size")).Length,
             ["BelnezaPanelContent._labelSizeButtons"] = Enum.GetValues(T("Dorvorio.Core.Utils.Size")).Length,
+            // A chart's two threshold lines, top and base of the reservoir (ChartComponent.InitializeThresholdLines).
+            ["E2ChartThresholdLines.thresholdInfo"] = 2,
             // The north arrow's model: its up and down halves.
             ["Renderer.m_Materials"] = 2,
         };
@@ -162,6 +173,10 @@ namespace Dorvorio.Player
 
         /// <summary>Scene objects that the code finds with FindObjectOfType, with no field holding them.</summary>
         private static readonly string[] SceneObjects = { "Dorvorio.Pres.MonoBehaviours.UI.Widgets.NorthArrowPrefab", "Dorvorio.Pres.Utils.BrowserBridge" };
+
+        /// <summary>Children of a layout that each hold an IconTextItem, as many as given.</summary>
+        private static (string, Type[])[] Slots(int count) =>
+            Enumerable.Range(0, count).Select(i => ($"Item {i}", new[] { T("Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput.IconTextItem") })).ToArray();
 
         /// <summary>Errors and exceptions logged since Run started.</summary>
         public static int Errors { get; private set; }
