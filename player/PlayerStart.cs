@@ -160,14 +160,32 @@ namespace Dorvorio.Player
 
         /// <summary>
         /// Plain values the inspector sets in a field's part: the ratio categories of the element ratio input, one of each; the surface
-        /// settings' interval dropdown with its band counts (the code reads the selected option before it rebuilds them).
+        /// settings' interval dropdown with its band counts (the code reads the selected option before it rebuilds them); and, by
+        /// "Control.field", what Unity's UI menu sets in the library controls it makes.
         /// </summary>
         private static readonly Dictionary<string, object> Values = new[] { ("_sand", "Sand"), ("_shaleCarb", "ShaleCarbonate"), ("_bioProd", "BiogenicProd"),
             ("_orgPres", "OrganicPres"), ("_provDepos", "ProvDeposit"), ("_none", "NotSet") }
             .ToDictionary(c => "ElementRatioSelectionInput." + c.Item1 + ".RatioCategory", c => Enum.Parse(T("Dorvorio.Pres.MonoBehaviours.UI.Utility.Elements.RatioCategory"), c.Item2))
             .Append(new KeyValuePair<string, object>("SurfaceSettingsPopup._labeledDropDownDepthInterval.DropdownTmp.options",
                 Enum.GetNames(T("Dorvorio.Surfaces.SurfaceObject2D+ColorsRange")).Select(n => new TMPro.TMP_Dropdown.OptionData(n.TrimStart('_'))).ToList()))
+            // A dropdown made from Unity's UI menu carries the menu's three options, the first selected.
+            .Append(new KeyValuePair<string, object>("TMP_Dropdown.m_Options", (Func<object>)(() => new TMPro.TMP_Dropdown.OptionDataList
+                { options = new[] { "Option A", "Option B", "Option C" }.Select(o => new TMPro.TMP_Dropdown.OptionData(o)).ToList() })))
+            .Append(new KeyValuePair<string, object>("Dropdown.m_Options", (Func<object>)(() => new Dropdown.OptionDataList
+                { options = new[] { "Option A", "Option B", "Option C" }.Select(o => new Dropdown.OptionData(o)).ToList() })))
             .ToDictionary(v => v.Key, v => v.Value);
+
+        /// <summary>
+        /// Objects that the prefab lays out in one holder, which the code switches on and off by their parent: the new graph's
+        /// axis buttons (their labels read while the holder is on for prospects) and its axis dropdowns.
+        /// </summary>
+        private static readonly Dictionary<string, string> Holders = new Dictionary<string, string>
+        {
+            ["CreateNewGraph._xMultipleAttributesButton"] = "AxisButtons",
+            ["CreateNewGraph._yMultipleAttributesButton"] = "AxisButtons",
+            ["CreateNewGraph._xAttributeBarDropdown"] = "AxisDropdowns",
+            ["CreateNewGraph._yAttributeBarDropdown"] = "AxisDropdowns",
+        };
 
         /// <summary>Scene objects that the code finds with FindObjectOfType, with no field holding them.</summary>
         private static readonly string[] SceneObjects = { "Dorvorio.Pres.MonoBehaviours.UI.Widgets.NorthArrowPrefab", "Dorvorio.Pres.Utils.BrowserBridge" };
@@ -195,7 +213,7 @@ namespace Dorvorio.Player
             DorvorioConstants.DevBaseUrl = DorvorioConstants.BetaBaseUrl = DorvorioConstants.ProdBaseUrl = url;
             Azure.StorageServices.StorageServiceClient.BlobEndpointFormat = url + "blob/{0}/"; // the updater's storage account, served by the stand-in
             Application.persistentDataPath = dataFolder;
-            var builder = new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value), ExtraChildren, PrefabFields, ArrayLengths, MenuFields, Values, ArrayNames);
+            var builder = new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value), ExtraChildren, PrefabFields, ArrayLengths, MenuFields, Values, ArrayNames, Holders);
 
             var managers = new GameObject("Managers");
             builder.AddToScene("ScreenshotManager", false, null, typeof(AlmostEngine.Screenshot.ScreenshotManager)).transform.SetParent(managers.transform);

@@ -46,14 +46,17 @@ namespace Dorvorio.Player
         /// ("Class.field") names the child (path, "." for the control's own object) that Unity's UI menu wires into a
         /// field of an engine or UI library component (or of a program control made from one); the library component's
         /// other fields keep their defaults (art gets placeholders). values
-        /// ("Class.field.member") are plain values the inspector sets in a field's [Serializable] struct or class; arrayNames
-        /// gives the names of an array's elements, where the code finds them by name.
+        /// ("Class.field.member") are plain values the inspector sets in a field's [Serializable] struct or class, or ("Control.field")
+        /// what Unity's UI menu sets in a library control (a Func makes each control its own); arrayNames
+        /// gives the names of an array's elements, where the code finds them by name; holders ("Class.field") names the holder
+        /// that objects which the prefab lays out together share, where the code goes to their parent (otherwise each its own).
         /// </summary>
         public SceneBuilder(IEnumerable<Assembly> program, Dictionary<string, Type[]> extraComponents = null,
             Dictionary<string, (string Name, Type[] Components)[]> extraChildren = null, IEnumerable<string> prefabFields = null,
             Dictionary<string, int> arrayLengths = null, Dictionary<string, string> menuFields = null, Dictionary<string, object> values = null,
-            Dictionary<string, string[]> arrayNames = null)
+            Dictionary<string, string[]> arrayNames = null, Dictionary<string, string> holders = null)
         {
+            _holderNames = holders ?? new Dictionary<string, string>();
             _arrayNames = arrayNames ?? new Dictionary<string, string[]>();
             _values = values ?? new Dictionary<string, object>();
             _menuFields = menuFields ?? new Dictionary<string, string>();
@@ -219,6 +222,7 @@ namespace Dorvorio.Player
 
         private readonly Dictionary<Type, Type[]> _fetched = new Dictionary<Type, Type[]>();
         private readonly HashSet<Transform> _holders = new HashSet<Transform>();
+        private readonly Dictionary<string, string> _holderNames;
         private Dictionary<Type, List<Reach>> _ownReach;
         private Dictionary<string, List<Reach>> _fieldReach;
         private readonly Dictionary<string, List<string>> _copies = new Dictionary<string, List<string>>();
@@ -940,9 +944,15 @@ namespace Dorvorio.Player
                             // Only up into holders made here: the parent of an object is not its part.
                             if (owner != null && at.parent == owner)
                             {
-                                var holder = new GameObject(at.name + "Holder", typeof(RectTransform)).transform;
-                                holder.SetParent(owner, false);
-                                holder.SetSiblingIndex(at.GetSiblingIndex());
+                                var name = owner.GetComponents<Component>().Select(c => c.GetType().Name + "._" + at.name).Where(_holderNames.ContainsKey)
+                                    .Select(k => _holderNames[k]).FirstOrDefault() ?? at.name + "Holder";
+                                var holder = owner.Find(name) is Transform shared && _holders.Contains(shared) ? shared : new GameObject(name, typeof(RectTransform)).transform;
+                                if (holder.parent != owner)
+                                {
+                                    holder.SetParent(owner, false);
+                                    holder.SetSiblingIndex(at.GetSiblingIndex());
+                                }
+
                                 at.SetParent(holder, false);
                                 _holders.Add(holder);
                             }
@@ -1015,6 +1025,12 @@ namespace Dorvorio.Player
                 // A field hidden from the inspector holds only what the code puts there.
                 foreach (var field in t.GetFields(InstanceFields).Where(f => IsSerialized(f) && f.GetCustomAttribute<HideInInspector>() == null))
                 {
+                    // What Unity's UI menu sets in a library control it makes (a dropdown's three options), each control its own.
+                    if (Library.Contains(t.Assembly) && _values.TryGetValue(t.Name + "." + field.Name, out var menuValue))
+                    {
+                        field.SetValue(target, menuValue is Func<object> make ? make() : menuValue);
+                        continue;
+                    }
 
                     // What the class itself sets up stays (objects already there, plain values from initializers),
                     // except empty lists and arrays of objects, which the loader fills.
