@@ -11,7 +11,7 @@ namespace UnityEngine
     /// <summary>
     /// Object.Instantiate: copies a GameObject hierarchy with its components' fields; references to objects inside the
     /// copied hierarchy point to their copies. The program's own types copy as Unity serializes them (public or
-    /// [SerializeField] fields, [Serializable] classes deep, lists and arrays); the stand-ins' types copy all their fields
+    /// [SerializeField] fields, [Serializable] classes deep (theirs and the engine's), lists and arrays); the stand-ins' types copy all their fields
     /// except [NonSerialized] ones.
     /// </summary>
     internal static class Cloner
@@ -238,7 +238,8 @@ namespace UnityEngine
                 copy = nd;
                 return true;
             }
-            if (userContext ? !((type.Attributes & TypeAttributes.Serializable) != 0 && IsUserAssembly(type.Assembly)) || type.IsAbstract : value is IEnumerable)
+            // Unity serializes the program's [Serializable] classes and the engine's own (a Gradient, an AnimationCurve).
+            if (userContext ? !((type.Attributes & TypeAttributes.Serializable) != 0 && (IsUserAssembly(type.Assembly) || type.Assembly == typeof(Object).Assembly)) || type.IsAbstract : value is IEnumerable)
                 return false;
             object c;
             try
