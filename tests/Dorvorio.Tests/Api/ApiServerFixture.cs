@@ -15,11 +15,12 @@ namespace Dorvorio.Tests.Api
 {
     /// <summary>
     /// Starts the API stand-in (stubs/DorvorioApiServer) on a free port of 127.0.0.1 with a
-    /// fresh data folder holding one tenant and one user, points DorvorioConstants' base URLs at
-    /// it, and stops it at the end.
+    /// fresh data folder, which the stand-in fills from its seed (the tenant and user below, a change log),
+    /// points DorvorioConstants' base URLs at it, and stops it at the end.
     /// </summary>
     public sealed class ApiServerFixture : IDisposable
     {
+        // The seed's user and tenant (stubs/DorvorioApiServer/seed/users.json).
         public const string Email = "ann@acme.test";
         public const string Password = "s3cret-pw";
         public const string TenancyName = "acme";
@@ -31,11 +32,6 @@ namespace Dorvorio.Tests.Api
         {
             DataFolder = Path.Combine(Path.GetTempPath(), "dorvorio-api-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataFolder);
-            File.WriteAllText(Path.Combine(DataFolder, "users.json"), $@"{{
-  ""tenants"": [ {{ ""id"": {TenantId}, ""tenancyName"": ""{TenancyName}"", ""tenancyCode"": ""AC"", ""name"": ""Acme"", ""isActive"": true }} ],
-  ""users"": [ {{ ""id"": 11, ""tenantId"": {TenantId}, ""userName"": ""ann"", ""emailAddress"": ""{Email}"", ""password"": ""{Password}"",
-                ""name"": ""Ann"", ""surname"": ""Smith"", ""timezone"": ""UTC"" }} ]
-}}");
 
             // Port 0: the server binds a free port itself and names it, so no other process can take it in between.
             // A server that stops before naming its address (seen rarely, with no output) is started again, up to three times.
