@@ -44,16 +44,16 @@ namespace Dorvorio.Tests.Player
             var features = new[] { ("A", "2.1, 60.1"), ("B", "2.5, 60.4"), ("C", "3.0, 61.0") }.Select(f =>
             {
                 var id = Guid.NewGuid();
-                Item(store, id, "Facility", "Facility", $@"{{ ""type"": ""Feature"", ""geometry"": {{ ""type"": ""Point"", ""coordinates"": [ {f.Item2} ] }},
-  ""properties"": {{ ""ContentId"": ""{id}"", ""ContentType"": ""Facility"", ""DataType"": ""Facility"", ""Name"": ""{f.Item1}"", ""Kind"": ""Concrete Structure"" }} }}");
+                Item(store, id, "NpdFacility", "Facility", $@"{{ ""type"": ""Feature"", ""geometry"": {{ ""type"": ""Point"", ""coordinates"": [ {f.Item2} ] }},
+  ""properties"": {{ ""ContentId"": ""{id}"", ""ContentType"": ""NpdFacility"", ""DataType"": ""Facility"", ""Name"": ""{f.Item1}"", ""Kind"": ""Concrete Structure"" }} }}");
                 // What its info panel shows.
-                Item(store, Guid.NewGuid(), "InfoPanelData", "InfoPanelData", $@"{{ ""ReferenceContentType"": ""Facility"", ""ReferenceContentId"": ""{id}"", ""ReferenceDataType"": ""Facility"",
+                Item(store, Guid.NewGuid(), "InfoPanelData", "InfoPanelData", $@"{{ ""ReferenceContentType"": ""NpdFacility"", ""ReferenceContentId"": ""{id}"", ""ReferenceDataType"": ""Facility"",
   ""ReferenceContentName"": ""{f.Item1}"", ""ViewModel"": {{ ""Name"": ""{f.Item1}"", ""DataType"": ""Facility"", ""Tabs"": [ {{ ""TabType"": ""TextList"", ""Name"": ""General"", ""Content"": {{ ""Kind"": ""Concrete Structure"" }} }} ] }} }}");
                 return $@"""{id}""";
             }).ToList();
             Item(store, sourceId, "DataSource", "DataSource.json", $@"{{ ""Name"": ""Test source"", ""Description"": """", ""UpdatedOn"": ""2026-01-01T00:00:00Z"",
   ""SubLayers"": [ {{ ""ContentId"": ""{layerId}"", ""Name"": ""Facilities"", ""Description"": """", ""NumberOfObjects"": 3,
-    ""DataTypeInfoDto"": {{ ""Type"": ""Facility"", ""Kind"": ""Visualizable"", ""ContentType"": ""Facility"" }},
+    ""DataTypeInfoDto"": {{ ""Type"": ""Facility"", ""Kind"": ""Visualizable"", ""ContentType"": ""NpdFacility"" }},
     ""SetInfos"": [], ""LayerContent"": [ {string.Join(", ", features)} ] }} ] }}");
             // The user's last session had the layer loaded, so the start loads and draws it.
             Directory.CreateDirectory(Path.Combine(store, "prefs", "11"));
