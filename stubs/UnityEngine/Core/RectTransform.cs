@@ -84,9 +84,12 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The canvas on this root (no RectTransform parent), which sets its size, and in screen space overlay its place and scale; else null.</summary>
+        private Canvas RootCanvas() => !(m_Parent is RectTransform) && m_GameObject != null && m_GameObject.GetComponent<Canvas>() is Canvas canvas && canvas.isRootCanvas ? canvas : null;
+
         internal Vector2 RectSize()
         {
-            if (!(m_Parent is RectTransform) && m_GameObject != null && m_GameObject.GetComponent<Canvas>() is Canvas canvas && canvas.isRootCanvas)
+            if (RootCanvas() is Canvas canvas)
                 return canvas.RootSize();
             Rect pr = ParentRect();
             return Vector2.Scale(pr.size, m_AnchorMax - m_AnchorMin) + m_SizeDelta;
@@ -102,6 +105,9 @@ namespace UnityEngine
 
         internal override Vector3 GetLocalPosition()
         {
+            // As in Unity, a root screen space overlay canvas has its pivot at that point of the screen: its corners are the screen's pixels.
+            if (RootCanvas() is Canvas canvas && canvas.renderMode == RenderMode.ScreenSpaceOverlay)
+                return new Vector3(m_Pivot.x * Screen.width, m_Pivot.y * Screen.height, 0f);
             Vector2 p = AnchorReference() + m_AnchoredPosition;
             return new Vector3(p.x, p.y, m_LocalPosition.z);
         }

@@ -38,7 +38,16 @@ namespace UnityEngine
         public RenderMode renderMode { get => m_RenderMode; set => m_RenderMode = value; }
         public Camera worldCamera { get; set; }
         public float planeDistance { get; set; } = 100f;
-        public float scaleFactor { get => m_ScaleFactor; set => m_ScaleFactor = value > 0f ? value : 1f; }
+        /// <summary>The UI's scale; a root screen space overlay canvas takes it as its transform's scale, as in Unity.</summary>
+        public float scaleFactor
+        {
+            get => m_ScaleFactor;
+            set
+            {
+                m_ScaleFactor = value > 0f ? value : 1f;
+                if (m_RenderMode == RenderMode.ScreenSpaceOverlay && isRootCanvas) transform.localScale = Vector3.one * m_ScaleFactor;
+            }
+        }
         public float referencePixelsPerUnit { get; set; } = 100f;
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
