@@ -1,20 +1,24 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Dorvorio.Core.Managers.AppManagers;
+using Dorvorio.Core.Utils;
 using Dorvorio.Player;
 using Dorvorio.Pres.Layers;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.Import;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel;
+using Dorvorio.Pres.MonoBehaviours.UI.Panels.Inspector;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.LayerPanel;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Startup;
 using Dorvorio.Tests.Api;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -24,7 +28,8 @@ namespace Dorvorio.Tests.Player
     /// <summary>
     /// The player's start against the API stand-in: sign-in through the login panel, the startup steps, the features of
     /// the one data source drawn as map objects of its layer and in the map camera's view; then screens opened through
-    /// their own controls: a Windows menu toggle row, a double click on a feature (its info panel) and File > Import.
+    /// their own controls: a Windows menu toggle row, a panel dragged by its header onto another's bottom edge (it docks
+    /// below), a double click on a feature (its info panel) and File > Import.
     /// </summary>
     public class PlayerStartTests : IClassFixture<ApiServerFixture>
     {
@@ -85,6 +90,22 @@ namespace Dorvorio.Tests.Player
                 layersRow.onClick.Invoke();
                 PlayerLoop.Step(20);
                 Assert.True(MainPanels.IsOpen<LayersPanel>() && MainPanels.GetPanel<LayersPanel>().gameObject.activeInHierarchy);
+
+                // Windows > Inspector, its header dragged onto the docked Layers panel's bottom edge (screen (75, 4)): it docks below Layers.
+                MenuRow("Windows", "Inspector").onClick.Invoke();
+                PlayerLoop.Step(20);
+                var inspector = MainPanels.GetPanel<InspectorPanel>();
+                var pointer = new PointerEventData(EventSystem.current) { position = new Vector2(75, 4) };
+                UnityEngine.Input.mousePosition = inspector.Header.RectTransform.position;
+                ExecuteEvents.Execute(inspector.Header.gameObject, pointer, ExecuteEvents.beginDragHandler);
+                UnityEngine.Input.mousePosition = pointer.position;
+                var hits = new List<RaycastResult>();
+                EventSystem.current.RaycastAll(pointer, hits);
+                for (var t = hits[0].gameObject.transform; t != null; t = t.parent) ExecuteEvents.Execute(t.gameObject, pointer, ExecuteEvents.pointerEnterHandler);
+                PlayerLoop.Step(2);
+                ExecuteEvents.Execute(inspector.Header.gameObject, pointer, ExecuteEvents.endDragHandler);
+                PlayerLoop.Step(5);
+                Assert.Same(MainPanels.GetPanel<LayersPanel>(), inspector.GetAlignBlock(Alignment.Top));
                 layersRow.onClick.Invoke();
                 PlayerLoop.Step(20);
                 Assert.False(MainPanels.IsOpen<LayersPanel>());
