@@ -228,6 +228,7 @@ namespace Dorvorio.Player
         private readonly Dictionary<string, List<string>> _copies = new Dictionary<string, List<string>>();
         private readonly Dictionary<string, int> _minLengths = new Dictionary<string, int>();
         private readonly HashSet<string> _parentFields = new HashSet<string>();
+        private readonly HashSet<Type> _switchesOwn = new HashSet<Type>(), _switchedOff = new HashSet<Type>(), _switchedOn = new HashSet<Type>();
         private readonly Dictionary<MethodBase, Dictionary<int, List<FieldInfo>>> _argumentFields = new Dictionary<MethodBase, Dictionary<int, List<FieldInfo>>>();
         private readonly Dictionary<string, List<FieldInfo>> _collections = new Dictionary<string, List<FieldInfo>>();
         private readonly HashSet<string> _ownAliases = new HashSet<string>();
@@ -716,6 +717,19 @@ namespace Dorvorio.Player
                     }
                 }
 
+                // Objects switched on or off (x.gameObject.SetActive(v)): a class's own object, or a field's object from outside.
+                if (IsCall(k) && Member(k) is MethodInfo { Name: "SetActive" } set && set.DeclaringType == typeof(GameObject) && IsCall(k - 2) && Member(k - 2)?.Name == "get_gameObject")
+                {
+                    if ((Is(k - 3, OpCodes.Ldarg_0) && method.DeclaringType == own && !method.IsStatic) || (IsClosureThis(k - 3) && Is(k - 4, OpCodes.Ldarg_0)))
+                    {
+                        _switchesOwn.Add(own);
+                    }
+                    else if ((Is(k - 3, OpCodes.Ldfld) || Is(k - 3, OpCodes.Ldsfld)) && Member(k - 3) is FieldInfo switched)
+                    {
+                        (Is(k - 1, OpCodes.Ldc_I4_0) ? _switchedOff : _switchedOn).Add(switched.FieldType);
+                    }
+                }
+
                 // The start of a chain: this (own object), a field of this (or a property that returns one), or a local.
                 List<FieldInfo> subjects;
                 var path = new List<object>();
@@ -1088,6 +1102,21 @@ namespace Dorvorio.Player
                     if (MenuPart(go, type, field) is object menuPart)
                     {
                         field.SetValue(target, menuPart);
+                        continue;
+                    }
+
+                    // An object that the code switches off from outside and never on again comes back only through its part that switches
+                    // its own object on (the right-click list's fader): that part is a component of its own object.
+                    if (target is Component && _switchedOff.Contains(type) && !_switchedOn.Contains(type) && !_switchesOwn.Contains(type) && _switchesOwn.Contains(field.FieldType))
+                    {
+                        var own = go.GetComponent(field.FieldType);
+                        if (own == null)
+                        {
+                            own = AddComponent(go, field.FieldType);
+                            Fill(own, field.FieldType, depth + 1, false);
+                        }
+
+                        field.SetValue(target, own);
                         continue;
                     }
 
