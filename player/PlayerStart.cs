@@ -150,6 +150,9 @@ namespace Dorvorio.Player
             ["E2ChartThresholdLines.thresholdInfo"] = 2,
             // The north arrow's model: its up and down halves.
             ["Renderer.m_Materials"] = 2,
+            // A welltop input's columns and their labels, one per welltop level (WelltopInput.Init reads both by a level's position).
+            ["WelltopInput._labels"] = Enum.GetValues(T("Dorvorio.Pres.MapObjects.WellboreData.Welltops+WelltopLevel")).Length,
+            ["WelltopInput._layoutScrollRects"] = Enum.GetValues(T("Dorvorio.Pres.MapObjects.WellboreData.Welltops+WelltopLevel")).Length,
         };
 
         /// <summary>Arrays and lists whose elements the code finds by name.</summary>
