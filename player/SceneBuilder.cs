@@ -165,7 +165,10 @@ namespace Dorvorio.Player
             AddChildren(go, names.FirstOrDefault(_extraChildren.ContainsKey) ?? type.Name);
             for (var t = type; t != null && _program.Contains(t.Assembly); t = t.BaseType)
             {
-                MakeReached(go, _ownReach.TryGetValue(t, out var reaches) ? reaches.Where(r => r.Path.Length > 0 || r.InChildren) : Enumerable.Empty<Reach>(), null, MaxDepth - 2);
+                var reaches = _ownReach.TryGetValue(t, out var own) ? own.Where(r => r.Path.Length > 0 || r.InChildren).ToList() : new List<Reach>();
+                MakeReached(go, reaches.Where(r => !r.ShowsParent), null, MaxDepth - 2);
+                // An object that shows and hides its own parent is put in a holder of its own under the object it is made in.
+                MakeReached(go, reaches.Where(r => r.ShowsParent), _holders.Contains(go.transform.parent) ? null : go.transform.parent, MaxDepth - 2);
             }
 
             return component;
@@ -215,6 +218,8 @@ namespace Dorvorio.Player
             public object[] Path;
             public Type Component;
             public bool InChildren;
+            /// <summary>The class shows and hides its own parent (transform.parent.gameObject.SetActive): a holder of its own.</summary>
+            public bool ShowsParent;
         }
 
         private static readonly Dictionary<short, OpCode> OpCodesByValue = typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static)
@@ -870,6 +875,8 @@ namespace Dorvorio.Player
 
                 reach = reach ?? new Reach();
                 reach.Path = path.ToArray();
+                reach.ShowsParent = subjects == null && reach.Component == null && path.Count == 1 && ".." == path[0] as string &&
+                    Enumerable.Range(j, 3).Any(x => IsCall(x) && Member(x) is MethodInfo { Name: "SetActive" } shown && shown.DeclaringType == typeof(GameObject));
                 if (reach.Component != null && (reach.Component.IsGenericParameter || !typeof(Component).IsAssignableFrom(reach.Component)))
                 {
                     reach.Component = null;
