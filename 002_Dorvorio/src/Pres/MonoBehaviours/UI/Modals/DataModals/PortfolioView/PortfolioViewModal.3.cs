@@ -277,6 +277,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
                         .Select(l => new ColorLabelPair(l.CompanyName, l.CompanyColor))
                         .ToArray();
                 case DataStackingType.Profile:
+                case DataStackingType.Linear:
                 case DataStackingType.Scenario:
                 case DataStackingType.Results:
                     var colorManager = AppManagers.Singleton<ColorManager>.Instance;

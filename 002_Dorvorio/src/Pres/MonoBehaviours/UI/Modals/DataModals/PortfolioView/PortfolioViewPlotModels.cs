@@ -33,19 +33,20 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
             if (_dep.CurrentTab == TabType.ReservesAndResources)
                 return GetRnrPlotData();
             
+            // Linear (a single asset's stacking, the first commit's Simple) plots the profiles as Profile does.
             return _dep.StackGroups switch
             {
                 StackGroups.StackAll => _dep.StackingType switch
                 {
                     DataStackingType.Company => GetCompanyPlotData(),
-                    DataStackingType.Profile or DataStackingType.Phase => GetProfilePlotData(),
+                    DataStackingType.Profile or DataStackingType.Phase or DataStackingType.Linear => GetProfilePlotData(),
                     DataStackingType.Asset => GetAssetsPlotDataSummed(),
                     _ => throw new ArgumentOutOfRangeException()
                 },
                 StackGroups.CompareProfileSets => _dep.StackingType switch
                 {
                     DataStackingType.Company => GetProfileSetsByCompaniesPlotData(),
-                    DataStackingType.Profile or DataStackingType.Phase => GetProfileSetsByProfilesPlotData(),
+                    DataStackingType.Profile or DataStackingType.Phase or DataStackingType.Linear => GetProfileSetsByProfilesPlotData(),
                     DataStackingType.Asset => GetProfileSetsByAssetsPlotData(),
                     _ => tryLogError()
                 },
@@ -552,13 +553,13 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
                 StackGroups.StackAll => _dep.StackingType switch
                 {
                     DataStackingType.Company => GetRCGroupStackedByCompanies(),
-                    DataStackingType.Profile or DataStackingType.Phase or DataStackingType.Asset => GetRCGroupStackedByProfiles(),
+                    DataStackingType.Profile or DataStackingType.Phase or DataStackingType.Asset or DataStackingType.Linear => GetRCGroupStackedByProfiles(),
                     _ => throw new ArgumentOutOfRangeException()
                 },
                 StackGroups.CompareProfileSets => _dep.StackingType switch
                 {
                     DataStackingType.Company => GetRCGroupStackedByCompaniesByProfileSets(),
-                    DataStackingType.Profile or DataStackingType.Phase => GetRCGroupStackedByProfilesByProfileSets(),
+                    DataStackingType.Profile or DataStackingType.Phase or DataStackingType.Linear => GetRCGroupStackedByProfilesByProfileSets(),
                     DataStackingType.Asset => GetRCGroupStackedByAssetsByProfileSets(),
                     _ => throw new ArgumentOutOfRangeException()
                 },
