@@ -2,18 +2,28 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using Dorvorio.Core.Managers;
 using Dorvorio.Core.Managers.AppManagers;
+using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.Player;
 using Dorvorio.Pres.Layers;
+using Dorvorio.Pres.MapObjects;
+using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.Import;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.LayerPanel;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars;
+using Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs;
 using Dorvorio.Pres.Utils;
+using Dorvorio.Shared.Models.Generic.AuditInfo;
+using Dorvorio.Shared.Models.Generic.Currency;
+using Dorvorio.Shared.Models.Generic.Time;
+using Dorvorio.Shared.Models.ProductionProfiles;
 using Dorvorio.Startup;
 using Dorvorio.Tests.Api;
+using PrimitiveUI;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -24,7 +34,7 @@ namespace Dorvorio.Tests.Player
     /// <summary>
     /// The player's start against the API stand-in: sign-in through the login panel, the startup steps, the features of
     /// the one data source drawn as map objects of its layer and in the map camera's view; then screens opened through
-    /// their own controls: a Windows menu toggle row, a double click on a feature (its info panel) and File > Import.
+    /// their own controls: a Windows menu toggle row, a double click on a feature (its info panel), File > Import and the portfolio view.
     /// </summary>
     public class PlayerStartTests : IClassFixture<ApiServerFixture>
     {
@@ -51,14 +61,21 @@ namespace Dorvorio.Tests.Player
   ""ReferenceContentName"": ""{f.Item1}"", ""ViewModel"": {{ ""Name"": ""{f.Item1}"", ""DataType"": ""Facility"", ""Tabs"": [ {{ ""TabType"": ""TextList"", ""Name"": ""General"", ""Content"": {{ ""Kind"": ""Concrete Structure"" }} }} ] }} }}");
                 return $@"""{id}""";
             }).ToList();
+            // and a field, an asset that has production profiles, in a layer of its own.
+            var fieldId = Guid.NewGuid();
+            var fieldLayerId = Guid.NewGuid();
+            Item(store, fieldId, "Field", "Field", $@"{{ ""type"": ""Feature"", ""geometry"": {{ ""type"": ""Polygon"", ""coordinates"": [ [ [3.5, 61.5], [3.8, 61.5], [3.8, 61.7], [3.5, 61.5] ] ] }},
+  ""properties"": {{ ""ContentId"": ""{fieldId}"", ""ContentType"": ""Field"", ""DataType"": ""Field"", ""Name"": ""Frigg"" }} }}");
             Item(store, sourceId, "DataSource", "DataSource.json", $@"{{ ""Name"": ""Test source"", ""Description"": """", ""UpdatedOn"": ""2026-01-01T00:00:00Z"",
   ""SubLayers"": [ {{ ""ContentId"": ""{layerId}"", ""Name"": ""Facilities"", ""Description"": """", ""NumberOfObjects"": 3,
     ""DataTypeInfoDto"": {{ ""Type"": ""Facility"", ""Kind"": ""Visualizable"", ""ContentType"": ""Facility"" }},
-    ""SetInfos"": [], ""LayerContent"": [ {string.Join(", ", features)} ] }} ] }}");
-            // The user's last session had the layer loaded, so the start loads and draws it.
+    ""SetInfos"": [], ""LayerContent"": [ {string.Join(", ", features)} ] }},
+    {{ ""ContentId"": ""{fieldLayerId}"", ""Name"": ""Fields"", ""Description"": """", ""NumberOfObjects"": 1,
+    ""DataTypeInfoDto"": {{ ""Type"": ""Field"", ""Kind"": ""Visualizable"", ""ContentType"": ""Field"" }}, ""SetInfos"": [], ""LayerContent"": [ ""{fieldId}"" ] }} ] }}");
+            // The user's last session had the layers loaded, so the start loads and draws them.
             Directory.CreateDirectory(Path.Combine(store, "prefs", "11"));
             File.WriteAllText(Path.Combine(store, "prefs", "11", "DataModalSettings.json"),
-                $@"{{ ""DataModalSettings"": {{ ""LoadedData"": {{ ""{sourceId}"": [ ""{layerId}"" ] }} }} }}");
+                $@"{{ ""DataModalSettings"": {{ ""LoadedData"": {{ ""{sourceId}"": [ ""{layerId}"", ""{fieldLayerId}"" ] }} }} }}");
             // and its map view over the features: zoom 7 at (2.5 E, 60.5 N), in world units of the map's Web Mercator square.
             File.WriteAllText(Path.Combine(store, "prefs", "11", "preferences.json"),
                 @"{ ""Preferences"": { ""Navigation"": { ""ViewType"": ""Map"", ""X"": 1013.89, ""Y"": 0, ""Z"": 1424.8, ""Zoom"": 7, ""HasValue"": true } } }");
@@ -108,11 +125,54 @@ namespace Dorvorio.Tests.Player
                 PlayerLoop.Step(20);
                 var modal = UiManager.Instance.Canvases.MainCanvas.ModalsContainer.CurrentOpenModal;
                 Assert.True(modal is ImportModal && modal.gameObject.activeInHierarchy);
+
+                PortfolioViewPlotsOneAssetAndItsSavedScenario(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Fields").MapObjects.Single());
             }
             finally
             {
                 Application.persistentDataPath = dataPath;
             }
+        }
+
+        /// <summary>
+        /// A profile saved for the field (as the profile import saves one); the field's "Open in Portfolio view" plots it (one asset is
+        /// stacked Linear), and so does the view saved as a scenario and loaded from Views > Portfolio view: the view stays open.
+        /// </summary>
+        private static void PortfolioViewPlotsOneAssetAndItsSavedScenario(MapObject field)
+        {
+            var portfolio = (PortfolioManager)DataManagerFactory.GetPortfolioManager();
+            var set = portfolio.CreateNewProfileSet("Base", "");
+            var profile = new ProductionProfile("Field", field.ContentId, "Field", field.NameRef, "RNB", "rnb.xlsx", "NodProfiles", "Frigg", TimeUnit.Years,
+                CurrencyCode.NOK, CurrencyUnit.Millions, ResourceClass.Two, ProjectCategory.A, new AuditInfo("ann", DateTime.Now), Guid.NewGuid());
+            profile.AssignProfileSet(set);
+            profile.AddProductionValues(2030, 5, 2, 0, 0.5, 3, 7.5);
+            profile.AddProductionValues(2031, 4, 1.5, 0, 0.25, 2, 5.75);
+            var saved = 0;
+            portfolio.UploadProfileSet(set, (_, ok, __) => saved += ok ? 1 : 0);
+            portfolio.UploadProductionProfile(profile, (_, ok, __) => saved += ok ? 1 : 0);
+            Assert.True(PlayerLoop.RunUntil(() => saved == 2, 10f));
+
+            field.GetOptions(true, (RectTransform)null).OfType<LabeledAction>().Single(r => r.Label == "Open in Portfolio view").CallAction();
+            var view = Object.FindObjectsOfType<PortfolioViewModal>(true).Single();
+            var plot = (AxisPlotRenderer)PlayerStart.Get(view, "_mainPlotRenderer");
+            // The plot's bars: one per year and production series.
+            bool Plotted() => view.gameObject.activeInHierarchy && plot.HasDrawnPlot &&
+                plot.GetComponentsInChildren<PrimitiveCanvas>(true).SelectMany(c => c.primitives).Any(p => p.kind == PrimitiveKind.Rectangle);
+            Assert.True(PlayerLoop.RunUntil(Plotted, 20f));
+
+            // Save scenario (the view's menu row, a name and the overlay's save button), then Views > Portfolio view and its Load.
+            view.Options.OfType<LabeledAction>().Single(r => r.Label == "Save scenario").CallAction();
+            var overlay = PlayerStart.Get(view, "_overlay");
+            ((TMPro.TMP_InputField)PlayerStart.Get(PlayerStart.Get(overlay, "_nameInput"), "InputFieldTmp")).text = "Frigg case";
+            ((Button)PlayerStart.Get(overlay, "_saveScenarioButton")).onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => portfolio.LoadedScenarios?.Length == 1, 10f));
+            view.Close();
+            PlayerLoop.Step(20);
+            MenuRow("Views", "Portfolio view").onClick.Invoke();
+            var previews = (IDictionary)PlayerStart.Get(overlay, "_activeScenarioPreview");
+            Assert.True(PlayerLoop.RunUntil(() => previews.Count == 1, 10f));
+            ((Button)PlayerStart.Get(previews.Values.Cast<object>().Single(), "_loadScenarioButton")).onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(Plotted, 20f));
         }
 
         /// <summary>The button of a menu row (built at runtime by the menu bar), with its group opened as a click on the group would.</summary>
