@@ -332,6 +332,18 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapLayers
                     return DataType.Baa;
                 case "Coral":
                     return DataType.Coral;
+                case "ProspectCandidate":
+                    return DataType.ProspectCandidate;
+                case "LeadCandidate":
+                    return DataType.LeadCandidate;
+                case "Document":
+                    return DataType.Document;
+                case "ProductionProfile":
+                    return DataType.ProductionProfile;
+                case "Jurisdiction":
+                    return DataType.Jurisdiction;
+                case "OilGasContract":
+                    return DataType.OilGasContract;
                 default:
                     Debug.LogError($"DataType {dataTypeString} out of range");
                     return DataType.NotSet;
