@@ -103,6 +103,7 @@ namespace Dorvorio.Pres.Content
                 {
                     if (checkForUpdate)
                     {
+                        existing.Name.Value = MapObject.PropertyKeys.GetName(feature);
                         existing.SetProperties(feature);
                         existing.UpdateGeometry(feature.Geometry);
                     }
