@@ -7,7 +7,10 @@ using System.Text;
 using System.Text.Json.Nodes;
 using Dorvorio.Shared.Models.Internal.DataManagement;
 using Dorvorio.Shared.Models.Internal.Filters;
+using Dorvorio.Shared.Models.Internal.InfoPanels.CreateInfoPanel;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Linq;
 
 namespace DorvorioApiServer
 {
@@ -16,13 +19,14 @@ namespace DorvorioApiServer
     /// filter values (FilterData: the feature's properties but its identifiers, Source the name of the data source
     /// whose layer lists it), per data type, content type and source the summary of those values (FilterAttributes,
     /// made by the shared models' FilterAttributeExtraction), and per data type and content type of the raw records
-    /// (ContentType "&lt;type&gt;Raw") the columns they hold (TableAttributes). A stored document of one of these
-    /// kinds takes the place of the one derived for the same feature or key.
+    /// (ContentType "&lt;type&gt;Raw") the columns they hold (TableAttributes), and per saved asset (a feature with a raw
+    /// record) its info panel (InfoPanelData: the shared models' default panel of the raw record's fields). A stored
+    /// document of one of these kinds takes the place of the one derived for the same feature or key.
     /// </summary>
     public static class Derived
     {
         /// <summary>The content types of the derived documents.</summary>
-        public static readonly string[] Kinds = { "FilterData", "FilterAttributes", "TableAttributes" };
+        public static readonly string[] Kinds = { "FilterData", "FilterAttributes", "TableAttributes", "InfoPanelData" };
 
         private static readonly string[] Identifiers = { "ContentId", "ContentType", "DataType", "Name" };
         private static readonly string[] RawBookkeeping = { "ContentId", "ContentType", "DataType", "FileName", "TenantId", "ReferenceContentId" };
@@ -74,6 +78,18 @@ namespace DorvorioApiServer
                 }
             }
 
+            var panelled = items.Where(i => Is(i, "ContentType", "InfoPanelData")).Select(d => Store.GetString(d, "ReferenceContentId")).ToHashSet(StringComparer.OrdinalIgnoreCase);
+            var raws = items.Where(i => (Store.GetString(i, "ContentType") ?? string.Empty).EndsWith("Raw") && Store.Get(i, "ReferenceContentId") != null)
+                .GroupBy(i => Store.GetString(i, "ReferenceContentId"), StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
+            foreach (var feature in features.Where(f => !panelled.Contains(Store.GetString(f, "properties.ContentId"))))
+            {
+                var properties = (JsonObject)Store.Get(feature, "properties");
+                if (raws.TryGetValue(Store.GetString(properties, "ContentId"), out var raw) && InfoPanel(properties, raw) is JsonObject panel)
+                {
+                    result.Add(panel);
+                }
+            }
+
             var tenant = items.Select(i => Store.Get(i, "TenantId")).FirstOrDefault(t => t != null);
             result.ForEach(d => d["TenantId"] = tenant?.DeepClone());
             return result;
@@ -96,6 +112,30 @@ namespace DorvorioApiServer
                 ["ReferenceContentId"] = id, ["ReferenceContentName"] = Store.GetString(properties, "Name"), ["Tag"] = null,
                 ["Source"] = sources.GetValueOrDefault(id ?? string.Empty) ?? "Not Set", ["FilterValues"] = values
             };
+        }
+
+        /// <summary>A saved asset's info panel, as the client reads it (InfoPanelViewModelDto); null for a record the panel cannot be made of.</summary>
+        private static JsonObject InfoPanel(JsonObject properties, JsonObject raw)
+        {
+            var id = Store.GetString(properties, "ContentId");
+            var record = JObject.Parse(raw.ToJsonString());
+            // The asset's own name and data type are its feature's.
+            record["Name"] = Store.GetString(properties, "Name");
+            record["DataType"] = Store.GetString(properties, "DataType");
+            try
+            {
+                var model = CreateDefaultInfoPanelUtil.GetInfoPanel(Guid.Parse(id), Store.GetString(properties, "ContentType"), record);
+                var panel = JsonNode.Parse(JsonConvert.SerializeObject(model, new StringEnumConverter())).AsObject();
+                panel["ContentId"] = Id("InfoPanelData", id);
+                panel["ContentType"] = "InfoPanelData";
+                panel["FileName"] = "InfoPanelData.json";
+                return panel;
+            }
+            catch (Exception)
+            {
+                // A data type no DataType value names, or two fields of one label: the asset is left without a panel.
+                return null;
+            }
         }
 
         private static JsonObject Summary(string dataType, string contentType, string source, IEnumerable<JsonObject> filterData)
