@@ -431,7 +431,7 @@ namespace Dorvorio.IO.API
 
         public void GetInfoPanelDataForContent(Guid contentId, OnRequestFinishedDelegate callback)
         {
-            Send(Routes.CosmosReferencing, HTTPMethods.Get, callback, ("contentId", contentId), ("contentType", "InfoPanel"));
+            Send(Routes.CosmosReferencing, HTTPMethods.Get, callback, ("contentId", contentId), ("contentType", "InfoPanelData"));
         }
 
         public void GetRawDataForContent(string contentType, Guid contentId, OnRequestFinishedDelegate callback)
