@@ -1,19 +1,26 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Player;
 using Dorvorio.Pres.Layers;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
+using Dorvorio.Pres.MonoBehaviours.UI.Components;
+using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.Import;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.LayerPanel;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars;
 using Dorvorio.Pres.Utils;
+using Dorvorio.Shared.Models.NOD.Prospect;
 using Dorvorio.Startup;
 using Dorvorio.Tests.Api;
+using GeoJSON.Net.Geometry;
+using Newtonsoft.Json.Linq;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -24,7 +31,8 @@ namespace Dorvorio.Tests.Player
     /// <summary>
     /// The player's start against the API stand-in: sign-in through the login panel, the startup steps, the features of
     /// the one data source drawn as map objects of its layer and in the map camera's view; then screens opened through
-    /// their own controls: a Windows menu toggle row, a double click on a feature (its info panel) and File > Import.
+    /// their own controls: a Windows menu toggle row, a double click on a feature (its info panel), a saved prospect's
+    /// info panel (its fields and side menu) and its data modal's rename, and File > Import.
     /// </summary>
     public class PlayerStartTests : IClassFixture<ApiServerFixture>
     {
@@ -51,14 +59,29 @@ namespace Dorvorio.Tests.Player
   ""ReferenceContentName"": ""{f.Item1}"", ""ViewModel"": {{ ""Name"": ""{f.Item1}"", ""DataType"": ""Facility"", ""Tabs"": [ {{ ""TabType"": ""TextList"", ""Name"": ""General"", ""Content"": {{ ""Kind"": ""Concrete Structure"" }} }} ] }} }}");
                 return $@"""{id}""";
             }).ToList();
+            // A prospect as a save through the program leaves it: its drawing feature and its raw record.
+            var (prospectId, prospectLayerId) = (Guid.NewGuid(), Guid.NewGuid());
+            Item(store, prospectId, "Prospect", "DrawingData.json", $@"{{ ""type"": ""Feature"", ""geometry"": {{ ""type"": ""Polygon"", ""coordinates"": [ [ [4.0, 59.6], [4.4, 59.6], [4.4, 60.0], [4.0, 59.6] ] ] }},
+  ""properties"": {{ ""ContentId"": ""{prospectId}"", ""ContentType"": ""Prospect"", ""DataType"": ""Prospect"", ""Name"": ""Alpha"" }} }}");
+            var ring = new LineString(new IPosition[] { new Position(59.6, 4.0), new Position(59.6, 4.4), new Position(60.0, 4.4), new Position(59.6, 4.0) });
+            var raw = JObject.FromObject(new NpdProspectCases("Alpha", 0, prospectId, ProspectType.Prospect, new MultiPolygon(new[] { new Polygon(new[] { ring }) })) { Block = "6507/3" });
+            (raw["ReferenceContentId"], raw["DataType"]) = (prospectId, "Prospect");
+            raw.Remove("ContentId");
+            raw.Remove("ContentType");
+            Item(store, Guid.NewGuid(), "ProspectRaw", "RawData.json", raw.ToString());
+            // The user's grants on the source and the prospect (the stand-in gives hand-written content its creator's at its start, before this).
+            File.WriteAllText(Path.Combine(store, "permissions.json"), "[" + string.Join(",", new[] { sourceId, prospectId }.Select(c => $@"{{ ""id"": ""{Guid.NewGuid()}"",
+  ""contentId"": ""{c}"", ""type"": 0, ""ownerId"": 11, ""tenantId"": {ApiServerFixture.TenantId}, ""canWrite"": true, ""isAdmin"": true }}")) + "]");
             Item(store, sourceId, "DataSource", "DataSource.json", $@"{{ ""Name"": ""Test source"", ""Description"": """", ""UpdatedOn"": ""2026-01-01T00:00:00Z"",
   ""SubLayers"": [ {{ ""ContentId"": ""{layerId}"", ""Name"": ""Facilities"", ""Description"": """", ""NumberOfObjects"": 3,
     ""DataTypeInfoDto"": {{ ""Type"": ""Facility"", ""Kind"": ""Visualizable"", ""ContentType"": ""Facility"" }},
-    ""SetInfos"": [], ""LayerContent"": [ {string.Join(", ", features)} ] }} ] }}");
-            // The user's last session had the layer loaded, so the start loads and draws it.
+    ""SetInfos"": [], ""LayerContent"": [ {string.Join(", ", features)} ] }},
+    {{ ""ContentId"": ""{prospectLayerId}"", ""Name"": ""Prospects"", ""Description"": """", ""NumberOfObjects"": 1,
+    ""DataTypeInfoDto"": {{ ""Type"": ""Prospect"", ""Kind"": ""Visualizable"", ""ContentType"": ""Prospect"" }}, ""SetInfos"": [], ""LayerContent"": [ ""{prospectId}"" ] }} ] }}");
+            // The user's last session had the layers loaded, so the start loads and draws them.
             Directory.CreateDirectory(Path.Combine(store, "prefs", "11"));
             File.WriteAllText(Path.Combine(store, "prefs", "11", "DataModalSettings.json"),
-                $@"{{ ""DataModalSettings"": {{ ""LoadedData"": {{ ""{sourceId}"": [ ""{layerId}"" ] }} }} }}");
+                $@"{{ ""DataModalSettings"": {{ ""LoadedData"": {{ ""{sourceId}"": [ ""{layerId}"", ""{prospectLayerId}"" ] }} }} }}");
             // and its map view over the features: zoom 7 at (2.5 E, 60.5 N), in world units of the map's Web Mercator square.
             File.WriteAllText(Path.Combine(store, "prefs", "11", "preferences.json"),
                 @"{ ""Preferences"": { ""Navigation"": { ""ViewType"": ""Map"", ""X"": 1013.89, ""Y"": 0, ""Z"": 1424.8, ""Zoom"": 7, ""HasValue"": true } } }");
@@ -91,17 +114,29 @@ namespace Dorvorio.Tests.Player
 
                 // A double click on a feature opens its info panel.
                 var feature = layer.MapObjects.Single(m => m.NameRef == "A");
-                UnityEngine.Input.mousePosition = camera.WorldToScreenPoint(feature.ActiveWorldPosition);
-                PlayerLoop.Step(3);
-                for (var i = 0; i < 2; i++)
-                {
-                    UnityEngine.Input.SetMouseButton(0, true);
-                    PlayerLoop.Step(1);
-                    UnityEngine.Input.SetMouseButton(0, false);
-                    PlayerLoop.Step(1);
-                }
-
+                DoubleClick(camera.WorldToScreenPoint(feature.ActiveWorldPosition));
                 Assert.True(PlayerLoop.RunUntil(() => Object.FindObjectsOfType<InfoPanel>().Any(p => p.MapObject == feature && p.gameObject.activeInHierarchy), 10f));
+
+                // The saved prospect's info panel (a double click) shows its fields and its side menu.
+                var prospect = LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Prospects").MapObjects.Single();
+                DoubleClick(camera.WorldToScreenPoint(prospect.ActiveWorldPosition));
+                InfoPanel panel = null;
+                Assert.True(PlayerLoop.RunUntil(() => (panel = Object.FindObjectsOfType<InfoPanel>().FirstOrDefault(p => p.MapObject == prospect && p.gameObject.activeInHierarchy)) != null, 10f));
+                Assert.True(PlayerLoop.RunUntil(() => SideMenu(panel).ContainsKey("View and edit data") && Fields(panel).GetValueOrDefault("Block") == "6507/3", 10f), "prospect panel: " + string.Join(",", SideMenu(panel).Keys));
+
+                // Its side menu's "View and edit data": a new name saved reaches the map object, the modal and the panel.
+                SideMenu(panel)["View and edit data"].onClick.Invoke();
+                var dataModal = UiManager.Instance.Canvases.MainCanvas.ModalsContainer.GetModal<ProspectDataModal>();
+                var name = ((LabeledElement)PlayerStart.Get(dataModal, "_nameInput")).InputFieldTmp;
+                Assert.True(PlayerLoop.RunUntil(() => dataModal.IsOpen.Value && name.text == "Alpha", 10f), "data modal: " + name.text);
+                name.text = "Alpha North";
+                name.onEndEdit.Invoke(name.text);
+                var save = (Button)PlayerStart.Get(dataModal, "_saveButton");
+                Assert.True(PlayerLoop.RunUntil(() => save.interactable, 5f), "save offered");
+                save.onClick.Invoke();
+                Assert.True(PlayerLoop.RunUntil(() => prospect.NameRef == "Alpha North" && Fields(panel).GetValueOrDefault("Name") == "Alpha North", 10f),
+                    $"renamed: {prospect.NameRef}, {Fields(panel).GetValueOrDefault("Name")}");
+                Assert.Equal(("Alpha North", "Alpha North"), (dataModal.ModalHeader, panel.Header.HeaderText.text));
 
                 // File > Import opens the Import modal.
                 MenuRow("File", "Import").onClick.Invoke();
@@ -124,6 +159,29 @@ namespace Dorvorio.Tests.Player
                 .Single(e => ((IMenuRow)PlayerStart.Get(e, "Key")).Label == label);
             return (Button)PlayerStart.Get(PlayerStart.Get(item, "Value"), "_button");
         }
+
+        /// <summary>Two clicks of the left mouse button at a screen point.</summary>
+        private static void DoubleClick(Vector3 screenPoint)
+        {
+            UnityEngine.Input.mousePosition = screenPoint;
+            PlayerLoop.Step(3);
+            for (var i = 0; i < 2; i++)
+            {
+                UnityEngine.Input.SetMouseButton(0, true);
+                PlayerLoop.Step(1);
+                UnityEngine.Input.SetMouseButton(0, false);
+                PlayerLoop.Step(1);
+            }
+        }
+
+        /// <summary>An info panel's side menu buttons by their labels.</summary>
+        private static Dictionary<string, Button> SideMenu(InfoPanel panel) => ((IEnumerable)PlayerStart.Get(panel, "_activeSideMenuButtons")).Cast<object>()
+            .GroupBy(b => ((TMP_Text)PlayerStart.Get(b, "_label")).text).ToDictionary(g => g.Key, g => (Button)PlayerStart.Get(g.First(), "_button"));
+
+        /// <summary>The fields an info panel's tabs list, by label.</summary>
+        private static Dictionary<string, string> Fields(InfoPanel panel) => ((IEnumerable)PlayerStart.Get(panel, "_tabs") ?? new object[0]).Cast<object>()
+            .SelectMany(t => (IEnumerable<InfoPanelList.ItemData>)PlayerStart.Get(PlayerStart.Get(t, "ViewModel"), "List") ?? new InfoPanelList.ItemData[0])
+            .GroupBy(i => i.Label).ToDictionary(g => g.Key, g => g.First().GetContent());
 
         /// <summary>A content record of the stand-in's store with one document-store item.</summary>
         private static void Item(string store, Guid id, string type, string fileName, string json)
