@@ -11,8 +11,7 @@ public enum GeoType
     None,
 
     /// <summary>
-    /// A single feature and a collection of features (their icons); added last so no value changes.
+    /// A collection of features (its icon); added last so no value changes.
     /// </summary>
-    Feature,
     FeatureCollection
 }

@@ -5,6 +5,7 @@ using System.Linq;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Player;
 using Dorvorio.Pres.Layers;
+using Dorvorio.Pres.MapObjects.GeoJson.Visualizers;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.Import;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels;
@@ -23,7 +24,7 @@ namespace Dorvorio.Tests.Player
 {
     /// <summary>
     /// The player's start against the API stand-in: sign-in through the login panel, the startup steps, the features of
-    /// the one data source drawn as map objects of its layer and in the map camera's view; then screens opened through
+    /// the one data source drawn as map objects of its layer and in the map camera's view, with no camera move; then screens opened through
     /// their own controls: a Windows menu toggle row, a double click on a feature (its info panel) and File > Import.
     /// </summary>
     public class PlayerStartTests : IClassFixture<ApiServerFixture>
@@ -74,6 +75,8 @@ namespace Dorvorio.Tests.Player
                 Assert.True(SceneInitBase.InitializationFinished);
                 var layer = LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Facilities");
                 Assert.Equal(new[] { "A", "B", "C" }, layer.MapObjects.Select(m => m.NameRef).OrderBy(n => n));
+                // They are drawn, a visualizer each, with no move of the camera (once their clusters are made).
+                Assert.True(PlayerLoop.RunUntil(() => Object.FindObjectsOfType<PointVisualizer>().Count(v => v.MapObject?.Layer == layer) == 3, 10f));
 
                 // The map camera looks down on them: each is on the screen.
                 var camera = CameraManager.Instance.MapCamera.Camera;

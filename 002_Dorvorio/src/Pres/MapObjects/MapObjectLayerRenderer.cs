@@ -85,7 +85,7 @@ namespace Dorvorio.Pres.MapObjects
             layer.Settings.WatchableZoomRange.OnValueChanged += SetVisibilityDirty;
             layer.Settings.WatchablePolygonRenderType.OnValueChanged += SetVisibilityDirty;
             
-            if (ClusterRenderer.ClustersOn && layer.DataType.GeoType() == Shared.Models.GeoJson.GeoType.Feature)
+            if (ClusterRenderer.ClustersOn && layer.DataType.GeoType() == Shared.Models.GeoJson.GeoType.Point)
             {
                 ClusterRenderer.OnScatterChanges += SetVisibilityDirty;
                 layer.Settings.WatchableUseClusters.OnValueChanged += SetVisibilityDirty;
@@ -352,7 +352,7 @@ namespace Dorvorio.Pres.MapObjects
             // During quit, static event unsubscription is skipped.
             if (_isQuitting) return;
             CamMan.OnCameraChangedLight -= SetVisibilityDirty;
-            if (_layer != null && _layer.DataType.GeoType() == Shared.Models.GeoJson.GeoType.Feature)
+            if (_layer != null && _layer.DataType.GeoType() == Shared.Models.GeoJson.GeoType.Point)
             {
                 ClusterRenderer.OnScatterChanges -= SetVisibilityDirty;
             }

@@ -235,6 +235,8 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content.Clusters
             localStopwatch.Restart();
 
             DirtyVisibility();
+            // The new leaves gave their points a cluster visibility, so the point layers draw again.
+            OnScatterChanges?.Invoke();
 
             PlatformSpecificCodeSwitcher.Log($"Clusters RefreshHierarchy: {totalStopwatch.ElapsedMilliseconds} total ms\n{string.Join("\n", _timeLogCache)}", false);
         }
