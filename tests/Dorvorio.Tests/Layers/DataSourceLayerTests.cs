@@ -14,8 +14,8 @@ using Xunit;
 namespace Dorvorio.Tests.Layers
 {
     /// <summary>
-    /// A data source's layers loaded, unloaded and loaded again, and a layer moved to another
-    /// source, through the data manager and loader the Layers modal uses.
+    /// A data source's layers loaded, unloaded and loaded again, a layer moved to another source,
+    /// and a source deleted, through the data manager and loader the Layers modal uses.
     /// </summary>
     public class DataSourceLayerTests : IClassFixture<ApiServerFixture>, IDisposable
     {
@@ -80,6 +80,20 @@ namespace Dorvorio.Tests.Layers
             Assert.Same(to, layer.Parent);
             Assert.Same(staying, from.SubLayers.Single());
             Assert.Equal(new[] { contentId }, to.SubLayers.Single().LayerContent);
+        }
+
+        [Fact]
+        public void ADeletedSourceStaysGoneWhenAFetchSentBeforeTheDeleteAnswersAfterIt()
+        {
+            var dataManager = Singleton<DataManager>.Instance;
+            var source = dataManager.CreateAndUploadNewDataSource(Guid.NewGuid(), "Doomed", string.Empty, new List<SubLayerDto>());
+            Assert.True(ApiServerFixture.RunFramesUntil(() => _session.StoredItems(source.ContentId).Any()), "source written");
+
+            // The Layers modal asks for the sources again when a source unloads, which the delete of a loaded one does first.
+            dataManager.GetDataSources();
+            dataManager.DeleteDataSourceAndAllContent(source);
+            Assert.True(ApiServerFixture.RunFramesUntil(() => !dataManager.IsLoadingDataSources.Value && !_session.ContentExists(source.ContentId)), "deleted");
+            Assert.DoesNotContain(dataManager.DataSources, d => d.ContentId == source.ContentId);
         }
 
         public void Dispose()

@@ -53,6 +53,12 @@ namespace Dorvorio.Core.Managers.AppManagers
         /// </summary>
         private readonly HashSet<Guid> _createdHere = new HashSet<Guid>();
 
+        /// <summary>
+        /// Sources deleted here: a fetch sent before their delete reached the cloud (the unload's
+        /// refresh) still lists them, and must not add them back.
+        /// </summary>
+        private readonly HashSet<Guid> _deletedHere = new HashSet<Guid>();
+
         private bool _dependenciesLoaded;
         private Action _onDependenciesLoaded;
 
@@ -143,7 +149,7 @@ namespace Dorvorio.Core.Managers.AppManagers
 
         private void SyncDataSources(List<DataSourceDto> dtos)
         {
-            foreach (var dto in dtos)
+            foreach (var dto in dtos.Where(d => !_deletedHere.Contains(d.ContentId)))
             {
                 _createdHere.Remove(dto.ContentId);
                 var dataSource = _dataSources.FirstOrDefault(d => d.ContentId.Equals(dto.ContentId));
@@ -310,6 +316,7 @@ namespace Dorvorio.Core.Managers.AppManagers
         /// </summary>
         public void DeleteDataSourceAndAllContent(IEditableDataSource dataSource)
         {
+            _deletedHere.Add(dataSource.ContentId);
             if (ContentManager.Instance.IsDataLoaded(dataSource.ContentId))
                 dataSource.UnloadAllData();
 
