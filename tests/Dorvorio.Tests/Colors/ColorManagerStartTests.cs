@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Managers.ContentManagers;
@@ -14,8 +15,8 @@ namespace Dorvorio.Tests.Colors
 {
     /// <summary>
     /// The start's call into ColorManager (MainSceneInit.StartLoadAndDraw) loads the colour library and the saved
-    /// colour maps, so a well's HcType value has its saved colour before any screen opens; and the sections' mapping
-    /// choices it reads back, kept in the user's preferences.
+    /// colour maps, so a well's HcType value has its saved colour before any screen opens (of the switched-on maps the
+    /// later in the user's order); and the sections' mapping choices it reads back, kept in the user's preferences.
     /// </summary>
     public class ColorManagerStartTests : IClassFixture<ApiServerFixture>, IDisposable
     {
@@ -69,6 +70,29 @@ namespace Dorvorio.Tests.Colors
             Fresh<ColorManager>();
             ColorManager.Instance.GetAttributeColorMapping();
             Assert.False(ColorManager.Instance.GetSectionLocalSetting("HcType").ColorSectionLocalUserSetting[mapping]);
+        }
+
+        [Fact]
+        public void OfTheSwitchedOnMappingsTheLaterInTheUsersOrderWinsAndTheDefaultIsUnderThem()
+        {
+            // The library's GAS (the section's "Default" mapping, made at the start) and two saved maps of GAS.
+            Item(Guid.NewGuid(), "ColorRGB", "CustomRgb.json", @"{ ""Type"": ""HcType"", ""Name"": ""GAS"", ""Color"": { ""R"": 220, ""G"": 0, ""B"": 0 } }");
+            var maps = new[] { ("Green gas", 200, 0), ("Blue gas", 0, 200) }.Select(m =>
+            {
+                var id = Guid.NewGuid();
+                Item(id, "ColorMap", "ColorMapping.json", $@"{{ ""Name"": ""{m.Item1}"", ""DataType"": ""Wellbore"", ""DataAttributeName"": ""HcType"",
+  ""MappedValues"": {{ ""GAS"": {{ ""ContentId"": ""{Guid.NewGuid()}"", ""Color"": {{ ""R"": 0, ""G"": {m.Item2}, ""B"": {m.Item3} }} }} }} }}");
+                return id;
+            }).ToArray();
+
+            // The user's order, as the start reads it back (the editor adds a new map at the end).
+            Fresh<ColorManager>();
+            Fresh<ColorDataModalServices>();
+            foreach (var id in maps)
+                ColorManager.Instance.AddUpdateColorMappingSetting("HcType", id, true);
+            ColorManager.Instance.GetAttributeColorMapping();
+            Assert.True(ApiServerFixture.RunFramesUntil(() => ColorManager.Instance.ColorRgbSections.Contains("HcType")), "library loaded");
+            Assert.Equal(new RGB(0, 0, 200), ColorManager.Instance.GetColor("HcType", "GAS"));
         }
 
         private static void Fresh<T>() where T : new() =>

@@ -127,7 +127,7 @@ namespace Dorvorio.Core.Managers.AppManagers
 
         /// <summary>
         /// The colour of each value (lower case) of a section: the switched-on mappings in the
-        /// user's order, the earlier one winning.
+        /// user's order, the later one winning, as the colour editor's drawer shows them.
         /// </summary>
         public Dictionary<string, RGB> CombinedColor(string sectionName)
         {
@@ -140,7 +140,6 @@ namespace Dorvorio.Core.Managers.AppManagers
                 foreach (var mapped in mapping.MappedValues)
                 {
                     var key = mapped.Key.ToLower();
-                    if (colors.ContainsKey(key)) continue;
                     var rgb = mapped.Value.Color ?? FindRgb(mapped.Value.ContentId);
                     if (rgb.HasValue)
                         colors[key] = rgb.Value;
@@ -155,14 +154,17 @@ namespace Dorvorio.Core.Managers.AppManagers
             var mappings = PresetColorMappings
                 .Where(m => string.Equals(m.DataAttributeName, sectionName, StringComparison.OrdinalIgnoreCase) && m.MappedValues != null)
                 .ToList();
+            // The "Default" mapping (made from the library with a new id at each start, so the
+            // user's order may not hold it) comes first, under the others, as in the colour
+            // editor's drawer.
             var setting = GetSectionLocalSetting(sectionName);
             if (setting?.ColorSectionLocalUserSetting == null || setting.ColorSectionLocalUserSetting.Count == 0)
-                return mappings;
+                return mappings.OrderBy(m => m.Name != "Default");
 
             var order = setting.ColorSectionLocalUserSetting.Keys.ToList();
             return mappings
                 .Where(m => !setting.ColorSectionLocalUserSetting.TryGetValue(m.ContentId, out var on) || on)
-                .OrderBy(m => order.Contains(m.ContentId) ? order.IndexOf(m.ContentId) : int.MaxValue);
+                .OrderBy(m => m.Name == "Default" ? -1 : order.Contains(m.ContentId) ? order.IndexOf(m.ContentId) : int.MaxValue);
         }
 
         private RGB? FindRgb(Guid contentId)
