@@ -3,11 +3,17 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Dorvorio.Core.Managers.AppManagers;
+using Dorvorio.Core.DataLayer;
 using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.IO.ApplicationSettings;
+using Dorvorio.Player;
+using Dorvorio.Pres.Layers;
+using Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers;
+using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView;
 using Dorvorio.Shared.Models.Internal.Colors;
 using Dorvorio.Startup;
 using Dorvorio.Tests.Api;
+using UnityEngine;
 using Xunit;
 using SignedInSession = Dorvorio.Tests.Import.SignedInSession;
 
@@ -16,7 +22,8 @@ namespace Dorvorio.Tests.Colors
     /// <summary>
     /// The start's call into ColorManager (MainSceneInit.StartLoadAndDraw) loads the colour library and the saved
     /// colour maps, so a well's HcType value has its saved colour before any screen opens (of the switched-on maps the
-    /// later in the user's order); and the sections' mapping choices it reads back, kept in the user's preferences.
+    /// later in the user's order); the sections' mapping choices it reads back, kept in the user's preferences; and what
+    /// a layer loaded before those answers can be coloured by.
     /// </summary>
     public class ColorManagerStartTests : IClassFixture<ApiServerFixture>, IDisposable
     {
@@ -53,14 +60,7 @@ namespace Dorvorio.Tests.Colors
         [Fact]
         public void AMappingChoiceMadeInTheEditorIsReadBackAtTheNextStart()
         {
-            var gotSettings = 0;
-            Action got = () => gotSettings++;
-            UserSettings.OnGotCloudUserSettings += got;
-            DataSettings.OnGotCloudDataSettings += got;
-            ApplicationSettings.Init();
-            Assert.True(ApiServerFixture.RunFramesUntil(() => gotSettings == 2), "user settings");
-            UserSettings.OnGotCloudUserSettings -= got;
-            DataSettings.OnGotCloudDataSettings -= got;
+            ReadUserSettings();
 
             // The editor switches a mapping off and keeps the section's choices; the next start reads them back.
             var mapping = Guid.NewGuid();
@@ -93,6 +93,58 @@ namespace Dorvorio.Tests.Colors
             ColorManager.Instance.GetAttributeColorMapping();
             Assert.True(ApiServerFixture.RunFramesUntil(() => ColorManager.Instance.ColorRgbSections.Contains("HcType")), "library loaded");
             Assert.Equal(new RGB(0, 0, 200), ColorManager.Instance.GetColor("HcType", "GAS"));
+        }
+
+        [Fact]
+        public void ALayerLoadedBeforeTheColourAnswersOffersTheSectionsTheyBring()
+        {
+            // A colour map of the facilities' Kind; the library (with the built-in Status colours) loads after the maps.
+            Item(Guid.NewGuid(), "ColorMap", "ColorMapping.json", @"{ ""Name"": ""Rig kinds"", ""DataType"": ""Facility"", ""DataAttributeName"": ""Kind"", ""MappedValues"": { } }");
+            Guid rig = Guid.NewGuid(), sourceId = Guid.NewGuid(), layerId = Guid.NewGuid();
+            Item(rig, "Facility", "Facility", $@"{{ ""type"": ""Feature"", ""geometry"": {{ ""type"": ""Point"", ""coordinates"": [ 2.1, 60.1 ] }},
+  ""properties"": {{ ""ContentId"": ""{rig}"", ""ContentType"": ""Facility"", ""DataType"": ""Facility"", ""Name"": ""A"", ""Kind"": ""Concrete Structure"", ""Status"": ""producing"" }} }}");
+            Item(sourceId, "DataSource", "DataSource.json", $@"{{ ""Name"": ""Rigs"", ""Description"": """", ""UpdatedOn"": ""2026-01-01T00:00:00Z"", ""SubLayers"": [ {{ ""ContentId"": ""{layerId}"",
+  ""Name"": ""Rigs"", ""Description"": """", ""NumberOfObjects"": 1, ""DataTypeInfoDto"": {{ ""Type"": ""Facility"", ""Kind"": ""Visualizable"", ""ContentType"": ""Facility"" }},
+  ""SetInfos"": [], ""LayerContent"": [ ""{rig}"" ] }} ] }}");
+
+            // As at the start (the user's settings, the map's cameras), but with the filter attributes in and the layer
+            // loaded before the colour answers are asked for.
+            ReadUserSettings();
+            if (UnityEngine.Object.FindObjectOfType<MapNavigationHandler>() == null)
+            {
+                var builder = new SceneBuilder(new[] { typeof(MapNavigationHandler).Assembly });
+                builder.AddToScene("MapNavigation", false, null, typeof(MapNavigationHandler)).GetComponentInChildren<Camera>(true).tag = "MainCamera";
+                builder.AddToScene("WellpathNavigation", false, null, typeof(WellpathNavigationHandler), typeof(WellpathViewHandler));
+                builder.ActivateScene();
+            }
+            FilterManager.Instance.GetAdvancedFilterAttributesFromCloud();
+            Assert.True(ApiServerFixture.RunFramesUntil(() => FilterManager.Instance.AdvancedFilterAttributes.Any(a => a.Attributes.Any(x => x.Name == "Status"))), "filter attributes");
+            Fresh<ColorManager>();
+            Fresh<ColorDataModalServices>();
+            var dataManager = Singleton<DataManager>.Instance;
+            dataManager.GetDataSources();
+            DataSource source = null;
+            Assert.True(ApiServerFixture.RunFramesUntil(() => (source = dataManager.DataSources.FirstOrDefault(d => d.ContentId == sourceId)) != null), "source");
+            Singleton<ContentManager>.Instance.ContentFactory.EnsureContent(source).LoadData(source.SubLayers);
+            MapObjectSubLayer layer = null;
+            Assert.True(ApiServerFixture.RunFramesUntil(() =>
+                (layer = LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().FirstOrDefault(l => l.ContentId == layerId))?.ColorableAttribute != null), "layer");
+
+            ColorManager.Instance.GetAttributeColorMapping();
+            Assert.True(ApiServerFixture.RunFramesUntil(() => layer.ColorableAttribute.AttributeWithPresetColor.Contains("Status")), "colour attributes");
+            Assert.Equal(new[] { "Kind", "Status" }, layer.ColorableAttribute.AttributeWithPresetColor.OrderBy(a => a));
+        }
+
+        private static void ReadUserSettings()
+        {
+            var gotSettings = 0;
+            Action got = () => gotSettings++;
+            UserSettings.OnGotCloudUserSettings += got;
+            DataSettings.OnGotCloudDataSettings += got;
+            ApplicationSettings.Init();
+            Assert.True(ApiServerFixture.RunFramesUntil(() => gotSettings == 2), "user settings");
+            UserSettings.OnGotCloudUserSettings -= got;
+            DataSettings.OnGotCloudDataSettings -= got;
         }
 
         private static void Fresh<T>() where T : new() =>

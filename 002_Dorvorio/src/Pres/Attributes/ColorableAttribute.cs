@@ -54,18 +54,23 @@ namespace Dorvorio.Pres.Attributes
             AttributeWithPresetColor = new[] { string.Empty };
             _attributeNames = new List<string>();
 
-            var filterAttributes = FilterManager.Instance.AdvancedFilterAttributes;
-            // When filter attributes are not loaded yet, resolution is deferred until
-            // FilterManager raises OnAvailableFilterAttribute; GetFilterAttribute unsubscribes
-            // once it has run to the end.
-            if ( filterAttributes.Count == 0)
+            // The colour sections come with the start's colour answers; resolution waits for them,
+            // so the list does not depend on which answer comes first.
+            Singleton<ColorManager>.Instance.CallOnColorDataLoaded(() =>
             {
-                FilterManager.Instance.OnAvailableFilterAttribute += GetFilterAttribute;
-            }
-            else
-            {
-                GetFilterAttribute(filterAttributes);
-            }
+                var filterAttributes = FilterManager.Instance.AdvancedFilterAttributes;
+                // When filter attributes are not loaded yet, resolution is deferred until
+                // FilterManager raises OnAvailableFilterAttribute; GetFilterAttribute unsubscribes
+                // once it has run to the end.
+                if ( filterAttributes.Count == 0)
+                {
+                    FilterManager.Instance.OnAvailableFilterAttribute += GetFilterAttribute;
+                }
+                else
+                {
+                    GetFilterAttribute(filterAttributes);
+                }
+            });
         }
         
         private void GetFilterAttribute(List<FilterAttributes> obj)

@@ -65,6 +65,10 @@ namespace Dorvorio.Core.Managers.AppManagers
 
         private readonly Dictionary<string, string> _attributeColorMappings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
+        /// <summary>The start's two colour answers (the library with its mappings, the attribute-to-section mapping) in so far.</summary>
+        private int _colorAnswers;
+        private Action _onColorDataLoaded;
+
         #region Attribute to section
 
         /// <summary>
@@ -75,18 +79,19 @@ namespace Dorvorio.Core.Managers.AppManagers
         {
             // The colour library and the saved mappings load with it, at the start.
             var colorData = Singleton<Dorvorio.Core.Managers.ContentManagers.ColorDataModalServices>.Instance;
+            colorData.GotColorDataFromCosmos += ColorAnswerArrived;
             LoadUserSettings();
             var filter = new SearchFilterDto(new[] { new QueryParameterDto("and", "ContentType", "=", AttributeColorMappingContentType) });
             SessionManager.Instance.WebClient.Search(filter, (req, res) =>
             {
-                if (res == null || !res.IsSuccess)
-                {
-                    Debug.LogError("ColorManager: failed getting attribute colour mappings. " + res?.DataAsText);
-                    return;
-                }
-
                 try
                 {
+                    if (res == null || !res.IsSuccess)
+                    {
+                        Debug.LogError("ColorManager: failed getting attribute colour mappings. " + res?.DataAsText);
+                        return;
+                    }
+
                     var result = JObject.Parse(res.DataAsText)["result"];
                     var mappings = result?.ToObject<AttributeColorMapping[]>() ?? Array.Empty<AttributeColorMapping>();
                     foreach (var mapping in mappings.Where(m => m?.Mappings != null))
@@ -97,7 +102,34 @@ namespace Dorvorio.Core.Managers.AppManagers
                 {
                     Debug.LogError("ColorManager: could not read attribute colour mappings. " + e.Message);
                 }
+                finally
+                {
+                    ColorAnswerArrived();
+                }
             });
+        }
+
+        /// <summary>
+        /// Runs the action once the start's colour answers are in (the sections and which attribute
+        /// uses which), at once if they are; what a layer can be coloured by is worked out then.
+        /// </summary>
+        public void CallOnColorDataLoaded(Action action)
+        {
+            if (_colorAnswers >= 2)
+            {
+                action?.Invoke();
+                return;
+            }
+
+            _onColorDataLoaded += action;
+        }
+
+        private void ColorAnswerArrived()
+        {
+            if (++_colorAnswers < 2) return;
+            var callbacks = _onColorDataLoaded;
+            _onColorDataLoaded = null;
+            callbacks?.Invoke();
         }
 
         /// <summary>Attribute name to colour section name.</summary>
