@@ -11,6 +11,7 @@ using Dorvorio.Player;
 using Dorvorio.Pres.Layers;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView;
+using Dorvorio.Pres.MapObjects.GeoJson.Visualizers;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
@@ -47,8 +48,8 @@ namespace Dorvorio.Tests.Player
 {
     /// <summary>
     /// The player's start against the API stand-in: sign-in through the login panel, the startup steps, the features of
-    /// the one data source drawn as map objects of its layer and in the map camera's view; then screens opened through
-    /// their own controls: a Windows menu toggle row, a panel dragged by its header onto another's bottom edge (it docks
+    /// the one data source drawn as map objects of its layer and in the map camera's view with no camera move; then screens
+    /// opened through their own controls: a Windows menu toggle row, a panel dragged by its header onto another's bottom edge (it docks
     /// below), a double click on a feature (its info panel), a saved prospect's info panel (its fields and side menu) and its
     /// data modal's rename, File > Import, a right-click on a wellbore (the list under the pointer, its row's position and
     /// well view buttons), the well view's pie and scatter widgets and the portfolio view.
@@ -135,6 +136,8 @@ namespace Dorvorio.Tests.Player
                 Assert.True(SceneInitBase.InitializationFinished);
                 var layer = LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Facilities");
                 Assert.Equal(new[] { "A", "B", "C" }, layer.MapObjects.Select(m => m.NameRef).OrderBy(n => n));
+                // They are drawn, a visualizer each, with no move of the camera (once their clusters are made).
+                Assert.True(PlayerLoop.RunUntil(() => Object.FindObjectsOfType<PointVisualizer>().Count(v => v.MapObject?.Layer == layer) == 3, 10f));
 
                 // The map camera looks down on them: each is on the screen.
                 var camera = CameraManager.Instance.MapCamera.Camera;

@@ -65,6 +65,10 @@ namespace Dorvorio.Core.Managers.AppManagers
 
         private readonly Dictionary<string, string> _attributeColorMappings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
+        /// <summary>The start's two colour answers (the library with its mappings, the attribute-to-section mapping) in so far.</summary>
+        private int _colorAnswers;
+        private Action _onColorDataLoaded;
+
         #region Attribute to section
 
         /// <summary>
@@ -75,18 +79,19 @@ namespace Dorvorio.Core.Managers.AppManagers
         {
             // The colour library and the saved mappings load with it, at the start.
             var colorData = Singleton<Dorvorio.Core.Managers.ContentManagers.ColorDataModalServices>.Instance;
+            colorData.GotColorDataFromCosmos += ColorAnswerArrived;
             LoadUserSettings();
             var filter = new SearchFilterDto(new[] { new QueryParameterDto("and", "ContentType", "=", AttributeColorMappingContentType) });
             SessionManager.Instance.WebClient.Search(filter, (req, res) =>
             {
-                if (res == null || !res.IsSuccess)
-                {
-                    Debug.LogError("ColorManager: failed getting attribute colour mappings. " + res?.DataAsText);
-                    return;
-                }
-
                 try
                 {
+                    if (res == null || !res.IsSuccess)
+                    {
+                        Debug.LogError("ColorManager: failed getting attribute colour mappings. " + res?.DataAsText);
+                        return;
+                    }
+
                     var result = JObject.Parse(res.DataAsText)["result"];
                     var mappings = result?.ToObject<AttributeColorMapping[]>() ?? Array.Empty<AttributeColorMapping>();
                     foreach (var mapping in mappings.Where(m => m?.Mappings != null))
@@ -97,7 +102,34 @@ namespace Dorvorio.Core.Managers.AppManagers
                 {
                     Debug.LogError("ColorManager: could not read attribute colour mappings. " + e.Message);
                 }
+                finally
+                {
+                    ColorAnswerArrived();
+                }
             });
+        }
+
+        /// <summary>
+        /// Runs the action once the start's colour answers are in (the sections and which attribute
+        /// uses which), at once if they are; what a layer can be coloured by is worked out then.
+        /// </summary>
+        public void CallOnColorDataLoaded(Action action)
+        {
+            if (_colorAnswers >= 2)
+            {
+                action?.Invoke();
+                return;
+            }
+
+            _onColorDataLoaded += action;
+        }
+
+        private void ColorAnswerArrived()
+        {
+            if (++_colorAnswers < 2) return;
+            var callbacks = _onColorDataLoaded;
+            _onColorDataLoaded = null;
+            callbacks?.Invoke();
         }
 
         /// <summary>Attribute name to colour section name.</summary>
@@ -127,7 +159,7 @@ namespace Dorvorio.Core.Managers.AppManagers
 
         /// <summary>
         /// The colour of each value (lower case) of a section: the switched-on mappings in the
-        /// user's order, the earlier one winning.
+        /// user's order, the later one winning, as the colour editor's drawer shows them.
         /// </summary>
         public Dictionary<string, RGB> CombinedColor(string sectionName)
         {
@@ -140,7 +172,6 @@ namespace Dorvorio.Core.Managers.AppManagers
                 foreach (var mapped in mapping.MappedValues)
                 {
                     var key = mapped.Key.ToLower();
-                    if (colors.ContainsKey(key)) continue;
                     var rgb = mapped.Value.Color ?? FindRgb(mapped.Value.ContentId);
                     if (rgb.HasValue)
                         colors[key] = rgb.Value;
@@ -155,14 +186,17 @@ namespace Dorvorio.Core.Managers.AppManagers
             var mappings = PresetColorMappings
                 .Where(m => string.Equals(m.DataAttributeName, sectionName, StringComparison.OrdinalIgnoreCase) && m.MappedValues != null)
                 .ToList();
+            // The "Default" mapping (made from the library with a new id at each start, so the
+            // user's order may not hold it) comes first, under the others, as in the colour
+            // editor's drawer.
             var setting = GetSectionLocalSetting(sectionName);
             if (setting?.ColorSectionLocalUserSetting == null || setting.ColorSectionLocalUserSetting.Count == 0)
-                return mappings;
+                return mappings.OrderBy(m => m.Name != "Default");
 
             var order = setting.ColorSectionLocalUserSetting.Keys.ToList();
             return mappings
                 .Where(m => !setting.ColorSectionLocalUserSetting.TryGetValue(m.ContentId, out var on) || on)
-                .OrderBy(m => order.Contains(m.ContentId) ? order.IndexOf(m.ContentId) : int.MaxValue);
+                .OrderBy(m => m.Name == "Default" ? -1 : order.Contains(m.ContentId) ? order.IndexOf(m.ContentId) : int.MaxValue);
         }
 
         private RGB? FindRgb(Guid contentId)
