@@ -550,6 +550,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
                 WellboreTaskbar.OnFlatOnAlignmentChanged = SetFlatOnAlignment;
                 WellboreTaskbar.OnDepthMdChanged = SetPathDepthMd;
                 WellboreTaskbar.OnCpiSharedWelltopsChanged = SetCpiSharedWelltops;
+                WellboreTaskbar.OnContentUpdate = RefreshTubesAndCpi;
+                WellboreTaskbar.OnLabelsUpdate = RefreshTubesAndCpi;
                 _actionsSubscribed = true;
             }
 
