@@ -208,6 +208,10 @@ namespace Dorvorio.Player
         /// <summary>Whether SceneInitBase.InitializationFinished is set.</summary>
         public static bool InitializationFinished => Get(T("Dorvorio.Startup.SceneInitBase"), "InitializationFinished") as bool? == true;
 
+        /// <summary>A builder of the program's objects with this start's lists (what the scene's prefabs hold beyond their fields).</summary>
+        public static SceneBuilder NewBuilder() => new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value),
+            ExtraChildren, PrefabFields, ArrayLengths, MenuFields, Values, ArrayNames, Holders);
+
         /// <summary>Points the program at the API, sets the data folder and builds the scene.</summary>
         public static void BuildScene(string apiBaseUrl, string dataFolder)
         {
@@ -215,7 +219,7 @@ namespace Dorvorio.Player
             DorvorioConstants.DevBaseUrl = DorvorioConstants.BetaBaseUrl = DorvorioConstants.ProdBaseUrl = url;
             Azure.StorageServices.StorageServiceClient.BlobEndpointFormat = url + "blob/{0}/"; // the updater's storage account, served by the stand-in
             Application.persistentDataPath = dataFolder;
-            var builder = new SceneBuilder(new[] { Program }, ExtraComponents.Where(e => e.Value.All(t => t != null)).ToDictionary(e => e.Key, e => e.Value), ExtraChildren, PrefabFields, ArrayLengths, MenuFields, Values, ArrayNames, Holders);
+            var builder = NewBuilder();
 
             var managers = new GameObject("Managers");
             builder.AddToScene("ScreenshotManager", false, null, typeof(AlmostEngine.Screenshot.ScreenshotManager)).transform.SetParent(managers.transform);

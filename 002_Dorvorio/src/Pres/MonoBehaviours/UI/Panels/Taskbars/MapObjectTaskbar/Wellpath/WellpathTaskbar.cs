@@ -553,9 +553,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.MapObjectTaskbar.Wellp
                         labeledElement.Text.text = "";
                         _payGrossElements.Add(wellbore, labeledElement);
                     }
-                    // Indexes Welltops with _selectedWelltopSource, which throws if the source is
-                    // not a key; it relies on the flat-on block having chosen a valid source.
-                    SetCpiWelltops(uiModel.Welltops?[_selectedWelltopSource]);
+                    // Falls back to the first source, as the flat-on block does, when the selected
+                    // one is not a key (one well: the flat-on block, which sets it, is skipped).
+                    SetCpiWelltops(uiModel.Welltops?[uiModel.Welltops.ContainsKey(_selectedWelltopSource)
+                                                        ? _selectedWelltopSource
+                                                        : uiModel.WelltopSources.FirstOrDefault()]);
 
                     _sharedWelltopsToggle.onValueChanged.AddListener(isOn => OnCpiSharedWelltopsChanged?.Invoke(isOn));
 
