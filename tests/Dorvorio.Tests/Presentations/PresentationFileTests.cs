@@ -11,8 +11,8 @@ using Xunit;
 namespace Dorvorio.Tests.Presentations
 {
     /// <summary>
-    /// A presentation written to a file and read back, and an image attached to a slide, through
-    /// PresentationManager and the slide's image reference.
+    /// A presentation written to a file and read back, its slides written as images, and an image attached to a
+    /// slide, through PresentationManager and the slide's image reference.
     /// </summary>
     [Collection(SignedInSession.Name)]
     public class PresentationFileTests
@@ -43,6 +43,22 @@ namespace Dorvorio.Tests.Presentations
             }
 
             Assert.Equal(new[] { "Overview", "Wells" }, presentations.GetAll().Single(p => p.Name == "Q4 review").Slides.Select(s => s.Name));
+        }
+
+        [Fact]
+        public void ExportAsImagesWritesAnImagePerSlide()
+        {
+            SignedInSession.SignIn(_server);
+            var presentations = PresentationManager.Instance;
+            // Named as a new slide is, after its creator and date ("ann@acme.test 12/14/2026").
+            var audit = AuditInfoUtils.GetCurrent();
+            var slides = Enumerable.Range(1, 3).Select(i => new Slide(new Slide.State
+                { Name = audit.CreatedBy + " " + audit.DateCreated.ToShortDateString(), SlideNumber = i, AuditInfo = audit }) { Thumbnail = new UnityEngine.Texture2D(8, 6) });
+            presentations.ActivatePresentation(Presentation.Load(Guid.NewGuid(), audit, "Images", slides.ToArray()));
+
+            using var folder = new SaveDialog(string.Empty);
+            presentations.ExportPresentationAsImagesWithFileBrowser();
+            Assert.True(ApiServerFixture.RunFramesUntil(() => Directory.GetFiles(folder.Target, "*.png").Length == 3, 20000), "one image per slide");
         }
 
         [Fact]

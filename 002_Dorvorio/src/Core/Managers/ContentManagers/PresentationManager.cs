@@ -636,10 +636,11 @@ namespace Dorvorio.Core.Managers.ContentManagers
                 yield return new WaitForSeconds(2.5f);
 
 #pragma warning disable 618
-                // File names use the 0-based position, for example "0 Intro".
+                // File names use the 0-based position, for example "0 Intro"; characters a file
+                // name can't hold (the "/" of a default name's date) become "_".
                 ImageUtils.SaveToDisk(slide.Thumbnail, path,
 #pragma warning restore 618
-                    index + " " + slide.Name
+                    index + " " + string.Join("_", slide.Name.Split(System.IO.Path.GetInvalidFileNameChars()))
                 );
             }
         }
