@@ -15,7 +15,7 @@ namespace Dorvorio.Tests.Api
 {
     /// <summary>
     /// Starts the API stand-in (stubs/DorvorioApiServer) on a free port of 127.0.0.1 with a
-    /// fresh data folder holding one tenant and one user, points DorvorioConstants' base URLs at
+    /// fresh data folder holding two tenants and their users, points DorvorioConstants' base URLs at
     /// it, and stops it at the end.
     /// </summary>
     public sealed class ApiServerFixture : IDisposable
@@ -24,6 +24,8 @@ namespace Dorvorio.Tests.Api
         public const string Password = "s3cret-pw";
         public const string TenancyName = "acme";
         public const int TenantId = 3;
+        /// <summary>A second user, in the fixture's tenant and in "borealis".</summary>
+        public const string TwoTenantEmail = "ole@acme.test";
 
         private Process _server;
 
@@ -32,9 +34,12 @@ namespace Dorvorio.Tests.Api
             DataFolder = Path.Combine(Path.GetTempPath(), "dorvorio-api-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataFolder);
             File.WriteAllText(Path.Combine(DataFolder, "users.json"), $@"{{
-  ""tenants"": [ {{ ""id"": {TenantId}, ""tenancyName"": ""{TenancyName}"", ""tenancyCode"": ""AC"", ""name"": ""Acme"", ""isActive"": true }} ],
+  ""tenants"": [ {{ ""id"": {TenantId}, ""tenancyName"": ""{TenancyName}"", ""tenancyCode"": ""AC"", ""name"": ""Acme"", ""isActive"": true }},
+                 {{ ""id"": 4, ""tenancyName"": ""borealis"", ""tenancyCode"": ""BO"", ""name"": ""Borealis"", ""isActive"": true }} ],
   ""users"": [ {{ ""id"": 11, ""tenantId"": {TenantId}, ""userName"": ""ann"", ""emailAddress"": ""{Email}"", ""password"": ""{Password}"",
-                ""name"": ""Ann"", ""surname"": ""Smith"", ""timezone"": ""UTC"" }} ]
+                ""name"": ""Ann"", ""surname"": ""Smith"", ""timezone"": ""UTC"" }},
+               {{ ""id"": 12, ""tenantId"": {TenantId}, ""userName"": ""ole"", ""emailAddress"": ""{TwoTenantEmail}"", ""password"": ""{Password}"" }},
+               {{ ""id"": 13, ""tenantId"": 4, ""userName"": ""ole"", ""emailAddress"": ""{TwoTenantEmail}"", ""password"": ""{Password}"" }} ]
 }}");
 
             // Port 0: the server binds a free port itself and names it, so no other process can take it in between.

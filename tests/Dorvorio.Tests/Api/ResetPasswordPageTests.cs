@@ -1,4 +1,7 @@
 using System.Reflection;
+using Dorvorio.Core.Managers.AppManagers;
+using Dorvorio.Player;
+using Dorvorio.Pres.MonoBehaviours.UI.Canvases;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.LoadingScreen;
 using TMPro;
@@ -9,7 +12,8 @@ using Xunit;
 namespace Dorvorio.Tests.Api
 {
     /// <summary>
-    /// The forgot-password page's tenant look-up through the session manager, against the API stand-in.
+    /// The forgot-password page's tenant look-up through the session manager, against the API stand-in, and what
+    /// closing it leaves to the login panel's sign-in.
     /// </summary>
     [Collection(SignedInSession.Name)]
     public class ResetPasswordPageTests
@@ -53,6 +57,32 @@ namespace Dorvorio.Tests.Api
             Application.logMessageReceived -= count;
             Assert.Equal(0, exceptions);
         }
+
+        [Fact]
+        public void ClosingThePageLeavesTheSessionOnTheTenantTheLoginPanelShows()
+        {
+            var builder = ProgramUi.Builder();
+            var canvas = builder.AddToScene("LoadingScreen", false, null, typeof(RectTransform), typeof(LoadingScreenCanvas)).GetComponent<LoadingScreenCanvas>();
+            builder.ActivateScene();
+            canvas.ShowLogInScreen();
+            var login = canvas.LogInPanel;
+            Get<TMP_InputField>(login, "_emailInputField").text = ApiServerFixture.TwoTenantEmail;
+            Get<Button>(login, "_continueFromEmailButton").onClick.Invoke();
+            Assert.True(ApiServerFixture.RunFramesUntil(() => SessionManager.Instance.HasMultipleTenants));
+
+            // The user picks the second tenant in the panel, opens the reset page (its look-up picks the first) and closes it.
+            typeof(LogInPanelUi).GetMethod("TenantSelectionChanged", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(login, new object[] { new[] { SessionManager.Instance.EligibleTenants[1] } });
+            Get<Button>(login, "_forgotCredentialsButton").onClick.Invoke();
+            Assert.True(ApiServerFixture.RunFramesUntil(() => Get<Button>(canvas.SendPwRequestPanel, "_sendBtn").interactable));
+            Assert.Equal(ApiServerFixture.TenancyName, SessionManager.Instance.CurrentUserTenantName);
+            Get<Button>(canvas.SendPwRequestPanel, "_closePanelBtn").onClick.Invoke();
+
+            Assert.Equal("borealis", SessionManager.Instance.CurrentUserTenantName);
+            Object.Destroy(canvas.gameObject);
+        }
+
+        private static T Get<T>(object target, string field) => (T)PlayerStart.Get(target, field);
 
         private static T Ui<T>(string name) where T : Component => new GameObject(name, typeof(RectTransform)).AddComponent<T>();
 

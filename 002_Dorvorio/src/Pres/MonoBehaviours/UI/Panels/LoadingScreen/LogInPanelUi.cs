@@ -70,6 +70,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LoadingScreen
         /// the reset page's look-ups raise the same session event, and this panel leaves them alone.
         /// </summary>
         private bool _ownTenantLookup;
+        /// <summary>
+        /// The tenant this panel shows; the reset page's tenant choice goes to the session, and closing that page puts
+        /// this one back (ResetPageClosed).
+        /// </summary>
+        private TenantIdNameModel _shownTenant;
 
         private UnityEngine.EventSystems.EventSystem _system => UnityEngine.EventSystems.EventSystem.current;
         
@@ -297,6 +302,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LoadingScreen
             if (tenantSelected)
             {
                 _selectedTenantVisuals.Init(tenant);
+                _shownTenant = tenant;
                 // Hides external sign-in immediately for the new tenant; OnHasAuthProvider shows
                 // it again if that tenant supports it.
                 RefreshTenantAdAuthEnabled(false, false);
@@ -439,6 +445,15 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LoadingScreen
             _loadingCanvas.SetLoginPage(LoadingScreenCanvas.LoginPage.ResetPassword, true);
         }
         
+        /// <summary>
+        /// The reset page is closed: the session's tenant goes back to the one this panel shows.
+        /// </summary>
+        public void ResetPageClosed()
+        {
+            if (_shownTenant != null)
+                SessionManager.Instance.SetTenant(_shownTenant);
+        }
+
         private void LoginError(string databaseErrorMsg)
         {
             string GetErrorMessage()

@@ -174,6 +174,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LoadingScreen
 			ResetInput();
 
 			_loadingCanvas.LogInPanel.SetInputInteractable(true);
+			_loadingCanvas.LogInPanel.ResetPageClosed();
 			_loadingCanvas.SetLoginPage(LoadingScreenCanvas.LoginPage.Login, true);
 			_notes.text = string.Empty;
 		}
