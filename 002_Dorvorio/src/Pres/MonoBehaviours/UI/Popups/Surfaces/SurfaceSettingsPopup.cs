@@ -570,7 +570,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups.Surfaces
             if (!_contoursToggle.isOn || _surfaceObject2D.SurfacePopupUserSettings.ContoursIntervalRange == contoursDistance) return;
             
             _surfaceObject2D.SurfacePopupUserSettings.ContoursIntervalRange = contoursDistance;
-            _surfaceObject2D.GeologicalSurface.GenerateContours(_surfaceObject2D.SurfacePopupUserSettings.ContoursToggle, loadingBar, _surfaceObject2D.GeologicalSurface);
+            _surfaceObject2D.GeologicalSurface.GenerateContours?.Invoke(_surfaceObject2D.SurfacePopupUserSettings.ContoursToggle, loadingBar, _surfaceObject2D.GeologicalSurface);
         }
         
         /// <summary>
