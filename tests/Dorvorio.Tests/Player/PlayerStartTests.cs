@@ -12,6 +12,9 @@ using Dorvorio.Pres.Layers;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView;
 using Dorvorio.Pres.MapObjects.GeoJson.Visualizers;
+using Dorvorio.Core.Import;
+using Dorvorio.IO.Import.FileParsers;
+using Dorvorio.Models.DataSourceLayer;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
@@ -37,6 +40,10 @@ using Dorvorio.Startup;
 using Dorvorio.Tests.Api;
 using GeoJSON.Net.Geometry;
 using Newtonsoft.Json.Linq;
+using Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.MapObjectTaskbar.Wellpath;
+using Dorvorio.Shared.Models.Internal.DataManagement;
+using Dorvorio.Shared.Models.Surfaces;
+using GeoJSON.Net.Feature;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -48,11 +55,12 @@ namespace Dorvorio.Tests.Player
 {
     /// <summary>
     /// The player's start against the API stand-in: sign-in through the login panel, the startup steps, the features of
-    /// the one data source drawn as map objects of its layer and in the map camera's view with no camera move; then screens
-    /// opened through their own controls: a Windows menu toggle row, a panel dragged by its header onto another's bottom edge (it docks
-    /// below), a double click on a feature (its info panel), a saved prospect's info panel (its fields and side menu) and its
-    /// data modal's rename, File > Import, a right-click on a wellbore (the list under the pointer, its row's position and
-    /// well view buttons), the well view's pie and scatter widgets and the portfolio view.
+    /// the one data source drawn as map objects of its layers and in the map camera's view with no camera move; then screens
+    /// opened through their own controls: a Windows menu toggle row, a panel dragged by its header onto another's bottom edge (it
+    /// docks below), a double click on a feature (its info panel), a saved prospect's info panel (its fields and side menu) and
+    /// its data modal's rename, File > Import, the contour interval of a surface out of view, a right-click on a wellbore (the
+    /// list under the pointer, its row's position and well view buttons), the well view's pie and scatter widgets, its wellpath
+    /// coloured by its welltops, and the portfolio view.
     /// </summary>
     public class PlayerStartTests : IClassFixture<ApiServerFixture>
     {
@@ -79,11 +87,13 @@ namespace Dorvorio.Tests.Player
   ""ReferenceContentName"": ""{f.Item1}"", ""ViewModel"": {{ ""Name"": ""{f.Item1}"", ""DataType"": ""Facility"", ""Tabs"": [ {{ ""TabType"": ""TextList"", ""Name"": ""General"", ""Content"": {{ ""Kind"": ""Concrete Structure"" }} }} ] }} }}");
                 return $@"""{id}""";
             }).ToList();
-            // A wellbore with a cuttings XRF file (a document reference whose stored link has expired: the program asks for a new
-            // one) and welltops of two levels, the second the longer.
+            // A wellbore with its path (a Petrel trace, the file its content lists), a cuttings XRF file (a document reference whose
+            // stored link has expired: the program asks for a new one) and welltops of two levels, the second the longer.
             var (wellId, docId, wellLayerId) = (Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());
             Item(store, wellId, "NpdWellbore", "Wellbore", $@"{{ ""type"": ""Feature"", ""geometry"": {{ ""type"": ""Point"", ""coordinates"": [ 2.3, 60.4 ] }},
-  ""properties"": {{ ""ContentId"": ""{wellId}"", ""ContentType"": ""NpdWellbore"", ""DataType"": ""Wellbore"", ""Name"": ""W-1"", ""Type"": ""EXPLORATION"", ""TD"": 2500, ""PlotSymbol"": ""1"" }} }}");
+  ""properties"": {{ ""ContentId"": ""{wellId}"", ""ContentType"": ""NpdWellbore"", ""DataType"": ""Wellbore"", ""Name"": ""W-1"", ""Type"": ""EXPLORATION"", ""TD"": 2500, ""PlotSymbol"": ""1"" }} }}", "WellpathRawData.dev",
+                "# WELL TRACE FROM PETREL\n# WELL NAME: W-1\n# XYZ TRACE IS GIVEN IN COORDINATE SYSTEM ED50-UTM31 Zone 31N\n MD X Y Z\n" +
+                string.Concat(Enumerable.Range(0, 21).Select(i => $" {i * 100} {489000 + i * 10} 6730000 {25 - i * 100}\n")));
             Item(store, docId, "DocumentReference", "documentReference", $@"{{ ""ReferenceContentId"": ""{wellId}"", ""Name"": ""CUTTINGS_XRF_1.LAS"", ""Extension"": "".LAS"",
   ""Url"": ""{_server.BaseUrl}files/{docId}/CUTTINGS_XRF_1.LAS"", ""Tag"": ""xrf"", ""Source"": ""Lanmedex"" }}", "CUTTINGS_XRF_1.LAS", "~Well information\n WELL. W-1 :\n" +
                 "~Curve information\n DEPTH.M :\n MgO.% :\n Al2O3.% :\n SiO2.% :\n K2O.% :\n CaO.% :\n TiO2.% :\n Fe2O3.% :\n~A\n 1000 2 15 60 3 5 1 6\n 1010 3 18 55 3 7 1 7\n");
@@ -202,6 +212,31 @@ namespace Dorvorio.Tests.Player
                 Assert.True(modal is ImportModal && modal.gameObject.activeInHierarchy);
                 ((Button)PlayerStart.Get(UiManager.Instance.Canvases.MainCanvas.ModalsContainer, "_closeButton")).onClick.Invoke();
 
+                // A surface imported out of view (no visualizer draws it): contours on and an interval typed in its settings.
+                var xyz = Path.Combine(dataPath, Guid.NewGuid() + ".xyz");
+                File.WriteAllText(xyz, string.Concat(Enumerable.Range(0, 300).Select(i => $"{440000 + i % 20 * 50} {7470000 + i / 20 * 50} {-2000 + i % 20 * 10}\n")));
+                FeatureCollection grid = null;
+                new SurfaceParser().ParseSurfaceFile(xyz, ConversionInfo.TryParseFromWktString("ED50 31"), Domain.Meter, (c, _) => grid = c);
+                Assert.True(PlayerLoop.RunUntil(() => grid != null, 30f));
+                var surfaces = Singleton<DataManager>.Instance.CreateAndUploadNewDataSource(Guid.NewGuid(), "Surfaces", string.Empty, new List<SubLayerDto>());
+                var tops = Singleton<DataManager>.Instance.CreateSubLayerForDataSource(surfaces, Guid.NewGuid(), "Tops", string.Empty, DataType.Surface, default, "t.xyz", new List<Guid>());
+                var model = new FeatureCollectionImportModel(grid);
+                model.SetDataType(DataType.Surface, false);
+                var import = new ImportLoader(tops, model.GetMappedCollection().Features.ToArray());
+                Assert.True(PlayerLoop.RunUntil(() => import.AllFinished.Value, 30f));
+                Singleton<ContentManager>.Instance.ContentFactory.EnsureContent(surfaces).LoadData(surfaces.SubLayers);
+                GeologicalSurface surface = null;
+                Assert.True(PlayerLoop.RunUntil(() => (surface = LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().SelectMany(l => l.MapObjects).OfType<GeologicalSurface>().FirstOrDefault()) != null, 30f));
+                // Its menu's "Surface settings" row, as the info panel and the right-click list show it.
+                var settingsRow = surface.GetOptions(false, (RectTransform)null).OfType<SubMenu>().Single(r => r.Label == "Surface settings");
+                var popup = settingsRow.GetSubMenuPopupPanel();
+                settingsRow.OnShowSubMenu(popup);
+                ((Toggle)PlayerStart.Get(popup, "_contoursToggle")).isOn = true;
+                var interval = (TMP_InputField)PlayerStart.Get(popup, "_contoursInputField");
+                interval.text = "40";
+                interval.onEndEdit.Invoke(interval.text);
+                Assert.Equal(40, surface.SurfaceObject2D.SurfacePopupUserSettings.ContoursIntervalRange);
+
                 // A right-click on the wellbore lists what is under the pointer; its row's position button centres and zooms on it.
                 var well = LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Wellbores").MapObjects.Single();
                 UnityEngine.Input.mousePosition = camera.WorldToScreenPoint(well.ActiveWorldPosition);
@@ -232,6 +267,17 @@ namespace Dorvorio.Tests.Player
                 }
 
                 Assert.True(Object.FindObjectOfType<PieChartWidget>().gameObject.activeInHierarchy && Object.FindObjectOfType<ScatterPlotWidget>().gameObject.activeInHierarchy);
+
+                // Its taskbar's colour and label toggles reach the wellpath.
+                WellpathViewer viewer = null;
+                Assert.True(PlayerLoop.RunUntil(() => (viewer = (PlayerStart.Get(view, "_activeViewers") as IList)?.Cast<WellpathViewer>()
+                    .FirstOrDefault(v => v.HasWelltopSources && v.Wellpath.HasTrajectoryData)) != null, 30f));
+                PlayerLoop.Step(10);
+                var taskbar = Object.FindObjectOfType<WellpathTaskbar>();
+                ((Toggle)PlayerStart.Get(taskbar, "_colorWellpthToggle")).isOn = true;
+                ((Toggle)PlayerStart.Get(taskbar, "_labelWellpathColorsToggle")).isOn = true;
+                Assert.NotEmpty((Array)PlayerStart.Get(PlayerStart.Get(viewer, "_visualizer"), "SubTubes"));
+                Assert.True((bool)PlayerStart.Get(PlayerStart.Get(viewer, "_wellpathColoring"), "ShowLabels"));
 
                 PortfolioViewPlotsOneAssetAndItsSavedScenario(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Fields").MapObjects.Single());
             }
