@@ -108,7 +108,8 @@ namespace Dorvorio.Tests.Player
                 PlayerLoop.Step(20);
                 Assert.True(MainPanels.IsOpen<LayersPanel>() && MainPanels.GetPanel<LayersPanel>().gameObject.activeInHierarchy);
 
-                // Windows > Inspector, its header dragged onto the docked Layers panel's bottom edge (screen (75, 4)): it docks below Layers.
+                // Windows > Inspector, its header dragged onto the docked Layers panel's bottom edge (screen (75, 4)): it docks below Layers,
+                // and keeps their column (not the map) when Layers closes.
                 MenuRow("Windows", "Inspector").onClick.Invoke();
                 PlayerLoop.Step(20);
                 var inspector = MainPanels.GetPanel<InspectorPanel>();
@@ -123,11 +124,13 @@ namespace Dorvorio.Tests.Player
                 ExecuteEvents.Execute(inspector.Header.gameObject, pointer, ExecuteEvents.endDragHandler);
                 PlayerLoop.Step(5);
                 Assert.Same(MainPanels.GetPanel<LayersPanel>(), inspector.GetAlignBlock(Alignment.Top));
+                var width = inspector.Width;
                 layersRow.onClick.Invoke();
                 PlayerLoop.Step(20);
                 Assert.False(MainPanels.IsOpen<LayersPanel>());
+                Assert.Equal(width, inspector.Width);
 
-                // A double click on a feature opens its info panel.
+                // A double click on a feature opens its info panel; its close button closes it (it lies over the wellbore).
                 var feature = layer.MapObjects.Single(m => m.NameRef == "A");
                 UnityEngine.Input.mousePosition = camera.WorldToScreenPoint(feature.ActiveWorldPosition);
                 PlayerLoop.Step(3);
@@ -140,6 +143,9 @@ namespace Dorvorio.Tests.Player
                 }
 
                 Assert.True(PlayerLoop.RunUntil(() => Object.FindObjectsOfType<InfoPanel>().Any(p => p.MapObject == feature && p.gameObject.activeInHierarchy), 10f));
+                var info = Object.FindObjectsOfType<InfoPanel>().Single(p => p.MapObject == feature);
+                info.Header.ClosePanelButton.onClick.Invoke();
+                Assert.True(PlayerLoop.RunUntil(() => !info.IsOpen, 5f));
 
                 // File > Import opens the Import modal.
                 MenuRow("File", "Import").onClick.Invoke();

@@ -306,7 +306,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables
 
                 oldParent.Refresh();
 
-                if (unDockingAdjacent && unDockingAdjacent.IsDocked)
+                // A group left with one block has handed it its own slot (ReplaceDockParent):
+                // that block already fills the span, and its anchors are no longer in the space of
+                // this block's, so only a neighbour still in the old group absorbs it.
+                if (unDockingAdjacent && unDockingAdjacent.IsDocked && unDockingAdjacent.DockParent == oldParent)
                 {
                     var previousSize = unDockingAdjacent.RectTr.rect.size;
 
