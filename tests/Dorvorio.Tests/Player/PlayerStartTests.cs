@@ -182,7 +182,7 @@ namespace Dorvorio.Tests.Player
                 Assert.False(MainPanels.IsOpen<LayersPanel>());
                 Assert.Equal(width, inspector.Width);
 
-                // A double click on a feature opens its info panel; its close button closes it (it lies over the wellbore).
+                // A double click on a feature opens its info panel; its close button closes it (it would lie over the wellbore).
                 var feature = layer.MapObjects.Single(m => m.NameRef == "A");
                 DoubleClick(camera.WorldToScreenPoint(feature.ActiveWorldPosition));
                 Assert.True(PlayerLoop.RunUntil(() => Object.FindObjectsOfType<InfoPanel>().Any(p => p.MapObject == feature && p.gameObject.activeInHierarchy), 10f));
@@ -210,6 +210,7 @@ namespace Dorvorio.Tests.Player
                 Assert.True(PlayerLoop.RunUntil(() => prospect.NameRef == "Alpha North" && Fields(panel).GetValueOrDefault("Name") == "Alpha North", 10f),
                     $"renamed: {prospect.NameRef}, {Fields(panel).GetValueOrDefault("Name")}");
                 Assert.Equal(("Alpha North", "Alpha North"), (dataModal.ModalHeader, panel.Header.HeaderText.text));
+                panel.Header.ClosePanelButton.onClick.Invoke();
 
                 // File > Import opens the Import modal.
                 MenuRow("File", "Import").onClick.Invoke();
@@ -217,31 +218,6 @@ namespace Dorvorio.Tests.Player
                 var modal = UiManager.Instance.Canvases.MainCanvas.ModalsContainer.CurrentOpenModal;
                 Assert.True(modal is ImportModal && modal.gameObject.activeInHierarchy);
                 ((Button)PlayerStart.Get(UiManager.Instance.Canvases.MainCanvas.ModalsContainer, "_closeButton")).onClick.Invoke();
-
-                // A surface imported out of view (no visualizer draws it): contours on and an interval typed in its settings.
-                var xyz = Path.Combine(dataPath, Guid.NewGuid() + ".xyz");
-                File.WriteAllText(xyz, string.Concat(Enumerable.Range(0, 300).Select(i => $"{440000 + i % 20 * 50} {7470000 + i / 20 * 50} {-2000 + i % 20 * 10}\n")));
-                FeatureCollection grid = null;
-                new SurfaceParser().ParseSurfaceFile(xyz, ConversionInfo.TryParseFromWktString("ED50 31"), Domain.Meter, (c, _) => grid = c);
-                Assert.True(PlayerLoop.RunUntil(() => grid != null, 30f));
-                var surfaces = Singleton<DataManager>.Instance.CreateAndUploadNewDataSource(Guid.NewGuid(), "Surfaces", string.Empty, new List<SubLayerDto>());
-                var tops = Singleton<DataManager>.Instance.CreateSubLayerForDataSource(surfaces, Guid.NewGuid(), "Tops", string.Empty, DataType.Surface, default, "t.xyz", new List<Guid>());
-                var model = new FeatureCollectionImportModel(grid);
-                model.SetDataType(DataType.Surface, false);
-                var import = new ImportLoader(tops, model.GetMappedCollection().Features.ToArray());
-                Assert.True(PlayerLoop.RunUntil(() => import.AllFinished.Value, 30f));
-                Singleton<ContentManager>.Instance.ContentFactory.EnsureContent(surfaces).LoadData(surfaces.SubLayers);
-                GeologicalSurface surface = null;
-                Assert.True(PlayerLoop.RunUntil(() => (surface = LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().SelectMany(l => l.MapObjects).OfType<GeologicalSurface>().FirstOrDefault()) != null, 30f));
-                // Its menu's "Surface settings" row, as the info panel and the right-click list show it.
-                var settingsRow = surface.GetOptions(false, (RectTransform)null).OfType<SubMenu>().Single(r => r.Label == "Surface settings");
-                var popup = settingsRow.GetSubMenuPopupPanel();
-                settingsRow.OnShowSubMenu(popup);
-                ((Toggle)PlayerStart.Get(popup, "_contoursToggle")).isOn = true;
-                var interval = (TMP_InputField)PlayerStart.Get(popup, "_contoursInputField");
-                interval.text = "40";
-                interval.onEndEdit.Invoke(interval.text);
-                Assert.Equal(40, surface.SurfaceObject2D.SurfacePopupUserSettings.ContoursIntervalRange);
 
                 // A right-click on the wellbore lists what is under the pointer; its row's position button centres and zooms on it.
                 var well = LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Wellbores").MapObjects.Single();
@@ -284,6 +260,31 @@ namespace Dorvorio.Tests.Player
                 ((Toggle)PlayerStart.Get(taskbar, "_labelWellpathColorsToggle")).isOn = true;
                 Assert.NotEmpty((Array)PlayerStart.Get(PlayerStart.Get(viewer, "_visualizer"), "SubTubes"));
                 Assert.True((bool)PlayerStart.Get(PlayerStart.Get(viewer, "_wellpathColoring"), "ShowLabels"));
+
+                // A surface imported out of view (no visualizer draws it): contours on and an interval typed in its settings.
+                var xyz = Path.Combine(dataPath, Guid.NewGuid() + ".xyz");
+                File.WriteAllText(xyz, string.Concat(Enumerable.Range(0, 300).Select(i => $"{440000 + i % 20 * 50} {7470000 + i / 20 * 50} {-2000 + i % 20 * 10}\n")));
+                FeatureCollection grid = null;
+                new SurfaceParser().ParseSurfaceFile(xyz, ConversionInfo.TryParseFromWktString("ED50 31"), Domain.Meter, (c, _) => grid = c);
+                Assert.True(PlayerLoop.RunUntil(() => grid != null, 30f));
+                var surfaces = Singleton<DataManager>.Instance.CreateAndUploadNewDataSource(Guid.NewGuid(), "Surfaces", string.Empty, new List<SubLayerDto>());
+                var tops = Singleton<DataManager>.Instance.CreateSubLayerForDataSource(surfaces, Guid.NewGuid(), "Tops", string.Empty, DataType.Surface, default, "t.xyz", new List<Guid>());
+                var model = new FeatureCollectionImportModel(grid);
+                model.SetDataType(DataType.Surface, false);
+                var import = new ImportLoader(tops, model.GetMappedCollection().Features.ToArray());
+                Assert.True(PlayerLoop.RunUntil(() => import.AllFinished.Value, 30f));
+                Singleton<ContentManager>.Instance.ContentFactory.EnsureContent(surfaces).LoadData(surfaces.SubLayers);
+                GeologicalSurface surface = null;
+                Assert.True(PlayerLoop.RunUntil(() => (surface = LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().SelectMany(l => l.MapObjects).OfType<GeologicalSurface>().FirstOrDefault()) != null, 30f));
+                // Its menu's "Surface settings" row, as the info panel and the right-click list show it.
+                var settingsRow = surface.GetOptions(false, (RectTransform)null).OfType<SubMenu>().Single(r => r.Label == "Surface settings");
+                var popup = settingsRow.GetSubMenuPopupPanel();
+                settingsRow.OnShowSubMenu(popup);
+                ((Toggle)PlayerStart.Get(popup, "_contoursToggle")).isOn = true;
+                var interval = (TMP_InputField)PlayerStart.Get(popup, "_contoursInputField");
+                interval.text = "40";
+                interval.onEndEdit.Invoke(interval.text);
+                Assert.Equal(40, surface.SurfaceObject2D.SurfacePopupUserSettings.ContoursIntervalRange);
 
                 PortfolioViewPlotsOneAssetAndItsSavedScenario(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Fields").MapObjects.Single());
             }
