@@ -162,7 +162,14 @@ namespace DorvorioApiServer
         private void SaveContent(Guid id, JsonObject content)
         {
             System.IO.Directory.CreateDirectory(Path.GetDirectoryName(ContentPath(id)));
-            File.WriteAllText(ContentPath(id), content.ToJsonString(Json));
+            WriteWhole(ContentPath(id), Encoding.UTF8.GetBytes(content.ToJsonString(Json)));
+        }
+
+        /// <summary>Writes a file whole: into a file beside it, then moved over it, so that no read (most are outside the lock) sees half of it.</summary>
+        private static void WriteWhole(string path, byte[] data)
+        {
+            File.WriteAllBytes(path + ".tmp", data);
+            File.Move(path + ".tmp", path, true);
         }
 
         /// <summary>Deletes a content with its files, items and permissions; false if there was none.</summary>
@@ -196,7 +203,7 @@ namespace DorvorioApiServer
             {
                 var content = GetContent(id) ?? throw new KeyNotFoundException($"Content {id} does not exist.");
                 System.IO.Directory.CreateDirectory(FilesFolder(id));
-                File.WriteAllBytes(Path.Combine(FilesFolder(id), fileName), data);
+                WriteWhole(Path.Combine(FilesFolder(id), fileName), data);
                 var files = content["files"] as JsonArray ?? new JsonArray();
                 if (!files.Any(f => (string)f == fileName))
                 {
@@ -233,7 +240,7 @@ namespace DorvorioApiServer
                 item["FileName"] = fileName;
                 item["TenantId"] = (int)content["tenantId"];
                 System.IO.Directory.CreateDirectory(CosmosFolder(id));
-                File.WriteAllText(Path.Combine(CosmosFolder(id), fileName + ".json"), item.ToJsonString(Json));
+                WriteWhole(Path.Combine(CosmosFolder(id), fileName + ".json"), Encoding.UTF8.GetBytes(item.ToJsonString(Json)));
                 return item;
             }
         }
@@ -317,7 +324,7 @@ namespace DorvorioApiServer
         private void SavePermissions(List<JsonObject> permissions)
         {
             var array = new JsonArray(permissions.Select(p => (JsonNode)p.DeepClone()).ToArray());
-            File.WriteAllText(PermissionsPath, array.ToJsonString(Json));
+            WriteWhole(PermissionsPath, Encoding.UTF8.GetBytes(array.ToJsonString(Json)));
         }
 
         /// <summary>Adds a grant, replacing one for the same content, kind and owner.</summary>

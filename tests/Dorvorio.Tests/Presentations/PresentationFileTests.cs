@@ -39,6 +39,10 @@ namespace Dorvorio.Tests.Presentations
                 {
                     presentations.ImportPresentationWithFileBrowser();
                     Assert.True(ApiServerFixture.RunFramesUntil(() => presentations.GetAll().Any(p => p.Name == "Q4 review")));
+                    // Imported again, it replaces the one in the list (the same content).
+                    var first = presentations.CurrentActive;
+                    presentations.ImportPresentationWithFileBrowser();
+                    Assert.True(ApiServerFixture.RunFramesUntil(() => presentations.CurrentActive != first));
                 }
             }
 

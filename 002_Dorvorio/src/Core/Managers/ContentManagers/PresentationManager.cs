@@ -85,6 +85,8 @@ namespace Dorvorio.Core.Managers.ContentManagers
         {
             ActivatePresentation(pres);
 
+            // A file exported from a presentation in the list replaces it, as its save overwrites that content.
+            _all.RemoveAll(x => x.ContentId.Equals(pres.ContentId));
             _all.Add(pres);
 
             if(saveToCloud)
