@@ -20,8 +20,9 @@ namespace DorvorioApiServer
     /// whose layer lists it), per data type, content type and source the summary of those values (FilterAttributes,
     /// made by the shared models' FilterAttributeExtraction), and per data type and content type of the raw records
     /// (ContentType "&lt;type&gt;Raw") the columns they hold (TableAttributes), and per saved asset (a feature with a raw
-    /// record) its info panel (InfoPanelData: the shared models' default panel of the raw record's fields). A stored
-    /// document of one of these kinds takes the place of the one derived for the same feature or key.
+    /// record, or a surface, whose feature holds its record) its info panel (InfoPanelData: the shared models' default
+    /// panel of the raw record's fields). A stored document of one of these kinds takes the place of the one derived for
+    /// the same feature or key.
     /// </summary>
     public static class Derived
     {
@@ -84,7 +85,11 @@ namespace DorvorioApiServer
             foreach (var feature in features.Where(f => !panelled.Contains(Store.GetString(f, "properties.ContentId"))))
             {
                 var properties = (JsonObject)Store.Get(feature, "properties");
-                if (raws.TryGetValue(Store.GetString(properties, "ContentId"), out var raw) && InfoPanel(properties, raw) is JsonObject panel)
+                // A surface keeps its record in its drawing feature; its panel shows all of it but the image.
+                var raw = raws.GetValueOrDefault(Store.GetString(properties, "ContentId")) ?? (Is(properties, "ContentType", "Surface")
+                    ? new JsonObject(properties.Where(p => p.Key != "OriginalImagePng").Select(p => KeyValuePair.Create(p.Key, p.Value?.DeepClone())))
+                    : null);
+                if (raw != null && InfoPanel(properties, raw) is JsonObject panel)
                 {
                     result.Add(panel);
                 }

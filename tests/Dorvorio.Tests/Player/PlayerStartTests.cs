@@ -60,7 +60,7 @@ namespace Dorvorio.Tests.Player
     /// docks below), a double click on a feature (its info panel), a saved prospect's info panel (its fields and side menu) and
     /// its data modal's rename, File > Import, the contour interval of a surface out of view, a right-click on a wellbore (the
     /// list under the pointer, its row's position and well view buttons), the well view's pie and scatter widgets, its wellpath
-    /// coloured by its welltops, and the portfolio view.
+    /// coloured by its welltops, the portfolio view, and a surface saved by an earlier start (its zoom, settings and info panel).
     /// </summary>
     public class PlayerStartTests : IClassFixture<ApiServerFixture>
     {
@@ -115,8 +115,16 @@ namespace Dorvorio.Tests.Player
             raw.Remove("ContentId");
             raw.Remove("ContentType");
             Item(store, Guid.NewGuid(), "ProspectRaw", "RawData.json", raw.ToString());
+            // A surface as an earlier start's import left it: its drawing feature (a 20 x 15 grid, ED50, UTM zone 31) and its images.
+            var (surfaceId, surfaceLayerId, png) = (Guid.NewGuid(), Guid.NewGuid(), "iVBORw0KGgoAAAANSUhEUgAAABQAAAAPCAYAAADkmO9VAAAACXBIWXMAAA7EAAAOxAGVKw4bAAAAKUlEQVR4nGNhYGD4z8vLy8DHx8eAjSZWDEaDDKQqGDVw1MBRA0cNxAoABUIEOcFkpwMAAAAASUVORK5CYII=");
+            Item(store, surfaceId, "Surface", "DrawingData.json", $@"{{ ""type"": ""Feature"", ""geometry"": {{ ""type"": ""MultiPolygon"", ""coordinates"": [ [ [ [1.97387, 58.37193],
+  [1.97405, 58.36564], [1.99029, 58.36577], [1.99011, 58.37206], [1.97387, 58.37193] ] ] ] }}, ""properties"": {{ ""ContentId"": ""{surfaceId}"", ""ContentType"": ""Surface"",
+  ""Name"": ""top_res"", ""DataType"": 5, ""UtmZone"": 31, ""UtmPosition"": {{ ""UtmX"": 439975.0, ""UtmY"": 6470725.0, ""Depth"": -2000.0, ""UtmZone"": 31 }}, ""Domain"": 1,
+  ""GeodeticDatum"": ""ED50"", ""SurfaceCoordinateUtilities"": {{ ""MaxWidth"": 20, ""MaxHeight"": 15, ""MinX"": 439975.0, ""MaxX"": 440975.0, ""MinY"": 6470725.0,
+  ""MaxY"": 6469975.0, ""MinValueDepth"": -2000.0, ""MaxValueDepth"": -1810.0 }}, ""OriginalImagePng"": ""{png}"" }} }}", "SurfaceMetadataRaw.json",
+                $@"{{ ""OriginalSurfaceImage"": ""{png}"", ""HeightMap"": ""{png}"", ""HillShade"": ""iVBORw0KGgoAAAANSUhEUgAAABQAAAAPCAYAAADkmO9VAAAACXBIWXMAAA7EAAAOxAGVKw4bAAAANElEQVR4nO3MoQ0AMAwDQUcK9f7ynBnARWWRSgr98MG1JM8MtqoKtp/vRhKNzwUMGDDg2gFnHAwH9ZACwgAAAABJRU5ErkJggg=="" }}");
             // The user's grants on the source and the prospect (the stand-in gives hand-written content its creator's at its start, before this).
-            File.WriteAllText(Path.Combine(store, "permissions.json"), "[" + string.Join(",", new[] { sourceId, prospectId }.Select(c => $@"{{ ""id"": ""{Guid.NewGuid()}"",
+            File.WriteAllText(Path.Combine(store, "permissions.json"), "[" + string.Join(",", new[] { sourceId, prospectId, surfaceId }.Select(c => $@"{{ ""id"": ""{Guid.NewGuid()}"",
   ""contentId"": ""{c}"", ""type"": 0, ""ownerId"": 11, ""tenantId"": {ApiServerFixture.TenantId}, ""canWrite"": true, ""isAdmin"": true }}")) + "]");
             Item(store, sourceId, "DataSource", "DataSource.json", $@"{{ ""Name"": ""Test source"", ""Description"": """", ""UpdatedOn"": ""2026-01-01T00:00:00Z"",
   ""SubLayers"": [ {{ ""ContentId"": ""{layerId}"", ""Name"": ""Facilities"", ""Description"": """", ""NumberOfObjects"": 3,
@@ -126,11 +134,13 @@ namespace Dorvorio.Tests.Player
     {{ ""ContentId"": ""{fieldLayerId}"", ""Name"": ""Fields"", ""Description"": """", ""NumberOfObjects"": 1,
     ""DataTypeInfoDto"": {{ ""Type"": ""Field"", ""Kind"": ""Visualizable"", ""ContentType"": ""NpdField"" }}, ""SetInfos"": [], ""LayerContent"": [ ""{fieldId}"" ] }},
     {{ ""ContentId"": ""{prospectLayerId}"", ""Name"": ""Prospects"", ""Description"": """", ""NumberOfObjects"": 1,
-    ""DataTypeInfoDto"": {{ ""Type"": ""Prospect"", ""Kind"": ""Visualizable"", ""ContentType"": ""Prospect"" }}, ""SetInfos"": [], ""LayerContent"": [ ""{prospectId}"" ] }} ] }}");
+    ""DataTypeInfoDto"": {{ ""Type"": ""Prospect"", ""Kind"": ""Visualizable"", ""ContentType"": ""Prospect"" }}, ""SetInfos"": [], ""LayerContent"": [ ""{prospectId}"" ] }},
+    {{ ""ContentId"": ""{surfaceLayerId}"", ""Name"": ""Saved tops"", ""Description"": """", ""NumberOfObjects"": 1,
+    ""DataTypeInfoDto"": {{ ""Type"": ""Surface"", ""Kind"": ""Visualizable"", ""ContentType"": ""Surface"" }}, ""SetInfos"": [], ""LayerContent"": [ ""{surfaceId}"" ] }} ] }}");
             // The user's last session had the layers loaded, so the start loads and draws them.
             Directory.CreateDirectory(Path.Combine(store, "prefs", "11"));
             File.WriteAllText(Path.Combine(store, "prefs", "11", "DataModalSettings.json"),
-                $@"{{ ""DataModalSettings"": {{ ""LoadedData"": {{ ""{sourceId}"": [ ""{layerId}"", ""{wellLayerId}"", ""{fieldLayerId}"", ""{prospectLayerId}"" ] }} }} }}");
+                $@"{{ ""DataModalSettings"": {{ ""LoadedData"": {{ ""{sourceId}"": [ ""{layerId}"", ""{wellLayerId}"", ""{fieldLayerId}"", ""{prospectLayerId}"", ""{surfaceLayerId}"" ] }} }} }}");
             // and its map view over the features: zoom 7 at (2.5 E, 60.5 N), in world units of the map's Web Mercator square.
             File.WriteAllText(Path.Combine(store, "prefs", "11", "preferences.json"),
                 @"{ ""Preferences"": { ""Navigation"": { ""ViewType"": ""Map"", ""X"": 1013.89, ""Y"": 0, ""Z"": 1424.8, ""Zoom"": 7, ""HasValue"": true } } }");
@@ -275,7 +285,7 @@ namespace Dorvorio.Tests.Player
                 Assert.True(PlayerLoop.RunUntil(() => import.AllFinished.Value, 30f));
                 Singleton<ContentManager>.Instance.ContentFactory.EnsureContent(surfaces).LoadData(surfaces.SubLayers);
                 GeologicalSurface surface = null;
-                Assert.True(PlayerLoop.RunUntil(() => (surface = LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().SelectMany(l => l.MapObjects).OfType<GeologicalSurface>().FirstOrDefault()) != null, 30f));
+                Assert.True(PlayerLoop.RunUntil(() => (surface = LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().SelectMany(l => l.MapObjects).OfType<GeologicalSurface>().FirstOrDefault(s => s.ContentId != surfaceId)) != null, 30f));
                 // Its menu's "Surface settings" row, as the info panel and the right-click list show it.
                 var settingsRow = surface.GetOptions(false, (RectTransform)null).OfType<SubMenu>().Single(r => r.Label == "Surface settings");
                 var popup = settingsRow.GetSubMenuPopupPanel();
@@ -287,6 +297,7 @@ namespace Dorvorio.Tests.Player
                 Assert.Equal(40, surface.SurfaceObject2D.SurfacePopupUserSettings.ContoursIntervalRange);
 
                 PortfolioViewPlotsOneAssetAndItsSavedScenario(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Fields").MapObjects.Single());
+                SavedSurfaceZoomsSettingsAndInfoPanel(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Saved tops").MapObjects.OfType<GeologicalSurface>().Single());
             }
             finally
             {
@@ -333,6 +344,30 @@ namespace Dorvorio.Tests.Player
             Assert.True(PlayerLoop.RunUntil(() => previews.Count == 1, 10f));
             ((Button)PlayerStart.Get(previews.Values.Cast<object>().Single(), "_loadScenarioButton")).onClick.Invoke();
             Assert.True(PlayerLoop.RunUntil(Plotted, 20f));
+        }
+
+        /// <summary>
+        /// Back on the map (the well view's exit button), the saved surface, out of view: its menu's "Zoom to position" brings it into view
+        /// drawn with its height map, "Surface settings" opens on it, and "Open info window" opens its info panel with its side menu.
+        /// </summary>
+        private static void SavedSurfaceZoomsSettingsAndInfoPanel(GeologicalSurface surface)
+        {
+            ((Button)PlayerStart.Get(UiManager.Instance.Canvases.MainCanvas.MainTaskbar.ViewTaskbars, "_exitButton")).onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => !CameraManager.Instance.InCameraSwitchTransition, 5f));
+            bool Drawn() => Object.FindObjectsOfType<SurfaceVisualizer>().Any(v => v.MapObject == surface &&
+                v.GetComponentsInChildren<Renderer>().Any(r => r.sharedMaterial?.GetTexture("_HeightMap")?.width == 20));
+            Assert.False(Drawn());
+            var rows = surface.GetOptions(true, (RectTransform)null);
+            rows.OfType<LabeledAction>().Single(r => r.Label == "Zoom to position").CallAction();
+            Assert.True(PlayerLoop.RunUntil(Drawn, 10f));
+            var settingsRow = rows.OfType<SubMenu>().Single(r => r.Label == "Surface settings");
+            var popup = settingsRow.GetSubMenuPopupPanel();
+            settingsRow.OnShowSubMenu(popup);
+            Assert.Equal("top_res", ((TMP_Text)PlayerStart.Get(popup, "_surfaceNameText")).text);
+            rows.OfType<LabeledAction>().Single(r => r.Label == "Open info window").CallAction();
+            InfoPanel panel = null;
+            Assert.True(PlayerLoop.RunUntil(() => (panel = Object.FindObjectsOfType<InfoPanel>().FirstOrDefault(p => p.MapObject == surface && p.gameObject.activeInHierarchy)) != null &&
+                SideMenu(panel).ContainsKey("Surface settings"), 10f));
         }
 
         /// <summary>The button of a menu row (built at runtime by the menu bar), with its group opened as a click on the group would.</summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dorvorio.Core.DataLayer;
+using Dorvorio.Core.Managers;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.IO.DataSources;
 using Dorvorio.Pres.Layers;
@@ -113,6 +114,15 @@ namespace Dorvorio.Pres.Content
 
                 if (created.Any(m => m.ContentId.Equals(id)))
                     continue;
+
+                // A saved surface's display state (its textures and settings) is loaded first, and its map object made
+                // once that is there (while the content is still loaded), so its visualizer finds it.
+                var surfaceManager = DataManagerFactory.GetSurfaceManager();
+                if (mapLayer.DataType == DataType.Surface && surfaceManager.GetSurface(id) == null)
+                {
+                    surfaceManager.GetSurfaceRawFromCloud(id, (req, res) => { if (Layer != null) CreateOrUpdate(new[] { feature }, layer, false); });
+                    continue;
+                }
 
                 try
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using BestHTTP;
 using Dorvorio;
 using Dorvorio.Shared.Models.Surfaces;
 using Dorvorio.Surfaces;
@@ -18,6 +19,7 @@ namespace Dorvorio.Pres.Surfaces
         byte[] CreateZipFromByteArray(byte[] data, string entryName);
         SurfaceSettingsPresentation GetCurrentSurfaceSetting();
         SurfaceObject2D? GetSurface(Guid surfaceContentId);
+        void GetSurfaceRawFromCloud(Guid id, Action<HTTPRequest, HTTPResponse> onLoaded);
         void GetSurfaceContoursFromCloud(SurfaceClient surfaceClient, int interval, Action<SurfaceContours> onLoaded);
         void GetSurfaceMetaImageFile(Guid surfaceContentId, byte[] rawXyzFileByte, string fileName, int utmZone, bool isSouthernHemisphere, string datum, SurfaceManager.OnGettingOriginalImgFinishedDelegate callback);
         SurfaceCloudServices LoadZmapPlusSurface(string surfacePath, Guid contentId);
