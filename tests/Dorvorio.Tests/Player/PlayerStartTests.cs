@@ -18,6 +18,8 @@ using Dorvorio.Models.DataSourceLayer;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
+using Dorvorio.Pres.MonoBehaviours.UI.Components.Layers;
+using Dorvorio.Pres.MonoBehaviours.UI.Popups;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.Import;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels;
@@ -260,6 +262,11 @@ namespace Dorvorio.Tests.Player
                 ((Toggle)PlayerStart.Get(taskbar, "_labelWellpathColorsToggle")).isOn = true;
                 Assert.NotEmpty((Array)PlayerStart.Get(PlayerStart.Get(viewer, "_visualizer"), "SubTubes"));
                 Assert.True((bool)PlayerStart.Get(PlayerStart.Get(viewer, "_wellpathColoring"), "ShowLabels"));
+                // A label per welltop of the chosen source, gone when the toggle is off.
+                var wellLabels = (RectTransform)PlayerStart.Get(view, "_labelsContainer");
+                Assert.Equal(new[] { "NORDLAND GP: 900m" }, wellLabels.GetComponentsInChildren<WellpathLabel>().Select(l => l.Text));
+                ((Toggle)PlayerStart.Get(taskbar, "_labelWellpathColorsToggle")).isOn = false;
+                Assert.Empty(wellLabels.GetComponentsInChildren<WellpathLabel>());
 
                 // A surface imported out of view (no visualizer draws it): contours on and an interval typed in its settings.
                 var xyz = Path.Combine(dataPath, Guid.NewGuid() + ".xyz");
@@ -285,6 +292,22 @@ namespace Dorvorio.Tests.Player
                 interval.text = "40";
                 interval.onEndEdit.Invoke(interval.text);
                 Assert.Equal(40, surface.SurfaceObject2D.SurfacePopupUserSettings.ContoursIntervalRange);
+
+                // File > Load data, the surfaces layer's menu > Move layer: the first source the user can write to is shown, and Move moves the layer there.
+                MenuRow("File", "Load data").onClick.Invoke();
+                PlayerLoop.Step(20);
+                var layerRow = UiManager.Instance.Canvases.MainCanvas.ModalsContainer.CurrentOpenModal.GetComponentsInChildren<LayerInputButton>(true).Single(b => PlayerStart.Get(b, "_layer") == tops);
+                ((Button)PlayerStart.Get(layerRow.GetComponentsInParent<LayerInputButton>(true)[1], "_expandButton")).onClick.Invoke();
+                PlayerLoop.Step(2);
+                ExecuteEvents.Execute(((Button)PlayerStart.Get(layerRow, "_menuButton")).gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+                var moveRow = ((IEnumerable)PlayerStart.Get(PlayerStart.Get(((Delegate)PlayerStart.Get(typeof(LayerInputButton), "OptionsPopup")).DynamicInvoke(), "_optionsLayout"), "_activeItems"))
+                    .Cast<object>().Single(e => ((IMenuRow)PlayerStart.Get(e, "Key")).Label == "Move layer");
+                Click((Component)PlayerStart.Get(PlayerStart.Get(moveRow, "Value"), "_trigger"));
+                var move = (Button)PlayerStart.Get(Object.FindObjectOfType<ReParentLayerPopup>(), "_moveButton");
+                Assert.True(PlayerLoop.RunUntil(() => move.interactable, 10f), "move offered");
+                move.onClick.Invoke();
+                Assert.True(PlayerLoop.RunUntil(() => tops.Parent.Name == "Test source" && tops.Parent.SubLayers.Contains(tops), 10f), tops.Parent.Name);
+                ((Button)PlayerStart.Get(UiManager.Instance.Canvases.MainCanvas.ModalsContainer, "_closeButton")).onClick.Invoke();
 
                 PortfolioViewPlotsOneAssetAndItsSavedScenario(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Fields").MapObjects.Single());
             }

@@ -127,14 +127,14 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups
             }
             _renderedDataSources = _allDataSources.Where(FilterDataSources).ToArray();
 
-            _dataSourceDropdown.SetOptions(_renderedDataSources.Select(d => d.Name).ToArray());
-            // The index refers to _renderedDataSources. The options above are built from the same
-            // array, so the two stay aligned.
+            // The index refers to _renderedDataSources. The options below are built from the same
+            // array, so the two stay aligned; their first value is raised through this handler.
             _dataSourceDropdown.OnValueChanged = index =>
             {
                 _selectedDataSource = _renderedDataSources[index];
                 RefreshCanMove();
             };
+            _dataSourceDropdown.SetOptions(_renderedDataSources.Select(d => d.Name).ToArray());
         }
 
         private void ConfirmMove()

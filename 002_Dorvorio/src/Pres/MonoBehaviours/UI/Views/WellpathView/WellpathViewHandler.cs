@@ -551,7 +551,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
                 WellboreTaskbar.OnDepthMdChanged = SetPathDepthMd;
                 WellboreTaskbar.OnCpiSharedWelltopsChanged = SetCpiSharedWelltops;
                 WellboreTaskbar.OnContentUpdate = RefreshTubesAndCpi;
-                WellboreTaskbar.OnLabelsUpdate = RefreshTubesAndCpi;
+                WellboreTaskbar.OnLabelsUpdate = () => { _labelsDirty = true; RefreshTubesAndCpi(); };
                 _actionsSubscribed = true;
             }
 
@@ -945,6 +945,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
         // For persistent labels that cannot fit within the depth space
         private void RefreshLabels()
         {
+            RedrawLabels(false);
         }
 
         private void TryRedrawLabels()
@@ -956,6 +957,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
         private void RedrawLabels(bool limitLabels)
         {
             ClearLabels();
+            var showSettings = GetCurrentShowSettings();
+            _activeViewers.ForEach(w => w.RefreshLabels(showSettings, limitLabels));
         }
 
         public void ClearLabels()
