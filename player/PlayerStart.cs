@@ -38,6 +38,8 @@ namespace Dorvorio.Player
             // A list input's pooled items switch their own size fitter (ListSelectionInput.GetAndInitUiItem).
             ["ListSelectionInput._itemPrefab"] = new[] { typeof(ContentSizeFitter) },
             ["ProgressBar"] = new[] { T("Michsky.UI.ModernUIPack.UIManagerProgressBar, ModernUIPack") },
+            // A map label lets the pointer through to the map (NonUiElement): its parts and the tool controls the code puts under it take no raycasts.
+            ["ObjectLabel"] = new[] { typeof(CanvasGroup) },
             // A bare rect of a prefab is mostly a panel or a bar with its Image; Unity's UI menu gives these controls an Image as their background.
             ["RectTransform"] = new[] { typeof(Image) },
             ["Button"] = new[] { typeof(Image) },
@@ -165,14 +167,17 @@ namespace Dorvorio.Player
 
         /// <summary>
         /// Plain values the inspector sets in a field's part: the ratio categories of the element ratio input, one of each; the surface
-        /// settings' interval dropdown with its band counts (the code reads the selected option before it rebuilds them); and, by
-        /// "Control.field", what Unity's UI menu sets in the library controls it makes.
+        /// settings' interval dropdown with its band counts (the code reads the selected option before it rebuilds them); by
+        /// "Control.field", what Unity's UI menu sets in the library controls it makes; and, by "Class.Component.field", what a prefab
+        /// sets in a component that ExtraComponents gives it (a map label's canvas group, which blocks no raycasts).
         /// </summary>
         private static readonly Dictionary<string, object> Values = new[] { ("_sand", "Sand"), ("_shaleCarb", "ShaleCarbonate"), ("_bioProd", "BiogenicProd"),
             ("_orgPres", "OrganicPres"), ("_provDepos", "ProvDeposit"), ("_none", "NotSet") }
             .ToDictionary(c => "ElementRatioSelectionInput." + c.Item1 + ".RatioCategory", c => Enum.Parse(T("Dorvorio.Pres.MonoBehaviours.UI.Utility.Elements.RatioCategory"), c.Item2))
             .Append(new KeyValuePair<string, object>("SurfaceSettingsPopup._labeledDropDownDepthInterval.DropdownTmp.options",
                 Enum.GetNames(T("Dorvorio.Surfaces.SurfaceObject2D+ColorsRange")).Select(n => new TMPro.TMP_Dropdown.OptionData(n.TrimStart('_'))).ToList()))
+            // A map label's canvas group lets the pointer through to the map.
+            .Append(new KeyValuePair<string, object>("ObjectLabel.CanvasGroup.m_BlocksRaycasts", false))
             // A dropdown made from Unity's UI menu carries the menu's three options, the first selected.
             .Append(new KeyValuePair<string, object>("TMP_Dropdown.m_Options", (Func<object>)(() => new TMPro.TMP_Dropdown.OptionDataList
                 { options = new[] { "Option A", "Option B", "Option C" }.Select(o => new TMPro.TMP_Dropdown.OptionData(o)).ToList() })))

@@ -47,7 +47,8 @@ namespace Dorvorio.Player
         /// field of an engine or UI library component (or of a program control made from one); the library component's
         /// other fields keep their defaults (art gets placeholders). values
         /// ("Class.field.member") are plain values the inspector sets in a field's [Serializable] struct or class, or ("Control.field")
-        /// what Unity's UI menu sets in a library control (a Func makes each control its own); arrayNames
+        /// what Unity's UI menu sets in a library control (a Func makes each control its own), or ("Class.Component.field") what the
+        /// prefab sets in a component that extraComponents gives the class; arrayNames
         /// gives the names of an array's elements, where the code finds them by name; holders ("Class.field") names the holder
         /// that objects which the prefab lays out together share, where the code goes to their parent (otherwise each its own).
         /// </summary>
@@ -158,7 +159,13 @@ namespace Dorvorio.Player
             {
                 foreach (var t in _extraComponents[withExtra].Where(t => go.GetComponent(t) == null))
                 {
-                    Fill(AddComponent(go, t), t, MaxDepth - 2, false);
+                    var extra = AddComponent(go, t);
+                    Fill(extra, t, MaxDepth - 2, false);
+                    // What the prefab sets in it ("Class.Component.field").
+                    foreach (var set in _values.Where(v => v.Key.StartsWith(withExtra + "." + t.Name + ".", StringComparison.Ordinal)))
+                    {
+                        t.GetField(set.Key.Substring(withExtra.Length + t.Name.Length + 2), InstanceFields)?.SetValue(extra, set.Value);
+                    }
                 }
             }
 

@@ -25,6 +25,8 @@ using Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.Inspector;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.LayerPanel;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars;
+using Dorvorio.Pres.MonoBehaviours.UI.Widgets.ToolsWidget;
+using Dorvorio.Pres.MonoBehaviours.Map.MapTools;
 using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView;
 using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Plotting;
 using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets;
@@ -189,6 +191,7 @@ namespace Dorvorio.Tests.Player
                 var info = Object.FindObjectsOfType<InfoPanel>().Single(p => p.MapObject == feature);
                 info.Header.ClosePanelButton.onClick.Invoke();
                 Assert.True(PlayerLoop.RunUntil(() => !info.IsOpen, 5f));
+                RulerMeasuresBetweenTwoClickedPoints();
 
                 // The saved prospect's info panel (a double click) shows its fields and its side menu.
                 var prospect = LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Prospects").MapObjects.Single();
@@ -333,6 +336,25 @@ namespace Dorvorio.Tests.Player
             Assert.True(PlayerLoop.RunUntil(() => previews.Count == 1, 10f));
             ((Button)PlayerStart.Get(previews.Values.Cast<object>().Single(), "_loadScenarioButton")).onClick.Invoke();
             Assert.True(PlayerLoop.RunUntil(Plotted, 20f));
+        }
+
+        /// <summary>
+        /// Widgets > Tools and the Tools widget's Ruler row, then the pointer on the map beside its centre (where the tool's label and its controls sit): a
+        /// click (the tool starts on release) and a click again (the first point), a double click 60 px to the right (the second point,
+        /// and the end): the ruler has two points and its total label shows the distance between the clicked spots in km.
+        /// </summary>
+        private static void RulerMeasuresBetweenTwoClickedPoints()
+        {
+            MenuRow("Widgets", "Tools").onClick.Invoke();
+            PlayerLoop.Step(10);
+            ((ToolsWidgetGroup)PlayerStart.Get(Object.FindObjectOfType<ToolsWidget>(), "_rulersGroup")).Buttons[0].onClick.Invoke();
+            var spots = new[] { -30, 30 }.Select(dx => new Vector3(Screen.width / 2f + dx, Screen.height / 2f + 20)).ToList();
+            spots.ForEach(DoubleClick);
+            var ruler = Object.FindObjectsOfType<RulerToolObject>().Single();
+            var geo = spots.Select(p => MapManager.Instance.WorldToGeoPosition(MapManager.Instance.ScreenRayToWorldPosition(p))).ToList();
+            var total = (PlayerStart.Get(ruler, "_totalLengthLabel") as TMP_Text)?.text;
+            Assert.True(ruler.PointsCount == 2 && total.EndsWith(" km") && Math.Abs(double.Parse(total.Split(' ')[1]) - geo[0].GetGeoDistance(geo[1])) < 0.5,
+                $"{ruler.PointsCount} points: {total}");
         }
 
         /// <summary>The button of a menu row (built at runtime by the menu bar), with its group opened as a click on the group would.</summary>

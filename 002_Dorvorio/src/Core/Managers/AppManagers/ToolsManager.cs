@@ -287,7 +287,7 @@ namespace Dorvorio.Core.Managers.AppManagers {
         }
 
         public void ReadyRadiusRulerTool() {
-            NewRadiusRuler().Init().WorldPosition = MapManager.Instance.ScreenRayToWorldPosition(_input.MousePosition);
+            NewRadiusRuler().Init(true).WorldPosition = MapManager.Instance.ScreenRayToWorldPosition(_input.MousePosition);
         }
 
         private void NewPolygonTool(LineToolObjectBase.DrawType drawType) {
