@@ -204,6 +204,7 @@ namespace Dorvorio.Tests.Player
                 info.Header.ClosePanelButton.onClick.Invoke();
                 Assert.True(PlayerLoop.RunUntil(() => !info.IsOpen, 5f));
                 RulerMeasuresBetweenTwoClickedPoints();
+                PolygonDrawnWithTheToolsIsShown();
 
                 // The saved prospect's info panel (a double click) shows its fields and its side menu.
                 var prospect = LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Prospects").MapObjects.Single();
@@ -407,12 +408,26 @@ namespace Dorvorio.Tests.Player
             PlayerLoop.Step(10);
             ((ToolsWidgetGroup)PlayerStart.Get(Object.FindObjectOfType<ToolsWidget>(), "_rulersGroup")).Buttons[0].onClick.Invoke();
             var spots = new[] { -30, 30 }.Select(dx => new Vector3(Screen.width / 2f + dx, Screen.height / 2f + 20)).ToList();
-            spots.ForEach(DoubleClick);
+            spots.ForEach(p => DoubleClick(p));
             var ruler = Object.FindObjectsOfType<RulerToolObject>().Single();
             var geo = spots.Select(p => MapManager.Instance.WorldToGeoPosition(MapManager.Instance.ScreenRayToWorldPosition(p))).ToList();
             var total = (PlayerStart.Get(ruler, "_totalLengthLabel") as TMP_Text)?.text;
             Assert.True(ruler.PointsCount == 2 && total.EndsWith(" km") && Math.Abs(double.Parse(total.Split(' ')[1]) - geo[0].GetGeoDistance(geo[1])) < 0.5,
                 $"{ruler.PointsCount} points: {total}");
+        }
+
+        /// <summary>
+        /// The Tools widget's Click draw row, then three points clicked above the ruler (a click starts the tool, a double click on the
+        /// last point ends it): the polygon is drawn in the custom polygons layer, which a user with no stored setting for it has on.
+        /// </summary>
+        private static void PolygonDrawnWithTheToolsIsShown()
+        {
+            ((ToolsWidgetGroup)PlayerStart.Get(Object.FindObjectOfType<ToolsWidget>(), "_drawGroup")).Buttons[1].onClick.Invoke();
+            var centre = new Vector3(Screen.width / 2f, Screen.height / 2f);
+            DoubleClick(centre + new Vector3(-30, 70));
+            DoubleClick(centre + new Vector3(30, 70), 1);
+            DoubleClick(centre + new Vector3(0, 120));
+            Assert.True(PlayerLoop.RunUntil(() => Object.FindObjectsOfType<PolygonVisualizer>().Any(v => v.MapObject?.Layer == ToolsManager.Instance.PolygonsLayer), 5f));
         }
 
         /// <summary>The button of a menu row (built at runtime by the menu bar), with its group opened as a click on the group would.</summary>
@@ -428,12 +443,12 @@ namespace Dorvorio.Tests.Player
         /// <summary>A click on an object's EventTrigger.</summary>
         private static void Click(Component trigger) => trigger.GetComponent<EventTrigger>().OnPointerClick(new PointerEventData(EventSystem.current));
 
-        /// <summary>Two clicks of the left mouse button at a screen point.</summary>
-        private static void DoubleClick(Vector3 screenPoint)
+        /// <summary>Two clicks (or as many as given) of the left mouse button at a screen point.</summary>
+        private static void DoubleClick(Vector3 screenPoint, int clicks = 2)
         {
             UnityEngine.Input.mousePosition = screenPoint;
             PlayerLoop.Step(3);
-            for (var i = 0; i < 2; i++)
+            for (var i = 0; i < clicks; i++)
             {
                 UnityEngine.Input.SetMouseButton(0, true);
                 PlayerLoop.Step(1);

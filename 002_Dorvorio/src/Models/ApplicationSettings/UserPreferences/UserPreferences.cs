@@ -92,11 +92,12 @@ namespace Dorvorio.Models.ApplicationSettings.UserPreferences
         public EditableMainLayerSettings EnsureLayerSetting(AbstractContent content)
         {
             var ds = content.GetDataSource();
-            // Content named "Custom polygons" always gets a fresh setting built from the stored
-            // entry with the same layer name. That setting is never added to the internal list.
-            var existingSetting = content.ContentName.Equals("Custom polygons") ? 
-                new EditableMainLayerSettings(content.ContentId).ChangeTo(
-                    Dorvorio.Startup.ApplicationSettings.UserSettings.MainLayerSettingsInfos.FirstOrDefault(l => l.LayerName == content.ContentName))
+            // Content named "Custom polygons" gets a fresh setting built from the stored entry
+            // with the same layer name, when there is one. That setting is never added to the
+            // internal list. Without a stored entry it gets the layer defaults below.
+            var existingSetting = content.ContentName.Equals("Custom polygons") &&
+                Dorvorio.Startup.ApplicationSettings.UserSettings.MainLayerSettingsInfos.FirstOrDefault(l => l.LayerName == content.ContentName) is { } stored ?
+                new EditableMainLayerSettings(content.ContentId).ChangeTo(stored)
                     : _layerSettings.FirstOrDefault(l => l.ContentId.Equals(content.ContentId));
 
             if (existingSetting == null)
