@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Dorvorio.Core.Managers;
+using Dorvorio.Core.Portfolio;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.Utils;
 using Dorvorio.Core.Managers.ContentManagers;
@@ -25,6 +26,7 @@ using Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.Inspector;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.LayerPanel;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars;
+using Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.Selection;
 using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView;
 using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Plotting;
 using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets;
@@ -286,7 +288,7 @@ namespace Dorvorio.Tests.Player
                 interval.onEndEdit.Invoke(interval.text);
                 Assert.Equal(40, surface.SurfaceObject2D.SurfacePopupUserSettings.ContoursIntervalRange);
 
-                PortfolioViewPlotsOneAssetAndItsSavedScenario(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Fields").MapObjects.Single());
+                PortfolioViewPlotsAssetsAndSavedScenarios(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Fields").MapObjects.Single(), prospect);
             }
             finally
             {
@@ -295,22 +297,27 @@ namespace Dorvorio.Tests.Player
         }
 
         /// <summary>
-        /// A profile saved for the field (as the profile import saves one); the field's "Open in Portfolio view" plots it (one asset is
-        /// stacked Linear), and so does the view saved as a scenario and loaded from Views > Portfolio view: the view stays open.
+        /// A profile saved for the field and one for the prospect (as the profile import saves one); the field's "Open in Portfolio view"
+        /// plots its own (one asset is stacked Linear), and so does the view saved as a scenario and loaded from Views > Portfolio view: the
+        /// view stays open. Then both assets, as the selection taskbar opens them, in each stacking and a saved scenario stacked by Phase.
         /// </summary>
-        private static void PortfolioViewPlotsOneAssetAndItsSavedScenario(MapObject field)
+        private static void PortfolioViewPlotsAssetsAndSavedScenarios(MapObject field, MapObject prospect)
         {
             var portfolio = (PortfolioManager)DataManagerFactory.GetPortfolioManager();
             var set = portfolio.CreateNewProfileSet("Base", "");
-            var profile = new ProductionProfile("Field", field.ContentId, "Field", field.NameRef, "RNB", "rnb.xlsx", "NodProfiles", "Frigg", TimeUnit.Years,
-                CurrencyCode.NOK, CurrencyUnit.Millions, ResourceClass.Two, ProjectCategory.A, new AuditInfo("ann", DateTime.Now), Guid.NewGuid());
-            profile.AssignProfileSet(set);
-            profile.AddProductionValues(2030, 5, 2, 0, 0.5, 3, 7.5);
-            profile.AddProductionValues(2031, 4, 1.5, 0, 0.25, 2, 5.75);
             var saved = 0;
             portfolio.UploadProfileSet(set, (_, ok, __) => saved += ok ? 1 : 0);
-            portfolio.UploadProductionProfile(profile, (_, ok, __) => saved += ok ? 1 : 0);
-            Assert.True(PlayerLoop.RunUntil(() => saved == 2, 10f));
+            foreach (var asset in new[] { field, prospect })
+            {
+                var profile = new ProductionProfile(asset.ReferenceDataType, asset.ContentId, asset.ReferenceDataType, asset.NameRef, "RNB", "rnb.xlsx", "NodProfiles", "Base case", TimeUnit.Years,
+                    CurrencyCode.NOK, CurrencyUnit.Millions, ResourceClass.Two, ProjectCategory.A, new AuditInfo("ann", DateTime.Now), Guid.NewGuid());
+                profile.AssignProfileSet(set);
+                profile.AddProductionValues(2030, 5, 2, 0, 0.5, 3, 7.5);
+                profile.AddProductionValues(2031, 4, 1.5, 0, 0.25, 2, 5.75);
+                profile.AddCashFlowValues(2030, 10, 50, 0, 0, 20, 40, 120, 40);
+                portfolio.UploadProductionProfile(profile, (_, ok, __) => saved += ok ? 1 : 0);
+            }
+            Assert.True(PlayerLoop.RunUntil(() => saved == 3, 10f));
 
             field.GetOptions(true, (RectTransform)null).OfType<LabeledAction>().Single(r => r.Label == "Open in Portfolio view").CallAction();
             var view = Object.FindObjectsOfType<PortfolioViewModal>(true).Single();
@@ -321,18 +328,50 @@ namespace Dorvorio.Tests.Player
             Assert.True(PlayerLoop.RunUntil(Plotted, 20f));
 
             // Save scenario (the view's menu row, a name and the overlay's save button), then Views > Portfolio view and its Load.
-            view.Options.OfType<LabeledAction>().Single(r => r.Label == "Save scenario").CallAction();
             var overlay = PlayerStart.Get(view, "_overlay");
-            ((TMPro.TMP_InputField)PlayerStart.Get(PlayerStart.Get(overlay, "_nameInput"), "InputFieldTmp")).text = "Frigg case";
-            ((Button)PlayerStart.Get(overlay, "_saveScenarioButton")).onClick.Invoke();
-            Assert.True(PlayerLoop.RunUntil(() => portfolio.LoadedScenarios?.Length == 1, 10f));
+            var previews = (IDictionary)PlayerStart.Get(overlay, "_activeScenarioPreview");
+            void SaveAndLoad(string name)
+            {
+                view.Options.OfType<LabeledAction>().Single(r => r.Label == "Save scenario").CallAction();
+                ((TMPro.TMP_InputField)PlayerStart.Get(PlayerStart.Get(overlay, "_nameInput"), "InputFieldTmp")).text = name;
+                ((Button)PlayerStart.Get(overlay, "_saveScenarioButton")).onClick.Invoke();
+                Assert.True(PlayerLoop.RunUntil(() => portfolio.LoadedScenarios?.Any(s => s.Name == name) == true, 10f));
+                view.Close();
+                PlayerLoop.Step(20);
+                MenuRow("Views", "Portfolio view").onClick.Invoke();
+                Assert.True(PlayerLoop.RunUntil(() => previews.Keys.Cast<Scenario>().Any(s => s.Name == name), 10f));
+                ((Button)PlayerStart.Get(previews[previews.Keys.Cast<Scenario>().Single(s => s.Name == name)], "_loadScenarioButton")).onClick.Invoke();
+                Assert.True(PlayerLoop.RunUntil(Plotted, 20f));
+            }
+            SaveAndLoad("Frigg case");
+
+            // Both assets selected, the selection taskbar's portfolio button: stacked by Company (the companies' series, the types' legend),
+            // then by Asset, Profile and Company again, then Economics by Phase saved and loaded: each draws, and nothing throws.
             view.Close();
             PlayerLoop.Step(20);
-            MenuRow("Views", "Portfolio view").onClick.Invoke();
-            var previews = (IDictionary)PlayerStart.Get(overlay, "_activeScenarioPreview");
-            Assert.True(PlayerLoop.RunUntil(() => previews.Count == 1, 10f));
-            ((Button)PlayerStart.Get(previews.Values.Cast<object>().Single(), "_loadScenarioButton")).onClick.Invoke();
-            Assert.True(PlayerLoop.RunUntil(Plotted, 20f));
+            var exceptions = 0;
+            Application.logMessageReceived += (text, _, type) => exceptions += type != LogType.Log && text.Contains("Exception") ? 1 : 0;
+            SelectionManager.Instance.SelectMapObject(field);
+            SelectionManager.Instance.SelectMapObject(prospect);
+            ((Button)PlayerStart.Get(Object.FindObjectOfType<SelectionTaskbar>(true), "_openProductionProfilesButton")).onClick.Invoke();
+            // A drawn series by its stack's name and its own.
+            bool Drawn(string series) => Plotted() && ((AxisPlotRenderer.TickStack[])PlayerStart.Get(plot, "RenderedTickStackModels"))
+                .SelectMany(t => t.SubStacks).Any(m => m.Graphs.Any(g => m.Name + "/" + g.Name == series));
+            Assert.True(PlayerLoop.RunUntil(() => Drawn("/Unlicensed") && plot.PlotLegendSelection.LayoutItems.Any(i => i.Label == "Oil"), 20f));
+            var stackBy = (Button[])PlayerStart.Get(view, "_stackByButtons");
+            foreach (var (stacking, series) in new[] { (DataStackingType.Asset, "Frigg/Oil"), (DataStackingType.Profile, "Oil/Base case"), (DataStackingType.Company, "/Unlicensed") })
+            {
+                stackBy[(int)stacking].onClick.Invoke();
+                Assert.True(PlayerLoop.RunUntil(() => Drawn(series), 20f), stacking.ToString());
+            }
+
+            ((TabsController)PlayerStart.Get(view, "_plotTypeTabController")).Tabs[(int)TabType.Economics].Button.onClick.Invoke();
+            PlayerLoop.Step(5);
+            stackBy[(int)DataStackingType.Phase].onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => Drawn("Cash flow a.t./Combined"), 20f));
+            SaveAndLoad("Phase case");
+            Assert.True(PlayerLoop.RunUntil(() => Drawn("Cash flow a.t./Combined"), 20f));
+            Assert.Equal(0, exceptions);
         }
 
         /// <summary>The button of a menu row (built at runtime by the menu bar), with its group opened as a click on the group would.</summary>

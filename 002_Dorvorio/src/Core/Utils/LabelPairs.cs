@@ -94,6 +94,15 @@ namespace Dorvorio.Core.Utils
         {
             Color = color;
         }
+
+        /// <summary>
+        /// Equal to a pair of the same text and colour: legends and lists find their items by a
+        /// pair built anew (a saved selection, the summary item).
+        /// </summary>
+        public override bool Equals(object obj) => obj is ColorLabelPair other && other.Label == Label && other.Color.Equals(Color);
+
+        /// <inheritdoc />
+        public override int GetHashCode() => Label.GetHashCode();
     }
 
     /// <summary>

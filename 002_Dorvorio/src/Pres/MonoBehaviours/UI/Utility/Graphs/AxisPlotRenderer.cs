@@ -596,7 +596,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs
 
         /// <summary>
         /// Rebuilds x labels, tooltip columns and vertical grid lines, then finds the y range from
-        /// the stacked totals and tweens toward it. Only bar and wellpath axis types are supported.
+        /// the stacked totals and tweens toward it. Only bar, radial (the portfolio's models), line
+        /// (models regrouped by series name) and wellpath axis types are supported.
         /// </summary>
         private void CalculateScaleYAndTooltips()
         {
@@ -607,6 +608,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs
             switch (axisLabelTr.Type)
             {
                 case AxisGraphModel.AxisType.Bar:
+                case AxisGraphModel.AxisType.Radial:
+                case AxisGraphModel.AxisType.Line:
                 case AxisGraphModel.AxisType.Wellpath:
 
                     ListExtensions.ReturnToPoolAndClear(_activeLabelsX, _labelPool);

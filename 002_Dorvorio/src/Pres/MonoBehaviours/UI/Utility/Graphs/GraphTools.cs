@@ -172,9 +172,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs
 			{
 				var name = names[i];
 
-				// Only line axes are regrouped; series on other axis types are dropped from the
-				// result.
-				foreach (var axis in source.Where(m => m.Type == SerializableAxisGraphModel.AxisType.Line))
+				// Only line and radial (the portfolio's) axes are regrouped; series on other axis
+				// types are dropped from the result.
+				foreach (var axis in source.Where(m => m.Type == SerializableAxisGraphModel.AxisType.Line || m.Type == SerializableAxisGraphModel.AxisType.Radial))
 				{
 					foreach (var graph in axis.Graphs)
 					{

@@ -210,12 +210,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
                     .Select(t => new ColorLabelPair(t, Utility.GetColor(_currentTab, t, _summaryColor))).ToArray();
                 
                 // The layout is only replaced when its labels differ, so a redraw with the same
-                // plot types keeps the current legend. With no saved selection for this tab, the
-                // default selection is used instead of one fixed against the old layout.
+                // plot types keeps the current legend. With no saved selection for this tab (or an
+                // empty one), the default selection is used instead of one fixed against the old layout.
                 if (!_mainPlotRenderer.PlotLegendSelection.LayoutItems.Select(p => p.Label)
                     .EqualsCollection(desiredLayout.Select(p => p.Label)))
                 {
-                    if (savedSelection == null)
+                    if (!savedSelection.HasContent())
                         fixedSelection = GetDefaultSelection();
                     
                     _mainPlotRenderer.PlotLegendSelection.SetLayout(desiredLayout);

@@ -278,6 +278,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
                         .ToArray();
                 case DataStackingType.Profile:
                 case DataStackingType.Linear:
+                case DataStackingType.Company:
+                case DataStackingType.Phase:
                 case DataStackingType.Scenario:
                 case DataStackingType.Results:
                     var colorManager = AppManagers.Singleton<ColorManager>.Instance;

@@ -584,7 +584,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
                 });
             }
 
-            return new AxisGraphModel(AxisGraphModel.AxisType.Bar, series.ToArray()) { Name = profile.Profile.Name };
+            return new AxisGraphModel(AxisGraphModel.AxisType.Radial, series.ToArray()) { Name = profile.Profile.Name };
         }
 
         /// <summary>

@@ -35,6 +35,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
                 {
                     DataStackingType.Linear
                         or DataStackingType.Company
+                        or DataStackingType.Asset
                         or DataStackingType.Licensee => StackingType.Linear,
                     DataStackingType.Phase or DataStackingType.Profile => StackingType.SeriesName,
                     _ => throw new ArgumentOutOfRangeException(nameof(ActiveStackingType), ActiveStackingType, null)
@@ -45,6 +46,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
                 {
                     DataStackingType.Linear
                         or DataStackingType.Company
+                        or DataStackingType.Asset
                         or DataStackingType.Licensee => false,
                     DataStackingType.Phase or DataStackingType.Profile => true,
                     _ => throw new ArgumentOutOfRangeException(nameof(ActiveStackingType), ActiveStackingType, null)
@@ -59,6 +61,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
                     DataStackingType.Phase
                         or DataStackingType.Profile
                         or DataStackingType.Company
+                        or DataStackingType.Asset
                         or DataStackingType.Licensee => SelectionType.Multiple,
                     _ => throw new ArgumentOutOfRangeException(nameof(ActiveStackingType), ActiveStackingType, null)
                 };
@@ -258,9 +261,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
             
             SaveLegendSelection();
 
-            // Only linear stacking is redrawn in full on a legend change. The other modes filter
-            // the plot in TypeSelectionChanged.
-            if (_renderedStackingType == DataStackingType.Linear)
+            // Linear stacking, and Company stacking (which sums the selected types), are redrawn in
+            // full on a legend change. The other modes filter the plot in TypeSelectionChanged.
+            if (_renderedStackingType == DataStackingType.Linear || _renderedStackingType == DataStackingType.Company)
                 DirtyRedrawPlot();
         }
 
