@@ -61,11 +61,11 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapTools
                 // the order SetPoints takes.
                 var polyPoints = polygonMapObject.Polygons[0].Vertices as Mapbox.Utils.Vector2d[];
 
-                // For EditPolygon a closed ring drops its repeated last vertex, so the looped line
+                // An edited closed ring drops its repeated last vertex, so the looped line
                 // does not draw a zero-length edge.
                 var loopedPoly = ToolType switch
                 {
-                    ToolType.EditPolygon when polyPoints.FirstOrDefault().Equals(polyPoints.LastOrDefault()) => polyPoints
+                    _ when polyPoints.FirstOrDefault().Equals(polyPoints.LastOrDefault()) => polyPoints
                         .Select(p => p.Reverse()).Take(polyPoints.Length - 1),
                     _ => polyPoints.Select(p => p.Reverse())
                 };

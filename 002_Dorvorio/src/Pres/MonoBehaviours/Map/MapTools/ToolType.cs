@@ -10,9 +10,8 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapTools
         RadiusRuler,
 
         /// <summary>
-        /// Map pins (which the tools list skips) and the polygon tool editing an existing polygon.
+        /// Map pins (which the tools list skips).
         /// </summary>
         Tag,
-        EditPolygon,
     }
 }
