@@ -66,7 +66,7 @@ namespace Dorvorio.Tests.Player
     /// docks below), a double click on a feature (its info panel), a saved prospect's info panel (its fields and side menu) and
     /// its data modal's rename, File > Import, the contour interval of a surface out of view, a right-click on a wellbore (the
     /// list under the pointer, its row's position and well view buttons), the well view's pie and scatter widgets, its wellpath
-    /// coloured by its welltops, the portfolio view, and a surface saved by an earlier start (its zoom, settings and info panel).
+    /// coloured by its welltops, the portfolio view, and a surface saved by an earlier start (its zoom, settings, contours and info panel).
     /// </summary>
     public class PlayerStartTests : IClassFixture<ApiServerFixture>
     {
@@ -121,14 +121,16 @@ namespace Dorvorio.Tests.Player
             raw.Remove("ContentId");
             raw.Remove("ContentType");
             Item(store, Guid.NewGuid(), "ProspectRaw", "RawData.json", raw.ToString());
-            // A surface as an earlier start's import left it: its drawing feature (a 20 x 15 grid, ED50, UTM zone 31) and its images.
+            // A surface as an earlier start's import left it: its drawing feature (a 20 x 15 grid, ED50, UTM zone 31; its GDAL metadata places
+            // its contours) and its images under its ContentId.
             var (surfaceId, surfaceLayerId, png) = (Guid.NewGuid(), Guid.NewGuid(), "iVBORw0KGgoAAAANSUhEUgAAABQAAAAPCAYAAADkmO9VAAAACXBIWXMAAA7EAAAOxAGVKw4bAAAAKUlEQVR4nGNhYGD4z8vLy8DHx8eAjSZWDEaDDKQqGDVw1MBRA0cNxAoABUIEOcFkpwMAAAAASUVORK5CYII=");
             Item(store, surfaceId, "Surface", "DrawingData.json", $@"{{ ""type"": ""Feature"", ""geometry"": {{ ""type"": ""MultiPolygon"", ""coordinates"": [ [ [ [1.97387, 58.37193],
   [1.97405, 58.36564], [1.99029, 58.36577], [1.99011, 58.37206], [1.97387, 58.37193] ] ] ] }}, ""properties"": {{ ""ContentId"": ""{surfaceId}"", ""ContentType"": ""Surface"",
   ""Name"": ""top_res"", ""DataType"": 5, ""UtmZone"": 31, ""UtmPosition"": {{ ""UtmX"": 439975.0, ""UtmY"": 6470725.0, ""Depth"": -2000.0, ""UtmZone"": 31 }}, ""Domain"": 1,
   ""GeodeticDatum"": ""ED50"", ""SurfaceCoordinateUtilities"": {{ ""MaxWidth"": 20, ""MaxHeight"": 15, ""MinX"": 439975.0, ""MaxX"": 440975.0, ""MinY"": 6470725.0,
-  ""MaxY"": 6469975.0, ""MinValueDepth"": -2000.0, ""MaxValueDepth"": -1810.0 }}, ""OriginalImagePng"": ""{png}"" }} }}", "SurfaceMetadataRaw.json",
-                $@"{{ ""OriginalSurfaceImage"": ""{png}"", ""HeightMap"": ""{png}"", ""HillShade"": ""iVBORw0KGgoAAAANSUhEUgAAABQAAAAPCAYAAADkmO9VAAAACXBIWXMAAA7EAAAOxAGVKw4bAAAANElEQVR4nO3MoQ0AMAwDQUcK9f7ynBnARWWRSgr98MG1JM8MtqoKtp/vRhKNzwUMGDDg2gFnHAwH9ZACwgAAAABJRU5ErkJggg=="" }}");
+  ""MaxY"": 6469975.0, ""MinValueDepth"": -2000.0, ""MaxValueDepth"": -1810.0 }}, ""OriginalImagePng"": ""{png}"", ""Metadata"": {{ ""Band1_Statistics_Min"": -2000.0,
+  ""Band1_Statistics_Max"": -1810.0, ""CornerCoordinates"": {{ ""UpperLeft"": ""439975,6470725"", ""LowerRight"": ""440975,6469975"" }} }} }} }}", "SurfaceMetadataRaw.json",
+                $@"{{ ""ContentId"": ""{surfaceId}"", ""OriginalSurfaceImage"": ""{png}"", ""HeightMap"": ""{png}"", ""HillShade"": ""iVBORw0KGgoAAAANSUhEUgAAABQAAAAPCAYAAADkmO9VAAAACXBIWXMAAA7EAAAOxAGVKw4bAAAANElEQVR4nO3MoQ0AMAwDQUcK9f7ynBnARWWRSgr98MG1JM8MtqoKtp/vRhKNzwUMGDDg2gFnHAwH9ZACwgAAAABJRU5ErkJggg=="" }}");
             // The user's grants on the source and the prospect (the stand-in gives hand-written content its creator's at its start, before this).
             File.WriteAllText(Path.Combine(store, "permissions.json"), "[" + string.Join(",", new[] { sourceId, prospectId, surfaceId }.Select(c => $@"{{ ""id"": ""{Guid.NewGuid()}"",
   ""contentId"": ""{c}"", ""type"": 0, ""ownerId"": 11, ""tenantId"": {ApiServerFixture.TenantId}, ""canWrite"": true, ""isAdmin"": true }}")) + "]");
@@ -414,7 +416,8 @@ namespace Dorvorio.Tests.Player
 
         /// <summary>
         /// Back on the map (the well view's exit button), the saved surface, out of view: its menu's "Zoom to position" brings it into view
-        /// drawn with its height map, "Surface settings" opens on it, and "Open info window" opens its info panel with its side menu.
+        /// drawn with its height map, "Surface settings" opens on it (its contours on draw a line per level, an interval typed redraws them),
+        /// and "Open info window" opens its info panel with its side menu.
         /// </summary>
         private static void SavedSurfaceZoomsSettingsAndInfoPanel(GeologicalSurface surface)
         {
@@ -430,6 +433,17 @@ namespace Dorvorio.Tests.Player
             var popup = settingsRow.GetSubMenuPopupPanel();
             settingsRow.OnShowSubMenu(popup);
             Assert.Equal("top_res", ((TMP_Text)PlayerStart.Get(popup, "_surfaceNameText")).text);
+            // Its contours on: a line at each 25 m level (its images found by its ContentId); an interval of 50 typed redraws them.
+            var contours = (GameObject)PlayerStart.Get(Object.FindObjectsOfType<SurfaceVisualizer>().Single(v => v.MapObject == surface), "_surfaceContour");
+            string[] levels = null;
+            bool Levels(params int[] expected) => PlayerLoop.RunUntil(() => (levels = contours.GetComponentsInChildren<LineRenderer>().Select(l => l.name).Distinct().ToArray())
+                .SequenceEqual(expected.Select(e => "Contour " + e)), 10f);
+            ((Toggle)PlayerStart.Get(popup, "_contoursToggle")).isOn = true;
+            Assert.True(Levels(-1975, -1950, -1925, -1900, -1875, -1850, -1825), string.Join(", ", levels));
+            var interval = (TMP_InputField)PlayerStart.Get(popup, "_contoursInputField");
+            interval.text = "50";
+            interval.onEndEdit.Invoke(interval.text);
+            Assert.True(Levels(-1950, -1900, -1850), string.Join(", ", levels));
             rows.OfType<LabeledAction>().Single(r => r.Label == "Open info window").CallAction();
             InfoPanel panel = null;
             Assert.True(PlayerLoop.RunUntil(() => (panel = Object.FindObjectsOfType<InfoPanel>().FirstOrDefault(p => p.MapObject == surface && p.gameObject.activeInHierarchy)) != null &&
