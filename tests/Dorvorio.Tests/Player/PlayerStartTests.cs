@@ -13,6 +13,8 @@ using Dorvorio.Pres.Layers;
 using Dorvorio.Pres.MapObjects;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView;
 using Dorvorio.Pres.MapObjects.GeoJson.Visualizers;
+using Dorvorio.Pres.MapObjects.GeoJson.Models;
+using Dorvorio.Pres.MonoBehaviours.UI.Modals;
 using Dorvorio.Core.Import;
 using Dorvorio.IO.Import.FileParsers;
 using Dorvorio.Models.DataSourceLayer;
@@ -51,6 +53,7 @@ using Dorvorio.Shared.Models.Internal.DataManagement;
 using Dorvorio.Shared.Models.Surfaces;
 using GeoJSON.Net.Feature;
 using TMPro;
+using Mapbox.Utils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -66,7 +69,8 @@ namespace Dorvorio.Tests.Player
     /// docks below), a double click on a feature (its info panel), a saved prospect's info panel (its fields and side menu) and
     /// its data modal's rename, File > Import, the contour interval of a surface out of view, a right-click on a wellbore (the
     /// list under the pointer, its row's position and well view buttons), the well view's pie and scatter widgets, its wellpath
-    /// coloured by its welltops, the portfolio view, and a surface saved by an earlier start (its zoom, settings and info panel).
+    /// coloured by its welltops, the portfolio view, a surface saved by an earlier start (its zoom, settings and info panel), and a drawn
+    /// polygon's Edit shape (its first corner dragged, saved and stored).
     /// </summary>
     public class PlayerStartTests : IClassFixture<ApiServerFixture>
     {
@@ -327,6 +331,8 @@ namespace Dorvorio.Tests.Player
 
                 PortfolioViewPlotsAssetsAndSavedScenarios(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Fields").MapObjects.Single(), prospect);
                 SavedSurfaceZoomsSettingsAndInfoPanel(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Saved tops").MapObjects.OfType<GeologicalSurface>().Single());
+                // Last, as the edit view zooms onto the polygon.
+                PolygonCornerDraggedInEditShapeIsSaved(store);
             }
             finally
             {
@@ -467,6 +473,44 @@ namespace Dorvorio.Tests.Player
             DoubleClick(centre + new Vector3(30, 70), 1);
             DoubleClick(centre + new Vector3(0, 120));
             Assert.True(PlayerLoop.RunUntil(() => Object.FindObjectsOfType<PolygonVisualizer>().Any(v => v.MapObject?.Layer == ToolsManager.Instance.PolygonsLayer), 5f));
+        }
+
+        /// <summary>
+        /// The drawn polygon's menu > Edit shape: one handle per corner; the first corner dragged 40 px through the pointer and the edit
+        /// view's exit confirmed: the polygon's ring, and the one stored for the next start, is closed by the moved corner, not the old one.
+        /// </summary>
+        private static void PolygonCornerDraggedInEditShapeIsSaved(string store)
+        {
+            var polygon = (AbstractPolygonMapObject)ToolsManager.Instance.PolygonsLayer.MapObjects.Single();
+            var old = polygon.Polygons[0].Vertices.First();
+            polygon.GetOptions(true, (RectTransform)null).OfType<LabeledAction>().Single(r => r.Label == "Edit shape").CallAction();
+            var tool = Object.FindObjectsOfType<PolygonToolObject>().Single(t => t.name == "Edit polygon");
+            Assert.Equal(3, tool.PointsCount);
+            PlayerLoop.RunFor(2.5f);
+            var corner = CameraManager.Instance.MapCamera.Camera.WorldToScreenPoint(tool.Points.First().WorldPosition);
+            UnityEngine.Input.mousePosition = corner;
+            PlayerLoop.Step(3);
+            UnityEngine.Input.SetMouseButton(0, true);
+            PlayerLoop.Step(1);
+            UnityEngine.Input.mousePosition = corner += new Vector3(40, 0);
+            PlayerLoop.Step(3);
+            UnityEngine.Input.SetMouseButton(0, false);
+            PlayerLoop.Step(2);
+            var moved = MapManager.Instance.WorldToGeoPosition(MapManager.Instance.ScreenRayToWorldPosition(corner));
+            ((Button)PlayerStart.Get(PlayerStart.Get(UiManager.Instance.Canvases.MainCanvas.PolygonEditView, "_taskbar"), "_exitButton")).onClick.Invoke();
+            UiManager.Instance.Canvases.MainCanvas.ModalsContainer.GetModal<WarningModal>().Confirm.onClick.Invoke();
+            // A ring of 4 (longitude, latitude) positions, closed by the moved corner (a latitude, longitude), none at the old corner.
+            bool Saved(IEnumerable<Vector2d> ring) => ring.Count() == 4 && Vector2d.Distance(ring.First(), new Vector2d(moved.y, moved.x)) < 1e-4 &&
+                ring.Last().Equals(ring.First()) && ring.All(v => Vector2d.Distance(v, old) > 1e-3);
+            Assert.True(Saved(polygon.Polygons[0].Vertices), string.Join(" ", polygon.Polygons[0].Vertices));
+            // The stand-in rewrites the file in place: a read between its truncation and its write finds no JSON.
+            var file = Path.Combine(store, "prefs", "11", "polyToolSettings.json");
+            Vector2d[] Stored()
+            {
+                try { return JToken.Parse(File.ReadAllText(file)).SelectTokens("$..coordinates").Single()[0].Select(p => new Vector2d((double)p[0], (double)p[1])).ToArray(); }
+                catch (Exception e) when (e is IOException or Newtonsoft.Json.JsonReaderException) { return null; }
+            }
+            Assert.True(PlayerLoop.RunUntil(() => Stored() is { } ring && Saved(ring), 15f), string.Join(" ", Stored() ?? new Vector2d[0]));
         }
 
         /// <summary>The button of a menu row (built at runtime by the menu bar), with its group opened as a click on the group would.</summary>
