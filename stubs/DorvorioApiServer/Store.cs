@@ -166,7 +166,7 @@ namespace DorvorioApiServer
         }
 
         /// <summary>Writes a file whole: into a file beside it, then moved over it, so that no read (most are outside the lock) sees half of it.</summary>
-        private static void WriteWhole(string path, byte[] data)
+        internal static void WriteWhole(string path, byte[] data)
         {
             File.WriteAllBytes(path + ".tmp", data);
             File.Move(path + ".tmp", path, true);
