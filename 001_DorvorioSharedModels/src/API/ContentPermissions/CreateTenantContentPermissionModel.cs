@@ -1,4 +1,5 @@
 using System;
+using Newtonsoft.Json;
 
 namespace Dorvorio.Shared.Models.API.ContentPermissions
 {
@@ -10,9 +11,10 @@ namespace Dorvorio.Shared.Models.API.ContentPermissions
         public bool canWrite;
         public bool isAdmin;
         /// <summary>
-        /// This is a private field, so Newtonsoft does not serialize it by default and the tenant
-        /// id is missing from the JSON.
+        /// This is a private field, so it is marked for Newtonsoft to include the tenant
+        /// id in the JSON.
         /// </summary>
+        [JsonProperty]
         private int tenantId;
         public Guid contentId;
 
