@@ -115,7 +115,9 @@ namespace Dorvorio.Shared.Models.Internal.Filters
         /// </summary>
         private void AnalyzeDictionary(KeyValuePair<string, object> item, List<FilterAttribute> filterAttributes)
         {
-            var dictionary = item.Value as Dictionary<string, object>;
+            var dictionary = (item.Value as Dictionary<string, object>)
+                .Where(pair => pair.Value != null).ToDictionary(pair => pair.Key, pair => pair.Value);
+            item = new KeyValuePair<string, object>(item.Key, dictionary);
 
             if (dictionary.Values.Count <= 0) return;
 
@@ -454,10 +456,11 @@ namespace Dorvorio.Shared.Models.Internal.Filters
             }
             else
             {
-                // Expects at least one element, because the range starts from the first one. For
+                // An empty list adds nothing, because the range starts from the first element. For
                 // example, [5, 2, 9] gives Min 2 and Max 9.
                 var range = new Range(null, null);
                 var list = ((IEnumerable)item.Value).Cast<object>().ToList();
+                if (list.Count == 0) return;
 
                 var comparer = new ValueComparer<long>();
                 range.Min = list[0];
@@ -543,7 +546,7 @@ namespace Dorvorio.Shared.Models.Internal.Filters
                     }
                     else
                     {
-                        filterAttributes.Add(new FilterAttribute("", "", item.Key, dateTimeObj, new Range(dateTimeObj, dateTimeObj)));
+                        filterAttributes.Add(new FilterAttribute(item.Key, "DATETIME", "PRIMITIVE", dateTimeObj, new Range(dateTimeObj, dateTimeObj)));
                     }
                     // A value that parsed as a date never also enters the string value list.
                     return;
@@ -690,10 +693,9 @@ namespace Dorvorio.Shared.Models.Internal.Filters
                                 }
                                 else if (kvp.Value is float || kvp.Value is double || kvp.Value is decimal)
                                 {
-                                    // return leaves the whole method, so no later keys or
-                                    // dictionaries of this record are merged, and line 641 is not
-                                    // reached.
-                                    if (kvp.Value.Equals(double.NaN)) return;
+                                    // continue skips only this NaN value, so later keys and
+                                    // dictionaries of this record are still merged.
+                                    if (kvp.Value.Equals(double.NaN)) continue;
                                     var attributeIndex = attributes.FindIndex(a => a.Name == kvp.Key);
                                     var range = attributes[attributeIndex].Range;
                                     var comparer = new ValueComparer<decimal>();
@@ -799,7 +801,7 @@ namespace Dorvorio.Shared.Models.Internal.Filters
                                 {
                                     if (DateTime.TryParseExact(kvp.Value.ToString(), "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out _))
                                     {
-                                        jsonReadyDictionaryList.Add(new FilterAttribute("", "", kvp.Key, Convert.ToDateTime(kvp.Value), new Range(Convert.ToDateTime(kvp.Value), Convert.ToDateTime(kvp.Value))));
+                                        jsonReadyDictionaryList.Add(new FilterAttribute(kvp.Key, "DATETIME", "PRIMITIVE", Convert.ToDateTime(kvp.Value), new Range(Convert.ToDateTime(kvp.Value), Convert.ToDateTime(kvp.Value))));
                                         continue;
                                     }
                                 }
