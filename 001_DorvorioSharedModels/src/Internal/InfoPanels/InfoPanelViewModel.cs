@@ -34,7 +34,7 @@ namespace Dorvorio.Shared.Models.Internal.InfoPanels
 
         // Json constructor
         [JsonConstructor]
-        public InfoPanelViewModel(string referenceContentName, DataType referenceContentDataType, string referenceContentType, Guid referenceContentId, IInfoPanelTab[] tabsViewModel)
+        public InfoPanelViewModel(string referenceContentName, [JsonProperty("ReferenceDataType")] DataType referenceContentDataType, string referenceContentType, Guid referenceContentId, IInfoPanelTab[] tabsViewModel)
         {
             ReferenceContentType = referenceContentType;
             ReferenceContentId = referenceContentId;
