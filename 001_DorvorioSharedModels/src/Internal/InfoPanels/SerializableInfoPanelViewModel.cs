@@ -22,7 +22,7 @@ namespace Dorvorio.Shared.Models.Internal.InfoPanels
         [JsonProperty("Tabs")]
         public IInfoPanelTab[] Tabs; // supports different kinds of json structures, depending on what json vizualization tool needs data to be..
         [JsonConstructor]
-        public SerializableInfoPanelViewModel(string name, string dataType, JObject[]? tabsViewModel)
+        public SerializableInfoPanelViewModel(string name, string dataType, [JsonProperty("Tabs")] JObject[]? tabsViewModel)
         {
             this.Name = name;
             // An unknown or missing data type string leaves DataType at its default value instead
