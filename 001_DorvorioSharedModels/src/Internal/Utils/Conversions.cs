@@ -166,9 +166,12 @@ namespace Dorvorio.Shared.Models.Internal.Utils
 		{
 			// To convert float to double doesnt work(?), therefore need to do some stuff..
 			// Convert to string, split by ',' and count number of decimals after ','. Then use Math. Round to get correct double value
-			var splitOnComma = value.ToString().Replace(',', '.').Split('.');
+			var text = value.ToString();
 			// The digit count comes from the current-culture ToString; exponent output such as
-			// "1E-05" gives 0 decimals and rounds to 0.
+			// "1E-05" is parsed directly from that text instead.
+			if (text.Contains("E"))
+				return double.Parse(text, NumberStyles.Float, CultureInfo.CurrentCulture);
+			var splitOnComma = text.Replace(',', '.').Split('.');
 			var decimals = splitOnComma.Length == 2 ? splitOnComma[1].Length : 0;
 			return Math.Round(value, decimals);
 		}
