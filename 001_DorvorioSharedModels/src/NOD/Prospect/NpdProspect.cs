@@ -45,6 +45,7 @@ namespace Dorvorio.Shared.Models.NOD.Prospect
         public string CutoffCriteria2 { get; set; }
         public string CutoffCriteria3 { get; set; }
         private string _comments;
+        [JsonProperty]
         public string Comments {
             get => _comments; 
             // Writes go straight to the field, while the constructor goes through AppendComment,
@@ -101,7 +102,7 @@ namespace Dorvorio.Shared.Models.NOD.Prospect
         /// become NaN or -999, and the nested objects are empty instances.
         /// </summary>
         [JsonConstructor]
-        public NpdProspect(string name, int objectId, Guid contentId, ProspectType prospectType, HydrocarbonCase hcCase,
+        public NpdProspect(string name, int objectId, Guid contentId, ProspectType prospectType, [JsonProperty("Case")] HydrocarbonCase hcCase,
             MultiPolygon polygon) : this(name, objectId, contentId,"", prospectType, hcCase, "", "", 0, 0, "", "", DefaultNullDoubleValue, SeismicDatabase.NotSet, new Resources(), new Resources(), new ReservoirInfo(), new Probability(), new ProspectParameters(), DefaultNullDoubleValue, DefaultNullDoubleValue, "", "", "", "", "", "", "", "", "", "", null, null, DefaultNullDoubleValue, DefaultNullIntValue, "", null, null, polygon) {}
 
         /// <summary>
