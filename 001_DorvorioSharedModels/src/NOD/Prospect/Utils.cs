@@ -35,15 +35,14 @@ namespace Dorvorio.Shared.Models.NOD.Prospect
 
         /// <summary>
         /// Tries a plain integer parse first, then one retry on the cleaned string if a cleaner is
-        /// given, and otherwise returns defaultValue. With a cleaner, a null input reaches
-        /// CleanString.
+        /// given, and otherwise returns defaultValue. A null input never reaches CleanString.
         /// </summary>
         public static int ParseInt(string strIntVal, int defaultValue, IStringNumberCleaner cleaner = null)
         {
             int value;
             if (!int.TryParse(strIntVal, NumberStyles.Integer, _cultureFormat, out value))
             {
-                if (cleaner != null)
+                if (cleaner != null && strIntVal != null)
                 {
                     if (!int.TryParse(cleaner.CleanString(strIntVal), NumberStyles.Integer, _cultureFormat, out value))
                     {
