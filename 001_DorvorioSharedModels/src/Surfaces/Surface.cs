@@ -158,12 +158,12 @@ namespace Dorvorio.Shared.Models.Surfaces
         ///     <para>Advanced Constructor to be used when retrieving a surface</para>
         /// </summary>
         [JsonConstructor]
-        public Surface(Guid contentId, string surfaceName, DataType dataType, UtmCoordinate utmPosition
+        public Surface(Guid contentId, [JsonProperty("Name")] string surfaceName, DataType dataType, UtmCoordinate utmPosition
             , int utmZone, Domain domain, string geodeticDatum, GdalMetaData metadata, SurfaceCoordinateUtilities surfaceCoordinateUtilities, string originalImagePng, MultiPolygon surfacePolygon) :
             base(surfacePolygon)
         {
-            // Json.NET binds these parameters by name, so renaming a parameter changes which JSON
-            // key fills it. ContentType is neither a parameter nor settable, so a surface built
+            // Json.NET binds these parameters by name (surfaceName by its "Name" attribute), so
+            // renaming a parameter changes which JSON key fills it. ContentType is neither a parameter nor settable, so a surface built
             // here has a null ContentType. SurfaceProperty is not set here and only gets a value
             // if the deserializer assigns it.
             ContentId = contentId;
