@@ -109,9 +109,9 @@ namespace Dorvorio.Shared.Models.Surfaces
 
         private string ZUnitsFrom(IEnumerable<string> lines)
         {
-            // The constructor's zUnits ("meters" by default) applies only when the file has no
-            // Z_units header.
-            return HeaderValue(lines, "Z_units", _zUnits);
+            // The constructor's zUnits ("meters" by default) applies only when the file has
+            // neither a Z_units nor a "Unit of Z" header.
+            return HeaderValue(lines, "Z_units", HeaderValue(lines, "Unit of Z", _zUnits));
         }
 
         private string HeaderValue(IEnumerable<string> lines, string headerName, string defaultValue)
@@ -204,8 +204,8 @@ namespace Dorvorio.Shared.Models.Surfaces
         /// </summary>
         public void Save(string destination, ISurfaceXyz surface)
         {
-            // Any write failure is reported to the console and swallowed, so callers cannot tell
-            // whether the file was saved.
+            // Any write failure is reported to the console and rethrown, so callers can tell
+            // that the file was not saved.
             try
             {
                 using (var writer = new StreamWriter(destination))
@@ -218,6 +218,7 @@ namespace Dorvorio.Shared.Models.Surfaces
             catch (Exception e)
             {
                 Console.WriteLine("Error writing {0} to file {1}: {2}", surface.Name, destination, e.Message);
+                throw;
             }
         }
 
