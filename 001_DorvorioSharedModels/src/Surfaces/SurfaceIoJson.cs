@@ -138,7 +138,8 @@ namespace Dorvorio.Shared.Models.Surfaces
 
                     surface = new Surface(surfaceDto.SurfaceName, surfaceDto.ContentId, surfaceDto.ContentType,
                         surfaceDto.DataType, surfaceDto.UtmZone, surfaceDto.GeodeticDatum, multiPolygon);
-                    // Domain from the DTO is not copied onto the surface here.
+                    // Domain from the DTO is copied onto the surface here.
+                    surface.Domain = surfaceDto.Domain;
                     surface.Metadata = surfaceDto.Metadata;
                     surface.OriginalImagePng = surfaceDto.OriginalImagePng;
                     surface.SurfaceCoordinateUtilities = surfaceDto.SurfaceCoordinateUtilities;
