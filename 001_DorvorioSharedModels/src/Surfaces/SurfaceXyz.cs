@@ -27,8 +27,8 @@ namespace Dorvorio.Shared.Models.Surfaces
         private readonly IList<string> _comments;
 
         /// <summary>
-        /// The parameterless constructor passes empty arrays, but the main constructor reads x[0]
-        /// and so throws on them.
+        /// The parameterless constructor passes empty arrays; the main constructor then gives the
+        /// base point NaN coordinates.
         /// </summary>
         public SurfaceXyz() : this("Unknown", "Unknown", NoData, NoData, NoData, "Unknown", Domain.Unknown, "Uknown", -1) { }
 
@@ -39,7 +39,7 @@ namespace Dorvorio.Shared.Models.Surfaces
         }
 
         public SurfaceXyz(string id, string name, string description, double[] x, double[] y, double[] z, string zUnits,
-            Domain domain, string geodeticDatum, int utmZone) : base(x[0], y[0])
+            Domain domain, string geodeticDatum, int utmZone) : base(x.Length > 0 ? x[0] : double.NaN, y.Length > 0 ? y[0] : double.NaN)
         {
             // X, Y and Z must have equal lengths; attributes are later checked against X.Length.
             if(x.Length != y.Length || y.Length != z.Length) throw new ArgumentException(string.Format("Error: X, Y and Z must have same number of points (now {0}, {1} and {2} points, respectively).",
