@@ -240,7 +240,7 @@ namespace Dorvorio.Core.DataLayer
 
             Texture2D GetLogo(DataSetInfo info)
             {
-                return info.Owner.Logo;
+                return info.Owner?.Logo;
             }
         }
 
