@@ -48,7 +48,7 @@ namespace Dorvorio.Core.Filters
                     else
                     {
                         Debug.LogError($"Search failed: {response.FormatMessage()}");
-                        OnGotResults(default, null, false);
+                        OnGotResults(value, null, false);
                     }
                 });
             };
