@@ -328,6 +328,7 @@ namespace Dorvorio.Core.Filters
             IsLoading.RemoveAllListeners();
             IsDefault.RemoveAllListeners();
             CanReset.RemoveAllListeners();
+            _filterHandler.OnGotFilterResult -= OnCloudFilterFinished;
             _onValueChanged      = null;
             OnChanged            = null;
             OnReset              = null;
