@@ -273,13 +273,17 @@ namespace Dorvorio.Core.Import
                     break;
                 default:
                     // The dot is dropped before comparing, e.g. ".docx" becomes "docx". An
-                    // unsupported extension leaves FileType and FileValidity as they were from the
-                    // previous pick.
-                    var supportExtension = fileExtension.Split(".")[1].ToLower();
+                    // unsupported extension clears FileType and FileValidity.
+                    var supportExtension = fileExtension.TrimStart('.').ToLower();
                     if (Array.Exists(FileExtensionUtils.SupportedFileExtensions, ext => ext == supportExtension))
                     {
                         FileType = fileType;
                         FileValidity = DocumentValidity(new string[] { path }); 
+                    }
+                    else
+                    {
+                        FileType = ImportFileType.Unknown;
+                        FileValidity = null;
                     }
                     break;
             }
