@@ -271,18 +271,29 @@ namespace Dorvorio.Core.Managers.AppManagers {
             // failure message are stored.
             var actions = new Dictionary<bool, string>();
 
+            var remaining = ids.Count;
+
+            if (remaining == 0) {
+                onFinished?.Invoke(true, "Delete operation was successful.");
+                return;
+            }
+
             foreach (var id in ids) {
                 DeleteSingle(id, (success, message) => {
                     if (!actions.ContainsKey(success)) {
                         actions.Add(success, message);
                     }
-                });
-            }
 
-            if (actions.ContainsKey(false)) {
-                onFinished?.Invoke(false, actions[false]);
-            } else {
-                onFinished?.Invoke(true, "Delete operation was successful.");
+                    if (--remaining > 0) {
+                        return;
+                    }
+
+                    if (actions.ContainsKey(false)) {
+                        onFinished?.Invoke(false, actions[false]);
+                    } else {
+                        onFinished?.Invoke(true, "Delete operation was successful.");
+                    }
+                });
             }
         }
 
@@ -339,6 +350,26 @@ namespace Dorvorio.Core.Managers.AppManagers {
                     var model = JsonConvert.DeserializeObject<GetRawDataModel>(res.DataAsText);
 
                     if (model != null) {
+                        var pending = model.result.Count();
+                        var allRawDeleted = true;
+                        Action<bool> onRawDeleted = ok => {
+                            allRawDeleted &= ok;
+
+                            if (--pending > 0) {
+                                return;
+                            }
+
+                            if (allRawDeleted) {
+                                DeleteApplicationArea(id, onFinished);
+                            } else {
+                                onFinished?.Invoke(false, "Failed to delete application area raw data.");
+                            }
+                        };
+
+                        if (pending == 0) {
+                            DeleteApplicationArea(id, onFinished);
+                        }
+
                         // Each raw-data entry is read as a dictionary, and its "ContentId" value
                         // is parsed as a Guid. A value that doesn't parse throws inside this
                         // callback.
@@ -353,25 +384,40 @@ namespace Dorvorio.Core.Managers.AppManagers {
                                     // Azure Blob Storage
                                     SessionManager.Instance.WebClient.DeleteContent(rawId, (_, res) => {
                                         Debug.Log($"ApplicationArea RawData Content deleted with a result of {res?.StatusCode} {res?.Message}.");
-
-                                        if (res.IsNonNullAndSuccess()) {
-                                            // Cosmos
-                                            SessionManager.Instance.WebClient.DeleteCosmosItem(id, "ApplicationArea", FileNameConstants.DrawingDataFileName, (_, res) => {
-                                                Debug.Log($"ApplicationArea DrawingData Cosmos Item deleted with a result of {res?.StatusCode}: {res?.Message}");
-
-                                                if (res.IsNonNullAndSuccess()) {
-                                                    // Azure Blob Storage
-                                                    SessionManager.Instance.WebClient.DeleteContent(id, (_, res) => {
-                                                        Debug.Log($"ApplicationArea deleted with a result of {res?.StatusCode} {res?.Message}.");
-                                                    });
-                                                }
-                                            });
-                                        }
+                                        onRawDeleted(res.IsNonNullAndSuccess());
                                     });
+                                } else {
+                                    onRawDeleted(false);
                                 }
                             });
                         }
+                    } else {
+                        onFinished?.Invoke(false, "Failed to read application area raw data.");
                     }
+                } else {
+                    onFinished?.Invoke(false, "Failed to read application area raw data.");
+                }
+            });
+        }
+
+        private void DeleteApplicationArea(Guid id, Action<bool, string> onFinished) {
+            // Cosmos
+            SessionManager.Instance.WebClient.DeleteCosmosItem(id, "ApplicationArea", FileNameConstants.DrawingDataFileName, (_, res) => {
+                Debug.Log($"ApplicationArea DrawingData Cosmos Item deleted with a result of {res?.StatusCode}: {res?.Message}");
+
+                if (res.IsNonNullAndSuccess()) {
+                    // Azure Blob Storage
+                    SessionManager.Instance.WebClient.DeleteContent(id, (_, res) => {
+                        Debug.Log($"ApplicationArea deleted with a result of {res?.StatusCode} {res?.Message}.");
+
+                        if (res.IsNonNullAndSuccess()) {
+                            onFinished?.Invoke(true, "Delete operation was successful.");
+                        } else {
+                            onFinished?.Invoke(false, "Failed to delete application area.");
+                        }
+                    });
+                } else {
+                    onFinished?.Invoke(false, "Failed to delete application area.");
                 }
             });
         }
