@@ -3,6 +3,7 @@ using Microsoft.Identity.Client;
 using System;
 using UnityEngine;
 using System.Linq;
+using System.Collections.Generic;
 using Dorvorio.IO.API;
 using Dorvorio.Core.Utils;
 
@@ -50,11 +51,12 @@ namespace Dorvorio.Core.Managers.AppManagers
 			_pendingTenantName = SessionManager.Instance.CurrentUserTenantName;
 			_pendingTenantId = SessionManager.Instance.CurrentUserTenantId;
 
-			_apiClient.GetExternalAuthenticationProviders(_pendingTenantId, c =>
+			var requestTenantId = _pendingTenantId;
+			_apiClient.GetExternalAuthenticationProviders(requestTenantId, c =>
 			{
-				// The tenant id is read from the field when the reply arrives, not captured per
-				// request. A late reply is therefore checked against the latest pending tenant.
-				OnGotAuthProvidersCallback(_pendingTenantId, c);
+				// The tenant id is captured per request. A late reply is therefore checked
+				// against the latest pending tenant and ignored if they differ.
+				OnGotAuthProvidersCallback(requestTenantId, c);
 			});
 		}
 
@@ -177,7 +179,7 @@ namespace Dorvorio.Core.Managers.AppManagers
 
 		public async void GetTokenForGeox(Action<string> onGotToken)
 		{
-			var newScopes = _scopes.ToList();
+			var newScopes = new List<string>();
 			newScopes.Add($"api://{_clientId}/access_as_users");
 			
 			var accounts = await _publicClientApplication.GetAccountsAsync();
