@@ -28,7 +28,9 @@ namespace Dorvorio.Core.Managers.AppManagers
 			// that.
 			yield return www;
 			if(www.error == null){				
-				Texture2D tex = new Texture2D(www.texture.width,www.texture.height,TextureFormat.DXT1,false);
+				Texture2D decoded = www.texture;
+				Texture2D tex = new Texture2D(decoded.width,decoded.height,TextureFormat.DXT1,false);
+				UnityEngine.Object.Destroy(decoded);
 				www.LoadImageIntoTexture(tex);
 				
 				Rect rec = new Rect(0, 0, tex.width, tex.height);
