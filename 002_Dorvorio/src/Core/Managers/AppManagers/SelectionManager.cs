@@ -244,6 +244,7 @@ namespace Dorvorio.Core.Managers.AppManagers
 
     public void CancelSelection()
     {
+      SelectionActive = false;
       StartCoroutine(HideSelectionVisualization(0));
     }
 
@@ -310,13 +311,13 @@ namespace Dorvorio.Core.Managers.AppManagers
       {
         case ViewType.Map:
           {
-            // First throws when nothing lies under the click, so a click on empty map raises an
-            // exception here. Among several hits, the one with the lowest layer OrderIndex wins.
+            // A click on empty map selects nothing. Among several hits, the one with the lowest
+            // layer OrderIndex wins.
             MapObject mapObject = SelectablesInArea(RectExtensions.CreateFrom(screenPosition))
               .OrderBy(m => m.Layer.Settings.OrderIndex)
-              .First();
+              .FirstOrDefault();
 
-            SelectMapObject(mapObject, toolSelection);
+            if (mapObject != null) SelectMapObject(mapObject, toolSelection);
           }
           break;
         case ViewType.Wellbore:
