@@ -243,14 +243,15 @@ namespace Dorvorio.Core.Managers.AppManagers
 				if (response.IsNonNullAndSuccess())
 				{
 					var userTenantResult = JsonConvert.DeserializeObject<GetUserTenantResponseModel>(response.DataAsText);
-					// Unlike the other lookups, a null or empty result is not guarded here, and
-					// the listener is always raised, even for a single tenant.
-					EligibleTenants = userTenantResult.result.Where(x => x.isActive).ToArray();
+					// Unlike the other lookups, a null or empty result is treated as an empty list
+					// here, and the listener is always raised, even for a single tenant.
+					var tenants = userTenantResult.result ?? Array.Empty<TenantIdNameModel>();
+					EligibleTenants = tenants.Where(x => x.isActive).ToArray();
 					
-					if (userTenantResult.result.Length == 1)
+					if (tenants.Length == 1)
 					{
-						_tenantIdNumber = userTenantResult.result.First().id;
-						_tenantName = userTenantResult.result.First().tenancyName;
+						_tenantIdNumber = tenants.First().id;
+						_tenantName = tenants.First().tenancyName;
 					}
 					
 					GetTenantNameManually?.Invoke(email, EligibleTenants);
