@@ -245,11 +245,12 @@ namespace Dorvorio.Core.Managers.AppManagers {
 
             // ActiveTool is cleared before the polygon is committed, so HasPendingToolActions is
             // already false if FinishTool is reached again from the callbacks below.
+            var finishingTool = ActiveTool;
             ActiveTool = null;
 
             if (_currentActiveNewPolygonTool != null) {
-                // A polygon that fails to convert is logged, and its drawing object and reference
-                // are kept, so a later FinishTool tries again.
+                // A polygon that fails to convert is logged, and its drawing object, reference and
+                // active tool are kept, so a later FinishTool tries again.
                 try {
                     var drawingData = _currentActiveNewPolygonTool.GetDrawingData(Guid.NewGuid());
                     var polygonsLayer = PolygonsLayer;
@@ -258,6 +259,8 @@ namespace Dorvorio.Core.Managers.AppManagers {
                     _currentActiveNewPolygonTool = null;
                 } catch (Exception e) {
                     Debug.LogError($"Failed finishing polygon. {e}");
+                    ActiveTool = finishingTool;
+                    return;
                 }
             }
 
