@@ -24,15 +24,14 @@ namespace Dorvorio.Core.Managers.ContentManagers
         public ColorDataModalServices()
         {
             CustomColorMappings = new();
-            // Color values are only fetched after the mapping search succeeds, so each color is
-            // folded into mappings that already hold the cloud copies; if no mappings exist at
-            // all, the search reports false and colors are never loaded.
+            // Color values are fetched after the mapping search, so each color is folded into
+            // mappings that already hold the cloud copies; if no mappings exist at all, the
+            // search reports false and colors are still loaded.
             GetMappedColorFromCloud(onSuccess: (mapSuccess) =>
             {
                 if (!mapSuccess)
                 {
                     Debug.LogError("Failed to get Mapped Color from Cosmos");
-                    return;
                 }
 
                 // Runs inside the mapping callback so the second search cannot start before
@@ -236,7 +235,7 @@ namespace Dorvorio.Core.Managers.ContentManagers
                 FileNameConstants.ColorRgbFileName,
                 (request, response) =>
                 {
-                    if (response.IsSuccess)
+                    if (response.IsNonNullAndSuccess())
                     {
                         Debug.Log("New color Rgb saved Successfully");
                         OnColorRgbSaved?.Invoke();
@@ -285,7 +284,7 @@ namespace Dorvorio.Core.Managers.ContentManagers
                 FileNameConstants.ColorRgbFileName,
                 (request, response) =>
                 {
-                    if (response.IsSuccess)
+                    if (response.IsNonNullAndSuccess())
                     {
                         // Matches on ContentId, so every local copy of the deleted color is
                         // removed, not just the first.
@@ -299,11 +298,11 @@ namespace Dorvorio.Core.Managers.ContentManagers
 
                         if (colorSectionRgb.Any())
                         {
-                            // The mapping is looked up by exact, case-sensitive Type and the first
-                            // match is used, which may not be the "Default" mapping when several
-                            // mappings share that attribute.
+                            // The "Default" mapping of the color's Type is looked up
+                            // case-insensitively, matching how colors are filed into it.
                             var colorMapping = ColorManager.Instance.PresetColorMappings.FirstOrDefault(item =>
-                                item.DataAttributeName == colorSectionRgb.First().Type);
+                                string.Equals(item.DataAttributeName, colorSectionRgb.First().Type,
+                                    StringComparison.OrdinalIgnoreCase) && item.Name == "Default");
                             colorMapping?.RemoveMapping(deleteColorRgb.Name);
                         }
 
@@ -431,8 +430,8 @@ namespace Dorvorio.Core.Managers.ContentManagers
                     var dataString = JsonConvert.DeserializeObject<GetCosmosItemsAsStringModel>(response.DataAsText)
                         .result.ToString();
                     var listColorMapping = JsonConvert.DeserializeObject<List<ColorMappingDto>>(dataString);
-                    // An empty or null result is treated as failure, which also stops the
-                    // constructor from loading colors.
+                    // An empty or null result is treated as failure; the constructor still
+                    // loads colors.
                     if (listColorMapping != null && listColorMapping.Any())
                     {
                         // Cleared only when the cloud returns data, so a failed or empty search
