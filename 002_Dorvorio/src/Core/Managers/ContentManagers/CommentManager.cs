@@ -70,7 +70,13 @@ namespace Dorvorio.Core.Managers.ContentManagers
 
         private void OnGotCommentUploaded(HTTPRequest req, HTTPResponse res, Guid id)
         {
-            // The upload response is ignored; the reload runs whether or not the upload worked.
+            // A failed upload is logged. The reload still runs, since listeners leave their
+            // uploading state only when the next comment batch arrives.
+            if (res == null || !res.IsSuccess)
+            {
+                Debug.LogError($"Comment upload failed: {(res == null ? req?.Exception?.Message : res.Message)}");
+            }
+
             LoadCommentsWithId(id);
         }
 
@@ -81,13 +87,13 @@ namespace Dorvorio.Core.Managers.ContentManagers
 
         private void LoadCommentsWithId(Guid id)
         {
-            // Fetches every comment of the content type, not only those for the given id, and the
-            // id is not used to filter the result.
+            // Fetches every comment of the content type, and the result is then filtered by the
+            // given id.
             SessionManager.Instance.WebClient.GetAllCosmosItemsOfType(ContentType,
                 (req, res) =>
                 {
                     // Failed requests raise no event, so listeners never hear about them.
-                    if (res.IsSuccess)
+                    if (res != null && res.IsSuccess)
                     {
                         var items = JsonConvert.DeserializeObject<GetCosmosItemsAsStringModel>(res.DataAsText)
                                                .result;
@@ -95,6 +101,7 @@ namespace Dorvorio.Core.Managers.ContentManagers
                         var list =
                             JsonConvert.DeserializeObject<List<CommentDto>>(items.ToString())
                                        .Select(x => new Comment(x))
+                                       .Where(x => x.MapObjectId == id)
                                        .ToList();
 
                         // The loaded list is passed to listeners but not stored in the list GetAll
