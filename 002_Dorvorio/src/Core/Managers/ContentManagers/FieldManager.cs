@@ -733,8 +733,8 @@ namespace Dorvorio.Core.Managers.ContentManagers
             // For an unknown name this is a blank Field, so the row is built from its default
             // values.
             IField f = GetField(fieldName);
-            // The outline is looked up by the field's discovery wellbore. The WellboreName and
-            // FieldHydrocarbonType cases read it without a null check.
+            // The outline is looked up by the field's discovery wellbore. It can be null, so the
+            // WellboreName and FieldHydrocarbonType cases read it with ?. and may yield null.
             IFieldArea fieldOutline = f.GetFieldOutline(f.DiscoveryWellbore);
             IDictionary<string, string> properties = new Dictionary<string, string>();
             foreach (string attribute in forFieldAttributes)
@@ -776,10 +776,10 @@ namespace Dorvorio.Core.Managers.ContentManagers
                         properties[attribute] = f.FactMapsUrl;
                         break;
                     case FieldOutlineAttributes.WellboreName:
-                        properties[attribute] = fieldOutline.WellboreName;
+                        properties[attribute] = fieldOutline?.WellboreName;
                         break;
                     case FieldOutlineAttributes.FieldHydrocarbonType:
-                        properties[attribute] = fieldOutline.FieldHydrocarbonType;
+                        properties[attribute] = fieldOutline?.FieldHydrocarbonType;
                         break;
                     case FieldAttributes.DateMainLevelUpdated:
                         properties[attribute] = f.DateMainLevelUpdated.ToShortDateString();
