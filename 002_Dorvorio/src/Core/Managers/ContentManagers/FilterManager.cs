@@ -64,8 +64,8 @@ namespace Dorvorio.Core.Managers.ContentManagers
         private List<FilterGroup> _filterGroups;
 
         /// <summary>
-        /// Attributes are requested before the custom filters load. Saved settings are applied at
-        /// once, but filters whose specs have not arrived yet are skipped with an error log.
+        /// Attributes are requested before the custom filters load. Saved settings are applied
+        /// once the custom filter load has finished.
         /// </summary>
         protected override void Init()
         {
@@ -73,7 +73,7 @@ namespace Dorvorio.Core.Managers.ContentManagers
             _filterGroups = new List<FilterGroup>();
             GetFilterGroupsLocal();
             LoadCustomFilters();
-            SetFilterSettings(ApplicationSettings.UserPreferences.FilterSettings);
+            StartCoroutine(SetFilterSettingsAfterLoad(ApplicationSettings.UserPreferences.FilterSettings));
 
             // Every filter change that is not paused writes the current settings back into user
             // preferences, so the stored settings always follow the live filter state.
@@ -86,6 +86,12 @@ namespace Dorvorio.Core.Managers.ContentManagers
             // each time the loaded data types change.
             ContentManager.Instance.OnLoadedDataTypesUpdated += TryRefreshPendingFilters;
             OnFilterRemovedFromPanel += RefreshActiveFilters;
+        }
+
+        private IEnumerator SetFilterSettingsAfterLoad(FilterSettings settings)
+        {
+            yield return new WaitWhile(() => IsLoadingCustomFilters.Value);
+            SetFilterSettings(settings);
         }
         
         public void GetAdvancedFilterAttributesFromCloud()
@@ -630,26 +636,31 @@ namespace Dorvorio.Core.Managers.ContentManagers
                         {
                             JArray incomingJoinAttributeValue = JArray.FromObject(incomingAttribute.Value);
                             JArray existingJoinAttributeValue = JArray.FromObject(existingAttribute.Value);
-                            List<FilterAttribute> joinAttributes = new List<FilterAttribute>();
+                            List<FilterAttribute> joinAttributes = existingJoinAttributeValue
+                                .Select(x => JsonConvert.DeserializeObject<FilterAttribute>(JsonConvert.SerializeObject(x)))
+                                .Where(x => x != null).ToList();
                             
                             foreach (var incomingJoinAttribute in incomingJoinAttributeValue)
                             {
                                 var deserializeFilterAttr = JsonConvert.DeserializeObject<FilterAttribute>(JsonConvert.SerializeObject(incomingJoinAttribute));
-                                foreach(var existingJoinAttribute in existingJoinAttributeValue)
+                                bool matched = false;
+                                foreach(var deserializeExistingFilterAttr in joinAttributes)
                                 {
-                                    var deserializeExistingFilterAttr = JsonConvert.DeserializeObject<FilterAttribute>(JsonConvert.SerializeObject(existingJoinAttribute));
                                     if (deserializeFilterAttr != null && deserializeExistingFilterAttr != null && deserializeFilterAttr.Name == deserializeExistingFilterAttr.Name)
                                     { 
                                         if (deserializeFilterAttr.Operation == "PRIMITIVE")
                                         {
                                             CheckPrimitiveAttribute(deserializeFilterAttr, deserializeExistingFilterAttr);
                                         }
-                                        // A matched join entry is replaced by the existing one
-                                        // after the merge. Join entries that have no match by name
-                                        // are left out of the result.
-                                        deserializeFilterAttr = deserializeExistingFilterAttr;
-                                        joinAttributes.Add(deserializeFilterAttr);
+                                        // A matched join entry is merged into the existing one.
+                                        // Join entries that have no match by name are appended.
+                                        matched = true;
                                     }
+                                }
+
+                                if (!matched && deserializeFilterAttr != null)
+                                {
+                                    joinAttributes.Add(deserializeFilterAttr);
                                 }
                             }
                             //Replacing existing attribute with updated attribute
@@ -667,12 +678,12 @@ namespace Dorvorio.Core.Managers.ContentManagers
             // is new is therefore compared only against names that existed before.
             string[] existingAttributeNames = _prospectFilterAttributes.Attributes.Select(x => x.Name).ToArray();
             
+            _tempFilterAttributes.Attributes.Clear();
             foreach (var incomingAttribute in incomingFilterAttributes.Attributes)
             {
                 if (!existingAttributeNames.Contains(incomingAttribute.Name))
                 {
-                    // _tempFilterAttributes is never cleared. Names collected in earlier merges
-                    // are appended again on each later merge.
+                    // _tempFilterAttributes holds only the names that are new in this merge.
                     _tempFilterAttributes.Attributes.Add(incomingAttribute);
                 }
 
@@ -970,17 +981,15 @@ namespace Dorvorio.Core.Managers.ContentManagers
                 foreach (MapObject mapObject in c.MapObjects)
                 {
                     bool isMatch = false;
-                    for (int j = 0; j < ids.Length; j++)
+                    // When content types are given, objects of other types are marked as
+                    // matching so the filter leaves them alone.
+                    if (contentTypes.Any() && !contentTypes.Contains(mapObject.ContentType))
                     {
-                        // When content types are given, objects of other types are marked as
-                        // matching so the filter leaves them alone. With no ids the loop never
-                        // runs, so everything is marked as a non-match.
-                        if (contentTypes.Any() && !contentTypes.Contains(mapObject.ContentType))
-                        {
-                            isMatch = true;
-                            break;
-                        }
+                        isMatch = true;
+                    }
 
+                    for (int j = 0; !isMatch && j < ids.Length; j++)
+                    {
                         if (ids[j].Equals(mapObject.ContentId))
                         {
                             isMatch = true;
