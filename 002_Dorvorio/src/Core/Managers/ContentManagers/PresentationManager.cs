@@ -78,7 +78,9 @@ namespace Dorvorio.Core.Managers.ContentManagers
         {
             var newPresentation = Presentation.New;
             ActivatePresentation(newPresentation);
+            _all.Add(newPresentation);
             CreateAndSavePresentationToCloud(newPresentation);
+            OnPresentationsCollectionChanged?.Invoke();
         }
 
         private void AddImportedPresentation(Presentation pres, bool saveToCloud)
