@@ -501,11 +501,19 @@ namespace Dorvorio.Core.Managers.ContentManagers
 
         /// <summary>
         /// Runs DeleteSingle for each id and keeps only the first message reported for each
-        /// outcome. The result is decided from whatever entries are in actions when the loop ends.
+        /// outcome. The result is decided from the entries in actions once every delete has
+        /// reported.
         /// </summary>
         public void DeleteMultiple(List<Guid> ids, Action<bool, string> onFinished)
         {
             var actions = new Dictionary<bool, string>();
+            var remaining = ids.Count;
+
+            if (remaining == 0)
+            {
+                Report();
+                return;
+            }
 
             foreach (var id in ids)
             {
@@ -515,16 +523,24 @@ namespace Dorvorio.Core.Managers.ContentManagers
                     {
                         actions.Add(success, message);
                     }
+
+                    if (--remaining == 0)
+                    {
+                        Report();
+                    }
                 });
             }
 
-            if (actions.ContainsKey(false))
+            void Report()
             {
-                onFinished?.Invoke(false, actions[false]);
-            }
-            else
-            {
-                onFinished?.Invoke(true, "Delete operation was successful.");
+                if (actions.ContainsKey(false))
+                {
+                    onFinished?.Invoke(false, actions[false]);
+                }
+                else
+                {
+                    onFinished?.Invoke(true, "Delete operation was successful.");
+                }
             }
         }
 
@@ -602,6 +618,15 @@ namespace Dorvorio.Core.Managers.ContentManagers
                     var content = JsonConvert.DeserializeObject<GetRawDataModel>(res.DataAsText);
                     if (content != null)
                     {
+                        // The prospect's own drawing item and content are removed once, after
+                        // every raw record's content is deleted, or at once when there are none.
+                        var pending = content.result.Length;
+                        var allRawDeleted = true;
+                        if (pending == 0)
+                        {
+                            DeleteProspectItem();
+                        }
+
                         foreach (var result in content.result)
                         {
                             // Raw results are untyped objects, so ContentId is read by key.
@@ -620,36 +645,76 @@ namespace Dorvorio.Core.Managers.ContentManagers
                                         {
                                             Debug.Log(
                                                 $"Prospect RawData Content deleted with a result of {res3?.StatusCode} {res3?.Message}.");
-                                            if (res3 != null && res3.IsSuccess)
-                                            {
-                                                // The prospect's own drawing item and content are
-                                                // removed only here, after a raw record's content is
-                                                // deleted. With no raw records the prospect itself
-                                                // stays. With several, this runs once for each.
-                                                SessionManager.Instance.WebClient.DeleteCosmosItem(id,
-                                                    ContentTypeConstants.Prospect,
-                                                    FileNameConstants.DrawingDataFileName,
-                                                    (_, res4) =>
-                                                    {
-                                                        Debug.Log($"Prospect DrawingData Cosmos Item deleted with a result of {res4?.StatusCode}: {res4?.Message}");
-                                                        if (res4 != null && res4.IsSuccess)
-                                                        {
-                                                            SessionManager.Instance.WebClient.DeleteContent(id,
-                                                                (_, res5) =>
-                                                                {
-                                                                    Debug.Log(
-                                                                        $"Prospect deleted with a result of {res5?.StatusCode} {res5?.Message}.");
-                                                                });
-                                                        }
-                                                    });
-                                            }
+                                            OnRawDeleted(res3 != null && res3.IsSuccess);
                                         });
+                                    }
+                                    else
+                                    {
+                                        OnRawDeleted(false);
                                     }
                                 });
                         }
+
+                        void OnRawDeleted(bool ok)
+                        {
+                            allRawDeleted &= ok;
+                            if (--pending > 0)
+                            {
+                                return;
+                            }
+
+                            if (allRawDeleted)
+                            {
+                                DeleteProspectItem();
+                            }
+                            else
+                            {
+                                onFinished?.Invoke(false, "Unable to delete prospect raw data.");
+                            }
+                        }
+                    }
+                    else
+                    {
+                        onFinished?.Invoke(false, "Unable to read prospect raw data.");
                     }
                 }
+                else
+                {
+                    onFinished?.Invoke(false, res?.Message ?? "");
+                }
             });
+
+            void DeleteProspectItem()
+            {
+                SessionManager.Instance.WebClient.DeleteCosmosItem(id,
+                    ContentTypeConstants.Prospect,
+                    FileNameConstants.DrawingDataFileName,
+                    (_, res4) =>
+                    {
+                        Debug.Log($"Prospect DrawingData Cosmos Item deleted with a result of {res4?.StatusCode}: {res4?.Message}");
+                        if (res4 != null && res4.IsSuccess)
+                        {
+                            SessionManager.Instance.WebClient.DeleteContent(id,
+                                (_, res5) =>
+                                {
+                                    Debug.Log(
+                                        $"Prospect deleted with a result of {res5?.StatusCode} {res5?.Message}.");
+                                    if (res5 != null && res5.IsSuccess)
+                                    {
+                                        onFinished?.Invoke(true, "Delete operation was successful.");
+                                    }
+                                    else
+                                    {
+                                        onFinished?.Invoke(false, res5?.Message ?? "");
+                                    }
+                                });
+                        }
+                        else
+                        {
+                            onFinished?.Invoke(false, res4?.Message ?? "");
+                        }
+                    });
+            }
         }
     }
 }
