@@ -156,7 +156,7 @@ namespace Dorvorio.Core.Managers.ContentManagers
                 // The combined entry is added only when both the main and the raw QEMSCAN files
                 // exist. Its factory reads qemscanMain.Log and qemscanRaw.Log only when it is
                 // invoked, so the two logs can be parsed after the group is built.
-                if (qemscanMain != null && qemscanRaw != null)
+                if (qemscanMain != null && qemscanRaw != null && !AddIfNotExist("QEMSCAN combined"))
                 {
                     logCollection.Add(new LogInfoGroup(
                         wellId,
@@ -176,7 +176,11 @@ namespace Dorvorio.Core.Managers.ContentManagers
                 onLoaded?.Invoke();
             }
 
-            GetDocuments(wellId, SuccessCallback, onFailed);
+            GetDocuments(wellId, SuccessCallback, () =>
+            {
+                _loadingWells.Remove(wellId);
+                onFailed?.Invoke();
+            });
         }
 
         private void CheckLogs(LogInfo logInfo)
