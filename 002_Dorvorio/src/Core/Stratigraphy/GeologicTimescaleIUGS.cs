@@ -72,9 +72,12 @@ namespace Dorvorio.Core.Stratigraphy
             List<IGeoUnit> result2 = new List<IGeoUnit>();
             foreach (IGeoUnit gu in result)
             {
-                result2.Add(gu);
+                foreach (IGeoUnit gu2 in (IEnumerable<IGeoUnit>)gu)
+                {
+                    result2.Add(gu2);
+                }
             }
-            return result;
+            return result2;
         }
 
         public List<IGeoUnit> GetAllPeriods()
@@ -145,7 +148,7 @@ namespace Dorvorio.Core.Stratigraphy
 			GeoUnit triassic = new GeoUnit("Triassic", 252.17, 201.30);
 			
 			//Triassic Epochs
-			GeoUnit earlyTriassic = new GeoUnit("Lower Triassic", 252.17, 201.30);
+			GeoUnit earlyTriassic = new GeoUnit("Lower Triassic", 252.17, 247.20);
 			// Middle Triassic 247.20–237.0 lies inside the Triassic span 252.17–201.30, so the
 			// containment check passes.
 			GeoUnit middleTriassic = new GeoUnit("Middle Triassic", 247.20, 237.0);
@@ -180,9 +183,9 @@ namespace Dorvorio.Core.Stratigraphy
 			
 			triassic.AddGeoSubunit(upperTriassic);
 
-            // The Triassic goes straight into the top-level list. GetAllEons therefore returns it
-            // next to the eon units, and GetAllEras yields its epochs.
-            geoTimescale.Add(triassic);
+            // The Triassic span 252.17–201.30 lies inside the Phanerozoic span 541.0–0.0, so it is
+            // accepted.
+            phanerozoic.AddGeoSubunit(triassic);
 		}
 
 		private void constructJurassicPeriod()
