@@ -87,15 +87,15 @@ namespace Dorvorio.Core.Utils.GeographicConversions
             // Standard six-degree zones: longitude 3 gives floor(183/6)+1 = 31.
             int zone = (int)Math.Floor((lonTemp + 180) / 6) + 1;
 
-            // Southern Norway band: the zone 31/32 boundary is moved west to 6 degrees longitude,
-            // so 5 degrees east falls in zone 31 and 7 degrees east in zone 32.
+            // Southern Norway band: the zone 31/32 boundary is moved west to 3 degrees longitude,
+            // so 2 degrees east falls in zone 31 and 4 degrees east in zone 32.
             if (latitude >= 56.0 && latitude < 64.0)
             {
-                if (lonTemp >= 0.0 && lonTemp <= 6.0)
+                if (lonTemp >= 0.0 && lonTemp < 3.0)
                 {
                     zone = 31;
                 }
-                if (lonTemp > 6.0 && lonTemp <= 12.0)
+                if (lonTemp >= 3.0 && lonTemp <= 12.0)
                 {
                     zone = 32;
                 }
