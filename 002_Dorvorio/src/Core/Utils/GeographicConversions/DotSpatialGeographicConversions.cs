@@ -267,11 +267,11 @@ namespace Dorvorio.Core.Utils.GeographicConversions
 
             if (latitude >= 56.0 && latitude < 64.0)
             {
-                if (lonTemp >= 0.0 && lonTemp <= 6.0)
+                if (lonTemp >= 0.0 && lonTemp < 3.0)
                 {
                     zone = 31;
                 }
-                if (lonTemp > 6.0 && lonTemp <= 12.0)
+                if (lonTemp >= 3.0 && lonTemp <= 12.0)
                 {
                     zone = 32;
                 }
