@@ -98,9 +98,9 @@ namespace Dorvorio.Core.WindowsApplicationUi
 			// Check if clicking on button area
 			if (IsClickOnButton(eventData)) return;
 
-			// clickCount is checked for 1, so every single press on empty bar space toggles
+			// clickCount is checked for 2, so only a double press on empty bar space toggles
 			// maximize.
-			if (eventData.clickCount == 1)
+			if (eventData.clickCount == 2)
 			{
 				WindowSystem.Instance.MaximizeToggle();
 				return;
