@@ -221,8 +221,8 @@ namespace Dorvorio.IO.API
 
                     var text = resp.DataAsText;
 
-                    // First, try to parse as JObject to check for ABP envelope
-                    var root = JObject.Parse(text);
+                    // First, parse the JSON to check for ABP envelope
+                    var root = string.IsNullOrWhiteSpace(text) ? null : JToken.Parse(text);
 
                     // Check if it's an ABP envelope (has result, success, error properties)
                     bool isAbpEnvelope = false;
@@ -230,9 +230,10 @@ namespace Dorvorio.IO.API
                     {
                         // All three keys must be present; an object missing any of them is
                         // deserialized directly as TRes.
-                        isAbpEnvelope = root.ContainsKey("result") &&
-                                       root.ContainsKey("success") &&
-                                       root.ContainsKey("error");
+                        isAbpEnvelope = root is JObject obj &&
+                                       obj.ContainsKey("result") &&
+                                       obj.ContainsKey("success") &&
+                                       obj.ContainsKey("error");
                     }
                     catch (Newtonsoft.Json.JsonException) { Debug.Log("Failed to deserialize AbpEnvelope. Trying to deserialize as plain JSON."); /* Not an envelope, continue */ }
 
@@ -449,8 +450,8 @@ namespace Dorvorio.IO.API
                                 {
                                     jr.Read(); // step into array
                                     // A "result" that is not an array (null or object) is skipped
-                                    // and the task completes with an empty list.
-                                    if (jr.TokenType != JsonToken.StartArray) { jr.Skip(); break; }
+                                    // and yields an empty list.
+                                    if (jr.TokenType != JsonToken.StartArray) { jr.Skip(); continue; }
 
                                     while (jr.Read())
                                     {
@@ -461,9 +462,9 @@ namespace Dorvorio.IO.API
                                         var item = ser.Deserialize<TItem>(jr); // consumes exactly one item
                                         items.Add(item);
                                     }
-                                    // Reading stops at the array's end; the rest of the body stays
-                                    // unread in the pipe.
-                                    break;
+                                    // Reading goes on after the array's end so that later
+                                    // envelope fields are still read.
+                                    continue;
                                 }
 
                                 jr.Skip(); // ignore other properties
@@ -606,7 +607,7 @@ namespace Dorvorio.IO.API
                             if (prop.Equals("result", StringComparison.OrdinalIgnoreCase))
                             {
                                 jr.Read(); // step into array
-                                if (jr.TokenType != JsonToken.StartArray) { jr.Skip(); break; }
+                                if (jr.TokenType != JsonToken.StartArray) { jr.Skip(); continue; }
 
                                 var ser = new JsonSerializer();
                                 while (jr.Read())
@@ -616,7 +617,7 @@ namespace Dorvorio.IO.API
 
                                     items.Add(item);
                                 }
-                                break;
+                                continue;
                             }
 
                             jr.Skip();
@@ -735,7 +736,7 @@ namespace Dorvorio.IO.API
                         var serializer = new JsonSerializer();
 
                         // Walk: {"result": [ ... ], "success": true, "error": null}
-                        // We read tokens until we hit the "result" array.
+                        // We read tokens through the whole envelope, including the "result" array.
                         while (jr.Read())
                         {
                             if (jr.TokenType != JsonToken.PropertyName) continue;
@@ -762,7 +763,7 @@ namespace Dorvorio.IO.API
                             if (prop.Equals("result", StringComparison.OrdinalIgnoreCase))
                             {
                                 jr.Read(); // step into StartArray
-                                if (jr.TokenType != JsonToken.StartArray) { jr.Skip(); break; }
+                                if (jr.TokenType != JsonToken.StartArray) { jr.Skip(); continue; }
 
                                 // Read items until EndArray
                                 while (jr.Read())
@@ -776,7 +777,7 @@ namespace Dorvorio.IO.API
                                     onItem?.Invoke(item); 
                                 }
 
-                                break;
+                                continue;
                             }
 
                             // Not "result": skip quickly
@@ -940,7 +941,7 @@ namespace Dorvorio.IO.API
                                 if (jr.TokenType != JsonToken.StartArray)
                                 {
                                     jr.Skip();
-                                    break;
+                                    continue;
                                 }
 
                                 while (jr.Read())
@@ -951,7 +952,7 @@ namespace Dorvorio.IO.API
                                     onItem?.Invoke(item);
                                 }
 
-                                break;
+                                continue;
                             }
 
                             // unknown property
