@@ -121,7 +121,15 @@ namespace Dorvorio.IO.API
 				if (current != null) { break; }
 				// AutoResetEvent may already be set by an earlier Write; the loop re-checks the
 				// queue after waking, so a spare signal costs only one extra pass.
-				_dataArrived.WaitOne();
+				try
+				{
+					_dataArrived.WaitOne();
+				}
+				catch (ObjectDisposedException)
+				{
+					//stream disposed while waiting: end of stream
+					return 0;
+				}
 			}
 
 			// Example: head chunk of 10 bytes with 4 already read and count 100 gives available 6,
@@ -131,6 +139,13 @@ namespace Dorvorio.IO.API
 
 			lock (_lock)
 			{
+				//queue emptied by Dispose: end of stream
+				if (_buffers.Count == 0)
+				{
+					_readOffsetInHead = 0;
+					return 0;
+				}
+
 				//append readed data count to header buffer readed count
 				_readOffsetInHead += available;
 
