@@ -132,6 +132,7 @@ namespace Dorvorio.IO.Filters
             // Copies the query's four fields into a new DTO.
             Query = new QueryParameterDto(sfp.Query.LogicalOperator, sfp.Query.PropertyName,
                 sfp.Query.ComparisonOperator, sfp.Query.Value);
+            Enabled = sfp.Enabled;
         }
     }
 }
