@@ -36,7 +36,7 @@ namespace Dorvorio.IO.Import.FileParsers
           Debug.LogError(ex, null);
           parseError = ex.Message;
           featureCollection = TrySpecialParseToFeatureCollection(jsonText);
-          if (featureCollection == null)
+          if (featureCollection == null || featureCollection.Features.Count < 1)
           {
             featureCollection = TryParseSingleToFeatureCollection(jsonText);
           }
@@ -122,7 +122,7 @@ namespace Dorvorio.IO.Import.FileParsers
         {
           Debug.LogError(ex, null);
           featureCollection = TrySpecialParseToFeatureCollection(jsonText);
-          if (featureCollection == null)
+          if (featureCollection == null || featureCollection.Features.Count < 1)
           {
             featureCollection = TryParseSingleToFeatureCollection(jsonText);
           }
@@ -167,9 +167,14 @@ namespace Dorvorio.IO.Import.FileParsers
                 {
                   foreach (Polygon part in multiPolygon.Coordinates)
                   {
-                    List<IPosition> positions = GeoJsonUtils.GetPositions(part).ToList();
-                    List<IPosition> convertedPositions = conversions.EpsgCodeToLatLon(conversionInfo.EpsgCode, positions.Select((IPosition x) => x.Longitude).ToArray(), positions.Select((IPosition x) => x.Latitude).ToArray()).ToList();
-                    Polygon convertedPolygon = new Polygon(new List<LineString> { new LineString(convertedPositions) });
+                    List<LineString> partRings = new List<LineString>();
+                    foreach (LineString ring in part.Coordinates)
+                    {
+                      List<IPosition> positions = ring.Coordinates.ToList();
+                      List<IPosition> convertedPositions = conversions.EpsgCodeToLatLon(conversionInfo.EpsgCode, positions.Select((IPosition x) => x.Longitude).ToArray(), positions.Select((IPosition x) => x.Latitude).ToArray()).ToList();
+                      partRings.Add(new LineString(convertedPositions));
+                    }
+                    Polygon convertedPolygon = new Polygon(partRings);
                     polygons.Add(convertedPolygon);
                   }
                   Feature convertedFeature = new Feature(new MultiPolygon(polygons), feature.Properties, (string)null);
@@ -233,6 +238,10 @@ namespace Dorvorio.IO.Import.FileParsers
               FeatureCollection featureCollection = new FeatureCollection();
               for (int j = 0; j < attributes.Length; j++)
               {
+                if (attributes[j] == null || geometries[j] == null)
+                {
+                  continue;
+                }
                 Dictionary<string, object> featureProperties = TryGetProperties(attributes[j]);
                 IGeometryObject geometry = TryGetGeoObject(geometries[j]);
                 // Features whose geometry is missing or has no recognised key are skipped, while
