@@ -148,9 +148,9 @@ namespace Dorvorio.IO.Import.FileParsers
         {
             string directory = System.IO.Path.GetDirectoryName(path);
             string mainFileName = System.IO.Path.GetFileNameWithoutExtension(path);
-            // Any .prj file in the folder whose full path contains the base name counts, matching
-            // the extension in any letter case.
-            if (directory != null && System.IO.Directory.GetFiles(directory).Any(x => x.Contains(mainFileName) && x.EndsWith(".prj", StringComparison.OrdinalIgnoreCase)))
+            // A .prj file in the folder whose file name without extension equals the base name
+            // counts, matching the extension in any letter case.
+            if (directory != null && System.IO.Directory.GetFiles(directory).Any(x => System.IO.Path.GetFileNameWithoutExtension(x) == mainFileName && x.EndsWith(".prj", StringComparison.OrdinalIgnoreCase)))
                 return true;
             return false;
         }
@@ -162,7 +162,7 @@ namespace Dorvorio.IO.Import.FileParsers
             // First throws when nothing matches, so this is called only after FolderHasProjectFile
             // has returned true.
             return System.IO.Directory.GetFiles(directory)
-                .First(x => x.Contains(mainFileName) && x.EndsWith(".prj", StringComparison.OrdinalIgnoreCase));
+                .First(x => System.IO.Path.GetFileNameWithoutExtension(x) == mainFileName && x.EndsWith(".prj", StringComparison.OrdinalIgnoreCase));
         }
 
         private static void ParseProjectFile(string source)
@@ -289,6 +289,7 @@ namespace Dorvorio.IO.Import.FileParsers
                         return GetPoint(pointsList);
                     case ShapeType.PolyLine:
                     case ShapeType.PolyLineZ:
+                    case ShapeType.PolyLineM:
                         // A single part becomes a LineString or Polygon, and several parts become
                         // the Multi form.
                         if (pointsList.Count == 1)
@@ -296,11 +297,13 @@ namespace Dorvorio.IO.Import.FileParsers
                         return GetMultiLineString(pointsList);
                     case ShapeType.Polygon:
                     case ShapeType.PolygonZ:
+                    case ShapeType.PolygonM:
                         if (pointsList.Count == 1)
                             return GetPolygon(pointsList);
                         return GetMultiPolygon(pointsList);
                     case ShapeType.MultiPoint:
                     case ShapeType.MultiPointZ:
+                    case ShapeType.MultiPointM:
                         return GetMultiPoint(pointsList);
                     default:
                         throw new ArgumentOutOfRangeException(nameof(geoType), geoType, null);
@@ -319,7 +322,7 @@ namespace Dorvorio.IO.Import.FileParsers
             return new Point(geos.First().First());
         }
         
-        // Interestingly only two valid shape file types for MultiPoints - MultiPoint and MultiPointZ.
+        // Interestingly only three valid shape file types for MultiPoints - MultiPoint, MultiPointZ and MultiPointM.
         private static MultiPoint GetMultiPoint(List<List<IPosition>> geos)
         {
             var points = new List<Point>();
