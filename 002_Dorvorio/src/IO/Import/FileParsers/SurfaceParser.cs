@@ -93,6 +93,7 @@ namespace Dorvorio.IO.Import.FileParsers
             // A new id is made on every call. The raw zip is later keyed by the id the service
             // returns, not by this one.
             ContentId = Guid.NewGuid();
+            var importState = (depthUnit, GeodeticDatum, UtmZone, SurfaceName, ContentId);
             // WGS84 accepts only GeoTIFF. The extension check is case-sensitive, so ".TIF" is
             // rejected.
             if (GeodeticDatum == "WGS84")
@@ -111,6 +112,7 @@ namespace Dorvorio.IO.Import.FileParsers
                         {
                             if (success)
                             {
+                                RestoreImportState(importState);
                                 // The raw file is zipped before the outline is traced, so it is
                                 // stored even if tracing later yields an empty collection.
                                 CreateAndAddZipFileDataToSurfaceManager(surfaceCloudService.ContentId, rawFilePath);
@@ -163,6 +165,7 @@ namespace Dorvorio.IO.Import.FileParsers
                         {
                             if (success)
                             {
+                                RestoreImportState(importState);
                                 CreateAndAddZipFileDataToSurfaceManager(xyzSurfaceCloudService.ContentId, rawFilePath);
                                 onComplete?.Invoke(UpdateSurface(xyzSurfaceCloudService, true),"");
                             }
@@ -189,6 +192,7 @@ namespace Dorvorio.IO.Import.FileParsers
                         {
                             if (success)
                             {
+                                RestoreImportState(importState);
                                 CreateAndAddZipFileDataToSurfaceManager(surfaceCloudService.ContentId, rawFilePath);
                                 onComplete?.Invoke(UpdateSurface(surfaceCloudService, true), "");
                             }
@@ -204,6 +208,15 @@ namespace Dorvorio.IO.Import.FileParsers
 
             }
         }
+        private static void RestoreImportState((Domain domain, string datum, int zone, string name, Guid id) state)
+        {
+            Domain = state.domain;
+            GeodeticDatum = state.datum;
+            UtmZone = state.zone;
+            SurfaceName = state.name;
+            ContentId = state.id;
+        }
+
         /// <summary>
         /// Updates the current surface, its Metadata, its coordinate utilities based on the original surface cloud service.
         /// The heightmap picture might get resized in order to make it compatible with opencv.
