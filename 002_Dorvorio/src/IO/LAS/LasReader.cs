@@ -297,7 +297,7 @@ namespace Dorvorio.IO.LAS
                 // as header and no data rows are counted.
                 while (raw != null && !raw.StartsWith("~A"))
                 {
-                    if (!raw.StartsWith("#"))
+                    if (!raw.StartsWith("#") && !raw.Trim().Equals(""))
                     {
                         if (raw.StartsWith("~"))
                         {
@@ -407,9 +407,8 @@ namespace Dorvorio.IO.LAS
                         while (true)
                         {
                             raw = sr.ReadLine();
-                            // Only non-comment, non-blank lines count as rows. GetLogs does not
-                            // skip such lines when it reads, so blank or "#" lines among the data
-                            // shift the rows it takes.
+                            // Only non-comment, non-blank lines count as rows. GetLogs skips the
+                            // same lines when it reads.
                             if (!raw.StartsWith("#") && !raw.Trim().Equals("")) totalNumberOfDataLines++;
                         }
                     }
@@ -458,7 +457,7 @@ namespace Dorvorio.IO.LAS
                 // Checks for "m" before "ft", so any unit containing an m counts as metric.
                 if (depthUnit.ToLower().Contains("m"))
                     return UnitSystem.Metric;
-                else if(depthUnit.ToLower().Contains("ft"))
+                else if(depthUnit.ToLower().Contains("ft") || depthUnit.ToLower().StartsWith("f"))
                     return UnitSystem.Imperial;
             }
             else
@@ -647,7 +646,9 @@ namespace Dorvorio.IO.LAS
 
         private double[] ReadUnwrappedRow(StreamReader sr)
         {
-            var parts  = sr.ReadLine().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            var line   = sr.ReadLine();
+            while (line.StartsWith("#") || line.Trim().Equals("")) line = sr.ReadLine();
+            var parts  = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             var values = new double[parts.Length];
             for (var i = 0; i < parts.Length; i++)
             {
