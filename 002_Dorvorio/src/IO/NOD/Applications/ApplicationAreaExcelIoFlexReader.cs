@@ -136,9 +136,9 @@ namespace Dorvorio.IO.NOD.Applications
                         }
                         wpDto.Phases = phaseList;
 
-                        // int.Parse throws on a blank or non-integer F11, which sends the whole
-                        // import to the catch and returns null.
-                        wpDto.ExtensionPeriod = int.Parse(FlexReaderUtils.TryParseString(participantInformationWs["F11"]));
+                        // F11 is read like the other integer cells, so a blank or non-integer
+                        // value does not stop the import.
+                        wpDto.ExtensionPeriod = FlexReaderUtils.TryParseInt(participantInformationWs["F11"]);
 
                         appArea.WorkProgramDto = wpDto;
                     }
