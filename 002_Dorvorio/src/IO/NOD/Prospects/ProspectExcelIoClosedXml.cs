@@ -27,11 +27,18 @@ namespace Dorvorio.IO.NOD.Prospects
         public void ExportAsExcelFileStream(string outputPath, Stream excelTemplate,
             IEnumerable<INpdProspect> prospects)
         {
+            byte[] templateBytes;
+            using (var templateCopy = new MemoryStream())
+            {
+                excelTemplate.CopyTo(templateCopy);
+                templateBytes = templateCopy.ToArray();
+            }
+
             foreach (var p in prospects)
             {
-                // NPOI reads the template stream from its current position into a new in-memory
-                // workbook, so the stream itself is not modified.
-                XSSFWorkbook wb = new XSSFWorkbook(excelTemplate);
+                // The template stream is read once from its current position; each prospect gets
+                // a new in-memory workbook built from that copy.
+                XSSFWorkbook wb = new XSSFWorkbook(new MemoryStream(templateBytes));
 
                 // Sheet indexes are zero-based. The case sheets are the second to fourth sheets,
                 // and the first sheet is never written here.
