@@ -26,14 +26,14 @@ namespace Dorvorio.IO.NOD.Prospects
                 {                 
                     var workbookDocument = SpreadsheetDocument.CreateFromTemplate(templatePath);
                     var sheets = workbookDocument.WorkbookPart.WorksheetParts.ToArray().First().Worksheet.Elements<SheetData>().ToArray();
-                    // Index 1 takes the second SheetData element found in the first worksheet
+                    // Index 0 takes the first SheetData element found in the first worksheet
                     // part.
-                    var sheetData = sheets[1];
-                    SheetData sheet2 = sheets[2];
-                    SheetData sheet3 = sheets[3];
+                    var sheetData = sheets[0];
+                    SheetData sheet2 = sheets.ElementAtOrDefault(2);
+                    SheetData sheet3 = sheets.ElementAtOrDefault(3);
                     foreach (Row row in sheetData.Elements<Row>()) {
                         foreach (Cell item in row.Elements<Cell>()) {
-                            Console.Write(item.CellValue.Text + " ");
+                            Console.Write(item.CellValue?.Text + " ");
                         }
                     }
                 }
@@ -45,14 +45,24 @@ namespace Dorvorio.IO.NOD.Prospects
         /// </summary>
         public void ExportAsExcelFileStream(string outputPath, Stream excelTemplate, System.Collections.Generic.IEnumerable<INpdProspect> prospects)
         {
+            byte[] templateBytes;
+            using (var templateCopy = new MemoryStream())
+            {
+                excelTemplate.CopyTo(templateCopy);
+                templateBytes = templateCopy.ToArray();
+            }
             foreach (var prospect in prospects)
                  {  
-            	 	var workbookDocument = SpreadsheetDocument.Create(excelTemplate, SpreadsheetDocumentType.Template);
+                    var workbookStream = new MemoryStream();
+                    workbookStream.Write(templateBytes, 0, templateBytes.Length);
+                    workbookStream.Position = 0;
+            	 	var workbookDocument = SpreadsheetDocument.Open(workbookStream, true);
+                    workbookDocument.ChangeDocumentType(SpreadsheetDocumentType.Workbook);
                     var sheets = workbookDocument.WorkbookPart.WorksheetParts.ToArray().First().Worksheet.Elements<SheetData>().ToArray();
-                    var sheetData = sheets[1];
+                    var sheetData = sheets[0];
                     foreach (Row row in sheetData.Elements<Row>()) {
                         foreach (Cell item in row.Elements<Cell>()) {
-                            Console.Write(item.CellValue.Text + " ");
+                            Console.Write(item.CellValue?.Text + " ");
                         }
                     }                    
                     SetCaseSheet(sheetData, prospect);
