@@ -36,7 +36,7 @@ namespace Dorvorio.IO.NOD.Wells{
             };
             // Passed to Conversions.ParseDate for both entry and completion dates. A value that
             // does not match falls back to DateTime.MaxValue rather than throwing.
-            string dateFormat = "dd.mm.yyyy";
+            string dateFormat = "dd.MM.yyyy";
             // Counts data rows read so far, starting at 1. The error log uses it to report how far
             // the load got.
             int line_number = 1;
@@ -114,7 +114,7 @@ namespace Dorvorio.IO.NOD.Wells{
                         Conversions.ParseInt(csv.GetField<string>("fldNpdidField"));                                        //fldNpdidField
                         // Kept as the raw string, unlike the dates above, so its timestamp format
                         // is passed through unchanged.
-                        well.Date_Uploaded = csv.GetField<string>("datesyncNPD");                                                            //datesyncNPD
+                        well.Date_Uploaded = csv.GetField<string>("DatesyncNPD");                                                            //DatesyncNPD
                         
                         wells.Add(well);
                         // Only counts rows that were added, so after an exception the logged
