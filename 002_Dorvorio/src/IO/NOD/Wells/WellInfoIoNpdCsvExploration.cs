@@ -29,7 +29,7 @@ namespace Dorvorio.IO.NOD.Wells{
             var csvConfig = new CsvConfiguration(CultureInfo.InvariantCulture) {AllowComments = true, Delimiter = ",", TrimOptions = TrimOptions.InsideQuotes};
             // ParseDate falls back to DateTime.MaxValue for any date that does not match this
             // pattern.
-            string dateFormat = "dd.mm.yyyy";
+            string dateFormat = "yyyy-MM-dd";
 
             // The first failing row stops the whole load, and the rows after it are lost.
             try {
