@@ -55,11 +55,11 @@ namespace Dorvorio.IO.NOD.Wells{
                         well.ProductionLicense = csv.GetField<string>("wlbProductionLicence");       //wlbProductionLicence
                         well.Purpose = csv.GetField<string>("wlbPurpose");                           //wlbPurpose
                         well.WellType = csv.GetField<string>("wlbWellType");                         //wlbWellType
-                        // Dates that do not match "dd.mm.yyyy" become DateTime.MaxValue instead of
+                        // Dates that do not match "dd.MM.yyyy" become DateTime.MaxValue instead of
                         // throwing.
-                        DateTime wlbEntryDate = Conversions.ParseDate(csv.GetField<string>("wlbEntryDate"), "dd.mm.yyyy", DateTime.MaxValue);
+                        DateTime wlbEntryDate = Conversions.ParseDate(csv.GetField<string>("wlbEntryDate"), "dd.MM.yyyy", DateTime.MaxValue);
                         well.EntryDate = wlbEntryDate.ToShortDateString();                          //wlbEntryDate
-                        DateTime wlbCompletionDate = Conversions.ParseDate(csv.GetField<string>("wlbCompletionDate"), "dd.mm.yyyy", DateTime.MaxValue);
+                        DateTime wlbCompletionDate = Conversions.ParseDate(csv.GetField<string>("wlbCompletionDate"), "dd.MM.yyyy", DateTime.MaxValue);
                         well.CompletionDate = wlbCompletionDate.ToShortDateString();                //wlbCompletionDate
                         well.DrillingPermit = csv.GetField<string>("wlbDrillPermit");                //wlbDrillPermit
                         well.KbElevation = Conversions.ParseDouble(csv.GetField<string>("wlbKellyBushElevation"));  //wlbKellyBushElevation
@@ -76,7 +76,7 @@ namespace Dorvorio.IO.NOD.Wells{
                         well.UtmZone = Conversions.ParseInt(csv.GetField<string>("wlbUtmZone"));                    //wlbUtmZone
                         well.IdWellbore = Conversions.ParseInt(csv.GetField<string>("wlbNpdidWellbore"));           //wlbNpdidWellbore
                         // Kept as the raw string.
-                        well.Date_Uploaded = csv.GetField<string>("datesyncNPD");                                                   //datesyncNPD
+                        well.Date_Uploaded = csv.GetField<string>("DatesyncNPD");                                                   //DatesyncNPD
                         
                         wells.Add(well);
                         line_number++;
