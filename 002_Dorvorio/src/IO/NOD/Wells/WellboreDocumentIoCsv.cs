@@ -57,8 +57,8 @@ namespace Dorvorio.IO.NOD.Wells{
                     // The sample holds "06/15/2023 12:00:00 AM", and it goes to the ParseDate
                     // overload that takes no pattern.
                     DateTime wlbDocumentDateUpdated = Conversions.ParseDate(csv.GetField<string>("wlbDocumentDateUpdated"));
-                    // The header key is "datesyncNPD", while the sample header says "DatesyncNPD".
-                    DateTime datesyncNPD = Conversions.ParseDate(csv.GetField<string>("datesyncNPD"));
+                    // The header key is "DatesyncNPD", as the sample header says.
+                    DateTime datesyncNPD = Conversions.ParseDate(csv.GetField<string>("DatesyncNPD"));
                     documentList.Add(new WellboreDocument(wlbName, wlbDocumentType, wlbDocumentName, wlbDocumentUrl,
                         wlbDocumentFormat, wlbDocumentSize, wlbNPDID_wellbore, wlbDocumentDateUpdated, datesyncNPD)
                     );
