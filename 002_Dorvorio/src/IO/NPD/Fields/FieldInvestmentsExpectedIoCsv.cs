@@ -62,6 +62,10 @@ namespace Dorvorio.IO.NPD.Fields
                 // A bad row stops the load; earlier rows are kept.
                 Console.WriteLine(string.Format("Error reading Field Investment Expected  CSV file at line {0} : {1}", line, e.Message));
             }
+            finally
+            {
+                reader.Dispose();
+            }
 
             return results;
         }
