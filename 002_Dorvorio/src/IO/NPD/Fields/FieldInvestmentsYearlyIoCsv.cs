@@ -60,6 +60,10 @@ namespace Dorvorio.IO.NPD.Fields
             {
                 Console.WriteLine(string.Format("Error reading Field Investment Yearly CSV file at line {0} : {1}", line, e.Message));
             }
+            finally
+            {
+                reader.Dispose();
+            }
 
             return results;
         }
