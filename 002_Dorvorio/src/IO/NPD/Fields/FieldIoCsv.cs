@@ -82,6 +82,10 @@ namespace Dorvorio.IO.NPD.Fields
                 // A failed date or number parse ends the load; rows read before it are kept.
                 Console.WriteLine(string.Format("Error reading Field CSV file at line {0} : {1}", line, e.Message));
             }
+            finally
+            {
+                reader.Dispose();
+            }
 
             return results;
         }
