@@ -24,9 +24,8 @@ namespace Dorvorio.IO.NPD.Licences
         {
             // Rows before a failure remain in the list.
             var licenceAreas = new List<ILicenceArea>();
-            // "mm" in a .NET custom format is minutes, not month, so this pattern only parses as
-            // intended if ParseDate treats it specially.
-            var dateFormat = "yyyy-mm-dd";
+            // "MM" in a .NET custom format is month; "mm" would be minutes.
+            var dateFormat = "yyyy-MM-dd";
             var configuration = new Configuration
             {
                 AllowComments = true,
