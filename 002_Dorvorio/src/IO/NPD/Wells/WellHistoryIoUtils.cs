@@ -79,6 +79,7 @@ namespace Dorvorio.IO.NPD.Wells
 			catch (Exception e)
 			{
 				Console.WriteLine($"Error reading CSV file at line {lineNo} : {e.Message}");
+				throw;
 			}
 			finally
 			{
