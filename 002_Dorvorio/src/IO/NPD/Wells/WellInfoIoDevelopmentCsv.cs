@@ -27,7 +27,7 @@ namespace Dorvorio.IO.NPD.Wells
 				MissingFieldFound = null
 			};
 
-			const string dateFormat = "dd.mm.yyyy";
+			const string dateFormat = "dd.MM.yyyy";
 			var lineNo = 1;
 			try
 			{
