@@ -37,7 +37,7 @@ namespace Dorvorio.IO.NPD.Wells
             NumberFormatInfo nfi = new NumberFormatInfo();
             nfi.NumberDecimalSeparator = ".";
             // Default date format for this csv
-            var defaultFormat = "dd.mm.yyyy";
+            var defaultFormat = "dd.MM.yyyy";
             try
             {
                 var csv = new CsvReader(reader, csvConfiguration);
