@@ -50,15 +50,15 @@ namespace Dorvorio.IO.NPD.Wells
                     wellInfo.Purpose = csv.GetField<string>("wlbPurpose");
                     wellInfo.WellType = csv.GetField<string>("wlbWellType");
   
-                    // "mm" in a .NET custom format means minutes, so this pattern does not read a
-                    // month field.
+                    // "MM" in a .NET custom format means month, so this pattern reads the month
+                    // field.
                     System.DateTime date = Conversions.ParseDate(csv.GetField<string>("wlbEntryDate"),
-                        "dd.mm.yyyy", System.DateTime.MaxValue);
+                        "dd.MM.yyyy", System.DateTime.MaxValue);
                     // An unreadable date shows as DateTime.MaxValue in the current culture's short
                     // date form.
                     wellInfo.EntryDate = date.ToShortDateString();
                     System.DateTime compDate = Conversions.ParseDate(csv.GetField<string>("wlbCompletionDate"),
-                        "dd.mm.yyyy", System.DateTime.MaxValue);
+                        "dd.MM.yyyy", System.DateTime.MaxValue);
                     wellInfo.CompletionDate = compDate.ToShortDateString();
                     wellInfo.DrillingPermit = csv.GetField<string>("wlbDrillPermit");
                     wellInfo.KbElevation = Conversions.ParseDouble(csv.GetField<string>("wlbKellyBushElevation"));
