@@ -82,7 +82,7 @@ namespace Dorvorio.IO.ProductionProfiles
             }
 
             // Process main iteration loop (row continuous)
-            for (int r = dataStartRow; r < mainSheet.Rows.Count; r++)
+            for (int r = dataStartRow; r <= mainSheet.Rows.Count; r++)
             {
                 try
                 {
