@@ -44,7 +44,7 @@ namespace Dorvorio.IO.Update {
                     else if (elem.StartsWith("logdir")) {
                         logDir = elem.Trim().Split('=')[1];
                     }
-                    else if (elem.StartsWith("formatting")) {
+                    else if (elem.StartsWith("format")) {
                         var elements = elem.Split('=')[1].Split(',');
                         if (elements.Length != 0) {
                             formatsToDownload = elements;
