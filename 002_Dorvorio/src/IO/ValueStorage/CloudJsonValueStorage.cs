@@ -143,9 +143,9 @@ namespace Dorvorio.IO.ValueStorage
             {
                 SessionManager.Instance.WebClient.DeleteUnityPreferencesFile(SessionManager.Instance.CurrentUserInfo.EmailAddress, set.Key, (request, response) =>
                 {
-                    if (!response.IsSuccess)
+                    if (!response.IsNonNullAndSuccess())
                     {
-                        UnityEngine.Debug.LogError($"request not success with status code {response.StatusCode}");
+                        UnityEngine.Debug.LogError($"request not success with status code {response?.StatusCode}");
                     }
                     else
                     {
@@ -220,9 +220,8 @@ namespace Dorvorio.IO.ValueStorage
 
         public float GetFloat(string key, float defaultValue = 0)
         {
-            // The indexer throws KeyNotFoundException for a missing key, so defaultValue applies
-            // only when parsing fails.
-            var value = _json[key];
+            // A missing key returns defaultValue, as does a value that fails to parse.
+            if (!_json.TryGetValue(key, out var value)) return defaultValue;
             return value.ToString().ParseFloat(defaultValue);
         }
         
@@ -234,9 +233,9 @@ namespace Dorvorio.IO.ValueStorage
         
         public double GetDouble(string key, double defaultValue = 0)
         {
-            var value = _json[key];
-            // defaultValue is not passed to the parser.
-            return value.ToString().ParseDouble();
+            if (!_json.TryGetValue(key, out var value)) return defaultValue;
+            // A value that fails to parse returns defaultValue.
+            return Conversions.ParseDouble(value.ToString(), defaultValue);
         }
 
         public void SetDouble(string key, double value)
@@ -248,7 +247,7 @@ namespace Dorvorio.IO.ValueStorage
         
         public int GetInt(string key, int defaultValue = 0)
         {
-            var value = _json[key];
+            if (!_json.TryGetValue(key, out var value)) return defaultValue;
             return value.ToString().ParseInt(defaultValue);
         }
 
