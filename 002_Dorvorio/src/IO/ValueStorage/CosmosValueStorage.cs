@@ -33,7 +33,7 @@ namespace Dorvorio.IO.ValueStorage
         /// </summary>
         private Guid _contentId;
         private readonly string _settingName;
-        private IDictionary<string, object> _json;
+        private IDictionary<string, object> _json = new Dictionary<string, object>();
         private const char CoordinateSeparator = ';';
         private const string StringValueSeparator = ";";
         private static CultureInfo Culture => CultureInfo.InvariantCulture;
@@ -70,7 +70,8 @@ namespace Dorvorio.IO.ValueStorage
                 
                 SessionManager.Instance.WebClient.CreateContent(_contentId, _contentType, LogResult);
                 
-                // _json is null until this callback runs, so calls made before it throw.
+                // _json is an empty map until this callback runs, so calls made before it get their
+                // defaults.
                 _json = new Dictionary<string, object>();
             }
             
@@ -121,8 +122,9 @@ namespace Dorvorio.IO.ValueStorage
         
         public float GetFloat(string key, float defaultValue = 0)
         {
-            // A missing key throws KeyNotFoundException before defaultValue can apply.
-            var value = _json[key];
+            // A missing key returns defaultValue.
+            if (!_json.TryGetValue(key, out var value) || value == null)
+                return defaultValue;
             return value.ToString().ParseFloat(defaultValue);
         }
         
@@ -134,9 +136,10 @@ namespace Dorvorio.IO.ValueStorage
         
         public double GetDouble(string key, double defaultValue = 0)
         {
-            var value = _json[key];
-            // defaultValue is ignored. Only a parse inside ParseDouble decides the result.
-            return value.ToString().ParseDouble();
+            if (!_json.TryGetValue(key, out var value) || value == null)
+                return defaultValue;
+            // A value that cannot be parsed returns defaultValue.
+            return Conversions.ParseDouble(value.ToString(), defaultValue);
         }
 
         public void SetDouble(string key, double value)
@@ -148,7 +151,8 @@ namespace Dorvorio.IO.ValueStorage
         
         public int GetInt(string key, int defaultValue = 0)
         {
-            var value = _json[key];
+            if (!_json.TryGetValue(key, out var value) || value == null)
+                return defaultValue;
             return value.ToString().ParseInt(defaultValue);
         }
 
