@@ -80,8 +80,9 @@ namespace Dorvorio.IO.ValueStorage
 
         public float GetFloat(string key, float defaultValue = 0)
         {
-            // A missing key throws KeyNotFoundException. defaultValue applies only when parsing
-            // fails.
+            // defaultValue applies when the key is missing or parsing fails.
+            if (!HasKey(key))
+                return defaultValue;
             var value = _json[key];
             return value.ToString().ParseFloat(defaultValue);
         }
@@ -94,9 +95,11 @@ namespace Dorvorio.IO.ValueStorage
         
         public double GetDouble(string key, double defaultValue = 0)
         {
+            if (!HasKey(key))
+                return defaultValue;
             var value = _json[key];
-            // defaultValue is not passed through.
-            return value.ToString().ParseDouble();
+            // defaultValue applies when the key is missing or parsing fails.
+            return Conversions.ParseDouble(Convert.ToString(value, Culture), defaultValue);
         }
 
         public void SetDouble(string key, double value)
@@ -108,6 +111,8 @@ namespace Dorvorio.IO.ValueStorage
         
         public int GetInt(string key, int defaultValue = 0)
         {
+            if (!HasKey(key))
+                return defaultValue;
             var value = _json[key];
             return value.ToString().ParseInt(defaultValue);
         }
