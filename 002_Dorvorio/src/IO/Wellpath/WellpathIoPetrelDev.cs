@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using Dorvorio.Models.Wellpath;
@@ -101,7 +102,7 @@ namespace Dorvorio.IO.Wellpath
                         {
                             var sDatum = line.Split(_headerDelimiter, 2)[1].Trim();
                             if (sDatum.Contains(" "))
-                                sDatum = sDatum.Split(' ')[0].Trim(); // Only get the number.
+                                sDatum = Array.Find(sDatum.Split(' '), s => double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out _)) ?? sDatum.Split(' ')[0].Trim(); // Only get the number.
 
                             wellDatum = Conversions.ParseDouble(sDatum);
                             metadataCountFound++;
@@ -115,9 +116,9 @@ namespace Dorvorio.IO.Wellpath
                         epsgCode = line.Replace("# XYZ TRACE IS GIVEN IN COORDINATE SYSTEM ", "").Split(new string[] { " ", "-" }, StringSplitOptions.None)[0];
 
                         // Takes the first word after "Zone" and strips 'N' and 'S'. A line without
-                        // a zone makes the [1] index throw, and the whole load then returns
-                        // NoneExisting.
-                        epsgZone = Conversions.ParseInt(line.Replace("zone", "Zone").Split(new string[] { "Zone" }, StringSplitOptions.None)[1].Trim().Split(new string[] { " " }, StringSplitOptions.None)[0].Trim().Replace("N", "").Replace("S", ""));
+                        // a zone leaves the zone unknown.
+                        if (line.Replace("zone", "Zone").Contains("Zone"))
+                            epsgZone = Conversions.ParseInt(line.Replace("zone", "Zone").Split(new string[] { "Zone" }, StringSplitOptions.None)[1].Trim().Split(new string[] { " " }, StringSplitOptions.None)[0].Trim().Replace("N", "").Replace("S", ""));
                         metadataCountFound++;
                     }
 
@@ -266,7 +267,7 @@ namespace Dorvorio.IO.Wellpath
                         {
                             var sDatum = line.Split(_headerDelimiter, 2)[1].Trim();
                             if (sDatum.Contains(" "))
-                                sDatum = sDatum.Split(' ')[0].Trim(); // Only get the number.
+                                sDatum = Array.Find(sDatum.Split(' '), s => double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out _)) ?? sDatum.Split(' ')[0].Trim(); // Only get the number.
 
                             wellDatum = Conversions.ParseDouble(sDatum);
                             metadataCountFound++;
@@ -279,9 +280,9 @@ namespace Dorvorio.IO.Wellpath
                         // Keeps the first word after the fixed prefix, cut at a space or '-'.
                         epsgCode = line.Replace("# XYZ TRACE IS GIVEN IN COORDINATE SYSTEM ", "").Split(new string[] { " ", "-" }, StringSplitOptions.None)[0];
 
-                        // A coordinate-system line without "Zone" throws here, and the file is
-                        // then reported as NoneExisting.
-                        epsgZone = Conversions.ParseInt(line.Replace("zone", "Zone").Split(new string[] { "Zone" }, StringSplitOptions.None)[1].Trim().Split(new string[] { " " }, StringSplitOptions.None)[0].Trim().Replace("N", "").Replace("S", ""));
+                        // A coordinate-system line without "Zone" leaves the zone unknown.
+                        if (line.Replace("zone", "Zone").Contains("Zone"))
+                            epsgZone = Conversions.ParseInt(line.Replace("zone", "Zone").Split(new string[] { "Zone" }, StringSplitOptions.None)[1].Trim().Split(new string[] { " " }, StringSplitOptions.None)[0].Trim().Replace("N", "").Replace("S", ""));
                         metadataCountFound++;
                     }
 
