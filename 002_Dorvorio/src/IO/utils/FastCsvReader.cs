@@ -66,7 +66,14 @@ namespace Dorvorio.IO.utils
                 {
                     var value = reader.Read();
                     if (value == -1)
-                        return false;
+                    {
+                        if (index != values.Length - 1)
+                            return false;
+
+                        values[index++] = builder.ToString();
+                        builder.Clear();
+                        break;
+                    }
 
                     var c = (char)value;
 
