@@ -44,8 +44,11 @@ namespace Dorvorio.IO.utils
             {
                 // CsvHelper needs Read before ReadHeader. The first row becomes the header, and
                 // data rows start after it.
-                csv.Read();
-                csv.ReadHeader();
+                if (hasHeader)
+                {
+                    csv.Read();
+                    csv.ReadHeader();
+                }
                 var headerRecords = csv.Context.HeaderRecord;
                 while (csv.Read())
                 {
@@ -63,7 +66,7 @@ namespace Dorvorio.IO.utils
                         if (shapeType.Equals("NullShape"))
                         {
                             //its an attribute data , assign it to properties without parsing
-                            var attributeName = headerRecords[i];
+                            var attributeName = headerRecords != null ? headerRecords[i] : i.ToString();
                             if (!attributeName.IsNullOrWhitespace())
                             {
                                 var attributeValue = rows[i] ?? string.Empty;
@@ -124,6 +127,9 @@ namespace Dorvorio.IO.utils
                         try
                         {
                             //every csv layer have a unique geometry type . so we can add all data relevant to its geometry type into the new geojson
+                            foreach (var earlierProperties in featureList)
+                                fc.Features.Add(new Feature(null, earlierProperties));
+                            featureList.Clear();
                             var newFeature = new Feature(geometryObject, properties);
                             fc.Features.Add(newFeature);
                         }
