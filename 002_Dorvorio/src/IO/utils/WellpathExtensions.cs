@@ -27,10 +27,9 @@ namespace Dorvorio.IO.utils {
                 var zValue = 0d;
 
                 var k = 0;
-                // The last sample is left out here on purpose. After the loop mdValue and the
-                // others still hold the second-to-last sample, and the block below appends that
-                // one.
-                for (var i = 0; i < depth - 1; i++) {
+                // After the loop mdValue and the others hold the last sample, and the block
+                // below appends it if the loop did not keep it.
+                for (var i = 0; i < depth; i++) {
                     mdValue = wellpath.Md[i];
                     xValue = wellpath.X[i];
                     yValue = wellpath.Y[i];
