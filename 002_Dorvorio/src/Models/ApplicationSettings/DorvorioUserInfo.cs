@@ -114,6 +114,7 @@ namespace Dorvorio.Models.ApplicationSettings
         {
             if (UserId.Equals(userId))
             {
+                SessionManager.Instance.WebClient.OnGotFriendProfilePicture -= TrySetProfileImage;
                 SetProfileImage(imageData);
             }
         }
