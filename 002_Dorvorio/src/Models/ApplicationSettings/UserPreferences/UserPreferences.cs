@@ -336,14 +336,15 @@ namespace Dorvorio.Models.ApplicationSettings.UserPreferences
                 if (prefs.SurfaceSettingsCollection != null)
                 {
                     SurfaceSettingsCollection = prefs.SurfaceSettingsCollection;
-                    // Only a loaded collection gets the save handler here. A newly created
-                    // collection is not subscribed.
+                    // A loaded collection gets the save handler here. A newly created
+                    // collection is subscribed where it is created.
                     SurfaceSettingsCollection.OnSettingsChanged += SetDirty;
 
                 }
                 else
                 {
                     SurfaceSettingsCollection = new SurfaceSettingsCollection();
+                    SurfaceSettingsCollection.OnSettingsChanged += SetDirty;
                 }
 
                 if (prefs.LayerSettings != null)
@@ -368,6 +369,7 @@ namespace Dorvorio.Models.ApplicationSettings.UserPreferences
 
                 Theme = prefs.Theme;
                 DisplayMapRulerFrame = prefs.DisplayMapRulerFrame;
+                MapRulerFrameFormatting = prefs.MapRulerFrameFormatting;
                 MapSetup2d = prefs.MapSetup2d;
                 MapSetupGlobe = prefs.MapSetupGlobe;
                 Retina = prefs.Retina;
@@ -400,6 +402,7 @@ namespace Dorvorio.Models.ApplicationSettings.UserPreferences
                 UiLayoutSettings = Dorvorio.Pres.MonoBehaviours.UI.Dockables.UiLayoutSettings.Default;
                 ColorMappingCloudUserSettings = new WatchableList<ColorMappingCloudUserSetting>();
                 SurfaceSettingsCollection = new SurfaceSettingsCollection();
+                SurfaceSettingsCollection.OnSettingsChanged += SetDirty;
                 Theme = 0;
                 MapSetup2d = Guid.Empty;
                 MapSetupGlobe = Guid.Empty;
