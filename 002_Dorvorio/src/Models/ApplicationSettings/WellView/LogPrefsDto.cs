@@ -108,8 +108,8 @@ namespace Dorvorio.Models.ApplicationSettings.WellView {
                                      RelativePorpermHorPermScale = RelativePorpermHorPermScale,
                                      SelectedMineralgySection = SelectedMineralgySection,
                 
-                                     LogGraphs         = LogGraphs?.Select(m => m.ToNiceObject()).ToArray(),
-                                     PieCharts         = PieCharts?.Select(m => m.ToNiceObject()).ToArray(),
+                                     LogGraphs         = LogGraphs?.Select(m => m.ToNiceObject()).Where(m => m != null).ToArray(),
+                                     PieCharts         = PieCharts?.Select(m => m.ToNiceObject()).Where(m => m != null).ToArray(),
                                      ScatterPlots      = ScatterPlots?.Select(m => m.ToNiceObject()).ToArray(),
                                      TargetBarPlotIndices = TargetBarPlotIndices?.ToDictionary(
                                                                                                pair => PlotParsingExtensions.Parse(pair.Key), pair => pair.Value),
@@ -196,7 +196,8 @@ namespace Dorvorio.Models.ApplicationSettings.WellView {
             }
             
             // WellboreId is stored as a Guid string and parsed back with Guid.Parse, which throws
-            // on null. An entry stored with IsValid false cannot be read back by ToNiceObject.
+            // on null. An entry stored with IsValid false is read back as null by ToNiceObject and
+            // left out of the loaded LogPrefs.
             WellboreId         = source.WellboreId.ToString();
             PositionX          = source.PositionX;
             Alignment          = source.Alignment.ToString();
@@ -215,6 +216,9 @@ namespace Dorvorio.Models.ApplicationSettings.WellView {
         /// becomes an Xrf trace-element selection source.
         /// </summary>
         public LogGraphModel ToNiceObject() {
+            if (!IsValid) {
+                return null;
+            }
             return new LogGraphModel {
                                          WellboreId         = System.Guid.Parse(WellboreId),
                                          PositionX          = PositionX,
@@ -259,6 +263,9 @@ namespace Dorvorio.Models.ApplicationSettings.WellView {
         /// major-element selection source. WellboreId must be a valid Guid string.
         /// </summary>
         public PieChartModel ToNiceObject() {
+            if (!IsValid) {
+                return null;
+            }
             return new PieChartModel {
                                          WellboreId       = System.Guid.Parse(WellboreId),
                                          WidgetPosition   = WidgetPosition.ToNiceObject(),
