@@ -417,6 +417,8 @@ namespace Dorvorio.Models.ApplicationSettings.WellView
             // so the arrays may be shorter than what was saved.
             result.ElementGraphModels = ElementGraphModels?.Where(m => m is { IsValid: true }).Select(m => m.ToNiceObject()).ToArray();
             result.MoleculesGraphModels = MoleculesGraphModels?.Where(m => m is { IsValid: true }).Select(m => m.ToNiceObject()).ToArray();
+            result.ElementRatioGraphModels = ElementRatioGraphModels?.Where(m => m is { IsValid: true }).Select(m => m.ToNiceObject()).ToArray();
+            result.MineralsGraphModels = MineralsGraphModels?.Where(m => m is { IsValid: true }).Select(m => m.ToNiceObject()).ToArray();
             result.MoleculesPieChartModels = MoleculesPieChartModels?.Where(m => m is { IsValid: true }).Select(m => m.ToNiceObject()).ToArray();
 
             return result;
