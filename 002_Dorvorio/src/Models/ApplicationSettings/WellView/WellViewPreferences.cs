@@ -280,9 +280,27 @@ namespace Dorvorio.Models.ApplicationSettings.WellView
             unchecked
             {
                 var hashCode = plotSource.GetHashCode();
-                hashCode = (hashCode * 397) ^ (Selection != null ? Selection.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ GetSelectionHashCode(Selection);
                 hashCode = (hashCode * 397) ^ (Parameters != null ? Parameters.GetHashCode() : 0);
                 return hashCode;
+            }
+        }
+
+        private static int GetSelectionHashCode(string[] selection)
+        {
+            if (selection == null)
+            {
+                return 0;
+            }
+
+            unchecked
+            {
+                var hash = 0;
+                foreach (var item in selection)
+                {
+                    hash += item != null ? item.GetHashCode() : 0;
+                }
+                return hash;
             }
         }
     }
