@@ -42,7 +42,7 @@ namespace Dorvorio.Models.Colors
         {
             if (MappedValues.Keys.Contains(attributeValueName, StringComparer.OrdinalIgnoreCase))
             {
-                MappedValues[attributeValueName] = mappedColor;
+                MappedValues[MappedValues.Keys.First(k => string.Equals(k, attributeValueName, StringComparison.OrdinalIgnoreCase))] = mappedColor;
             }
             else
             {
@@ -54,7 +54,7 @@ namespace Dorvorio.Models.Colors
         {
             if (MappedValues.Keys.Contains(attributeValueName, StringComparer.OrdinalIgnoreCase))
             {
-                MappedValues.Remove(attributeValueName);
+                MappedValues.Remove(MappedValues.Keys.First(k => string.Equals(k, attributeValueName, StringComparison.OrdinalIgnoreCase)));
             }
         }
     }
