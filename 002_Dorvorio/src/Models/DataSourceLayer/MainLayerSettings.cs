@@ -36,12 +36,14 @@ namespace Dorvorio.Models.DataSourceLayer
 
         /// <summary>
         /// Each sublayer's order is rewritten from its position in copy.SubLayers. LayerAbove and
-        /// LayerBelow are not passed, so they stay Guid.Empty.
+        /// LayerBelow are copied from the source.
         /// </summary>
         public MainLayerSettings(IMainLayerSettings copy)
             : this(copy.ContentId, copy.LayerName, copy.OrderIndex, copy.IsExpanded, copy.IsEditable, copy.IsEnabled,
                 copy.SubLayers.Select((l, index) => new SubLayerSettings(l, index)).ToArray())
         {
+            LayerAbove = copy.LayerAbove;
+            LayerBelow = copy.LayerBelow;
         }
 
         /// <summary>
