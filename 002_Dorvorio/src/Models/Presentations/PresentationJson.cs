@@ -44,7 +44,7 @@ namespace Dorvorio.Models.Presentations
             var contentId = ContentId;
             var auditInfo = AuditInfo?.ToNiceObject();
             var name = Name;
-            var slides = Slides?.Select(s => s.ToNiceObject()).ToArray();
+            var slides = Slides?.Where(s => s != null).Select(s => s.ToNiceObject()).ToArray();
             return Presentation.Load(contentId, auditInfo, name, slides);
         }
 
