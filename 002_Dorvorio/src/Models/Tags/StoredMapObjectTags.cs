@@ -35,6 +35,7 @@ namespace Dorvorio.Models.Tags
             /// </summary>
             public MapObjectTagJson(MapObjectTag source)
             {
+                Id = source.Id;
                 Name = source.Name;
                 Description = source.Description;
                 IconId = source.IconId;
