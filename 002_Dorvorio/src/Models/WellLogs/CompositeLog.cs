@@ -55,7 +55,7 @@ namespace Dorvorio.Models.WellLogs
 			switch (key)
 			{
 				case "DT": return SonicKey;
-				case "ILD ": return DeepResistivityKey;
+				case "ILD": case "ILD ": return DeepResistivityKey;
 				case "NPHI": return NeutronKey;
 				case "RHOB": return DensityKey;
 				default: return key;
