@@ -223,11 +223,11 @@ namespace Dorvorio.Models.WellLogs
         #region Methods
 
         /// <summary>
-        /// Null markers are not excluded, so they enter the sum.
+        /// Negative counts come from null markers and are left out of the sum.
         /// </summary>
         public int GetTotalCutNumbersByLitho(Lithotype lithotype)
         {
-            return GetLithotypeData(lithotype.Name).CutCount.Sum();
+            return GetLithotypeData(lithotype.Name).CutCount.Where(c => c >= 0).Sum();
         }
 
         public LithotypeData GetLithotypeData(string lithotypeName)
