@@ -137,7 +137,9 @@ namespace Dorvorio.Models.WellLogs
 				TestDistance(range.To, index);
 			}
 			
-			return new IndexValue(depthRanges[closestIndex].Center(), closestIndex);
+			return new IndexValue(new Dorvorio.Pres.Utils.FloatRange(
+				-Mathf.Abs(depthRanges[closestIndex].From),
+				-Mathf.Abs(depthRanges[closestIndex].To)).Center(), closestIndex);
 		}
 	}
 	
