@@ -153,7 +153,11 @@ namespace Dorvorio.Pres.Attributes
             // there is an active attribute set
             if (!string.IsNullOrEmpty(_subLayer.Settings.ActiveColorAttribute.ValueName))
             {
-                if (!allAttributes.Contains(_subLayer.Settings.ActiveColorAttribute.ValueName))
+                if (AttributeWithPresetColor.Length == 0)
+                {
+                    Debug.LogWarning("AttributeWithPresetColor is null or empty — cannot set ActiveAttribute.");
+                }
+                else if (!allAttributes.Contains(_subLayer.Settings.ActiveColorAttribute.ValueName))
                 {
                     // A stored attribute that no longer has a colour mapping is replaced by the
                     // first mapped attribute and written back to the layer settings.
