@@ -245,9 +245,11 @@ namespace Dorvorio.Pres.Content
             
             foreach (var settings in setting.AdvanceFilterSettings)
             {
-                // First throws if a saved filter id is not among the available specs for this data
-                // type.
-                var existingSpec = availableSpecs.First(f => f.ContentId == settings.Key);
+                // A saved filter whose id is not among the available specs for this data type is
+                // skipped.
+                var existingSpec = availableSpecs.FirstOrDefault(f => f.ContentId == settings.Key);
+                if (existingSpec == null)
+                    continue;
                 var filter = new FilterModelCustom(existingSpec, this);
                 Filters.AddFilter(filter);
 
