@@ -484,11 +484,12 @@ namespace Dorvorio.Pres.Content
 			// only the active flag and the legacy filters.
 			if(AllNew != null && settings.AdvanceFilterSettings != null && settings.AdvanceFilterSettings.Count != 0)
 			{
+				bool hadNewFilters = AllNew.Any();
 				foreach (var setting in settings.AdvanceFilterSettings)
 				{
 					// When no new filters exist yet, they are built from FilterManager's available
 					// specs that match the saved id, added, and then given their value.
-					if (AllNew.Any())
+					if (hadNewFilters)
 					{
 						foreach (var filter in AllNew)
 						{
@@ -530,6 +531,7 @@ namespace Dorvorio.Pres.Content
 			foreach (var filter in AllLegacy)
 				filter.Delete();
 			_filtersLegacy.Clear();
+			_filterIdsLegacy.Clear();
 		}
 	}
 }
