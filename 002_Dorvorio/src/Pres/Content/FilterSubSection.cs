@@ -51,6 +51,7 @@ namespace Dorvorio.Pres.Content
         {
             Filters.Remove(filter);
             filter.IsLoading.OnValueChanged -= RefreshIsLoading;
+            RefreshIsLoading();
             EvaluateSubSection();
         }
         
