@@ -177,11 +177,11 @@ namespace Dorvorio.Pres.Content
 				new QueryParameterDto("and", SearchFilterConstants.QueryField.EXTENSION, "=", extension),
 				new QueryParameterDto("and", SearchFilterConstants.QueryField.TAG, "=", tag),
 			};
-			// The id key is the same "_has_documents" key used in HasDocumentsFilter, so for the
-			// same data type both filters get the same id whatever the extension and tag are.
+			// The id key includes the extension and tag, so it differs from the key used in
+			// HasDocumentsFilter and from filters with another extension or tag.
 			// Guid.Empty places this filter in no group.
 			var filter = new LegacyFilter(
-				GetId(dataType.ToString().ToLower() + "_has_documents"),
+				GetId(dataType.ToString().ToLower() + "_has_documents_" + extension + "_" + tag),
 				"Has Documents",
 				dataType,
 				System.Guid.Empty,
