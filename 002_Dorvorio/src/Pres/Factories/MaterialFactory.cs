@@ -113,12 +113,12 @@ namespace Dorvorio.Pres.Factories
              * share the same material instance, which optimizes the batching.
              * Since all Geojson visualizers are made inside the SublayerContent visualization function, the shared material can be keyed on the
              * content id (optionally combined with the active attribute), so all visualizers of that content share one material.
-             * Without a content id the material is shared per shader.
+             * Without a content id a new material is made for each call.
              */
 
-            string cacheKey = subLayerContentId != null ? subLayerContentId : shaderName;
+            string cacheKey = subLayerContentId != null ? shaderName + subLayerContentId : null;
 #if !UNITY_EDITOR
-            if (_materialCache.TryGetValue(cacheKey, out Material mat))
+            if (cacheKey != null && _materialCache.TryGetValue(cacheKey, out Material mat))
                 return mat;
 #endif
             var shader = FindShaderByName(shaderName);
@@ -126,7 +126,8 @@ namespace Dorvorio.Pres.Factories
                 return null;
             var newMat = new Material(shader);
 #if !UNITY_EDITOR
-            _materialCache[cacheKey] = newMat;
+            if (cacheKey != null)
+                _materialCache[cacheKey] = newMat;
 #endif
             return newMat;
         }
@@ -177,7 +178,7 @@ namespace Dorvorio.Pres.Factories
 
         public static Material MaterialFromHcTypeComponentColors(Color[] colors)
         {
-            var colorA = colors[0];
+            var colorA = colors.Length > 0 ? colors[0] : HcTypeColor(string.Empty);
             if (colors.Length == 2)
             {
                 var colorB = colors[1];
