@@ -61,8 +61,8 @@ namespace Dorvorio.Pres.Factories
         private static Pool<SpriteRenderer> SpriteRendererPool => _spriteRendererPool ??= new Pool<SpriteRenderer>(() => UnityEngine.Object.Instantiate(SpriteRendererPrefab));
         private static Pool<PolygonVisualizer> PolygonVisualizerPool => _polygonVisualizerPool ??= new Pool<PolygonVisualizer>(() => UnityEngine.Object.Instantiate(PolygonVisualizerPrefab).InitBase() as PolygonVisualizer);
         private static Pool<SurfaceVisualizer> SurfaceVisualizerPool => _surfaceVisualizerPool ??= new Pool<SurfaceVisualizer>(() => UnityEngine.Object.Instantiate(SurfaceVisualizerPrefab).InitBase() as SurfaceVisualizer);
-        private static Pool<LineVisualizer> LineVisualizerPool => _lineVisualizerPool ??= new Pool<LineVisualizer>(() => UnityEngine.Object.Instantiate(LineVisualizerPrefab.InitBase() as LineVisualizer));
-        private static Pool<PointVisualizer> PointVisualizerPool => _pointVisualizerPool ??= new Pool<PointVisualizer>(() => UnityEngine.Object.Instantiate(PointVisualizerPrefab.InitBase() as PointVisualizer));
+        private static Pool<LineVisualizer> LineVisualizerPool => _lineVisualizerPool ??= new Pool<LineVisualizer>(() => UnityEngine.Object.Instantiate(LineVisualizerPrefab).InitBase() as LineVisualizer);
+        private static Pool<PointVisualizer> PointVisualizerPool => _pointVisualizerPool ??= new Pool<PointVisualizer>(() => UnityEngine.Object.Instantiate(PointVisualizerPrefab).InitBase() as PointVisualizer);
         #endregion
         
         #region Get Calls
