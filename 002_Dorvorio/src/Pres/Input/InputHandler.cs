@@ -745,9 +745,10 @@ namespace Dorvorio.Pres.Input
         {
             // Release and down actions are one-shot. The list is cleared after every press or
             // release inside the window.
-            foreach (var action in _onReleaseActions)
-                action();
+            var releaseActions = _onReleaseActions.ToArray();
             _onReleaseActions.Clear();
+            foreach (var action in releaseActions)
+                action();
         }
 
         private void PointerPressed()
@@ -903,6 +904,7 @@ namespace Dorvorio.Pres.Input
             // may schedule the same id again.
             _timerQueue.Add(id, action);
             yield return new WaitForSeconds(seconds);
+            action = _timerQueue[id];
             _timerQueue.Remove(id);
 
             // A throwing action is logged with its id, so one failure does not surface as an
