@@ -43,8 +43,11 @@ namespace Dorvorio.Pres.Layers
             var result = (current as EditableSubLayerSettings) ?? new EditableSubLayerSettings(current.ContentId, current.DataType).ChangeTo(current);
             result.ContentId = layerId;
             result.DataType = dataType;
-            WatchableSubLayers.Add(result);
-            result.OnChanged += TriggerChanged;
+            if (!WatchableSubLayers.Contains(result))
+            {
+                WatchableSubLayers.Add(result);
+                result.OnChanged += TriggerChanged;
+            }
 
             return result;
         }
