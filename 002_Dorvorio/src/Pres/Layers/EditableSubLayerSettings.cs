@@ -65,7 +65,9 @@ namespace Dorvorio.Pres.Layers
                 // Compares references, so assigning the same label settings instance raises
                 // nothing.
                 if (_labelSettings == value) return;
+                if (_labelSettings != null) _labelSettings.OnChanged -= ForwardLabelChanged;
                 _labelSettings = value;
+                if (_labelSettings != null) _labelSettings.OnChanged += ForwardLabelChanged;
                 OnChanged?.Invoke();
             }
         }
@@ -122,12 +124,17 @@ namespace Dorvorio.Pres.Layers
 
         private void SubscribeBaseEvents()
         {
-            _labelSettings.OnChanged += () => OnChanged?.Invoke();
+            _labelSettings.OnChanged += ForwardLabelChanged;
             foreach (var watchable in AllEvents)
                 watchable.OnValueChanged += () => OnChanged?.Invoke();
             // UseClusters is also in AllEvents, so one change raises both OnChanged and
             // OnAnyClusterChange.
             WatchableUseClusters.OnValueChanged += () => OnAnyClusterChange?.Invoke();
+        }
+
+        private void ForwardLabelChanged()
+        {
+            OnChanged?.Invoke();
         }
 
         /// <summary>
@@ -172,11 +179,12 @@ namespace Dorvorio.Pres.Layers
 
         public ISubLayerSettings GetState()
         {
-            // Builds a snapshot of the current values. PolygonRenderType and LineThickness are not
-            // constructor arguments, so they are set through the initializer.
+            // Builds a snapshot of the current values. TintEnabled, PolygonRenderType and LineThickness
+            // are not constructor arguments, so they are set through the initializer.
             return new SubLayerSettings(ContentId, DataType, Name, OrderIndex, IsEnabled, UseClusters, PointSize, PointSizeFloat, LabelSettings, ZoomRange, Opacity, Saturation, UseGradient, ActiveColorAttribute)
             {
                 PointSizeFloat = PointSizeFloat,
+                TintEnabled = TintEnabled,
                 PolygonRenderType = PolygonRenderType,
                 LineThickness = LineThickness,
             };
