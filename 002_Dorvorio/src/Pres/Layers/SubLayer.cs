@@ -132,12 +132,12 @@ namespace Dorvorio.Pres.Layers
         private void RefreshIsVisible() => RefreshIsVisible(CamMan.CurrentViewType);
 
         /// <summary>
-        /// Visible only when enabled and in map or document view; zoom visibility triggers a
-        /// refresh but is not part of this result.
+        /// Visible only when enabled, within the zoom range and in map or document view.
         /// </summary>
         private void RefreshIsVisible(ViewType viewMode) =>
             IsVisible.Value =
                 IsEnabled &&
+                IsVisibleByZoom &&
                 (viewMode == ViewType.Map || viewMode == ViewType.Document);
 
         public void BindQuickSettings(LayerSettingsPopup settingsPopup)
