@@ -147,13 +147,14 @@ namespace Dorvorio.Pres.MapObjects.GeoJson.Visualizers {
             void SubscribeMapObject() {
                 // The previous map object, if any, is unsubscribed first so that calling Init
                 // again does not stack duplicate handlers. The previous object's layer opacity
-                // handler is left in place here.
+                // handler is removed here as well.
                 if (MapObject != null) {
                     MapObject.IsSelected.OnChanged                -= SetSelected;
                     MapObject.IsHovered.OnChanged                 -= SetHovered;
                     MapObject.OnMeshDataCreated                   -= FullRefresh;
                     MapObject.WatchableHighlightFadeState.OnValueChanged -= RefreshHighlightFade;
                     MapObject.ActiveAttribute.OnValueChanged      -= ForceUpdateMaterial;
+                    MapObject.Layer.Settings.WatchableOpacity.OnValueChanged -= UpdateColorsTints;
 
                     ApplicationSettings.UserPreferences._wHighlightFadeMapObjects.OnValueChanged -= RefreshHighlightFade;
 
@@ -270,6 +271,10 @@ namespace Dorvorio.Pres.MapObjects.GeoJson.Visualizers {
                 }
             }
             
+            if (MapObject == null) {
+                return;
+            }
+
             ForceUpdateMaterial();
             RefreshHighlightFade();
         }
@@ -637,7 +642,7 @@ namespace Dorvorio.Pres.MapObjects.GeoJson.Visualizers {
         /// <summary>
         /// Detaches every handler Init added, kills the hover tween and returns the bounding box
         /// renderer to the factory. The layer opacity handler that Init adds on the map object's
-        /// layer is not removed here.
+        /// layer is removed as well.
         /// </summary>
         private void UnsubscribeFromMapObjectEvents() {
             if (MapObject != null) {
@@ -646,6 +651,8 @@ namespace Dorvorio.Pres.MapObjects.GeoJson.Visualizers {
                 MapObject.OnMeshDataCreated -= FullRefresh;
                 MapObject.WatchableHighlightFadeState.OnValueChanged -= RefreshHighlightFade;
                 MapObject.ActiveAttribute.OnValueChanged -= ForceUpdateMaterial;
+                MapObject.Layer.Settings.WatchableOpacity.OnValueChanged -= UpdateColorsTints;
+                MapObject.IsActiveByFilters.OnChanged -= SetActiveByFilters;
             }
 
             if (Layer != null) {
