@@ -154,7 +154,7 @@ namespace Dorvorio.Pres.MapObjects.Geometry
             // Null points or two identical points draw an empty tube instead.
             TubeRenderer.points = ValidateTube() ? Points : new Vector3[0];
             TubeRenderer.ForceUpdate();
-            ClearSubTubes();
+            ClearSubTubes(true);
             if (SubTubes is null)
             {
                 return;
