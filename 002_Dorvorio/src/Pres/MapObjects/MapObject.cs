@@ -413,7 +413,8 @@ namespace Dorvorio.Pres.MapObjects
             // cluster visibility hides the point, unless the layer has clustering turned off.
             CanGetVisualizerByClusters.Value = GeoType != GeoType.Point
                 || !ClusterRenderer.ClustersOn
-                || _clusterVisibility != null && (!Layer.Settings.UseClusters || _clusterVisibility.IsVisible.Value);
+                || Layer?.Settings.UseClusters == false
+                || _clusterVisibility != null && _clusterVisibility.IsVisible.Value;
         }
 
         private void RefreshActive()
@@ -894,8 +895,6 @@ namespace Dorvorio.Pres.MapObjects
             RefreshActive();
             RefreshCanGetVisualizer();
 
-            SetLayer(layer);
-
             // This keeps the shared static list of highlighted objects in step with this flag.
             // Entries are removed only when the flag turns false.
             IsHighlighted.OnChanged += (isHighlighted) =>
@@ -909,6 +908,8 @@ namespace Dorvorio.Pres.MapObjects
                     _highlightedMapObjects.Remove(this);
                 }
             };
+
+            SetLayer(layer);
 
             IMenuRow[] GetCoreOptions()
             {
@@ -1620,6 +1621,17 @@ namespace Dorvorio.Pres.MapObjects
 
             IsRemoved.RemoveAllListeners();
             OnDestroying = null;
+
+            ContentManager.Instance.OnLoadedDataSourcesUpdated -= CheckDependencies;
+            if (Layer != null)
+            {
+                Layer.IsEnabled.OnValueChanged -= RefreshActiveByLayer;
+                Layer.IsVisibleByZoom.OnValueChanged -= RefreshCanGetVisualizerByZoom;
+                if (GeoType == GeoType.Point)
+                {
+                    Layer.Settings.WatchableUseClusters.OnValueChanged -= RefreshCanGetVisualizerByClusters;
+                }
+            }
 
         }
 
