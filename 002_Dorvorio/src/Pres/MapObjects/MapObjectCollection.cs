@@ -32,9 +32,9 @@ namespace Dorvorio.Pres.MapObjects
             // total and 7 active means filtered.
             void RefreshIsBeingFiltered() => IsBeingFiltered.Value = TotalCount.Value != ActiveCount.Value;
 
-            // This subscribes whatever OnCollectionChanged holds right now; handlers assigned to
-            // OnCollectionChanged after construction are not called through this subscription.
-            TotalCount.OnValueChanged += OnCollectionChanged;
+            // This calls whatever OnCollectionChanged holds when the total changes, including
+            // handlers assigned to OnCollectionChanged after construction.
+            TotalCount.OnValueChanged += () => OnCollectionChanged?.Invoke();
             TotalCount.OnValueChanged += RefreshIsBeingFiltered;
             ActiveCount.OnValueChanged += RefreshIsBeingFiltered;
         }
@@ -138,10 +138,10 @@ namespace Dorvorio.Pres.MapObjects
             HasMapObjects.Value = _mapObjects.Count > 0 || _childCollections.Any(c => c.HasMapObjects);
 
         private void RefreshTotalCount() =>
-            TotalCount.Value = _mapObjects.Count + _childCollections.Select(c => c.TotalCount.Value).Sum();
+            TotalCount.Value = _mapObjects.Count;
 
         private void RefreshActiveCount() =>
-            ActiveCount.Value = _mapObjects.Count(m => m.IsActive) + _childCollections.Select(c => c.ActiveCount.Value).Sum();
+            ActiveCount.Value = _mapObjects.Count(m => m.IsActive);
 
         public void Clear()
         {
