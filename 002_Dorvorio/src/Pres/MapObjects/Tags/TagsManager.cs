@@ -156,6 +156,11 @@ namespace Dorvorio.Pres.MapObjects.Tags
             // Listeners receive the tag while it is still in Tags.
             OnTagRemoved?.Invoke(tag);
             Tags.Remove(tag);
+            // With no tag left the active tag stays, as listeners and ToggleTagged need a tag.
+            if (_activeTag == tag && Tags.Any())
+            {
+                SetActiveTag(Tags.FirstOrDefault());
+            }
             OnTagsUpdate?.Invoke();
         }
         
