@@ -222,7 +222,7 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
 			// Compares against the literal "ColorFacade" (the same value as ColorFacadeId). In
 			// that case the lookup goes to the ColorManager instead of a dataset, and success
 			// means the result was not the gray fallback.
-			if (colorName == "ColorFacade")
+			if (dataset == "ColorFacade")
 			{
 				RGB welltopColor = Singleton<ColorManager>.Instance.GetWelltopColor(colorName);
 				color = ColorTools.ToUnityColor(welltopColor, 1f);
