@@ -151,9 +151,8 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
 						return j - 1;
 					}
 				}
-				// Past the end this returns length-1, so num+1 in the caller would read beyond the
-				// array.
-				return length - 1;
+				// Past the end this returns length-2, so the caller clamps to the last segment.
+				return length - 2;
 			}
 			if (length == 1)
 			{
