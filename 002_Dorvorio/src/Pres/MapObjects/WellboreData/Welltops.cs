@@ -254,8 +254,11 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
 				case WelltopLevel.Group:
 					_groups.Add(welltop);
 					break;
+				case WelltopLevel.Member:
+					// Member-level welltops are kept only in the full list.
+					break;
 				default:
-					// A Member-level welltop throws here, which aborts SetData before
+					// An unknown level throws here, which aborts SetData before
 					// OnDataUpdated runs.
 					throw new ArgumentOutOfRangeException();
 				}
