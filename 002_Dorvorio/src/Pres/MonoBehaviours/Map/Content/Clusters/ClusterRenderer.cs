@@ -168,7 +168,8 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content.Clusters
         /// </summary>
         private void OnMapObjectsRemoved()
         {
-            _hierarchy.Dispose();
+            _hierarchy?.Dispose();
+            _hierarchy = null;
             _mapObjects = MapObject.EmptyCollection;
 
             foreach (var element in _clusterElements)
@@ -177,7 +178,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content.Clusters
             }
             _clusterElements.Clear();
 
-            foreach (var node in _leafNodes)
+            foreach (var node in _leafNodes ?? _emptyNodes)
             {
                 node.Dispose();
             }
@@ -230,6 +231,12 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content.Clusters
             localStopwatch.Restart();
 
             // The grid tree is always rebuilt from all leaves, with one merge threshold per depth.
+            _hierarchy?.Dispose();
+            foreach (var element in _clusterElements)
+            {
+                element.Dispose();
+            }
+            _clusterElements.Clear();
             _hierarchy = GridTree<PointClusterNode>.Create(_leafNodes, _mergeThresholds);
             _timeLogCache.Add($"create hierarchy: {localStopwatch.ElapsedMilliseconds} ms");
             localStopwatch.Restart();
@@ -619,6 +626,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content.Clusters
             /// </summary>
             public new void Dispose()
             {
+                ((IWatchable)CamMan.CurrentViewType).OnValueChanged -= _clusterVisibility.RefreshVisible;
                 MapObject.SetClusterVisibility(null);
             }
         }
