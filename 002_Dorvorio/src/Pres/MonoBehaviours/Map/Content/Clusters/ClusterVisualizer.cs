@@ -89,12 +89,18 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content.Clusters
 
         public ClusterVisualizer Init()
         {
-            // These subscriptions are never removed except the theme handler, so Init should run
+            // These subscriptions are removed when the marker is destroyed, so Init should run
             // once per instance.
             EditableSubLayerSettings.OnAnyClusterChange += UpdateContent;
-            AppManagers.ToolsManager.Instance.IsInEditMode.OnChanged += r =>
+            AppManagers.ToolsManager.Instance.IsInEditMode.OnChanged += OnEditModeChanged;
+            OnDestroying += () =>
             {
-                SetInteractible(!r);
+                EditableSubLayerSettings.OnAnyClusterChange -= UpdateContent;
+                AppManagers.ToolsManager.Instance.IsInEditMode.OnChanged -= OnEditModeChanged;
+                if (_clusterElement != null)
+                {
+                    _clusterElement.IsScattered.OnChanged -= VisualizeScattered;
+                }
             };
             SetInteractible(true);
 
@@ -110,6 +116,11 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content.Clusters
             SetTheme(ApplicationSettings.Theme);
 
             return this;
+        }
+
+        private void OnEditModeChanged(bool r)
+        {
+            SetInteractible(!r);
         }
 
         private static float _minSize => 20f;
