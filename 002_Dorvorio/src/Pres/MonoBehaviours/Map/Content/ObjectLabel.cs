@@ -118,8 +118,6 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content
 
     protected virtual void SetTheme(ITheme style)
     {
-      UpdateHighlight(style.UiStyle);
-
       if (_highlightBackground)
         _highlightBackground.color = style.UiStyle.UiActivePrimary.Alpha(0.5f);
 
@@ -129,6 +127,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content
         _font = Instantiate(_text.font);
 
       _text.font = _font;
+      UpdateHighlight(style.UiStyle);
       isDefaultColor = style.MapStyle.LabelColor;
       isHighlightedColor = style.UiStyle.UiOrange;
       isFadedColor = style.MapStyle.ThemeMapSetup.MapBackgroundColor;
@@ -258,6 +257,8 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content
       }
       IsMapObjectHovered.OnValueChanged -= RefreshVisibility;
       SubLayer.OnAnyLayerSettingChanged -= RefreshVisibility;
+      if (_settings != null)
+        _settings.OnChanged -= UpdateSettings;
     }
   }
 }
