@@ -17,7 +17,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content
   {
     public Vector3 CenterPoint { get; private set; }
     public Material MainMaterial { get => GetComponent<MeshRenderer>().material; private set => GetComponent<MeshRenderer>().material = value; }
-    public Material OutlineMaterial { get => GetComponent<LineRenderer>().material; private set => GetComponent<LineRenderer>().material = value; }
+    public Material OutlineMaterial { get => GetComponentInChildren<LineRenderer>().material; private set => GetComponentInChildren<LineRenderer>().material = value; }
 
     public void Init(Vector2[] points)
     {
@@ -139,9 +139,9 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content
     {
       OutlineMaterial = inputMaterial;
       var color = OutlineMaterial.color;
-      GetComponent<LineRenderer>().startColor = color;
-      GetComponent<LineRenderer>().endColor = color;
-      GetComponent<LineRenderer>().material = OutlineMaterial;
+      GetComponentInChildren<LineRenderer>().startColor = color;
+      GetComponentInChildren<LineRenderer>().endColor = color;
+      GetComponentInChildren<LineRenderer>().material = OutlineMaterial;
     }
 
     public void AddOutline(Vector2[] points)
@@ -154,7 +154,9 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content
         lineRendererPoints[i] = new Vector3(points[i].x, 0.2f, points[i].y);
       }
 
-      var lineRenderer = gameObject.AddComponent<LineRenderer>();
+      var outline = new GameObject("Outline");
+      outline.transform.SetParent(transform, false);
+      var lineRenderer = outline.AddComponent<LineRenderer>();
       lineRenderer.positionCount = lineRendererPoints.Length;
       lineRenderer.SetPositions(lineRendererPoints);
       lineRenderer.startColor = Color.white;
