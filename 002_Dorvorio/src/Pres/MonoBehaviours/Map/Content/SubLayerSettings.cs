@@ -44,9 +44,10 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content
             copy.Name, subLayerOrderIndex, copy.IsEnabled, copy.UseClusters, copy.PointSize, copy.PointSizeFloat,
             copy.LabelSettings, copy.ZoomRange, copy.Opacity, copy.Saturation, copy.UseGradient, copy.ActiveColorAttribute)
         {
-            // These two are not constructor parameters, so they are copied here.
+            // These are not constructor parameters, so they are copied here.
             PolygonRenderType = copy.PolygonRenderType;
             LineThickness = copy.LineThickness;
+            TintEnabled = copy.TintEnabled;
         }
 
         /// <summary>
