@@ -194,6 +194,11 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content.WellboreBar
             for (int i = dictGraphs.Keys.Count - 1; i >= 0; i--)
             {
                 var element = dictGraphs.Keys.ElementAt(i);
+                if (element == null)
+                {
+                    continue;
+                }
+
                 list.Add(element.Bar.gameObject);
             }
 
@@ -293,7 +298,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content.WellboreBar
                     {
                         if (i > 0)
                         {
-                            Destroy(item.Key);
+                            Destroy(item.Key.gameObject);
                         }
 
                         i++;
@@ -306,7 +311,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content.WellboreBar
                     {
                         if (j < dictGraphs.Count - 1)
                         {
-                            Destroy(item.Key);
+                            Destroy(item.Key.gameObject);
                         }
 
                         j++;
@@ -325,6 +330,11 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content.WellboreBar
         {
             foreach (var item in dictGraphs)
             {
+                if (item.Key == null)
+                {
+                    continue;
+                }
+
                 item.Key.Label.color = style.MapStyle.LabelColor;
             }
         }
