@@ -35,8 +35,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapTools
         #region Points
 
         /// <summary>
-        /// Points are owned here. Each is a child GameObject that is destroyed on removal, except
-        /// through the PointsCount clear path below.
+        /// Points are owned here. Each is a child GameObject that is destroyed on removal.
         /// </summary>
         public IEnumerable<GeoPoint> Points => _points;
 
@@ -49,11 +48,20 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapTools
             get => _points.Count;
             set
             {
-                // Zero or negative clears the list without destroying the point objects and
-                // without raising OnPointsCollectionChanged.
+                // Zero or negative destroys all point objects, clears the list and raises
+                // OnPointsCollectionChanged.
                 if (value <= 0)
                 {
+                    bool hadPoints = _points.Count > 0;
+                    for (int i = 0; i < _points.Count; i++)
+                    {
+                        Destroy(_points[i].gameObject);
+                    }
                     _points.ClearCollection();
+                    if (hadPoints)
+                    {
+                        OnPointsCollectionChanged?.Invoke();
+                    }
                     return;
                 }
 
@@ -221,14 +229,13 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapTools
 
         public Vector3 WorldCenter()
         {
-            // The first point is counted twice and divided by Count + 1. Empty Points throws on
-            // First().
-            var center = Points.First().WorldPosition;
+            // Average of all point positions; zero when there are no points.
+            var center = Vector3.zero;
             foreach (var point in Points)
             {
                 center += point.WorldPosition;
             }
-            return center / (_points.Count + 1);
+            return _points.Count > 0 ? center / _points.Count : center;
         }
 
         public int GetIndex(GeoPoint pt)
