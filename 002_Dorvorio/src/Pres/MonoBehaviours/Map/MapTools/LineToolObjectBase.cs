@@ -187,6 +187,12 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapTools
             _linePool = new Core.Utils.Pool<LineRenderer>(
                 () => {
                     var l = AppManagers.ToolsManager.InitLineRenderer(new GameObject("Line").AddComponent<LineRenderer>(), transform);
+                    if (_material == null)
+                    {
+                        _material = l.sharedMaterial;
+                        _color = l.startColor;
+                        _width = l.widthMultiplier;
+                    }
                     l.gameObject.SetActive(false);
                     l.transform.ResetLocalPositionY();
                     return l;
