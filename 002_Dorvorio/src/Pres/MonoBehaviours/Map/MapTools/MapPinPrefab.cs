@@ -34,9 +34,24 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapTools
             transform.position = _worldPosition + Vector3.up * 10;
             _spriteRenderer.sprite = icon;
             gameObject.SetActive(CameraManager.Instance.CurrentViewType == ViewType.Map);
-            // This subscription is added on every Init and is never removed.
-            CameraManager.Instance.CurrentViewType.OnChanged += viewMode => gameObject.SetActive(viewMode == ViewType.Map);
+            // The subscription is replaced on every Init and removed when the pin is destroyed.
+            CameraManager.Instance.CurrentViewType.OnChanged -= OnViewTypeChanged;
+            CameraManager.Instance.CurrentViewType.OnChanged += OnViewTypeChanged;
             return this;
+        }
+
+        private void OnViewTypeChanged(ViewType viewMode)
+        {
+            gameObject.SetActive(viewMode == ViewType.Map);
+        }
+
+        private void OnDestroy()
+        {
+            // Skipped when the camera manager is already destroyed, as during scene teardown.
+            if (CameraManager.Instance == false)
+                return;
+
+            CameraManager.Instance.CurrentViewType.OnChanged -= OnViewTypeChanged;
         }
 
         private bool IsVivible()
