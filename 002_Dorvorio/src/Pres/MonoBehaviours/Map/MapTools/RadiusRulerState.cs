@@ -19,9 +19,9 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapTools
         {
             _rulerVertex = rulerVertex;
             _geoPosition = rulerVertex.GeoPosition;
-            // Stores a lazy query over the live segments, not a copy, so the radii read on restore
-            // are the current ones.
-            _geoRadiuses = rulerVertex.SegmentRadiuses;
+            // Stores a copy of the segment radii, so the radii read on restore
+            // are the ones taken with this snapshot.
+            _geoRadiuses = new List<double>(rulerVertex.SegmentRadiuses);
         }
         
         public IRevertableState SetState()
