@@ -169,9 +169,9 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapTools
                 // Points lie in the XZ plane at height posY. The centre offset is added only when
                 // positionRelative is set; otherwise they are local to the line.
                 line.SetPosition(i,
-                    new Vector3(Mathf.Sin(Mathf.Deg2Rad * step),
+                    new Vector3(Mathf.Sin(Mathf.Deg2Rad * step) * radiusWorld,
                         posY,
-                        Mathf.Cos(Mathf.Deg2Rad * step)) * radiusWorld +
+                        Mathf.Cos(Mathf.Deg2Rad * step) * radiusWorld) +
                     (positionRelative ? worldPosition : Vector3.zero));
             }
         }
@@ -409,7 +409,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapTools
                 var pts = GetGeoProjectedPath(coord, lastCoord);
 
                 // Handle possible jumping
-                for (int ii = 0; ii < pts.Length - 2; ii++)
+                for (int ii = 0; ii < pts.Length - 1; ii++)
                 {
                     var pt1 = ToWorld(pts[ii]);
                     var pt2 = ToWorld(pts[ii + 1]);
