@@ -245,8 +245,8 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapTools
 
         public void UpdateLineGeoPoints()
         {
-            // Stops one short because the last label in _labels is the total label once it exists.
-            for (var i = 0; i < _labels.Count - 1; i++)
+            // Stops one short when the total label exists, because it is the last label in _labels.
+            for (var i = 0; i < (_totalLengthLabel ? _labels.Count - 1 : _labels.Count); i++)
                 SetSectionLabel(_points[i], _points[i + 1], _labels[i]);
 
             UpdateTotalLabel();
