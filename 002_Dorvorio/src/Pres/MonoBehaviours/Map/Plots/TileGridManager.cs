@@ -130,6 +130,9 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Plots
         {
           var point1 = allVisiblePoints[i];
 
+          if (point1.IsVisible.Invoke() == false)
+            return;
+
           if (visibilityChanges[point1] == false)
             return;
 
