@@ -268,7 +268,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Navigation {
             
             // In the same view the camera moves directly, and labels are refreshed 0.5 s after the
             // move is expected to end.
-            if (target.ViewType == CurrentViewType) {
+            if (target.ViewType == CurrentViewType || nav == ActiveCamera) {
                 nav.SetCamera(target, transition);
                 InputHandler.Instance.CallTimer(transition + 0.5f, () => MapObjectLabelManager.DirtyAll());
                 return;
@@ -373,13 +373,13 @@ namespace Dorvorio.Pres.MonoBehaviours.Navigation {
                 isNear = true;
             }
 
-            if (InputHandler.MousePosition.x > bounds.Left - 40) {
-                distance = (bounds.Left - InputHandler.MousePosition.x) / 40;
+            if (InputHandler.MousePosition.x < bounds.Left + 40) {
+                distance = (InputHandler.MousePosition.x - bounds.Left) / 40;
                 isNear = true;
             }
 
-            if (InputHandler.MousePosition.x < bounds.Right + 40) {
-                distance = (InputHandler.MousePosition.x - bounds.Right) / 40;
+            if (InputHandler.MousePosition.x > bounds.Right - 40) {
+                distance = (bounds.Right - InputHandler.MousePosition.x) / 40;
                 isNear = true;
             }
 
