@@ -259,9 +259,9 @@ namespace Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers
                             PanMap(preZoomRayPos - AppManagers.MapManager.Instance.ScreenRayToWorldPosition(UnityEngine.Input.mousePosition));
                         }
                     }
-                    // Smoothing runs only while more than 0.6 away from the target; inside that
-                    // band the animation is cancelled and the zoom stays where it is.
-                    if (Mathf.Abs(CameraZoom - TargetAnimatedZoom) > 0.6f)
+                    // Smoothing runs until the zoom reaches the target; then the animation is
+                    // cancelled and the zoom stays where it is.
+                    if (!Mathf.Approximately(CameraZoom, TargetAnimatedZoom))
                     {
                         CameraZoom = Mathf.SmoothDamp(CameraZoom, TargetAnimatedZoom, ref this._animatedZoomSpeed, AnimatedZoomTime);
                     }
