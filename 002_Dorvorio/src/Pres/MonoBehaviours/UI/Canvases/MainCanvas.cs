@@ -217,7 +217,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Canvases {
 		private void SetViewUi(ViewType view) {
 			var wellbore = view == ViewType.Wellbore;
 			WellViewScreenOverlay.gameObject.SetActive(wellbore);
-			SetRulerFrameVisible(view == ViewType.Map && _rulerFrameActive, false);
+			SetRulerFrameVisible(view == ViewType.Map && ApplicationSettings.UserPreferences.DisplayMapRulerFrame, false);
 			WidgetContainer.SetVisible(wellbore == false);
 		}
 
