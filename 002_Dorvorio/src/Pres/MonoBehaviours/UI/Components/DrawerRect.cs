@@ -78,7 +78,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
                 _disableBackground = value;
                 var image = GetComponent<Image>();
                 if (image)
-                    image.enabled = value;
+                    image.enabled = !value;
             }
         }
 
