@@ -120,7 +120,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
 
             // The object must be active before fading in, or the tween would never be visible.
             if (isVisible && DisableWhenInvisible)
+            {
+                var startAlpha = CanvasGroup.alpha;
                 SetActive(true);
+                CanvasGroup.alpha = startAlpha;
+            }
 
             if (onFinished != null || DisableWhenInvisible)
                 _fadeTween.OnComplete(() =>
