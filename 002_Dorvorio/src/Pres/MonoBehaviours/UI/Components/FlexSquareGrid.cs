@@ -68,13 +68,13 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
             // padding 10+10 on a 300 wide grid: (300-20-24)/4 = 64 per cell.
             var spacingCount = _constraintCount - 1;
             var paddingX = _padding.left + _padding.right + spacingCount * _spacing.x;
-            var paddingY = _padding.top + _padding.bottom + spacingCount * _spacing.y;
+            var paddingY = _padding.top + _padding.bottom;
 
             var cellWidth = (Width - paddingX) / _constraintCount;
             Layout.cellSize = Vector2.one * cellWidth;
             // Size to content
-            var rows = Mathf.FloorToInt(transform.childCount / (float) _constraintCount);
-            RectTr.SetDeltaHeight(rows * cellWidth + paddingY);
+            var rows = Mathf.CeilToInt(transform.childCount / (float) _constraintCount);
+            RectTr.SetDeltaHeight(rows * cellWidth + Mathf.Max(0, rows - 1) * _spacing.y + paddingY);
         }
     }
 }
