@@ -345,7 +345,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
                 RectTr.SetDeltaWidth(contentWidth);
 
             // Apply alignment on last row
-            NextRow(0);
+            ApplyRowAlignment();
             _rowCache.Clear();
 
             // Trigger event
