@@ -198,9 +198,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
         [UsedImplicitly]
         private void OnDisable()
         {
-            // isActiveAndEnabled is already false inside OnDisable, so this returns early and the
-            // timers keep running.
-            if (!isActiveAndEnabled || !Application.isPlaying)
+            // isActiveAndEnabled is already false inside OnDisable, so only the play state is checked.
+            if (!Application.isPlaying)
                 return;
 
             StopAllTimers();
