@@ -73,9 +73,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
                 .ToArray();
             _sourcesInput.ClearSelection();
             _sourcesInput.SetLayout(sourceIcons.Select(x => x.Key));
-            // Each applied source must match a label built from the loaded sources, or First
-            // throws; a filter naming a source no longer loaded fails here.
-            _sourcesInput.SetSelected(appliedFilter.Sources.Select(s => _sourcesInput.LayoutItems.First(p => p.Label == s)));
+            // Each applied source is matched to a label built from the loaded sources; a source
+            // no longer loaded is skipped.
+            _sourcesInput.SetSelected(appliedFilter.Sources
+                .Where(s => _sourcesInput.LayoutItems.Any(p => p.Label == s))
+                .Select(s => _sourcesInput.LayoutItems.First(p => p.Label == s)));
             _sourcesInput.gameObject.SetActive(sourceIcons.Length > 0);
 
             // This order fixes the order of the permission options.
