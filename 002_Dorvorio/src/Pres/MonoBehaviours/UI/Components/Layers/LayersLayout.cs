@@ -157,6 +157,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
             _sortDropdown.SearchableDropdown.OnValueChanged += index =>
                                                                {
                                                                    var sort = (Sort) index;
+                                                                   _sort = sort;
                                                                    SortDataSources(sort);
                                                                };
             _clearFiltersButton.onClick.AddListener(ResetFilter);
@@ -187,7 +188,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
                            {
                                i.gameObject.SetActive(false);
                                i.RectTr.SetParent(_poolContainer);
-                               var comp = i.GetComponentInChildren<NewLayerDrawer>();
+                               var comp = i.GetComponentInChildren<NewLayerDrawer>(true);
                                if (comp != null)
                                {
                                    _newLayerDrawerPool.Return(comp);
@@ -482,7 +483,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
             var dataManager = AppManagers.Singleton<DataManager>.Instance;
             if (!_isSubscribedToDataSourceUpdates && subscribe)
             {
-                dataManager.OnDataSourcesUpdated += DrawDataSources;
+                dataManager.OnDataSourcesUpdated += DrawAvailableDataSources;
                 dataManager.IsLoadingDataSources.OnChanged += SetIsLoading;
                 RefreshDataSourceCollection();
                 SetIsLoading(dataManager.IsLoadingDataSources);
@@ -491,7 +492,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
 
             if (_isSubscribedToDataSourceUpdates && !subscribe)
             {
-                dataManager.OnDataSourcesUpdated -= DrawDataSources;
+                dataManager.OnDataSourcesUpdated -= DrawAvailableDataSources;
                 dataManager.IsLoadingDataSources.OnChanged -= SetIsLoading;
                 _isSubscribedToDataSourceUpdates = false;
             }
@@ -522,6 +523,14 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
             // Asks the data manager to reload. Fresh results come back through
             // OnDataSourcesUpdated, and only while subscribed.
             AppManagers.Singleton<DataManager>.Instance.GetDataSources();
+        }
+
+        private void DrawAvailableDataSources(IEnumerable<DataSource> allSources)
+        {
+            bool hasDataTypeFilter = _settings.AvailableDataTypes.HasContent();
+            var availableTypes = _settings.AvailableDataTypes?.Select(d => d.Name()).ToArray();
+            DrawDataSources(allSources.Where(s => !hasDataTypeFilter
+                                                  || s.SubLayers.HasAny(l => availableTypes.Contains(l.DataTypeInfo.Type.Name()))));
         }
 
         private void DirtyPermissionsLoaded(IContentPermissions _)
@@ -712,6 +721,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
 
                 _inputPool.Return(ds.FolderUi);
                 _dataSourceFolders.Remove(dataSource);
+                _activeNewLayerDrawers.Remove(dataSource.ContentId);
             }
         }
 
