@@ -63,7 +63,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
             var tabber = gameObject.EnsureComponent<SelectableTabber>();
             tabber.InitTabbing(new Selectable[]
                     {_labeledNameInput.InputFieldTmp, _labeledDescriptionInput.InputFieldTmp, _labeledDataTypeInput.DropdownTmp});
-            tabber.OnSubmit = () => { Create(); };
+            tabber.OnSubmit = () => { if (_createButton.interactable) Create(); };
 
             OnOpenedManually += () =>
                                 {
