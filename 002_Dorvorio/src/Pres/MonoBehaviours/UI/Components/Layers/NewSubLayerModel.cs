@@ -35,7 +35,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
         {
             bool Valid()
             {
-                var name = Name.Value != string.Empty;
+                var name = !string.IsNullOrEmpty(Name.Value);
                 bool typeRestriction;
                 // With the restriction on, only the single restricted type passes; otherwise any
                 // type in AvailableDataTypes does. The description never affects validity.
