@@ -130,9 +130,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layouts
                 }
 
                 IsActiveToggle.isOn = isOn;
-                // Called directly as well as through the listener, so after InitToggle the
-                // callback can run twice for one change.
-                OnActiveChanged(isOn);
+                // After InitToggle the listener runs OnActiveChanged; otherwise it is called directly.
+                if (!_hasToggleAction)
+                    OnActiveChanged(isOn);
             }
             catch (Exception e)
             {
