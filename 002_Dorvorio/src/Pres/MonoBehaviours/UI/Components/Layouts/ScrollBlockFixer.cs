@@ -78,10 +78,19 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layouts
         }
 
         [UsedImplicitly]
+        private void OnEnable()
+        {
+            // Before initialisation Start adds the handler; later enables add it back here.
+            if (_canvasGroup == null) return;
+            InputHandler.IsScrolling.OnChanged -= ScrollingChanged;
+            InputHandler.IsScrolling.OnChanged += ScrollingChanged;
+            ScrollingChanged(InputHandler.IsScrolling);
+        }
+
+        [UsedImplicitly]
         private void OnDisable()
         {
-            // The handler is added in Start but removed on every disable, so after re-enabling it
-            // is not subscribed again.
+            // The handler is removed on every disable and added again in OnEnable.
             InputHandler.IsScrolling.OnChanged -= ScrollingChanged;
             StopAllCoroutines();
         }
