@@ -403,7 +403,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput {
         /// <summary>
         /// Remove a single item from being selected.
         /// </summary>
-        public void RemoveSelected(TItem item) => RemoveSelected(item, false);
+        public void RemoveSelected(TItem item) => RemoveSelected(item, true);
 
         private void RemoveSelected(TItem item, bool invokeChanged) {
             if (item is null) {
