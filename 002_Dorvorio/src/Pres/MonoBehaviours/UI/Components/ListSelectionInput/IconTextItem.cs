@@ -66,7 +66,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput
             SetSelectedVisuals(false);
             // A reused pooled item starts fully visible again, whatever state it was left in
             // before.
-            _interactableIndicator.ShowImmediate();
+            if (_interactableIndicator != null) _interactableIndicator.ShowImmediate();
             
             SetTheme(ApplicationSettings.Theme.UiStyle);
             return this;
