@@ -137,7 +137,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput
 
             CurrentLayoutType = _pendingLayoutSettings.LayoutType;
             
-            _flexLayout.enabled = _pendingLayoutSettings.LayoutType == LayoutType.Flex;
+            if (_flexLayout != null) _flexLayout.enabled = _pendingLayoutSettings.LayoutType == LayoutType.Flex;
             // Unused layout groups are destroyed rather than disabled, so only one layout
             // component drives the children; they are added again on demand.
             if(_pendingLayoutSettings.LayoutType != LayoutType.Vertical && _verticalLayout != null) Destroy(_verticalLayout);
