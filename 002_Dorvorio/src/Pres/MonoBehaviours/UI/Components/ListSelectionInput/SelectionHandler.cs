@@ -120,6 +120,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.ListSelectionInput
 
         public void AddSelected(TItem item)
         {
+            if (CurrentSelectionType == SelectionType.None)
+            {
+                return;
+            }
+
             // Any non-multiple type replaces the current selection instead of adding to it.
             if (CurrentSelectionType != SelectionType.Multiple)
             {
