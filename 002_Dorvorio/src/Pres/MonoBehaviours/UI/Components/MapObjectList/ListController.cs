@@ -488,9 +488,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList {
             var settings = _gridModel.DataTypeSettings[dataType];
             var columns = settings.ColumnsSorted.ToList();
             columns.Remove(movedColumn);
-            // The upper bound is the largest remaining order index, which is taken before
-            // reindexing.
-            var safeIndex = Mathf.Clamp(newOrderIndex, 0, columns.Select(c => c.OrderIndex).Max());
+            // The upper bound is the number of remaining columns, so the moved column can also go
+            // last.
+            var safeIndex = Mathf.Clamp(newOrderIndex, 0, columns.Count);
             columns.Insert(safeIndex, movedColumn);
             // Order indexes are rewritten as 0..n-1 in list order, so gaps or duplicates from
             // earlier moves disappear.
