@@ -214,7 +214,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
 					.RectTr()
 					.SetAnchorAlignment(Alignment.Left)
 					.sizeDelta = Vector2.right * leftSize;
-				_attributesView.RectTr().offsetMin = Vector2.right * leftSize;
+				_attributesView.RectTr.offsetMin = Vector2.right * leftSize;
 			}
 			else
 			{
@@ -392,7 +392,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
 				return orderIndex;
 			}
 
-			if (attributeCells.Length > 2)
+			if (attributeCells.Length >= 2)
 			{
 				for (var i = 0; i < cellMiddlePoints.Length - 1; i++)
 				{
@@ -403,9 +403,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
 				}
 			}
 
-			// Reached when the cursor sits exactly on a middle point or when there are only two
-			// cells and the cursor lies between their middles, because the scan below only runs
-			// for more than two cells.
+			// Reached when the cursor sits exactly on a middle point.
 			throw new ArgumentOutOfRangeException("Cannot get new index");
 		}
 
