@@ -190,6 +190,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
         public void InitDataType(DataType dataType)
         {
             Clear();
+            SubscribeRowModel(null);
 
             DataType = dataType;
             enabled = false;
@@ -257,6 +258,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
             switch (GridModel.Type)
             {
                 case MapObjectList.Type.Standard:
+                    Singleton<ContentManager>.Instance.HasOverriddenIsActive.OnChanged -= DisableOverrideIndicator;
                     Singleton<ContentManager>.Instance.HasOverriddenIsActive.OnChanged += DisableOverrideIndicator;
                     if (rowModel.MapObject.Reference != null)
                     {
@@ -916,7 +918,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
         /// </summary>
         private void OnClick()
         {
-            if (_rowModel.IsHeader)
+            if (_rowModel == null || _rowModel.IsHeader)
             {
                 return;
             }
@@ -973,6 +975,26 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
             if (TagsManager.Instance)
             {
                 TagsManager.Instance.OnTagsUpdate -= UpdateTagIndicator;
+            }
+            if (Singleton<ContentManager>.Instance != null)
+            {
+                Singleton<ContentManager>.Instance.HasOverriddenIsActive.OnChanged -= DisableOverrideIndicator;
+            }
+            if (_mapObject?.Reference != null)
+            {
+                var mapObject = _mapObject.Reference;
+                mapObject.Name.OnChanged -= SetLabel;
+                mapObject.IsHovered.OnChanged -= SetHoveredIndicator;
+                mapObject.IsActive.OnChanged -= SetIsActiveIndicator;
+                mapObject.ActiveAttribute.OnValueChanged -= UpdateColor;
+                mapObject.IsSelected.OnChanged -= SetSelectedIndicator;
+                mapObject.IsInInspectView.OnChanged -= SetIsInInspectView;
+                mapObject.IsActiveOverrideState.OnValueChanged -= RefreshOverrideStateIndication;
+            }
+            SubscribeLayer(null);
+            if (CurrentOptionsPopupUser == this)
+            {
+                SetCurrentOptionsUser(null);
             }
             _onDestroying?.Invoke();
             ApplicationSettings.OnSetTheme -= OnThemeChanged;
