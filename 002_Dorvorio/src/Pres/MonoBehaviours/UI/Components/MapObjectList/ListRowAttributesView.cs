@@ -21,22 +21,23 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
         [SerializeField]
         private RectTransform _content = null;
         private static ListAttributeCell _attributeCellPrefab;
+        private Pool<ListAttributeCell> _attributeCellPool;
 
         public RectTransform Content => _content;
         
         private static ListAttributeCell AttributeCellPrefab =>
             _attributeCellPrefab ??=
                 UiManager.Instance.PrefabContainer.UiContainer.ListAttributeCellPrefab;
-        private static Pool<ListAttributeCell> AttributeCellPool
+        private Pool<ListAttributeCell> AttributeCellPool
         {
             get
             {
-                // The getter builds a new pool on every access, so a cell returned here is not
-                // handed back by a later Get.
-                return new Pool<ListAttributeCell>(
+                // The pool is built once per view and its cells stay under this view's content, so
+                // a cell returned here is handed back by a later Get and goes with the view.
+                return _attributeCellPool ??= new Pool<ListAttributeCell>(
                     () => Instantiate(AttributeCellPrefab),
                     c => { }, 
-                    c => { Destroy(c); c.Clear(); }
+                    c => { c.Clear(); }
                     );
             }
         }
@@ -260,6 +261,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
         {
             foreach (var c in _visibleCells.Values)
             {
+                c.OnBeginRearrange -= OnColumnGrabbed;
+                c.OnEndRearrange -= OnColumnDropped;
+                c.OnSortRows -= OnSortedRows;
+                c.OnBeginResize -= OnColumnResizeGrabbed;
+                c.OnEndResize -= OnColumnResizeEnd;
+                c.gameObject.SetActive(false);
                 AttributeCellPool.Return(c);
             }
         
