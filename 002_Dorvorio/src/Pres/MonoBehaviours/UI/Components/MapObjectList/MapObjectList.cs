@@ -56,6 +56,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
 
         // internal
         private ListController _controller;
+        private WatchableList<IMapObjectIdentifier> _allMapObjects;
         private RectTransform _rectTr;
         private bool _isInspector;
         public RectTransform RectTr => _rectTr ?? (_rectTr = gameObject.GetComponent<RectTransform>());
@@ -132,8 +133,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
                 _controller.OnColumnDragged += SetColumnDraggedIndicator;
             }
 
-            // Subscriptions are never removed, so the source lists keep this instance alive until
-            // they drop it.
+            // These subscriptions are removed again in OnDestroy.
+            _allMapObjects = allMapObjects;
             allMapObjects.OnValueChanged += TryRefresh;
 
             searchField?.onValueChanged.AddListener(_ => TryRefresh());
@@ -378,6 +379,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
         [UsedImplicitly]
         private void OnDestroy()
         {
+            if (_allMapObjects != null)
+            {
+                _allMapObjects.OnValueChanged -= TryRefresh;
+                AppManagers.ContentManager.Instance.ActiveMapObjectCount.OnValueChanged -= TryRefresh;
+            }
             _controller?.Dispose();
         }
 
