@@ -67,9 +67,15 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
             
             _options = options;
             _selectedOption = selected;
+            _selectedIdentifier = selected != null
+                ? new MapObjectIdentifier(selected.Name, selected.ContentId, selected.ContentType, selected.DataType)
+                : null;
+            if (selected != null)
+            {
+                _referenceUi.Init(_selectedIdentifier);
+            }
             
-            // Only the visuals follow here; OnReferenceChanged is not raised and
-            // _selectedIdentifier is left unchanged.
+            // Only the visuals follow here; OnReferenceChanged is not raised.
             SetHasReferenceVisuals(selected != null);
         }
 
@@ -87,7 +93,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
                 return;
             }
 
-            _options.FirstOrDefault(o => o.Name == selected.NameRef && o.ContentId == selected.ContentId && o.ContentType == selected.ContentType && o.DataType == selected.DataType);
+            ContentIdentifier match = _options.FirstOrDefault(o => o.Name == selected.NameRef && o.ContentId == selected.ContentId && o.ContentType == selected.ContentType && o.DataType == selected.DataType);
+            SetSelected(match, match != null ? selected : null);
         }
         
         /// <summary>
