@@ -189,7 +189,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MultiSelectLayout
 
         private void RebuildHierarchy()
         {
-            BuildHierarchy(_hasFilterActive && _filteredHierarchy != null ? _filteredHierarchy : _hierarchy);
+            var root = _hasFilterActive && _filteredHierarchy != null ? _filteredHierarchy : _hierarchy;
+            if (root == null)
+            {
+                return;
+            }
+            BuildHierarchy(root);
         }
         /// <summary>
         /// Flattens the tree into visible rows: each subgroup header, then its contents if open,
