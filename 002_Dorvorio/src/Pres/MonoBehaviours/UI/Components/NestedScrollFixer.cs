@@ -27,6 +27,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
 
         private Coroutine _raycastDisableCoroutine;
         private bool _isScrolling;
+        private bool _isSubscribed;
         
         [UsedImplicitly]
         private void Start()
@@ -34,7 +35,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
             _scrollRect = GetComponent<ScrollRect>();
             _inputField = GetComponent<TMPro.TMP_InputField>();
             
-            _parentScrollRect = GetComponentInParent<ScrollRect>();
+            _parentScrollRect = transform.parent ? transform.parent.GetComponentInParent<ScrollRect>() : null;
 
             if (_scrollRect)
             {
@@ -52,6 +53,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
                 _scrollRect = GetComponent<ScrollRect>();
                 
                 InputHandler.IsScrolling.OnChanged += ValidateScroll;
+                _isSubscribed = true;
                 ValidateScroll(InputHandler.IsScrolling.Value);
             });
         }
@@ -110,7 +112,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
             
             _canvasGroup.blocksRaycasts = !passScrollToParent;
 
-            if (passScrollToParent)
+            if (passScrollToParent && _parentScrollRect)
             {
                 ExecuteEvents.Execute<IScrollHandler>(_parentScrollRect.gameObject, eventData, ExecuteEvents.scrollHandler);
             }
@@ -165,6 +167,16 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
         private void OnDisable()
         {
             StopAllCoroutines();
+        }
+
+        [UsedImplicitly]
+        private void OnDestroy()
+        {
+            if (_isSubscribed)
+            {
+                InputHandler.IsScrolling.OnChanged -= ValidateScroll;
+                _isSubscribed = false;
+            }
         }
     }
 }
