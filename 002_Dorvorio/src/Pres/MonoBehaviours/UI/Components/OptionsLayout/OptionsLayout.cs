@@ -92,9 +92,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.OptionsLayout
             {
                 var item = _itemsPool.Get().Init(row, Alignment.None, RowHeight);
                 item.OnShowSubMenu = OnShowSubMenu;
-                // A handler is added on every reuse, so a pooled item may keep handlers from
-                // earlier calls unless OptionItem.Init resets them.
-                item.OnAction += () => OnAnyAction?.Invoke();
+                // The handler is assigned rather than added, so a pooled item keeps no handlers
+                // from earlier calls.
+                item.OnAction = () => OnAnyAction?.Invoke();
                 // Throws on a duplicate row, because rows are dictionary keys.
                 _activeItems.Add(row, item);
             }
