@@ -157,9 +157,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
             _outline.effectDistance = Vector2.one;
             _outline.enabled = false;
 
-            // The handler is never removed, so the theme callback keeps a reference to this panel
-            // after it is destroyed.
-            ApplicationSettings.OnSetTheme += theme => SetTheme(theme.UiStyle);
+            // The handler is removed when the panel is destroyed, and skips a destroyed panel where
+            // a subclass's own OnDestroy hides this one.
+            Action<ITheme> setThemeAction = theme => { if (this) SetTheme(theme.UiStyle); };
+            ApplicationSettings.OnSetTheme += setThemeAction;
+            OnDestroying += () => ApplicationSettings.OnSetTheme -= setThemeAction;
             SetTheme(ApplicationSettings.Theme.UiStyle);
             // Default setup
             Fader.HideImmediate();
@@ -478,8 +480,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
         }
 
         internal void StartHideTimer() {
-            StopShowTimer();
-            StopShowTimer();
+            StopAllTimers();
+            _hideTimer = StartCoroutine(HideTimer());
         }
 
         internal void StopHideTimer() {
