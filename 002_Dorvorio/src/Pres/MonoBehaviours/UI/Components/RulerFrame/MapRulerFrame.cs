@@ -99,6 +99,16 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.RulerFrame
         [UsedImplicitly]
         private void OnRectTransformDimensionsChange() => RefreshRuler();
 
+        [UsedImplicitly]
+        private void OnDestroy()
+        {
+            if (!_baseInited) return;
+            CameraManager.OnCameraChanged -= RefreshRuler;
+            // During shutdown the UI manager may already be gone.
+            MainCanvas mainCanvas = UiManager.Instance?.Canvases.MainCanvas;
+            if (mainCanvas) mainCanvas.OnScreenResize -= DirtyRuler;
+        }
+
         private void DirtyRuler() => InputHandler.Instance.CallNextFrameId("maprpulerframe", RefreshRuler);
 
         /// <summary>
