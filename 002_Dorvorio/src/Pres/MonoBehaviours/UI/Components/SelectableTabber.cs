@@ -43,7 +43,9 @@ public class SelectableTabber : Selectable {
 	}
 
 	public void InitTabbingInspectorAssigned(ScrollRect scrollRect = null) {
-		_scrollRect = scrollRect;
+		if (scrollRect != null) {
+			_scrollRect = scrollRect;
+		}
 		InitTabbing(_selectableQueue);
 	}
 
