@@ -88,6 +88,7 @@ public class TableRenderer : MonoBehaviour {
 			maxWidth = data.Margin.left;
 			// Row bg
 			var rowBg = _rowBackgroundPool.Get();
+			rowBg.gameObject.SetActive(true);
 			_activeRowBackgrounds.Add(rowBg);
 			rowBg.name = $"row_{r}";
 			var bgRect = rowBg.rectTransform;
