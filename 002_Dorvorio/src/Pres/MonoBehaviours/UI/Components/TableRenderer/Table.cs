@@ -441,6 +441,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.TableRenderer
 		private void FitTableContainer()
 		{
 			var table = ScrollRect.content;
+			if (_rearrangeableColumns == null)
+			{
+				return;
+			}
 			
 			// Calculate minimum width
 			var columnWidths = _rearrangeableColumns.Where(c => c.IsActive).Select(c => c.Width.Value).ToArray();
@@ -486,7 +490,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.TableRenderer
 		/// </summary>
 		public RenderSettings GetCurrentSettings(RenderSettings overwriteExisting = null, bool skipColumnsIfNull = false)
 		{
-			var renderSettings = overwriteExisting ??  RenderSettings.Copy();
+			var renderSettings = overwriteExisting ??  RenderSettings?.Copy() ?? new RenderSettings();
 			var hasColumns = RenderSettings?.OrderedColumns != null;
 			if (!skipColumnsIfNull || hasColumns)
 			{
