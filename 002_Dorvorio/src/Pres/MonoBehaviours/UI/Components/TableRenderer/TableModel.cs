@@ -76,10 +76,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.TableRenderer
 
                 foreach (RenderSettings.ColumnSettings column in RawData.RenderSettings.OrderedColumns)
                 {
-                    // First throws if a configured label has no matching header cell, so every
-                    // ordered column must exist in the data.
-                    CellData data = RawData.Header.Cells.First(c => c.Data.Label == column.Label);
-                    if (ignoreColumns.Contains(data.Data.Label)) continue;
+                    // A configured label with no matching header cell is skipped.
+                    CellData data = RawData.Header.Cells.FirstOrDefault(c => c.Data.Label == column.Label);
+                    if (data == null || ignoreColumns.Contains(data.Data.Label)) continue;
                     
                     yield return data;
                 }
@@ -192,9 +191,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.TableRenderer
                         }
                         catch (Exception)
                         {
-                            // If either value fails to parse as a date, x is always placed before
-                            // y.
-                            return -1;
+                            // If either value fails to parse as a date, the values compare as text.
+                            return string.CompareOrdinal(x, y);
                         }
                         
                     default:
