@@ -42,10 +42,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
 
         public void SetExpanded(bool expanded, bool tween = true, Action onComplete = null)
         {
-            // The immediate path also cuts off nothing already running, so a tween in progress
-            // keeps going and can override this result.
+            // The immediate path also kills any running tween first, so a tween in progress
+            // cannot override this result.
             if (!tween)
             {
+                _tween?.Kill();
                 SetExpandedImmediate(expanded);
                 return;
             }
