@@ -35,14 +35,20 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.WelltopInput
 
       public WelltopItemButton BaseInit()
       {
-         // Init calls BaseInit again, so each Init adds another listener. They all invoke the same
-         // OnClicked field, and Clear sets that to null on release.
-         _button.onClick.AddListener(() => OnClicked?.Invoke());
+         // Init calls BaseInit again, so the listener is removed before it is added to keep just one.
+         // It invokes the OnClicked field, and Clear sets that to null on release.
+         _button.onClick.RemoveListener(InvokeClicked);
+         _button.onClick.AddListener(InvokeClicked);
          SetSelectedIndicator(false);
          SetTheme(ApplicationSettings.Theme.UiStyle);
          return this;
       }
       
+      private void InvokeClicked()
+      {
+         OnClicked?.Invoke();
+      }
+
       public WelltopItemButton Init(IWelltop item)
       {
          BaseInit();
