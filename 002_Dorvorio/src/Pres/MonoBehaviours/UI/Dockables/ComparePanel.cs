@@ -275,9 +275,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables
             {
                 var lastPanel = Panels[0];
                 lastPanel.SetFreeMovingParent();
-                // This recursive call finds a count of zero and so calls Close; the Close below
-                // can then run on an already closed panel.
-                Remove(lastPanel);
+                // Only the event links are undone here, so this panel stays open until the Close
+                // below.
+                Remove(lastPanel, false);
+                lastPanel.SetCompared(false);
                 
                 if (IsDocked)
                 {
