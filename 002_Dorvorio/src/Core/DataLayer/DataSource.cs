@@ -152,7 +152,7 @@ namespace Dorvorio.Core.DataLayer
             // Diffs layer ids. Ids only in the dto are added (each schedules a sync), ids only
             // held locally are removed, and ids in both are synced in place. Every local layer
             // must be a SubLayer, or the update step throws.
-            SubLayers.Select(l => l.ContentId).SyncCollection(dto.SubLayers.Select(l => l.ContentId),
+            dto.SubLayers.Select(l => l.ContentId).SyncCollection(SubLayers.Select(l => l.ContentId),
                 layerId =>
                 {
                     var layer = dto.SubLayers.First(l => l.ContentId.Equals(layerId));
