@@ -124,7 +124,7 @@ namespace Dorvorio.Shared.Models.Internal.Utils
 		{
 			if (!float.TryParse(strFloatVal, NumberStyles.Float, _cultureFormat, out float floatVal))
 			{
-				if (cleaner != null)
+				if (cleaner != null && strFloatVal != null)
 				{
 					if (!float.TryParse(cleaner.CleanString(strFloatVal), NumberStyles.Float, _cultureFormat, out floatVal))
 					{
@@ -189,7 +189,7 @@ namespace Dorvorio.Shared.Models.Internal.Utils
 		{
 			if (!int.TryParse(strIntVal, NumberStyles.Integer, _cultureFormat, out int intVal))
 			{
-				if (cleaner != null)
+				if (cleaner != null && strIntVal != null)
 				{
 					if (!int.TryParse(cleaner.CleanString(strIntVal), NumberStyles.Integer, _cultureFormat, out intVal))
 					{
