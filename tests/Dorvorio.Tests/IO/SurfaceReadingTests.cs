@@ -44,5 +44,18 @@ namespace Dorvorio.Tests.IO
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void SurfaceDtoFileKeepsItsDomain()
+        {
+            var json = "{\"ContentId\":\"" + Guid.NewGuid() + "\",\"ContentType\":\"Surface\",\"SurfaceName\":\"Base Cretaceous\"," +
+                       "\"DataType\":\"Surface\",\"UtmZone\":31,\"Domain\":\"Feet\",\"GeodeticDatum\":\"ED50\"," +
+                       "\"surfacePolygon\":{\"type\":\"Polygon\",\"coordinates\":[[[2.0,58.0],[2.5,58.0],[2.5,58.4],[2.0,58.0]]]}}";
+
+            var surface = new SurfaceIoJson().LoadFromText(json);
+
+            Assert.Equal("Base Cretaceous", surface.Name);
+            Assert.Equal(Domain.Feet, surface.Domain);
+        }
     }
 }
