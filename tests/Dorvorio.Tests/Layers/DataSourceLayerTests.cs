@@ -96,6 +96,20 @@ namespace Dorvorio.Tests.Layers
             Assert.DoesNotContain(dataManager.DataSources, d => d.ContentId == source.ContentId);
         }
 
+        [Fact]
+        public void ALayerThatAFetchListsButThisClientLacksIsAddedToTheSource()
+        {
+            var dataManager = Singleton<DataManager>.Instance;
+            var source = dataManager.CreateAndUploadNewDataSource(Guid.NewGuid(), "Wells", string.Empty, new List<SubLayerDto>());
+            var layer = new SubLayerDto(Guid.NewGuid(), "Exploration", string.Empty, new DataTypeInfoDto(DataType.Facility, default, "Facility"),
+                Array.Empty<DataSetInfoDto>(), new List<Guid> { Guid.NewGuid() });
+
+            // What the cloud sends once another user has added a layer to the source.
+            source.UpdateFromDto(new DataSourceDto(source.ContentId, "Wells", string.Empty, DateTime.UtcNow, new List<SubLayerDto> { layer }));
+
+            Assert.Equal(new[] { layer.ContentId }, source.SubLayers.Select(l => l.ContentId));
+        }
+
         public void Dispose()
         {
             _session.Dispose();
