@@ -134,6 +134,22 @@ namespace Dorvorio.Tests.Api
         }
 
         [Fact]
+        public void ADateFieldIsSummarisedAsOneDateRange()
+        {
+            foreach (var (name, date) in new[] { ("Alpha", "2010-05-01T00:00:00"), ("Beta", "2012-03-04T00:00:00") })
+            {
+                Seed("Field", $@"{{""type"":""Feature"",""geometry"":{{""type"":""Point"",""coordinates"":[2.3,60.3]}},""properties"":{{
+                    ""ContentId"":""$ID"",""ContentType"":""Field"",""DataType"":""Field"",""Name"":""{name}"",""DiscoveryDate"":""{date}""}}}}");
+            }
+
+            var listed = Send(cb => SessionManager.Instance.WebClient.GetAllCosmosItemsOfType("FilterAttributes", cb));
+            var attributes = JsonConvert.DeserializeObject<List<FilterAttributes>>(listed.result.ToString());
+            var discovered = attributes.Single(a => a.FilterDataType == "Field").Attributes.Single(a => a.Name == "DiscoveryDate");
+            Assert.Equal(("DATETIME", "PRIMITIVE"), (discovered.ValueType, discovered.Operation));
+            Assert.Equal((new DateTime(2010, 5, 1), new DateTime(2012, 3, 4)), (Convert.ToDateTime(discovered.Range.Min), Convert.ToDateTime(discovered.Range.Max)));
+        }
+
+        [Fact]
         public void APermissionBatchAnswersEachContent()
         {
             var errors = new List<string>();
