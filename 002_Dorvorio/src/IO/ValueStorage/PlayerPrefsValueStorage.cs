@@ -50,7 +50,9 @@ namespace Dorvorio.IO.ValueStorage
             if (!HasKey(key))
                 return defaultValue;
             var value = GetString(key);
-            return ParseDouble(value);
+            return double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, Culture, out var result)
+                ? result
+                : defaultValue;
         }
         
         private bool HasKey(string key)
