@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Dorvorio.Core.Managers;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Shared.Models.Generic.Countries;
@@ -59,6 +60,28 @@ namespace Dorvorio.Tests.ApplicationAreas
             Assert.Equal(("Beta", "P", 40.0), (participant.CompanyName, participant.OperatorPartner, participant.SharePreferred));
             var phase = Assert.Single(read.WorkProgram.Phases);
             Assert.Equal((1, 2, "G&G studies", "Drill or Drop"), (phase.Phase, phase.DurationYear, phase.WorkProgram, phase.Decision));
+        }
+
+        [Fact]
+        public void ADeletedAreaIsGoneWhenTheDeleteReportsSuccess()
+        {
+            var applications = (ApplicationManager)DataManagerFactory.GetApplicationManager();
+            var id = Guid.NewGuid();
+            var outline = new MultiPolygon(new[] { new Polygon(new[] { new LineString(new IPosition[]
+            {
+                new Position(61.0, 3.0), new Position(61.0, 3.2), new Position(61.2, 3.2), new Position(61.0, 3.0)
+            }) }) });
+            bool? saved = null;
+            applications.UpdateApplication(id, new ApplicationArea("South block", 8, "Acme", Country.Norway, id, outline), (_, ok) => saved = ok);
+            Assert.True(ApiServerFixture.RunFramesUntil(() => saved != null));
+            Assert.True(saved);
+            Assert.True(_session.ContentExists(id));
+
+            bool? deleted = null;
+            applications.DeleteMultiple(new List<Guid> { id }, (ok, _) => deleted = ok);
+            Assert.True(ApiServerFixture.RunFramesUntil(() => deleted != null), "the delete reports its outcome");
+            Assert.True(deleted);
+            Assert.False(_session.ContentExists(id), "the area is deleted when the delete reports success");
         }
     }
 }
