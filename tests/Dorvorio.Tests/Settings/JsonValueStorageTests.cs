@@ -33,5 +33,24 @@ namespace Dorvorio.Tests.Settings
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void NumbersNotYetInTheFileReadAsTheirDefaults()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "dorvorio-settings-" + Guid.NewGuid().ToString("N") + ".json");
+            try
+            {
+                var storage = new JsonValueStorage(path);
+                storage.SetString("email", "ann@acme.test");
+
+                Assert.Equal(-1, storage.GetInt("tenantId", -1));
+                Assert.Equal(1.5f, storage.GetFloat("zoom", 1.5f));
+                Assert.Equal(60.5, storage.GetDouble("latitude", 60.5));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }
