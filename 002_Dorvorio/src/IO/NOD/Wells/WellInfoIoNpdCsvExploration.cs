@@ -108,7 +108,7 @@ namespace Dorvorio.IO.NOD.Wells{
                         well.MapUrl = csv.GetField<string>("wlbFactMapUrl");                                                    //wlbFactMapUrl
                         well.IdWellbore = Conversions.ParseInt(csv.GetField<string>("wlbNpdidWellbore"));                       //wlbNpdidWellbore
                         // Kept as a raw string with no date parsing.
-                        well.Date_Uploaded = csv.GetField<string>("datesyncNPD");                                               //datesyncNPD
+                        well.Date_Uploaded = csv.GetField<string>("DatesyncNPD");                                               //DatesyncNPD
                         
                         wells.Add(well);
                     }
