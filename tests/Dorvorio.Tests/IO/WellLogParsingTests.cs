@@ -45,6 +45,38 @@ namespace Dorvorio.Tests.IO
         }
 
         [Fact]
+        public void LasTextWithBlankAndCommentLinesAndFeetStepKeepsAllRows()
+        {
+            const string las =
+                "~Version information\n" +
+                " VERS.   2.0 : CWLS LAS version 2.0\n" +
+                " WRAP.   NO  : One line per depth step\n" +
+                "\n" +
+                "~Well information\n" +
+                " STRT.F  3280.0 : Start depth\n" +
+                " STOP.F  3281.0 : Stop depth\n" +
+                " STEP.F  0.5    : Step\n" +
+                " NULL.   -999.25 : Null value\n" +
+                " WELL.   15/9-F-11 : Well name\n" +
+                "~Curve information\n" +
+                " DEPT.F     : Depth\n" +
+                " GR  .GAPI  : Gamma ray\n" +
+                "~A  DEPT  GR\n" +
+                " 3280.0  55.5\n" +
+                "# tool change\n" +
+                " 3280.5  58.0\n" +
+                "\n" +
+                " 3281.0  61.0\n";
+
+            var log = GenericLog.Parse("well.A.LAS", las);
+
+            Assert.Equal("15/9-F-11", log.WellboreName);
+            Assert.Equal(UnitSystem.Imperial, log.DepthUnitSystem);
+            Assert.Equal(new[] { 3280.0, 3280.5, 3281.0 }, log.Values["DEPT"]);
+            Assert.Equal(new[] { 55.5, 58.0, 61.0 }, log.Values["GR"]);
+        }
+
+        [Fact]
         public void CsvTextBecomesNumericCurvesAndTextTypes()
         {
             const string csv =
