@@ -41,6 +41,38 @@ namespace Dorvorio.Tests.IO
         }
 
         [Fact]
+        public void PetrelTraceWithAWordedDatumAndNoZoneKeepsItsDatumAndRows()
+        {
+            const string trace =
+                "# WELL TRACE FROM PETREL\n" +
+                "# WELL NAME:              15/9-F-12\n" +
+                "# WELL DATUM: Map Zero Point instead of rotary table - 84 ft\n" +
+                "# XYZ TRACE IS GIVEN IN COORDINATE SYSTEM WGS84\n" +
+                "      MD              X               Y              Z\n" +
+                "  0.00  435050.21  6478572.05  84.00\n" +
+                "  100.50  435051.00  6478573.50  -16.50\n";
+
+            var wellpath = new WellpathManager().LoadWellpathRawFromText(trace);
+
+            Assert.NotSame(WellpathRaw.NoneExisting, wellpath);
+            Assert.Equal(84.0, wellpath.KellyBushing);
+            Assert.Equal(new[] { 0.0, 100.5 }, wellpath.Md);
+        }
+
+        [Fact]
+        public void DecimationKeepsTheLastSampleAtTotalDepth()
+        {
+            var md = new[] { 0.0, 4.0, 12.0, 25.0, 31.0, 37.0 };
+            var x = new[] { 1.0, 2.0, 3.0, 4.0, 5.0, 6.0 };
+            var raw = new WellpathRaw("15/9-F-11", 54.9, md, x, x, x, "ED50", 31);
+
+            var decimated = Dorvorio.IO.utils.WellpathExtensions.WithDecimation(raw, 10.0);
+
+            Assert.Equal(new[] { 0.0, 12.0, 25.0, 31.0, 37.0 }, decimated.Md);
+            Assert.Equal(6.0, decimated.X[4]);
+        }
+
+        [Fact]
         public void TextWithoutThePetrelHeaderOrWithABadRowGivesNoneExisting()
         {
             var manager = new WellpathManager();
