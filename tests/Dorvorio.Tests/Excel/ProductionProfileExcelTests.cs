@@ -62,6 +62,34 @@ namespace Dorvorio.Tests.Excel
         }
 
         [Fact]
+        public async Task Rnb2026WorkbookWhoseLastRowHoldsAYearKeepsThatYear()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "rnb-" + Guid.NewGuid().ToString("N") + ".xlsx");
+            var workbook = new XSSFWorkbook();
+            var profiles = workbook.CreateSheet("NodProfiles");
+            // No footer: the last used row is a profile year.
+            Row(profiles, 7, ("E", "Alpha"), ("G", "Acme"), ("I", "x%y%P1%2030"), ("K", 5.0));
+            Row(profiles, 8, ("E", "Alpha"), ("G", "Acme"), ("I", "x%y%P1%2031"), ("K", 4.0));
+            using (var file = File.Create(path))
+            {
+                workbook.Write(file, false);
+            }
+
+            try
+            {
+                var (imported, _) = await new PortfolioManager().LoadProductionProfileFromPath(path);
+
+                var profile = Assert.Single(imported);
+                Assert.Equal(new[] { 2030, 2031 }, profile.ProductionValues.TimeValues.ToArray());
+                Assert.Equal(new[] { 5.0, 4.0 }, profile.ProductionValues.OilValuesBase.ToArray());
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public async Task WorkbookWithoutProfileSheetsReportsTheUnknownFormat()
         {
             var path = Path.Combine(Path.GetTempPath(), "rnb-" + Guid.NewGuid().ToString("N") + ".xlsx");
