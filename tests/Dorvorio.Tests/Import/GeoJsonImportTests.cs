@@ -84,6 +84,26 @@ namespace Dorvorio.Tests.Import
             loader.Dispose();
         }
 
+        [Fact]
+        public void UtmMultiPolygonWithAHoleKeepsItsRings()
+        {
+            const string utm = @"{ ""type"": ""FeatureCollection"", ""features"": [ {
+  ""type"": ""Feature"",
+  ""geometry"": { ""type"": ""MultiPolygon"", ""coordinates"": [ [
+    [ [450000, 6650000], [460000, 6650000], [460000, 6660000], [450000, 6660000], [450000, 6650000] ],
+    [ [452000, 6652000], [454000, 6652000], [454000, 6654000], [452000, 6654000], [452000, 6652000] ] ] ] },
+  ""properties"": { ""name"": ""Beta"" } } ] }";
+            var path = Path.Combine(_folder, "beta.geojson");
+            File.WriteAllText(path, utm);
+
+            var collection = new JsonParser().ParseFile(path, true, ConversionInfo.TryParseFromWktString(string.Empty));
+
+            var multiPolygon = Assert.IsType<GeoJSON.Net.Geometry.MultiPolygon>(Assert.Single(collection.Features).Geometry);
+            var polygon = Assert.Single(multiPolygon.Coordinates);
+            Assert.Equal(2, polygon.Coordinates.Count);
+            Assert.All(polygon.Coordinates, ring => Assert.Equal(5, ring.Coordinates.Count));
+        }
+
         public void Dispose()
         {
             _session.Dispose();
