@@ -40,7 +40,7 @@ namespace Dorvorio.IO.NOD.Fields
             {
                 // The export is read as ISO-8859-1; reading it as UTF-8 would garble non-ASCII
                 // letters in names.
-                CsvReader reader = new CsvReader(new CsvParser(new StreamReader(source, System.Text.Encoding.GetEncoding("iso-8859-1")), csvConfig));
+                using CsvReader reader = new CsvReader(new CsvParser(new StreamReader(source, System.Text.Encoding.GetEncoding("iso-8859-1")), csvConfig));
 
                 // The first Read loads the header row so ReadHeader can map the column names used
                 // below.
