@@ -40,7 +40,7 @@ namespace Dorvorio.IO.NOD.Fields
             {
                 // ISO-8859-1 decoding keeps non-ASCII characters in company and field names
                 // intact.
-                CsvReader reader = new CsvReader(new CsvParser(new StreamReader(source, System.Text.Encoding.GetEncoding("iso-8859-1")), csvConfig));
+                using CsvReader reader = new CsvReader(new CsvParser(new StreamReader(source, System.Text.Encoding.GetEncoding("iso-8859-1")), csvConfig));
 
                 // The header must be read before any GetField call by name, or the lookups fail.
                 reader.Read();
