@@ -36,7 +36,7 @@ namespace Dorvorio.IO.NOD.Fields
             int count = 1;
             try
             {
-                CsvReader reader = new CsvReader(new CsvParser(new StreamReader(source, System.Text.Encoding.GetEncoding("iso-8859-1")), csvConfig));
+                using CsvReader reader = new CsvReader(new CsvParser(new StreamReader(source, System.Text.Encoding.GetEncoding("iso-8859-1")), csvConfig));
 
                 // Loads the header row so columns can be looked up by name.
                 reader.Read();
