@@ -38,7 +38,7 @@ namespace Dorvorio.IO.NOD.Fields
             try
             {
                 // The file is decoded as ISO-8859-1 to match the export's character set.
-                CsvReader reader = new CsvReader(new CsvParser(new StreamReader(reservesSource, System.Text.Encoding.GetEncoding("iso-8859-1")), csvConfig));
+                using CsvReader reader = new CsvReader(new CsvParser(new StreamReader(reservesSource, System.Text.Encoding.GetEncoding("iso-8859-1")), csvConfig));
 
                 // Read then ReadHeader consumes the header row before the data loop.
                 reader.Read();
