@@ -39,7 +39,7 @@ namespace Dorvorio.IO.NOD.Fields
             int count = 1;
             try
             {
-                CsvReader reader = new CsvReader(new CsvParser(new StreamReader(source, System.Text.Encoding.GetEncoding("iso-8859-1")), csvConfig));
+                using CsvReader reader = new CsvReader(new CsvParser(new StreamReader(source, System.Text.Encoding.GetEncoding("iso-8859-1")), csvConfig));
 
                 // Loads the header so the named columns below resolve.
                 reader.Read();
