@@ -30,8 +30,8 @@ namespace Dorvorio.IO.NOD.Licences{
             };
 
             // Opened outside the try, so a missing file or directory throws to the caller before
-            // the catch blocks below can see it. The StreamReader is never disposed.
-            CsvReader csv = new CsvReader(new CsvParser(new StreamReader(source), csvConfig));
+            // the catch blocks below can see it. The reader is disposed when Load returns.
+            using CsvReader csv = new CsvReader(new CsvParser(new StreamReader(source), csvConfig));
             int line_number = 1;
             
             try
