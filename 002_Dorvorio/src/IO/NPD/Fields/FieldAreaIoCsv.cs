@@ -30,7 +30,7 @@ namespace Dorvorio.IO.NPD.Fields
             };
             // Opened outside the try block, so a missing file or directory throws to the caller
             // here instead of being logged below.
-            var reader = new CsvReader(new CsvParser(new StreamReader(source, Encoding.UTF8), config));
+            using var reader = new CsvReader(new CsvParser(new StreamReader(source, Encoding.UTF8), config));
             var line = 1;
 
             try
