@@ -30,7 +30,7 @@ namespace Dorvorio.IO.NPD.Fields
             {
                 // The reader is opened inside the try block, so a missing file or directory is
                 // logged and an empty list is returned.
-                var reader = new CsvReader(new CsvParser(new StreamReader(source, Encoding.GetEncoding("iso-8859-1")), config));
+                using var reader = new CsvReader(new CsvParser(new StreamReader(source, Encoding.GetEncoding("iso-8859-1")), config));
                 // Reads the header row and records its names before the data loop.
                 reader.Read();
                 reader.ReadHeader();
