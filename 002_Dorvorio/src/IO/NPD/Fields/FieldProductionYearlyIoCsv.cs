@@ -28,8 +28,8 @@ namespace Dorvorio.IO.NPD.Fields
             };
 
             // Opened outside the try, so a missing file or directory is thrown to the caller
-            // rather than reaching the catch blocks below. The reader is never closed here.
-            TextReader reader = new StreamReader(source, Encoding.GetEncoding("iso-8859-1"));
+            // rather than reaching the catch blocks below. The reader is closed when Load returns.
+            using TextReader reader = new StreamReader(source, Encoding.GetEncoding("iso-8859-1"));
             var parser = new CsvParser(reader, config);
             var csv = new CsvReader(parser);
             // Parentheses are stripped before the numeric parse. A production value that cannot be
