@@ -32,7 +32,7 @@ namespace Dorvorio.IO.NPD.Fields
             {
                 // Opened inside the try, so a missing path is logged and an empty list is
                 // returned.
-                var parser = new CsvParser(new StreamReader(reservesSource, Encoding.GetEncoding("iso-8859-1")), config);
+                using var parser = new CsvParser(new StreamReader(reservesSource, Encoding.GetEncoding("iso-8859-1")), config);
                 var csv = new CsvReader(parser);
 
                 csv.Read();
