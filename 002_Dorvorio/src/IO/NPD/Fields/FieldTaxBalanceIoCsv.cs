@@ -34,7 +34,7 @@ namespace Dorvorio.IO.NPD.Fields
             int line = 1;
             try
             {
-                var parser = new CsvParser(new StreamReader(source, Encoding.GetEncoding("iso-8859-1")), config);
+                using var parser = new CsvParser(new StreamReader(source, Encoding.GetEncoding("iso-8859-1")), config);
                 var csv = new CsvReader(parser);
                 csv.Read();
                 csv.ReadHeader();
