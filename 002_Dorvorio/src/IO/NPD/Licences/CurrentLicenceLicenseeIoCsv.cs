@@ -40,7 +40,7 @@ namespace Dorvorio.IO.NPD.Licences
             int rowCount = 1;
             // The StreamReader is created outside the try, so a missing file or directory throws
             // to the caller and the catch blocks below never see it.
-            CsvReader csv = new CsvReader(new CsvParser(new StreamReader(source, System.Text.Encoding.UTF8), configuration));
+            using CsvReader csv = new CsvReader(new CsvParser(new StreamReader(source, System.Text.Encoding.UTF8), configuration));
             try
             {
                 // read header 1
