@@ -37,7 +37,7 @@ namespace Dorvorio.IO.NPD.Licences
             int rowCount = 1;
             // The file is opened before the try, so open errors are not caught by the
             // file-specific handlers below.
-            CsvReader csv = new CsvReader(new CsvParser(new StreamReader(source, System.Text.Encoding.UTF8), configuration));
+            using CsvReader csv = new CsvReader(new CsvParser(new StreamReader(source, System.Text.Encoding.UTF8), configuration));
             try
             {
                 // read header 1
