@@ -35,7 +35,7 @@ namespace Dorvorio.IO.NPD.Licences
             int rowCount = 1;
             // This export is read as ISO-8859-1, unlike the UTF-8 files, so accented column names
             // and values decode correctly; the encoding must be available at run time.
-            CsvReader csv = new CsvReader(new CsvParser(new StreamReader(source, Encoding.GetEncoding("iso-8859-1")), configuration));
+            using CsvReader csv = new CsvReader(new CsvParser(new StreamReader(source, Encoding.GetEncoding("iso-8859-1")), configuration));
             try
             {
                 // read header 1
