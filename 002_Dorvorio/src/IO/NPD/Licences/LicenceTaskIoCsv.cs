@@ -24,7 +24,7 @@ namespace Dorvorio.IO.NPD.Licences
             config.TrimOptions = TrimOptions.Trim;
             // The reader is built outside the try block, so a missing file or directory throws to
             // the caller here instead of reaching the catch handlers below.
-            var reader = new CsvReader(new CsvParser(new StreamReader(source, System.Text.Encoding.UTF8), config));
+            using var reader = new CsvReader(new CsvParser(new StreamReader(source, System.Text.Encoding.UTF8), config));
             // Counts data rows read so far, starting at 1, so the error message points at the row
             // that failed.
             var line = 1;
