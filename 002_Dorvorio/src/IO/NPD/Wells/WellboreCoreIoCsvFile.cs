@@ -20,7 +20,7 @@ namespace Dorvorio.IO.NPD.Wells
 
 			try
 			{
-				var sr = new StreamReader(source, Encoding.UTF8);
+				using var sr = new StreamReader(source, Encoding.UTF8);
 				// A missing file or directory is logged and gives an empty list; any other error
 				// is logged and rethrown.
 				myWellCores = WellboreCoreIoUtils.Parse(sr);
