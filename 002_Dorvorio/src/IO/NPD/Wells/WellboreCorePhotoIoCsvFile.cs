@@ -22,7 +22,7 @@ namespace Dorvorio.IO.NPD.Wells
 
       try
       {
-        var sr = new StreamReader(source, Encoding.UTF8);
+        using var sr = new StreamReader(source, Encoding.UTF8);
         wellCorePhotos = WellboreCorePhotoIoUtils.Parse(sr);
       }
       catch (DirectoryNotFoundException e)
