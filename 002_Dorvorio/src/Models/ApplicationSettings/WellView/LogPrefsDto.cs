@@ -110,7 +110,7 @@ namespace Dorvorio.Models.ApplicationSettings.WellView {
                 
                                      LogGraphs         = LogGraphs?.Select(m => m.ToNiceObject()).Where(m => m != null).ToArray(),
                                      PieCharts         = PieCharts?.Select(m => m.ToNiceObject()).Where(m => m != null).ToArray(),
-                                     ScatterPlots      = ScatterPlots?.Select(m => m.ToNiceObject()).ToArray(),
+                                     ScatterPlots      = ScatterPlots?.Select(m => m.ToNiceObject()).Where(m => m != null).ToArray(),
                                      TargetBarPlotIndices = TargetBarPlotIndices?.ToDictionary(
                                                                                                pair => PlotParsingExtensions.Parse(pair.Key), pair => pair.Value),
                                      TargetScatterPlotXIndices = TargetScatterPlotXIndices?.ToDictionary(

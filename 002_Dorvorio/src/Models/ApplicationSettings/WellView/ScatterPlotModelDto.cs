@@ -80,6 +80,10 @@ namespace Dorvorio.Models.ApplicationSettings.WellView
 
     public ScatterPlotModel ToNiceObject()
     {
+      if(!IsValid) {
+        return null;
+      }
+
       // "Formation" is an older saved name for WelltopSource, so it is mapped before parsing;
       // anything unparseable becomes Depth.
       var coloringType = ColoringType == "Formation"
