@@ -268,7 +268,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets.Mineralogy 
             // null.
             if (_target.Data is CuttingsQemscanLogMain qem)
             {
-                dict = Lithotypes.All.ToDictionary(lithotype => lithotype, lithotype => qem.GetCutCountByLithotype(lithotype.Name).Sum());
+                dict = Lithotypes.All.ToDictionary(lithotype => lithotype, lithotype => qem.GetTotalCutNumbersByLitho(lithotype));
             }
             
             SelectionInput.SetSourceWithLitho(arr, GetDisplayData(), dict);
