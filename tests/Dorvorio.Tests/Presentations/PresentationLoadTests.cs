@@ -49,6 +49,20 @@ namespace Dorvorio.Tests.Presentations
             Assert.Equal(1.5f, old.Slides.Single(s => s.Name == "Intro").EnterSpeed);
         }
 
+        [Fact]
+        public void APresentationWithASlideInNeitherLayoutLoadsWithItsOtherSlides()
+        {
+            var session = SignedInSession.SignIn(_server);
+            var id = Guid.NewGuid();
+            Upload(session, id, $@"{{ ""ContentId"": ""{id}"", ""Name"": ""Q1 review"", {Audit},
+                ""Slides"": [ {{ ""Name"": ""Overview"", ""Number"": 1 }}, ""broken"", {{ ""Name"": ""Wells"", ""Number"": 2 }} ] }}");
+
+            var presentations = PresentationManager.Instance;
+            presentations.LoadPresentationsFromCloud();
+            Assert.True(ApiServerFixture.RunFramesUntil(() => presentations.GetAll().Any(p => p.ContentId == id)));
+            Assert.Equal(new[] { "Overview", "Wells" }, presentations.GetAll().Single(p => p.ContentId == id).Slides.Select(s => s.Name));
+        }
+
         private static void Upload(Dorvorio.Core.Managers.AppManagers.SessionManager session, Guid id, string json)
         {
             bool? created = null, uploaded = null;
