@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Dorvorio.IO.ApplicationSettings;
 using Dorvorio.Models.ApplicationSettings.Tools;
+using Dorvorio.Pres.MapObjects.Tags;
 using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models.Internal.DataManagement;
 using Dorvorio.Tests.Api;
@@ -44,6 +45,19 @@ namespace Dorvorio.Tests.Tools
             Assert.Equal(new[] { a, b }, ruler.Positions);
             var polygon = (Polygon)next.CustomPolygons[0].Geometry;
             Assert.Equal(new[] { a, b, c, a }, polygon.Coordinates[0].Coordinates.Select(p => new Vector2d(p.Latitude, p.Longitude)));
+        }
+
+        [Fact]
+        public void TagsSavedInTheUsersSettingsKeepTheirIdsAtTheNextStart()
+        {
+            SignedInSession.SignIn(_server);
+            var id = Guid.NewGuid();
+            var settings = Load();
+            settings.MapObjectTags = new[] { new MapObjectTag(id, "Drill next", "Candidates", UnityEngine.Color.red, 2) };
+
+            DataSettings next = null;
+            Assert.True(ApiServerFixture.RunFramesUntil(() => (next = Load()).MapObjectTags.Any(t => t.Name == "Drill next")));
+            Assert.Equal(id, next.MapObjectTags.Single(t => t.Name == "Drill next").Id);
         }
 
         private static DataSettings Load()
