@@ -1,5 +1,8 @@
+using System.Linq;
 using Dorvorio.Core.Managers.ContentManagers;
+using Dorvorio.Models.NOD.Wells;
 using Dorvorio.Models.Wellpath;
+using Dorvorio.Pres.MapObjects.WellboreData;
 using Xunit;
 
 namespace Dorvorio.Tests.IO
@@ -79,6 +82,32 @@ namespace Dorvorio.Tests.IO
 
             Assert.Same(WellpathRaw.NoneExisting, manager.LoadWellpathRawFromText("MD X Y Z\n1 2 3 4\n"));
             Assert.Same(WellpathRaw.NoneExisting, manager.LoadWellpathRawFromText("# WELL TRACE FROM PETREL\n MD X Y Z\n1 2 3\n"));
+        }
+
+        [Fact]
+        public void ADepthBelowTheLastStationTakesTheLastStationsValue()
+        {
+            Assert.Equal(-195.1, Wellpath.InterpolateDouble(new[] { 0.0, 100.5, 250.0 }, new[] { 54.9, -45.6, -195.1 }, 300.0), 3);
+        }
+
+        [Fact]
+        public void WelltopsWithAMemberAreSortedIntoGroupsAndFormations()
+        {
+            var welltops = new Welltops("15/9-F-11");
+            var updated = false;
+            welltops.OnDataUpdated += () => updated = true;
+
+            welltops.SetData(new WellMetadata
+            {
+                Source = "NPD",
+                Values = @"[ { ""Name"": ""DRAUPNE FM"", ""Top"": 2600, ""Base"": 2650, ""MdThickness"": 50, ""Level"": ""FORMATION"" },
+  { ""Name"": ""HUGIN FM UPPER MBR"", ""Top"": 2650, ""Base"": 2700, ""MdThickness"": 50, ""Level"": ""MEMBER"" },
+  { ""Name"": ""VIKING GP"", ""Top"": 2600, ""Base"": 2800, ""MdThickness"": 200, ""Level"": ""GROUP"" } ]"
+            });
+
+            Assert.True(updated);
+            Assert.Equal(new[] { "DRAUPNE FM" }, welltops.Formations.Select(w => w.Name));
+            Assert.Equal(new[] { "VIKING GP" }, welltops.Groups.Select(w => w.Name));
         }
     }
 }
