@@ -7,6 +7,7 @@ using Dorvorio.Core.DataLayer;
 using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.IO.ApplicationSettings;
 using Dorvorio.Player;
+using Dorvorio.Pres.Factories;
 using Dorvorio.Pres.Layers;
 using Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers;
 using Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView;
@@ -55,6 +56,15 @@ namespace Dorvorio.Tests.Colors
             Assert.Equal(new RGB(0, 200, 0), colors.GetColor(section, "OIL"));
             // A value mapped to a library colour takes the library's colour.
             Assert.Equal(new RGB(90, 90, 90), colors.GetColor(section, "DRY"));
+        }
+
+        [Fact]
+        public void ObjectsColouredWithoutALayerKeepTheirOwnColours()
+        {
+            // E.g. two discoveries of different HcTypes, each coloured from its own value.
+            var oil = MaterialFactory.UnlitHighlightable(new Color(0, 0.8f, 0));
+            MaterialFactory.UnlitHighlightable(new Color(0.9f, 0, 0));
+            Assert.Equal(new Color(0, 0.8f, 0), oil.GetColor("_mainColor"));
         }
 
         [Fact]
