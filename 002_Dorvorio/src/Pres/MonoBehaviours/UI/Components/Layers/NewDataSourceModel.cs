@@ -30,7 +30,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
         {
             bool Valid()
             {
-                var name = Name.Value != string.Empty;
+                var name = !string.IsNullOrEmpty(Name.Value);
                 var description = Description.Value != string.Empty;
                 return name && description;
             }
