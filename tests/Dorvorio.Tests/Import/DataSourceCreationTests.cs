@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Models.DataSourceLayer;
+using Dorvorio.Pres.MonoBehaviours.UI.Components.Layers;
 using Dorvorio.Shared.Models.Internal.DataManagement;
 using Dorvorio.Tests.Api;
 using Xunit;
@@ -51,6 +52,32 @@ namespace Dorvorio.Tests.Import
             var setInfo = layer.SetInfos.Single();
             Assert.Equal("wells.geojson", setInfo.FileName);
             Assert.Equal(ApiServerFixture.TenancyName, setInfo.GetOwnerName());
+        }
+
+        [Fact]
+        public void ASubLayerFormWithoutANameIsNotValid()
+        {
+            var settings = new LayersLayout.Settings { AvailableDataTypes = new[] { DataType.Prospect } };
+            var model = new NewSubLayerModel(settings, null);
+
+            model.DataType.Value = DataType.Prospect;
+            model.Description.Value = "First picks";
+
+            Assert.False(model.IsValid.Value);
+            model.Name.Value = "Exploration";
+            Assert.True(model.IsValid.Value);
+        }
+
+        [Fact]
+        public void ADataSourceFormWithoutANameIsNotValid()
+        {
+            var model = new NewDataSourceModel();
+
+            model.Description.Value = "Our wells";
+
+            Assert.False(model.IsValidByNameAndDescription.Value);
+            model.Name.Value = "Wells 2026";
+            Assert.True(model.IsValidByNameAndDescription.Value);
         }
 
         public void Dispose()
