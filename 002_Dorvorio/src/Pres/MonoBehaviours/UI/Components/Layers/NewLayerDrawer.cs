@@ -104,7 +104,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
 
             _baseInitialized = true;
             SetTheme(ApplicationSettings.Theme.UiStyle);
-            ApplicationSettings.OnSetTheme += theme => SetTheme(theme.UiStyle);
+            Action<ITheme> setThemeAction = theme => SetTheme(theme.UiStyle);
+            ApplicationSettings.OnSetTheme += setThemeAction;
+            OnDestroying += () => ApplicationSettings.OnSetTheme -= setThemeAction;
 
             void Create()
             {
