@@ -1,6 +1,8 @@
 using System.Threading.Tasks;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Popups;
+using Dorvorio.Startup;
+using Dorvorio.Tests.Api;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -37,6 +39,17 @@ namespace Dorvorio.Tests.Popups
 
             Assert.Equal("Confirm", confirm.GetComponentInChildren<TMP_Text>(true).text);
             Assert.Equal("Ownership Name:", labeled.Label);
+        }
+
+        [Fact]
+        public void ADestroyedPopupIsLeftOutWhenTheThemeChanges()
+        {
+            ProgramUi.Builder();
+            var popup = new GameObject("Popup", typeof(RectTransform)).AddComponent<PopupPanel>();
+            popup.TargetMultiple(popup.RectTr);
+            Object.DestroyImmediate(popup.gameObject);
+
+            ApplicationSettings.ActivateTheme(ApplicationSettings.Theme);
         }
 
         private static GameObject Child(GameObject parent, string name)
