@@ -116,7 +116,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.Layers
             // Runs on every open and close, including the close after a successful upload.
             IsOpen.OnValueChanged += AdjustScrollViewHeight;
             SetTheme(ApplicationSettings.Theme.UiStyle);
-            ApplicationSettings.OnSetTheme += theme => SetTheme(theme.UiStyle);
+            Action<ITheme> setThemeAction = theme => SetTheme(theme.UiStyle);
+            ApplicationSettings.OnSetTheme += setThemeAction;
+            OnDestroying += () => ApplicationSettings.OnSetTheme -= setThemeAction;
         }
 
         private void Create()
