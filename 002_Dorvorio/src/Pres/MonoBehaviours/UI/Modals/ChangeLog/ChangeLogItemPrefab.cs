@@ -24,9 +24,13 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.ChangeLog
             _changeLogReleaseDateText.text = "Release date: " + item.Date.ToShortDateString();
             _changeLogText.text = item.Comment;
 
-            ApplicationSettings.OnSetTheme += theme => SetTheme(theme.UiStyle);
+            ApplicationSettings.OnSetTheme += OnThemeChanged;
             SetTheme(ApplicationSettings.Theme.UiStyle);
         }
+
+        private void OnThemeChanged(ITheme theme) => SetTheme(theme.UiStyle);
+
+        private void OnDestroy() => ApplicationSettings.OnSetTheme -= OnThemeChanged;
 
         private void SetTheme(IUiStyle style)
         {
