@@ -23,9 +23,13 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.ChangeLog
             // Each Init call adds another listener to the button.
             _jumpToVersionButton.onClick.AddListener(() => onClick(item.Version.ToString()));
 
-            ApplicationSettings.OnSetTheme += theme => SetTheme(theme.UiStyle);
+            ApplicationSettings.OnSetTheme += OnThemeChanged;
             SetTheme(ApplicationSettings.Theme.UiStyle);
         }
+
+        private void OnThemeChanged(ITheme theme) => SetTheme(theme.UiStyle);
+
+        private void OnDestroy() => ApplicationSettings.OnSetTheme -= OnThemeChanged;
 
         private void SetTheme(IUiStyle style)
         {
