@@ -86,11 +86,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.FilterEditor
             InitBase(attribute);
             SetTheme(ApplicationSettings.Theme.UiStyle); 
 
-            // This lambda is never unsubscribed, and every call to Init adds another one.
-            ApplicationSettings.OnSetTheme += theme => {
-                SetTheme(theme.UiStyle); 
-            };
+            // Removed again in OnDestroy, so a destroyed item is not kept by the static event.
+            ApplicationSettings.OnSetTheme += OnThemeChanged;
         }
+
+        private void OnThemeChanged(ITheme theme) => SetTheme(theme.UiStyle);
 
         private void SetTheme(IUiStyle style)
         {
@@ -190,6 +190,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.FilterEditor
         private void OnDestroy()
         {
             Clear(); 
+            ApplicationSettings.OnSetTheme -= OnThemeChanged;
         }
 
         private void Clear()
