@@ -77,12 +77,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
             // Colours are set from the current theme first, so ToggleHighlight has an active
             // colour before any theme change event.
             SetTheme(ApplicationSettings.Theme.UiStyle);
-            // The handler is anonymous and never removed, so the static event keeps this row
-            // referenced after it is destroyed.
-            ApplicationSettings.OnSetTheme += delegate(ITheme theme)
-            {
-                SetTheme(theme.UiStyle);
-            };
+            // Removed again in OnDestroy, so a destroyed item is not kept by the static event.
+            ApplicationSettings.OnSetTheme += OnThemeChanged;
         }
 
         /// <summary>
@@ -138,6 +134,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
                 _sheetsController.UpdateProductionProfile(_index, (CurrencyCode)value, (CurrencyUnit)value);
             });
         }
+
+        private void OnThemeChanged(ITheme theme) => SetTheme(theme.UiStyle);
+
+        private void OnDestroy() => ApplicationSettings.OnSetTheme -= OnThemeChanged;
 
         /// <summary>
         /// Only the stored colours change here. Existing row text colours are restyled through
