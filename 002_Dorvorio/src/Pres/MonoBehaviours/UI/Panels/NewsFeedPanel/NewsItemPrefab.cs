@@ -156,7 +156,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.NewsFeedPanel
             openLinkButton.onClick.AddListener(() => Application.OpenURL(newsItemData.link));
 
             SetTheme(ApplicationSettings.Theme.UiStyle);
-            ApplicationSettings.OnSetTheme += (ITheme theme) => SetTheme(theme.UiStyle);
+            ApplicationSettings.OnSetTheme += OnThemeChanged;
         }
 
         private void OnDisable()
@@ -165,6 +165,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.NewsFeedPanel
             // former item.
             StopAllCoroutines();
         }
+
+        private void OnThemeChanged(ITheme theme) => SetTheme(theme.UiStyle);
+
+        private void OnDestroy() => ApplicationSettings.OnSetTheme -= OnThemeChanged;
 
         public override void SetTheme(IUiStyle style)
         {
