@@ -309,7 +309,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables
                     // blocks are then scaled by it.
                     precents = totalMimimumRequiredSize / Width;
                     SetBlockAnchors(_blocks[0], 0, 0 + ((_blocks[0].GetMinSize().x / Width) * precents));
-                    SetBlockAnchors(_blocks[_blocks.Count - 1], 0, 1 - ((_blocks[_blocks.Count - 1].GetMinSize().x / Width) * precents));
+                    SetBlockAnchors(_blocks[_blocks.Count - 1], 1 - ((_blocks[_blocks.Count - 1].GetMinSize().x / Width) * precents), 1);
                     break;
                 case AlignmentAxis.Vertical:
                     float totalMimimumRequiredSizey = GetTotalMinSize().y;
