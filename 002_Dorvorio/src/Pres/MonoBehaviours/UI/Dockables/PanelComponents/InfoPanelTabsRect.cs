@@ -207,7 +207,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables.PanelComponents
 
 		/// <summary>
 		/// Unhooks and empties the tab arrays and destroys their objects; borders and header lists
-		/// are not cleared here.
+		/// are emptied too.
 		/// </summary>
 		public void Clear()
 		{
@@ -218,6 +218,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables.PanelComponents
 			TabButtons = Array.Empty<Button>();
 			TabContainers = Array.Empty<RectTransform>();
 			TabContent = Array.Empty<RectTransform>();
+			_tabHeaders = Array.Empty<RectTransform>();
+			_borders.Clear();
 			_tabsButtonRoot.DestroyChildren();
 			ScrollRect.content.DestroyChildren();
 		}
@@ -401,7 +403,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables.PanelComponents
 
 		public void UpdateTabIcon(int index, Sprite sprite)
 		{
-			TabButtons[index].GetComponentInChildren<Image>().sprite = sprite;
+			var button = TabButtons[index];
+			var images = button.GetComponentsInChildren<Image>();
+			var icon = images.FirstOrDefault(img => img.gameObject != button.gameObject) ?? images.FirstOrDefault();
+			icon.sprite = sprite;
 		}
 		#endregion
 
