@@ -266,7 +266,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables
         {
             if (!UiManager.Instance) return;
             if (!IsDocked || IsDockRoot || !DockParent) return;
-            if (transform.parent == MainCanvas.DockedPanelsRoot && transform.parent.childCount == 1) return;
+            if (transform.parent == MainCanvas.DockedPanelsRoot.transform && transform.parent.childCount == 1) return;
 
             Alignment unDockDirection = GetMapUiBlockDirection();
             var unDockingAdjacent = GetNextAlignBlock(unDockDirection);
