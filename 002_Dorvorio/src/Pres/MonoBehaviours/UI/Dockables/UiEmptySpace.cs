@@ -19,10 +19,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables {
 
 			// Raycasts are on only while some panel is being dragged, so outside a drag input
 			// passes through this block.
-			UiPanel.DraggedPanel.OnChanged += (anyDragged) =>
-			{
-				SetRaycastTarget(anyDragged);
-			};
+			UiPanel.DraggedPanel.OnChanged += OnDraggedChanged;
+			OnDestroying += () => UiPanel.DraggedPanel.OnChanged -= OnDraggedChanged;
+		}
+
+		private void OnDraggedChanged(UiPanel anyDragged) {
+			SetRaycastTarget(anyDragged);
 		}
 	}
 }
