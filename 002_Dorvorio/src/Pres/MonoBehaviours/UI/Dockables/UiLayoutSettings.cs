@@ -90,7 +90,37 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables {
 				return true;
 			}
 
-			return Equals(RootGroup, other.RootGroup) && Equals(FreeMovingPanels, other.FreeMovingPanels);
+			bool sameRoot = RootGroup == null
+								? other.RootGroup == null
+								: other.RootGroup != null && SameSection(RootGroup, other.RootGroup);
+			return sameRoot && SameFreeMoving(FreeMovingPanels, other.FreeMovingPanels);
+		}
+
+		/// <summary>
+		/// Like EqualByHierarchy, but sizes count too, so a resized docked panel changes the layout.
+		/// </summary>
+		private static bool SameSection(UiSectionRef a, UiSectionRef b) {
+			if (!a.EqualByReference(b) || !a.Size.Equals(b.Size)) return false;
+			int count = a.Children?.Length ?? 0;
+			if (count != (b.Children?.Length ?? 0)) return false;
+			for (int i = 0; i < count; i++) {
+				if (!SameSection(a.Children[i], b.Children[i])) return false;
+			}
+
+			return true;
+		}
+
+		private static bool SameFreeMoving(UiFreeMovingRef[] a, UiFreeMovingRef[] b) {
+			if (a == null || b == null) return a == b;
+			if (a.Length != b.Length) return false;
+			for (int i = 0; i < a.Length; i++) {
+				if (!a[i].SectionRef.Equals(b[i].SectionRef) ||
+					!a[i].Params.EqualsCollection(b[i].Params) ||
+					!Equals(a[i].LayoutSettings, b[i].LayoutSettings))
+					return false;
+			}
+
+			return true;
 		}
 
 		public override bool Equals(object obj) {
@@ -115,8 +145,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables {
 		/// </summary>
 		public override int GetHashCode() {
 			unchecked {
-				return ((RootGroup != null ? RootGroup.GetHashCode() : 0) * 397) ^
-					   (FreeMovingPanels != null ? FreeMovingPanels.GetHashCode() : 0);
+				return ((RootGroup != null ? RootGroup.SectionRef.GetHashCode() : 0) * 397) ^
+					   (FreeMovingPanels != null ? FreeMovingPanels.Length : 0);
 			}
 		}
 	}
