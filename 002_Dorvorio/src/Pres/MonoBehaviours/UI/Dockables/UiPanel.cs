@@ -892,6 +892,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables
             if (AppManagers.UiManager.Instance && MainCanvas)
             {
                 MainCanvas.OnScreenResize -= KeepPanelInsideWindow;
+                MainCanvas.MainTaskbar.TotalTaskbarHeight.OnValueChanged -= KeepPanelInsideWindow;
             }
         }
 
