@@ -160,13 +160,15 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables
             // placement below is computed from StickAlignment.
             AutoStick();
 
-            OnResetControllers += () =>
+            Action resetControllerAction = () =>
             {
                 Controller.RectTr.anchorMin = Vector2.one * 0.5f;
                 Controller.RectTr.anchorMax = Vector2.one * 0.5f;
                 Controller.RectTr.pivot = Vector2.one * 0.5f;
                 Controller.RectTr.anchoredPosition = Vector2.zero;
             };
+            OnResetControllers += resetControllerAction;
+            OnDestroying += () => OnResetControllers -= resetControllerAction;
 
             DirtyControllerPosition();
 
@@ -354,7 +356,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables
 
         private void OnLockedChanged(bool isLocked)
         {
-            GrabbableSurfaces.ForEach(g => g.gameObject.SetActive(isLocked));
+            GrabbableSurfaces.ForEach(g => g.gameObject.SetActive(!isLocked & IsHovered));
             OnWidgetPrefsChanged?.Invoke();
         }
 
@@ -715,6 +717,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables
         {
             // Layout is rebuilt and bounds reapplied on every tween step, so the panel stays on
             // screen while it grows. A duration of 0 applies the new size in a single step.
+            RectTr.SetPivot(pivot);
             RectTr.DOSizeDelta(newSize, tween ? .2f : 0).OnUpdate(() =>
             {
                 LayoutRebuilder.ForceRebuildLayoutImmediate(RectTr);
