@@ -120,6 +120,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Dockables
 			_isVisible = isVisible;
 			if (isVisible) 
 				gameObject.SetActive(true);
+			CanvasGroup.DOKill();
 			CanvasGroup
 			.DOFade(isVisible ? IsLocked ? .5f : 1f : 0f, .2f)
 			.OnComplete(() =>
