@@ -29,9 +29,15 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.ChangeLog
 
         public override void Init()
         {
+            Dorvorio.Updater.Scripts.Core.UpdaterController.ChangeLogUpdateable -= SetChangeLog;
             Dorvorio.Updater.Scripts.Core.UpdaterController.ChangeLogUpdateable += SetChangeLog;
             _controller = FindObjectOfType<Dorvorio.Updater.Scripts.Core.UpdaterController>();
             _controller.GetChangeLog();
+        }
+
+        private void OnDestroy()
+        {
+            Dorvorio.Updater.Scripts.Core.UpdaterController.ChangeLogUpdateable -= SetChangeLog;
         }
 
         public override void SetTheme(IUiStyle style)
