@@ -66,7 +66,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
         {
             string email = "support@company.example";
             string subject = MyEscapeURL(_subjectInputField.text);
-            string body = MyEscapeURL(_messageInputField.text);
+            string body = MyEscapeURL($"Type: {_typeOptions[_typeDropdown.value]}\n\n{_messageInputField.text}");
 
             PlatformSpecificCodeSwitcher.OpenUrl($"mailto:{email}?subject={subject}&body={body}");
         }
