@@ -49,7 +49,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ApplicationAreas
             NearestName = new string[3];
             NearestKm = new double[3];
 
-            for (int i = 0; i < hcCases.Length; i++)
+            for (int i = 0; i < Math.Min(hcCases.Length, HcCases.Length); i++)
             {
                 // Null entries leave that slot null.
                 if (hcCases[i] != null)
@@ -59,7 +59,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ApplicationAreas
             }
             if (resources != null)
             {
-                for (int i = 0; i < resources.Length; i++)
+                for (int i = 0; i < Math.Min(resources.Length, UnriskedOil[0].Length); i++)
                 {
                     if (resources[i] != null)
                     {
@@ -84,15 +84,15 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ApplicationAreas
                     double discoveryProb = 1;
                     // Matching is exact and case-sensitive. Both "OilAndGas" and "Oil&Gas" select
                     // the combined chance.
-                    if (HcCases[i].Equals("Oil"))
+                    if (HcCases[i] == "Oil")
                     {
                         discoveryProb = probability.OilCase;
                     }
-                    else if (HcCases[i].Equals("Gas"))
+                    else if (HcCases[i] == "Gas")
                     {
                         discoveryProb = probability.GasCase;
                     }
-                    else if (HcCases[i].Equals("OilAndGas") || HcCases[i].Equals("Oil&Gas"))
+                    else if (HcCases[i] == "OilAndGas" || HcCases[i] == "Oil&Gas")
                     {
                         discoveryProb = probability.OilAndGasCase;
                     }
@@ -121,7 +121,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ApplicationAreas
             }
             if (parameters != null)
             {
-                for (int i = 0; i < parameters.Length; i++)
+                for (int i = 0; i < Math.Min(parameters.Length, ReservoirDepth.Length); i++)
                 {
                     if (parameters[i] != null)
                     {
@@ -133,7 +133,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ApplicationAreas
             // nearestRelInf.
             if (nearestRelInf != null)
             {
-                for (int i = 0; i < nearestRelInf.Length; i++)
+                for (int i = 0; i < Math.Min(nearestRelInf.Length, NearestName.Length); i++)
                 {
                     NearestName[i] = nearestRelInf[i];
                     NearestKm[i] = nearestRelInfKm[i];
