@@ -201,7 +201,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ApplicationAreas
             this._data = data;
             // The saved reference is the baseline the validators compare against to detect unsaved
             // changes.
-            this._savedData = data.Data;
+            this._savedData = data?.Data;
             // Validators treat the row as holding data from this point on.
             _hasData.Value = true;
 
