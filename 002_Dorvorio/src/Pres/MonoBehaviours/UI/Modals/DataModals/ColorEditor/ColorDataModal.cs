@@ -592,7 +592,6 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
 
         private void OnColorMappingSaved(bool obj)
         {
-            AddUpdateColorMapping();
             _activeColorSectionOptionDrawer.SetDrawerLoading(false);
             if (!obj)
             {
@@ -600,6 +599,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
                                           _newColorMapping.DataAttributeName + ". Please try again.");
                 return;
             }
+
+            AddUpdateColorMapping();
 
             SetNotificationText(true,
                 "New color mapping for " + _newColorMapping.DataAttributeName +
@@ -778,19 +779,22 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
             _activeColorSectionOptionDrawer.SetDrawerLoading(true);
             AppManagers.Singleton<ColorDataModalServices>.Instance.EditColorMapping(_newColorMapping);
             //subscribe to edit completion
+            AppManagers.Singleton<ColorDataModalServices>.Instance.OnColorMappingEdited -=
+                OnColorMappingUpdated;
             AppManagers.Singleton<ColorDataModalServices>.Instance.OnColorMappingEdited +=
                 OnColorMappingUpdated;
         }
 
         private void OnColorMappingUpdated(bool obj)
         {
-            AddUpdateColorMapping(true);
             _activeColorSectionOptionDrawer.SetDrawerLoading(false);
             if (!obj)
             {
                 SetNotificationText(true, "There was an issue while updating " + _newColorMapping.Name + ".");
                 return;
             }
+
+            AddUpdateColorMapping(true);
 
             if (!string.IsNullOrWhiteSpace(_newColorMapping.Name))
             {
