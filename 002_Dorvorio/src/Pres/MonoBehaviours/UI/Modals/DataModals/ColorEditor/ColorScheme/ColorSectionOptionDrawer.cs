@@ -475,9 +475,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor.ColorSch
                             subOption.gameObject.SetActive(false);
                         }
                         
-                        // A new handler is added each time the drawer opens and none is removed,
-                        // so one click can invoke OnSubOptionButtonClicked more than once.
-                        subOption.OnSubOptionClicked += mapping => OnSubOptionButtonClicked?.Invoke(mapping);
+                        // The handler is replaced each time the drawer opens,
+                        // so one click invokes OnSubOptionButtonClicked once.
+                        subOption.OnSubOptionClicked = mapping => OnSubOptionButtonClicked?.Invoke(mapping);
                     }
 
                     AppManagers.Singleton<ColorDataModalServices>.Instance.EditMapSectionMapping.Clear();
