@@ -84,6 +84,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor.ColorSch
         /// </summary>
         private void Init(ColorMapping colorMap)
         {
+            if (ColorMap?.PermissionLoader != null)
+            {
+                ColorMap.PermissionLoader.OnGotPermissions -= SetOptions;
+            }
             ColorMap = new PermissionColorMapping(colorMap);
             
             var trigger = _dragHandler.EnsureComponent<EventTrigger>();
@@ -135,6 +139,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor.ColorSch
             {
                 return;
             }
+            if (ColorMap.PermissionLoader == null)
+            {
+                SetOptions(null);
+                return;
+            }
             _permissionVisualizer.Init(ColorMap);
 
             // When permissions are already loaded the menu is built right away, with no
@@ -144,8 +153,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor.ColorSch
                 SetOptions(ColorMap.PermissionLoader.Permissions);
                 return;
             }
-            // This line assumes PermissionLoader is non-null when Permissions is null. The handler
-            // is added on every Init and is never removed here.
+            // The handler is added on every Init and removed from the previous mapping's loader
+            // at the start of Init.
             ColorMap.PermissionLoader.OnGotPermissions += SetOptions;
             SetOptions(ColorMap.PermissionLoader.Permissions);
         }
