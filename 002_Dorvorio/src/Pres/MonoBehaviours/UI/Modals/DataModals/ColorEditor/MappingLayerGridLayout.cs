@@ -115,7 +115,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
 			_colorModal.OnToggleStackView += ToggleStackView;
 			
 			// Reapplies the current search text so newly shown drawers follow the active filter.
-			if (!string.IsNullOrEmpty(_searchField.text))
+			if (_searchField && !string.IsNullOrEmpty(_searchField.text))
 			{
 				SearchOptions(_searchField.text);
 			}
