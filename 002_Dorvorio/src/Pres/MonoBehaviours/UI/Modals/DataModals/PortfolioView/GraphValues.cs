@@ -118,6 +118,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
 					// Example: a graph starting in 2000 with tempMin 2003 skips 3 entries, then
 					// takes newSize entries.
 					var skip = minYear > tempMin ? 0 : tempMin - minYear;
+					if (skip >= size) continue;
 					graph.SetValues(
 						graph.YearValues.TakeLast(size - skip).Take(newSize).ToArray(),
 						graph.Values.TakeLast(size - skip).Take(newSize).ToArray());
