@@ -602,7 +602,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView.Hierar
         /// <summary>
         /// Roots are paired with saved entries by ID, not by position. Roots with no saved entry
         /// are deactivated. MissingProfilesCount is saved entries minus matched roots; with 5 saved
-        /// and 3 matched it adds 2. Success is only set on the null path.
+        /// and 3 matched it adds 2. Success is false only on the null path.
         /// </summary>
         public ApplySettingsResult ApplySettings(HierarchySettings settings)
         {
@@ -639,6 +639,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView.Hierar
                 }
             }
 
+            result.Success = true;
             return result;
         }
 
