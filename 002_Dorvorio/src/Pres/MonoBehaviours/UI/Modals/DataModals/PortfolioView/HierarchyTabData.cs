@@ -232,7 +232,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
             var values = Profile.CashFlowValues.PostTaxCashFlowValuesBase;
             
             var minYear = Mathf.RoundToInt(yearRange.From);
-            var maxYear = Mathf.RoundToInt(yearRange.From);
+            var maxYear = Mathf.RoundToInt(yearRange.To);
 
             // The early break assumes the time values are in ascending order.
             for (int i = 0; i < times.Count; i++)
