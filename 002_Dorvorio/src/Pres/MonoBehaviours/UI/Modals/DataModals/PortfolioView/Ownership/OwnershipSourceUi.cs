@@ -75,7 +75,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView.Owners
 
         public void Init(OwnershipSetState setState)
         {
-            _sourceLabel.text = setState.Set.Name;
+            _sourceLabel.text = setState?.Set.Name ?? string.Empty;
             
             // Unsubscribe and subscribe from the data state
             if (_subscribedSet != null)
