@@ -88,9 +88,10 @@ public class OwnershipUi : MonoBehaviour
         
         foreach (var pair in _licenseesSelection.SelectionSorted)
         {
-            // Labels have the form "share%\nName", so each selected label is matched to a company
-            // by containment rather than equality.
-            var company = allCompanies.FirstOrDefault(c => pair.Label.Contains(c));
+            // Labels have the form "share%\nName", so the name after the newline is compared
+            // to each company for equality.
+            var name = GetCompanyNameReference(pair);
+            var company = allCompanies.FirstOrDefault(c => c == name);
             if (!company.IsNullOrEmpty())
             {
                 _cache.Add(company);
