@@ -497,6 +497,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
             _hasProfileSetError = false;
             _hasOwnershipSetsError = false;
             _hasOwnershipsError = false;
+            _hasOwnershipOwnerError = false;
+            _assetsWithMissingOwners.Clear();
             ClearError();
 
             // This runs after the errors and loading flags are reset, so the input faders return
