@@ -196,6 +196,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
             ColorLabelPair[] selection = _mainPlotRenderer.PlotLegendSelection.SelectionSorted?.ToArray();
             var type = _mainPlotRenderer.PlotLegendSelection.CurrentSelectionType;
             var save = GetPlotSelectionObject(_currentTab, type);
+            if (save == null) return;
             save.Selection = GetFixedSelection(selection);
         }
 
@@ -642,7 +643,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
 
             RefreshIsInteractable();
 
-            if (_hasError && hasSameState)
+            if (_hasError && !hasSameState)
                 ClearPlotData();
         }
     }
