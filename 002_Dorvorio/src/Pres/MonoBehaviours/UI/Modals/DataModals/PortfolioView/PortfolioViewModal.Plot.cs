@@ -48,22 +48,21 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
 
             TabType GetInitialTab()
             {
-                var savedIndex = _availableTabs.IndexOf(_currentTab);
-                // GetInitialTab runs after the buttons are set below; savedIndex is -1 when
-                // _currentTab is not among _availableTabs, which would index Tabs out of range.
+                var savedIndex = (int)_currentTab;
+                // GetInitialTab runs after the buttons are set below; button i shows the tab
+                // (TabType)i, as OnTabChanged maps it.
                 if (_plotTypeTabController.Tabs[savedIndex].Button.interactable)
                 {
                     return _currentTab;
                 }
 
-                // Tab buttons and _availableTabs are matched by index here, yet buttons are fixed
-                // at four while _availableTabs holds only tabs with data, so index i maps to the
-                // same tab only when no earlier tab was left out.
+                // Tab buttons are fixed at four, so index i maps to (TabType)i rather than to
+                // _availableTabs[i], which holds only tabs with data.
                 for (var i = 0; i < _plotTypeTabController.Tabs.Length; i++)
                 {
                     if (_plotTypeTabController.Tabs[i].Button.interactable)
                     {
-                        return _availableTabs[i];
+                        return (TabType)i;
                     }
                 }
 
@@ -141,7 +140,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
 
             var initialTab = GetInitialTab();
 
-            _plotTypeTabController.SetTab(_availableTabs.IndexOf(initialTab));
+            _plotTypeTabController.SetTab((int)initialTab);
             
             _unitRadioButtonGroup.Value = _hasScenarioApplied ? (int)_hcUnit : 0;
             SetUnit((HcUnit)_unitRadioButtonGroup.Value);
