@@ -290,8 +290,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
             FloatRange yearRange = (FloatRange)(_isRnrTab ? _referenceYearRange.Value : _mainPlotRenderer.ActiveScaleX);
             Debug.Log($"ExportExcel: yearRange: {yearRange}");
             
-            // The rate is rounded to two decimals, so 0.0749 is exported as 0.07.
-            double discountRate = Math.Round(this.NPVDiscountRate, 2);
+            // The rate is exported as entered, so a fractional percent such as 0.075 is kept.
+            double discountRate = this.NPVDiscountRate;
             
             DataManagerFactory.GetPortfolioManager().ExportScenarioToExcel(
                 this._assetData,
