@@ -1341,9 +1341,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
             }
 
             var sum = ReservoirP1 * TrapP2 * ChargeP3 * RetentionP4;
-            // Written with the invariant culture, so the decimal separator is always a dot. For
-            // example, 0.8 * 0.5 * 0.6 * 0.9 is written as "0.216".
-            _probTotalInput.InputFieldTmp.text = sum.ToString(CultureInfo.InvariantCulture);
+            // Written with the installed culture, the same one ParseInput reads with. For
+            // example, 0.8 * 0.5 * 0.6 * 0.9 is written as 0.216 with that culture's separator.
+            _probTotalInput.InputFieldTmp.text = sum.ToString(Utils.FormattingExtensions.InstalledCultureFormat);
         }
 
         private void ClearAllInput()
