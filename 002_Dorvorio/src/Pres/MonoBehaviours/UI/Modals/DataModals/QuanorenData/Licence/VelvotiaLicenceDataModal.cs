@@ -503,7 +503,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.QuanorenData.Licence
                     dataRow.CreateCell(cellIndex++).SetCellValue(_model.RecentWellDrilled);
                     dataRow.CreateCell(cellIndex++).SetCellValue(_model.Rig);
                     dataRow.CreateCell(cellIndex++).SetCellValue(_model.NpdId);
-                    string blocks = string.Join(", ", _model.Blocks);
+                    string blocks = _model.Blocks != null ? string.Join(", ", _model.Blocks) : string.Empty;
                     dataRow.CreateCell(cellIndex++).SetCellValue(blocks);
                     dataRow.CreateCell(cellIndex++).SetCellValue(_model.AreaSection);
                     dataRow.CreateCell(cellIndex++).SetCellValue(_model.Region);
