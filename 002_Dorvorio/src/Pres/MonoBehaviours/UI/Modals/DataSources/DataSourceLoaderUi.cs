@@ -39,7 +39,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataSources
         private ContentLoadingState _sourceState;
         private Color _notLoadedColor;
         private Color _loadedColor;
-        private static Pool<DataSourceSubLayerUi> _subLayerUiPool;
+        private Pool<DataSourceSubLayerUi> _subLayerUiPool;
 
         public RectTransform RectTr => _rectTr ?? (_rectTr = GetComponent<RectTransform>());
         private RectTransform _rectTr;
@@ -167,6 +167,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataSources
             // is keyed by layers of the previous data source.
             ClearSubLayerUi();
 
+            if (_model != model)
+            {
+                _loadedLayers.Clear();
+                _contentSubscribed = false;
+            }
+
             if (_model != null)
             {
                 // The content may not exist yet; in that case StartLoadingTimer subscribes later
@@ -186,6 +192,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataSources
 
             if (model != null)
             {
+                var subLayersExpanded = model.IsSubLayersExpanded;
+                _emptyLayersVisible = model.ShowEmptyLayers;
+
                 if (ContentManager.Instance.ContentFactory
                     .TryGetContent(_model.DataSource.ContentId, out IContent content))
                     content.State.Loading.OnChanged += SetState;
@@ -203,7 +212,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataSources
                 // Expansion is restored without tweening or height dirtying, since the row is
                 // being rebound rather than clicked.
                 SetContentExpanded(model.IsExpanded, false, false);
-                SetLayersExpanded(model.IsSubLayersExpanded, false, false);
+                SetLayersExpanded(subLayersExpanded, false, false);
 
                 FavouriteToggle.isOn = model.IsFavorite;
                 SetEmptyLayersVisible(_model.ShowEmptyLayers);
@@ -334,8 +343,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataSources
                         // Can be null when no layer model matches; Init then receives null.
                         var layerUiModel = _model.LayerModels.FirstOrDefault(m => Equals(m.Layer, layer));
                         var newComponent = _subLayerUiPool.Get().Init(layerUiModel);
-                        // The shared pool may hand out an instance created under another row, so
-                        // it is re-parented and its scale is reset.
+                        // A pooled instance is re-parented and its scale is reset.
                         newComponent.transform.SetParent(_layersLayout);
                         newComponent.transform.localScale = Vector3.one;
                         newComponent.transform.SetAsLastSibling();
@@ -425,7 +433,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataSources
             _selectAllButton.gameObject.SetActive(false);
             _selectNoneButton.gameObject.SetActive(false);
             // The coroutine runs on InputHandler rather than on this row, so it keeps going if the
-            // row is disabled, and it is not tied to the model the row held when the click
+            // row is disabled, and it keeps the data source the row held when the click
             // happened.
             InputHandler.Instance.StartCoroutine(StartLoadingTimer());
         }
@@ -447,21 +455,29 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataSources
 
         private IEnumerator StartLoadingTimer()
         {
+            // Taken before the wait, which StartCoroutine reaches at once, so the request keeps
+            // the data source and layers of its own click.
+            var dataSource = _model.DataSource;
+            var layers = _newLoadLayersCache.ToList();
+
             yield return new WaitForSeconds(1);
 
-            // Runs one second after the click, with whatever _newLoadLayersCache holds then. A
-            // second load or an unload within that second replaces or clears the cache, so the
-            // earlier request loads the newer set or nothing.
-            _model.DataSource.LoadAndDrawData(_newLoadLayersCache.Select(l => l));
+            // Runs one second after the click, with the layers that click collected.
+            dataSource.LoadAndDrawData(layers.Select(l => l));
 
-            // Subscribes at most once per row lifetime; the download-progress lambda is never
-            // removed, not even in OnDestroy, so it outlives any later Init with another model.
-            if (!_contentSubscribed)
+            // Subscribes at most once per bound model; the download-progress lambda is never
+            // removed, so it acts only while the row is alive and bound to that data source.
+            if (this != null && _model?.DataSource == dataSource && !_contentSubscribed)
             {
-                IContent content = ContentManager.Instance.ContentFactory.GetContent(_model.DataSource.ContentId);
+                IContent content = ContentManager.Instance.ContentFactory.GetContent(dataSource.ContentId);
+                content.State.Loading.OnChanged -= SetState;
                 content.State.Loading.OnChanged += SetState;
                 // The bar never drops below 1, which matches the value Init puts on it.
-                content.State.DownloadProgress.OnChanged += p => _loadingBar.currentPercent = Mathf.Max(1, p.Percent);
+                content.State.DownloadProgress.OnChanged += p =>
+                {
+                    if (this != null && _model?.DataSource == dataSource)
+                        _loadingBar.currentPercent = Mathf.Max(1, p.Percent);
+                };
 
                 _contentSubscribed = true;
             }
