@@ -62,9 +62,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataSources
 						.InitOwner(owner)
 						.RectTr();
 
-					// A null owner name matches every part of the source, so each of its
-					// descriptions also lands under that null owner row.
-					foreach (var info in data.Where(i => string.Equals(i.SourceName, sourceType) && (GetOwnerName(i)?.Equals(owner) ?? true)))
+					// A null owner name matches only the parts of the source that have no
+					// owner name, so each description lands under exactly one owner row.
+					foreach (var info in data.Where(i => string.Equals(i.SourceName, sourceType) && string.Equals(GetOwnerName(i), owner)))
 						AddUi(ownerRTransform).InitDescription(info.Description);
 				}
 			}
