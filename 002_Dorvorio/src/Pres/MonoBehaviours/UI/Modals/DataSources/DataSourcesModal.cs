@@ -427,12 +427,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataSources
                     if (resetTextFilter) return true;
 
                     // SearchText is already lowercase, so each candidate is lowered before
-                    // Contains. Data type names are compared as returned.
+                    // Contains.
                     var name = dataSource.Name != null && dataSource.Name.ToLower().Contains(SearchText);
                     var sublayer = dataSource.SubLayers.Any(l => l.Name.ToLower().Contains(SearchText));
                     // A match is found when any owner label contains the text.
                     var infos = owners.FirstOrDefault(o => o.ToLower().Contains(SearchText)) != null;
-                    var types = datatypes.Any(d => d.Name(false, 1).Contains(SearchText));
+                    var types = datatypes.Any(d => d.Name(false, 1).ToLower().Contains(SearchText));
                     return name || sublayer || infos || types;
                 }
 
