@@ -78,6 +78,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
             Clear();
 
             _isGeometryIncluded = data.ContainsGeometry;
+            _geometryPreview = null;
 
             // The preview area is only shown or hidden here when the feature has a "Name"
             // property; otherwise it keeps its previous active state.
@@ -222,7 +223,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
 
             _geoPreviewCanvas.Clear();
 
-            foreach (var polygon in _geometryPreview)
+            foreach (var polygon in _geometryPreview ?? System.Array.Empty<NormalizedGeometry>())
             {
                 _geoPreviewCanvas.DrawPolygon(polygon.Points, vertexStyle);
 
