@@ -79,16 +79,18 @@ public class AttributeGroupPrefab : MonoBehaviour
         }
 
         /// <summary>
-        /// The row list is cleared before InitBase. On a repeated call the guard returns early, but
-        /// the list is still emptied, so the next open creates the rows again.
+        /// The row list is cleared before InitBase on the first call only. On a repeated call the
+        /// guard returns early and the existing rows are kept.
         /// </summary>
         public void Init(List<AttributeListItemModel> attribute, string source)
         {
-            _instantiatedAttributeListItems.Clear();
+            if (!isInitialized)
+                _instantiatedAttributeListItems.Clear();
             
             InitBase(attribute, source);
 
             // Subscribes with a method group so that OnDestroy can unsubscribe the same delegate.
+            ApplicationSettings.OnSetTheme -= OnThemeChanged;
             ApplicationSettings.OnSetTheme += OnThemeChanged;
             SetTheme(ApplicationSettings.Theme.UiStyle);
         }
