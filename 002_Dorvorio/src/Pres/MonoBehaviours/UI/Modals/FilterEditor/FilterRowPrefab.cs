@@ -195,9 +195,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.FilterEditor
         private void SetSliderValue(string val, FilterQuery queryParams, FilterAttribute attr)
         {
             if (val == "") return;
-            // Convert.ToDecimal uses the current culture, while the field text is written with the
-            // invariant culture.
-            var f = (float)(float)Convert.ToDecimal(val);
+            // The field text is written with the invariant culture, so it is parsed with it too.
+            var f = (float)(float)Convert.ToDecimal(val, CultureInfo.InvariantCulture);
             // Values outside the slider bounds are ignored, and so is a change of 0.01 or less.
             if (!(f >= _inputFieldSlider.minValue) || !(f <= _inputFieldSlider.maxValue)) return;
             if (Math.Abs(f - _inputFieldSlider.value) > 0.01f)
@@ -521,7 +520,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.FilterEditor
                     {
                         return;
                     }
-                    SliderSetValue = Convert.ToSingle(_valueText.text);
+                    SliderSetValue = Convert.ToSingle(_valueText.text, CultureInfo.InvariantCulture);
                     if (RowParams == null)
                     {
                         RowParams = new FilterQuery(_rowIsEnabled, new SearchFilter.QueryParameterDto(logicalOperator, propName, ParseComparisonOperator(comparisionOperator), ConvertNumericType(attr.ValueType)));
@@ -587,18 +586,18 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.FilterEditor
                 var ss = s.Split(' ');
                 if (valueType == "LONG")
                 {
-                    value = Convert.ToInt64(ss[1]);
+                    value = (long)Convert.ToDecimal(ss[1], CultureInfo.InvariantCulture);
                 } 
                 else if (valueType == "DECIMAL")
                 {
-                    value = Convert.ToDecimal(ss[1]);
+                    value = Convert.ToDecimal(ss[1], CultureInfo.InvariantCulture);
                 } 
                 else if (valueType == "DATETIME")
                 {
                     var year = ss[1];
                     // DATETIME ranges store only a year, so each bound becomes January 1 of that
                     // year.
-                    value = new DateTime(Convert.ToInt32(year), 1, 1);
+                    value = new DateTime((int)Convert.ToDecimal(year, CultureInfo.InvariantCulture), 1, 1);
                 }
                 var queryItem = new SearchFilter.QueryParameterDto("AND", propertyType, ss[0], value);
                 queryParams[i] = queryItem;
