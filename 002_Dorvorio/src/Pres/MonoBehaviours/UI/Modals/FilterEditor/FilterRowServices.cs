@@ -69,10 +69,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.FilterEditor
 
 			if (filterRowParent == null) return;
 
-			// Matches by property name and takes the first hit; ElementAt(0) throws when no query
-			// has that name.
+			// Matches the row's own query instance; ElementAt(0) throws when the model does not
+			// hold it.
 			var queryToRemove = _model.FilterQueries.Where(x =>
-				x.Query.PropertyName == filterRowParent.Params.Query.PropertyName).ElementAt(0);
+				ReferenceEquals(x, filterRowParent.Params)).ElementAt(0);
 
 			_model.FilterQueries.Remove(queryToRemove);
 			UnityEngine.Object.Destroy(filterRowParent.gameObject);
