@@ -43,6 +43,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
 		protected override int LayerTabIndex => -1;
 		protected override int UploadTabIndex => 2;
 
+		private int _failedUploadCount;
+
 		public override string DocumentationUrl
 		{
 			get { return "https://docs.example/wiki/spaces/ESD/pages/183336963/How+to+import+documents"; }
@@ -209,6 +211,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
 			_importModalContent.SuccessCountText.text = $"Uploading {documents.Count} documents";
 			_importModalContent.ProfileInfoHeader.gameObject.SetActive(false);
 			var queue = new Queue<FeatureImportModel>(documents);
+			_failedUploadCount = 0;
 			ProcessQueue(queue);
 		}
 
@@ -241,6 +244,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
 						else
 						{
 							documentFeature.FeatureLoaded.Set(true);
+							_failedUploadCount++;
 							Debug.LogError("Failed to upload the file " + Path.GetFileName(filePath) + " " + res.FormatMessage());
 						}
 
@@ -251,8 +255,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
 
 			ImportState.Value = State.UploadSuccessful;
 			ValidateTabs();
-			// This text is shown even when some uploads failed, because failures are only logged.
-			_importModalContent.SuccessCountText.text = $"Successfully uploaded all the documents.";
+			// The text reports how many uploads failed, if any.
+			_importModalContent.SuccessCountText.text = _failedUploadCount > 0
+				? $"Failed to upload {_failedUploadCount} document(s)."
+				: $"Successfully uploaded all the documents.";
 			UpdateAssetSummaryUi(AssetSelected);
 			// Index of the last tab in Tabs order, which is the summary tab (2 with the current
 			// three entries).
