@@ -56,6 +56,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
         private bool _productionProfileValid = true;
         public bool ImportWithPredefinedAsset;
         private MapObject _mapObjectFromInfoPanel;
+        private int _failedUploadCount;
 
         public override string DocumentationUrl =>
             "https://docs.example/wiki/spaces/ESD/pages/183205889/How+to+import+production+profiles";
@@ -467,6 +468,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
                 ImportWithPredefinedAsset = true;
                 _mapObjectFromInfoPanel = mapObject;
             }
+            else
+            {
+                ImportWithPredefinedAsset = false;
+                _mapObjectFromInfoPanel = null;
+            }
         }
 
         /// <summary>
@@ -734,15 +740,15 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
             // The queue is a snapshot of the selection, so toggles made during upload do not
             // change what gets uploaded.
             var queue = new Queue<IProductionProfile>(SelectedProductionProfiles);
+            _failedUploadCount = 0;
             ProcessQueue(queue, featureImportModelList);
         }
 
         /// <summary>
         /// Uploads one profile at a time: the next dequeue happens only inside the upload callback,
         /// so uploads never overlap and their order follows SelectedProductionProfiles. An empty
-        /// queue, including one that started empty, ends in OnUploadComplete with success, so the
-        /// summary reports success even when individual profiles failed; those failures show only
-        /// on their preview rows.
+        /// queue, including one that started empty, ends in OnUploadComplete, whose summary counts
+        /// the profiles that failed.
         /// </summary>
         private void ProcessQueue(Queue<IProductionProfile> queue,
             List<FeatureImportModel> featureImportModelList)
@@ -758,7 +764,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
                 // An existing cloud profile counts as a match only when both its name and its
                 // referenced asset equal the new profile's. A match copies the cloud ContentId
                 // onto the new profile, so the upload reuses that entry.
-                CheckForOverwrite(productionProfile);
+                CheckForOverwrite(productionProfile, () =>
 
                 DataManagerFactory.GetPortfolioManager().UploadProductionProfile(
                     productionProfile, (contentId, success, message) =>
@@ -780,6 +786,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
                         }
                         else
                         {
+                            _failedUploadCount++;
                             Debug.LogError("Failed to upload the production profile " + productionProfile.Name + " " +
                                       message);
                             featureImportModelList
@@ -788,7 +795,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
                         }
 
                         ProcessQueue(queue, featureImportModelList);
-                    });
+                    }));
             }
             else
             {
@@ -799,9 +806,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
         /// <summary>
         /// Fetches all profile sets and then the profiles in the selected set through two nested
         /// callbacks. Any failed fetch, or a selected set that is no longer listed, leaves the
-        /// profile's ContentId unchanged.
+        /// profile's ContentId unchanged. onChecked runs once the check has ended, either way.
         /// </summary>
-        private void CheckForOverwrite(IProductionProfile newProductionProfile)
+        private void CheckForOverwrite(IProductionProfile newProductionProfile, Action onChecked)
         {
             var portfolioManager = DataManagerFactory.GetPortfolioManager();
             
@@ -809,6 +816,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
             {
                 if (!gotProfileSetsSuccessfully)
                 {
+                    onChecked?.Invoke();
                     return;
                 }
 
@@ -820,6 +828,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
                 
                 if (!existsInSet)
                 {
+                    onChecked?.Invoke();
                     return;
                 }
                 
@@ -827,6 +836,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
                 {
                     if (!gotProfilesSuccessfully)
                     {
+                        onChecked?.Invoke();
                         return;
                     }
 
@@ -838,6 +848,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
                             newProductionProfile.UpdateContentId(cloudProfile.ContentId);
                         }
                     });
+                    onChecked?.Invoke();
                 });
             });
         }
@@ -852,7 +863,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
                 Debug.Log("Successfully uploaded all production profiles");
                 ImportState.Value = State.UploadSuccessful;
                 ValidateTabs();
-                _importModalContent.SuccessCountText.text = "Successfully uploaded all production profiles.";
+                _importModalContent.SuccessCountText.text = _failedUploadCount > 0
+                    ? $"Failed to upload {_failedUploadCount} production profile(s)."
+                    : "Successfully uploaded all production profiles.";
                 UpdateAssetSummaryUi(AssetSelected);
                 
                 // This is the index of the last tab in the dictionary's key order, which is the
