@@ -108,10 +108,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
 
         public void UpdateProductionProfile(int listIndex, CurrencyCode currency, CurrencyUnit currencyUnit)
         {
-            // listIndex is a row index, but it indexes the selected list here. The two only match
-            // while every row is selected.
-            ProductionProfileImportUi.SelectedProductionProfiles[listIndex].UpdateCurrency(currency);
-            ProductionProfileImportUi.SelectedProductionProfiles[listIndex].UpdateCurrencyUnit(currencyUnit);
+            // listIndex is a row index, so it indexes the full ProductionProfiles list.
+            ProductionProfile profile = _productionProfileImportUI.ProductionProfiles[listIndex] as ProductionProfile;
+            profile.UpdateCurrency(currency);
+            profile.UpdateCurrencyUnit(currencyUnit);
         }
 
         public void SetTheme(IUiStyle style)
