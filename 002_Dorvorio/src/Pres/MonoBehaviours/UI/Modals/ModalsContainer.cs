@@ -224,13 +224,15 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
             
             UpdateError(string.Empty);
             SetIsLoading(false);
+            // SetIsLoading puts back the header inset, which a lightbox does not have.
+            if (isLightbox) _modalsContainer.SetOffsetMaxY(0);
             
+            AssignCurrentOpenModal(modal);
+
             // Lightboxes that do not allow fullscreen keep the current anchors untouched, while
             // ordinary modals are forced back to windowed size.
             if (modal.AllowFullscreenStretch) SetFullscreen(modal.FullscreenOn);
             else if (!isLightbox) SetFullscreen(false);
-
-            AssignCurrentOpenModal(modal);
 
             // Only a Dark background is partly transparent (0.6 alpha); any other value gives an
             // opaque black backdrop.
