@@ -141,10 +141,14 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
                         }
                         
                         // Update the selected geometry based on the new feature collection
-                        if (_selectedGeometryIndex >= 0 && newIFeatureCollection != null && _selectedGeometryIndex < newIFeatureCollection.Features.Count)
+                        if (_selectedGeometryIndex >= 0 && newIFeatureCollection != null)
                         {
-                            var feature = (Feature)newIFeatureCollection.Features[_selectedGeometryIndex];
-                            SelectedIGeometryObject = feature.Geometry;
+                            var polygonFeatures = newIFeatureCollection.Features.Where(f => LatLonPolygon.FromGeometry(f.Geometry).Length > 0).ToList();
+                            if (_selectedGeometryIndex < polygonFeatures.Count)
+                            {
+                                var feature = (Feature)polygonFeatures[_selectedGeometryIndex];
+                                SelectedIGeometryObject = feature.Geometry;
+                            }
                         }
                     }
                 });
@@ -207,6 +211,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
                     "P90",
                 };
                 _dropdownSelectPolygon.AddOptions(newValues);
+                SelectedPolygonType = Prospect.PolygonType.Base;
                 _dropdownSelectPolygon.gameObject.SetActive(true);
                 // The listener is added after AddOptions, so filling the options does not draw an
                 // outline. The initial preview comes from previousFeatureCollection.
@@ -231,13 +236,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
             {
                 foreach (var feature in newFeatureCollection.Features)
                 {
-                    // Every feature is added to _geometries, but only features that yield polygons
-                    // add a preview and a name. Toggle index i can therefore point at a different
-                    // entry in _geometries when some features have no polygon.
-                    _geometries.Add(feature.Geometry);
+                    // Only features that yield polygons are added to _geometries and add a
+                    // preview, so toggle index i points at the matching entry in _geometries.
                     LatLonPolygon[] latLonPolygons = LatLonPolygon.FromGeometry(feature.Geometry);
                     if (latLonPolygons.Length > 0)
                     {
+                        _geometries.Add(feature.Geometry);
                         var boundingBox = RectExtensions.Combine(latLonPolygons.Select(p => p.GetBoundingBox()));
                         newPoints.Add(latLonPolygons.Select(p => new NormalizedGeometry(p.Vertices, boundingBox, p.Holes)).ToArray());
                         // Keys are tried in this order, and the first string value wins. The log
