@@ -47,8 +47,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Preferences.Categories
         /// </summary>
         private readonly List<MapSetup> _mapSetupCache = new List<MapSetup>();
 
+        private bool _initialized;
+
         public void Init()
         {
+            if (_initialized) return;
+            _initialized = true;
             var prefs = ApplicationSettings.UserPreferences;
             var mainCanvas = Core.Managers.AppManagers.UiManager.Instance.Canvases.MainCanvas;
             // Rebuilds the style dropdown whenever the set of map setups changes.
@@ -75,7 +79,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Preferences.Categories
             _compressionToggle.isOn = prefs.Compression;
             _mipmapToggle.isOn = prefs.MipMap;
 
-            // Listeners are only added here, so each Init call adds another copy of every handler.
+            // Listeners are only added here; Init runs its body once, so each handler is added once.
             _buildingsToggle.onValueChanged.AddListener(a =>
             {
                 AppManagers.MapManager.Instance.ToggleBuildingLayer(_buildingsToggle.isOn);
@@ -92,7 +96,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Preferences.Categories
 
         public void SetTheme(IUiStyle style)
         {
-            // Init runs again on every theme change, adding further listeners each time.
+            // Init only sets up listeners on its first call; later theme changes skip it.
             Init();
             
             _displayRulerFrameToggle.GetComponent<ToggleButtonSpriteSwap>().SetTheme(style);
