@@ -177,6 +177,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Preferences.Categories
         {
             ScreenshotOverlay watermark = _screenshotMan.m_Config.m_Overlays.First();
             watermark.m_Active = on;
+            ApplicationSettings.UserPreferences.ScreenshotIncludeWatermark = on;
         }
     }
 }
