@@ -161,8 +161,8 @@ public class PresentationPreviewUi : MonoBehaviour, IPointerEnterHandler, IPoint
     }
     private void OptionsClicked()
     {
-        // Assumes permissions are loaded; unlike ShareClicked there is no null check on them here.
-        if (_presentation.PermissionLoader.Permissions.IsAdmin)
+        // With permissions not yet loaded the user is treated as non-admin.
+        if (_presentation.PermissionLoader.Permissions?.IsAdmin == true)
         {
             _options = new IMenuRow[]
             {
@@ -170,9 +170,10 @@ public class PresentationPreviewUi : MonoBehaviour, IPointerEnterHandler, IPoint
                 {
                     // Deletion only happens after the warning is confirmed; cancelling does
                     // nothing.
+                    var presentation = _presentation;
                     UiManager.Instance.Canvases.MainCanvas.DeleteWarning.SetWarning(RectTr, (() =>
                     {
-                        PresMan.DeletePresentation(_presentation);
+                        PresMan.DeletePresentation(presentation);
                     }));
                 })
             };
