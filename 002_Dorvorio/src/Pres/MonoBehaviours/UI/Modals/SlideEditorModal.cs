@@ -94,13 +94,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
             _slideNameLabel.fontStyle = exists ? FontStyles.Normal : FontStyles.Italic;
             slide?.GraphicsOverlay.BackgroundImage.SetKeepSpriteLoaded(true);
             
-            // Selects the slide's current fit. The unconditional SetSelected(Fit) further down
-            // then overrides this selection.
+            // Selects the slide's current fit.
             AssignImageFit(slide?.GraphicsOverlay.BackgroundImageFit ?? ImageFitSetting.Fit);
 
             // Handlers are cleared so the lambda capturing the previous slide cannot write to it.
             _fitSelectionLayout.ClearEvents();
-            _fitSelectionLayout.SetSelected(ImageFitSetting.Fit);
             if (!exists) return;
             _fitSelectionLayout.OnSelectionChanged += selection =>
             {
