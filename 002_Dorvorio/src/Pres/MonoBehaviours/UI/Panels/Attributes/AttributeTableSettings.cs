@@ -101,7 +101,7 @@ public class AttributeTableSettingsDto
 
         ActiveTabDataType = settings.ActiveTabDataType.ToString();
 
-        Tabs = settings.Tabs.Select(t => new TabSettingsDto(t))
+        Tabs = settings.Tabs?.Select(t => new TabSettingsDto(t))
             .ToArray();
     }
 
