@@ -361,8 +361,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Attributes
             // drawn.
             TryResetToDefaultColumnSettings();
 
-            var mapObjects = RowsUnsorted
-                            .Keys
+            var mapObjects = AddedMapObjects
                             .Select(GetMapObjectIdentifier)
                             .ToArray();
 
