@@ -1589,6 +1589,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.BelnezaPanel
             // Cleared before the listeners are re-attached, so the next rebuild is not driven by
             // an old dropdown.
             _dropdownActivated = dropdownActivated.none;
+            RefreshFilterIDs();
 
             _content.DropdownGroup.onValueChanged.AddListener(UpdateGroupFilter);
             _content.DropdownFormation.onValueChanged.AddListener(UpdateFormationFilter);
@@ -1598,6 +1599,26 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.BelnezaPanel
             _content.Dropdown2ndOrder.onValueChanged.AddListener(UpdateSecondOrderFilter);
             _content.Dropdown3rdOrder.onValueChanged.AddListener(UpdateThirdOrderFilter);
             _content.Dropdown4thOrder.onValueChanged.AddListener(UpdateFourthOrderFilter);
+        }
+
+        /// <summary>
+        /// Rebuilds the three ID lists from the values the dropdowns now show.
+        /// </summary>
+        private void RefreshFilterIDs()
+        {
+            if (_content.DropdownGroup.value != 0) GroupFilter(_content.DropdownGroup.options[_content.DropdownGroup.value].text);
+            else if (_content.DropdownFormation.value != 0) FormationFilter(_content.DropdownFormation.options[_content.DropdownFormation.value].text);
+            else lithostratigraphyIDs.Clear();
+
+            if (_content.DropdownChronoSystem.value != 0) SystemFilter(_content.DropdownChronoSystem.options[_content.DropdownChronoSystem.value].text);
+            else if (_content.DropdownChronoSeries.value != 0) SeriesFilter(_content.DropdownChronoSeries.options[_content.DropdownChronoSeries.value].text);
+            else if (_content.DropdownChronoStages.value != 0) StagesFilter(_content.DropdownChronoStages.options[_content.DropdownChronoStages.value].text);
+            else chronostratigraphyIDs.Clear();
+
+            if (_content.Dropdown2ndOrder.value != 0) SecondOrderFilter(_content.Dropdown2ndOrder.options[_content.Dropdown2ndOrder.value].text);
+            else if (_content.Dropdown3rdOrder.value != 0) ThirdOrderFilter(_content.Dropdown3rdOrder.options[_content.Dropdown3rdOrder.value].text);
+            else if (_content.Dropdown4thOrder.value != 0) FourthOrderFilter(_content.Dropdown4thOrder.options[_content.Dropdown4thOrder.value].text);
+            else sequencesIDs.Clear();
         }
 
         /// <summary>
