@@ -74,7 +74,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.ColorLegends
 
         /// <summary>
         /// Sets the panel up from a content id; if the content is not known yet, it retries on
-        /// every layer collection update.
+        /// each layer collection update until the content is found.
         /// </summary>
         public ColorLegendPanel Init(Guid contentId)
         {
@@ -93,7 +93,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.ColorLegends
 
             return this;
 
-            void SetupPanel() => TrySetupPanel();
+            void SetupPanel()
+            {
+                if (TrySetupPanel())
+                    LayerManager.OnLayersCollectionUpdated -= SetupPanel;
+            }
 
             bool TrySetupPanel()
             {
@@ -144,10 +148,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.ColorLegends
                     // The cast assumes every child is a MapObjectSubLayer; any other type throws
                     // here.
                     var layer = (MapObjectSubLayer)subLayer;
-                    // Stops at the first layer without preset color data, so the layers after it
-                    // are never considered.
+                    // Skips layers without preset color data and goes on with the rest.
                     if (layer.ColorableAttribute?.AttributeWithPresetColor == null)
-                        break;
+                        continue;
 
                     if (layer.ColorableAttribute.AttributeWithPresetColor.Any() && layer.HasDrawData)
                         _layers.Add(subLayer);
