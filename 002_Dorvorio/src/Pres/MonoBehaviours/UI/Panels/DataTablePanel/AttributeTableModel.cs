@@ -38,7 +38,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.DataTablePanel
                 return true;
             }
 
-            return TableMapObjects.Equals(other.TableMapObjects);
+            return EqualityComparer<DataType>.Default.Equals(ActiveTabKeyVal.Key, other.ActiveTabKeyVal.Key)
+                && ActiveTabKeyVal.Value == other.ActiveTabKeyVal.Value
+                && TableMapObjects.SequenceEqual(other.TableMapObjects);
         }
         
         public override bool Equals(object obj)
