@@ -394,11 +394,15 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.DataTablePanel
 					}
 
 					_activeDataTypeTabButtons.Remove(button);
+					if (activeTabButtonIndex > buttonNumb)
+					{
+						activeTabButtonIndex--;
+					}
+
 					Destroy(button.gameObject);
 
-					// buttonNumb 0 hides the row controls even when other tabs remain after the
-					// first one.
-					if (buttonNumb == 0)
+					// Closing the last remaining tab hides the row controls and reopens the picker.
+					if (_activeDataTypeTabButtons.Count == 0)
 					{
 						_content.deleteRowButton.gameObject.SetActive(false);
 						if (_tableView)
@@ -633,7 +637,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.DataTablePanel
 
 			_content.AvailableMapObjectsDropdown.ResetOptions();
 			var nameArray = new[] { "-- Add " + tabKey.Key.Name(false, true) + " --" }
-				.Union(_mapObjectsCache.Select(x => x.Name.Value).ToArray()).ToArray();
+				.Concat(_mapObjectsCache.Select(x => x.Name.Value).ToArray()).ToArray();
 			_content.AvailableMapObjectsDropdown.SetOptions(nameArray);
 
 			_content.AddMapObjectButton.onClick.AddListener(() =>
@@ -956,7 +960,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.DataTablePanel
 					if (tableMapObjects.Any())
 					{
 						AddToTablePanel(tableMapObjects);
-						RefreshDataTablePanel(GetContentTypeButton(attributeTableModel.ActiveTabKeyVal));
+						var activeButton = GetContentTypeButton(attributeTableModel.ActiveTabKeyVal);
+						if (activeButton != null)
+						{
+							RefreshDataTablePanel(activeButton);
+						}
 						return this;
 					}
 				}
