@@ -235,8 +235,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.DataTablePanel
 
             int columnIndex = column.idx;
             var rows = _mapObjectTableData.Rows.Values.ToList();
-            rows.Sort((row1, row2) =>
+            var order = Enumerable.Range(0, rows.Count).ToList();
+            order.Sort((index1, index2) =>
             {
+                var row1 = rows[index1];
+                var row2 = rows[index2];
                 // Values with exactly two dots are read as day.month.year and reordered to
                 // year+month+day, so "05.03.2021" becomes "20210305" and dates sort by text. This
                 // only works when the parts are zero-padded.
@@ -260,15 +263,15 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.DataTablePanel
                     return row2[columnIndex].CompareTo(row1[columnIndex]);    
                 }
             });
-            // Rows are rebuilt with uids taken from the sorted order, but TableData.Rows keeps its
-            // original order. From here on, hover and click map a uid to the entry at that
-            // position in the unsorted Rows.
-            _tableDataRaw = rows.Select(r => r.ToArray()).ToArray();
+            // Rows are rebuilt in the sorted order, but each uid stays the row's position in
+            // TableData.Rows, which keeps its original order, so hover and click still find the
+            // right entry.
+            _tableDataRaw = order.Select(i => rows[i].ToArray()).ToArray();
 
             Table.data.Clear(true);
             for (var i = 0; i < _tableDataRaw.Length; i++)
             {
-                var datum = Datum.Body(i.ToString());
+                var datum = Datum.Body(order[i].ToString());
                 foreach (var itrData in _tableDataRaw[i])
                 {
                     datum.elements!.Add(itrData);
