@@ -107,6 +107,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.DataTablePanel
                 // must run first.
                 var key = TableKeyValuePair.Where(x => x.Key == item.Key).ElementAt(0);
                 AttributeTableModel[key] = item.Value;
+                if (!TableItemPool.ContainsKey(key))
+                {
+                    TableItemPool.Add(key, new List<Guid>());
+                }
             }
         }
 
@@ -295,8 +299,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.DataTablePanel
 
             foreach (var col in AttributeTableModel[tabKey].Columns)
             {
-                // A null value in the response throws on ToString.
-                row.Add(response.TryGetValue(col, out var value) ? value.ToString() : "Data N/A");
+                // A missing or null value in the response is shown as "Data N/A".
+                row.Add(response.TryGetValue(col, out var value) ? value?.ToString() ?? "Data N/A" : "Data N/A");
             }
 
             return row;
