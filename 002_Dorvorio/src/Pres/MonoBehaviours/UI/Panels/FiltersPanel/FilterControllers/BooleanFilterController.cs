@@ -31,6 +31,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.FiltersPanel.FilterControllers
         {
             _trueToggle.onValueChanged.AddListener(_ => OnChanged?.Invoke());
             FilterModel.OnReset += SetBothInactive;
+            // Removed through OnDestroying, so a later reset does not reach a destroyed row.
+            var model = FilterModel;
+            OnDestroying += () => model.OnReset -= SetBothInactive;
 
             // Labels are read one frame later through the input handler; the model must be a
             // BooleanFilterModel for the cast to hold.
