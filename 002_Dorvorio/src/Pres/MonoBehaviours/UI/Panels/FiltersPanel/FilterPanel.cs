@@ -151,11 +151,15 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.FiltersPanel
 			filterDrawer.Drawer.Header.Label.rectTransform.offsetMax = Vector2.left * 50f;
 			
 			// remove from list if all filters removed
-			filters.OnAllFiltersRemovedLegacy += () => {
+			void OnAllFiltersRemoved() {
 				// Removes the drawer straight away; otherwise an empty section would stay until
 				// the next UpdateDrawers.
 				Destroy(drawer.gameObject);
 				_filterDrawers.Remove(filters);
+			}
+			filters.OnAllFiltersRemovedLegacy += OnAllFiltersRemoved;
+			drawer.OnDestroying += () => {
+				filters.OnAllFiltersRemovedLegacy -= OnAllFiltersRemoved;
 			};
 		}
 
@@ -163,6 +167,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.FiltersPanel
 		{
 			Destroy(_filterDrawers[filter].Drawer.gameObject);
 			_filterDrawers.Remove(filter);
+			RefreshPanelOptions();
 		}
 
 		/// <summary>
