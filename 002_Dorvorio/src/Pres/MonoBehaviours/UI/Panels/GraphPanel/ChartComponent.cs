@@ -592,9 +592,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
         {
             if (series.Count > seriesColors.Length)
             {
-                // Array.Resize rebinds only the local reference. Colours written past the original
-                // length do not reach the chart options array.
+                // Array.Resize rebinds only the local reference, so the resized array is assigned
+                // back to the chart options.
                 Array.Resize(ref seriesColors, series.Count);
+                _activeE2Chart.chartOptions.plotOptions.seriesColors = seriesColors;
             }
 
             //Ensure that the same series name uses he same color across plots
@@ -625,10 +626,6 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
 
 
 
-            // The format is computed from the axis before min and max are set below, so it
-            // reflects the previous range.
-            CalculateSingleAxisFormat(_activeE2Chart.chartOptions.yAxis, attributeIsFraction);
-
             // Fractions are capped at 1, so a padded range never shows more than 100%.
             if (attributeIsFraction &&
                 maxDataY > 1)
@@ -639,6 +636,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
 
             chart.chartOptions.yAxis.min = minDataY;
             chart.chartOptions.yAxis.max = maxDataY;
+
+            // The format is computed after min and max are set, so it reflects the current range.
+            CalculateSingleAxisFormat(_activeE2Chart.chartOptions.yAxis, attributeIsFraction);
             SetAxisUnits(null, attribute?.GetUnitSymbol());
         }
 
@@ -745,7 +745,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
             }
 
             // Reset to 'integer' force if it is all integers
-            if (axis.labelNumericFormat.Contains(".") && AreAllValuesIntegers(min, max, interval))
+            // The ticks are one division apart, so that step is checked; it is rounded to three
+            // decimals because the axis max carries a 0.001 pad.
+            if (axis.labelNumericFormat.Contains(".") && AreAllValuesIntegers(min, max, Math.Round((max - min) / interval, 3)))
             {
                 axis.labelNumericFormat = "0";
             }
@@ -1239,7 +1241,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
 
                         if (interval <= previousInterval + ComparisonTolerance)
                         {
-                            interval = AdjustInterval(previousInterval * 1.1f);
+                            interval = Mathf.Max(AdjustInterval(previousInterval * 1.1f),
+                                previousInterval + ComparisonTolerance);
                         }
 
 
@@ -1654,16 +1657,19 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
         }
 
         /// <summary>
-        /// The two ChangeThresholdLine calls index thresholdInfo before the new array is assigned,
-        /// so they rely on the array already present in the component.
+        /// The new array is assigned before the two ChangeThresholdLine calls index thresholdInfo.
         /// </summary>
         public void InitializeThresholdLines()
         {
             var thresholdInfoList = new E2C.ChartBuilder.E2ChartThresholdLines.ThresholdLineInfo[2];
-            ChangeThresholdLine(0, 0, new Color(0, 0, 0, 0), "");
-            ChangeThresholdLine(0, 1, new Color(0, 0, 0, 0), "");
+            for (int i = 0; i < thresholdInfoList.Length; i++)
+            {
+                thresholdInfoList[i] = new E2C.ChartBuilder.E2ChartThresholdLines.ThresholdLineInfo();
+            }
 
             thresholdLines.thresholdInfo = thresholdInfoList;
+            ChangeThresholdLine(0, 0, new Color(0, 0, 0, 0), "");
+            ChangeThresholdLine(0, 1, new Color(0, 0, 0, 0), "");
         }
 
         /// <summary>
