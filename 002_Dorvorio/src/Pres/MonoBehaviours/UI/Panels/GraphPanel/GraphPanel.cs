@@ -130,11 +130,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
                     RightPanel.ZoneCaseDropdown.ClearOptions();
                     var filterResult = JObject.Parse(res.DataAsText)["result"].ToObject<List<string>>();
                     filterResult = filterResult.OrderBy(x => x).ToList();
-                    // This return skips OnApiCallCompleted, so the count stays raised and the
-                    // loading bar can stay visible.
+                    // The pending call is completed before this return, so the loading bar can
+                    // hide.
                     if (filterResult.Count == 0)
                     {
                         NoZoneAttributesFoundInCloud(true);
+                        OnApiCallCompleted();
                         return;
                     }
 
@@ -216,11 +217,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
                                     JsonConvert.DeserializeObject<
                                         GetZoneAttributesForContentModel>(res2.DataAsText);
                                 _filterResult = filterResult;
-                                // An empty result returns before OnApiCallCompleted, so the count
-                                // is not decreased for this call.
+                                // An empty result completes the pending call before it returns,
+                                // so the count is decreased for this call.
                                 if (_filterResult.result.Length == 0)
                                 {
                                     NoZoneAttributesFoundInCloud(true);
+                                    OnApiCallCompleted();
                                     return;
                                 }
 
@@ -500,14 +502,14 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
                         yValue = DeserializeAttributeValue(parameters.YAttribute, zoneAttribute);
                     }
 
-                    // An attribute asked for but missing in this zone ends the whole series, not
-                    // just this well. Nothing is added to parameters.Series.
+                    // An attribute asked for but missing in this zone skips just this well, not
+                    // the whole series.
                     if ((xValue == null && !string.IsNullOrEmpty(parameters.XAttribute)) ||
                         (yValue == null && !string.IsNullOrEmpty(parameters.YAttribute)))
                     {
                         Debug.Log("Attribute " + parameters.XAttribute + " or " + parameters.YAttribute +
                                   " not found in zone " + parameters.ZoneName);
-                        return;
+                        break;
                     }
 
                     try
