@@ -145,6 +145,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
             {
                 TopReservoirInputField.text = "";
                 BaseReservoirInputField.text = "";
+                _topReservoir = float.NaN;
+                _baseReservoir = float.NaN;
                 
                 ComponentStyling.SetOptions(prospectsDropdown, new List<string>(){"Custom"});
                 prospectsDropdown.gameObject.SetActive(false);
