@@ -228,7 +228,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.HeatmapPanel
             // for an empty set.
             var range = _heatmapValuesCache.Values.ValueRange(float.MinValue, float.MaxValue);
             // Both ends use the same custom format string.
-            var rangeText = $"{range.From:0,00} to {range.To:0,00}";
+            var rangeText = $"{range.From:0.00} to {range.To:0.00}";
 
             Debug.Log("Element value range: "+_selectedPlotItem.Symbol + ": "+ rangeText);
             _content.SelectedValueRangeSummary.text =
