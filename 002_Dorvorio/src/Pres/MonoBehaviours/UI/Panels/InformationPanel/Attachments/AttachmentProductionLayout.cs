@@ -160,13 +160,16 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments
                 {
                     // The counter is shared by all the handlers, so only the last set to finish
                     // its permissions sends the end signal. An empty dictionary subscribes nothing
-                    // and never sends false.
+                    // and sends false straight after the loop.
                     if (++profileSetCount != profilesDict.Keys.Count()) return;
                     OnLoadingPermissions?.Invoke(false);
                 };
 
                 UpdateProfileSet(ps, productionProfiles);
             }
+
+            if (!profilesDict.Keys.Any())
+                OnLoadingPermissions?.Invoke(false);
 
             SetHasData(profilesDict.Keys.Any());
 
