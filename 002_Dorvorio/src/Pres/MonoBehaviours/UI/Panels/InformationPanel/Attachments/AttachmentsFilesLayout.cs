@@ -147,7 +147,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments
             }
         }
 
-        private void ResetSearchFiles() => SearchFiles(string.Empty);
+        private void ResetSearchFiles()
+        {
+            _searchInputField.text = string.Empty;
+            SearchFiles(string.Empty);
+        }
 
         /// <summary>
         /// Matching ignores case and uses a substring of FileName; a blank or whitespace-only
