@@ -194,9 +194,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments
         {
             var url = _linkUrlInputField.text;
             // The last URI segment is taken as the name; a one-character segment such as "/" (a
-            // bare host) falls back to the whole URL. new Uri throws on text that is not an
-            // absolute URI.
-            var fileName = new Uri(url).Segments.LastOrDefault();
+            // bare host) falls back to the whole URL. Text that is not an absolute URI also
+            // falls back to the whole URL.
+            var fileName = Uri.TryCreate(url, UriKind.Absolute, out var uri) ? uri.Segments.LastOrDefault() : url;
             if (fileName.IsNullOrWhitespace() || fileName.Length == 1)
             {
                 fileName = url;
@@ -208,10 +208,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments
         private void SaveLocalFileReference()
         {
             var url = _linkFileInputField.text;
-            var localUri = new Uri(url);
-            // Only file URIs yield a bare file name; anything else keeps the full text as the
-            // name.
-            var fileName = localUri.IsFile ? Path.GetFileName(localUri.LocalPath) : url;
+            // Only file URIs yield a bare file name; anything else, also text that is not an
+            // absolute URI, keeps the full text as the name.
+            var fileName = Uri.TryCreate(url, UriKind.Absolute, out var localUri) && localUri.IsFile
+                ? Path.GetFileName(localUri.LocalPath)
+                : url;
             if (fileName.IsNullOrWhitespace() || fileName.Length == 1)
             {
                 fileName = url;
