@@ -105,6 +105,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments
         private OptionsPopup _menuPopup;
         private IMapObjectIdentifier _mapObject;
         private PermissionProfileSet _permissionProfileSet;
+        private PermissionProfileSet _menuLoaderProfileSet;
         private bool _isHovered;
         
         private ProdLayoutType LayoutType { get; set; }
@@ -141,11 +142,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments
             _menuTrigger.gameObject.SetActive(false);
             // The options trigger stays hidden until permissions arrive. The move-profile-set
             // layout never shows it.
-            profileSet.PermissionLoader.OnPermissionsLoaded += () =>
-            {
-                _menuTrigger.gameObject.SetActive(layoutType != ProdLayoutType.MoveProfileSet);
-                _menuPopup.AddTrigger(_menuTrigger, OpenMenu);
-            };
+            _menuLoaderProfileSet = profileSet;
+            profileSet.PermissionLoader.OnPermissionsLoaded += OnMenuPermissionsLoaded;
 
             _menuButton.gameObject.SetActive(layoutType != ProdLayoutType.MoveProfileSet);
             
@@ -155,6 +153,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments
             
             SetTheme(ApplicationSettings.Theme.UiStyle);
             return this;
+        }
+
+        private void OnMenuPermissionsLoaded()
+        {
+            _menuTrigger.gameObject.SetActive(LayoutType != ProdLayoutType.MoveProfileSet);
+            _menuPopup.AddTrigger(_menuTrigger, OpenMenu);
         }
 
         private void ForceUpdateLayout()
@@ -498,11 +502,16 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments
             var words = sheetName.Split('_');
             // Takes the second underscore-separated token as the sheet number, so "Sheet_3_Final"
             // sorts as 3.
-            return int.Parse(words[indexSheetNumber]);
+            return words.Length > indexSheetNumber && int.TryParse(words[indexSheetNumber], out var sheetNumber) ? sheetNumber : 0;
         }
 
         private void Clear()
         {
+            if (_menuLoaderProfileSet != null)
+            {
+                _menuLoaderProfileSet.PermissionLoader.OnPermissionsLoaded -= OnMenuPermissionsLoaded;
+                _menuLoaderProfileSet = null;
+            }
             _profileSetButton.onClick.RemoveListener(OnProfileSetSelected);
             
             ToggleExpanded(false);
@@ -520,6 +529,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments
         [UsedImplicitly]
         private void OnDestroy()
         {
+            if (_menuLoaderProfileSet != null)
+            {
+                _menuLoaderProfileSet.PermissionLoader.OnPermissionsLoaded -= OnMenuPermissionsLoaded;
+            }
             // Unity's overloaded bool check skips popups that were already destroyed.
             if (_menuPopup)
             {
