@@ -175,12 +175,16 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments
         {
             _documentsLayout.InitMapObject(mapObject);
             _dataLayout.InitMapObject(mapObject);
-            // This only ever shows the production section. It is never hidden again here, so it
-            // stays visible after switching to an object without profiles.
+            // The production section is shown only for objects with profiles and hidden otherwise.
             if (mapObject != null && mapObject.HasProductionProfile)
             {
                 _prodProfileDrawer.gameObject.SetActive(true);
                 _prodProfileLayout.gameObject.SetActive(true);
+            }
+            else
+            {
+                _prodProfileDrawer.gameObject.SetActive(false);
+                _prodProfileLayout.gameObject.SetActive(false);
             }
             if (_mapObject != null)
             {
@@ -231,8 +235,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments
                 SetHasErrors(mapObject.PermissionLoader.PermissionLoadingFailed);
                 
 
-                // This is added on every non-null call but only removed in Clear. Showing a second
-                // object without calling Clear runs InitComments twice per comment batch.
+                // Removed before adding so only one listener stays attached; Clear removes it.
+                CommentManager.Instance.OnGotComments -= InitComments;
                 CommentManager.Instance.OnGotComments += InitComments;
                 _commentsDrawer.SetIsLoading(true);
                 CommentManager.Instance.LoadCommentsForMapObject(mapObject);
