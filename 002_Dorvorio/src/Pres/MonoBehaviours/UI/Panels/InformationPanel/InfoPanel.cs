@@ -221,9 +221,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel
 
                 MapObject.OnOptionsRefreshed += DirtySideMenuOptions;
                 MapObject.IsActiveOverrideState.OnValueChanged += RefreshOverrideState;
+                _content.PositionButton.onClick.RemoveAllListeners();
                 _content.PositionButton.onClick.AddListener(() => CameraManager.Instance.FocusMapObject(MapObject));
                 _content.PositionButton.interactable = MapObject.HasValidGeometry;
                 _content.WellViewButton.gameObject.SetActive(MapObject.HasInspectView);
+                _content.WellViewButton.onClick.RemoveAllListeners();
                 if (MapObject.HasInspectView)
                     _content.WellViewButton.onClick.AddListener(() => MapObject.EnterInspectView.Invoke());
                 // Every subscription made on MapObject above has its unsubscription here; add new
@@ -396,7 +398,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel
 
         private bool CanDeleteData()
         {
-            if (MapObject.PermissionLoader.Permissions.IsAdmin == false)
+            if (MapObject.PermissionLoader.Permissions == null || MapObject.PermissionLoader.Permissions.IsAdmin == false)
                 return false;
             return MapObject.DataType == DataType.Wellbore ||
                    MapObject.DataType == DataType.WellPad ||
