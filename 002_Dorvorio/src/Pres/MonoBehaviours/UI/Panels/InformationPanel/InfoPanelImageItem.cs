@@ -87,9 +87,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel
 			// init image
 			if(_imageLoader != null)
 			{
-				// Unhooks only OnUpdated from the previous loader; its FailedLoading handler stays
-				// attached.
+				// Unhooks OnUpdated and the FailedLoading handler from the previous loader.
 				_imageLoader.OnUpdated -= AssignImage;
+				_imageLoader.FailedLoading.OnChanged -= SetError;
 			}
 			if(urlSprite != null)
 			{
