@@ -91,10 +91,13 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel
                 }
                 catch (Exception)
                 {
-                    // This fallback parse is not guarded; JSON that is not an object throws out of
-                    // Init.
-                    var jDict = JsonConvert.DeserializeObject<Dictionary<string, object>>(json);
-                    content = jDict.TryGetValue("Label", out var labelObj) ? labelObj.ToString() : string.Empty;
+                    // If this fallback parse also fails, the raw content is shown as it is.
+                    try
+                    {
+                        var jDict = JsonConvert.DeserializeObject<Dictionary<string, object>>(json);
+                        content = jDict.TryGetValue("Label", out var labelObj) ? labelObj.ToString() : string.Empty;
+                    }
+                    catch (Exception) { }
                 }
             }
             // Names the GameObject after label and value, which helps tell rows apart in the
@@ -337,6 +340,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel
         private void OnDestroy()
         {
             _isDestroyed = true;
+            if (_subscribedMapObject != null) _subscribedMapObject.IsHovered.OnValueChanged -= RefreshLinkIndicatorHovered;
             _mapObjectIdentifier?.Dispose();
         }
     }
