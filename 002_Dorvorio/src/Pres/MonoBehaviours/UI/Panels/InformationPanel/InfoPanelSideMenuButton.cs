@@ -53,11 +53,15 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel
             _separatorLine.gameObject.SetActive(false);
             switch (option.RowType)
             {
-                // OpenUrlAction is enabled above but reaches the default branch and logs an error.
                 case MenuRowType.Action:
                     var action = option as LabeledAction;
                     _eventTrigger.enabled = false;
                     _button.onClick.AddListener(() => action.CallAction());
+                    break;
+                case MenuRowType.OpenUrlAction:
+                    var urlAction = option as UrlAction;
+                    _eventTrigger.enabled = false;
+                    _button.onClick.AddListener(() => Application.OpenURL(urlAction.Url));
                     break;
                 case MenuRowType.SubMenu:
                     var subMenu = option as SubMenu;
