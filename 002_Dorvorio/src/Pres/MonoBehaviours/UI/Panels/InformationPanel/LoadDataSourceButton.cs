@@ -39,6 +39,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel
             _button.onClick.AddListener(LoadDataSource);
         }
 
+        private void OnDestroy()
+        {
+            if (!_baseInited) return;
+            Singleton<ContentManager>.Instance.OnLoadedDataSourcesUpdated -= RefreshActiveState;
+        }
+
         public void Init(Guid dataSourceId, InactiveState inactiveState)
         {
             BaseInit();
