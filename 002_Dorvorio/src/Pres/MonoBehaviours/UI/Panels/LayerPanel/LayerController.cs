@@ -195,6 +195,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LayerPanel
             _activeContainer = activeContainer;
             _pooledContainer = pooledContainer;
 
+            _visibilityToggle.onValueChanged.RemoveAllListeners();
             InitBase();
             // Subscription runs before Init so that the name, visibility and loading state are
             // synced before Init reads IsLayerEnabled and applies the theme.
@@ -259,6 +260,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LayerPanel
             // layer would otherwise keep that layer's unload action.
             OnUnload = null;
 
+            _visibilityToggle.onValueChanged.RemoveAllListeners();
             InitBase();
             // Layers that are not MapObjectSubLayer pass as null, which only drops the previous
             // subscriptions and subscribes nothing new.
@@ -313,6 +315,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LayerPanel
                 SetSettingsButtonColors();
                 if (LayerHasAttributes)
                 {
+                    SubLayer.Settings.WatchableColorAttribute.OnValueChanged -= SetSettingsButtonColors;
                     SubLayer.Settings.WatchableColorAttribute.OnValueChanged += SetSettingsButtonColors;
                 }
             }
@@ -409,9 +412,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LayerPanel
                 _subscribedSubLayer.IsVisible.OnValueChanged -= SyncVisibility;
                 _subscribedSubLayer.Settings.OnChanged -= OnSettingsChangedIndication;
                 _subscribedSubLayer.IsUsingSettings.OnChanged -= SetSettingsUserIndicator;
-                // Must match the AttributesCount > 1 check used when subscribing, or the handler
-                // stays attached or is removed when it was never added.
-                if (_subscribedSubLayer.AttributesCount > 1)
+                // Covers every layer with attributes, since Init subscribes the handler whenever
+                // AttributesCount > 0.
+                if (_subscribedSubLayer.AttributesCount > 0)
                 {
                     _subscribedSubLayer.Settings.WatchableColorAttribute.OnValueChanged -= SetSettingsButtonColors;
                 }
