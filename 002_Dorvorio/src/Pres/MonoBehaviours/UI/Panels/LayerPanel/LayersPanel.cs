@@ -118,8 +118,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LayerPanel
         {
             _content.QuickLoaderLayout.Init(new LayersLayout.Settings()
             {
+                ShowFavourite = true,
                 ShowOptions = true,
-                ShowCreateDrawers = false
+                ShowLoading = true,
+                ShowCreateDrawers = false,
+                DataSourceFilter = d => d.CanLoad()
             });
         }
 
