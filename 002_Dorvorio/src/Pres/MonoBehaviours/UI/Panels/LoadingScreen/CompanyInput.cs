@@ -105,7 +105,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LoadingScreen
 
         public void SetSelectedVisuals(bool isSelected)
         {
-            _fader.SetVisible(true);
+            _fader.SetVisible(isSelected);
         }
 
         public void SetInteractible(bool isInteractible)
