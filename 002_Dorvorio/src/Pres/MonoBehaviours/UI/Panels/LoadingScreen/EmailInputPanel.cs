@@ -93,8 +93,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LoadingScreen
         private void SetEmail()
         {
             _emailErrorText.gameObject.SetActive(false);
-            // Each click adds these handlers again without removing them, so after n clicks one
-            // session event calls its handler n times.
+            // Handlers are removed before being added, so repeated clicks keep one subscription
+            // per session event.
+            SessionManager.Instance.OnFoundNoEligibleTenants -= SetErrorMessage;
+            SessionManager.Instance.OnSetTenantSuccessfully -= MoveToNextStep;
+            SessionManager.Instance.GetTenantNameManually -= OpenForLoginWithTenantInput;
             SessionManager.Instance.OnFoundNoEligibleTenants +=
                 SetErrorMessage;
             SessionManager.Instance.OnSetTenantSuccessfully += MoveToNextStep;
