@@ -101,7 +101,10 @@ public class PanelTrail
 			
 			// Panel bounds widened by the margin, 40 wide and 80 tall; a target inside them draws
 			// no trail.
-			var panelScreenBounds = new Bounds(_uiPanel.RectTr.rect.position, (_uiPanel.RectTr.rect.size + new Vector2(PanelMargin, PanelMargin * 2)));
+			var boundsRect = _uiPanel.RectTr.GetRectBoundsCanvasScaled();
+			var boundsLeftCenter = boundsRect.LeftBottom.Center(boundsRect.LeftTop);
+			var boundsCenter = new Vector2(boundsLeftCenter.x + _uiPanel.RectTr.rect.size.x / 2, boundsLeftCenter.y);
+			var panelScreenBounds = new Bounds(boundsCenter, (_uiPanel.RectTr.rect.size + new Vector2(PanelMargin, PanelMargin * 2)));
 
 			_basePoints.SetLength(4);
 			_basePoints[0] = Vector2.zero;
