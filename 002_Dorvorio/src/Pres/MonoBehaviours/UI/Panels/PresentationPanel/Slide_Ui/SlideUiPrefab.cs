@@ -644,6 +644,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.PresentationPanel.Slide_Ui
             
             var browserBridge = FindObjectOfType<BrowserBridge>();
             
+            browserBridge.OnGotNumberOfFiles  -= SetNumberOfFiles; 
+            browserBridge.OnFileImported  -= SetImage; 
             browserBridge.OnGotNumberOfFiles  += SetNumberOfFiles; 
             browserBridge.OnFileImported  += SetImage; 
             PlatformSpecificCodeSwitcher.ImportImage(SetSlideImageFromFile);
@@ -662,11 +664,13 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.PresentationPanel.Slide_Ui
         private void SetSlideImageFromFile(bool canceled, string filePath)
         {
             // A cancelled pick, or a path that does not exist, is ignored and nothing is uploaded.
+            if (canceled) Reset();
             if (!canceled && File.Exists(filePath))
             {
                 string fileName = Path.GetFileName(filePath);
                 byte[] rawImgData = File.ReadAllBytes(filePath);
                 SetImage(rawImgData, fileName);
+                Reset();
             }
         }
 
@@ -698,7 +702,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.PresentationPanel.Slide_Ui
         {
             // The slide and static focus subscriptions are removed, so a destroyed card is not
             // called back by a slide or by a focus change.
-            if (Slide != null) Slide.OnChanged -= SyncStates;
+            if (Slide != null)
+            {
+                Slide.OnChanged -= SyncStates;
+                Slide.GraphicsOverlay.BackgroundImage.OnSpriteUpdated -= AssignBackgroundImage;
+                Slide.GraphicsOverlay.BackgroundImage.IsLoading.OnChanged -= _imageLoadingBar.gameObject.SetActive;
+            }
             OnFocusedSlideChanged -= SetTheme;
         }
     }
