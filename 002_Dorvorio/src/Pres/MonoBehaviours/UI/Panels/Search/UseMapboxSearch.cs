@@ -42,10 +42,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Search
                     var bbox2 = BoundsAround(bounds);
 
                     var minimumSize = 0.05f;
-                    // Each offset part is zero or negative. It grows a side shorter than 0.05
+                    // Each offset part is zero or positive. It grows a side shorter than 0.05
                     // world units up to 0.05. For example, a width of 0.02 gives an offset of
-                    // -0.03, so the size becomes 0.05.
-                    var offset = new Vector2(bbox2.width - Mathf.Max(minimumSize, bbox2.width), bbox2.height - Mathf.Max(minimumSize, bbox2.height));
+                    // 0.03, so the size becomes 0.05.
+                    var offset = new Vector2(Mathf.Max(minimumSize, bbox2.width) - bbox2.width, Mathf.Max(minimumSize, bbox2.height) - bbox2.height);
                     bbox2.size += offset;
                     // Moving back by half the growth keeps the rect centred where it was.
                     bbox2.position -= offset * .5f;
@@ -61,10 +61,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Search
 
         private Rect BoundsAround(Mapbox.Utils.Vector2dBounds points)
         {
-            // The south-east and north-west corners are turned into world x/z and used as the min
+            // The south-west and north-east corners are turned into world x/z and used as the min
             // and max corners of the rect.
-            var point1 = MapManager.Instance.GeoToWorldPosition(new Mapbox.Utils.Vector2d(points.East, points.South));
-            var point2 = MapManager.Instance.GeoToWorldPosition(new Mapbox.Utils.Vector2d(points.West, points.North));
+            var point1 = MapManager.Instance.GeoToWorldPosition(new Mapbox.Utils.Vector2d(points.South, points.West));
+            var point2 = MapManager.Instance.GeoToWorldPosition(new Mapbox.Utils.Vector2d(points.North, points.East));
 
             return Rect.MinMaxRect(point1.x, point1.z, point2.x, point2.z);
         }
