@@ -93,7 +93,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.SettingsPanels
                 // Clearing the previous holder first keeps at most one item highlighted; it also
                 // runs when this item is already ActiveItem, which is harmless because the flag is
                 // then set again below.
-                ActiveItem?.SetActiveIndicator(false);
+                if (ActiveItem != null) ActiveItem.SetActiveIndicator(false);
                 ActiveItem = this;
             }
             
