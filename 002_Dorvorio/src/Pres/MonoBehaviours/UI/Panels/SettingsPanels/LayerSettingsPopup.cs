@@ -118,6 +118,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.SettingsPanels
         [SerializeField] List<TextMeshProUGUI> _textTmpElements;
 
         bool _dropdownInitialized;
+        bool _rangeSliderListenersAdded;
 
         public override void Init()
         {
@@ -320,10 +321,17 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.SettingsPanels
                     index => OnLabelSizeChanged?.Invoke((Size) index);
 
                 _layerRangeSlider.SetCurrentValue(settings.ZoomRange);
-                _layerRangeSlider.OnValueChange += range => OnLayerRangeChanged?.Invoke(range);
+                if (!_rangeSliderListenersAdded)
+                {
+                    _layerRangeSlider.OnValueChange += range => OnLayerRangeChanged?.Invoke(range);
+                }
 
                 _labelRangeSlider.SetCurrentValue(settings.LabelSettings.ZoomRange);
-                _labelRangeSlider.OnValueChange += range => OnLabelRangeChanged?.Invoke(range);
+                if (!_rangeSliderListenersAdded)
+                {
+                    _labelRangeSlider.OnValueChange += range => OnLabelRangeChanged?.Invoke(range);
+                    _rangeSliderListenersAdded = true;
+                }
 
                 // The stored thickness is in LineObject.WidthRange units and is remapped to the
                 // slider's own range, then remapped back on change. For example, with a width
@@ -645,6 +653,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.SettingsPanels
             _polygonRenderRadioGroup.OnValueChanged = null;
 
             _pointSizeSlider.onValueChanged.RemoveAllListeners();
+            _lineThicknessSlider.onValueChanged.RemoveAllListeners();
+            _labelsToggle.onValueChanged.RemoveAllListeners();
+            _tintToggle.onValueChanged.RemoveAllListeners();
+            _clusterToggle.onValueChanged.RemoveAllListeners();
 
             _opacitySlider.onValueChanged.RemoveAllListeners();
             _saturationSlider.onValueChanged.RemoveAllListeners();
