@@ -93,7 +93,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.Selection
 				{
 					DataTypeOptionsDrawer instance = Instantiate(_dataTypeOptionsDrawerPrefab, _selectionActionDrawersContainer);
 					// Each pooled drawer resizes the selection drawer when it expands; this
-					// listener is removed again when the drawer goes back to the pool.
+					// listener is restored whenever the drawer goes back to the pool.
 					instance.IsExpanded.OnValueChanged += _selectionDrawer.RefreshHeight;
 					return instance;
 				},
@@ -234,8 +234,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.Selection
 					// itself does not depend on listener state.
 					_dataTypeOptionsDrawerPool.Return(drawer);
 					// RemoveAllListeners also removes the RefreshHeight subscription added when
-					// the drawer was created, so a reused instance does not get it again.
+					// the drawer was created, so it is added again for a reused instance.
 					drawer.IsExpanded.RemoveAllListeners();
+					drawer.IsExpanded.OnValueChanged += _selectionDrawer.RefreshHeight;
 					drawer.CloseDrawer();
 				});
 
