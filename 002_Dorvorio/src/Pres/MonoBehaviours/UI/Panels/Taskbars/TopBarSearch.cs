@@ -198,9 +198,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars
 					.Select( geometry => geometry.Type )
 					.Max( s => SearchUtils.GetEstimatedSize( s.ToString() ) );
 
-				// Holds zero or a negative difference per axis, so subtracting half of it from the
+				// Holds zero or a positive difference per axis, so subtracting half of it from the
 				// position keeps the rect centred.
-				var boundsMin = new Vector2( rect.width - Mathf.Max( estimatedWidth, rect.width ), rect.height - Mathf.Max( estimatedWidth, rect.height) );
+				var boundsMin = new Vector2( Mathf.Max( estimatedWidth, rect.width ) - rect.width, Mathf.Max( estimatedWidth, rect.height) - rect.height );
 				rect.size += boundsMin;
 				rect.position -= boundsMin * 0.5f;
 				
