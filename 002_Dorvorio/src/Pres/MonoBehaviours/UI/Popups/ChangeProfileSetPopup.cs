@@ -201,11 +201,13 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups
         }
         
         /// <summary>
-        /// Leaves the move button state as it is; only Clear disables it.
+        /// Hides and disables the move button, since no target set remains selected.
         /// </summary>
         private void ClearSelection()
         {
             _selectedProfileSet = null;
+            _moveButton.interactable = false;
+            _moveButton.gameObject.SetActive(false);
             _WarningText.gameObject.SetActive(false);
             _selectedProfileSetText.text = "-- select ProfileSet --";
             _warningIcon.gameObject.SetActive(false);
