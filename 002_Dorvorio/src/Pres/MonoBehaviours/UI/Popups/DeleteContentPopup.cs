@@ -90,11 +90,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups
 			
 			_header.text = "Delete data source:";
 
-			_deleteContentPreview.InitDataSource(dataSource);
-			// Set after InitDataSource, because the preview's init clears its own handlers; the
-			// sub-layer rows then copy OnMoveAllObjects from the preview, so on this path they
-			// receive whatever value it held before this line.
+			// Set before InitDataSource, because the sub-layer rows copy OnMoveAllObjects from the
+			// preview during its init.
 			_deleteContentPreview.OnMoveAllObjects = MoveObjects;
+			_deleteContentPreview.InitDataSource(dataSource);
 
 			OnDelete = () => Singleton<DataManager>.Instance.DeleteDataSourceAndAllContent(dataSource);
 		}
