@@ -142,9 +142,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups.Filters
             foreach (var filterQuery in filter.FilterQueries)
             {
                 // A query with no value that is not the "INITIAL" one gets the content type of the
-                // filter's data type. First throws if no attribute has that data type.
+                // filter's data type, if an attribute has that data type.
                 if (filterQuery.Query.LogicalOperator != "INITIAL" && filterQuery.Query.Value == null &&
-                    FilterManager.Instance.AdvancedFilterAttributes.Any())
+                    FilterManager.Instance.AdvancedFilterAttributes.Any(x => x.FilterDataType == filter.DataType.ToString()))
                 {
                     var contentTypeForFilter = FilterManager.Instance.AdvancedFilterAttributes
                         .First(x => x.FilterDataType == filter.DataType.ToString()).FilterContentType;
