@@ -37,6 +37,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups.Filters
         public Action<bool> OnDataLoaded;
 
         private bool _baseInited;
+        private DataType _dataType;
 
         public override void InitBase()
         {
@@ -76,12 +77,20 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups.Filters
             SetVisible(data.IsVisibleInPanel, false);
             SetTheme(ApplicationSettings.Theme.UiStyle);
 
-            // A new handler is added on every Init and is never removed, so a reused row piles up
-            // handlers bound to older data.
-            ContentManager.Instance.OnLoadedDataSourcesUpdated += () =>
-            {
-                SetInteractable(data.Filter.DataType);
-            };
+            // One handler per row; it follows the data type of the latest Init.
+            _dataType = data.Filter.DataType;
+            ContentManager.Instance.OnLoadedDataSourcesUpdated -= HandleLoadedDataSourcesUpdated;
+            ContentManager.Instance.OnLoadedDataSourcesUpdated += HandleLoadedDataSourcesUpdated;
+        }
+
+        private void HandleLoadedDataSourcesUpdated()
+        {
+            SetInteractable(_dataType);
+        }
+
+        private void OnDestroy()
+        {
+            ContentManager.Instance.OnLoadedDataSourcesUpdated -= HandleLoadedDataSourcesUpdated;
         }
 
         public override void SetTheme(IUiStyle style)
