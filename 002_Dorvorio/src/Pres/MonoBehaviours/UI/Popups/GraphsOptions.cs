@@ -113,6 +113,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups
                 // most recent selection.
                 _prospectPlotSelectionInputPopup.AddTrigger(xProspectAttributeEventTrigger, () =>
                 {
+                    _changeAxisAttributeAction = action;
                     SetupTriggersForMultipleAttributesButtons(selectedValueX, possibleAttributesGraph, "x");
                 });
 
@@ -126,6 +127,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups
 
                 _prospectPlotSelectionInputPopup.AddTrigger(yProspectAttributeEventTrigger, () =>
                 {
+                    _changeAxisAttributeAction = action;
                     SetupTriggersForMultipleAttributesButtons(selectedValueY, possibleAttributesGraph, "y");
                 });
 
