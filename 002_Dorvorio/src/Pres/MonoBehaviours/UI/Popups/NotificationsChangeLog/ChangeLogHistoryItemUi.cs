@@ -68,7 +68,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups.NotificationsChangeLog
                 attrItem.Init(dataType, change);
                 // Pooled lines are reparented here because the pool's return action moves them
                 // back under the popup's layout.
-                attrItem.RectTr.SetParent(RectTr);
+                attrItem.RectTr.SetParent(_attributesLayout);
                 attrItem.gameObject.SetActive(true);
                 
                 _activeAttributeItems.Add(attrItem);
