@@ -228,6 +228,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups.Permissions
             }
 
             DirtyAvailableUsersLayout();
+
+            if (_permissionLoader != null && _permissionLoader.HasPermissionsLoaded)
+            {
+                SyncPermissions();
+            }
         }
 
         /// <summary>
@@ -391,6 +396,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups.Permissions
             {
                 addedState = isAdded? AddedState.Added : AddedState.PendingRemoved;
                 uiModel.AddedState.Value = addedState;
+                // Removing queues the removal of the existing permission; adding again restores it.
+                if (TryGetActivePermissionByPermissionInfo(info, out var permission))
+                {
+                    SetPermissionStatePending(permission, !isAdded);
+                }
             }
             
             if (isAdded)
