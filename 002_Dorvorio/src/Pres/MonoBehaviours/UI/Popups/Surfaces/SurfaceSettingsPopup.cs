@@ -238,7 +238,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups.Surfaces
         {
             // The stored Scale is the shading factor, not the slider percentage; it is converted
             // back to a 0-100 value for display.
-            var scale = InvertClampDepthValues(_surfaceObject2D.SurfacePopupUserSettings.Scale);
+            var scale = Mathf.RoundToInt(InvertClampDepthValues(_surfaceObject2D.SurfacePopupUserSettings.Scale));
             
             _hillshadeStrengthSlider.RangeSlider.MinValueInputField.text = scale.ToString(CultureInfo.InvariantCulture);
 
@@ -299,7 +299,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups.Surfaces
             
             // The current label is read before ClearOptions so the same band count can be selected
             // again if it is still offered.
-            var selectedOption = _labeledDropDownDepthInterval.DropdownTmp.options[_labeledDropDownDepthInterval.DropdownTmp.value].text;
+            // An empty list, left by an earlier narrow range, has no current label.
+            var selectedOption = _labeledDropDownDepthInterval.DropdownTmp.options.Count > 0
+                ? _labeledDropDownDepthInterval.DropdownTmp.options[_labeledDropDownDepthInterval.DropdownTmp.value].text
+                : null;
             
             _labeledDropDownDepthInterval.DropdownTmp.ClearOptions();
 
@@ -367,7 +370,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups.Surfaces
 
             // _depthRangeValue holds every enum name, so the dropdown index maps to the right name
             // only while the filtered options start at the first enum entry.
-            Enum.TryParse(_depthRangeValue[_labeledDropDownDepthInterval.DropdownTmp.value], true,
+            Enum.TryParse(_depthRangeValue[Mathf.Max(0, _labeledDropDownDepthInterval.DropdownTmp.value)], true,
                 out SurfaceObject2D.ColorsRange value);
 
             _surfaceObject2D.OnDepthValueChanged((int)value, minMaxDepth);
@@ -559,9 +562,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups.Surfaces
             var diff = Mathf.Abs(maxValue - minValue) / _contoursMaxDivisions;
             // If the span divided by 50 is above 50, the minimum is capped at 50.
             var min = diff > _contoursMaxDivisions ? _contoursMaxDivisions : Mathf.Max(1, Mathf.FloorToInt(diff));
-            // The maximum is taken from the absolute value of the deepest value alone, not from
-            // the span.
-            ClampInputField(_contoursInputField, min, Mathf.FloorToInt(Mathf.Abs(maxValue)));
+            // The maximum is taken from the depth span.
+            ClampInputField(_contoursInputField, min, Mathf.FloorToInt(Mathf.Abs(maxValue - minValue)));
             
             int.TryParse(_contoursInputField.text, NumberStyles.Integer, CultureInfo.InvariantCulture, out var contoursDistance);
 
