@@ -223,9 +223,16 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups
                 return;
             }
 
-            // sprite is dereferenced here, so a null sprite throws when a sprite is already held.
-            if (Sprite != null && sprite.texture.width <= Sprite.texture.width)
+            // A null sprite is ignored when a sprite is already held.
+            if (Sprite != null && (sprite == null || sprite.texture.width <= Sprite.texture.width))
             {
+                // The rejected sprite was never handed out, so its texture goes with it.
+                if (sprite != Sprite)
+                {
+                    if (sprite) UnityEngine.Object.Destroy(sprite.texture);
+                    TryDestroySprite(sprite);
+                }
+
                 return;
             }
 
@@ -301,6 +308,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups
             TryDestroySprite(Sprite);
             TryDestroySprite(_spriteHd);
             IsLoaded.Value = false;
+            CurrentLoadedResolution = default;
+            CurrentMaxResolution = default;
         }
     }
 }
