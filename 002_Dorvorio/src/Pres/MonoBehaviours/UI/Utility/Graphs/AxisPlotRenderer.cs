@@ -317,10 +317,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs
                 return;
             }
 
-            // Null stacks are dropped from rendering, but the flattened series list is built from
-            // the unfiltered input.
+            // Null stacks are dropped from rendering and from the flattened series list.
             _rawModels = stacks.Where(x => x != null).ToArray();
-            _rawSeries = stacks?.SelectMany(s => s.SubStacks)
+            _rawSeries = _rawModels.SelectMany(s => s.SubStacks)
                 .SelectMany(m => m?.Graphs)
                 .Where(gr => gr != null)
                 .ToArray();
