@@ -60,6 +60,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs
 
         private bool _baseInited;
         private bool _tryCloseSubscribed;
+        private bool _applyingTypedInput;
 
         /// <summary>
         /// Guarded so repeated Init calls never add the listeners a second time.
@@ -222,6 +223,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs
 
         private void SynchValueToInput()
         {
+            // While typed text is being applied, the fields keep what the user typed.
+            if (_applyingTypedInput) { return; }
             _fromValueInput.SetTextWithoutNotify($"{CurrentRange.From}");
             _toValueInput.SetTextWithoutNotify($"{CurrentRange.To}");
         }
@@ -245,7 +248,15 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs
             // without the text being changed.
             if (from < outerRange.From || to < outerRange.From || from > outerRange.To || to > outerRange.To) { return; }
 
-            SetRange(from, to, true);
+            _applyingTypedInput = true;
+            try
+            {
+                SetRange(from, to, true);
+            }
+            finally
+            {
+                _applyingTypedInput = false;
+            }
 
             // Typing into a field locks that end at the typed value.
             if (changedFrom)
