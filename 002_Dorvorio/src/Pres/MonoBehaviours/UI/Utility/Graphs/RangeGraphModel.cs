@@ -39,7 +39,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs
                 if (i == ranges.Length - 1)
                 {
                     // Try to make it be the same span as the second to last, so that it is visible
-                    var span = ranges[i - 1].DepthRange.Range();
+                    var span = i > 0 ? ranges[i - 1].DepthRange.Range() : 0;
                     // Example: if the last two points are at x 10 and 12, the last band runs 12 to
                     // 14.
                     ranges[i] = new Range(axisModel.Points[i].Name, new(point.Position.x, point.Position.x + span), point.Position.y, point.Color);
