@@ -282,10 +282,6 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs
                 }
             }
 
-            SetGraphPreset(AxisGraph);
-            AxisGraph.legend.hideLegend = !model.Settings.ShowLegend;
-            AxisGraph.legend.offset = -5f;
-
             // A two-series model named "Original" and "Remaining" is changed in place to
             // individually coloured stacked bars labelled by group, before splitting and labelling
             // read these fields.
@@ -299,12 +295,22 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs
                 model.Labeling = AxisGraphModel.LabelingType.Group;
             }
 
+            SetGraphPreset(AxisGraph);
+            AxisGraph.legend.hideLegend = !model.Settings.ShowLegend;
+            AxisGraph.legend.offset = -5f;
+
 
             // Grouped bars aligned by group, with more than one series, put each series after the
             // first on its own stacked graph instance; these are mirrored onto the first graph's
             // axes below.
             var splitByGroup = model.Type == AxisGraphModel.AxisType.GroupedBar &&
                                model.Align == AxisGraphModel.AlignType.Group && model.Graphs.Length > 1;
+            while (_axisGraphs.Count > 1)
+            {
+                Destroy(_axisGraphs[_axisGraphs.Count - 1].gameObject);
+                _axisGraphs.RemoveAt(_axisGraphs.Count - 1);
+            }
+
             if (!splitByGroup)
             {
                 PopulateGraph(AxisGraph, model.Graphs);
@@ -349,12 +355,13 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Graphs
 
             var positions = model.Graphs.SelectMany(g => g.Points).Select(p => p.Position).Distinct().ToArray();
             var xPositions = positions.Select(p => p.x).ToArray(positions.Length);
-            // Stacked bars are scaled to the largest per-series sum of y, and other types to the
-            // largest single y.
+            // Stacked bars are scaled to the largest sum of y across series at one x, and other
+            // types to the largest single y.
             float GetMaxY()
             {
                 return model.Type == AxisGraphModel.AxisType.StackedBar
-                    ? model.Graphs.Select(g => g.Points.Sum(p => p.Position.y)).Max()
+                    ? model.Graphs.SelectMany(g => g.Points).GroupBy(p => p.Position.x)
+                        .Select(grp => grp.Sum(p => p.Position.y)).Max()
                     : positions.Select(p => p.y).Max();
             }
 
