@@ -136,6 +136,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility
             // List height is set before any branch so both opening and closing sizes match the
             // current counts.
             _mapObjectList.RectTr.SetDeltaHeight(GetListHeight());
+            RectTr.DOKill();
 
             if (open)
             {
