@@ -87,10 +87,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility
             
             // Indicators must exist before the watchers below fire and before the first refresh.
             BaseInit();
-            // Loading and data changes only refresh the unsaved flag; the error flag waits for the
-            // next RefreshIndicators.
-            _isLoading.OnValueChanged += RefreshHasUnsavedChanges;
-            _hasData.OnValueChanged += RefreshHasUnsavedChanges;
+            // Loading and data changes refresh both the unsaved and the error flag.
+            _isLoading.OnValueChanged += RefreshIndicators;
+            _hasData.OnValueChanged += RefreshIndicators;
             RefreshIndicators();
             
             SetTheme(ApplicationSettings.Theme.UiStyle);
