@@ -339,7 +339,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Mineralogy
 
             public static MineralGroup TourmalineGroup => new MineralGroup(
                 "Tourmaline",
-                new[] { Dravite, DraviteSchorl, Elbaite, Elbaite },
+                new[] { Dravite, DraviteSchorl, Schorl, Elbaite },
                 ColorTools.ToUnityColor(0, 176, 80));
 
             public static MineralGroup GarnetGroup => new(Garnet, Almandine, Spessartine, Pyrope, Grossular, Andradite, Uvarovite);
