@@ -542,7 +542,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility
                 double min = parts.Length > 1 ? double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture) : 0;
                 double sec = parts.Length > 2 ? double.Parse(parts[2], System.Globalization.CultureInfo.InvariantCulture) : 0;
                 // Example: 12° 30' 36" gives 12 + 30/60 + 36/3600 = 12.51 degrees.
-                decimalDegrees = deg + min / 60.0 + sec / 3600.0;
+                decimalDegrees = Math.Abs(deg) + min / 60.0 + sec / 3600.0;
+                if (parts[0].StartsWith("-")) decimalDegrees = -decimalDegrees;
 
                 // Handle S/W (negative) and N/E (positive)
                 string hemisphere = parts[parts.Length - 1].ToUpperInvariant();
