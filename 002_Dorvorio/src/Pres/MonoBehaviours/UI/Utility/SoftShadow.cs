@@ -130,11 +130,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility
             var output = UnityEngine_Core_Utility.ListPool<UIVertex>.Get();
             vh.GetUIVertexStream(output);
 
+            var count = output.Count;
             for (var i = 1; i <= effectSteps; ++i)
             {
-                // Each pass processes the whole list, including the copies appended by earlier
-                // passes, so the vertex count doubles with every step.
-                ApplyShadow(output, effectColor, 0, output.Count, effectDistance, effectPosition, effectSteps, i);
+                // Each pass processes only the original vertices, which the previous pass moved
+                // to the end of the list, so one copy is added per step.
+                ApplyShadow(output, effectColor, output.Count - count, output.Count, effectDistance, effectPosition, effectSteps, i);
             }
 
             vh.Clear();
