@@ -64,7 +64,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility
             // given width.
             _textContentSizeFitter.horizontalFit = width ? ContentSizeFitter.FitMode.MinSize : ContentSizeFitter.FitMode.Unconstrained;
             _textContentSizeFitter.verticalFit = width ? ContentSizeFitter.FitMode.Unconstrained : ContentSizeFitter.FitMode.MinSize;
-            _text.enableWordWrapping = width;
+            _text.enableWordWrapping = true;
         }
 
         /// <summary>
