@@ -46,8 +46,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility {
 				// to a destroyed component.
 				_onDestroy += () => ApplicationSettings.OnSetTheme -= setThemeAction;
 				SetTheme(ApplicationSettings.Theme.UiStyle);
-				// SetTheme already calls UpdateSprite, but only before the theme sprites are
-				// assigned, so this second call shows them.
+				// SetTheme already calls UpdateSprite once the theme sprites are assigned; this
+				// second call keeps the sprite in step with the toggle state.
 				UpdateSprite();
 			} else {
 				UpdateSprite();
@@ -55,11 +55,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility {
 		}
 
 		public void SetTheme(IUiStyle style) {
-			UpdateSprite();
 			ComponentStyling.SetSelectableColors(Toggle, SelectableStyle.Icon);
 			// Runs before the null check below, so a missing target image throws here.
 			TargetImage.color = style.IconColor;
-			if (_usingCustomSprites) { return; }
+			if (_usingCustomSprites) { UpdateSprite(); return; }
 			_onSprite = style.UiIcons.CheckboxChecked;
 			_offSprite = style.UiIcons.CheckboxUnchecked;
 			if (!TargetImage) {
@@ -67,6 +66,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility {
 				return;
 			}
 			TargetImage.preserveAspect = true;
+			UpdateSprite();
 		}
 
 		public void RefreshSprites() {
