@@ -264,7 +264,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Tooltip
 			// Empty or null rows hide the tooltip instead of showing an empty frame.
 			if (!rows.HasContent())
 			{
-				SetTooltipActive(false);
+				HasActiveTooltip.Value = false;
 				return;
 			}
 
