@@ -58,14 +58,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility
       _videoPlayer.Prepare();
 
       //Wait until video is prepared
-      WaitForSeconds waitTime = new(5);
-
-      // This waits one five-second step at most and then breaks out, so the texture may be
-      // assigned before preparation has finished.
+      // This checks every frame until preparation has finished, so the texture is assigned
+      // only once it exists.
       while (!_videoPlayer.isPrepared)
       {
-        yield return waitTime;
-        break;
+        yield return null;
       }
 
       //Assign the Texture from Video to RawImage to be displayed
