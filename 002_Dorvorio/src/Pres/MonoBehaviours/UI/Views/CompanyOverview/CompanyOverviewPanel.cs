@@ -38,7 +38,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.CompanyOverview
 
         private ComparePanel _comparePanel;
 
-        private List<Transform> _tabs;
+        private List<Transform> _tabs = new List<Transform>();
 
         private bool _isInitialized;
 
