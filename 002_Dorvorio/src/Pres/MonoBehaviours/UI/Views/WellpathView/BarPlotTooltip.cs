@@ -338,8 +338,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
             {
                 // Cleared first so the earlier image isn't shown while the new sprite loads.
                 _image.Sprite = null;
-                images.TryGetUrlSprite(imageIndex, out var img);
-                img.GetSprite(sprite => _image.Sprite = sprite, Dorvorio.Pres.MonoBehaviours.UI.Popups.Resolution.Medium);
+                if (images.TryGetUrlSprite(imageIndex, out var img))
+                    img.GetSprite(sprite => _image.Sprite = sprite, Dorvorio.Pres.MonoBehaviours.UI.Popups.Resolution.Medium);
             }
         }
     }
