@@ -808,10 +808,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Graphs {
 				}
 			}
 			
-			// Parameters are set here, and the call below passes null, so SelectionParameters ends
-			// up as that null. The parameter legend text also falls back to its defaults.
+			// Parameters are set here, and the call below passes them on, so SelectionParameters
+			// and the parameter legend text keep the saved parameters.
 			SelectionParameters = model.Parameters;
-			SetSelection(_settingsSelectionCache.ToArray(), null);
+			SetSelection(_settingsSelectionCache.ToArray(), model.Parameters);
 
 			if (isUsingUnput) {
 				TryAssignInput();
