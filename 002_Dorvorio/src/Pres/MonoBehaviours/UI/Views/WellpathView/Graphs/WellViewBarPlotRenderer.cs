@@ -791,7 +791,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Graphs
                         if (_rangeModel != null)
                         {
                             DrawRangePlot(_rangeModel);
-                            if (_rangeModel.HasValues)
+                            if (_rangeModel.HasValues && _graphScaleCache.Count > 0)
                             {
                                 _scales[0].SetMaxScaleRange(FloatRange.One * _graphScaleCache.Max());
                             }
@@ -973,7 +973,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Graphs
                         {
                             _linePlotCache.Add(pos);
                         }
-                        _graphScaleCache.Add(pos.y);
+                        _graphScaleCache.Add(pt.Position.y);
 
                         // A valid point with no valid neighbour on either side would produce no
                         // line, so it is drawn as a square instead.
