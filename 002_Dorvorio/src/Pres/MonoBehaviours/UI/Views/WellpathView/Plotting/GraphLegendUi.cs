@@ -58,8 +58,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Plotting
             _legendUi.gameObject.SetActive(show && showLegend);
 
             // With more than two selected items the unit label moves out to the legend root; with
-            // two or fewer it overlays the selection legend.
-            if (show && selection.Length > 2)
+            // two or fewer it overlays the selection legend while that legend is shown.
+            if (!(show && showLegend) || selection.Length > 2)
             {
                 SetUnitLabelParent(RectTr);
             }
