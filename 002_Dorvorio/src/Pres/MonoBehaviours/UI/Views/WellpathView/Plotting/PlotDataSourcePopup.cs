@@ -196,6 +196,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Plotting
         }
 
         private readonly Dictionary<string, PlotDataSourceItemUi> _activeItems = new Dictionary<string, PlotDataSourceItemUi>();
+        private readonly List<PlotDataSourceItemUi> _unlabeledItems = new List<PlotDataSourceItemUi>();
 
         public void Init(PlotDataSourceModel[] sources)
         {
@@ -205,6 +206,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Plotting
             // so rows are never leaked or shown twice.
             _activeItems.Values.ReturnToPool(_itemPool);
             _activeItems.Clear();
+            foreach (var unlabeled in _unlabeledItems)
+                _itemPool.Return(unlabeled);
+            _unlabeledItems.Clear();
 
             foreach (var o in sources)
             {
@@ -217,6 +221,13 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Plotting
                 if (o.OnClick == null)
                 {
                     item.OnShowPlotSourcePopup = SetChildPopup;
+                }
+
+                // Rows without a label (separators) are kept in a separate list.
+                if (o.SourceLabel == null)
+                {
+                    _unlabeledItems.Add(item);
+                    continue;
                 }
 
                 // Rows are keyed by label, so two sources with the same label keep only the later
@@ -235,6 +246,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Plotting
         protected override void SetTheme2(IUiStyle style)
         {
             foreach (var itemUi in _activeItems.Values)
+            {
+                itemUi.SetTheme(style);
+            }
+            foreach (var itemUi in _unlabeledItems)
             {
                 itemUi.SetTheme(style);
             }
