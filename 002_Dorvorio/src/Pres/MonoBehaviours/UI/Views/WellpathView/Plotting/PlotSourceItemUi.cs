@@ -102,13 +102,16 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Plotting
             }
         }
 
+        private bool? _interactable;
+
         public bool Interactable
         {
-            get => _button.interactable;
+            get => _interactable ?? _button.interactable;
             set
             {
                 // A broken item is never clickable; the half alpha for label and icon follows the
                 // requested value even when broken.
+                _interactable = value;
                 _button.interactable = !IsBroken & value;
                 _label.SetAlpha(value ? 1 : .5f);
                 _icon.SetAlpha(value ? 1 : .5f);
