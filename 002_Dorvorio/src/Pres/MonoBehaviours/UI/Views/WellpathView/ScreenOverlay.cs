@@ -350,10 +350,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
             UpdateUpdate(CameraManager.Instance.CurrentViewType);
             
             
-            // The watcher's callback is replaced with the current OnSizeChanged delegate. Because
-            // delegates are immutable, the Refresh added on the next line does not reach this
-            // stored copy.
-            RectTr.EnsureComponent<RectTransformDimensionChangeWatcher>().OnDimensionsChanged = OnSizeChanged;
+            // The watcher's callback invokes OnSizeChanged at call time, so the Refresh added on
+            // the next line is reached as well.
+            RectTr.EnsureComponent<RectTransformDimensionChangeWatcher>().OnDimensionsChanged = () => OnSizeChanged?.Invoke();
             OnSizeChanged += Refresh;
 
             _sidePanel.Init();
@@ -378,7 +377,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 
         /// <summary>
         /// Plots are removed through copies of the lists, because removal changes the live lists
-        /// while they are being walked. The well's UiComponents entry itself stays in
+        /// while they are being walked. The well's UiComponents entry is then removed from
         /// _uiComponents.
         /// </summary>
         public void RemoveWell(WellpathViewer well)
@@ -395,6 +394,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
                     plot.Close();
             }
 
+            _uiComponents.Remove(well);
             _activeWellpathViewers.Remove(well);
             RefreshRelativeGraphOptions();
             SetHasContent(_activeWellpathViewers.Any());
