@@ -500,6 +500,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
             _isExpanded = expanded;
             
             float t = tween ? 0.2f : 0;
+            RectTr.DOKill();
             // The fader is shown only when the resize finishes, so the list never shows up inside
             // a box that is still too small. Hiding starts at once, below.
             RectTr.DOSizeDelta(new Vector2(Width, expanded ? _expandedHeight : _closedHeight), t)
