@@ -63,8 +63,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets.Composite
                 // CompositeItem, or the cast throws.
                 var available = target.GetAvailableData()
                     .FirstOrDefault().Value
-                    .Cast<CompositeItem>()
-                    .ToArray();
+                    ?.Cast<CompositeItem>()
+                    .ToArray() ?? new CompositeItem[0];
 
                 CheckForCombos(available);
                 _selectionInput.SetLayout(_itemCache.ToArray());
