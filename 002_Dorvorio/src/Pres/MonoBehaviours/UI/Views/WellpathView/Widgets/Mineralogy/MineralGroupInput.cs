@@ -133,7 +133,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets.Mineralogy
             }
             if (_scrollControllers) {
                 var scrollContolsActive = allowWrap ? false : childLength > _maxVisibleChildren;
-                _scrollControllers.gameObject.SetActive(false);
+                _scrollControllers.gameObject.SetActive(scrollContolsActive);
                 _gridLayout.cellSize = new Vector2(58, 18);
             }
 
