@@ -283,6 +283,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets.Mineralogy 
             // don't echo back into the target.
             SelectionInput.ClearEvents();
             SelectionInput.OnSelectionChanged += selection => _target.SetSelection(selection as Mineral[] ?? selection?.ToArray(), SelectionInput.SelectedLithotype.Name);
+            _selectionInput.OnSelectionChanged += ss => _clearButton.gameObject.SetActive(ss.Any());
             
             // A lithotype change resends the existing selection with the new lithotype name.
             SelectionInput.OnSelectedLithotypeChanged += lithotype => _target.SetSelection(_target.Selection, lithotype.Name);
