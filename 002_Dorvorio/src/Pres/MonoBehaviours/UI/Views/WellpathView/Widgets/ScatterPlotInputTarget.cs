@@ -217,7 +217,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets
             // Re-applies the current selection against the new source, so a selection whose type
             // no longer matches the source is dropped. For Organic and Gamma this keeps the
             // default just set above.
-            SetSelected(Selected, null);
+            SetSelected(Selected, SelectionParameters);
         }
         
         public void SetIsUserIndicator(bool isUser)
