@@ -764,7 +764,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Widgets
 					break;
 				default: throw new ArgumentOutOfRangeException(nameof(axis), axis, null);
 			}
-			bool parse = float.TryParse(stripWhitespace, NumberStyles.Float, CultureInfo.InvariantCulture, out var value);
+			bool parse = float.TryParse(stripWhitespace.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var value);
 			// Unparseable or empty text gives a scale of 0, and Redraw then stops before drawing
 			// because both maxima must be positive.
 			var newValue = parse ? Mathf.Abs(value) : 0;
