@@ -336,6 +336,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Widgets.ColorLegendWidget
                 var tintHeaderName = subLayer?.Name == null || mapSubLayer?.ColorableAttribute?.ActiveAttribute.ValueName == null
                     ? string.Empty
                     : subLayer.Name + " (" + mapSubLayer.ColorableAttribute.ActiveAttribute.ValueName + ")";
+                if (mapSubLayer.ColorableAttribute?.ActiveAttribute.ValueName == null)
+                {
+                    continue;
+                }
                 // Same section-name lookup as GetAllActiveAttributes, so the key matches the one
                 // in TintVisibleAttributes.
                 if (!_colorAttributeNames.TryGetValue(mapSubLayer.ColorableAttribute.ActiveAttribute.ValueName, out string colorSectionName))
