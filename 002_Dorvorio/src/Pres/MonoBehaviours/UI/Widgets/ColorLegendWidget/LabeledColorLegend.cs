@@ -33,6 +33,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Widgets.ColorLegendWidget
             }
             else
             {
+                _baseColor = new Color[2];
                 _baseColor[0] = color.Color;
                 _baseColor[1] = color.Color;
             }
