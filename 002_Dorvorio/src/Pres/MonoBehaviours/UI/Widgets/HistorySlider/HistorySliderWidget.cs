@@ -61,13 +61,21 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Widgets.HistorySlider {
         }
 
         public void UpdateFromDate(InputField input) {
-            // Only the year is used. Parsing throws FormatException on text that is not a date,
-            // and a bare year such as "1990" is not a date.
-            TimeSlider.minValue = DateFromString(input.text).Year;
+            // Only the year is used. A bare year such as "1990" is read directly; other text is
+            // parsed as a date, which throws FormatException on text that is not a date.
+            TimeSlider.minValue = YearFromString(input.text);
         }
 
         public void UpdateToDate(InputField input) {
-            TimeSlider.maxValue =  DateFromString(input.text).Year;
+            TimeSlider.maxValue =  YearFromString(input.text);
+        }
+
+        private int YearFromString(string inputText)
+        {
+            int year;
+            return int.TryParse(inputText, NumberStyles.Integer, CultureInfo.InvariantCulture, out year)
+                ? year
+                : DateFromString(inputText).Year;
         }
 
         private DateTime DateFromString(string inputText)
@@ -80,8 +88,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Widgets.HistorySlider {
         }
 
         private void MoveSliderButtonToCurrentYear() {
-            // Tweens the handle over 2 seconds, and every step of that tween fires onValueChanged.
-            TimeSlider.DOValue(_timeline.CurrentYear, 2f);
+            // Tweens the handle over 2 seconds without firing onValueChanged on each step.
+            DOTween.To(() => TimeSlider.value, v => TimeSlider.SetValueWithoutNotify(v), _timeline.CurrentYear, 2f)
+                .SetTarget(TimeSlider);
         }
 
         private void OnSliderValueChanged(float value) {
