@@ -51,6 +51,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Widgets.HoverInfoWidget
         [SerializeField]
         private TMP_Dropdown _dropdownTmp;
 
+        private List<Guid> _listedSurfaceIds = new List<Guid>();
+
         /// <summary>
         /// With no surface listed yet, it waits for the first OnSurfaceUpdated through Refresh,
         /// which unsubscribes itself once it has run.
@@ -60,9 +62,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Widgets.HoverInfoWidget
             AddOptionsToDropdown(new Guid[] { });
             if (_dropdownTmp.options.Count > 0)
             {
-                // Picks _surfaces[0] even when that surface was filtered out of the dropdown, so
-                // the legend can show a surface that is not among the options.
-                Init(DataManagerFactory.GetSurfaceManager()._surfaces[0].ContentId);
+                // Picks the first listed surface, so the legend matches the dropdown's first option.
+                Init(_listedSurfaceIds[0]);
             }
             else
             {
@@ -76,11 +77,16 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Widgets.HoverInfoWidget
         }
 
         /// <summary>
-        /// When the id does not resolve to a surface, the handlers, unit and colour bar are left as
-        /// they were, and only the no-surfaces text is hidden.
+        /// When the id does not resolve to a surface, the previous surface's handlers are removed,
+        /// the unit and colour bar are left as they were, and only the no-surfaces text is hidden.
         /// </summary>
         public void Init(Guid surfaceId)
         {
+            if (surfaceObject2D != null)
+            {
+                surfaceObject2D.GradientIndexChanged -= UpdateGradient;
+                surfaceObject2D.OnColorsRangeChanged -= ColorsRangeChanged;
+            }
             surfaceObject2D = DataManagerFactory.GetSurfaceManager().GetSurface(surfaceId);
             _surfaceId = surfaceId;
             if (surfaceObject2D != null)
@@ -183,6 +189,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Widgets.HoverInfoWidget
                 surfacesAndSublayers.TryAdd(surface.ContentId, surface.Name);
             }
             _dropdownTmp.AddOptions(surfacesAndSublayers.Values.ToList());
+            _listedSurfaceIds = surfacesAndSublayers.Keys.ToList();
 
 
             if (surfacesAndSublayers.Count > 0 && surfaceObject2D != null && surfaceObject2D.SurfaceClient != null)
@@ -216,13 +223,13 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Widgets.HoverInfoWidget
         }
 
         /// <summary>
-        /// The index is applied to the unfiltered _surfaces list, so it lines up with the option
-        /// only when no surface before it was skipped.
+        /// The index is applied to the listed surface ids, which are in the same order as the
+        /// options.
         /// </summary>
         private void OnDropdownValueChanged(int index)
         {
-            var surface = DataManagerFactory.GetSurfaceManager()._surfaces[index];
-            Init(surface.ContentId);
+            var surfaceId = _listedSurfaceIds[index];
+            Init(surfaceId);
         }
 
         private void UpdateGradient(int index)
@@ -366,9 +373,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Widgets.HoverInfoWidget
                 }
                 else
                 {
-                    // Colours are read in reverse, and since bars are added first, the top bar
-                    // gets the lowest value.
-                    var t = (float)colors[colors.Count - 1 - i];
+                    // Colour i pairs with label i, and since bars are added first, the top bar
+                    // gets the highest value.
+                    var t = (float)colors[i];
                     //initializes the colorbar with a normal color, based on the gradient
                     newSuRa.GetComponent<Image>().color = surfaceLegendTransform.GetComponent<SurfaceGradients>().gradient[gradientIndex].Evaluate(t);
 
