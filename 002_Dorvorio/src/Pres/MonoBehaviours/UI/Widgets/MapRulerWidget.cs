@@ -226,16 +226,15 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Widgets
                 rectTransforms[6].sizeDelta = new Vector2(mapBarScaler.x * 0.00f, mapBarScaler.y);
 
                 pixelValueInMeters = RulerExtensions.GeoSnaps[i];
-                // The snap value is converted here and again in the label below, so the shown
-                // number is converted twice.
-                pixelValueInMeters = Math.Round(RulerExtensions.ConvertTo(pixelValueInMeters, _currentUnit), 2);
+                // The snap value is already in the chosen unit, so it is only rounded here.
+                pixelValueInMeters = Math.Round(pixelValueInMeters, 2);
                 break;
             }
 
             outlineRectTransform.sizeDelta = new Vector2(MapBar1.sizeDelta.x + _outline * 2, MapBar1.sizeDelta.y + _outline);
             RulerText2.text = UnitNameLong[_currentUnit] ?? "";
 
-            RulerText.text = $"{Math.Round(RulerExtensions.ConvertTo(pixelValueInMeters, _currentUnit), 2)} " + UnitNameShort[_currentUnit];
+            RulerText.text = $"{Math.Round(pixelValueInMeters, 2)} " + UnitNameShort[_currentUnit];
         }
 
         void UpdateRuler2()
