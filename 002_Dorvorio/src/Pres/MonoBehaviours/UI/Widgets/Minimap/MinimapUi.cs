@@ -87,8 +87,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Widgets.Minimap
 
             _crosshairCanvas.DrawPath(new Vector2[] { new Vector2(1, centerRatio.y), new Vector2(bottomRightRatio.x, centerRatio.y) }, _crosshairStyle);
             _crosshairCanvas.DrawPath(new Vector2[] { new Vector2(0, centerRatio.y), new Vector2(topLeftRatio.x, centerRatio.y) }, _crosshairStyle);
-            _crosshairCanvas.DrawPath(new Vector2[] { new Vector2(centerRatio.x, 1), new Vector2(centerRatio.x, topLeftRatio.y) }, _crosshairStyle);
-            _crosshairCanvas.DrawPath(new Vector2[] { new Vector2(centerRatio.x, 0), new Vector2(centerRatio.x, bottomRightRatio.y) }, _crosshairStyle);
+            _crosshairCanvas.DrawPath(new Vector2[] { new Vector2(centerRatio.x, 1), new Vector2(centerRatio.x, Mathf.Max(topLeftRatio.y, bottomRightRatio.y)) }, _crosshairStyle);
+            _crosshairCanvas.DrawPath(new Vector2[] { new Vector2(centerRatio.x, 0), new Vector2(centerRatio.x, Mathf.Min(topLeftRatio.y, bottomRightRatio.y)) }, _crosshairStyle);
 
             CenterRatio = centerRatio;
 
