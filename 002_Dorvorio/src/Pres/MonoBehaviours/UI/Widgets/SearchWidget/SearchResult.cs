@@ -64,8 +64,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Widgets.SearchWidget
 
         public static Rect BoundsAround(Vector2dBounds points)
         {
-            Vector3 botLeft = MapManager.Instance.GeoToWorldPosition(new Vector2d(points.East, points.South));
-            Vector3 topRight = MapManager.Instance.GeoToWorldPosition(new Vector2d(points.West, points.North));
+            Vector3 botLeft = MapManager.Instance.GeoToWorldPosition(new Vector2d(points.South, points.West));
+            Vector3 topRight = MapManager.Instance.GeoToWorldPosition(new Vector2d(points.North, points.East));
 
             return Rect.MinMaxRect(botLeft.x, botLeft.z, topRight.x, topRight.z);
         }
