@@ -99,9 +99,9 @@ namespace Dorvorio.Pres.Presentations
         [CanBeNull]
         public Sprite GetImage()
         {
-            // Throws when no UrlSprite exists yet, for example after ClearImage or before the URL
-            // lookup has answered.
-            return _urlSprite.Sprite;
+            // Returns null when no UrlSprite exists yet, for example after ClearImage or before the
+            // URL lookup has answered.
+            return _urlSprite?.Sprite;
         }
 
         private void AssignImageUrl(string url)
