@@ -100,6 +100,7 @@ namespace Dorvorio.Pres.Surfaces
             Imgproc.findContours(binary, contours, hierarchy, Imgproc.RETR_TREE, Imgproc.CHAIN_APPROX_SIMPLE);
 
             // Filter out small contours
+            var allContours = contours;
             contours = FilterContoursByArea(contours, minAreaSize);
             
             var t = ConvertMatToTexture(binary);
@@ -112,7 +113,7 @@ namespace Dorvorio.Pres.Surfaces
                 
                 // Column 3 of the hierarchy row is the parent index; -1 marks an outermost
                 // contour, so holes and nested islands become no polygons or rings.
-                if ((int)hierarchy.get(0, i)[3] == -1)
+                if ((int)hierarchy.get(0, allContours.IndexOf(contour))[3] == -1)
                 {
                     polygons.Add(new Polygon(new List<LineString>
                     {
