@@ -186,7 +186,7 @@ namespace Dorvorio.Pres.Surfaces
 
         public void UpdateSurfacesListWithMapObject(Guid contentId, bool visible)
         {
-            var surface2D = GetSurface(contentId).SurfaceClient;
+            var surface2D = GetSurface(contentId)?.SurfaceClient;
             if (surface2D == null)
                 return;
 
@@ -312,11 +312,11 @@ namespace Dorvorio.Pres.Surfaces
                     // bodies pass through only when shorter than 300 characters, otherwise the
                     // message is empty.
                     string errorResult = "";
-                    if(res.DataAsText.ToString().Equals("The page was not displayed because the request entity is too large."))
+                    if(res != null && res.DataAsText.ToString().Equals("The page was not displayed because the request entity is too large."))
                     {
                         errorResult = "File size exceeds limits (max 100mb)";
                     }
-                    else if(res.DataAsText.ToString().Length < 300)
+                    else if(res != null && res.DataAsText.ToString().Length < 300)
                     {
                         errorResult = res.DataAsText.ToString();
                     }
@@ -404,7 +404,7 @@ namespace Dorvorio.Pres.Surfaces
                 SessionManager.Instance.WebClient.SurfaceHillShadeFromGdalZip(decodedRawBytes, surface2D, surface2D.GeodeticDatum,
                     (req, res) =>
                     {
-                        if (res.IsSuccess)
+                        if (res.IsNonNullAndSuccess())
                         {
                             var base64Result = JsonConvert.DeserializeObject<Dictionary<string, string>>(res.DataAsText)["result"];
 
@@ -598,7 +598,7 @@ namespace Dorvorio.Pres.Surfaces
                 SessionManager.Instance.WebClient.ConvertSurfaceRawContoursZip(surfaceClient, interval, surfaceClient.GeodeticDatum,
                     (request, response) =>
                     {
-                        if (response.IsSuccess)
+                        if (response.IsNonNullAndSuccess())
                         {
                             var base64Result = JsonConvert.DeserializeObject<Dictionary<string, string>>(response.DataAsText);
 
@@ -643,7 +643,7 @@ namespace Dorvorio.Pres.Surfaces
             SessionManager.Instance.WebClient.ConvertSurfacePngContoursZip(decodedRawBytes, surfaceClient, interval, surfaceClient.GeodeticDatum,
                 (requestPng, responsePng) =>
                 {
-                    if (responsePng.IsSuccess)
+                    if (responsePng.IsNonNullAndSuccess())
                     {
                         var base64ResultPng = JsonConvert.DeserializeObject<Dictionary<string, string>>(responsePng.DataAsText)["result"];
 
@@ -790,7 +790,7 @@ namespace Dorvorio.Pres.Surfaces
         }
 
         public List<GeoJSON.Net.Feature.Feature> GetDrawingData(List<ISurface> surfaces) =>
-            _surfaces.Select(GetDrawingData).ToList();
+            surfaces.Select(GetDrawingData).ToList();
 
 
         public ISurface GetSurfaceById(Guid id)
@@ -817,7 +817,7 @@ namespace Dorvorio.Pres.Surfaces
 
             void ZipDataRequest(HTTPRequest rawDataReq, HTTPResponse rawDataRes)
             {
-                if (rawDataRes.IsSuccess)
+                if (rawDataRes.IsNonNullAndSuccess())
                 {
                     Debug.Log("Surface raw file saved Successfully with content id: " + thisSurface2D.ContentId.ToString());
                 }
@@ -882,7 +882,7 @@ namespace Dorvorio.Pres.Surfaces
             }
 
             // The surface record is written only after hillshade and heightmap come back. On
-            // failure here the save callback is never invoked.
+            // failure here the save callback reports failure.
             GetSurfaceTextureFromCloud(newSurface2D, (meta, success) =>
             {
                 if (success)
@@ -894,6 +894,7 @@ namespace Dorvorio.Pres.Surfaces
                 else
                 {
                     Debug.LogError($"Surface heightmap and hillShade was not received with error message");
+                    callback?.Invoke(feature, false);
                 }
             });
         }
@@ -921,7 +922,7 @@ namespace Dorvorio.Pres.Surfaces
                     {
                         SessionManager.Instance.WebClient.SurfaceHillShadeFromGdalZip(decodedRawBytes, new SurfaceClient(newSurface2D), newSurface2D.GeodeticDatum, (request, response) =>
                         {
-                            if (response.IsSuccess)
+                            if (response.IsNonNullAndSuccess())
                             {
                                 var base64Result = JsonConvert.DeserializeObject<Dictionary<string, string>>(response.DataAsText)["result"];
 
@@ -1102,7 +1103,7 @@ namespace Dorvorio.Pres.Surfaces
                                 SessionManager.Instance.WebClient.DeleteContent(surfaceIdOnCosmos,
                                     (req3, res3) =>
                                     {
-                                        if (res3.IsSuccess)
+                                        if (res3.IsNonNullAndSuccess())
                                         {
                                             Debug.Log($"Surface Content deleted with a result of {res3?.StatusCode} {res3?.Message}.");
                                             ClearMapObject(mapObject);
@@ -1132,12 +1133,12 @@ namespace Dorvorio.Pres.Surfaces
         {
             Singleton<DataManager>.Instance.DeleteItemFromSublayer(mapObject.ContentId);
             SearchManager.GetManager().RemoveKeys(new List<MapObject> { mapObject });
-            // This throws KeyNotFoundException if the map object was never registered with the
-            // surface loader.
-            var surfaceObject = SurfaceObjectCollection[mapObject.ContentId];
+            // A map object never registered with the surface loader has no popup settings to
+            // remove here.
             // The user's saved popup settings for the surface are removed before the loader entry,
             // while the object is still reachable.
-            ApplicationSettings.UserPreferences.SurfaceSettingsCollection.RemoveSurfacePopupUserSetting(surfaceObject.SurfacePopupUserSettings);
+            if (SurfaceObjectCollection.TryGetValue(mapObject.ContentId, out var surfaceObject))
+                ApplicationSettings.UserPreferences.SurfaceSettingsCollection.RemoveSurfacePopupUserSetting(surfaceObject.SurfacePopupUserSettings);
             SurfaceObjectCollection.Remove(mapObject.ContentId);
             var surface2D = _surfaces.FirstOrDefault(item => item.ContentId.Equals(mapObject.ContentId));
             if (surface2D != null)
