@@ -83,6 +83,12 @@ namespace Dorvorio.Pres.Temp.Bing_News_demo
         {
             List<string> values = new List<string>();
 
+            if (response == null)
+            {
+                Debug.Log("Error");
+                return;
+            }
+
             // The client id value is discarded; only the header name is stored.
             if (response.Headers.TryGetValue("X-MSEdge-ClientID", out values))
             {
