@@ -514,12 +514,11 @@ namespace Dorvorio.Pres.Utils
 			{
 				var placeholder = inputField.placeholder.GetComponent<Text>();
 				placeholder.fontStyle = FontStyle.Normal;
-				// The size is first kept, then overwritten with fontSize two lines below, and the
-				// half alpha is reset by StyleTextCustomSize, so the placeholder ends up at full
-				// main font colour.
+				// The size is first kept, then overwritten with fontSize on the next line, and the
+				// half alpha is applied after StyleTextCustomSize so the placeholder stays faded.
 				placeholder.StyleTextKeepSize();
-				placeholder.color = placeholder.color.Alpha(0.5f);
 				placeholder.StyleTextCustomSize(fontSize);
+				placeholder.color = placeholder.color.Alpha(0.5f);
 				placeholder.raycastTarget = false;
 			}
 			
@@ -629,8 +628,8 @@ namespace Dorvorio.Pres.Utils
 		/// </summary>
 		public static void StyleUnderlinedInputField(this TMP_InputField inputField, IUiStyle style)
 		{
-			// The field keeps its current text size; the size argument of the overload it calls is
-			// not used by that overload.
+			// The field keeps its current text size, passed as the size argument of the overload
+			// it calls.
 			inputField.StyleUnderlinedInputField(style, inputField.textComponent.fontSize);
 		}
 		
@@ -639,9 +638,9 @@ namespace Dorvorio.Pres.Utils
 		/// </summary>
 		public static void StyleUnderlinedInputField(this TMP_InputField inputField, IUiStyle style, float fontSize)
 		{
-			inputField.textComponent.StyleTextKeepSize();
+			inputField.textComponent.StyleTextCustomSize(fontSize);
 			// The underline colour is half the alpha of the text colour just applied, so this must
-			// follow StyleTextKeepSize.
+			// follow StyleTextCustomSize.
 			inputField.targetGraphic.color = inputField.textComponent.color.Alpha(0.5f);
 
 			inputField.caretWidth = 1;
