@@ -46,8 +46,8 @@ namespace Dorvorio.Pres.Utils
             if (string.IsNullOrWhiteSpace(datumWkt))
                 return new ConversionInfo(32, "ED50", 23032);
 
-            // Normalize: uppercase + replace underscores
-            var normalized = datumWkt.ToUpperInvariant().Replace("_", " ");
+            // Normalize: uppercase + replace underscores + drop the TOWGS84 clause keyword
+            var normalized = datumWkt.ToUpperInvariant().Replace("_", " ").Replace("TOWGS84", " ");
 
             // 1) Check epsg / projection codes / keywords
             foreach (var (epsg, keywords) in KnownProjections)
