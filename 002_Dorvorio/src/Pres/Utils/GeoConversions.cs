@@ -45,7 +45,7 @@ namespace Dorvorio.Pres.Utils
             switch (viewMode)
             {
                 case ViewType.Map:
-                    return AppManagers.MapManager.Instance.GeoToWorldPosition(position);
+                    return AppManagers.MapManager.Instance.GeoToWorldPosition(new Vector2d(position.y, position.x));
                 case ViewType.Wellbore:
                     // position.y is passed as latitude and position.x as longitude, matching the
                     // (lon, lat) layout that TryParseLatLon produces.
@@ -473,7 +473,7 @@ namespace Dorvorio.Pres.Utils
             var xScale = scaleVec.x;
             var yScale = scaleVec.z;
             // Exact inverse of UtmToWorldPosition; a zero scale component would give infinities.
-            return new Vector3(worldPosition.x / xScale, worldPosition.z / yScale, worldPosition.y / xScale);
+            return new Vector3(worldPosition.x / xScale, worldPosition.z / xScale, worldPosition.y / yScale);
         }
 
         public static Vector3[] UtmToWorldPosition(Vector3[] utmPts)
