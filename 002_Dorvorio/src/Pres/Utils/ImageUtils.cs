@@ -37,7 +37,7 @@ namespace Dorvorio.Pres.Utils
             // drawing.
             yield return new WaitForEndOfFrame();
             var camera = CameraManager.Instance.ActiveCamera.Camera;
-            // A new RenderTexture is made on every call and is not released here.
+            // A new RenderTexture is made on every call and is released once the pixels are read.
             var renderTexture = new RenderTexture(width, height, 24);
             camera.targetTexture = renderTexture;
             var bytes = new Texture2D(width, height, TextureFormat.RGB24, false);
@@ -50,6 +50,8 @@ namespace Dorvorio.Pres.Utils
             camera.targetTexture = null;
             RenderTexture.active = null;
             renderTexture.DiscardContents();
+            renderTexture.Release();
+            UnityEngine.Object.Destroy(renderTexture);
             onFinished.Invoke(bytes);
         }
         public static Texture2D LoadThumbnailFromFile(string path)
