@@ -102,7 +102,7 @@ namespace Dorvorio.Pres.Utils
             }
 
             //Allow only one decimal mark of the culture
-            if (!hasDecimalSeparator)
+            if (!hasDecimalSeparator && addedChar != Negative)
             {
                 // A typed comma or full stop is swapped for the culture separator.
                 return (CultureDecimalSeparator); //If there is no decimal in the original, let user place one.
