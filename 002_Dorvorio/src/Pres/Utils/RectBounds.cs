@@ -47,7 +47,7 @@ namespace Dorvorio.Pres.Utils
         {
         }
 
-        public RectBounds(Rect rect) : this(rect.yMin, rect.xMin, rect.yMax, rect.xMax)
+        public RectBounds(Rect rect) : this(rect.yMax, rect.xMin, rect.yMin, rect.xMax)
         {
         }
 
