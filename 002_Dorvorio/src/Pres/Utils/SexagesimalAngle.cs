@@ -24,8 +24,6 @@ namespace Dorvorio.Pres.Utils
         {
             _axis = axis;
             Orientation = CoordinateConversions.Orientation(axis, angleInDegrees);
-
-            angleInDegrees = Math.Abs(angleInDegrees);
         
             // Force the angle to be on the range [-180, 180].
             while (angleInDegrees < -180.0)
