@@ -18,6 +18,8 @@ namespace Dorvorio.Pres.Utils
             // Reads from the current render target, so no other rendering may happen between this
             // and Gpu_scale.
             result.ReadPixels(r, 0, 0, true);
+            ReleaseActiveTarget();
+            result.Apply(true);
             return result;
         }
 
@@ -29,6 +31,7 @@ namespace Dorvorio.Pres.Utils
             // Update new texture
             tex.Reinitialize(width, height);
             tex.ReadPixels(r, 0, 0, true);
+            ReleaseActiveTarget();
             tex.Apply(true);
 
             return tex;
@@ -43,8 +46,8 @@ namespace Dorvorio.Pres.Utils
             src.Apply(true);
 
             //Using RTT for best quality and performance.
-            var rtt = new RenderTexture(width, height, 32);
-            // A new render target is made on every call and is not released here.
+            var rtt = RenderTexture.GetTemporary(width, height, 32);
+            // A temporary render target is taken on every call and is released by the caller.
             Graphics.SetRenderTarget(rtt);
 
             //Setup 2D matrix in range 0..1, so nobody needs to care about sized
@@ -53,6 +56,14 @@ namespace Dorvorio.Pres.Utils
             //Then clear & draw the texture to fill the entire RTT.
             GL.Clear(true, true, new Color(0, 0, 0, 0));
             Graphics.DrawTexture(new Rect(0, 0, 1, 1), src);
+        }
+
+        private static void ReleaseActiveTarget()
+        {
+            var rtt = RenderTexture.active;
+            RenderTexture.active = null;
+            if (rtt != null)
+                RenderTexture.ReleaseTemporary(rtt);
         }
     }
 }
