@@ -22,12 +22,12 @@ public class SpriteScaler : MonoBehaviour
     var sprite = spriteRenderer.sprite;
 
     // Calculate sprite dimensions in units
-    var currentWidthInUnits = sprite.texture.width / sprite.pixelsPerUnit;
-    var currentHeightInUnits = sprite.texture.height / sprite.pixelsPerUnit;
+    var currentWidthInUnits = sprite.rect.width / sprite.pixelsPerUnit;
+    var currentHeightInUnits = sprite.rect.height / sprite.pixelsPerUnit;
 
     // Calculate the scale needed to fit within the target size
     var scaleX = targetWidthInUnits / currentWidthInUnits;
-    // Example: a 360 px texture at 100 ppu is 3.6 units wide, so scale is 1.8 / 3.6 = 0.5.
+    // Example: a 360 px sprite at 100 ppu is 3.6 units wide, so scale is 1.8 / 3.6 = 0.5.
     var scaleY = targetHeightInUnits / currentHeightInUnits;
 
     // Use the smaller scale to ensure it fits within the target size
