@@ -25,6 +25,12 @@ namespace DG.Tweening
             return DOTween.Add(new ValueTweener<Color>(get, set, end, duration, Color.LerpUnclamped), target);
         }
 
+        /// <summary>Kills the tweens whose target is this component; returns how many.</summary>
+        public static int DOKill(this Component target, bool complete = false)
+        {
+            return DOTween.Kill(target, complete);
+        }
+
         /// <summary>Tweens the field of view.</summary>
         public static Tweener DOFieldOfView(this Camera target, float endValue, float duration)
         {

@@ -11,6 +11,13 @@ namespace DG.Tweening
             return t;
         }
 
+        /// <summary>Sets the object the tween belongs to, which DOTween.Kill(target) and DOKill find.</summary>
+        public static T SetTarget<T>(this T t, object target) where T : Tween
+        {
+            if (t != null) t.target = target;
+            return t;
+        }
+
         /// <summary>Called when the tween starts (after its delay).</summary>
         public static T OnStart<T>(this T t, TweenCallback action) where T : Tween
         {

@@ -290,6 +290,10 @@ namespace UnityEngine
             this.depth = depth;
         }
 
+        /// <summary>A render texture to hand back with ReleaseTemporary (a new one here: there is no pool).</summary>
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => new RenderTexture(width, height, depthBuffer);
+        public static void ReleaseTemporary(RenderTexture temp) { }
+
         /// <summary>The render texture that ReadPixels reads.</summary>
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
