@@ -69,7 +69,7 @@ namespace Dorvorio.Tests.Player
     /// docks below), a double click on a feature (its info panel), a saved prospect's info panel (its fields and side menu) and
     /// its data modal's rename, File > Import, the contour interval of a surface out of view, a right-click on a wellbore (the
     /// list under the pointer, its row's position and well view buttons), the well view's pie and scatter widgets, its wellpath
-    /// coloured by its welltops, the portfolio view, a surface saved by an earlier start (its zoom, settings, contours and info panel),
+    /// coloured by its welltops, the portfolio view (also of an asset with cash flow only), a surface saved by an earlier start (its zoom, settings, contours and info panel),
     /// and a drawn polygon's Edit shape (its first corner dragged, saved and stored).
     /// </summary>
     public class PlayerStartTests : IClassFixture<ApiServerFixture>
@@ -115,6 +115,10 @@ namespace Dorvorio.Tests.Player
             var fieldLayerId = Guid.NewGuid();
             Item(store, fieldId, "NpdField", "Field", $@"{{ ""type"": ""Feature"", ""geometry"": {{ ""type"": ""Polygon"", ""coordinates"": [ [ [3.5, 61.5], [3.8, 61.5], [3.8, 61.7], [3.5, 61.5] ] ] }},
   ""properties"": {{ ""ContentId"": ""{fieldId}"", ""ContentType"": ""NpdField"", ""DataType"": ""Field"", ""Name"": ""Frigg"" }} }}");
+            // A second field, out of view, whose only profile will hold cash flow and no production.
+            var (cashFieldId, cashFieldLayerId) = (Guid.NewGuid(), Guid.NewGuid());
+            Item(store, cashFieldId, "NpdField", "Field", $@"{{ ""type"": ""Feature"", ""geometry"": {{ ""type"": ""Polygon"", ""coordinates"": [ [ [5.5, 63.5], [5.8, 63.5], [5.8, 63.7], [5.5, 63.5] ] ] }},
+  ""properties"": {{ ""ContentId"": ""{cashFieldId}"", ""ContentType"": ""NpdField"", ""DataType"": ""Field"", ""Name"": ""Heimdal"" }} }}");
             // A prospect as a save through the program leaves it: its drawing feature and its raw record.
             var (prospectId, prospectLayerId) = (Guid.NewGuid(), Guid.NewGuid());
             Item(store, prospectId, "Prospect", "DrawingData.json", $@"{{ ""type"": ""Feature"", ""geometry"": {{ ""type"": ""Polygon"", ""coordinates"": [ [ [4.0, 59.6], [4.4, 59.6], [4.4, 60.0], [4.0, 59.6] ] ] }},
@@ -145,6 +149,8 @@ namespace Dorvorio.Tests.Player
     ""NumberOfObjects"": 1, ""DataTypeInfoDto"": {{ ""Type"": ""Wellbore"", ""Kind"": ""Visualizable"", ""ContentType"": ""NpdWellbore"" }}, ""SetInfos"": [], ""LayerContent"": [ ""{wellId}"" ] }},
     {{ ""ContentId"": ""{fieldLayerId}"", ""Name"": ""Fields"", ""Description"": """", ""NumberOfObjects"": 1,
     ""DataTypeInfoDto"": {{ ""Type"": ""Field"", ""Kind"": ""Visualizable"", ""ContentType"": ""NpdField"" }}, ""SetInfos"": [], ""LayerContent"": [ ""{fieldId}"" ] }},
+    {{ ""ContentId"": ""{cashFieldLayerId}"", ""Name"": ""Economic fields"", ""Description"": """", ""NumberOfObjects"": 1,
+    ""DataTypeInfoDto"": {{ ""Type"": ""Field"", ""Kind"": ""Visualizable"", ""ContentType"": ""NpdField"" }}, ""SetInfos"": [], ""LayerContent"": [ ""{cashFieldId}"" ] }},
     {{ ""ContentId"": ""{prospectLayerId}"", ""Name"": ""Prospects"", ""Description"": """", ""NumberOfObjects"": 1,
     ""DataTypeInfoDto"": {{ ""Type"": ""Prospect"", ""Kind"": ""Visualizable"", ""ContentType"": ""Prospect"" }}, ""SetInfos"": [], ""LayerContent"": [ ""{prospectId}"" ] }},
     {{ ""ContentId"": ""{surfaceLayerId}"", ""Name"": ""Saved tops"", ""Description"": """", ""NumberOfObjects"": 1,
@@ -152,7 +158,7 @@ namespace Dorvorio.Tests.Player
             // The user's last session had the layers loaded, so the start loads and draws them.
             Directory.CreateDirectory(Path.Combine(store, "prefs", "11"));
             File.WriteAllText(Path.Combine(store, "prefs", "11", "DataModalSettings.json"),
-                $@"{{ ""DataModalSettings"": {{ ""LoadedData"": {{ ""{sourceId}"": [ ""{layerId}"", ""{wellLayerId}"", ""{fieldLayerId}"", ""{prospectLayerId}"", ""{surfaceLayerId}"" ] }} }} }}");
+                $@"{{ ""DataModalSettings"": {{ ""LoadedData"": {{ ""{sourceId}"": [ ""{layerId}"", ""{wellLayerId}"", ""{fieldLayerId}"", ""{cashFieldLayerId}"", ""{prospectLayerId}"", ""{surfaceLayerId}"" ] }} }} }}");
             // and its map view over the features: zoom 7 at (2.5 E, 60.5 N), in world units of the map's Web Mercator square.
             File.WriteAllText(Path.Combine(store, "prefs", "11", "preferences.json"),
                 @"{ ""Preferences"": { ""Navigation"": { ""ViewType"": ""Map"", ""X"": 1013.89, ""Y"": 0, ""Z"": 1424.8, ""Zoom"": 7, ""HasValue"": true } } }");
@@ -332,6 +338,7 @@ namespace Dorvorio.Tests.Player
                 ((Button)PlayerStart.Get(UiManager.Instance.Canvases.MainCanvas.ModalsContainer, "_closeButton")).onClick.Invoke();
 
                 PortfolioViewPlotsAssetsAndSavedScenarios(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Fields").MapObjects.Single(), prospect);
+                PortfolioViewPlotsAnAssetWithCashFlowOnly(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Economic fields").MapObjects.Single());
                 SavedSurfaceZoomsSettingsAndInfoPanel(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Saved tops").MapObjects.OfType<GeologicalSurface>().Single());
                 // Last, as the edit view zooms onto the polygon.
                 PolygonCornerDraggedInEditShapeIsSaved(store);
@@ -418,6 +425,34 @@ namespace Dorvorio.Tests.Player
             SaveAndLoad("Phase case");
             Assert.True(PlayerLoop.RunUntil(() => Drawn("Cash flow a.t./Combined"), 20f));
             Assert.Equal(0, exceptions);
+        }
+
+        /// <summary>
+        /// A field whose only profile holds cash flow and no production: its "Open in Portfolio view" plots it on the Economics tab, the
+        /// only one with data, and nothing throws.
+        /// </summary>
+        private static void PortfolioViewPlotsAnAssetWithCashFlowOnly(MapObject field)
+        {
+            var portfolio = (PortfolioManager)DataManagerFactory.GetPortfolioManager();
+            var set = portfolio.CreateNewProfileSet("Economics", "");
+            var saved = 0;
+            portfolio.UploadProfileSet(set, (_, ok, __) => saved += ok ? 1 : 0);
+            var profile = new ProductionProfile(field.ReferenceDataType, field.ContentId, field.ReferenceDataType, field.NameRef, "RNB", "rnb.xlsx", "NodProfiles", "Economics", TimeUnit.Years,
+                CurrencyCode.NOK, CurrencyUnit.Millions, ResourceClass.Two, ProjectCategory.A, new AuditInfo("ann", DateTime.Now), Guid.NewGuid());
+            profile.AssignProfileSet(set);
+            profile.AddCashFlowValues(2030, 10, 50, 0, 0, 20, 40, 120, 40);
+            profile.AddCashFlowValues(2031, 12, 0, 0, 0, 25, 60, 140, 60);
+            portfolio.UploadProductionProfile(profile, (_, ok, __) => saved += ok ? 1 : 0);
+            Assert.True(PlayerLoop.RunUntil(() => saved == 2, 10f));
+
+            var exceptions = new List<string>();
+            Application.logMessageReceived += (text, _, type) => { if (type != LogType.Log && text.Contains("Exception")) exceptions.Add(text); };
+            field.GetOptions(true, (RectTransform)null).OfType<LabeledAction>().Single(r => r.Label == "Open in Portfolio view").CallAction();
+            var view = Object.FindObjectsOfType<PortfolioViewModal>(true).Single();
+            var plot = (AxisPlotRenderer)PlayerStart.Get(view, "_mainPlotRenderer");
+            Assert.True(PlayerLoop.RunUntil(() => view.gameObject.activeInHierarchy && plot.HasDrawnPlot, 20f), string.Join("\n", exceptions));
+            Assert.Equal(TabType.Economics, PlayerStart.Get(view, "_currentTab"));
+            Assert.Empty(exceptions);
         }
 
         /// <summary>
