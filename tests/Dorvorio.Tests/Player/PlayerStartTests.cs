@@ -340,6 +340,7 @@ namespace Dorvorio.Tests.Player
                 PortfolioViewPlotsAssetsAndSavedScenarios(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Fields").MapObjects.Single(), prospect);
                 PortfolioViewPlotsAnAssetWithCashFlowOnly(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Economic fields").MapObjects.Single());
                 SavedSurfaceZoomsSettingsAndInfoPanel(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Saved tops").MapObjects.OfType<GeologicalSurface>().Single());
+                ProspectOutlineImportedFromAFileReplacesIt(prospect);
                 // Last, as the edit view zooms onto the polygon.
                 PolygonCornerDraggedInEditShapeIsSaved(store);
             }
@@ -522,6 +523,38 @@ namespace Dorvorio.Tests.Player
             DoubleClick(centre + new Vector3(30, 70), 1);
             DoubleClick(centre + new Vector3(0, 120));
             Assert.True(PlayerLoop.RunUntil(() => Object.FindObjectsOfType<PolygonVisualizer>().Any(v => v.MapObject?.Layer == ToolsManager.Instance.PolygonsLayer), 5f));
+        }
+
+        /// <summary>
+        /// The prospect's menu > "View and edit data", the data modal's "Import shape" and a GeoJSON file picked whose first feature has
+        /// no polygon: with one polygon after it, Confirm is offered at once; with two, the second one's toggle. The confirmed polygon
+        /// becomes the outline.
+        /// </summary>
+        private static void ProspectOutlineImportedFromAFileReplacesIt(MapObject prospect)
+        {
+            var dataModal = UiManager.Instance.Canvases.MainCanvas.ModalsContainer.GetModal<ProspectDataModal>();
+            foreach (var (wests, pick) in new[] { (new[] { 4.05 }, 0), (new[] { 4.05, 4.1 }, 1) })
+            {
+                prospect.GetOptions(true, (RectTransform)null).OfType<LabeledAction>().Single(r => r.Label == "View and edit data").CallAction();
+                Assert.True(PlayerLoop.RunUntil(() => dataModal.IsOpen.Value, 10f));
+
+                using var dialog = new Dorvorio.Tests.Excel.SaveDialog("outline.geojson");
+                File.WriteAllText(dialog.Target, @"{ ""type"": ""FeatureCollection"", ""features"": [ { ""type"": ""Feature"", ""properties"": { ""Name"": ""Empty"" },
+  ""geometry"": { ""type"": ""MultiPolygon"", ""coordinates"": [] } }" + string.Concat(wests.Select(w => FormattableString.Invariant($@", {{ ""type"": ""Feature"",
+  ""properties"": {{ ""Name"": ""West {w}"" }}, ""geometry"": {{ ""type"": ""Polygon"", ""coordinates"": [ [ [{w}, 59.65], [4.35, 59.65], [4.35, 59.95], [{w}, 59.65] ] ] }} }}"))) + " ] }");
+                dataModal.Options.OfType<LabeledAction>().Single(r => r.Label == "Import shape").CallAction();
+                var window = (OverwritePolygonWindow)PlayerStart.Get(dataModal, "_overwritePolygonWindow");
+                if (wests.Length > 1)
+                {
+                    ((List<Toggle>)PlayerStart.Get(window, "_togglesPreview"))[pick].isOn = true;
+                }
+
+                Assert.True(window.Confirm.interactable, "confirm offered");
+                window.Confirm.onClick.Invoke();
+                PlayerLoop.Step(5);
+                var outline = Dorvorio.Pres.MapObjects.Geometry.LatLonPolygon.FromGeometry(prospect.Feature.Geometry).Single();
+                Assert.Equal(wests[pick], outline.Vertices.Min(v => v.x), 6);
+            }
         }
 
         /// <summary>
