@@ -6,9 +6,12 @@ using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.Core.PermissionHandling;
 using Dorvorio.Models.DataSourceLayer;
 using Dorvorio.Models.Permissions;
+using Dorvorio.Player;
 using Dorvorio.Pres.MonoBehaviours.UI.Popups.Permissions;
 using Dorvorio.Tests.Api;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 using SignedInSession = Dorvorio.Tests.Import.SignedInSession;
 using Xunit;
@@ -55,6 +58,41 @@ namespace Dorvorio.Tests.Permissions
             Assert.Equal(ShareLevel.Admin, permissions.ShareLevel);
             Assert.Contains(permissions.PermissionList, p => p.Type == ContentPermissionType.User && p.OwnerId == 12 && p.CanWrite && !p.IsAdmin);
             Assert.Contains(permissions.PermissionList, p => p.Type == ContentPermissionType.Tenant && !p.CanWrite);
+        }
+
+        [Fact]
+        public void TheSharePopupListsTheGrantsAndRemovesAUserPickedInItsSearchList()
+        {
+            var source = Singleton<DataManager>.Instance.CreateAndUploadNewDataSource(Guid.NewGuid(), "Shared", string.Empty, new List<SubLayerDto>());
+            Assert.True(ApiServerFixture.RunFramesUntil(() => _session.StoredItems(source.ContentId).Any()));
+            var granted = false;
+            SessionManager.Instance.WebClient.UserContentPermissions_Create(false, false, 12, source.ContentId, (_, res) => granted = res.IsSuccess);
+            Assert.True(ApiServerFixture.RunFramesUntil(() => granted));
+
+            // The share popup opened from a layer row: its first Init asks for the users, and the row hands over its
+            // permission loader, already loaded, before the users have come.
+            var loader = new PermissionLoader(source.ContentId, "Shared");
+            loader.Refresh();
+            Assert.True(ApiServerFixture.RunFramesUntil(() => loader.HasPermissionsLoaded));
+            var builder = ProgramUi.Builder();
+            var share = builder.AddToScene("Share", false, null, typeof(RectTransform), typeof(SharePermissionsInterface)).GetComponent<SharePermissionsInterface>();
+            builder.ActivateScene();
+            share.Init();
+            share.SetPermissions(loader, "Shared", source.ContentId, Array.Empty<Guid>(), true);
+            var loadingBar = (Component)PlayerStart.Get(share, "_loadingBar");
+            Assert.True(ApiServerFixture.RunFramesUntil(() => !loadingBar.gameObject.activeSelf));
+
+            // Ole's row in the search list: remove, then Save.
+            var searchList = (Component)PlayerStart.Get(share, "_availableShareItemsLayout");
+            UserPermissionPrefab oleRow = null;
+            Assert.True(ApiServerFixture.RunFramesUntil(() => (oleRow = searchList.GetComponentsInChildren<UserPermissionPrefab>()
+                .FirstOrDefault(r => r.GetComponentsInChildren<TMP_Text>(true).Any(t => t.text == ApiServerFixture.TwoTenantEmail))) != null));
+            ((Button)PlayerStart.Get(oleRow, "_removeButton")).onClick.Invoke();
+            var save = (Button)PlayerStart.Get(share, "_saveButton");
+            Assert.True(save.interactable);
+            save.onClick.Invoke();
+            Assert.True(ApiServerFixture.RunFramesUntil(() => !loadingBar.gameObject.activeSelf));
+            Assert.DoesNotContain(Load(source.ContentId).PermissionList, p => p.Type == ContentPermissionType.User && p.OwnerId == 12);
         }
 
         /// <summary>The content's permissions through its permission loader, as the share popup gets them.</summary>
