@@ -98,7 +98,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.ColorLegends
             if (color.StrippedColor.Length > 1)
                 _baseColor = color.StrippedColor;
             else
-                _baseColor[0] = _baseColor[1] = color.Color;
+                _baseColor = new[] { color.Color, color.Color };
 
             EnableUpdatedIndicator(AppManagers.Singleton<ColorManager>.Instance.ColorDataModalState != ColorDataModalState.ViewingLibrary);
             SetTint(1f, 1f, false);
