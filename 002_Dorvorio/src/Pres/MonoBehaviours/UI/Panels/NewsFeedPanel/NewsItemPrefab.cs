@@ -71,7 +71,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.NewsFeedPanel
         {
             newsItemData = data;
 
-            if (logo == null)
+            if (logo != null)
             {
                 logo.gameObject.SetActive(false);
             }
@@ -156,6 +156,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.NewsFeedPanel
             openLinkButton.onClick.AddListener(() => Application.OpenURL(newsItemData.link));
 
             SetTheme(ApplicationSettings.Theme.UiStyle);
+            ApplicationSettings.OnSetTheme -= OnThemeChanged;
             ApplicationSettings.OnSetTheme += OnThemeChanged;
         }
 
