@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Dorvorio.Core.DataLayer;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.IO.DataSources;
 using Dorvorio.Models.DataSourceLayer;
@@ -39,7 +40,14 @@ namespace Dorvorio.Tests.Layers
             }
             Assert.True(ApiServerFixture.RunFramesUntil(() => stored == 2), "stored");
             var dataManager = Singleton<DataManager>.Instance;
+            var written = 0;
+            Action<IEditableDataSource> onWritten = _ => written++;
+            dataManager.DataSourceUploaded += onWritten;
             var source = dataManager.CreateAndUploadNewDataSource(Guid.NewGuid(), "Rigs", string.Empty, new List<SubLayerDto>());
+            Assert.True(ApiServerFixture.RunFramesUntil(() => written > 0), "source created");
+            dataManager.DataSourceUploaded -= onWritten;
+            // A refresh that lists the source as it was must not take away the layer added before it is written.
+            dataManager.GetDataSources();
             dataManager.CreateSubLayerForDataSource(source, Guid.NewGuid(), "Platforms", string.Empty, DataType.Facility, default, "rigs.geojson", ids.ToList());
             // The stand-in reads every stored file for a list, so the source's own write is let finish first.
             Assert.True(ApiServerFixture.RunFramesUntil(() => _session.StoredItems(source.ContentId).Any(s => s["SubLayers"]?.Any() == true)), "source written");

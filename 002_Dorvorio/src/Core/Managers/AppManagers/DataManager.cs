@@ -153,6 +153,11 @@ namespace Dorvorio.Core.Managers.AppManagers
             {
                 _createdHere.Remove(dto.ContentId);
                 var dataSource = _dataSources.FirstOrDefault(d => d.ContentId.Equals(dto.ContentId));
+                // A listing older than a write made here (one in flight, or a reply that overtook it), or a change
+                // not yet written, leaves the local source as it is: its write brings the cloud to it.
+                if (dataSource != null && (dto.UpdatedOn < dataSource.UpdatedOn || _cloudJson.TryGetValue(dto.ContentId, out var written)
+                        && written != JsonConvert.SerializeObject(ToDto(dataSource))))
+                    continue;
                 if (dataSource != null)
                 {
                     dataSource.UpdateFromDto(dto);
