@@ -40,10 +40,11 @@ namespace Dorvorio.Tests.Layers
             }
             Assert.True(ApiServerFixture.RunFramesUntil(() => stored == 2), "stored");
             var dataManager = Singleton<DataManager>.Instance;
+            var sourceId = Guid.NewGuid();
             var written = 0;
-            Action<IEditableDataSource> onWritten = _ => written++;
+            Action<IEditableDataSource> onWritten = s => written += s.ContentId == sourceId ? 1 : 0;
             dataManager.DataSourceUploaded += onWritten;
-            var source = dataManager.CreateAndUploadNewDataSource(Guid.NewGuid(), "Rigs", string.Empty, new List<SubLayerDto>());
+            var source = dataManager.CreateAndUploadNewDataSource(sourceId, "Rigs", string.Empty, new List<SubLayerDto>());
             Assert.True(ApiServerFixture.RunFramesUntil(() => written > 0), "source created");
             dataManager.DataSourceUploaded -= onWritten;
             // A refresh that lists the source as it was must not take away the layer added before it is written.
