@@ -196,7 +196,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.FilterEditor
         {
             if (val == "") return;
             // The field text is written with the invariant culture, so it is parsed with it too.
-            var f = (float)(float)Convert.ToDecimal(val, CultureInfo.InvariantCulture);
+            var f = (float)Convert.ToDecimal(val, CultureInfo.InvariantCulture);
             // Values outside the slider bounds are ignored, and so is a change of 0.01 or less.
             if (!(f >= _inputFieldSlider.minValue) || !(f <= _inputFieldSlider.maxValue)) return;
             if (Math.Abs(f - _inputFieldSlider.value) > 0.01f)
