@@ -100,7 +100,7 @@ namespace Dorvorio.Startup
 
         public IMainLayerSettings GetDefaultMainLayerSettings(AbstractContent content)
         {
-            var ds = (IEditableDataSource)content.GetDataSource();
+            var ds = content.GetDataSource();
             int i = 0;
             var slSettings = new SubLayerSettings[ds?.SubLayerCount ?? 0];
             if (ds != null)
