@@ -60,8 +60,7 @@ namespace Dorvorio.Shared.Models.API.Content.Production
 		/// </summary>
 		public CashFlowValues ToNiceObject()
 		{
-			var values = new CashFlowValues(TimeValues, OpexValuesBase, CapexValuesBase, AbexValuesBase, ExpexValuesBase, TaxPayableValuesBase, PostTaxCashFlowValuesBase, RevenueValuesBase, SummaryValuesBase);
-			return values;
+			return new CashFlowValues(TimeValues, OpexValuesBase, CapexValuesBase, AbexValuesBase, ExpexValuesBase, TaxPayableValuesBase, PostTaxCashFlowValuesBase, RevenueValuesBase, SummaryValuesBase);
 		}
 	}
 }

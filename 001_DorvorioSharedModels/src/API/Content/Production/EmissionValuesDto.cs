@@ -36,8 +36,7 @@ namespace Dorvorio.Shared.Models.API.Content.Production
 		/// </summary>
 		public EmissionValues ToNiceObject()
 		{
-			var values = new EmissionValues(TimeValues, Co2DischargeTotal, NoxDischargeTotal);
-			return values;
+			return new EmissionValues(TimeValues, Co2DischargeTotal, NoxDischargeTotal);
 		}
 	}
 }

@@ -75,8 +75,7 @@ namespace Dorvorio.Shared.Models.API.Content.Production
 		/// </summary>
 		public ProductionValues ToNiceObject()
 		{
-			var values = new ProductionValues(TimeValues, OilValuesLow, OilValuesBase, OilValuesHigh, GasValuesLow, GasValuesBase, GasValuesHigh, CondensateValuesBase, NglValuesBase, WaterValuesBase, SummaryValuesBase);
-			return values;
+			return new ProductionValues(TimeValues, OilValuesLow, OilValuesBase, OilValuesHigh, GasValuesLow, GasValuesBase, GasValuesHigh, CondensateValuesBase, NglValuesBase, WaterValuesBase, SummaryValuesBase);
 		}
 	}
 }
