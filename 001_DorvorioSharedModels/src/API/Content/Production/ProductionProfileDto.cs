@@ -127,8 +127,7 @@ namespace Dorvorio.Shared.Models.API.Content.Production
 				auditInfo = AuditInfo.ToNiceObject();
 			}
 			// Guid.Parse throws if ContentId is null or not a GUID.
-			var profile = new ProductionProfile(ReferenceContentType, ReferenceContentId, ReferenceDataType, ReferenceContentName, Source, OriginalFileName, SheetName, Name, ParentSet, productionProfiles, cashFlowProfile, emissionProfile, timeUnit, currency, currencyUnit, resourceClass, projectCategory, auditInfo, Guid.Parse(ContentId));
-			return profile;
+			return new ProductionProfile(ReferenceContentType, ReferenceContentId, ReferenceDataType, ReferenceContentName, Source, OriginalFileName, SheetName, Name, ParentSet, productionProfiles, cashFlowProfile, emissionProfile, timeUnit, currency, currencyUnit, resourceClass, projectCategory, auditInfo, Guid.Parse(ContentId));
 		}
 
         #endregion Constructors

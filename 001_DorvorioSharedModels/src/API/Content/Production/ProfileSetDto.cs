@@ -87,8 +87,7 @@ namespace Dorvorio.Shared.Models.API.Content.Production
 				auditInfo = AuditInfo.ToNiceObject();
 			}
 
-			ProfileSet profileSet = new ProfileSet(Name, Description, ContentId, dataProvider, auditInfo);
-			return profileSet;
+			return new ProfileSet(Name, Description, ContentId, dataProvider, auditInfo);
 		}
 
 		#endregion Constructors
