@@ -49,7 +49,7 @@ namespace Dorvorio.Shared.Models.API.Content
             // Enum.Parse also accepts numeric strings, for example "2", even when no enum member
             // has that value.
             var dataTypeType = (DataType)Enum.Parse(typeof(DataType), this.ReferenceDataType);
-            var contentMetaData = new Internal.DataManagement.ContentMetaData(
+            return new Internal.DataManagement.ContentMetaData(
                 contentId: Guid.Parse(ContentId), 
                 contentType: ContentType, 
                 referenceDataType: dataTypeType, 
@@ -59,7 +59,6 @@ namespace Dorvorio.Shared.Models.API.Content
                 source: Source, 
                 type: Type, 
                 values: Values);
-            return contentMetaData;
         }
         
         public string ReferenceDataType { get; set; }
