@@ -378,14 +378,14 @@ namespace Dorvorio.Core.Managers.AppManagers
 
                 if (newLayout.FreeMovingPanels != null)
                 {
-                    foreach (var nfmp in newLayout.FreeMovingPanels)
+                    foreach (var freeMovingRef in newLayout.FreeMovingPanels)
                     {
-                        var (section, b) = GetUiBlock(nfmp.SectionRef, nfmp.Params);
+                        var (section, fromPool) = GetUiBlock(freeMovingRef.SectionRef, freeMovingRef.Params);
                         if (!(section is UiPanel uiPanel)) continue;
 
                         // A reused panel keeps its live position. Only newly created panels take
                         // the saved free-moving settings.
-                        if (!b) uiPanel.SetFreeMovingSetting(nfmp.LayoutSettings);
+                        if (!fromPool) uiPanel.SetFreeMovingSetting(freeMovingRef.LayoutSettings);
 
                         uiPanel.RefreshFreeMovingVisuals();
                         uiPanel.KeepPanelInsideWindow();
@@ -416,12 +416,12 @@ namespace Dorvorio.Core.Managers.AppManagers
 
                 if (newLayout.FreeMovingPanels != null)
                 {
-                    foreach (var nfmp in newLayout.FreeMovingPanels)
+                    foreach (var freeMovingRef in newLayout.FreeMovingPanels)
                     {
-                        var (section, b) = GetUiBlock(nfmp.SectionRef, nfmp.Params);
+                        var (section, fromPool) = GetUiBlock(freeMovingRef.SectionRef, freeMovingRef.Params);
                         if (!(section is UiPanel uiPanel)) continue;
 
-                        if (!b) uiPanel.SetFreeMovingSetting(nfmp.LayoutSettings);
+                        if (!fromPool) uiPanel.SetFreeMovingSetting(freeMovingRef.LayoutSettings);
 
                         uiPanel.RefreshFreeMovingVisuals();
                         uiPanel.KeepPanelInsideWindow();
@@ -496,7 +496,7 @@ namespace Dorvorio.Core.Managers.AppManagers
             for (int i = 0; i < children.Length; i++)
             {
                 var subSection = children[i];
-                var (section, b) = GetUiBlock(subSection.SectionRef, subSection.Params);
+                var (section, _) = GetUiBlock(subSection.SectionRef, subSection.Params);
 
                 // Ignore, Presentation, Search and a table whose settings fail all give null.
                 // Their slot is skipped, and emptyCounter does not advance for them.
