@@ -211,7 +211,7 @@ namespace Dorvorio.Startup {
             // ReSharper disable once UnusedVariable
             var colorManager = ColorManager.Instance;
             // ReSharper disable once UnusedVariable
-            var flagManager = TagsManager.Instance;
+            var tagsManager = TagsManager.Instance;
 
 
             MakeClusters();
