@@ -365,7 +365,7 @@ namespace Dorvorio.IO.ProductionProfiles
                 // 'A', so the result is "AD".
                 modulo = (dividend - 1) % 26;
                 columnName = Convert.ToChar(65 + modulo).ToString() + columnName;
-                dividend = (int)((dividend - modulo) / 26);
+                dividend = (dividend - modulo) / 26;
             }
             return columnName;
         }
