@@ -295,7 +295,7 @@ namespace Dorvorio.IO.Import.FileParsers
         {
             var fc = new FeatureCollection();
             var surfacePolygon = new Feature(
-                (MultiPolygon)((IMultiPolygonObject)Surface).GetMultiPolygon(),
+                Surface.GetMultiPolygon(),
                 Surface.SurfaceProperty);
             Surface.Domain = domain;
             Surface.GeodeticDatum = datum;
