@@ -57,7 +57,7 @@ namespace Dorvorio.IO.Import.FileParsers
         {
             // Always reports one valid polygon entry without opening the file. The real checks
             // happen in ParseSurfaceFile.
-            var result = new FileImportValidity
+            return new FileImportValidity
             {
                 NumberOfEntries = 1,
                 FilePath = {path},
@@ -66,8 +66,6 @@ namespace Dorvorio.IO.Import.FileParsers
                 CoordinateSystemWKT = "CoordinateSystem info missing.",
                 IsValid = true
             };
-
-            return result;
         }
 
 
