@@ -86,8 +86,7 @@ namespace Dorvorio.IO.ValueStorage
         
         public object GetObject(string key)
         {
-            var result = _inner.GetObject(key);
-            return result;
+            return _inner.GetObject(key);
         }
 
         public void SetObject(string key, object value)
@@ -98,14 +97,12 @@ namespace Dorvorio.IO.ValueStorage
 
         public string[] GetStringArray(string key)
         {
-            var result = _inner.GetStringArray(key);
-            return result;
+            return _inner.GetStringArray(key);
         }
         
         public string[] GetStringArray(string key, string[] defaultValue)
         {
-            var result = _inner.GetStringArray(key, defaultValue);
-            return result;
+            return _inner.GetStringArray(key, defaultValue);
         }
 
         public void SetStringArray(string key, string[] value)
