@@ -45,8 +45,7 @@ namespace Dorvorio.IO.utils
                     Sort();
                 }
 
-                var s = _myList[index];
-                return s;
+                return _myList[index];
             }
 
             set
