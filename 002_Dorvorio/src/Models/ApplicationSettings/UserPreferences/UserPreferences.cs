@@ -76,9 +76,7 @@ namespace Dorvorio.Models.ApplicationSettings.UserPreferences
             {
                 // Returns a copy, so callers cannot add to or remove from the internal list
                 // through this array.
-                var result = _layerSettings.ToArray(_layerSettings.Count);
-
-                return result;
+                return _layerSettings.ToArray(_layerSettings.Count);
             }
             set {}
         }
