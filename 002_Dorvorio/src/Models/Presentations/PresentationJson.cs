@@ -103,14 +103,13 @@ namespace Dorvorio.Models.Presentations
                 }
             }
 
-            var pres = new PresentationJson
+            return new PresentationJson
             {
                 ContentId = this.ContentId,
                 Name = this.Name,
                 Slides = parsedSlides,
                 AuditInfo = AuditInfo
             };
-            return pres;
         }
     }
 }
