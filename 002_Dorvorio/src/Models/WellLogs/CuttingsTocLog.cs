@@ -49,11 +49,11 @@ namespace Dorvorio.Models.WellLogs
         {
             // Text before the first "Depth" is the metadata block. Its first comma field must look
             // like "label: wellbore name", or the colon split at the next step throws.
-            var metadataShit = logRaw.Split(new[] { DepthKey }, System.StringSplitOptions.None)[0].Split(',');
+            var metadataFields = logRaw.Split(new[] { DepthKey }, System.StringSplitOptions.None)[0].Split(',');
             // The unit row is located by the first "meter", ignoring case.
             var meterIdx = logRaw.IndexOf("meter", System.StringComparison.OrdinalIgnoreCase);
 
-            var wellboreName = metadataShit[0].Split(':')[1].Trim();
+            var wellboreName = metadataFields[0].Split(':')[1].Trim();
             const string dataHeader = "Depth,TOC,Verified,,";
             const string metadataHeader = "meter,wt %,,,";
             // The file's own header is replaced by a fixed one, and a unit row the length of
