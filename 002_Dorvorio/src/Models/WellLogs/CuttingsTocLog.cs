@@ -73,11 +73,10 @@ namespace Dorvorio.Models.WellLogs
         /// </summary>
         public Dictionary<string, IEnumerable<IPlotItem>> GetAvailableData(PlotItemType plotItemType)
         {
-            var allColors = new Dictionary<string, IEnumerable<IPlotItem>>
+            return new Dictionary<string, IEnumerable<IPlotItem>>
             {
                 {"All", new[] {OrganicContent.Nuts}}
             };
-            return allColors;
         }
 
         public static PlotInputType[] TocInputTypes { get; } = {PlotInputType.SingleValue};
