@@ -34,10 +34,10 @@ namespace Dorvorio.Models.DataSourceLayer
             if (ReferenceEquals(null, other)) return false;
             if (ReferenceEquals(this, other)) return true;
             // Every sublayer's LayerContent must be non-null, or SelectMany throws.
-            var pointInYourAss = SubLayers.SelectMany(x => x.LayerContent).Count();
-            var pointInMyAss = other.SubLayers.SelectMany(x => x.LayerContent).Count();
+            var contentCount = SubLayers.SelectMany(x => x.LayerContent).Count();
+            var otherContentCount = other.SubLayers.SelectMany(x => x.LayerContent).Count();
             return ContentId.Equals(other.ContentId) && Name.Equals(other.Name) &&
-                   Description.Equals(other.Description) && pointInYourAss.Equals(pointInMyAss);
+                   Description.Equals(other.Description) && contentCount.Equals(otherContentCount);
         }
 
         public override bool Equals(object obj)
