@@ -24,8 +24,8 @@ namespace Dorvorio.IO.NOD.Wells{
             {
                 // UTF-8 is used both to encode the text and, by StreamReader's default, to decode
                 // it, so non-ASCII characters survive the round trip.
-                var ada = Encoding.UTF8.GetBytes(source);
-                var stream = new MemoryStream(ada);
+                var bytes = Encoding.UTF8.GetBytes(source);
+                var stream = new MemoryStream(bytes);
                     
                 var textFieldReader = new StreamReader(stream);
                 
