@@ -50,7 +50,7 @@ namespace Dorvorio.IO.LAS
                 values[key][rowIndex] = outD;
             }
 
-            var typeTypes = new Dictionary<string, string[]>();
+            var valuesString = new Dictionary<string, string[]>();
             for (var i = 0; i < properties.Length; i++)
             {
                 var item = properties[i];
@@ -66,12 +66,12 @@ namespace Dorvorio.IO.LAS
                         // assume string
                         var fasciesType = kvp.Value as string;
 
-                        if (!typeTypes.ContainsKey(kvp.Key))
+                        if (!valuesString.ContainsKey(kvp.Key))
                         {
-                            typeTypes.Add(kvp.Key, new string[properties.Length]);
+                            valuesString.Add(kvp.Key, new string[properties.Length]);
                         }
 
-                        typeTypes[kvp.Key][i] = fasciesType;
+                        valuesString[kvp.Key][i] = fasciesType;
 
                         continue;
                     }
@@ -121,7 +121,7 @@ namespace Dorvorio.IO.LAS
             // An empty depth unit makes the lookup use the Depth entry from D_unit.
             var unit = TryGetUnit("", units);
             // Uses -999.5 as the null value here, while LasReader defaults to -999.25.
-            return new GenericLog( String.Empty, well, -999.5 , units, values, typeTypes, String.Empty, unit);
+            return new GenericLog( String.Empty, well, -999.5 , units, values, valuesString, String.Empty, unit);
         }
 
         private UnitSystem TryGetUnit(string depthUnit, Dictionary<string, string> units)
