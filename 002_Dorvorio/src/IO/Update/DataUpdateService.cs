@@ -91,17 +91,17 @@ namespace Dorvorio.IO.Update {
                             foreach (var element in elements) {
                                 try {
                                     foreach (var requiredFormat in formatsToDownload) {
-                                        var wfrq = requiredFormat;
+                                        var fileExtension = requiredFormat;
                                         // Any format containing "excel" gets a .xls file
                                         // extension. The original format string is still what goes
                                         // into the URL.
                                         if (requiredFormat.Contains("excel")) {
-                                            wfrq = "xls";
+                                            fileExtension = "xls";
                                         }
                                         // Each element line is used as-is as the table name, both
                                         // in the URL and in the file name.
                                         var url = new Uri(string.Format(NPD_FACTPAGES_PARAM_URL, element, requiredFormat, thisIp));
-                                        var completeFileName = string.Format("{0}{1}.{2}", workDir, element, wfrq);
+                                        var completeFileName = string.Format("{0}{1}.{2}", workDir, element, fileExtension);
                                         // These calls run synchronously. The progress and
                                         // completion handlers only fire for async downloads, so
                                         // they stay silent here.
