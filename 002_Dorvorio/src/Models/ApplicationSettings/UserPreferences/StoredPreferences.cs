@@ -154,7 +154,7 @@ namespace Dorvorio.Models.ApplicationSettings.UserPreferences
           FilterSettings = FilterSettings?.ToNiceObject() ?? default,
           UiLayoutSettings = ui,
           MainPanelsIndividualLayoutSettings = MainPanelsIndividualLayoutSettings?.ToNiceObject(),
-          LayerSettings = LayerSettings?.Select(l => l.ToNiceObject() as IMainLayerSettings).ToArray(),
+          LayerSettings = LayerSettings?.Select(l => l.ToNiceObject()).ToArray(),
           ColorMappingCloudUserSettings = new WatchableList<ColorMappingCloudUserSetting>(ColorMappingUserSettings),
           SurfaceSettingsCollection = SurfaceSettingsCollection,
           KeepNotificationsOpen = KeepNotificationsOpen,
