@@ -134,9 +134,9 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
             var isImperial = ParseUoM(coreIntervalUnitOfMeasurement) == UnitSystem.Imperial;
             // Feet are converted so all core depths are in metres, for example 1000 ft becomes
             // about 304.8 m.
-            CoreIntervalTop = isImperial ? GeoConversions.FeetToMeters((float) coreIntervalTop) : coreIntervalTop;
+            CoreIntervalTop = isImperial ? GeoConversions.FeetToMeters(coreIntervalTop) : coreIntervalTop;
             CoreIntervalBottom =
-                isImperial ? GeoConversions.FeetToMeters((float) coreIntervalBottom) : coreIntervalBottom;
+                isImperial ? GeoConversions.FeetToMeters(coreIntervalBottom) : coreIntervalBottom;
         }
 
         public Core(NpdCoreDto dto) : this(dto.CoreNumber, 
