@@ -28,6 +28,6 @@ namespace Dorvorio.Pres.MapObjects.Geometry
         /// <summary>
         /// Reads x and z, so a vertex (3, 7, 5) gives (3, 5).
         /// </summary>
-        public IEnumerable<Vector2> ToVector2s() => Vertices.Select(x => new Vector2((float)x.x, (float)x.z));
+        public IEnumerable<Vector2> ToVector2s() => Vertices.Select(x => new Vector2(x.x, x.z));
     }
 }
