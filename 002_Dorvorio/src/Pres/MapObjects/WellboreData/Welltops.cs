@@ -43,8 +43,7 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
 					{
 						// The colour is looked up once from the ColorManager and then cached for
 						// the lifetime of this welltop.
-						Color color2 = (_color = ColorTools.ToUnityColor(Singleton<ColorManager>.Instance.GetWelltopColor(Name), 1f)).Value;
-						return color2;
+						return (_color = ColorTools.ToUnityColor(Singleton<ColorManager>.Instance.GetWelltopColor(Name), 1f)).Value;
 					}
 					return color.GetValueOrDefault();
 				}
