@@ -333,8 +333,7 @@ namespace Dorvorio.Pres.Attributes
             if (!mapObject.ColorableAttributeDict.Keys.Contains(ActiveAttribute.ValueName, StringComparer.OrdinalIgnoreCase))
                 return "";
             
-            var value = GetAttributeValue(mapObject.ColorableAttributeDict[ActiveAttribute.ValueName]);
-            return value;
+            return GetAttributeValue(mapObject.ColorableAttributeDict[ActiveAttribute.ValueName]);
 
         }
     }
