@@ -538,9 +538,7 @@ namespace Dorvorio.Pres.Input
             _raycastResultsCache.Clear();
             EventSystem.current.RaycastAll(pointerData, _raycastResultsCache);
 
-            var all = _raycastResultsCache.Select(r => r.gameObject).ToArray();
-
-            return all;
+            return _raycastResultsCache.Select(r => r.gameObject).ToArray();
         }
 
         private static Camera MainCamera => CameraManager.Instance.Camera;
