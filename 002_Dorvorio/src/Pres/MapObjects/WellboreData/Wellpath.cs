@@ -92,11 +92,11 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
 			_wellpath = rawData.WithDecimation(10.0);
 			for (int i = 0; i < _wellpath.X.Length; i++)
 			{
-				Vector3 vector = new Vector3((float)_wellpath.X[i], (float)_wellpath.Y[i], (float)_wellpath.Z[i]);
+				Vector3 point = new Vector3((float)_wellpath.X[i], (float)_wellpath.Y[i], (float)_wellpath.Z[i]);
 				// Points at exactly the origin are dropped.
-				if (vector != Vector3.zero)
+				if (point != Vector3.zero)
 				{
-					_points.Add(vector);
+					_points.Add(point);
 				}
 			}
 			// Delegate.Remove matches by target and method, so the handler added in UpdateData is
@@ -113,12 +113,12 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
 		private void InitializeWithStandardValues()
 		{
 			_wellpath = WellpathRaw.NoneExisting;
-			Vector3 item = Vector3.zero;
+			Vector3 origin = Vector3.zero;
 			// Placeholder vertical path from the origin down to -TD. For example, a TD of 2500
 			// gives the points (0,0,0) and (0,0,-2500).
-			Vector3 item2 = new Vector3(0f, 0f, (float)(-Wellbore.TD));
-			_points.Add(item);
-			_points.Add(item2);
+			Vector3 bottom = new Vector3(0f, 0f, (float)(-Wellbore.TD));
+			_points.Add(origin);
+			_points.Add(bottom);
 		}
 
 		/// <summary>
@@ -158,9 +158,9 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
 			{
 				return toSource.GetFirst();
 			}
-			int num = GetLowerIndex();
-			float value = FloatRange.RemapValue(new FloatRange((float)fromSource[num], (float)fromSource[num + 1]), FloatRange.One, (float)fromValue);
-			return FloatRange.RemapValue(FloatRange.One, new FloatRange((float)toSource[num], (float)toSource[num + 1]), value);
+			int lowerIndex = GetLowerIndex();
+			float value = FloatRange.RemapValue(new FloatRange((float)fromSource[lowerIndex], (float)fromSource[lowerIndex + 1]), FloatRange.One, (float)fromValue);
+			return FloatRange.RemapValue(FloatRange.One, new FloatRange((float)toSource[lowerIndex], (float)toSource[lowerIndex + 1]), value);
 		}
 	}
 }
