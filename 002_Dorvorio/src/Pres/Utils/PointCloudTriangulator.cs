@@ -41,9 +41,9 @@ namespace Dorvorio.Pres.Utils
         {
             // Assumes the first two points are grid neighbours, and needs at least two points. A
             // spacing of 10 gives 10·√2·1.1 ≈ 15.6, just over one cell diagonal.
-            var squareRoot2 = Vector3.Distance(points[0], points[1]);
+            var spacing = Vector3.Distance(points[0], points[1]);
 
-            return Mathf.Sqrt(squareRoot2 * squareRoot2 + squareRoot2 * squareRoot2) * 1.1f;
+            return Mathf.Sqrt(spacing * spacing + spacing * spacing) * 1.1f;
         }
 
         private static IEnumerable<Vector3> GroupOriginalPointsByTriangles(Vector3[] points3D, IEnumerable<Triangle> triangles)
