@@ -210,9 +210,9 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.MapTools
             label.text = $"{Math.Round(d, 3)} {RulerExtensions.UnitNameShort[_currentUnit]}";
 
             // Aims the label at the rightmost end of the segment so the text reads left to right.
-            Vector3 v3 = vert1.WorldPosition.x < vert2.WorldPosition.x ? vert2.WorldPosition : vert1.WorldPosition;
+            Vector3 rightEnd = vert1.WorldPosition.x < vert2.WorldPosition.x ? vert2.WorldPosition : vert1.WorldPosition;
 
-            label.transform.LookAt(v3, Vector3.forward);
+            label.transform.LookAt(rightEnd, Vector3.forward);
             label.transform.Translate(Vector3.up * BaseScale, Space.Self);
             label.transform.Rotate(new Vector3(0, -90, 0));
             label.transform.localScale = Vector3.one * BaseScale * 2;
