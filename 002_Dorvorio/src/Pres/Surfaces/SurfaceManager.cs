@@ -762,7 +762,7 @@ namespace Dorvorio.Pres.Surfaces
             return mesh;
         }
 
-    private void SurfaceLoadedSuccessfully(Texture2D heightMap, Texture2D hillShade, bool arg2, Guid id)
+    private void SurfaceLoadedSuccessfully(Texture2D heightMap, Texture2D hillShade, bool success, Guid id)
     {
         var surface = _surfaces.FirstOrDefault(item => item.ContentId.Equals(id));
 
