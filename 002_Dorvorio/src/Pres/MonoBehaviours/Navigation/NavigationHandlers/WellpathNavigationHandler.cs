@@ -95,13 +95,13 @@ namespace Dorvorio.Pres.MonoBehaviours.Navigation.NavigationHandlers
             {
                 return new RectD(Vector2d.zero, Vector2d.zero);
             }
-            var xMins = ActiveWellbores.Select(w => w.BoundingBox.LatLonCoordinate.Latitude).ToArray();
-            var yMins = ActiveWellbores.Select(w => w.BoundingBox.LatLonCoordinate.Longitude).ToArray();
+            var latitudes = ActiveWellbores.Select(w => w.BoundingBox.LatLonCoordinate.Latitude).ToArray();
+            var longitudes = ActiveWellbores.Select(w => w.BoundingBox.LatLonCoordinate.Longitude).ToArray();
 
-            var minLat = xMins.Min();
-            var maxLat = xMins.Max();
-            var minLon = yMins.Min();
-            var maxLon = yMins.Max();
+            var minLat = latitudes.Min();
+            var maxLat = latitudes.Max();
+            var minLon = longitudes.Min();
+            var maxLon = longitudes.Max();
 
             var min = new Vector2d(minLat, minLon);
             var max = new Vector2d(maxLat, maxLon);
