@@ -203,17 +203,17 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
 			_welltops.Clear();
 			// Values can hold either a bare array of welltops or an object with a "Stratigraphy"
 			// array. Both forms are tried in that order.
-			string text = source.Values.ToString();
-			WelltopDto[] array = null;
+			string json = source.Values.ToString();
+			WelltopDto[] parsed = null;
 			try
 			{
-				array = JsonConvert.DeserializeObject<WelltopDto[]>(text);
+				parsed = JsonConvert.DeserializeObject<WelltopDto[]>(json);
 			}
 			catch (Exception ex)
 			{
 				try
 				{
-					array = JsonConvert.DeserializeObject<WelltopDto[]>(JsonConvert.DeserializeObject<Dictionary<string, object>>(text)["Stratigraphy"].ToString());
+					parsed = JsonConvert.DeserializeObject<WelltopDto[]>(JsonConvert.DeserializeObject<Dictionary<string, object>>(json)["Stratigraphy"].ToString());
 				}
 				catch (Exception)
 				{
@@ -222,15 +222,15 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
 					Debug.LogError($"Failed parsing {Source} welltops. Tried 2 different parsing versions.\n{ex}");
 				}
 			}
-			WelltopDto[] array2 = array ?? new WelltopDto[0];
-			foreach (WelltopDto welltopDto in array2)
+			WelltopDto[] welltopDtos = parsed ?? new WelltopDto[0];
+			foreach (WelltopDto welltopDto in welltopDtos)
 			{
-				Welltop item = welltopDto.ToObject();
+				Welltop welltop = welltopDto.ToObject();
 				// Duplicates are those equal by value, meaning the same name, depths, thickness
 				// and level.
-				if (!_welltops.Contains(item))
+				if (!_welltops.Contains(welltop))
 				{
-					_welltops.Add(item);
+					_welltops.Add(welltop);
 				}
 			}
 			SortWelltops();
