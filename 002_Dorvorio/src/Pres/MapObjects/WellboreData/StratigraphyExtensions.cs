@@ -245,12 +245,12 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
 		/// </summary>
 		public static bool TryGetStratigraphyColor(this string name, out Color color)
 		{
-			string text = name.ToLower();
-			if (_copyColors.TryGetValue(text, out var value))
+			string lowerName = name.ToLower();
+			if (_copyColors.TryGetValue(lowerName, out var value))
 			{
 				name = value;
 			}
-			bool result = TryGetFromColors(text, out color);
+			bool result = TryGetFromColors(lowerName, out color);
 			if (!result)
 			{
 				RGB rgb = GetFirstWelltopColor(new string[3]
@@ -273,7 +273,7 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
 					color = ColorTools.ToUnityColor(rgb, 1f);
 				}
 			}
-			if (!result && _additionalColors.TryGetValue(text, out color))
+			if (!result && _additionalColors.TryGetValue(lowerName, out color))
 			{
 				result = true;
 			}
@@ -333,12 +333,12 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
 					// The cache is cleared only after a successful response. A failed request
 					// keeps the previously loaded colours.
 					Colors.Clear();
-					string[] array = getColorRgbsModelDto.result.Select((ColorRgbDto x) => x.Type).Distinct().ToArray();
-					foreach (string typeName in array)
+					string[] typeNames = getColorRgbsModelDto.result.Select((ColorRgbDto x) => x.Type).Distinct().ToArray();
+					foreach (string typeName in typeNames)
 					{
 						Dictionary<string, Color> dictionary = new Dictionary<string, Color>();
-						ColorRgbDto[] array2 = getColorRgbsModelDto.result.Where((ColorRgbDto x) => x.Type.Equals(typeName)).ToList().ToArray();
-						foreach (ColorRgbDto colorRgbDto in array2)
+						ColorRgbDto[] typeColors = getColorRgbsModelDto.result.Where((ColorRgbDto x) => x.Type.Equals(typeName)).ToList().ToArray();
+						foreach (ColorRgbDto colorRgbDto in typeColors)
 						{
 							string colorName = colorRgbDto.Name;
 							Color color = ColorTools.ToUnityColor(colorRgbDto.Color, 1f);
@@ -363,9 +363,8 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
 				if (res.IsSuccess)
 				{
 					Abbverations.Clear();
-					AbbreviationsDto[] array = JsonConvert.DeserializeObject<AbbreviationsDto[]>(res.GetDataModelResultToJsonString());
-					AbbreviationsDto[] array2 = array;
-					foreach (AbbreviationsDto abbreviationsDto in array2)
+					AbbreviationsDto[] abbreviationsDtos = JsonConvert.DeserializeObject<AbbreviationsDto[]>(res.GetDataModelResultToJsonString());
+					foreach (AbbreviationsDto abbreviationsDto in abbreviationsDtos)
 					{
 						// Add throws if the service returns two entries with the same Name, and
 						// the remaining entries are then skipped.
