@@ -175,7 +175,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
                 _scenario.PermissionLoader,
                 _scenario.Name,
                 _scenario.ContentId,
-                (ShareLevel)(int)(_scenario.PermissionLoader.Permissions?.ShareLevel ?? 0));
+                _scenario.PermissionLoader.Permissions?.ShareLevel ?? 0);
         }
         
         private void OptionsClicked()
