@@ -157,7 +157,7 @@ public class PresentationPreviewUi : MonoBehaviour, IPointerEnterHandler, IPoint
         if (_presentation == null) return;
         SharePopup.Clear();
         // With permissions not yet loaded the share level falls back to 0.
-        SharePopup.InitPermissions(_presentation.PermissionLoader, _presentation.Name, _presentation.ContentId, (ShareLevel)(_presentation.PermissionLoader.Permissions?.ShareLevel ?? 0));
+        SharePopup.InitPermissions(_presentation.PermissionLoader, _presentation.Name, _presentation.ContentId, _presentation.PermissionLoader.Permissions?.ShareLevel ?? 0);
     }
     private void OptionsClicked()
     {
