@@ -380,7 +380,7 @@ public class OwnershipUi : MonoBehaviour
         for (int i = 0; i < shares.Length; i++)
         {
             var share = shares[i];
-            pieItems[i] = new PieGraphModel.PieItem(share.CompanyName, (float)share.CompanyShare, share.CompanyColor);
+            pieItems[i] = new PieGraphModel.PieItem(share.CompanyName, share.CompanyShare, share.CompanyColor);
         }
         
         return new PieGraphModel(SerializablePieGraphModel.PieType.Coloured, pieItems) { HideLabels = true };
