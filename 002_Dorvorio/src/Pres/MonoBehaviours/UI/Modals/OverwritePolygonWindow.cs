@@ -146,7 +146,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
                             var polygonFeatures = newIFeatureCollection.Features.Where(f => LatLonPolygon.FromGeometry(f.Geometry).Length > 0).ToList();
                             if (_selectedGeometryIndex < polygonFeatures.Count)
                             {
-                                var feature = (Feature)polygonFeatures[_selectedGeometryIndex];
+                                var feature = polygonFeatures[_selectedGeometryIndex];
                                 SelectedIGeometryObject = feature.Geometry;
                             }
                         }
