@@ -54,8 +54,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
                 {
                     // New items are parented under this layout; reused items keep the parent they
                     // already had.
-                    var instance = Instantiate(_itemPrefab, RectTr);
-                    return instance;
+                    return Instantiate(_itemPrefab, RectTr);
                 },
                 // onTake:
                 _ => {},
