@@ -47,8 +47,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
             _itemPool = new Pool<ColorLegendItem>(
                 () =>
                 {
-                    var item = Instantiate(_itemPrefab, RectTr);
-                    return item;
+                    return Instantiate(_itemPrefab, RectTr);
                 },
                 (i) => {},
                 (i) => 
