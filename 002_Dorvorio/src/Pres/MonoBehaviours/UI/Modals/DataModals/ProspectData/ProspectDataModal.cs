@@ -240,9 +240,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
         {
             get
             {
-                var res = GetOptions();
-
-                return res?.ToArray();
+                return GetOptions()?.ToArray();
             }
         }
 
