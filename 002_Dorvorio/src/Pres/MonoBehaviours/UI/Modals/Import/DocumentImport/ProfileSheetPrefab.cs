@@ -113,16 +113,16 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.DocumentImport
             ComponentStyling.SetOptions(CurrencyUnitInput.DropdownTmp, System.Enum.GetNames(typeof(CurrencyUnit)));
             List<string> options = new List<string> { "EUR", "GBP", "NOK", "USD" };
             ComponentStyling.SetOptions(CurrencyInput.DropdownTmp, options);
-            List<TMP_Dropdown.OptionData> options2 = CurrencyUnitInput.DropdownTmp.options.OrderBy((TMP_Dropdown.OptionData option) => option.text).ToList();
-            CurrencyUnitInput.DropdownTmp.options = options2;
-            List<TMP_Dropdown.OptionData> options3 = CurrencyInput.DropdownTmp.options.OrderBy((TMP_Dropdown.OptionData option) => option.text).ToList();
-            CurrencyInput.DropdownTmp.options = options3;
+            List<TMP_Dropdown.OptionData> sortedCurrencyUnitOptions = CurrencyUnitInput.DropdownTmp.options.OrderBy((TMP_Dropdown.OptionData option) => option.text).ToList();
+            CurrencyUnitInput.DropdownTmp.options = sortedCurrencyUnitOptions;
+            List<TMP_Dropdown.OptionData> sortedCurrencyOptions = CurrencyInput.DropdownTmp.options.OrderBy((TMP_Dropdown.OptionData option) => option.text).ToList();
+            CurrencyInput.DropdownTmp.options = sortedCurrencyOptions;
             string currencyEnumMemberValue = profile.Currency.GetEnumMemberValue();
-            int num = CurrencyInput.DropdownTmp.options.FindIndex((TMP_Dropdown.OptionData option) => option.text == currencyEnumMemberValue);
-            CurrencyInput.DropdownTmp.value = num;
+            int currencyIndex = CurrencyInput.DropdownTmp.options.FindIndex((TMP_Dropdown.OptionData option) => option.text == currencyEnumMemberValue);
+            CurrencyInput.DropdownTmp.value = currencyIndex;
             string currencyUnitName = profile.CurrencyUnit.ToString();
-            int num2 = CurrencyUnitInput.DropdownTmp.options.FindIndex((TMP_Dropdown.OptionData option) => option.text == currencyUnitName);
-            CurrencyUnitInput.DropdownTmp.value = num2;
+            int currencyUnitIndex = CurrencyUnitInput.DropdownTmp.options.FindIndex((TMP_Dropdown.OptionData option) => option.text == currencyUnitName);
+            CurrencyUnitInput.DropdownTmp.value = currencyUnitIndex;
             CurrencyInput.DropdownTmp.onValueChanged.AddListener(delegate(int value)
             {
                 // The same int is cast to both enum types, so the value of one dropdown is also
