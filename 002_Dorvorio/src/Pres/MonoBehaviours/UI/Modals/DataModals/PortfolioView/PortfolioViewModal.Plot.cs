@@ -120,10 +120,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
 
             // Four selections per available tab, one for each Components.ListSelectionInput.SelectionType
             // value cast from 0 to 3; with three available tabs this adds twelve entries.
-            const int c = 4;
+            const int selectionTypeCount = 4;
             foreach (var t in _availableTabs)
             {
-                for (var j = 0; j < c; j++)
+                for (var j = 0; j < selectionTypeCount; j++)
                 {
                     var tab = t;
                     _savedPlotSelection.Add(new PlotSelection(tab, (Components.ListSelectionInput.SelectionType)j));
