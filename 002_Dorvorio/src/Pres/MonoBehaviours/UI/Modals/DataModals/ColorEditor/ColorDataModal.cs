@@ -590,10 +590,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
             AppManagers.Singleton<ColorDataModalServices>.Instance.SaveColorMapping(_newColorMapping);
         }
 
-        private void OnColorMappingSaved(bool obj)
+        private void OnColorMappingSaved(bool success)
         {
             _activeColorSectionOptionDrawer.SetDrawerLoading(false);
-            if (!obj)
+            if (!success)
             {
                 SetNotificationText(true, " There was an issue creating a color map for " +
                                           _newColorMapping.DataAttributeName + ". Please try again.");
@@ -785,10 +785,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
                 OnColorMappingUpdated;
         }
 
-        private void OnColorMappingUpdated(bool obj)
+        private void OnColorMappingUpdated(bool success)
         {
             _activeColorSectionOptionDrawer.SetDrawerLoading(false);
-            if (!obj)
+            if (!success)
             {
                 SetNotificationText(true, "There was an issue while updating " + _newColorMapping.Name + ".");
                 return;
@@ -1646,12 +1646,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
             }
         }
 
-        private void SelectAllMissingLegendItem(bool arg0)
+        private void SelectAllMissingLegendItem(bool isOn)
         {
             var items = Content.MissingColorGridLayout.GetActiveLegendItems()
                 .Select(item => item.GetLabelText()).ToList();
 
-            if (arg0)
+            if (isOn)
             {
                 //add element to new color mapping
                 foreach (var item in items)
@@ -1824,9 +1824,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
             Content.DisableInteractions.SetActive(!isLoaded);
         }
 
-        private void ToggleStackView(bool arg0)
+        private void ToggleStackView(bool isOn)
         {
-            OnToggleStackView?.Invoke(arg0);
+            OnToggleStackView?.Invoke(isOn);
         }
 
         private void ClearAttributeLayout()
@@ -1907,35 +1907,35 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
         }
 
 
-        private void OnColorRgbDeleted(ColorRGB obj)
+        private void OnColorRgbDeleted(ColorRGB colorRgb)
         {
             foreach (var item in Content.LibraryColorGridLayout.GetActiveLegendItems())
             {
                 // Deleted library items are hidden at once. The grid is then rebuilt from the
                 // preset list without them.
-                if (item.ColorRgbContentId.Equals(obj.ContentId))
+                if (item.ColorRgbContentId.Equals(colorRgb.ContentId))
                     item.gameObject.SetActive(false);
             }
 
 
             var preset = AppManagers.Singleton<ColorManager>.Instance.PresetRGBColor
-                .FirstOrDefault(item => Equals(item.ContentId, obj.ContentId));
+                .FirstOrDefault(item => Equals(item.ContentId, colorRgb.ContentId));
             if (preset != null)
             {
                 AppManagers.Singleton<ColorManager>.Instance.PresetRGBColor.Remove(preset);
             }
 
-            GenerateLibraryColorGrid(obj.Type);
+            GenerateLibraryColorGrid(colorRgb.Type);
         }
 
-        private void OnColorRgbUpdated(ColorRGB obj)
+        private void OnColorRgbUpdated(ColorRGB colorRgb)
         {
             // If the updated color's type names a stored mapping, only that grid is redrawn.
             // Otherwise the section menu is rebuilt.
-            if (ColorManager.PresetColorMappings.FirstOrDefault(item => string.Equals(item.DataAttributeName, obj.Type)) !=
+            if (ColorManager.PresetColorMappings.FirstOrDefault(item => string.Equals(item.DataAttributeName, colorRgb.Type)) !=
                 null)
             {
-                GenerateLibraryColorGrid(obj.Type);
+                GenerateLibraryColorGrid(colorRgb.Type);
                 return;
             }
 
