@@ -125,7 +125,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
 		/// Rebuilds the colour grid of the first drawer's active section: the library grid when the
 		/// flag is true, otherwise the single-mapping grid.
 		/// </summary>
-		private void ToggleStackView(bool obj)
+		private void ToggleStackView(bool isOn)
 		{
 			var firstItem = _activeItems.FirstOrDefault();
 			var activeColorSectionDrawer = firstItem.GetActiveColorSectionDrawer();
@@ -146,7 +146,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
 				return;
 			}
 			
-			if (obj)
+			if (isOn)
 			{
 				activeColorSectionDrawer.RefreshLibraryColorGrid(subOption.ColorMap.Mapping);
 			}
