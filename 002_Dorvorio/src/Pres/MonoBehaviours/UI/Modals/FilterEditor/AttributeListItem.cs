@@ -181,9 +181,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.FilterEditor
         /// Unchecks the row when its filter row is deleted elsewhere. The toggle listener then
         /// invokes OnDelete for the same id.
         /// </summary>
-        private void UpdateFilterAttributeToggle(Guid obj)
+        private void UpdateFilterAttributeToggle(Guid filterRowId)
         {
-            if (obj == Attribute.FilterRowId)
+            if (filterRowId == Attribute.FilterRowId)
                 _filterAttributeToggle.isOn = false; 
         }
 
