@@ -159,9 +159,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Preferences.Categories
             PlatformSpecificCodeSwitcher.ImportImage(LoadImageFromPath);
         }
 
-        private void SetNumberOfFiles(int obj)
+        private void SetNumberOfFiles(int count)
         {
-            _numberOfFilesToLoad = obj;
+            _numberOfFilesToLoad = count;
         }
 
         private void DirtyLogoSize()
