@@ -182,7 +182,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.FilterEditor
         
         
             // In edit mode the slider follows every keystroke rather than only the end of editing.
-            _singleSliderInputField.onValueChanged.AddListener(_ => SetSliderValue(_, editQueryParams, attr));
+            _singleSliderInputField.onValueChanged.AddListener(text => SetSliderValue(text, editQueryParams, attr));
 
             SetTheme(ApplicationSettings.Theme.UiStyle);
         }
