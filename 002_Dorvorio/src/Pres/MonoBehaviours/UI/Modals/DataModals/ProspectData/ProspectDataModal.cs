@@ -1295,12 +1295,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ProspectData
             {
                 ReservoirP1, TrapP2, ChargeP3, RetentionP4,
             };
-            // This is a product despite the name. For example, 0.8 * 0.5 * 0.6 * 0.9 = 0.216. Any
-            // NaN factor makes the product NaN, which the check below treats as a warning.
-            var sumOfCaseResources = ReservoirP1 * TrapP2 * ChargeP3 * RetentionP4;
+            // For example, 0.8 * 0.5 * 0.6 * 0.9 = 0.216. Any NaN factor makes the product NaN,
+            // which the check below treats as a warning.
+            var productOfCaseResources = ReservoirP1 * TrapP2 * ChargeP3 * RetentionP4;
 
-            if ((sumOfCaseResources) > 1 || sumOfCaseResources < 0 ||
-                double.IsNaN(sumOfCaseResources) ||
+            if ((productOfCaseResources) > 1 || productOfCaseResources < 0 ||
+                double.IsNaN(productOfCaseResources) ||
                 caseResources.Any(x => (x > 1 || x < 0)))
             {
                 _probabilityWarningIcon.gameObject.SetActive(true);
