@@ -38,10 +38,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
             var selectableTabber = GetComponent<SelectableTabber>();
             // Order of this array is the tab order between fields.
             selectableTabber.InitTabbing(new Selectable[] { _typeDropdown, _subjectInputField, _messageInputField, _submitButton });
-            selectableTabber.OnSubmit += ValidateForm;
+            selectableTabber.OnSubmit += SubmitForm;
 
 
-            _submitButton.onClick.AddListener(ValidateForm);
+            _submitButton.onClick.AddListener(SubmitForm);
             _cancelButton.onClick.AddListener(Cancel);
         }
 
@@ -59,10 +59,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
         }
 
         /// <summary>
-        /// Despite the name, no field is checked: enter on the last tabbed field and the submit
-        /// button both open the mail link straight away.
+        /// No field is checked: enter on the last tabbed field and the submit button both open the
+        /// mail link straight away.
         /// </summary>
-        private void ValidateForm()
+        private void SubmitForm()
         {
             string email = "support@company.example";
             string subject = MyEscapeURL(_subjectInputField.text);
