@@ -401,10 +401,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Ownership
                                 .Select(a => a.ReferenceContentName).ToList();
                             // This flag is true whenever any name is present, including exactly
                             // one.
-                            var biggerThanOne = notFetchedNames.Count > 0;
+                            var anyNotFetched = notFetchedNames.Count > 0;
 
                             var warningMessage =
-                                DorvorioApiClient.GetOwnerForAssetFailedMessage(biggerThanOne) + " " +
+                                DorvorioApiClient.GetOwnerForAssetFailedMessage(anyNotFetched) + " " +
                                 string.Join(", ", notFetchedNames) + ".";
 
                             var tooltip = new IconLabelPair(warningMessage);
@@ -562,10 +562,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Ownership
                     {
                         var notFetchedNames = validationResult.AssetsWithNoResponse
                             .Select(a => a.ReferenceContentName).ToList();
-                        var biggerThanOne = notFetchedNames.Count > 0;
+                        var anyNotFetched = notFetchedNames.Count > 0;
 
                         var warningMessage =
-                            DorvorioApiClient.GetOwnerForAssetFailedMessage(biggerThanOne) + " " +
+                            DorvorioApiClient.GetOwnerForAssetFailedMessage(anyNotFetched) + " " +
                             string.Join(", ", notFetchedNames) + ".";
                         
                         // Create tooltips
