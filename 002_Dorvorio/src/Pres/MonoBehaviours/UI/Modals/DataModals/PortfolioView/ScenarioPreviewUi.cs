@@ -191,8 +191,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView
                     new SubMenu("Share", _shareSprite,  _popups.GetPopup<SharePopup>, SetSharePopup),
                     new SubMenu("Rename", _editSprite,  _popups.GetPopup<RenameContentPopup>, popup =>
                     {
-                        var sharePopup = popup as RenameContentPopup;
-                        sharePopup.InitScenario(_scenario, _ =>
+                        var renamePopup = popup as RenameContentPopup;
+                        renamePopup.InitScenario(_scenario, _ =>
                         {
                             // Re-initialising rebinds the edit event and redraws the card with the
                             // new name.
