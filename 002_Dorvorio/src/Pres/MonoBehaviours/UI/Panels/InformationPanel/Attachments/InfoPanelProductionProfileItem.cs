@@ -167,7 +167,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments {
 			if (_productionProfileInfo.PermissionLoader?.Permissions != null) {
 				Func<ChangeProfileSetPopup> changeProfileSetPopupFunc = Popups.GetPopup<ChangeProfileSetPopup>;
 				var permissions = _productionProfileInfo.PermissionLoader.Permissions;
-				ShareLevel shareLevel = permissions == null ? (ShareLevel)0 : (ShareLevel)(int)permissions.ShareLevel;
+				ShareLevel shareLevel = permissions == null ? (ShareLevel)0 : permissions.ShareLevel;
 
 				_optionsCache.Add(new MenuRowText(name, MenuRowTextType.Header));
 
@@ -193,7 +193,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments {
 						// Permissions are read again when the submenu opens rather than reusing
 						// shareLevel, so the popup reflects any change since the menu was built.
 						var currentPermissions = _productionProfileInfo.PermissionLoader.Permissions;
-						(popup as SharePopup).InitPermissions(_productionProfileInfo.PermissionLoader, _productionProfile.Name, _productionProfile.ContentId, currentPermissions == null ? (ShareLevel)0 : (ShareLevel)(int)currentPermissions.ShareLevel);
+						(popup as SharePopup).InitPermissions(_productionProfileInfo.PermissionLoader, _productionProfile.Name, _productionProfile.ContentId, currentPermissions == null ? (ShareLevel)0 : currentPermissions.ShareLevel);
 					}));
 
 				// Move and rename need write access; delete is checked separately and needs admin.
