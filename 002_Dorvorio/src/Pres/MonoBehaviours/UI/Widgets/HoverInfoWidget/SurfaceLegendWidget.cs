@@ -311,7 +311,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Widgets.HoverInfoWidget
                 if (depthListCount == 1)
                     rgb = (255.0f / 2.0f);
                 else
-                    rgb = (double)lowerBound + (double)i * (((double)upperBound - (double)lowerBound) / (double)(depthListCount - 1));
+                    rgb = lowerBound + (double)i * ((upperBound - lowerBound) / (double)(depthListCount - 1));
                 colors.Add(rgb / 255.0);
             }
             // Extra 0 and 1 stops cover the parts of the surface outside the levels, matching the
