@@ -310,8 +310,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Attributes
             TryResetToDefaultColumnSettings();
             MatchColumnSettingsToData();
 
-            var tableData = new TableData(new RowData(columns), rows) { RenderSettings = RenderSettings };
-            return tableData;
+            return new TableData(new RowData(columns), rows) { RenderSettings = RenderSettings };
         }
 
         private void ClearHoverSubscriptions()
