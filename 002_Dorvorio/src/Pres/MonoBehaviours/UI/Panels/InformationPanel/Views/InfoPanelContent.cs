@@ -154,9 +154,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Views
         /// </summary>
         public void SetMenuExpanded(bool expanded, bool tween = true)
         {
-            var x0 = 25;
-            var x60 = 140;
-            MenuOuter.DOSizeDelta(Vector2.right * (expanded ? x60 : x0), tween ? .2f : 0f).OnUpdate(() =>
+            var collapsedWidth = 25;
+            var expandedWidth = 140;
+            MenuOuter.DOSizeDelta(Vector2.right * (expanded ? expandedWidth : collapsedWidth), tween ? .2f : 0f).OnUpdate(() =>
             {
                 // The size tween also shifts offsetMin, so the bottom-left is pinned to zero on
                 // each step.
