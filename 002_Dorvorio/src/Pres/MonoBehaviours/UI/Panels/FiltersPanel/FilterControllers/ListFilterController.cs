@@ -55,8 +55,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.FiltersPanel.FilterControllers
                 InitDropdown(withinOptions ? options.IndexOf(value) : 0);
             };
             
-            var sizeFitter1 = !Model.Description.IsNullOrWhitespace();
-            RectTr.SetDeltaHeight((sizeFitter1 || _dropdown) ? 42 : 24);
+            var hasDescription = !Model.Description.IsNullOrWhitespace();
+            RectTr.SetDeltaHeight((hasDescription || _dropdown) ? 42 : 24);
 		}
 
         protected override void SetThemeInherited(IUiStyle style)
