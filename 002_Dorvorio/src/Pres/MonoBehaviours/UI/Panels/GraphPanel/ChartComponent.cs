@@ -282,7 +282,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
             NoDataPanel.SetActive(!isDataSensible);
 
             // Check if attributes correspond to fraction attributes
-            bool containsFractionXUnit = series.Any(s =>
+            bool hasFractionalYValues = series.Any(s =>
                 s.dataY.Any(v => v != 0 && !float.IsNaN(v) && v != Mathf.Floor(v)));
 
             var xAttribute = _possibleAttributesGraph.Find(x => x.AttributeName == _xAxisTitle);
@@ -291,11 +291,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
                 _possibleAttributesGraph.Find(x => x.AttributeName == _yAxisTitle)?.GetUnitSymbol(),
                 ProspectUnitType.Fraction.ToString(), StringComparison.OrdinalIgnoreCase);
 
-            bool containsFractionXUnit2 =
+            bool containsFractionXUnit =
                 String.Equals(xAttribute?.GetUnitSymbol(), ProspectUnitType.Fraction.ToString(),
                     StringComparison.OrdinalIgnoreCase);
 
-            if (containsFractionXUnit || containsFractionYUnit || containsFractionXUnit2)
+            if (hasFractionalYValues || containsFractionYUnit || containsFractionXUnit)
             {
                 _activeE2Chart.chartOptions.tooltip.numericFormat = "0.00";
             }
