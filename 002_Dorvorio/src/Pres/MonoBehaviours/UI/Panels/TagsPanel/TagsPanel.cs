@@ -156,7 +156,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.TagsPanel
             Refresh();
             SetToCreateNewTag();
             _content.DragTagDummy.HideImmediate();
-            OnLateUpdate += LateUpdate2;
+            OnLateUpdate += MoveDragDummyToCursor;
 
             OnSetTheme += SetTheme;
             SetTheme(ApplicationSettings.Theme.UiStyle);
@@ -398,8 +398,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.TagsPanel
             LayoutRebuilder.ForceRebuildLayoutImmediate(_content.TagsListContainer);
         }
 
-        // ReSharper disable once InconsistentNaming
-        private void LateUpdate2()
+        private void MoveDragDummyToCursor()
         {
             if (!VisibilityControllerDragged) return;
             // The dummy follows the cursor only while a controller is being dragged.
