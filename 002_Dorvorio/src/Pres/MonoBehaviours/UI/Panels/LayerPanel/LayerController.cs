@@ -353,7 +353,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LayerPanel
                 IEditableDataSource subscribedDataSource = _subscribedMainLayer.Content.GetDataSource();
                 if (subscribedDataSource != null)
                 {
-                    subscribedDataSource.OnUpdated -= SyncSubLayers2;
+                    subscribedDataSource.OnUpdated -= SyncSubLayersOnDataSourceUpdate;
                 }
 
                 _subscribedMainLayer.ChildLayers.OnValueChanged -= SyncSubLayers;
@@ -381,7 +381,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LayerPanel
                 IEditableDataSource dataSource = layer.Content.GetDataSource();
                 if (dataSource != null)
                 {
-                    dataSource.OnUpdated += SyncSubLayers2;
+                    dataSource.OnUpdated += SyncSubLayersOnDataSourceUpdate;
                     OnUnload = dataSource.UnloadAllData;
                 }
 
@@ -452,7 +452,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LayerPanel
         /// Wraps SyncSubLayers so the same handler fits the data source update event; the data
         /// source argument is not used.
         /// </summary>
-        private void SyncSubLayers2(IEditableDataSource a) => SyncSubLayers();
+        private void SyncSubLayersOnDataSourceUpdate(IEditableDataSource a) => SyncSubLayers();
 
         private void SyncSubLayers()
         {
@@ -890,7 +890,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.LayerPanel
                 IEditableDataSource subscribedDataSource = MainLayer.Content.GetDataSource();
                 if (subscribedDataSource != null)
                 {
-                    subscribedDataSource.OnUpdated -= SyncSubLayers2;
+                    subscribedDataSource.OnUpdated -= SyncSubLayersOnDataSourceUpdate;
                 }
 
                 MainLayer.ChildLayers.OnValueChanged -= SyncSubLayers;
