@@ -308,10 +308,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
                 float remainingWidth = totalWidthAvailable - usedWidth;
                 // Leftover width is split evenly on both sides, but never below 20. Example: 1000
                 // - 900 leaves 100, so 50 per side.
-                float padding2 = Mathf.Max(padding, remainingWidth / 2);
+                float sidePadding = Mathf.Max(padding, remainingWidth / 2);
 
                 // Padding is truncated to int because RectOffset holds integers.
-                gridLayoutGroup.padding = new RectOffset((int) padding2, (int) padding2, gridLayoutGroup.padding.top,  gridLayoutGroup.padding.bottom);
+                gridLayoutGroup.padding = new RectOffset((int) sidePadding, (int) sidePadding, gridLayoutGroup.padding.top,  gridLayoutGroup.padding.bottom);
                 gridLayoutGroup.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
                 gridLayoutGroup.constraintCount = graphsPerRow;
                 
