@@ -96,11 +96,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.MapObjectTaskbar.Wellp
                 },
                 new StrokeStyle(style.IconColor, 2, StrokeScaleMode.Absolute), closed: true);
 
-            var style2 = new StrokeStyle(style.IconColor, 1, StrokeScaleMode.Absolute);
+            var tickStyle = new StrokeStyle(style.IconColor, 1, StrokeScaleMode.Absolute);
             // Two short ticks at each edge mark the pointer depth and leave the middle 0.2 to 0.8
             // free for the segments beneath.
-            _cameraCanvas.DrawLine(new Vector2(0,     pointer), new Vector2(0.2f, pointer), style2);
-            _cameraCanvas.DrawLine(new Vector2(0.8f,     pointer), new Vector2(1,     pointer), style2);
+            _cameraCanvas.DrawLine(new Vector2(0,     pointer), new Vector2(0.2f, pointer), tickStyle);
+            _cameraCanvas.DrawLine(new Vector2(0.8f,     pointer), new Vector2(1,     pointer), tickStyle);
         }
         #endregion
 
