@@ -725,7 +725,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.ProspectPlotPanel
         
         private void AddUncertaintyLabels(object axisValue, float resultValue, string axis, ProspectDataParameters parameters, E2ChartData.Series newSeries)
         {
-            float value1 = float.NaN, value2 = float.NaN, value3 = float.NaN;
+            float lowValue = float.NaN, highValue = float.NaN, modeValue = float.NaN;
             if (axisValue is JObject valuesJObject)
             {
                 // A zero result gets no range markers. AddUncertaintyLabel also skips zero bounds
@@ -743,8 +743,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.ProspectPlotPanel
                             {
                                 break;
                             }
-                            value1 = (float)depths.Low;
-                            value2 = (float)depths.High;
+                            lowValue = (float)depths.Low;
+                            highValue = (float)depths.High;
                             break;
                         }
                         case Phase phase:
@@ -753,21 +753,20 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.ProspectPlotPanel
                             {
                                 break;
                             }
-                            value1 = (float)phase.LowP90;
-                            value3 = (float)phase.BaseMode;
-                            value2 = (float)phase.HighP10;
+                            lowValue = (float)phase.LowP90;
+                            modeValue = (float)phase.BaseMode;
+                            highValue = (float)phase.HighP10;
                             break;
                         }
                     }
                 }
             }
             
-            // Markers are added in the order low, mode, high. value2 holds the high bound and
-            // value3 the mode; the depth form has no mode, so value3 stays NaN and no mode marker
-            // is added.
-            AddUncertaintyLabel(value1, resultValue, axis, "", parameters, newSeries);
-            AddUncertaintyLabel(value3, resultValue, axis, "Mode", parameters, newSeries);
-            AddUncertaintyLabel(value2, resultValue, axis, "", parameters, newSeries);
+            // Markers are added in the order low, mode, high. The depth form has no mode, so
+            // modeValue stays NaN and no mode marker is added.
+            AddUncertaintyLabel(lowValue, resultValue, axis, "", parameters, newSeries);
+            AddUncertaintyLabel(modeValue, resultValue, axis, "Mode", parameters, newSeries);
+            AddUncertaintyLabel(highValue, resultValue, axis, "", parameters, newSeries);
         }
         
         private void AddUncertaintyLabel(float value, float resultValue, string axis, string description = "", ProspectDataParameters parameters = null, E2ChartData.Series newSeries = null)
