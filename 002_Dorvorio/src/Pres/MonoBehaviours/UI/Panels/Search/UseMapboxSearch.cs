@@ -39,18 +39,18 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Search
                 if (bbox != null)
                 {
                     var bounds = bbox.Value;
-                    var bbox2 = BoundsAround(bounds);
+                    var zoomRect = BoundsAround(bounds);
 
                     var minimumSize = 0.05f;
                     // Each offset part is zero or positive. It grows a side shorter than 0.05
                     // world units up to 0.05. For example, a width of 0.02 gives an offset of
                     // 0.03, so the size becomes 0.05.
-                    var offset = new Vector2(Mathf.Max(minimumSize, bbox2.width) - bbox2.width, Mathf.Max(minimumSize, bbox2.height) - bbox2.height);
-                    bbox2.size += offset;
+                    var offset = new Vector2(Mathf.Max(minimumSize, zoomRect.width) - zoomRect.width, Mathf.Max(minimumSize, zoomRect.height) - zoomRect.height);
+                    zoomRect.size += offset;
                     // Moving back by half the growth keeps the rect centred where it was.
-                    bbox2.position -= offset * .5f;
+                    zoomRect.position -= offset * .5f;
 
-                    CameraManager.Instance.MapCamera.ZoomToRectAnimated(bbox2);
+                    CameraManager.Instance.MapCamera.ZoomToRectAnimated(zoomRect);
                 }
                 else
                 {
