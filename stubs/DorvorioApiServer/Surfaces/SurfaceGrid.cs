@@ -104,8 +104,8 @@ namespace DorvorioApiServer.Surfaces
         private static SurfaceGrid FromGeoTiff(byte[] data)
         {
             using var tif = Tiff.ClientOpen("upload", "r", new MemoryStream(data), new TiffStream());
-            var scale = tif?.GetField((TiffTag)33550)?[1].ToDoubleArray();
-            var tie = tif?.GetField((TiffTag)33922)?[1].ToDoubleArray();
+            var scale = tif?.GetField(TiffTag.GEOTIFF_MODELPIXELSCALETAG)?[1].ToDoubleArray();
+            var tie = tif?.GetField(TiffTag.GEOTIFF_MODELTIEPOINTTAG)?[1].ToDoubleArray();
             if (scale == null || tie == null || tif.IsTiled() || (tif.GetField(TiffTag.SAMPLESPERPIXEL)?[0].ToInt() ?? 1) != 1)
             {
                 return null;
@@ -128,7 +128,7 @@ namespace DorvorioApiServer.Surfaces
                 return null;
             }
 
-            var noData = double.TryParse(tif.GetField((TiffTag)42113)?.Last().ToString()?.Trim('\0', ' '), NumberStyles.Float, CultureInfo.InvariantCulture, out var n) ? n : double.NaN;
+            var noData = double.TryParse(tif.GetField(TiffTag.GDAL_NODATA)?.Last().ToString()?.Trim('\0', ' '), NumberStyles.Float, CultureInfo.InvariantCulture, out var n) ? n : double.NaN;
             var grid = new SurfaceGrid
             {
                 Driver = "GTiff", Width = tif.GetField(TiffTag.IMAGEWIDTH)[0].ToInt(), Height = tif.GetField(TiffTag.IMAGELENGTH)[0].ToInt(),
