@@ -323,7 +323,7 @@ namespace DorvorioApiServer
 
         private void SavePermissions(List<JsonObject> permissions)
         {
-            var array = new JsonArray(permissions.Select(p => (JsonNode)p.DeepClone()).ToArray());
+            var array = new JsonArray(permissions.Select(p => p.DeepClone()).ToArray());
             WriteWhole(PermissionsPath, Encoding.UTF8.GetBytes(array.ToJsonString(Json)));
         }
 
