@@ -175,7 +175,7 @@ namespace UnityEngine
                 }
                 else if (!m_Instanced)
                 {
-                    m_Mesh = (Mesh)Instantiate(m_Mesh);
+                    m_Mesh = Instantiate(m_Mesh);
                     m_Instanced = true;
                 }
                 return m_Mesh;
