@@ -382,14 +382,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
 			// it goes to the first, so the drop target is always an existing order index.
 			if (mouseX >= cellMiddlePoints.GetLast())
 			{
-				var orderIndex = attributeCells.GetLast().Column.OrderIndex;
-				return orderIndex;
+				return attributeCells.GetLast().Column.OrderIndex;
 			}
 
 			if (mouseX <= cellMiddlePoints.GetFirst())
 			{
-				var orderIndex = attributeCells.GetFirst().Column.OrderIndex;
-				return orderIndex;
+				return attributeCells.GetFirst().Column.OrderIndex;
 			}
 
 			if (attributeCells.Length >= 2)
@@ -398,8 +396,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList
 				{
 					if (!(mouseX > cellMiddlePoints[i]) || !(mouseX < cellMiddlePoints[i + 1])) continue;
 
-					var orderIndex = attributeCells[i].Column.OrderIndex;
-					return orderIndex;
+					return attributeCells[i].Column.OrderIndex;
 				}
 			}
 
