@@ -57,8 +57,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.OptionsLayout
             _baseInited = true;
             _itemsPool = new Pool<OptionItem>(() =>
             {
-                var item = Instantiate(ItemPrefab, RectTr);
-                return item;
+                return Instantiate(ItemPrefab, RectTr);
             }, onGet: i =>
                 {
                     i.gameObject.SetActive(true);
