@@ -1286,8 +1286,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Graphs
                 
             // The stride from this method is used by the point loops in DrawGraph, DrawLinePlot
             // and DrawPointPlot and by the canvas count, so all of them sample the same indices.
-            var max = _pointsPerPixelCache.Values.Max();
-            return max;
+            return _pointsPerPixelCache.Values.Max();
         }
 
         public int GetNumberOfVisiblePoints(AxisGraphModel.SeriesModel graph, int drawInterval)
@@ -1373,8 +1372,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Graphs
         }
         private float GetNormalizedX(float fullValue, FloatRange scale)
         {
-            var t = GraphTools.TransformValueByScaleType(fullValue, scale, DrawSettings.Scale);
-            return t;
+            return GraphTools.TransformValueByScaleType(fullValue, scale, DrawSettings.Scale);
         }
 
         private Vector2 GetNormalizedPoint(float utmDepth, float value, FloatRange scale)
