@@ -1487,11 +1487,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 					IElement element2 = elementRatio.Element2 as IElement;
 					if (flag4)
 					{
-						this._valuesCache[(IPlotItem)element] = new float?((float)item[index]);
+						this._valuesCache[element] = new float?((float)item[index]);
 					}
 					if (flag5)
 					{
-						this._valuesCache[(IPlotItem)element2] = new float?((float)item2[index]);
+						this._valuesCache[element2] = new float?((float)item2[index]);
 					}
 					if (flag4 && flag5)
 					{
@@ -1499,11 +1499,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 						float num2 = (float)item2[index];
 						// No guard against a zero denominator: a zero second element gives an
 						// infinite or NaN value in the float division.
-						this._valuesCache[(IPlotItem)elementRatio] = new float?(num / num2);
+						this._valuesCache[elementRatio] = new float?(num / num2);
 						extraData = new WellpathViewer.TooltipData[]
 						{
-							new WellpathViewer.TooltipData(this.GetDisplayName(source, (IPlotItem)element), Conversions.FloatToDouble(num).AutoFormatValue() + " " + PlotUtility.Symbol(UnitType.Ppm), element.Color),
-							new WellpathViewer.TooltipData(this.GetDisplayName(source, (IPlotItem)element2), Conversions.FloatToDouble(num2).AutoFormatValue() + " " + PlotUtility.Symbol(UnitType.Ppm), element2.Color)
+							new WellpathViewer.TooltipData(this.GetDisplayName(source, element), Conversions.FloatToDouble(num).AutoFormatValue() + " " + PlotUtility.Symbol(UnitType.Ppm), element.Color),
+							new WellpathViewer.TooltipData(this.GetDisplayName(source, element2), Conversions.FloatToDouble(num2).AutoFormatValue() + " " + PlotUtility.Symbol(UnitType.Ppm), element2.Color)
 						};
 					}
 					break;
@@ -1513,7 +1513,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 					double[] value5;
 					// Formula None plots the first element's trace data directly.
 					cuttingsXrfLog3.ElementData.TryGetValue(elementRatio.Element1.Symbol, out value5);
-					this._valuesCache[(IPlotItem)elementRatio] = new float?((float)value5[index]);
+					this._valuesCache[elementRatio] = new float?((float)value5[index]);
 					break;
 				}
 				case RatioFormula.Difference:
@@ -1895,7 +1895,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 						{
 							num = Mathf.Max(num, num2);
 						}
-						WellpathViewer._valueRatioCache.Add((IPlotItem)key, num2);
+						WellpathViewer._valueRatioCache.Add(key, num2);
 					}
 					break;
 				}
