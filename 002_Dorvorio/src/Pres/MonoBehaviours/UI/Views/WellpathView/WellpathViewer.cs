@@ -1998,11 +1998,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 		{
 			// A zero range means the filter is unused. When every filter is unused, no CPI rows
 			// are matched at all.
-			bool flag = phieRange != FloatRange.Zero;
-			bool flag2 = sweRange != FloatRange.Zero;
-			bool flag3 = vshRange != FloatRange.Zero;
-			bool flag4 = flag || flag2 || flag3;
-			WellpathViewer.CpiIndex[] logs = flag4 ? this.GetCpiLogs(new FloatRange?(depthRange), new FloatRange?(phieRange), new FloatRange?(sweRange), new FloatRange?(vshRange), level) : new WellpathViewer.CpiIndex[0];
+			bool hasPhieFilter = phieRange != FloatRange.Zero;
+			bool hasSweFilter = sweRange != FloatRange.Zero;
+			bool hasVshFilter = vshRange != FloatRange.Zero;
+			bool hasAnyFilter = hasPhieFilter || hasSweFilter || hasVshFilter;
+			WellpathViewer.CpiIndex[] logs = hasAnyFilter ? this.GetCpiLogs(new FloatRange?(depthRange), new FloatRange?(phieRange), new FloatRange?(sweRange), new FloatRange?(vshRange), level) : new WellpathViewer.CpiIndex[0];
 			float gross = Mathf.Abs(depthRange.To - depthRange.From);
 			this._pay = this.GetNetDepth((from i in logs
 			where i.MatchType == WellpathTaskbar.CpiLevel.Pay
@@ -2097,31 +2097,31 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 				return new WellpathViewer.CpiIndex[0];
 			}
 			// A filter that is null or zero passes every row.
-			bool flag = phieRange != null && !phieRange.Equals(FloatRange.Zero);
-			bool flag2 = sweRange != null && !sweRange.Equals(FloatRange.Zero);
-			bool flag3 = vshRange != null && !vshRange.Equals(FloatRange.Zero);
+			bool hasPhieFilter = phieRange != null && !phieRange.Equals(FloatRange.Zero);
+			bool hasSweFilter = sweRange != null && !sweRange.Equals(FloatRange.Zero);
+			bool hasVshFilter = vshRange != null && !vshRange.Equals(FloatRange.Zero);
 			this._cpiIndicesCache.Clear();
 			for (int i = 0; i < this.CpiLog.LogContent.LogCount; i++)
 			{
-				bool flag4 = depthRange.Value.Includes(this.CpiLog.LogContent.Depth[i]);
-				bool flag5 = !flag || (this.CpiLog.LogContent.HasPhie && phieRange.Value.Includes(this.CpiLog.LogContent.Phie[i]));
-				bool flag6 = !flag2 || (this.CpiLog.LogContent.HasSwe && sweRange.Value.Includes(this.CpiLog.LogContent.Swe[i]));
-				bool flag7 = !flag3 || (this.CpiLog.LogContent.HasVsh && vshRange.Value.Includes(this.CpiLog.LogContent.Vsh[i]));
+				bool inDepthRange = depthRange.Value.Includes(this.CpiLog.LogContent.Depth[i]);
+				bool phieMatches = !hasPhieFilter || (this.CpiLog.LogContent.HasPhie && phieRange.Value.Includes(this.CpiLog.LogContent.Phie[i]));
+				bool sweMatches = !hasSweFilter || (this.CpiLog.LogContent.HasSwe && sweRange.Value.Includes(this.CpiLog.LogContent.Swe[i]));
+				bool vshMatches = !hasVshFilter || (this.CpiLog.LogContent.HasVsh && vshRange.Value.Includes(this.CpiLog.LogContent.Vsh[i]));
 				// Only the Pay and Net levels can match rows. Coal-flagged rows override the match
 				// type. getMatch can return None for matched rows when a filter fails.
-				bool flag8 = level == WellpathTaskbar.CpiLevel.Pay && flag5 && flag6 && flag7;
+				bool isMatch = level == WellpathTaskbar.CpiLevel.Pay && phieMatches && sweMatches && vshMatches;
 				if (level == WellpathTaskbar.CpiLevel.Net)
 				{
-					flag8 = (flag5 && flag7);
+					isMatch = (phieMatches && vshMatches);
 				}
-				if (flag4 && flag8)
+				if (inDepthRange && isMatch)
 				{
 					int index = i;
 					bool coal = this.CpiLog.LogContent.HasCoal && this.CpiLog.LogContent.Coal[i];
 					this._cpiIndicesCache.Add(new WellpathViewer.CpiIndex
 					{
 						Index = index,
-						MatchType = (coal ? WellpathTaskbar.CpiLevel.Coal : getMatch(flag5, flag6, flag7))
+						MatchType = (coal ? WellpathTaskbar.CpiLevel.Coal : getMatch(phieMatches, sweMatches, vshMatches))
 					});
 				}
 			}
