@@ -2210,22 +2210,22 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 		}
 		public float GetNetDepth(int[] logs)
 		{
-			float num = 0f;
-			foreach (int num2 in logs)
+			float netDepth = 0f;
+			foreach (int logIndex in logs)
 			{
-				num += this.CpiLog.LogContent.StepLength(num2);
+				netDepth += this.CpiLog.LogContent.StepLength(logIndex);
 			}
-			return num;
+			return netDepth;
 		}
 		public string GetPayGrossText()
 		{
 			// A zero gross gives NaN, shown as "0". Pay is capped at gross for display. Example:
 			// pay 12 and gross 40 give "12m / 40m : 0.30".
-			float num = this._pay / this._gross;
-			string text = float.IsNaN(num) ? "0" : string.Format("{0:#,##0.00}", Math.Round((double)num, 2));
-			string text2 = Math.Round((double)Mathf.Min(this._pay, this._gross), 2).ToString();
-			string text3 = Math.Round((double)this._gross, 2).ToString();
-			return text2 + "m / " + text3 + "m : " + text;
+			float ratio = this._pay / this._gross;
+			string ratioText = float.IsNaN(ratio) ? "0" : string.Format("{0:#,##0.00}", Math.Round((double)ratio, 2));
+			string payText = Math.Round((double)Mathf.Min(this._pay, this._gross), 2).ToString();
+			string grossText = Math.Round((double)this._gross, 2).ToString();
+			return payText + "m / " + grossText + "m : " + ratioText;
 		}
 
 		/// <summary>
@@ -2239,24 +2239,24 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 			{
 				return new FloatRange[0];
 			}
-			List<FloatRange> list = new List<FloatRange>();
-			float num = this.CpiLog.LogContent.Depth[logs[0]];
-			for (int num2 = 0; num2 < logs.Length; num2++)
+			List<FloatRange> ranges = new List<FloatRange>();
+			float rangeStart = this.CpiLog.LogContent.Depth[logs[0]];
+			for (int i = 0; i < logs.Length; i++)
 			{
-				int num3 = logs[num2];
-				bool flag = num2 == logs.Length - 1;
-				int num4 = flag ? -1 : logs[num2 + 1];
-				if (num3 != num4 - 1)
+				int logIndex = logs[i];
+				bool isLast = i == logs.Length - 1;
+				int nextLogIndex = isLast ? -1 : logs[i + 1];
+				if (logIndex != nextLogIndex - 1)
 				{
-					float to = this.CpiLog.LogContent.Depth[num3] - this.CpiLog.LogContent.StepLength(num3);
-					list.Add(new FloatRange(num, to));
-					if (!flag)
+					float to = this.CpiLog.LogContent.Depth[logIndex] - this.CpiLog.LogContent.StepLength(logIndex);
+					ranges.Add(new FloatRange(rangeStart, to));
+					if (!isLast)
 					{
-						num = this.CpiLog.LogContent.Depth[num4];
+						rangeStart = this.CpiLog.LogContent.Depth[nextLogIndex];
 					}
 				}
 			}
-			return list.ToArray();
+			return ranges.ToArray();
 		}
 
 		public void RefreshLabels(SubTubesVisible wellpathColoring, bool limitLabels)
