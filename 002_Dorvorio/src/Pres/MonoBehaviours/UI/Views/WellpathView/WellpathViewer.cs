@@ -1872,7 +1872,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 			// MajorElement ratios are each molecule's total divided by the largest total. Example:
 			// totals 20 and 5 give 1.0 and 0.25. If no total is positive and valid, all ratios are
 			// set to 0. Mineral returns the shared cache, emptied and with no entries.
-			float num = -1f;
+			float maxTotal = -1f;
 			WellpathViewer._valueRatioCache.Clear();
 			switch (plotSource.ItemType)
 			{
@@ -1890,12 +1890,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 						MajorElement key;
 						CuttingsXrfLog.TryParseMolecule(item.Key, out key);
 						// Null-marked samples are left out of the sum.
-						float num2 = (float)item.Value.Where((double v) => !PlotUtility.IsNull(PlotItemType.MajorElement, v)).Sum();
-						if (!cuttingsXrfLog.IsNull(num2))
+						float moleculeTotal = (float)item.Value.Where((double v) => !PlotUtility.IsNull(PlotItemType.MajorElement, v)).Sum();
+						if (!cuttingsXrfLog.IsNull(moleculeTotal))
 						{
-							num = Mathf.Max(num, num2);
+							maxTotal = Mathf.Max(maxTotal, moleculeTotal);
 						}
-						WellpathViewer._valueRatioCache.Add(key, num2);
+						WellpathViewer._valueRatioCache.Add(key, moleculeTotal);
 					}
 					break;
 				}
@@ -1910,16 +1910,16 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 				default:
 					throw new ArgumentOutOfRangeException();
 			}
-			bool flag = num <= 0f || !num.IsValidValue();
+			bool hasNoValidMax = maxTotal <= 0f || !maxTotal.IsValidValue();
 			foreach (IPlotItem plotItem in WellpathViewer._valueRatioCache.Keys.ToArray<IPlotItem>())
 			{
-				if (flag)
+				if (hasNoValidMax)
 				{
 					WellpathViewer._valueRatioCache[plotItem] = 0f;
 				}
 				else
 				{
-					WellpathViewer._valueRatioCache[plotItem] /= num;
+					WellpathViewer._valueRatioCache[plotItem] /= maxTotal;
 				}
 			}
 			return WellpathViewer._valueRatioCache;
@@ -1933,17 +1933,17 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 		public PieGraphModel GetWelltopPieChartModel(IWelltop welltop, PlotSource plotSource, object parameters = null)
 		{
 			Dictionary<string, IEnumerable<IPlotItem>> availableItems = this.GetAllAvailableItems(plotSource);
-			IPlotItem[] availableItems2 = availableItems.Values.First<IEnumerable<IPlotItem>>().ToArray<IPlotItem>();
-			PieGraphModel.PieItem[] items = new PieGraphModel.PieItem[availableItems2.Length];
+			IPlotItem[] firstGroupItems = availableItems.Values.First<IEnumerable<IPlotItem>>().ToArray<IPlotItem>();
+			PieGraphModel.PieItem[] items = new PieGraphModel.PieItem[firstGroupItems.Length];
 			if (welltop == null)
 			{
-				int num = 0;
+				int nextIndex = 0;
 				foreach (IPlotItem plotItem in this.GetAllAvailableItems(plotSource).Values.First<IEnumerable<IPlotItem>>())
 				{
 					if (plotSource.ItemType != PlotItemType.Mineral || !plotItem.Equals(PeriodicTable.Balance))
 					{
-						items[num] = new PieGraphModel.PieItem(plotItem.Symbol, (float)this.GetValues(plotSource, plotItem, parameters).Where((double v) => !this.GetPlotMetaData(plotSource, false).IsNull(v)).Sum(), plotItem.Color);
-						num++;
+						items[nextIndex] = new PieGraphModel.PieItem(plotItem.Symbol, (float)this.GetValues(plotSource, plotItem, parameters).Where((double v) => !this.GetPlotMetaData(plotSource, false).IsNull(v)).Sum(), plotItem.Color);
+						nextIndex++;
 					}
 				}
 				return new PieGraphModel(SerializablePieGraphModel.PieType.Disconnected, (from it in items
@@ -1954,8 +1954,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 				};
 			}
 			double[] depthValues = this.GetDepthValues(plotSource);
-			int num2 = 0;
-			foreach (IPlotItem plotItem2 in availableItems2)
+			int itemIndex = 0;
+			foreach (IPlotItem plotItem2 in firstGroupItems)
 			{
 				if (plotSource.ItemType != PlotItemType.Mineral || !plotItem2.Equals(PeriodicTable.Balance))
 				{
@@ -1963,15 +1963,15 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 					WellpathViewer._welltopPieChartCache.Clear();
 					for (int j = 0; j < depthValues.Length; j++)
 					{
-						double num3 = depthValues[j];
-						double num4 = values[j];
-						if (welltop.DepthRange.Includes((float)num3) && !this.GetPlotMetaData(plotSource, false).IsNull(num4))
+						double depth = depthValues[j];
+						double value = values[j];
+						if (welltop.DepthRange.Includes((float)depth) && !this.GetPlotMetaData(plotSource, false).IsNull(value))
 						{
-							WellpathViewer._welltopPieChartCache.Add(num4);
+							WellpathViewer._welltopPieChartCache.Add(value);
 						}
 					}
-					items[num2] = new PieGraphModel.PieItem(plotItem2.Symbol, (float)WellpathViewer._welltopPieChartCache.Sum(), plotItem2.Color);
-					num2++;
+					items[itemIndex] = new PieGraphModel.PieItem(plotItem2.Symbol, (float)WellpathViewer._welltopPieChartCache.Sum(), plotItem2.Color);
+					itemIndex++;
 				}
 			}
 			return new PieGraphModel(SerializablePieGraphModel.PieType.Disconnected, (from i in items
