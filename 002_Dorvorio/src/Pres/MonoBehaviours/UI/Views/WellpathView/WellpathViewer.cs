@@ -1479,31 +1479,31 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 				case RatioFormula.Ratio:
 				{
 					ValueTuple<double[], double[]> elementRatioValues = this.GetElementRatioValues(source, elementRatio);
-					double[] item = elementRatioValues.Item1;
-					double[] item2 = elementRatioValues.Item2;
-					bool flag4 = item != null;
-					bool flag5 = item2 != null;
-					IElement element = elementRatio.Element1 as IElement;
+					double[] element1Values = elementRatioValues.Item1;
+					double[] element2Values = elementRatioValues.Item2;
+					bool hasElement1Values = element1Values != null;
+					bool hasElement2Values = element2Values != null;
+					IElement element1 = elementRatio.Element1 as IElement;
 					IElement element2 = elementRatio.Element2 as IElement;
-					if (flag4)
+					if (hasElement1Values)
 					{
-						this._valuesCache[element] = new float?((float)item[index]);
+						this._valuesCache[element1] = new float?((float)element1Values[index]);
 					}
-					if (flag5)
+					if (hasElement2Values)
 					{
-						this._valuesCache[element2] = new float?((float)item2[index]);
+						this._valuesCache[element2] = new float?((float)element2Values[index]);
 					}
-					if (flag4 && flag5)
+					if (hasElement1Values && hasElement2Values)
 					{
-						float num = (float)item[index];
-						float num2 = (float)item2[index];
+						float element1Value = (float)element1Values[index];
+						float element2Value = (float)element2Values[index];
 						// No guard against a zero denominator: a zero second element gives an
 						// infinite or NaN value in the float division.
-						this._valuesCache[elementRatio] = new float?(num / num2);
+						this._valuesCache[elementRatio] = new float?(element1Value / element2Value);
 						extraData = new WellpathViewer.TooltipData[]
 						{
-							new WellpathViewer.TooltipData(this.GetDisplayName(source, element), Conversions.FloatToDouble(num).AutoFormatValue() + " " + PlotUtility.Symbol(UnitType.Ppm), element.Color),
-							new WellpathViewer.TooltipData(this.GetDisplayName(source, element2), Conversions.FloatToDouble(num2).AutoFormatValue() + " " + PlotUtility.Symbol(UnitType.Ppm), element2.Color)
+							new WellpathViewer.TooltipData(this.GetDisplayName(source, element1), Conversions.FloatToDouble(element1Value).AutoFormatValue() + " " + PlotUtility.Symbol(UnitType.Ppm), element1.Color),
+							new WellpathViewer.TooltipData(this.GetDisplayName(source, element2), Conversions.FloatToDouble(element2Value).AutoFormatValue() + " " + PlotUtility.Symbol(UnitType.Ppm), element2.Color)
 						};
 					}
 					break;
@@ -1530,27 +1530,27 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 		private ValueTuple<double[], double[]> GetElementRatioValues(PlotSource source, ElementRatio ratio)
 		{
 			CuttingsXrfLog cuttingsXrfLog = this.GetPlotMetaData(source, false) as CuttingsXrfLog;
-			double[] item = null;
-			double[] item2 = null;
+			double[] element1Values = null;
+			double[] element2Values = null;
 			PlotItemType itemType = ratio.Element1.ItemType;
 			if (itemType == PlotItemType.TraceElement)
 			{
-				cuttingsXrfLog.ElementData.TryGetValue(ratio.Element1.Symbol, out item);
+				cuttingsXrfLog.ElementData.TryGetValue(ratio.Element1.Symbol, out element1Values);
 			}
 			else if (itemType == PlotItemType.MajorElement)
 			{
-				cuttingsXrfLog.MoleculeData.TryGetValue(ratio.Element1.Symbol, out item);
+				cuttingsXrfLog.MoleculeData.TryGetValue(ratio.Element1.Symbol, out element1Values);
 			}
 			itemType = ratio.Element2.ItemType;
 			if (itemType == PlotItemType.TraceElement)
 			{
-				cuttingsXrfLog.ElementData.TryGetValue(ratio.Element2.Symbol, out item2);
+				cuttingsXrfLog.ElementData.TryGetValue(ratio.Element2.Symbol, out element2Values);
 			}
 			else if (itemType == PlotItemType.MajorElement)
 			{
-				cuttingsXrfLog.MoleculeData.TryGetValue(ratio.Element2.Symbol, out item2);
+				cuttingsXrfLog.MoleculeData.TryGetValue(ratio.Element2.Symbol, out element2Values);
 			}
-			return new ValueTuple<double[], double[]>(item, item2);
+			return new ValueTuple<double[], double[]>(element1Values, element2Values);
 		}
 
 		/// <param name="considerLengthRange">Also requires the source's data in this well to reach into
