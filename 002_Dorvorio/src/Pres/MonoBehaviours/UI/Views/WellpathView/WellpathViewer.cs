@@ -1174,22 +1174,22 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 				case PlotItemType.Formation:
 				case PlotItemType.Group:
 				{
-					global::Dorvorio.Pres.MapObjects.WellboreData.Welltops.Welltop[] array = this.Metadata.GetWelltops(string.Empty).GetData(source.ItemType).ToArray<global::Dorvorio.Pres.MapObjects.WellboreData.Welltops.Welltop>();
+					global::Dorvorio.Pres.MapObjects.WellboreData.Welltops.Welltop[] welltops = this.Metadata.GetWelltops(string.Empty).GetData(source.ItemType).ToArray<global::Dorvorio.Pres.MapObjects.WellboreData.Welltops.Welltop>();
 					// Looks up the welltop whose range holds the depth, using its positive-down
 					// Top and Base unchanged.
-					IndexValue indexAtDepth = utmDepth.GetIndexAtDepth(array.Select((global::Dorvorio.Pres.MapObjects.WellboreData.Welltops.Welltop w) => new FloatRange(w.Top, w.Base)).ToArray<FloatRange>());
-					global::Dorvorio.Pres.MapObjects.WellboreData.Welltops.Welltop welltop = array[indexAtDepth.Index];
+					IndexValue indexAtDepth = utmDepth.GetIndexAtDepth(welltops.Select((global::Dorvorio.Pres.MapObjects.WellboreData.Welltops.Welltop w) => new FloatRange(w.Top, w.Base)).ToArray<FloatRange>());
+					global::Dorvorio.Pres.MapObjects.WellboreData.Welltops.Welltop welltop = welltops[indexAtDepth.Index];
 					FloatRange floatRange = new FloatRange(-welltop.Top, -welltop.Base);
-					WellpathViewer.TooltipData[] array2 = new WellpathViewer.TooltipData[2];
-					array2[0] = new WellpathViewer.TooltipData(welltop.Name ?? "", string.Empty, welltop.Color);
-					array2[1] = new WellpathViewer.TooltipData("Thickness MD", welltop.MdThickness.ToString());
-					return new WellpathViewer.TooltipModel<IPlotItem>(null, floatRange, array2);
+					WellpathViewer.TooltipData[] tooltipData = new WellpathViewer.TooltipData[2];
+					tooltipData[0] = new WellpathViewer.TooltipData(welltop.Name ?? "", string.Empty, welltop.Color);
+					tooltipData[1] = new WellpathViewer.TooltipData("Thickness MD", welltop.MdThickness.ToString());
+					return new WellpathViewer.TooltipModel<IPlotItem>(null, floatRange, tooltipData);
 				}
 				case PlotItemType.Core:
 				{
-					global::Dorvorio.Pres.MapObjects.WellboreData.Core[] collection = this.Metadata.GetCores(string.Empty).Collection;
-					IndexValue indexAtDepth2 = utmDepth.GetIndexAtDepth(collection.Select((global::Dorvorio.Pres.MapObjects.WellboreData.Core c) => new FloatRange(c.CoreIntervalTop, c.CoreIntervalBottom)).ToArray<FloatRange>());
-					global::Dorvorio.Pres.MapObjects.WellboreData.Core core = collection[indexAtDepth2.Index];
+					global::Dorvorio.Pres.MapObjects.WellboreData.Core[] cores = this.Metadata.GetCores(string.Empty).Collection;
+					IndexValue indexAtDepth = utmDepth.GetIndexAtDepth(cores.Select((global::Dorvorio.Pres.MapObjects.WellboreData.Core c) => new FloatRange(c.CoreIntervalTop, c.CoreIntervalBottom)).ToArray<FloatRange>());
+					global::Dorvorio.Pres.MapObjects.WellboreData.Core core = cores[indexAtDepth.Index];
 					WellpathViewer.TooltipData tooltipData = new WellpathViewer.TooltipData(string.Format("Core {0}", core.CoreNumber));
 					return new WellpathViewer.TooltipModel<IPlotItem>(null, new FloatRange(-core.CoreIntervalTop, -core.CoreIntervalBottom), new WellpathViewer.TooltipData[]
 					{
@@ -1198,26 +1198,26 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 				}
 				case PlotItemType.CorePhoto:
 				{
-					CorePhotos.CorePhoto[] array3 = this.Metadata.GetCorePhotos(string.Empty).Collection.ToArray<CorePhotos.CorePhoto>();
-					IndexValue indexAtDepth3 = utmDepth.GetIndexAtDepth(array3.Select((CorePhotos.CorePhoto c) => new FloatRange(c.DepthTop, c.DepthBottom)).ToArray<FloatRange>());
-					CorePhotos.CorePhoto corePhoto = array3[indexAtDepth3.Index];
-					WellpathViewer.TooltipData tooltipData2 = new WellpathViewer.TooltipData(corePhoto.CorePhotoTitle);
+					CorePhotos.CorePhoto[] corePhotos = this.Metadata.GetCorePhotos(string.Empty).Collection.ToArray<CorePhotos.CorePhoto>();
+					IndexValue indexAtDepth = utmDepth.GetIndexAtDepth(corePhotos.Select((CorePhotos.CorePhoto c) => new FloatRange(c.DepthTop, c.DepthBottom)).ToArray<FloatRange>());
+					CorePhotos.CorePhoto corePhoto = corePhotos[indexAtDepth.Index];
+					WellpathViewer.TooltipData tooltipData = new WellpathViewer.TooltipData(corePhoto.CorePhotoTitle);
 					return new WellpathViewer.TooltipModel<IPlotItem>(null, new FloatRange(-corePhoto.DepthTop, -corePhoto.DepthBottom), new WellpathViewer.TooltipData[]
 					{
-						tooltipData2
+						tooltipData
 					})
 					{
 						ImageCollection = this.Metadata.GetCorePhotos(string.Empty).ImageCollection,
-						ImageIndex = array3.GetIndex(corePhoto)
+						ImageIndex = corePhotos.GetIndex(corePhoto)
 					};
 				}
 				case PlotItemType.Casing:
 				case PlotItemType.BitSize:
 				{
-					Casing[] collection2 = this.Metadata.GetCasings(source.FileData.Source).GetData(source.ItemType);
-					IndexValue indexAtDepth4 = utmDepth.GetIndexAtDepth((from c in collection2
+					Casing[] casings = this.Metadata.GetCasings(source.FileData.Source).GetData(source.ItemType);
+					IndexValue indexAtDepth = utmDepth.GetIndexAtDepth((from c in casings
 					select c.GetDepthRange(source.ItemType)).ToArray<FloatRange>());
-					Casing casing = collection2[indexAtDepth4.Index];
+					Casing casing = casings[indexAtDepth.Index];
 					FloatRange depthRange = casing.GetDepthRange(source.ItemType);
 					WellpathViewer._tooltipCache.Add(new WellpathViewer.TooltipData("Type", casing.CasingType));
 					WellpathViewer._tooltipCache.Add(new WellpathViewer.TooltipData("Top", ((double)Mathf.Abs(depthRange.From)).FormatValue() + " MD"));
@@ -1241,18 +1241,18 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 				}
 				case PlotItemType.Rgb:
 				{
-					CuttingsRgb[] collection3 = this.Metadata.GetRgb(source.FileData.Source).Collection;
+					CuttingsRgb[] rgbSamples = this.Metadata.GetRgb(source.FileData.Source).Collection;
 					// RGB depths are forced negative with -Abs, so positive or negative stored
 					// depths both match the negative-down pointer depth.
-					double[] depthValues = collection3.Select((CuttingsRgb d) => -Math.Abs(d.TrueDepthM)).ToArray<double>();
-					IndexValue indexAtDepth5 = ((double)utmDepth).GetIndexAtDepth(depthValues);
-					CuttingsRgb cuttingsRgb = collection3[indexAtDepth5.Index];
-					WellpathViewer.TooltipData tooltipData3 = new WellpathViewer.TooltipData("Color", string.Empty, cuttingsRgb.Color);
+					double[] depthValues = rgbSamples.Select((CuttingsRgb d) => -Math.Abs(d.TrueDepthM)).ToArray<double>();
+					IndexValue indexAtDepth = ((double)utmDepth).GetIndexAtDepth(depthValues);
+					CuttingsRgb cuttingsRgb = rgbSamples[indexAtDepth.Index];
+					WellpathViewer.TooltipData tooltipData = new WellpathViewer.TooltipData("Color", string.Empty, cuttingsRgb.Color);
 					// The tooltip depth snaps to the nearest sample depth rather than the raw
 					// pointer depth.
-					return new WellpathViewer.TooltipModel<IPlotItem>(null, (float)indexAtDepth5.Value, new WellpathViewer.TooltipData[]
+					return new WellpathViewer.TooltipModel<IPlotItem>(null, (float)indexAtDepth.Value, new WellpathViewer.TooltipData[]
 					{
-						tooltipData3
+						tooltipData
 					});
 				}
 				case PlotItemType.Litho:
@@ -1260,14 +1260,14 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 				case PlotItemType.LithoFormation:
 				{
 					LithoStratigraphy[] data = this.Metadata.GetLithostratigraphy(source.FileData.Source).GetData(source.ItemType);
-					IndexValue indexAtDepth6 = utmDepth.GetIndexAtDepth((from s in data
+					IndexValue indexAtDepth = utmDepth.GetIndexAtDepth((from s in data
 					select s.DepthRange * -1f).ToArray<FloatRange>());
-					LithoStratigraphy lithoStratigraphy = data[indexAtDepth6.Index];
+					LithoStratigraphy lithoStratigraphy = data[indexAtDepth.Index];
 					Color color;
-					bool flag = lithoStratigraphy.FormationName.TryGetStratigraphyColor(out color);
+					bool hasColor = lithoStratigraphy.FormationName.TryGetStratigraphyColor(out color);
 					return new WellpathViewer.TooltipModel<IPlotItem>(null, lithoStratigraphy.DepthRange * -1f, new WellpathViewer.TooltipData[]
 					{
-						new WellpathViewer.TooltipData(lithoStratigraphy.FormationName, flag ? color : Color.clear),
+						new WellpathViewer.TooltipData(lithoStratigraphy.FormationName, hasColor ? color : Color.clear),
 						new WellpathViewer.TooltipData("Level", lithoStratigraphy.Level),
 						new WellpathViewer.TooltipData("Top", lithoStratigraphy.TopDepth.FormatValue() + " MD"),
 						new WellpathViewer.TooltipData("Base", lithoStratigraphy.BaseDepth.FormatValue() + " MD")
@@ -1278,15 +1278,15 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 				case PlotItemType.ChronoSeries:
 				case PlotItemType.ChronoStage:
 				{
-					ChronoStratigraphy[] data2 = this.Metadata.GetChronostratigraphy(source.FileData.Source).GetData(source.ItemType);
-					IndexValue indexAtDepth7 = utmDepth.GetIndexAtDepth((from s in data2
+					ChronoStratigraphy[] data = this.Metadata.GetChronostratigraphy(source.FileData.Source).GetData(source.ItemType);
+					IndexValue indexAtDepth = utmDepth.GetIndexAtDepth((from s in data
 					select s.DepthRange * -1f).ToArray<FloatRange>());
-					ChronoStratigraphy chronoStratigraphy = data2[indexAtDepth7.Index];
-					Color color2;
-					bool flag2 = chronoStratigraphy.StageName.TryGetStratigraphyColor(out color2);
+					ChronoStratigraphy chronoStratigraphy = data[indexAtDepth.Index];
+					Color color;
+					bool hasColor = chronoStratigraphy.StageName.TryGetStratigraphyColor(out color);
 					return new WellpathViewer.TooltipModel<IPlotItem>(null, chronoStratigraphy.DepthRange * -1f, new WellpathViewer.TooltipData[]
 					{
-						new WellpathViewer.TooltipData(chronoStratigraphy.StageName, flag2 ? color2 : Color.clear),
+						new WellpathViewer.TooltipData(chronoStratigraphy.StageName, hasColor ? color : Color.clear),
 						new WellpathViewer.TooltipData("Level", chronoStratigraphy.LevelName),
 						new WellpathViewer.TooltipData("Top", chronoStratigraphy.TopDepth.FormatValue() + " MD"),
 						new WellpathViewer.TooltipData("Base", chronoStratigraphy.BaseDepth.FormatValue() + " MD")
@@ -1297,15 +1297,15 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 				case PlotItemType.SequenceThird:
 				case PlotItemType.SequenceFourth:
 				{
-					SequenceStratigraphy[] data3 = this.Metadata.GetSequencestratigraphy(source.FileData.Source).GetData(source.ItemType);
-					IndexValue indexAtDepth8 = utmDepth.GetIndexAtDepth((from s in data3
+					SequenceStratigraphy[] data = this.Metadata.GetSequencestratigraphy(source.FileData.Source).GetData(source.ItemType);
+					IndexValue indexAtDepth = utmDepth.GetIndexAtDepth((from s in data
 					select s.DepthRange * -1f).ToArray<FloatRange>());
-					SequenceStratigraphy sequenceStratigraphy = data3[indexAtDepth8.Index];
-					Color color3;
-					bool flag3 = sequenceStratigraphy.SequenceName.TryGetStratigraphyColor(out color3);
+					SequenceStratigraphy sequenceStratigraphy = data[indexAtDepth.Index];
+					Color color;
+					bool hasColor = sequenceStratigraphy.SequenceName.TryGetStratigraphyColor(out color);
 					return new WellpathViewer.TooltipModel<IPlotItem>(null, sequenceStratigraphy.DepthRange * -1f, new WellpathViewer.TooltipData[]
 					{
-						new WellpathViewer.TooltipData(sequenceStratigraphy.SequenceName, string.Empty, flag3 ? color3 : Color.clear),
+						new WellpathViewer.TooltipData(sequenceStratigraphy.SequenceName, string.Empty, hasColor ? color : Color.clear),
 						new WellpathViewer.TooltipData("Level", sequenceStratigraphy.Level),
 						new WellpathViewer.TooltipData("Top", sequenceStratigraphy.TopDepth.FormatValue() + " MD"),
 						new WellpathViewer.TooltipData("Base", sequenceStratigraphy.BaseDepth.FormatValue() + " MD")
@@ -1315,9 +1315,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 				case PlotItemType.Facies:
 				case PlotItemType.Environments:
 				{
-					WelltopBase[] array4 = this.GetSinglePlotItems(source).ToArray<WelltopBase>();
-					IndexValue indexAtDepth9 = utmDepth.GetIndexAtDepth(array4.Select((WelltopBase s) => s.DepthRange * -1f).ToArray<FloatRange>());
-					WelltopBase welltopBase = array4[indexAtDepth9.Index];
+					WelltopBase[] intervals = this.GetSinglePlotItems(source).ToArray<WelltopBase>();
+					IndexValue indexAtDepth = utmDepth.GetIndexAtDepth(intervals.Select((WelltopBase s) => s.DepthRange * -1f).ToArray<FloatRange>());
+					WelltopBase welltopBase = intervals[indexAtDepth.Index];
 					WellpathViewer._tooltipCache.Clear();
 					WellpathViewer._tooltipCache.Add(new WellpathViewer.TooltipData(welltopBase.Name, string.Empty, welltopBase.Color));
 					string abbreviation;
@@ -1335,7 +1335,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 					return new WellpathViewer.TooltipModel<IPlotItem>(null, welltopBase.DepthRange * -1f, WellpathViewer._tooltipCache.ToArray());
 				}
 			}
-			double[] depthValues2 = this.GetDepthValues(source);
+			double[] sampleDepths = this.GetDepthValues(source);
 			this._valuesCache.Clear();
 			// Without items, returns an empty value set at the raw pointer depth.
 			if (!items.HasContent<IPlotItem>())
@@ -1348,9 +1348,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 			{
 				this._valuesCache.Add(key, null);
 			}
-			IndexValue indexAtDepth10 = ((double)utmDepth).GetIndexAtDepth(depthValues2);
-			int index = indexAtDepth10.Index;
-			float value2 = (float)indexAtDepth10.Value;
+			IndexValue nearestSample = ((double)utmDepth).GetIndexAtDepth(sampleDepths);
+			int index = nearestSample.Index;
+			float sampleDepth = (float)nearestSample.Value;
 			WellpathViewer.TooltipData[] extraData = null;
 			float? overrideContainerWidth = null;
 			// Ratio sources take a separate path below, because they combine two element series
@@ -1359,7 +1359,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 			{
 				foreach (IPlotItem plotItem in items)
 				{
-					double[] value3;
+					double[] itemValues;
 					CuttingsMineralLog mineralLog = this.GetMineralLog(source);
 					ILithotypeLog lithotypeLog = mineralLog as ILithotypeLog;
 					switch (plotItem.ItemType)
@@ -1367,15 +1367,15 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 						case PlotItemType.RatioElement:
 							continue;
 						case PlotItemType.TraceElement:
-							if ((this.GetPlotMetaData(source, false) as CuttingsXrfLog).ElementData.TryGetValue(plotItem.Symbol, out value3))
+							if ((this.GetPlotMetaData(source, false) as CuttingsXrfLog).ElementData.TryGetValue(plotItem.Symbol, out itemValues))
 							{
-								this._valuesCache[plotItem] = new float?((float)value3[index]);
+								this._valuesCache[plotItem] = new float?((float)itemValues[index]);
 							}
 							continue;
 						case PlotItemType.MajorElement:
-							if ((this.GetPlotMetaData(source, false) as CuttingsXrfLog).MoleculeData.TryGetValue(plotItem.Symbol, out value3))
+							if ((this.GetPlotMetaData(source, false) as CuttingsXrfLog).MoleculeData.TryGetValue(plotItem.Symbol, out itemValues))
 							{
-								this._valuesCache[plotItem] = new float?((float)value3[index]);
+								this._valuesCache[plotItem] = new float?((float)itemValues[index]);
 							}
 							continue;
 						case PlotItemType.Mineral:
@@ -1384,9 +1384,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 							switch (source.InputType)
 							{
 								case PlotInputType.Selection:
-									if (mineralLog.TryGetValues(plotItem as Mineral, out value3))
+									if (mineralLog.TryGetValues(plotItem as Mineral, out itemValues))
 									{
-										this._valuesCache[plotItem] = new float?((float)value3[index]);
+										this._valuesCache[plotItem] = new float?((float)itemValues[index]);
 									}
 									continue;
 								case PlotInputType.MineralByLithotype:
@@ -1420,22 +1420,22 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 							switch (source.InputType)
 							{
 								case PlotInputType.LithotypeByCutNumber:
-									value3 = (from v in lithotypeLog.GetCutCountByLithotype(plotItem.Name)
+									itemValues = (from v in lithotypeLog.GetCutCountByLithotype(plotItem.Name)
 									select Convert.ToDouble(v)).ToArray<double>();
 									break;
 								case PlotInputType.LithotypeByCutSize:
-									value3 = lithotypeLog.GetCutSizeByLithotype(plotItem.Name);
+									itemValues = lithotypeLog.GetCutSizeByLithotype(plotItem.Name);
 									break;
 								case PlotInputType.LithotypeByCutSizePercentage:
-									value3 = lithotypeLog.GetCutSizePercentgeByLithotype(plotItem.Name);
+									itemValues = lithotypeLog.GetCutSizePercentgeByLithotype(plotItem.Name);
 									break;
 								case PlotInputType.GammaByLithotype:
-									value3 = lithotypeLog.GetGammaValuesByLithotype(plotItem.Name);
+									itemValues = lithotypeLog.GetGammaValuesByLithotype(plotItem.Name);
 									break;
 								default:
 									throw new NotSupportedException(source.InputType.ToString());
 							}
-							this._valuesCache[plotItem] = new float?((float)value3[index]);
+							this._valuesCache[plotItem] = new float?((float)itemValues[index]);
 							continue;
 						}
 						case PlotItemType.Organic:
@@ -1445,19 +1445,19 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 							{
 								continue;
 							}
-							value3 = cuttingsTocLog.OrganicData;
-							this._valuesCache[plotItem] = new float?((float)value3[index]);
+							itemValues = cuttingsTocLog.OrganicData;
+							this._valuesCache[plotItem] = new float?((float)itemValues[index]);
 							continue;
 						}
 						case PlotItemType.Composite:
-							if ((this.GetPlotMetaData(source, false) as CompositeLog).Values.TryGetValue(plotItem.Symbol, out value3))
+							if ((this.GetPlotMetaData(source, false) as CompositeLog).Values.TryGetValue(plotItem.Symbol, out itemValues))
 							{
-								this._valuesCache[plotItem] = new float?((float)value3[index]);
+								this._valuesCache[plotItem] = new float?((float)itemValues[index]);
 							}
 							continue;
 						case PlotItemType.PorPerm:
-							value3 = (this.Metadata.FindData(source) as PorPerm).GetValues(plotItem);
-							this._valuesCache[plotItem] = new float?((float)value3[index]);
+							itemValues = (this.Metadata.FindData(source) as PorPerm).GetValues(plotItem);
+							this._valuesCache[plotItem] = new float?((float)itemValues[index]);
 							// PorPerm tooltips request a fixed 180-pixel container width.
 							overrideContainerWidth = new float?(180f);
 							continue;
@@ -1465,12 +1465,12 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 							continue;
 					}
 				}
-				return new WellpathViewer.TooltipModel<IPlotItem>(this._valuesCache, value2, extraData)
+				return new WellpathViewer.TooltipModel<IPlotItem>(this._valuesCache, sampleDepth, extraData)
 				{
 					OverrideContainerWidth = overrideContainerWidth
 				};
 			}
-			CuttingsXrfLog cuttingsXrfLog3 = this.GetPlotMetaData(source, false) as CuttingsXrfLog;
+			CuttingsXrfLog xrfLog = this.GetPlotMetaData(source, false) as CuttingsXrfLog;
 			// Only the first item is read for ratio sources, so a ratio selection is treated as a
 			// single ratio.
 			ElementRatio elementRatio = items[0] as ElementRatio;
@@ -1510,10 +1510,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 				}
 				case RatioFormula.None:
 				{
-					double[] value5;
+					double[] traceValues;
 					// Formula None plots the first element's trace data directly.
-					cuttingsXrfLog3.ElementData.TryGetValue(elementRatio.Element1.Symbol, out value5);
-					this._valuesCache[elementRatio] = new float?((float)value5[index]);
+					xrfLog.ElementData.TryGetValue(elementRatio.Element1.Symbol, out traceValues);
+					this._valuesCache[elementRatio] = new float?((float)traceValues[index]);
 					break;
 				}
 				case RatioFormula.Difference:
@@ -1521,7 +1521,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 				default:
 					throw new ArgumentOutOfRangeException();
 			}
-			return new WellpathViewer.TooltipModel<IPlotItem>(this._valuesCache, value2, extraData)
+			return new WellpathViewer.TooltipModel<IPlotItem>(this._valuesCache, sampleDepth, extraData)
 			{
 				OverrideContainerWidth = overrideContainerWidth
 			};
