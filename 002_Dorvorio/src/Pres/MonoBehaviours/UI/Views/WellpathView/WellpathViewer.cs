@@ -515,19 +515,19 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 				foreach (string source in MetaDataExtensions.OrderedDataSources.Union(from s in this.MetaDataSources
 					select s.FileData.Source).Distinct<string>())
 				{
-					PlotSource[] array2 = (from plotSource in this.MetaDataSources
+					PlotSource[] sourcePlotSources = (from plotSource in this.MetaDataSources
 						where source == plotSource.FileData.Source
 						select plotSource).ToArray<PlotSource>();
-					if (array2.HasContent<PlotSource>())
+					if (sourcePlotSources.HasContent<PlotSource>())
 					{
-						IEnumerable<PlotItemType> enumerable = MetaDataExtensions.OrderedItemTypes.Union(array2.Select((PlotSource s) => s.ItemType)).Distinct<PlotItemType>();
+						IEnumerable<PlotItemType> orderedItemTypes = MetaDataExtensions.OrderedItemTypes.Union(sourcePlotSources.Select((PlotSource s) => s.ItemType)).Distinct<PlotItemType>();
 						// _plotSourceCache is reused across groups, so each group must be copied
 						// out with ToArray before the next Clear.
 						this._plotSourceCache.Clear();
-						foreach (PlotItemType itemType4 in enumerable)
+						foreach (PlotItemType orderedItemType in orderedItemTypes)
 						{
-							this._plotSourceCache.AddRange(from s in array2
-								where s.ItemType == itemType4
+							this._plotSourceCache.AddRange(from s in sourcePlotSources
+								where s.ItemType == orderedItemType
 								select s);
 						}
 						this.SourcedPlotSources.Add(source, this._plotSourceCache.ToArray());
@@ -618,10 +618,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 				return;
 			}
 			this._availableDepthScales.Add(global::Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.DepthScale.MD);
-			Vector3[] array = (from p in this.Wellpath.Points
+			Vector3[] utmPoints = (from p in this.Wellpath.Points
 				select p - this.OrigoOffsetUtm).Distinct<Vector3>().ToArray<Vector3>();
-			this.MdUtmPoints = array.ToArray<Vector3>();
-			this.RenderedUtmPoints = array.ToArray<Vector3>();
+			this.MdUtmPoints = utmPoints.ToArray<Vector3>();
+			this.RenderedUtmPoints = utmPoints.ToArray<Vector3>();
 			this.UtmDepthRange = new FloatRange(this.MdUtmPoints.First<Vector3>().z, this.MdUtmPoints.Last<Vector3>().z);
 			this.GenerateWelltopTubes(this._wellpathColoring.WelltopSource);
 			this.TryDirtyPlotSources();
@@ -747,16 +747,16 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 			}
 			// Both welltops are always null here, so this method always clears the CPI tubes and
 			// returns before UpdateCpi.
-			global::Dorvorio.Pres.MapObjects.WellboreData.Welltops.Welltop welltop = null;
-			global::Dorvorio.Pres.MapObjects.WellboreData.Welltops.Welltop welltop2 = null;
+			global::Dorvorio.Pres.MapObjects.WellboreData.Welltops.Welltop topWelltop = null;
+			global::Dorvorio.Pres.MapObjects.WellboreData.Welltops.Welltop baseWelltop = null;
 			Debug.LogError("Cpi visualization doesn't have sourced welltops implemented. This is required for it to work again", null);
-			if (welltop == null || welltop2 == null)
+			if (topWelltop == null || baseWelltop == null)
 			{
 				this._cpiTubes.Clear();
 				PlatformSpecificCodeSwitcher.Log(string.Format("{0} does not contain the selected welltops", this.Wellbore), false);
 				return;
 			}
-			this._activeCpiDepth = new FloatRange(-welltop.Top, -welltop2.Base);
+			this._activeCpiDepth = new FloatRange(-topWelltop.Top, -baseWelltop.Base);
 			this.UpdateCpi(this._activeCpiDepth, phieRange, sweRange, vshRange, level);
 		}
 
@@ -879,8 +879,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 						// Null-marked samples are kept as invalid points at value 0 rather than
 						// being removed, so the point indices stay aligned with the depth values.
 						bool isNull = PlotUtility.IsNull(plotItem, value);
-						float num = isNull ? 0f : ((float)value);
-						points[i] = new AxisGraphModel.Point(new Vector2((float)depthValues[i], num))
+						float plotValue = isNull ? 0f : ((float)value);
+						points[i] = new AxisGraphModel.Point(new Vector2((float)depthValues[i], plotValue))
 						{
 							IsValid = !isNull
 						};
@@ -996,15 +996,15 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 		private RangeGraphModel GetRgbModel(string source)
 		{
 			CuttingsRgb[] collection = this.Metadata.GetRgb(source).Collection;
-			AxisGraphModel.Point[] array = new AxisGraphModel.Point[collection.Length];
+			AxisGraphModel.Point[] points = new AxisGraphModel.Point[collection.Length];
 			for (int i = 0; i < collection.Length; i++)
 			{
 				CuttingsRgb cuttingsRgb = collection[i];
 				// Each sample becomes a point at negative true depth with a fixed value of 1;
 				// ToRangeModel then turns these points into colored ranges.
-				array[i] = new AxisGraphModel.Point(new Vector2(-(float)cuttingsRgb.TrueDepthM, 1f), string.Empty, cuttingsRgb.Color);
+				points[i] = new AxisGraphModel.Point(new Vector2(-(float)cuttingsRgb.TrueDepthM, 1f), string.Empty, cuttingsRgb.Color);
 			}
-			return RangeGraphModel.ToRangeModel(new AxisGraphModel.SeriesModel("RGB", Color.white, array));
+			return RangeGraphModel.ToRangeModel(new AxisGraphModel.SeriesModel("RGB", Color.white, points));
 		}
 
 		private RangeGraphModel GetLithostratigraphyModel(string source, PlotItemType level)
