@@ -291,7 +291,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 			CameraManager.Instance.OnZoomChanged += this.RefreshWellpathThickness;
 			this.OnPlotSourcesChanged += this.RefreshIsLoading;
 			this.RefreshWellpathData(true);
-			this.Wellpath.LoadData(new Action<Wellpath>(this.RefreshWellpathData2));
+			this.Wellpath.LoadData(new Action<Wellpath>(this.OnWellpathDataLoaded));
 			wellbore.CpiLog.GetData(new Action<CpiLog>(this.CpiLoaded));
 			wellbore.CuttingsPhotos.GetPhotoStrip(new Action<CuttingsImageStrip>(this.CuttingsPhotoStripLoaded));
 			this.Metadata.Load(new Action(this.TryDirtyPlotSources), true);
@@ -610,7 +610,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 		/// Callback for Wellpath.LoadData; it also enables the MD depth scale, which the instant
 		/// refresh in the constructor does not.
 		/// </summary>
-		private void RefreshWellpathData2(Wellpath wellpath)
+		private void OnWellpathDataLoaded(Wellpath wellpath)
 		{
 			if (!this.Wellpath.HasData)
 			{
