@@ -88,8 +88,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 		{
 			get
 			{
-				bool? flag = this.CpiLog?.LogContent?.HasData;
-				return flag.GetValueOrDefault();
+				bool? hasData = this.CpiLog?.LogContent?.HasData;
+				return hasData.GetValueOrDefault();
 			}
 		}
 		
@@ -586,10 +586,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 					Debug.LogError(string.Format("RefreshWellpathData: {0} doesn't have enough depth range data", this.Wellbore), null);
 					return;
 				}
-				List<Vector3> list = (from p in this.Wellpath.Points
+				List<Vector3> utmPoints = (from p in this.Wellpath.Points
 					select p - this.OrigoOffsetUtm).Distinct<Vector3>().ToList<Vector3>();
-				this.MdUtmPoints = list.ToArray();
-				this.RenderedUtmPoints = list.ToArray();
+				this.MdUtmPoints = utmPoints.ToArray();
+				this.RenderedUtmPoints = utmPoints.ToArray();
 				// Depth range runs from the first to the last point's z, so it relies on the
 				// points being ordered from top to bottom of the well.
 				this.UtmDepthRange = new FloatRange(this.MdUtmPoints.First<Vector3>().z, this.MdUtmPoints.Last<Vector3>().z);
@@ -2072,9 +2072,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 			// _ratioPosition 0..1 places the path across the visible width from -offset to
 			// +offset. Example: 0.5 centers it at x = 0. Y is the flatten offset.
 			this._visualizer.transform.position = Vector3.right * (visibleWorldOffsetX * 2f * this._ratioPosition - visibleWorldOffsetX) + Vector3.up * this.DepthOffsetWorld;
-			Vector2 vector = this.WellNav.Camera.WorldToScreenPoint(this._visualizer.transform.position);
+			Vector2 screenPosition = this.WellNav.Camera.WorldToScreenPoint(this._visualizer.transform.position);
 			float top = AppManagers.UiManager.Instance.Canvases.MainCanvas.WellViewScreenOverlay.RectTr.GetRectBounds().Top;
-			this.Label.RectTr.position = new Vector2(vector.x, top);
+			this.Label.RectTr.position = new Vector2(screenPosition.x, top);
 			this.OnWorldOffsetChanged?.Invoke(this.OrigoOffsetWorld);
 		}
 
@@ -2184,11 +2184,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 				this._mdRate = rate;
 				for (int i = 0; i < this.MdUtmPoints.Length; i++)
 				{
-					Vector3 vector = this.MdUtmPoints[i];
+					Vector3 mdPoint = this.MdUtmPoints[i];
 					// At rate 0 each point collapses onto the vertical axis at its own z, so the
 					// path draws as straight down; at 1 it is the measured path.
-					Vector3 size = new Vector3(0f, 0f, vector.z);
-					this.RenderedUtmPoints[i] = Vector3.Lerp(size, vector, rate);
+					Vector3 verticalPoint = new Vector3(0f, 0f, mdPoint.z);
+					this.RenderedUtmPoints[i] = Vector3.Lerp(verticalPoint, mdPoint, rate);
 				}
 				this.GenerateWelltopTubes(this._wellpathColoring.WelltopSource);
 				this.DirtyTubes();
@@ -2270,11 +2270,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 				{
 					FloatRange floatRange = welltop.DepthRange;
 					float depth = -floatRange.From;
-					string text = welltop.Name.Capitalize();
+					string welltopName = welltop.Name.Capitalize();
 					string str = ": ";
 					floatRange = welltop.DepthRange;
-					string text2 = text + str + Mathf.Abs(floatRange.From).FormatComma(1) + "m";
-					WellpathLabel wellpathLabel = this.SetLabel(false, limitLabels, depth, text2, null, LabelColoring.Edge(welltop.Color), Size.Small, WellpathLabel.Align.Left, 0f);
+					string labelText = welltopName + str + Mathf.Abs(floatRange.From).FormatComma(1) + "m";
+					WellpathLabel wellpathLabel = this.SetLabel(false, limitLabels, depth, labelText, null, LabelColoring.Edge(welltop.Color), Size.Small, WellpathLabel.Align.Left, 0f);
 					if (wellpathLabel)
 					{
 						wellpathLabel.name = (wellpathLabel.Text ?? "");
@@ -2372,45 +2372,45 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 			{
 				return;
 			}
-			bool flag = this.RenderedUtmPoints.HasContent<Vector3>();
+			bool hasPoints = this.RenderedUtmPoints.HasContent<Vector3>();
 			this.RefreshVisibleDepthRange();
-			float num = flag ? this.GetUtmDepthAtPointer() : 0f;
-			string text = Mathf.Abs(num).FormatComma(1) + " m";
-			if (flag && this.HasCpi)
+			float pointerDepth = hasPoints ? this.GetUtmDepthAtPointer() : 0f;
+			string labelText = Mathf.Abs(pointerDepth).FormatComma(1) + " m";
+			if (hasPoints && this.HasCpi)
 			{
-				int rowAtDepth = this.GetRowAtDepth(num);
+				int rowAtDepth = this.GetRowAtDepth(pointerDepth);
 				if (rowAtDepth >= 0)
 				{
 					if (this.CpiLog.LogContent.HasPhie)
 					{
-						float num2 = this.CpiLog.LogContent.Phie[rowAtDepth];
-						if (!float.IsNaN(num2) && !num2.IsNull())
+						float phie = this.CpiLog.LogContent.Phie[rowAtDepth];
+						if (!float.IsNaN(phie) && !phie.IsNull())
 						{
-							text += string.Format("\nphie: {0:0.000}", num2);
+							labelText += string.Format("\nphie: {0:0.000}", phie);
 						}
 					}
 					if (this.CpiLog.LogContent.HasSwe)
 					{
-						float num3 = this.CpiLog.LogContent.Swe[rowAtDepth];
-						if (!float.IsNaN(num3) && !num3.IsNull())
+						float swe = this.CpiLog.LogContent.Swe[rowAtDepth];
+						if (!float.IsNaN(swe) && !swe.IsNull())
 						{
-							text += string.Format("\nswe: {0:0.000}", num3);
+							labelText += string.Format("\nswe: {0:0.000}", swe);
 						}
 					}
 					if (this.CpiLog.LogContent.HasVsh)
 					{
-						float num4 = this.CpiLog.LogContent.Vsh[rowAtDepth];
-						if (!float.IsNaN(num4) && !num4.IsNull())
+						float vsh = this.CpiLog.LogContent.Vsh[rowAtDepth];
+						if (!float.IsNaN(vsh) && !vsh.IsNull())
 						{
-							text += string.Format("\nvsh: {0:0.000}", num4);
+							labelText += string.Format("\nvsh: {0:0.000}", vsh);
 						}
 					}
 				}
 			}
 			if (this._pointerLabel != null)
 			{
-				this._pointerLabel.gameObject.SetActive(flag);
-				if (!flag)
+				this._pointerLabel.gameObject.SetActive(hasPoints);
+				if (!hasPoints)
 				{
 					return;
 				}
@@ -2418,8 +2418,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 				this._pointerLabel.gameObject.SetActive(this.WellNav.UiController.ShowIndividualPointerDepth);
 				if (this.WellNav.UiController.ShowIndividualPointerDepth)
 				{
-					float num5 = 0f;
-					this.UpdateLabel(true, false, this._pointerLabel, num, text, null, LabelColoring.None, Size.Small, WellpathLabel.Align.Left, num5);
+					float offset = 0f;
+					this.UpdateLabel(true, false, this._pointerLabel, pointerDepth, labelText, null, LabelColoring.None, Size.Small, WellpathLabel.Align.Left, offset);
 				}
 			}
 		}
@@ -2439,14 +2439,14 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 				{
 					return null;
 				}
-				float num = _minLabelSpacingUtm * this.WellNav.UtmPerPx;
-				if (!forceLabel && this._previousLabelPositionUtm != null && Mathf.Abs(this._previousLabelPositionUtm.Value - depth) < num)
+				float minSpacingUtm = _minLabelSpacingUtm * this.WellNav.UtmPerPx;
+				if (!forceLabel && this._previousLabelPositionUtm != null && Mathf.Abs(this._previousLabelPositionUtm.Value - depth) < minSpacingUtm)
 				{
 					return null;
 				}
 				this._previousLabelPositionUtm = new float?(depth);
 			}
-			Vector3 vector = GeoConversions.UtmToWorldPosition(this.RenderedUtmPoints.GetPointAtDepth(depth)) + Vector3.up * this.OrigoOffsetWorld.y;
+			Vector3 worldPosition = GeoConversions.UtmToWorldPosition(this.RenderedUtmPoints.GetPointAtDepth(depth)) + Vector3.up * this.OrigoOffsetWorld.y;
 			// Loops until the pool supplies a live label, since pooled labels may already be
 			// destroyed.
 			while (label == null)
@@ -2459,7 +2459,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 			label.Coloring = coloring;
 			label.LabelSize = height;
 			label.Alignment = align;
-			label.WorldPosition = vector;
+			label.WorldPosition = worldPosition;
 			label.Padding = offset;
 			// Labels follow the visualizer's current x on every read, and fall back to 0 after it
 			// is returned.
