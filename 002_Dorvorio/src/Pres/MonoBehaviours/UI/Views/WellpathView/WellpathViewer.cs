@@ -222,7 +222,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 		public float GraphOffset()
 		{
 			BarPlotGraph barPlotGraph = this.GraphsForOffset.LastOrDefault<BarPlotGraph>();
-			return (barPlotGraph != null) ? (barPlotGraph.AnchoredPositionX + barPlotGraph.RectTr.Width() + 5f) : 5f;
+			return (barPlotGraph != null) ? (barPlotGraph.AnchoredPositionX + barPlotGraph.RectTr.Width() + GraphSpacing) : GraphSpacing;
 		}
 
 		public IEnumerable<DepthScale> AvailableDepthScales
