@@ -30,10 +30,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Elements
             float sum = elements.Values.Sum(), r = 0f, g = 0f, b = 0f;
             foreach (var pair in elements)
             {
-                float num = pair.Value;
-                r += pair.Key.Color.r * num;
-                g += pair.Key.Color.g * num;
-                b += pair.Key.Color.b * num;
+                float weight = pair.Value;
+                r += pair.Key.Color.r * weight;
+                g += pair.Key.Color.g * weight;
+                b += pair.Key.Color.b * weight;
             }
 
             return new Color(r / sum, g / sum, b / sum);
