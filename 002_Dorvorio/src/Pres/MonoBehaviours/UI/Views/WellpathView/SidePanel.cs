@@ -187,7 +187,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
 
         private void UpdateWellboreList()
         {
-            var stuff = _wellboreContent.GetWatchableList();
+            var wellbores = _wellboreContent.GetWatchableList();
         }
 
         /// <summary>
