@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using UnityEngine;
 using Dorvorio.Startup;
@@ -13,6 +14,24 @@ using Xunit;
 
 namespace Dorvorio.Tests.Api
 {
+    internal static class TestDataFolder
+    {
+        /// <summary>
+        /// Gives this test run a fresh persistentDataPath, so settings that an earlier run or the program saved on
+        /// this machine (such as the remembered tenant) do not reach the tests; the folder goes when the run ends.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void UseFreshFolder()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "dorvorio-tests-" + Guid.NewGuid().ToString("N"));
+            Application.persistentDataPath = folder;
+            AppDomain.CurrentDomain.ProcessExit += (_, _) =>
+            {
+                try { Directory.Delete(folder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+            };
+        }
+    }
+
     /// <summary>
     /// Starts the API stand-in (stubs/DorvorioApiServer) on a free port of 127.0.0.1 with a
     /// fresh data folder holding two tenants and their users (the stand-in adds its seed's change log),
