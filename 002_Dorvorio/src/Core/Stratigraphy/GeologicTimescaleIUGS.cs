@@ -30,7 +30,7 @@ namespace Dorvorio.Core.Stratigraphy
 		{
             geoTimescale = new List<IGeoUnit>();
             phanerozoic = new GeoUnit("Phanerozoic", 541.0, 0.0);
-            precambrian = new GeoUnit("Phanerozoic", 541.0, 0.0);
+            precambrian = new GeoUnit("Precambrian", 4600.0, 541.0);
 
             geoTimescale.Add(precambrian);
             geoTimescale.Add(phanerozoic);
