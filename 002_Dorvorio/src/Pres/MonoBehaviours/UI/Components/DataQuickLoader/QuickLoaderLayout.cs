@@ -30,7 +30,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.DataQuickLoader
             
             _layerUiPool = new Pool<LayerQuickLoaderUi>(
                 create: () => Instantiate(_layerPrefab, _rectTr),
-                onGet: _ => { },
+                onGet: i => i.SetTheme(ApplicationSettings.Theme.UiStyle),
                 onReturn: i => i.gameObject.SetActive(false)
             );
 
