@@ -117,6 +117,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.SearchableList
             if (_dropdownButton == null)
             {
                 print($"SearchableDropdown is not initialized with prefab");
+                _canvasGroup = gameObject.EnsureComponent<CanvasGroup>();
 
                 // Dropdown button
                 var dropdownButton = UiSetupProvider.CreateUiElement<Image>("DropdownButton", RectTr);
@@ -127,6 +128,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.SearchableList
                 _inputField = Instantiate(AppManagers.UiManager.Instance.UiContainer.InputFieldTmp, _dropdownButton.RectTr());
                 Destroy(_inputField.GetComponent<Image>());
                 _inputField.RectTr().Stretch();
+                _placeholder = Instantiate(AppManagers.UiManager.Instance.UiContainer.LabeledSymbolPrefab, _dropdownButton.RectTr());
+                _placeholder.RectTr.Stretch();
+                _placeholderFader = _placeholder.EnsureComponent<FadeableElement>();
                 _placeholderFader.HiddenAlpha = .8f;
 
                 var dropdownArrow = UiSetupProvider.NewImageObject("Arrow", _inputField.RectTr(), Color.white).rectTransform;
