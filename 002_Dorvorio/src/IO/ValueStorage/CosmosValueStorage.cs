@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using BestHTTP;
 using Dorvorio.Core.Managers.AppManagers;
+using Dorvorio.Core.Utils;
 using Dorvorio.Models.API.Content;
 using Dorvorio.Shared.Models.API.Content;
 using Dorvorio.Models.API.Filter;
@@ -28,8 +29,7 @@ namespace Dorvorio.IO.ValueStorage
         public event Action<string> OnGotData;
 
         /// <summary>
-        /// Set only when a new item is created. When the search succeeds it stays Guid.Empty, and
-        /// saves then go to that id.
+        /// The found item's id, or a new one when no item is found and new content is created.
         /// </summary>
         private Guid _contentId;
         private readonly string _settingName;
@@ -54,14 +54,16 @@ namespace Dorvorio.IO.ValueStorage
         }
 
         /// <summary>
-        /// Any successful search response is taken as the whole settings map, including an empty
-        /// result. Only a failed request creates new content.
+        /// The first item the search finds is taken as the whole settings map. A failed request or
+        /// an empty result creates new content.
         /// </summary>
         private void SetOrCreateObject(HTTPRequest req, HTTPResponse res)
         {
-            if (res.IsSuccess)
+            var found = res.IsSuccess ? res.GetDataModelResultAsJsonObjectArray().FirstOrDefault() : null;
+            if (found != null)
             {
-                _json = JsonConvert.DeserializeObject<Dictionary<string, object>>(res.DataAsText);
+                _contentId = Guid.Parse(found["ContentId"].ToString());
+                _json = found.ToObject<Dictionary<string, object>>();
             }
             else
             {
