@@ -201,40 +201,12 @@ namespace Dorvorio.IO.WKT
         /// <returns></returns>
         public static string GetShapeTypeFromWkt(string wkt)
         {
-            // Returns "NullShape" when no label matches. Shorter prefixes are tested first, so
-            // "pointz" gives "Point" and "polygonm" gives "Polygon".
+            // Returns "NullShape" when no label matches. The Z and M labels are tested before the
+            // shorter prefixes they start with, so "pointz" gives "PointZ", not "Point".
             string shapeName = "NullShape";
             String wktLabel = wkt.ToLower().Trim();
 
-            if (wktLabel.StartsWith("point"))
-            {
-                shapeName = "Point";
-            }
-            else if (wktLabel.StartsWith("multipoint"))
-            {
-                shapeName = "MultiPoint";
-            }
-            else if (wktLabel.StartsWith("polyline"))
-            {
-                shapeName = "PolyLine";
-            }
-            else if (wktLabel.StartsWith("linestring"))
-            {
-                shapeName = "LineString";
-            }
-            else if (wktLabel.StartsWith("multilinestring"))
-            {
-                shapeName = "MultiLineString";
-            }
-            else if (wktLabel.StartsWith("polygon"))
-            {
-                shapeName = "Polygon";
-            }
-            else if (wktLabel.StartsWith("multipolygon"))
-            {
-                shapeName = "MultiPolygon";
-            }
-            else if (wktLabel.StartsWith("pointz"))
+            if (wktLabel.StartsWith("pointz"))
             {
                 shapeName = "PointZ";
             }
@@ -265,6 +237,34 @@ namespace Dorvorio.IO.WKT
             else if (wktLabel.StartsWith("multipointm"))
             {
                 shapeName = "MultiPointM";
+            }
+            else if (wktLabel.StartsWith("point"))
+            {
+                shapeName = "Point";
+            }
+            else if (wktLabel.StartsWith("multipoint"))
+            {
+                shapeName = "MultiPoint";
+            }
+            else if (wktLabel.StartsWith("polyline"))
+            {
+                shapeName = "PolyLine";
+            }
+            else if (wktLabel.StartsWith("linestring"))
+            {
+                shapeName = "LineString";
+            }
+            else if (wktLabel.StartsWith("multilinestring"))
+            {
+                shapeName = "MultiLineString";
+            }
+            else if (wktLabel.StartsWith("polygon"))
+            {
+                shapeName = "Polygon";
+            }
+            else if (wktLabel.StartsWith("multipolygon"))
+            {
+                shapeName = "MultiPolygon";
             }
             else if (wktLabel.StartsWith("multipatch"))
             {

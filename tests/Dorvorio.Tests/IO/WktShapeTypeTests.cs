@@ -1,0 +1,20 @@
+using Dorvorio.IO.WKT;
+using Xunit;
+
+namespace Dorvorio.Tests.IO
+{
+    /// <summary>
+    /// WktParser.GetShapeTypeFromWkt, which GenericCsvParser asks for each CSV cell's shape type.
+    /// </summary>
+    public class WktShapeTypeTests
+    {
+        [Fact]
+        public void ZAndMLabelsGiveTheirOwnShapeTypes()
+        {
+            Assert.Equal("PointZ", WktParser.GetShapeTypeFromWkt("POINTZ (1 2 3)"));
+            Assert.Equal("PolygonM", WktParser.GetShapeTypeFromWkt("POLYGONM ((1 2 0, 3 4 0, 1 2 0))"));
+            Assert.Equal("MultiPointZ", WktParser.GetShapeTypeFromWkt("MULTIPOINTZ ((1 2 3))"));
+            Assert.Equal("Point", WktParser.GetShapeTypeFromWkt("POINT (1 2)"));
+        }
+    }
+}
