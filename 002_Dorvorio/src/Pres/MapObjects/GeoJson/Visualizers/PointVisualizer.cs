@@ -169,10 +169,9 @@ namespace Dorvorio.Pres.MapObjects.GeoJson.Visualizers
                 return;
             }
             
-            material.SetTexture(_textureKey, _point.Sprite.texture);
-            
             if (material != null)
             {
+                material.SetTexture(_textureKey, _point.Sprite.texture);
                 var value = Layer.Settings.PolygonRenderType == PolygonRenderType.Outline ? 1f : 0f;
                 material.SetFloat(_isOutlineKey, value);
             }
@@ -227,9 +226,9 @@ namespace Dorvorio.Pres.MapObjects.GeoJson.Visualizers
             // type. When highlighted or faded, the colour depends on that state.
             if (MapObject == null || MapObject.WatchableHighlightFadeState.Value == MapObject.HighlightFadeState.None)
             {
-                var defaultColor = _material.GetColor("_mainColor");
+                var defaultColor = _material != null ? _material.GetColor("_mainColor") : Color.gray;
                 
-                // A material colour of exactly gray is replaced by the theme icon colour.
+                // No material, or a material colour of exactly gray, gives the theme icon colour.
                 if (defaultColor == Color.gray)
                 {
                     defaultColor = _basicColor;
