@@ -11,6 +11,7 @@ using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.Player;
 using Dorvorio.Pres.Layers;
 using Dorvorio.Pres.MapObjects;
+using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView;
 using Dorvorio.Pres.MapObjects.GeoJson.Visualizers;
 using Dorvorio.Pres.MapObjects.GeoJson.Models;
@@ -70,6 +71,7 @@ namespace Dorvorio.Tests.Player
     /// its data modal's rename, File > Import, the contour interval of a surface out of view, a right-click on a wellbore (the
     /// list under the pointer, its row's position and well view buttons), the well view's pie and scatter widgets, its wellpath
     /// coloured by its welltops, the portfolio view (also of an asset with cash flow only), a surface saved by an earlier start (its zoom, settings, contours and info panel),
+    /// a library colour changed in the colour editor and saved with its section,
     /// and a drawn polygon's Edit shape (its first corner dragged, saved and stored).
     /// </summary>
     public class PlayerStartTests : IClassFixture<ApiServerFixture>
@@ -139,6 +141,11 @@ namespace Dorvorio.Tests.Player
   ""MaxY"": 6469975.0, ""MinValueDepth"": -2000.0, ""MaxValueDepth"": -1810.0 }}, ""OriginalImagePng"": ""{png}"", ""Metadata"": {{ ""Band1_Statistics_Min"": -2000.0,
   ""Band1_Statistics_Max"": -1810.0, ""CornerCoordinates"": {{ ""UpperLeft"": ""439975,6470725"", ""LowerRight"": ""440975,6469975"" }} }} }} }}", "SurfaceMetadataRaw.json",
                 $@"{{ ""ContentId"": ""{surfaceId}"", ""OriginalSurfaceImage"": ""{png}"", ""HeightMap"": ""{png}"", ""HillShade"": ""iVBORw0KGgoAAAANSUhEUgAAABQAAAAPCAYAAADkmO9VAAAACXBIWXMAAA7EAAAOxAGVKw4bAAAANElEQVR4nO3MoQ0AMAwDQUcK9f7ynBnARWWRSgr98MG1JM8MtqoKtp/vRhKNzwUMGDDg2gFnHAwH9ZACwgAAAABJRU5ErkJggg=="" }}");
+            // A library colour of the user's own (the colour editor's HcType section), and a colour map that uses it.
+            var oilColour = Guid.NewGuid();
+            Item(store, oilColour, "ColorRGB", "CustomRgb.json", @"{ ""Type"": ""HcType"", ""Name"": ""OIL"", ""Color"": { ""R"": 0, ""G"": 200, ""B"": 0 } }");
+            Item(store, Guid.NewGuid(), "ColorMap", "ColorMapping.json", $@"{{ ""Name"": ""Well HC types"", ""DataType"": ""Wellbore"", ""DataAttributeName"": ""HcType"",
+  ""MappedValues"": {{ ""OIL"": {{ ""ContentId"": ""{oilColour}"" }} }} }}");
             // The user's grants on the source and the prospect (the stand-in gives hand-written content its creator's at its start, before this).
             File.WriteAllText(Path.Combine(store, "permissions.json"), "[" + string.Join(",", new[] { sourceId, prospectId, surfaceId }.Select(c => $@"{{ ""id"": ""{Guid.NewGuid()}"",
   ""contentId"": ""{c}"", ""type"": 0, ""ownerId"": 11, ""tenantId"": {ApiServerFixture.TenantId}, ""canWrite"": true, ""isAdmin"": true }}")) + "]");
@@ -341,6 +348,7 @@ namespace Dorvorio.Tests.Player
                 PortfolioViewPlotsAnAssetWithCashFlowOnly(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Economic fields").MapObjects.Single());
                 SavedSurfaceZoomsSettingsAndInfoPanel(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Saved tops").MapObjects.OfType<GeologicalSurface>().Single());
                 ProspectOutlineImportedFromAFileReplacesIt(prospect);
+                LibraryColourChangedInOneSectionIsSavedWithItsSection(store, oilColour);
                 // Last, as the edit view zooms onto the polygon.
                 PolygonCornerDraggedInEditShapeIsSaved(store);
             }
@@ -555,6 +563,29 @@ namespace Dorvorio.Tests.Player
                 var outline = Dorvorio.Pres.MapObjects.Geometry.LatLonPolygon.FromGeometry(prospect.Feature.Geometry).Single();
                 Assert.Equal(wests[pick], outline.Vertices.Min(v => v.x), 6);
             }
+        }
+
+        /// <summary>
+        /// Edit > Color editor (beta): a library colour changed in the HcType section stays unsaved while the Status section is shown and
+        /// saved, and is stored when its own section is saved.
+        /// </summary>
+        private static void LibraryColourChangedInOneSectionIsSavedWithItsSection(string store, Guid oil)
+        {
+            MenuRow(MenuBar.Edit, "Color editor (beta)").onClick.Invoke();
+            var modal = UiManager.Instance.Canvases.MainCanvas.ModalsContainer.GetModal<ColorDataModal>();
+            Assert.True(PlayerLoop.RunUntil(() => modal.IsOpen.Value && !modal.DataLoadingBar.gameObject.activeSelf, 10f), "colour editor");
+            var sections = ((IEnumerable)PlayerStart.Get(modal.Content.ColorLibraryMenuScrollRect.content.GetComponent<Dorvorio.Pres.MonoBehaviours.UI.Components.OptionsLayout.OptionsLayout>(), "_activeItems")).Cast<object>()
+                .ToDictionary(e => ((IMenuRow)PlayerStart.Get(e, "Key")).Label, e => (Button)PlayerStart.Get(PlayerStart.Get(e, "Value"), "_button"));
+            sections["HcType"].onClick.Invoke();
+            // The colour picked for OIL in its grid (the picker is offered to the "Default" tenant's users only).
+            ColorManager.Instance.AddUnsavedModifiedPresetRGBColor(oil, Color.blue);
+            sections["Status"].onClick.Invoke();
+            modal.Content.SaveColorRgbButton.onClick.Invoke();
+            sections["HcType"].onClick.Invoke();
+            modal.Content.SaveColorRgbButton.onClick.Invoke();
+            var file = Path.Combine(store, "cosmos", oil.ToString(), "CustomRgb.json.json");
+            Assert.True(PlayerLoop.RunUntil(() => (int)JToken.Parse(File.ReadAllText(file))["Color"]["B"] == 255, 10f), File.ReadAllText(file));
+            ((Button)PlayerStart.Get(UiManager.Instance.Canvases.MainCanvas.ModalsContainer, "_closeButton")).onClick.Invoke();
         }
 
         /// <summary>

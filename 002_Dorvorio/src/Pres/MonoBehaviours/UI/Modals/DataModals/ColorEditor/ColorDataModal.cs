@@ -2021,14 +2021,14 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
                
             }
 
-            foreach (var item in libElements)
+            foreach (var item in libElements.Where(item => item.Type == Content.LibraryLayoutHeader.text))
             {
                 AppManagers.Singleton<ColorManager>.Instance.RemoveUnsavedModifiedPresetRGBColor(item.ContentId);
             }
 
             
-            // Ids still pending at this point are logged. The list is then cleared anyway, so they
-            // are not retried.
+            // Ids still pending at this point (other sections' colours, and those skipped above) are
+            // logged, and stay pending for a later save.
             if (AppManagers.Singleton<ColorManager>.Instance.ModifiedUnsavedPresetRGBColor.Count > 0)
             {
                 var remainingIds = string.Join(", ", AppManagers.Singleton<ColorManager>.Instance.ModifiedUnsavedPresetRGBColor.Keys);
@@ -2036,7 +2036,6 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
             }
             
             
-            AppManagers.Singleton<ColorManager>.Instance.ModifiedUnsavedPresetRGBColor.Clear();
             GenerateLibraryColorGrid(Content.LibraryLayoutHeader.text);
         }
 
