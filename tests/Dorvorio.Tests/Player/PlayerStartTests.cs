@@ -71,7 +71,7 @@ namespace Dorvorio.Tests.Player
     /// its data modal's rename, File > Import, the contour interval of a surface out of view, a right-click on a wellbore (the
     /// list under the pointer, its row's position and well view buttons), the well view's pie and scatter widgets, its wellpath
     /// coloured by its welltops, the portfolio view (also of an asset with cash flow only), a surface saved by an earlier start (its zoom, settings, contours and info panel),
-    /// a library colour changed in the colour editor and saved with its section,
+    /// a shape file's import preview once its data type is chosen, a library colour changed in the colour editor and saved with its section,
     /// and a drawn polygon's Edit shape (its first corner dragged, saved and stored).
     /// </summary>
     public class PlayerStartTests : IClassFixture<ApiServerFixture>
@@ -348,6 +348,7 @@ namespace Dorvorio.Tests.Player
                 PortfolioViewPlotsAnAssetWithCashFlowOnly(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Economic fields").MapObjects.Single());
                 SavedSurfaceZoomsSettingsAndInfoPanel(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Saved tops").MapObjects.OfType<GeologicalSurface>().Single());
                 ProspectOutlineImportedFromAFileReplacesIt(prospect);
+                ShapeImportPreviewIsEditableOnceADataTypeIsChosen();
                 LibraryColourChangedInOneSectionIsSavedWithItsSection(store, oilColour);
                 // Last, as the edit view zooms onto the polygon.
                 PolygonCornerDraggedInEditShapeIsSaved(store);
@@ -563,6 +564,32 @@ namespace Dorvorio.Tests.Player
                 var outline = Dorvorio.Pres.MapObjects.Geometry.LatLonPolygon.FromGeometry(prospect.Feature.Geometry).Single();
                 Assert.Equal(wests[pick], outline.Vertices.Min(v => v.x), 6);
             }
+        }
+
+        /// <summary>
+        /// File > Import > shape, a GeoJSON file of two polygons picked and the first data type chosen: until the upload starts the
+        /// preview is editable (each shape offers its include toggle).
+        /// </summary>
+        private static void ShapeImportPreviewIsEditableOnceADataTypeIsChosen()
+        {
+            MenuRow("File", "Import").onClick.Invoke();
+            PlayerLoop.Step(20);
+            var modal = UiManager.Instance.Canvases.MainCanvas.ModalsContainer.GetModal<ImportModal>();
+            ((Button)PlayerStart.Get(PlayerStart.Get(modal, "_shapeImportButton"), "_button")).onClick.Invoke();
+            var content = (ImportModalContent)PlayerStart.Get(modal.ShapeImport, "_importModalContent");
+            using (var dialog = new Dorvorio.Tests.Excel.SaveDialog("candidates.geojson"))
+            {
+                File.WriteAllText(dialog.Target, @"{ ""type"": ""FeatureCollection"", ""features"": [" + string.Join(",", new[] { 4.6, 4.8 }.Select(w => FormattableString.Invariant(
+                    $@" {{ ""type"": ""Feature"", ""properties"": {{ ""Name"": ""West {w}"" }}, ""geometry"": {{ ""type"": ""Polygon"", ""coordinates"": [ [ [{w}, 59.6], [5.0, 59.6], [5.0, 59.9], [{w}, 59.6] ] ] }} }}"))) + " ] }");
+                content.ImportFileButton.onClick.Invoke();
+                Assert.True(PlayerLoop.RunUntil(() => modal.ShapeImport.ImportState.Value == BaseImportUi.State.ImportDataValid, 10f), "file read");
+            }
+
+            content.ImportDataType.DropdownTmp.value = 1;
+            PlayerLoop.Step(5);
+            Assert.Equal(new[] { PreviewState.Editable, PreviewState.Editable }, modal.ShapeImport.RemappedFeatures.Select(f => f.PreviewState.Value));
+            content.HomeButton.onClick.Invoke();
+            ((Button)PlayerStart.Get(UiManager.Instance.Canvases.MainCanvas.ModalsContainer, "_closeButton")).onClick.Invoke();
         }
 
         /// <summary>

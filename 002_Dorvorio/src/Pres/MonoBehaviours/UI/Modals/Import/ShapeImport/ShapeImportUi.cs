@@ -195,8 +195,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Import.ShapeImport
         protected override PreviewState GetState()
         {
             // The state checks run from the most advanced down, so the first match wins. Any state
-            // at or past DataTypeValid shows the full preview.
-            if (ImportState.Value >= State.DataTypeValid)
+            // at or past Uploading shows the full preview.
+            if (ImportState.Value >= State.Uploading)
             {
                 return PreviewState.Uploading;
             }
