@@ -17,6 +17,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
         public bool IsSelected { get; private set; }
 
         public event Action<IField> OnSelected;
+        public event Action<IField> OnDeselected;
 
         public FieldListItem(string name, IField field)
         {
@@ -33,8 +34,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
         }
 
         /// <summary>
-        /// OnSelected fires only on selecting, never on deselecting, and fires again even if
-        /// already selected.
+        /// OnSelected fires on selecting, again even if already selected; OnDeselected on
+        /// deselecting.
         /// </summary>
         public void SetSelected(bool selected)
         {
@@ -43,6 +44,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
             if (selected)
             {
                 OnSelected?.Invoke(Field);
+            }
+            else
+            {
+                OnDeselected?.Invoke(Field);
             }
         }
     }

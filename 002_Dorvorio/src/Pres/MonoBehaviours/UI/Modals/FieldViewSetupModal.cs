@@ -119,6 +119,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
                 // Every item reports selection through OnSelectionChange, so the last item
                 // selected becomes _selectedField.
                 item.OnSelected += OnSelectionChange;
+                item.OnDeselected += OnDeselection;
             }
             
             // Items gaining list membership are flagged visible and removed ones are flagged
@@ -159,6 +160,14 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals
         {
             _selectedField = selectedField;
             SelectedItemLabel.text = selectedField.FieldName;
+        }
+
+        private void OnDeselection(IField deselectedField)
+        {
+            if (_selectedField != deselectedField)
+                return;
+            _selectedField = null;
+            SelectedItemLabel.text = string.Empty;
         }
 
         private int _totalFields;
