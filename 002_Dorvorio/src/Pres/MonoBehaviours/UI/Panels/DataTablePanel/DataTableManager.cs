@@ -127,9 +127,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.DataTablePanel
         /// </summary>
         public void GetMapObjectId()
         {
-            List<Guid> listOfMapObjectid = new List<Guid>();
             foreach (var dataTypeMapObject in DataTypeMapObjects)
             {
+                List<Guid> listOfMapObjectid = new List<Guid>();
 				string mapObjectContentType = string.Empty;
                 DataType mapObjectDataType = 0;
                 foreach(var mapObject in dataTypeMapObject.Value)
