@@ -278,14 +278,14 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.ProspectPlotPanel
             }
             else
             {
-                // With no y attributes this still reads yAttribute[0], so callers must supply at
-                // least one element in one of the arrays.
+                // With no y attributes the series has only the first x attribute, which
+                // DeserializeData also uses as y.
                 var xValues = new List<float>();
                 var yValues = new List<float>();
                 DeserializeData(new ProspectDataParameters
                 {
                     XAttribute = attributeAndGraphType.xAttributes[0],
-                    YAttribute = attributeAndGraphType.yAttributes[0],
+                    YAttribute = string.Empty,
                     Categories = newGraphData.Categories,
                     XValues = xValues,
                     YValues = yValues,
