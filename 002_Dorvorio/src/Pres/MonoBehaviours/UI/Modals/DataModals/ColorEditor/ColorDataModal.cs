@@ -1924,6 +1924,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor
             {
                 AppManagers.Singleton<ColorManager>.Instance.PresetRGBColor.Remove(preset);
             }
+            AppManagers.Singleton<ColorManager>.Instance.RemoveUnsavedModifiedPresetRGBColor(colorRgb.ContentId);
 
             GenerateLibraryColorGrid(colorRgb.Type);
         }
