@@ -72,7 +72,7 @@ namespace Dorvorio.Tests.Player
     /// list under the pointer, its row's position and well view buttons), the well view's pie and scatter widgets, its wellpath
     /// coloured by its welltops, the portfolio view (also of an asset with cash flow only), a surface saved by an earlier start (its zoom, settings, contours and info panel),
     /// a shape file's import preview once its data type is chosen, a library colour changed in the colour editor and saved with its section,
-    /// and a drawn polygon's Edit shape (its first corner dragged, saved and stored).
+    /// a drawn polygon's Edit shape (its first corner dragged, saved and stored), and a file the page delivers attached to a feature.
     /// </summary>
     public class PlayerStartTests : IClassFixture<ApiServerFixture>
     {
@@ -352,6 +352,7 @@ namespace Dorvorio.Tests.Player
                 LibraryColourChangedInOneSectionIsSavedWithItsSection(store, oilColour);
                 // Last, as the edit view zooms onto the polygon.
                 PolygonCornerDraggedInEditShapeIsSaved(store);
+                FileFromTheBrowserIsAttachedToTheFeature(feature, store);
             }
             finally
             {
@@ -646,6 +647,24 @@ namespace Dorvorio.Tests.Player
             var file = Path.Combine(store, "prefs", "11", "polyToolSettings.json");
             Vector2d[] Stored() => JToken.Parse(File.ReadAllText(file)).SelectTokens("$..coordinates").Single()[0].Select(p => new Vector2d((double)p[0], (double)p[1])).ToArray();
             Assert.True(PlayerLoop.RunUntil(() => Saved(Stored()), 15f), string.Join(" ", Stored()));
+        }
+
+        /// <summary>
+        /// An attachment upload for the feature whose file the page delivers (one file reported, then its name and data; the desktop
+        /// dialog is cancelled): the document reference stored maps the file to the feature.
+        /// </summary>
+        private static void FileFromTheBrowserIsAttachedToTheFeature(MapObject feature, string store)
+        {
+            using var dialog = new Dorvorio.Tests.Excel.SaveDialog("none");
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(dialog.Target), "zenity"), "#!/bin/sh\nexit 1\n");
+            Singleton<ContentManager>.Instance.UploadFile(feature, Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments.FileSection.Document, null, new string[0]);
+            var bridge = Object.FindObjectOfType<BrowserBridge>();
+            bridge.ReceiveNumberOfFiles("1");
+            bridge.ReceiveFileName("notes.txt");
+            bridge.ReceiveFile(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("notes")));
+            bool Mapped() => Directory.EnumerateFiles(Path.Combine(store, "cosmos"), "documentReference.json.json", SearchOption.AllDirectories).Select(File.ReadAllText)
+                .Any(t => t.Contains("notes.txt") && t.Contains(feature.ContentId.ToString()));
+            Assert.True(PlayerLoop.RunUntil(Mapped, 15f));
         }
 
         /// <summary>The button of a menu row (built at runtime by the menu bar), with its group opened as a click on the group would.</summary>

@@ -838,8 +838,8 @@ namespace Dorvorio.Core.Managers.AppManagers
 		}
 
 		/// <summary>
-		/// Uses _uploadTarget and not the mapObject argument for the mapping fields. If another
-		/// upload has changed the target in the meantime, the mapping goes to that object.
+		/// The mapping goes to the mapObject the upload was started for, even if the upload target
+		/// has been cleared or changed in the meantime.
 		/// </summary>
 		private void OnMediaUploadedComplete(HTTPRequest req, HTTPResponse res, Guid newFileId, string fileName, string tag, string source, MapObject mapObject)
 		{
@@ -847,8 +847,8 @@ namespace Dorvorio.Core.Managers.AppManagers
 			{
 				var uploadModel = JsonConvert.DeserializeObject<CreateUploadResponseModel>(res.DataAsText);
 				var uploadUrl = uploadModel.result;
-				SessionManager.Instance.WebClient.CreateAndUploadFileToContentMapping(newFileId, _uploadTarget.ContentType, _uploadTarget.ContentId,
-					_uploadTarget.DataType.ToString(), _uploadTarget.Name.Value,
+				SessionManager.Instance.WebClient.CreateAndUploadFileToContentMapping(newFileId, mapObject.ContentType, mapObject.ContentId,
+					mapObject.DataType.ToString(), mapObject.Name.Value,
 					fileName, uploadUrl, tag, source, (req2, res2) => FinishAttachment(mapObject, res2.IsNonNullAndSuccess(), fileName));
 			}
 			else
