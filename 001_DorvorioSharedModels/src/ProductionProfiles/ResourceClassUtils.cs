@@ -15,6 +15,8 @@ public class ResourceClassUtils
                 return "0 (Produced)";
             case ResourceClass.ZeroPlusOne:
                 return "0+1 (Produced and in production)";
+            case ResourceClass.ZeroToThree:
+                return "0-3 (Produced to decided for production)";
             case ResourceClass.One:
                 return "1 (In production)";
             case ResourceClass.Two:
@@ -23,6 +25,10 @@ public class ResourceClassUtils
                 return "3 (Decided for production)";
             case ResourceClass.Four:
                 return "4 (Production in clarification phase)";
+            case ResourceClass.FourToFive:
+                return "4-5 (Production in clarification phase to likely, but unclarified)";
+            case ResourceClass.FourToSeven:
+                return "4-7 (Production in clarification phase to not evaluated)";
             case ResourceClass.Five:
                 return "5 (Production likely, but unclarified)";
             case ResourceClass.Six:
