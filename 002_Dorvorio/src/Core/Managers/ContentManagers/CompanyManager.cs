@@ -238,9 +238,9 @@ namespace Dorvorio.Core.Managers.ContentManagers
                             forAttributes[attrib] = fr.CompanyShare.ToString();
                             break;
                     }
-
-                    rep.AddRow(forAttributes);
                 }
+
+                rep.AddRow(forAttributes);
             }
 
             return rep;
