@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using BestHTTP;
 using Dorvorio.Models.API.Content;
 using Dorvorio.Models.API.Filter;
@@ -104,19 +105,18 @@ namespace Dorvorio.Core.Managers.ContentManagers
 	    }
 
 	    /// <summary>
-	    /// Any name containing a capital T loses its last whitespace-separated token, and the
-	    /// remaining tokens are joined with no separator. For example, "A B T2" becomes "AB". A
-	    /// name with no whitespace but a T becomes an empty string.
+	    /// A name ending in a technical suffix (a last token T and a number) loses that token. For
+	    /// example, "25/11-15 T2" becomes "25/11-15". Other names are kept whole.
 	    /// </summary>
 	    public string CleanTechnicalWellName(string wellName)
 	    {
 		    var cleanedName = wellName;
 
-		    if (cleanedName.Contains("T"))
+		    if (Regex.IsMatch(cleanedName, @"\sT\d+$"))
 		    {
 			    var substringList = cleanedName.Split().ToList();
 			    substringList.RemoveAt(substringList.Count - 1);
-			    cleanedName = string.Concat(substringList.ToArray());
+			    cleanedName = string.Join(" ", substringList);
 		    }
 
 		    return cleanedName;
