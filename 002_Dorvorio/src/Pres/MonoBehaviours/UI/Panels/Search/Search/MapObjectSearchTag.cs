@@ -15,6 +15,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Search.Search
         public MapObjectSearchTag(MapObject obj, TagGrouping grouping) : base(obj.Name)
         {
             TagGrouping = grouping;
+            BoundingBox = obj.BoundingBox.BoundsWorld;
         }
     }
 }
