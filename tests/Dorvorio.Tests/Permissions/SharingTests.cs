@@ -7,6 +7,7 @@ using Dorvorio.Core.PermissionHandling;
 using Dorvorio.Models.DataSourceLayer;
 using Dorvorio.Models.Permissions;
 using Dorvorio.Player;
+using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Popups.Permissions;
 using Dorvorio.Tests.Api;
 using TMPro;
@@ -93,6 +94,19 @@ namespace Dorvorio.Tests.Permissions
             save.onClick.Invoke();
             Assert.True(ApiServerFixture.RunFramesUntil(() => !loadingBar.gameObject.activeSelf));
             Assert.DoesNotContain(Load(source.ContentId).PermissionList, p => p.Type == ContentPermissionType.User && p.OwnerId == 12);
+        }
+
+        [Fact]
+        public void ARowInitialisedForAUserPendingRemovalIsFaded()
+        {
+            // A share table row given the model of a grant marked for removal, as its layout hands it over.
+            var builder = ProgramUi.Builder();
+            var row = builder.AddToScene("Row", false, null, typeof(RectTransform), typeof(UserPermissionPrefab)).GetComponent<UserPermissionPrefab>();
+            builder.ActivateScene();
+            var model = new PermissionItemUiModel(new TenantPermissionInfo(ApiServerFixture.TenantId, "Acme"));
+            model.AddedState.Value = AddedState.PendingRemoved;
+            row.Init(model);
+            Assert.False(((FadeableElement)PlayerStart.Get(row, "_fader")).IsVisible);
         }
 
         /// <summary>The content's permissions through its permission loader, as the share popup gets them.</summary>

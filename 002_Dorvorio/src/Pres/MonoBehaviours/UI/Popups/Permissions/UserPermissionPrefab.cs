@@ -86,9 +86,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Popups.Permissions
                 data.PermissionTemplate.SecondaryInfo);
             
             
-            // The fader is shown first; SetIsAddedState inside SubscribeModel already set the
-            // visibility, and this shows the row fully again.
-            _fader.ShowImmediate();
+            // Applies the added state's visibility at once, so a reused row does not fade from its
+            // old state; a row pending removal stays faded.
+            _fader.SetActiveImmediate(_addedState != AddedState.PendingRemoved);
             // Runs after the dropdown's active state is set, because SetDisplayShareLevel does
             // nothing while the dropdown is inactive.
             SetDisplayShareLevel((ShareLevel)data.ShareLevel);
