@@ -201,10 +201,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars {
             // Called directly because the change event only fires on later changes.
             OnHeightChanged(ActiveHeight);
             
-            // Slide is handled before presentation; OnActivePresentationChanged ends with
-            // PresMan.UpdateIndex, which can correct the index computed here.
-            OnActiveSlideChanged(PresMan.LastActivatedSlide);
+            // Presentation is handled before slide, so the slide's index and item are looked up in
+            // the rendered presentation and its filled layout.
             OnActivePresentationChanged(PresMan.ActivePresentation);
+            OnActiveSlideChanged(PresMan.LastActivatedSlide);
             RefreshIsLoading();
             RefreshSlideController();
             
