@@ -130,7 +130,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Utility.Mineralogy
         public static Mineral Rhodochrosite => new("Rds", "Rhodochrosite", new Color(0.96f, 0.67f, 0.74f));
         public static Mineral Aragonite => new("Arg", "Aragonite", ColorTools.ToUnityColor(238, 169, 184));
         public static Mineral FeDolomite => new("FeDo", "Fe-Dolomite", new Color(0.5f, 0.48f, 1f));
-        public static Mineral Ankerite => new("Ank ", "Ankerite", new Color(0.5f, 0.36f, 1f));
+        public static Mineral Ankerite => new("Ank", "Ankerite", new Color(0.5f, 0.36f, 1f));
         public static Mineral Marl => new("Mrl", "Marl", new Color(0.61f, 0.63f, 0.75f));
         public static Mineral Pyrite => new("Py", "Pyrite", new Color(1f, 0.84f, 0.04f));
         public static Mineral Marcasite => new("Mrc", "Marcasite", new Color(0.81f, 0.8f, 0.02f));
