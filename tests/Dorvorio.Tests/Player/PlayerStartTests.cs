@@ -680,17 +680,28 @@ namespace Dorvorio.Tests.Player
         /// <summary>A click on an object's EventTrigger.</summary>
         private static void Click(Component trigger) => trigger.GetComponent<EventTrigger>().OnPointerClick(new PointerEventData(EventSystem.current));
 
-        /// <summary>Two clicks (or as many as given) of the left mouse button at a screen point.</summary>
+        /// <summary>
+        /// Two clicks (or as many as given) of the left mouse button at a screen point, a 60 fps frame apart whatever a frame takes
+        /// here, so that a slow machine's frames don't stretch a double click past its time.
+        /// </summary>
         private static void DoubleClick(Vector3 screenPoint, int clicks = 2)
         {
             UnityEngine.Input.mousePosition = screenPoint;
             PlayerLoop.Step(3);
-            for (var i = 0; i < clicks; i++)
+            PlayerLoop.FixedFrameTime = 1f / 60f;
+            try
             {
-                UnityEngine.Input.SetMouseButton(0, true);
-                PlayerLoop.Step(1);
-                UnityEngine.Input.SetMouseButton(0, false);
-                PlayerLoop.Step(1);
+                for (var i = 0; i < clicks; i++)
+                {
+                    UnityEngine.Input.SetMouseButton(0, true);
+                    PlayerLoop.Step(1);
+                    UnityEngine.Input.SetMouseButton(0, false);
+                    PlayerLoop.Step(1);
+                }
+            }
+            finally
+            {
+                PlayerLoop.FixedFrameTime = 0f;
             }
         }
 
