@@ -79,6 +79,31 @@ namespace Dorvorio.Tests.Excel
         }
 
         [Fact]
+        public void ExportOfTwoProspectsKeepsBoth()
+        {
+            var folder = Directory.CreateTempSubdirectory("dorvorio-prospects-").FullName;
+            try
+            {
+                var alpha = new NpdProspectCases("Alpha", 0, Guid.NewGuid(), ProspectType.Prospect, NpdProspectCases.EmptyPolygon);
+                alpha.AddCase(new Case(Case.ProspectCaseNumber.OneOfOne), 1);
+                var beta = new NpdProspectCases("Beta", 0, Guid.NewGuid(), ProspectType.Prospect, NpdProspectCases.EmptyPolygon);
+                beta.AddCase(new Case(Case.ProspectCaseNumber.OneOfOne), 1);
+                using (var template = ExcelTemplate.Blank(sheets: 4, rows: 37, columns: 11))
+                {
+                    new ProspectExcelIoClosedXml().ExportAsExcelFileStream(Path.Combine(folder, "prospects.xlsx"), template, new[] { alpha, beta });
+                }
+
+                var reader = new ProspectExcelIoFlexReader();
+                Assert.Equal("Alpha", reader.ImportProspect(File.ReadAllBytes(Path.Combine(folder, "prospects_1.xlsx"))).Name);
+                Assert.Equal("Beta", reader.ImportProspect(File.ReadAllBytes(Path.Combine(folder, "prospects_2.xlsx"))).Name);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void ImportOfAFileThatIsNoWorkbookGivesNull()
         {
             // ProspectDataModal shows "File import failed." on null.

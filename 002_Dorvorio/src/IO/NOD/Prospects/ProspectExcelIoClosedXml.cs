@@ -22,7 +22,8 @@ namespace Dorvorio.IO.NOD.Prospects
 
         /// <summary>
         /// Each prospect is filled into a fresh workbook read from the template and written to
-        /// outputPath. The template's layout decides which rows and cells exist.
+        /// outputPath; with several prospects, each file name gets the prospect's 1-based position
+        /// added (name_1.xlsx, name_2.xlsx, ...). The template's layout decides which rows and cells exist.
         /// </summary>
         public void ExportAsExcelFileStream(string outputPath, Stream excelTemplate,
             IEnumerable<INpdProspect> prospects)
@@ -34,7 +35,9 @@ namespace Dorvorio.IO.NOD.Prospects
                 templateBytes = templateCopy.ToArray();
             }
 
-            foreach (var p in prospects)
+            var prospectList = new List<INpdProspect>(prospects);
+            int number = 0;
+            foreach (var p in prospectList)
             {
                 // The template stream is read once from its current position; each prospect gets
                 // a new in-memory workbook built from that copy.
@@ -64,9 +67,12 @@ namespace Dorvorio.IO.NOD.Prospects
                     SetCaseSheet(thirdSheet, p, p.Case3);
                 }
 
-                // FileMode.Create truncates an existing file at outputPath or creates a new one.
+                // FileMode.Create truncates an existing file at the path or creates a new one.
                 // The stream is closed after each write.
-                using (FileStream excelFile = new FileStream(outputPath, FileMode.Create, FileAccess.Write))
+                number++;
+                string path = prospectList.Count == 1 ? outputPath : Path.Combine(Path.GetDirectoryName(outputPath) ?? "",
+                    Path.GetFileNameWithoutExtension(outputPath) + "_" + number + Path.GetExtension(outputPath));
+                using (FileStream excelFile = new FileStream(path, FileMode.Create, FileAccess.Write))
                 {
                     wb.Write(excelFile);
                 }
