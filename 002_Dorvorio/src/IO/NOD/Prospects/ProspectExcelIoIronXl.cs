@@ -253,9 +253,9 @@ namespace Dorvorio.IO.NOD.Prospects
 
             // for multi case prospects
             sheet["C4"].StringValue = prospectCase.Case.ToString();
-            // C5 is written as an integer here but read back through ParseCaseNumber as "n of m"
-            // text, so a written number does not map back to the same case on import.
-            sheet["C5"].IntValue = prospectCase.CaseNumber;
+            // C5 is written as the "n of m" text that ParseCaseNumber reads back. The prospect's
+            // fields are those of its first case, so the sheet holds case 1 of NumberOfCases.
+            sheet["C5"].StringValue = "1 of " + prospectCase.NumberOfCases;
             sheet["E4"].StringValue = prospectCase.ReportedByCompany;
 
             sheet["I5"].DoubleValue = prospectCase.WaterDepthMeterMsl;
