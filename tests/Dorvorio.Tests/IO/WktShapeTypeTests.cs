@@ -4,7 +4,8 @@ using Xunit;
 namespace Dorvorio.Tests.IO
 {
     /// <summary>
-    /// WktParser.GetShapeTypeFromWkt, which GenericCsvParser asks for each CSV cell's shape type.
+    /// WktParser.GetShapeTypeFromWkt, which GenericCsvParser asks for each CSV cell's shape type,
+    /// and WktParser.ParseData, which splits the cell into its parts.
     /// </summary>
     public class WktShapeTypeTests
     {
@@ -15,6 +16,15 @@ namespace Dorvorio.Tests.IO
             Assert.Equal("PolygonM", WktParser.GetShapeTypeFromWkt("POLYGONM ((1 2 0, 3 4 0, 1 2 0))"));
             Assert.Equal("MultiPointZ", WktParser.GetShapeTypeFromWkt("MULTIPOINTZ ((1 2 3))"));
             Assert.Equal("Point", WktParser.GetShapeTypeFromWkt("POINT (1 2)"));
+        }
+
+        [Fact]
+        public void PolygonRingsWrittenWithASpaceAreSeparateParts()
+        {
+            var parts = WktParser.ParseData("POLYGON ((0 0, 10 0, 10 10, 0 0), (2 2, 3 2, 3 3, 2 2))");
+
+            Assert.Equal(2, parts.Count);
+            Assert.Equal(new double[] { 2, 3, 3, 2 }, parts[1][0]);
         }
     }
 }

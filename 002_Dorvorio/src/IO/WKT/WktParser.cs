@@ -109,12 +109,12 @@ namespace Dorvorio.IO.WKT
             // "MULTILINESTRING" is reached only after the "LINESTRING" check.
             if (wktDataString.StartsWith("POLYGON"))
             {
-                // Polygon ring borders are recognized only without a space, as "),("; MULTIPOLYGON
-                // below also accepts "), (".
-                if (wktDataString.Contains("),("))
+                // Polygon ring borders are recognized as "),(" or "), (", as for MULTIPOLYGON below.
+                if (wktDataString.Contains("),(") || wktDataString.Contains("), ("))
                 {
                     wktDataStringWithoutLabeParenteces = wktDataString.Replace("POLYGON", "").Trim();
                     wktDataStringWithoutLabeParenteces = wktDataStringWithoutLabeParenteces.Replace("),(", "#").Trim();
+                    wktDataStringWithoutLabeParenteces = wktDataStringWithoutLabeParenteces.Replace("), (", "#").Trim();
                 }
                 else
                 {
