@@ -26,5 +26,14 @@ namespace Dorvorio.Tests.IO
             Assert.Equal(2, parts.Count);
             Assert.Equal(new double[] { 2, 3, 3, 2 }, parts[1][0]);
         }
+
+        [Fact]
+        public void EachLineOfAMultiLineStringIsItsOwnPart()
+        {
+            var parts = WktParser.ParseData("MULTILINESTRING ((0 0, 1 1), (5 5, 6 7, 8 9))");
+
+            Assert.Equal(2, parts.Count);
+            Assert.Equal(new double[] { 5, 7, 9 }, parts[1][1]);
+        }
     }
 }

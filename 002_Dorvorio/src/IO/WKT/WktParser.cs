@@ -134,6 +134,8 @@ namespace Dorvorio.IO.WKT
             else if (wktDataString.StartsWith("MULTILINESTRING"))
             {
                 wktDataStringWithoutLabeParenteces = wktDataString.Replace("MULTILINESTRING", "").Trim();
+                wktDataStringWithoutLabeParenteces = wktDataStringWithoutLabeParenteces.Replace("),(", "#").Trim();
+                wktDataStringWithoutLabeParenteces = wktDataStringWithoutLabeParenteces.Replace("), (", "#").Trim();
             }
             else if (wktDataString.StartsWith("POINT"))
             {
