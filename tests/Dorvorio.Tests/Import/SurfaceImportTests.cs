@@ -13,7 +13,9 @@ using Dorvorio.Pres.Utils;
 using Dorvorio.Shared.Models.Internal.DataManagement;
 using Dorvorio.Shared.Models.Surfaces;
 using Dorvorio.Tests.Api;
+using GeoJSON.Net.CoordinateReferenceSystem;
 using GeoJSON.Net.Feature;
+using GeoJSON.Net.Geometry;
 using Xunit;
 
 namespace Dorvorio.Tests.Import
@@ -86,6 +88,22 @@ namespace Dorvorio.Tests.Import
             Assert.True(ApiServerFixture.RunFramesUntil(() => contours != null), "contours");
             Assert.Equal(new[] { -1950f, -1900f, -1850f }, contours.Contours.Select(c => c.Elevation).OrderBy(e => e));
             loader.Dispose();
+        }
+
+        [Fact]
+        public void Ed50OutlineInDegreesIsLabelledWithTheGeographicCrs()
+        {
+            var xyz = new StringBuilder();
+            for (var row = 0; row < 15; row++)
+            for (var col = 0; col < 20; col++)
+                xyz.Append($"{440000 + col * 50} {6470000 + row * 50} {-2000 + col * 10}\n");
+            var (collection, error) = Parse("small.xyz", xyz.ToString());
+            Assert.Equal("", error);
+
+            var feature = collection.Features.Single();
+            var corner = ((MultiPolygon)feature.Geometry).Coordinates[0].Coordinates[0].Coordinates[0];
+            Assert.InRange(corner.Latitude, 58, 59);
+            Assert.Equal("EPSG:4230", ((NamedCRS)feature.CRS).Properties["name"]);
         }
 
         [Fact]

@@ -284,7 +284,7 @@ namespace Dorvorio.IO.Import.FileParsers
         }
         /// <summary>
         /// Creates  a feature collection from the current surface with its properties and the CRS.
-        /// We need to convert to the utm zone or to WGS84 CRS depending on the datum.
+        /// The outline holds latitude and longitude, so the CRS is the datum's geographic one.
         /// </summary>
         /// <param name="domain">The surface domain</param>
         /// <param name="datum">The surface datum</param>
@@ -297,10 +297,10 @@ namespace Dorvorio.IO.Import.FileParsers
                 Surface.SurfaceProperty);
             Surface.Domain = domain;
             Surface.GeodeticDatum = datum;
-            // Non-WGS84 datums use 23000 plus the zone, so zone 31 gives EPSG:23031.
+            // ED50 outlines were converted from UTM to ED50 latitude and longitude, EPSG:4230.
             surfacePolygon.CRS = datum == "WGS84"
                 ? new NamedCRS("EPSG:4326")
-                : new NamedCRS($"EPSG:{23000 + UtmZone}");
+                : new NamedCRS("EPSG:4230");
             fc.Features.Add(surfacePolygon);
             // Replaces the boundary collection that GenerateSurfacePolygon read from with the
             // final output.
