@@ -109,6 +109,20 @@ namespace Dorvorio.Tests.Permissions
             Assert.False(((FadeableElement)PlayerStart.Get(row, "_fader")).IsVisible);
         }
 
+        [Fact]
+        public void AShareListWithASearchFieldButNoClearButtonShowsItsRows()
+        {
+            // The share popup's list with its search field, the optional clear button left empty.
+            var builder = ProgramUi.Builder();
+            var layout = builder.AddToScene("List", false, go => typeof(AbstractTableViewLayout<PermissionItemUiModel, UserPermissionPrefab>)
+                .GetField("_clearSearchButton", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(go.GetComponent<PermissionLayout>(), null),
+                typeof(RectTransform), typeof(PermissionLayout)).GetComponent<PermissionLayout>();
+            builder.ActivateScene();
+            layout.InitLayout(new[] { new PermissionItemUiModel(new TenantPermissionInfo(ApiServerFixture.TenantId, "Acme")) });
+            var table = (Tacticsoft.TableView)PlayerStart.Get(layout, "_tableView");
+            Assert.Equal(1, table.dataSource.GetNumberOfRowsForTableView(table));
+        }
+
         /// <summary>The content's permissions through its permission loader, as the share popup gets them.</summary>
         private static IContentPermissions Load(Guid contentId)
         {

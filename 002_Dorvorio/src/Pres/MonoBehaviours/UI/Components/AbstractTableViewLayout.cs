@@ -71,7 +71,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
             {
                 _searchField.onValueChanged.AddListener(Search);
                 // The clear button is only wired up when a search field is assigned.
-                _clearSearchButton.onClick.AddListener(ClearSearch);
+                _clearSearchButton?.onClick.AddListener(ClearSearch);
             }
 
             // The data source holds a reference to _filteredData rather than a copy. That list
@@ -115,7 +115,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
             if (_searchField != null)
             {
                 _searchField.StyleInputField(style);
-                _clearSearchButton.SetSelectableColors(SelectableStyle.Icon);
+                _clearSearchButton?.SetSelectableColors(SelectableStyle.Icon);
             }
 
             ScrollRect.StyleScrollRect(style);
