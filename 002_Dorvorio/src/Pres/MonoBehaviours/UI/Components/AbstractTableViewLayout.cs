@@ -89,8 +89,8 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components
 
             // When the search is kept, the current query is reapplied to the new data. Otherwise
             // the search is cleared, which also shows all of Data.
-            if (_searchField != null && !ResetSearchOnSetLayout)
-                Search(_searchField.text);
+            if (!ResetSearchOnSetLayout)
+                Search(_searchField?.text);
 
             if (ResetSearchOnSetLayout) ClearSearch();
         }
