@@ -6,9 +6,12 @@ using Dorvorio.Core.DataLayer;
 using Dorvorio.Core.Managers.AppManagers;
 using Dorvorio.IO.DataSources;
 using Dorvorio.Models.DataSourceLayer;
+using Dorvorio.Player;
 using Dorvorio.Pres.Content;
+using Dorvorio.Pres.MonoBehaviours.UI.Components.DataQuickLoader;
 using Dorvorio.Shared.Models.Internal.DataManagement;
 using Dorvorio.Tests.Api;
+using UnityEngine;
 using SignedInSession = Dorvorio.Tests.Import.SignedInSession;
 using Xunit;
 
@@ -117,6 +120,25 @@ namespace Dorvorio.Tests.Layers
             source.UpdateFromDto(new DataSourceDto(source.ContentId, "Wells", string.Empty, DateTime.UtcNow, new List<SubLayerDto> { layer }));
 
             Assert.Equal(new[] { layer.ContentId }, source.SubLayers.Select(l => l.ContentId));
+        }
+
+        [Fact]
+        public void TheQuickLoadersFirstRowSitsInItsListAtThePrefabsPlaceAndSize()
+        {
+            var source = Singleton<DataManager>.Instance.CreateAndUploadNewDataSource(Guid.NewGuid(), "Rigs", string.Empty, new List<SubLayerDto>());
+            var builder = ProgramUi.Builder();
+            var list = builder.AddToScene("Quick loader", false, null, typeof(RectTransform), typeof(QuickLoaderLayout)).GetComponent<QuickLoaderLayout>();
+            builder.ActivateScene();
+            // The list where a panel places it, on a canvas scaled to the screen.
+            list.transform.localPosition = new Vector3(400, 300, 0);
+            list.transform.localScale = new Vector3(0.5f, 0.5f, 1);
+
+            list.Init(new[] { source });
+
+            var row = list.GetComponentInChildren<LayerQuickLoaderUi>().transform;
+            var prefab = ((LayerQuickLoaderUi)PlayerStart.Get(list, "_layerPrefab")).transform;
+            Assert.Same(list.transform, row.parent);
+            Assert.Equal((prefab.localPosition, prefab.localScale), (row.localPosition, row.localScale));
         }
 
         public void Dispose()

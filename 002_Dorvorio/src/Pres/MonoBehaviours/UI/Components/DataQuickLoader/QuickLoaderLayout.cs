@@ -29,7 +29,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Components.DataQuickLoader
             if (_layerUiPool != null) return;
             
             _layerUiPool = new Pool<LayerQuickLoaderUi>(
-                create: () => Instantiate(_layerPrefab, _rectTr),
+                create: () => Instantiate(_layerPrefab, RectTr),
                 onGet: i => i.SetTheme(ApplicationSettings.Theme.UiStyle),
                 onReturn: i => i.gameObject.SetActive(false)
             );
