@@ -344,6 +344,7 @@ namespace Dorvorio.Tests.Player
                 Assert.True(PlayerLoop.RunUntil(() => tops.Parent.Name == "Test source" && tops.Parent.SubLayers.Contains(tops), 10f), tops.Parent.Name);
                 ((Button)PlayerStart.Get(UiManager.Instance.Canvases.MainCanvas.ModalsContainer, "_closeButton")).onClick.Invoke();
 
+                OwnershipEditorForAnAssetWithoutOwnerHidesItsLoadingBars(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Fields").MapObjects.Single());
                 PortfolioViewPlotsAssetsAndSavedScenarios(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Fields").MapObjects.Single(), prospect);
                 PortfolioViewPlotsAnAssetWithCashFlowOnly(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Economic fields").MapObjects.Single());
                 SavedSurfaceZoomsSettingsAndInfoPanel(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Saved tops").MapObjects.OfType<GeologicalSurface>().Single());
@@ -358,6 +359,22 @@ namespace Dorvorio.Tests.Player
             {
                 Application.persistentDataPath = dataPath;
             }
+        }
+
+        /// <summary>
+        /// The field alone, the selection taskbar's ownership button: no owner is known for it, so no asset is left to show, and once the
+        /// editor has said so, neither of its loading bars shows.
+        /// </summary>
+        private static void OwnershipEditorForAnAssetWithoutOwnerHidesItsLoadingBars(MapObject field)
+        {
+            SelectionManager.Instance.SelectMapObject(field);
+            ((Button)PlayerStart.Get(Object.FindObjectOfType<SelectionTaskbar>(true), "_openOwnershipsButton")).onClick.Invoke();
+            var editor = UiManager.Instance.Canvases.MainCanvas.ModalsContainer.CurrentOpenModal;
+            var loadingBar = (GameObject)PlayerStart.Get(editor, "_loadingBar");
+            Assert.True(PlayerLoop.RunUntil(() => ((ICollection)PlayerStart.Get(editor, "_tooltipCache")).Count > 0 && !loadingBar.activeSelf, 20f), "no owner");
+            Assert.False(((GameObject)PlayerStart.Get(editor, "_assetsAffectedLoadingBar")).activeSelf);
+            ((Button)PlayerStart.Get(UiManager.Instance.Canvases.MainCanvas.ModalsContainer, "_closeButton")).onClick.Invoke();
+            SelectionManager.Instance.ClearSelection();
         }
 
         /// <summary>

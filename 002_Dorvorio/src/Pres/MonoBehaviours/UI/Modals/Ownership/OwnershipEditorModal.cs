@@ -1675,12 +1675,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Modals.Ownership
         private async Task<Dictionary<Guid, IMapObjectIdentifier[]>> FetchOwnedAssetsForAssetsAsync(
             List<IMapObjectIdentifier> mapObjectIdentifiers)
         {
-            // The bar is shown before the empty check, and the finally block does not cover that
-            // early return, so an empty list leaves the counter one too high.
-            ShowAssetsAffectedLoadingBar(true);
-
             if (mapObjectIdentifiers is null || !mapObjectIdentifiers.Any())
                 return new Dictionary<Guid, IMapObjectIdentifier[]>();
+
+            // The bar is shown after the empty check, so every raise is lowered by the finally block.
+            ShowAssetsAffectedLoadingBar(true);
 
             try
             {
