@@ -47,11 +47,11 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Graphs {
         }
 
         /// <summary>
-        /// The target counts as unchanged when its To is within 0.0001 of the previous target's To.
+        /// The target counts as unchanged when its From and To are each within 0.0001 of the previous target's.
         /// </summary>
         private void RefreshScale() {
             FloatRange targetScale = HasLockedScale ? LockedScale : MaxScaleRange;
-            if (Math.Abs(targetScale.To - _targetScale.To) < 0.0001f) {
+            if (Math.Abs(targetScale.From - _targetScale.From) < 0.0001f && Math.Abs(targetScale.To - _targetScale.To) < 0.0001f) {
                 return;
             }
 
