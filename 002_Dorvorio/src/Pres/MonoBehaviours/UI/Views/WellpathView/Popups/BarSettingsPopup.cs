@@ -104,6 +104,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Popups
             // cannot reach listeners bound to the previous graph.
             ClearEvents();
 
+            // The graph's own restriction is set before syncing, since syncing runs it.
+            _allowBarAndLog = settings.AllowBarAndLog;
+
             SyncInput((GraphAlignment)graph.PlotSettings.Alignment,
                 (GraphPlotType)graph.PlotSettings.GraphPlotType,
                 (GraphScaleType)graph.PlotSettings.Scale);
@@ -113,8 +116,6 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView.Popups
             _alignGroup.RectTr.parent.gameObject.SetActive(settings.HasAlignment);
             _plotTypeGroup.RectTr.parent.gameObject.SetActive(settings.HasAxisPlotType);
             _scaleGroup.RectTr.parent.gameObject.SetActive(settings.HasScaleTypes);
-
-            _allowBarAndLog = settings.AllowBarAndLog;
         }
 
         private void SyncInput(GraphAlignment align, GraphPlotType plotType, GraphScaleType scale)
