@@ -109,6 +109,14 @@ namespace Dorvorio.Tests.Player
             Item(store, docId, "DocumentReference", "documentReference", $@"{{ ""ReferenceContentId"": ""{wellId}"", ""Name"": ""CUTTINGS_XRF_1.LAS"", ""Extension"": "".LAS"",
   ""Url"": ""{_server.BaseUrl}files/{docId}/CUTTINGS_XRF_1.LAS"", ""Tag"": ""xrf"", ""Source"": ""Lanmedex"" }}", "CUTTINGS_XRF_1.LAS", "~Well information\n WELL. W-1 :\n" +
                 "~Curve information\n DEPTH.M :\n MgO.% :\n Al2O3.% :\n SiO2.% :\n K2O.% :\n CaO.% :\n TiO2.% :\n Fe2O3.% :\n~A\n 1000 2 15 60 3 5 1 6\n 1010 3 18 55 3 7 1 7\n");
+            // and the main and raw files of a QEMSCAN analysis, which the program lists together as one combined log too.
+            foreach (var qemscan in new[] { "W1_QEMSCAN_1.LAS", "W1_QEMSCAN_RAW_1.LAS" })
+            {
+                var id = Guid.NewGuid();
+                Item(store, id, "DocumentReference", "documentReference", $@"{{ ""ReferenceContentId"": ""{wellId}"", ""Name"": ""{qemscan}"", ""Extension"": "".LAS"",
+  ""Url"": ""{_server.BaseUrl}files/{id}/{qemscan}"", ""Tag"": ""qemscan"", ""Source"": ""Lanmedex"" }}", qemscan, "~Well information\n WELL. W-1 :\n" +
+                    "~Curve information\n Depth.M :\n Quartz.% :\n~A\n 1000 50\n 1010 40\n");
+            }
             Item(store, Guid.NewGuid(), "WellboreData", "welltops", $@"{{ ""ReferenceContentId"": ""{wellId}"", ""Source"": ""NPD"", ""Type"": ""Welltops"", ""Values"": [
   {{ ""Name"": ""NORDLAND GP"", ""Top"": 900, ""Base"": 1100, ""Level"": ""GROUP"" }}, {{ ""Name"": ""UTSIRA FM"", ""Top"": 900, ""Base"": 1000, ""Level"": ""FORMATION"" }},
   {{ ""Name"": ""SKADE FM"", ""Top"": 1000, ""Base"": 1100, ""Level"": ""FORMATION"" }} ] }}");

@@ -72,7 +72,7 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
                 () =>
                 {
                     foreach (var l in _logs)
-                        l.IsLoading.OnValueChanged = RefreshIsLoading;
+                        l.IsLoading.OnValueChanged += RefreshIsLoading;
 
                     IsLoadingDataReferences.Value = false;
                     RefreshIsLoading();
