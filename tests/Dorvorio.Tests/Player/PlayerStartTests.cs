@@ -19,6 +19,8 @@ using Dorvorio.Pres.MonoBehaviours.UI.Modals;
 using Dorvorio.Core.Import;
 using Dorvorio.IO.Import.FileParsers;
 using Dorvorio.Models.DataSourceLayer;
+using Dorvorio.Models.WellLogs;
+using LogType = UnityEngine.LogType;
 using Dorvorio.Pres.MonoBehaviours.Navigation;
 using Dorvorio.Pres.MonoBehaviours.UI.Components.MapObjectList;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
@@ -283,6 +285,9 @@ namespace Dorvorio.Tests.Player
                 ((Button)PlayerStart.Get(row, "_3dViewButton")).onClick.Invoke();
                 var view = Object.FindObjectOfType<WellpathViewHandler>();
                 Assert.True(PlayerLoop.RunUntil(() => view.ActiveWellViewLabels.Keys.Any(v => !v.IsLoading.Value && v.HasPlottableLanmedexData), 30f));
+                // A saved plot of the combined QEMSCAN log is one the view waits on, as for any of the well's logs.
+                var combined = new PlotSource(Dorvorio.Models.WellLogs.LogType.QemScan, "QEMSCAN combined", "Lanmedex", PlotItemType.Mineral, PlotInputType.Selection);
+                Assert.NotNull(((Wellbore)well).LanmedexData.WaitForData(new[] { combined }));
                 foreach (var plotType in new[] { "_piePlotButton", "_scatterPlotButton" })
                 {
                     Click((Component)PlayerStart.Get(view.ActiveWellViewLabels.Values.Single(), "_plotButton"));

@@ -113,7 +113,7 @@ namespace Dorvorio.Pres.MapObjects.WellboreData
             var hasLogType = source.FileData.Type != LogType.None;
             var hasFile = !source.FileData.FileName.IsNullOrWhitespace();
 
-            var log = GetLogFromSpecPlotSource() as LogInfo;
+            var log = GetLogFromSpecPlotSource();
             var usedFallback = (hasLogType || hasFile) && log != null;
 
             var type = log?.Type ?? source.FileData.Type;
