@@ -31,7 +31,9 @@ using Dorvorio.Pres.MonoBehaviours.UI.Modals.Import;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.Inspector;
+using Dorvorio.Pres.MonoBehaviours.UI.Dockables;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.LayerPanel;
+using Dorvorio.Pres.MonoBehaviours.UI.Panels.NewsFeedPanel;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars;
 using Dorvorio.Pres.MonoBehaviours.UI.Widgets.ToolsWidget;
 using Dorvorio.Pres.MonoBehaviours.Map.MapTools;
@@ -74,7 +76,7 @@ namespace Dorvorio.Tests.Player
     /// list under the pointer, its row's position and well view buttons), the well view's pie and scatter widgets, its wellpath
     /// coloured by its welltops, the portfolio view (also of an asset with cash flow only), a surface saved by an earlier start (its zoom, settings, contours and info panel),
     /// a shape file's import preview once its data type is chosen, a library colour changed in the colour editor and saved with its section,
-    /// a drawn polygon's Edit shape (its first corner dragged, saved and stored), and a file the page delivers attached to a feature.
+    /// a drawn polygon's Edit shape (its first corner dragged, saved and stored), a file the page delivers attached to a feature, and the news feed docked.
     /// </summary>
     public class PlayerStartTests : IClassFixture<ApiServerFixture>
     {
@@ -210,16 +212,7 @@ namespace Dorvorio.Tests.Player
                 MenuRow("Windows", "Inspector").onClick.Invoke();
                 PlayerLoop.Step(20);
                 var inspector = MainPanels.GetPanel<InspectorPanel>();
-                var pointer = new PointerEventData(EventSystem.current) { position = new Vector2(75, 4) };
-                UnityEngine.Input.mousePosition = inspector.Header.RectTransform.position;
-                ExecuteEvents.Execute(inspector.Header.gameObject, pointer, ExecuteEvents.beginDragHandler);
-                UnityEngine.Input.mousePosition = pointer.position;
-                var hits = new List<RaycastResult>();
-                EventSystem.current.RaycastAll(pointer, hits);
-                for (var t = hits[0].gameObject.transform; t != null; t = t.parent) ExecuteEvents.Execute(t.gameObject, pointer, ExecuteEvents.pointerEnterHandler);
-                PlayerLoop.Step(2);
-                ExecuteEvents.Execute(inspector.Header.gameObject, pointer, ExecuteEvents.endDragHandler);
-                PlayerLoop.Step(5);
+                DragHeaderTo(inspector, new Vector2(75, 4));
                 Assert.Same(MainPanels.GetPanel<LayersPanel>(), inspector.GetAlignBlock(Alignment.Top));
                 var width = inspector.Width;
                 layersRow.onClick.Invoke();
@@ -367,6 +360,7 @@ namespace Dorvorio.Tests.Player
                 // Last, as the edit view zooms onto the polygon.
                 PolygonCornerDraggedInEditShapeIsSaved(store);
                 FileFromTheBrowserIsAttachedToTheFeature(feature, store);
+                NewsFeedListIsAsWideAsItsDockedHeader(_server.BaseUrl);
             }
             finally
             {
@@ -697,6 +691,32 @@ namespace Dorvorio.Tests.Player
             Assert.True(PlayerLoop.RunUntil(Mapped, 15f));
         }
 
+        /// <summary>
+        /// Windows > News feed (its feeds asked of the stand-in, which serves none), its header laid across the top 8 in from each side,
+        /// docked by its header dragged below the docked Inspector: the news list is as wide as the header.
+        /// </summary>
+        private static void NewsFeedListIsAsWideAsItsDockedHeader(string feedServer)
+        {
+            var header = UiManager.Instance.UiContainer.Panels.NewsFeedPanelContentPrefab.HeaderRectTransform;
+            (header.anchorMin, header.anchorMax, header.offsetMin, header.offsetMax) = (new Vector2(0, 1), Vector2.one, new Vector2(8, -30), new Vector2(-8, 0));
+            ModernProgramming.RSSReader.FeedServer = feedServer;
+            try
+            {
+                MenuRow("Windows", "News feed").onClick.Invoke();
+                PlayerLoop.Step(20);
+            }
+            finally
+            {
+                ModernProgramming.RSSReader.FeedServer = null;
+            }
+
+            var panel = MainPanels.GetPanel<NewsFeedPanel>();
+            DragHeaderTo(panel, new Vector2(75, 4));
+            var content = (NewsFeedPanelContent)PlayerStart.Get(panel, "_content");
+            Assert.True(panel.IsDocked, "docked");
+            Assert.Equal(content.HeaderRectTransform.rect.width, content.FlexVerticalLayout.MinWidth);
+        }
+
         /// <summary>The button of a menu row (built at runtime by the menu bar), with its group opened as a click on the group would.</summary>
         private static Button MenuRow(string group, string label)
         {
@@ -705,6 +725,21 @@ namespace Dorvorio.Tests.Player
             var item = ((IEnumerable)PlayerStart.Get(PlayerStart.Get(groupButton, "_optionsLayout"), "_activeItems")).Cast<object>()
                 .Single(e => ((IMenuRow)PlayerStart.Get(e, "Key")).Label == label);
             return (Button)PlayerStart.Get(PlayerStart.Get(item, "Value"), "_button");
+        }
+
+        /// <summary>A panel's header dragged to a screen point (where the panel docks onto the block under it).</summary>
+        private static void DragHeaderTo(UiPanel panel, Vector2 screenPoint)
+        {
+            var pointer = new PointerEventData(EventSystem.current) { position = screenPoint };
+            UnityEngine.Input.mousePosition = panel.Header.RectTransform.position;
+            ExecuteEvents.Execute(panel.Header.gameObject, pointer, ExecuteEvents.beginDragHandler);
+            UnityEngine.Input.mousePosition = pointer.position;
+            var hits = new List<RaycastResult>();
+            EventSystem.current.RaycastAll(pointer, hits);
+            for (var t = hits[0].gameObject.transform; t != null; t = t.parent) ExecuteEvents.Execute(t.gameObject, pointer, ExecuteEvents.pointerEnterHandler);
+            PlayerLoop.Step(2);
+            ExecuteEvents.Execute(panel.Header.gameObject, pointer, ExecuteEvents.endDragHandler);
+            PlayerLoop.Step(5);
         }
 
         /// <summary>A click on an object's EventTrigger.</summary>

@@ -159,8 +159,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.NewsFeedPanel
         {
             if (IsDocked)
             {
-                // Parent width minus the header's left and right insets, e.g. 451 - 8 - 8 = 435.
-                float newWidth = (_content.HeaderRectTransform.parent as RectTransform).rect.width - _content.HeaderRectTransform.offsetMin.x - _content.HeaderRectTransform.offsetMax.x;
+                // Parent width minus the header's left and right insets (offsetMax.x is minus the
+                // right inset), e.g. 451 - 8 - 8 = 435.
+                float newWidth = (_content.HeaderRectTransform.parent as RectTransform).rect.width - _content.HeaderRectTransform.offsetMin.x + _content.HeaderRectTransform.offsetMax.x;
                 _content.FlexVerticalLayout.MinWidth = newWidth;
             }
 
