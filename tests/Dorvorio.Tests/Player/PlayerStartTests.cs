@@ -34,6 +34,7 @@ using Dorvorio.Pres.MonoBehaviours.UI.Panels.Inspector;
 using Dorvorio.Pres.MonoBehaviours.UI.Dockables;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.LayerPanel;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.NewsFeedPanel;
+using Dorvorio.Pres.MonoBehaviours.UI.Panels.ProspectPlotPanel;
 using Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars;
 using Dorvorio.Pres.MonoBehaviours.UI.Widgets.ToolsWidget;
 using Dorvorio.Pres.MonoBehaviours.Map.MapTools;
@@ -76,7 +77,7 @@ namespace Dorvorio.Tests.Player
     /// list under the pointer, its row's position and well view buttons), the well view's pie and scatter widgets, its wellpath
     /// coloured by its welltops, the portfolio view (also of an asset with cash flow only), a surface saved by an earlier start (its zoom, settings, contours and info panel),
     /// a shape file's import preview once its data type is chosen, a library colour changed in the colour editor and saved with its section,
-    /// a drawn polygon's Edit shape (its first corner dragged, saved and stored), a file the page delivers attached to a feature, and the news feed docked.
+    /// a drawn polygon's Edit shape (its first corner dragged, saved and stored), a file the page delivers attached to a feature, a bar graph of two prospects in the prospect plot, and the news feed docked.
     /// </summary>
     public class PlayerStartTests : IClassFixture<ApiServerFixture>
     {
@@ -143,6 +144,17 @@ namespace Dorvorio.Tests.Player
             raw.Remove("ContentId");
             raw.Remove("ContentType");
             Item(store, Guid.NewGuid(), "ProspectRaw", "RawData.json", raw.ToString());
+            // A second prospect, out of view, that alone has a depth to its top.
+            var betaId = Guid.NewGuid();
+            Item(store, betaId, "Prospect", "DrawingData.json", $@"{{ ""type"": ""Feature"", ""geometry"": {{ ""type"": ""Polygon"", ""coordinates"": [ [ [6.0, 62.0], [6.4, 62.0], [6.4, 62.4], [6.0, 62.0] ] ] }},
+  ""properties"": {{ ""ContentId"": ""{betaId}"", ""ContentType"": ""Prospect"", ""DataType"": ""Prospect"", ""Name"": ""Beta"" }} }}");
+            var beta = new NpdProspectCases("Beta", 0, betaId, ProspectType.Prospect, new MultiPolygon(new[] { new Polygon(new[] { ring }) }));
+            beta.Parameters.DepthToTopOfProspect.Base = 2200;
+            raw = JObject.FromObject(beta);
+            (raw["ReferenceContentId"], raw["DataType"]) = (betaId, "Prospect");
+            raw.Remove("ContentId");
+            raw.Remove("ContentType");
+            Item(store, Guid.NewGuid(), "ProspectRaw", "RawData.json", raw.ToString());
             // A surface as an earlier start's import left it: its drawing feature (a 20 x 15 grid, ED50, UTM zone 31; its GDAL metadata places
             // its contours) and its images under its ContentId.
             var (surfaceId, surfaceLayerId, png) = (Guid.NewGuid(), Guid.NewGuid(), "iVBORw0KGgoAAAANSUhEUgAAABQAAAAPCAYAAADkmO9VAAAACXBIWXMAAA7EAAAOxAGVKw4bAAAAKUlEQVR4nGNhYGD4z8vLy8DHx8eAjSZWDEaDDKQqGDVw1MBRA0cNxAoABUIEOcFkpwMAAAAASUVORK5CYII=");
@@ -170,8 +182,8 @@ namespace Dorvorio.Tests.Player
     ""DataTypeInfoDto"": {{ ""Type"": ""Field"", ""Kind"": ""Visualizable"", ""ContentType"": ""NpdField"" }}, ""SetInfos"": [], ""LayerContent"": [ ""{fieldId}"" ] }},
     {{ ""ContentId"": ""{cashFieldLayerId}"", ""Name"": ""Economic fields"", ""Description"": """", ""NumberOfObjects"": 1,
     ""DataTypeInfoDto"": {{ ""Type"": ""Field"", ""Kind"": ""Visualizable"", ""ContentType"": ""NpdField"" }}, ""SetInfos"": [], ""LayerContent"": [ ""{cashFieldId}"" ] }},
-    {{ ""ContentId"": ""{prospectLayerId}"", ""Name"": ""Prospects"", ""Description"": """", ""NumberOfObjects"": 1,
-    ""DataTypeInfoDto"": {{ ""Type"": ""Prospect"", ""Kind"": ""Visualizable"", ""ContentType"": ""Prospect"" }}, ""SetInfos"": [], ""LayerContent"": [ ""{prospectId}"" ] }},
+    {{ ""ContentId"": ""{prospectLayerId}"", ""Name"": ""Prospects"", ""Description"": """", ""NumberOfObjects"": 2,
+    ""DataTypeInfoDto"": {{ ""Type"": ""Prospect"", ""Kind"": ""Visualizable"", ""ContentType"": ""Prospect"" }}, ""SetInfos"": [], ""LayerContent"": [ ""{prospectId}"", ""{betaId}"" ] }},
     {{ ""ContentId"": ""{surfaceLayerId}"", ""Name"": ""Saved tops"", ""Description"": """", ""NumberOfObjects"": 1,
     ""DataTypeInfoDto"": {{ ""Type"": ""Surface"", ""Kind"": ""Visualizable"", ""ContentType"": ""Surface"" }}, ""SetInfos"": [], ""LayerContent"": [ ""{surfaceId}"" ] }} ] }}");
             // The user's last session had the layers loaded, so the start loads and draws them.
@@ -231,7 +243,7 @@ namespace Dorvorio.Tests.Player
                 PolygonDrawnWithTheToolsIsShown();
 
                 // The saved prospect's info panel (a double click) shows its fields and its side menu.
-                var prospect = LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Prospects").MapObjects.Single();
+                var prospect = LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Prospects").MapObjects.Single(m => m.ContentId == prospectId);
                 DoubleClick(camera.WorldToScreenPoint(prospect.ActiveWorldPosition));
                 InfoPanel panel = null;
                 Assert.True(PlayerLoop.RunUntil(() => (panel = Object.FindObjectsOfType<InfoPanel>().FirstOrDefault(p => p.MapObject == prospect && p.gameObject.activeInHierarchy)) != null, 10f));
@@ -360,6 +372,7 @@ namespace Dorvorio.Tests.Player
                 // Last, as the edit view zooms onto the polygon.
                 PolygonCornerDraggedInEditShapeIsSaved(store);
                 FileFromTheBrowserIsAttachedToTheFeature(feature, store);
+                ProspectPlotBarsTheProspectsThatHaveTheAttribute(prospect, LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Prospects").MapObjects.Single(m => m.ContentId == betaId));
                 NewsFeedListIsAsWideAsItsDockedHeader(_server.BaseUrl);
             }
             finally
@@ -689,6 +702,25 @@ namespace Dorvorio.Tests.Player
             bool Mapped() => Directory.EnumerateFiles(Path.Combine(store, "cosmos"), "documentReference.json.json", SearchOption.AllDirectories).Select(File.ReadAllText)
                 .Any(t => t.Contains("notes.txt") && t.Contains(feature.ContentId.ToString()));
             Assert.True(PlayerLoop.RunUntil(Mapped, 15f));
+        }
+
+        /// <summary>
+        /// Both prospects selected, Windows > Prospect plot and its "Replace selection": a bar graph of the depth to top, which only the
+        /// second has, keeps a hidden slot for the first and a bar for the second.
+        /// </summary>
+        private static void ProspectPlotBarsTheProspectsThatHaveTheAttribute(MapObject first, MapObject second)
+        {
+            SelectionManager.Instance.SelectMapObject(first);
+            SelectionManager.Instance.SelectMapObject(second);
+            MenuRow("Windows", "Prospect plot").onClick.Invoke();
+            PlayerLoop.Step(20);
+            var plot = MainPanels.GetPanel<ProspectPlotPanel>();
+            plot.LeftPanel.SetSelectionButton.onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => (PlayerStart.Get(plot, "_filterResult") as Array)?.Length == 2, 10f), "plot data");
+            var data = plot.GetMapobjectGraphData((new[] { "" }, new[] { "Parameters: Depth to top of prospect" }, E2C.E2Chart.ChartType.BarChart));
+            Assert.Equal(new[] { first.NameRef, "Beta" }, data.Categories);
+            Assert.Equal(new[] { false, true }, data.Series.Single().dataShow);
+            Assert.Equal(-2200f, data.Series.Single().dataY[1]);
         }
 
         /// <summary>

@@ -457,7 +457,9 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.ProspectPlotPanel
                 {
                     Debug.Log(
                         $"Attribute {parameters.XAttribute} or {parameters.YAttribute} not found in property {parameters.PropertyName} and volume {parameters.VolumeName}");
-                    return;
+                    // Only this prospect is left out: with no values it gives no point below, and a
+                    // bar series keeps its hidden slot.
+                    xValue = yValue = null;
                 }
 
                 try
