@@ -267,10 +267,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.ProspectPlotPanel
                         CustomLabelInfos = newGraphData.CustomLabels
                     });
 
-                    // The x attribute index advances only while more than i + 2 x entries exist,
+                    // The x attribute index advances only while more than i + 1 x entries exist,
                     // so with fewer x attributes than y attributes the last x is reused for the
                     // remaining y values.
-                    if (attributeAndGraphType.xAttributes.Length > i + 2)
+                    if (attributeAndGraphType.xAttributes.Length > i + 1)
                     {
                         toggleIndex++;
                     }
