@@ -11,6 +11,7 @@ using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.Player;
 using Dorvorio.Pres.Layers;
 using Dorvorio.Pres.MapObjects;
+using Dorvorio.Pres.ViewModes;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView;
 using Dorvorio.Pres.MapObjects.GeoJson.Visualizers;
@@ -73,7 +74,7 @@ namespace Dorvorio.Tests.Player
     /// the one data source drawn as map objects of its layers and in the map camera's view with no camera move; then screens
     /// opened through their own controls: a Windows menu toggle row, a panel dragged by its header onto another's bottom edge (it
     /// docks below), a double click on a feature (its info panel), a saved prospect's info panel (its fields and side menu) and
-    /// its data modal's rename, File > Import, the contour interval of a surface out of view, a right-click on a wellbore (the
+    /// its data modal's rename, File > Import, the contour interval of a surface out of view (and its outline moved), a right-click on a wellbore (the
     /// list under the pointer, its row's position and well view buttons), the well view's pie and scatter widgets, its wellpath
     /// coloured by its welltops, the portfolio view (also of an asset with cash flow only), a surface saved by an earlier start (its zoom, settings, contours and info panel),
     /// a shape file's import preview once its data type is chosen, a library colour changed in the colour editor and saved with its section,
@@ -345,6 +346,11 @@ namespace Dorvorio.Tests.Player
                 interval.text = "40";
                 interval.onEndEdit.Invoke(interval.text);
                 Assert.Equal(40, surface.SurfaceObject2D.SurfacePopupUserSettings.ContoursIntervalRange);
+                // Its outline moved, as a refresh of its content applies it: the map's renderer of its layer finds it where it now is.
+                Singleton<ContentManager>.Instance.RefreshAndDrawFeatures(new[] { new Feature(new Polygon(new[] { new LineString(new IPosition[] { new Position(66, 1),
+                    new Position(66, 1.1), new Position(66.1, 1.1), new Position(66, 1) }) }), surface.Feature.Properties, surface.Feature.Id) }, surfaces, tops);
+                var topsRenderer = Singleton<ContentManager>.Instance.ViewTypes.OfType<ViewMode2D>().Single().LayerRenderers[(MapObjectSubLayer)surface.Layer];
+                Assert.Contains(surface, topsRenderer.GetVisibleInArea(surface.BoundingBox.BoundsWorld, true));
 
                 // File > Load data, the surfaces layer's menu > Move layer: the first source the user can write to is shown, and Move moves the layer there.
                 MenuRow("File", "Load data").onClick.Invoke();

@@ -70,6 +70,8 @@ namespace Dorvorio.Pres.MapObjects
             foreach (var o in mapObjects)
             {
                 Add(o);
+                o.OnPropertiesUpdated += SetVisibilityDirty;
+                o.OnGeometryUpdatedRef += RefreshBoundingBox;
             }
 
             layer.OnMapObjectsAdded += AddRange;
