@@ -11,6 +11,7 @@ using Dorvorio.Core.Managers.ContentManagers;
 using Dorvorio.Player;
 using Dorvorio.Pres.Layers;
 using Dorvorio.Pres.MapObjects;
+using Dorvorio.Pres.MapObjects.Tags;
 using Dorvorio.Pres.ViewModes;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.ColorEditor;
 using Dorvorio.Pres.MonoBehaviours.UI.Modals.DataModals.PortfolioView;
@@ -78,7 +79,8 @@ namespace Dorvorio.Tests.Player
     /// list under the pointer, its row's position and well view buttons), the well view's pie and scatter widgets, its wellpath
     /// coloured by its welltops, the portfolio view (also of an asset with cash flow only), a surface saved by an earlier start (its zoom, settings, contours and info panel),
     /// a shape file's import preview once its data type is chosen, a library colour changed in the colour editor and saved with its section,
-    /// a drawn polygon's Edit shape (its first corner dragged, saved and stored), a file the page delivers attached to a feature, a bar graph of two prospects in the prospect plot, and the news feed docked.
+    /// a drawn polygon's Edit shape (its first corner dragged, saved and stored), a tagged feature deselected while shown by its tag,
+    /// a file the page delivers attached to a feature, a bar graph of two prospects in the prospect plot, and the news feed docked.
     /// </summary>
     public class PlayerStartTests : IClassFixture<ApiServerFixture>
     {
@@ -377,6 +379,7 @@ namespace Dorvorio.Tests.Player
                 LibraryColourChangedInOneSectionIsSavedWithItsSection(store, oilColour);
                 // Last, as the edit view zooms onto the polygon.
                 PolygonCornerDraggedInEditShapeIsSaved(store);
+                DeselectingAFeatureShownByItsTagKeepsItShown(feature);
                 FileFromTheBrowserIsAttachedToTheFeature(feature, store);
                 ProspectPlotBarsTheProspectsThatHaveTheAttribute(prospect, LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Prospects").MapObjects.Single(m => m.ContentId == betaId));
                 NewsFeedListIsAsWideAsItsDockedHeader(_server.BaseUrl);
@@ -690,6 +693,23 @@ namespace Dorvorio.Tests.Player
             var file = Path.Combine(store, "prefs", "11", "polyToolSettings.json");
             Vector2d[] Stored() => JToken.Parse(File.ReadAllText(file)).SelectTokens("$..coordinates").Single()[0].Select(p => new Vector2d((double)p[0], (double)p[1])).ToArray();
             Assert.True(PlayerLoop.RunUntil(() => Saved(Stored()), 15f), string.Join(" ", Stored()));
+        }
+
+        /// <summary>
+        /// The feature shown alone by its tag (the tags' show-only mode), selected and deselected as a click on its list row does: it stays shown.
+        /// </summary>
+        private static void DeselectingAFeatureShownByItsTagKeepsItShown(MapObject feature)
+        {
+            var tag = TagsManager.Instance.NewTag("Shown", string.Empty, 0, Color.red);
+            tag.VisibilityControlType = TagVisibilityControlType.ExclusivelyVisible;
+            TagsManager.Instance.TagMapObject(tag, feature);
+            TagsManager.Instance.SetTagVisibility(TagVisibilityControlType.ExclusivelyVisible);
+            Assert.True(feature.IsActive);
+            SelectionManager.Instance.ToggleSelect(feature);
+            SelectionManager.Instance.ToggleSelect(feature);
+            Assert.True(feature.IsActive);
+            TagsManager.Instance.SetTagVisibility(TagVisibilityControlType.None);
+            TagsManager.Instance.DeleteTag(tag);
         }
 
         /// <summary>

@@ -481,8 +481,9 @@ namespace Dorvorio.Core.Managers.AppManagers
     {
       if (mapObject.IsSelected)
       {
-        // The object is hidden by tags while it is still part of the selection, and then removed.
-        if (_selectedMapObjects.Count != 0) mapObject.SetActiveByTags(false);
+        // While only the selection is shown, the object is hidden by tags while it is still part
+        // of the selection, and then removed.
+        if (VisibilityButtonVal.Value == TagVisibilityControlType.ExclusivelyVisible) mapObject.SetActiveByTags(false);
 
         _selectedMapObjects.Remove(mapObject);
       }
