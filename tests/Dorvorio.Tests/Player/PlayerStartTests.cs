@@ -80,7 +80,7 @@ namespace Dorvorio.Tests.Player
     /// coloured by its welltops, the portfolio view (also of an asset with cash flow only), a surface saved by an earlier start (its zoom, settings, contours and info panel),
     /// a shape file's import preview once its data type is chosen, a library colour changed in the colour editor and saved with its section,
     /// a drawn polygon's Edit shape (its first corner dragged, saved and stored), a tagged feature deselected while shown by its tag,
-    /// a file the page delivers attached to a feature, a bar graph of two prospects in the prospect plot, and the news feed docked.
+    /// files the page delivers attached to a feature, a bar graph of two prospects in the prospect plot, and the news feed docked.
     /// </summary>
     public class PlayerStartTests : IClassFixture<ApiServerFixture>
     {
@@ -713,21 +713,26 @@ namespace Dorvorio.Tests.Player
         }
 
         /// <summary>
-        /// An attachment upload for the feature whose file the page delivers (one file reported, then its name and data; the desktop
-        /// dialog is cancelled): the document reference stored maps the file to the feature.
+        /// Two attachment uploads for the feature whose files the page delivers (one file reported, then its name and data; the desktop
+        /// dialog is cancelled): the document reference stored maps each file to the feature, once.
         /// </summary>
         private static void FileFromTheBrowserIsAttachedToTheFeature(MapObject feature, string store)
         {
             using var dialog = new Dorvorio.Tests.Excel.SaveDialog("none");
             File.WriteAllText(Path.Combine(Path.GetDirectoryName(dialog.Target), "zenity"), "#!/bin/sh\nexit 1\n");
-            Singleton<ContentManager>.Instance.UploadFile(feature, Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments.FileSection.Document, null, new string[0]);
             var bridge = Object.FindObjectOfType<BrowserBridge>();
-            bridge.ReceiveNumberOfFiles("1");
-            bridge.ReceiveFileName("notes.txt");
-            bridge.ReceiveFile(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("notes")));
-            bool Mapped() => Directory.EnumerateFiles(Path.Combine(store, "cosmos"), "documentReference.json.json", SearchOption.AllDirectories).Select(File.ReadAllText)
-                .Any(t => t.Contains("notes.txt") && t.Contains(feature.ContentId.ToString()));
-            Assert.True(PlayerLoop.RunUntil(Mapped, 15f));
+            int Mapped(string name) => Directory.EnumerateFiles(Path.Combine(store, "cosmos"), "documentReference.json.json", SearchOption.AllDirectories).Select(File.ReadAllText)
+                .Count(t => t.Contains(name) && t.Contains(feature.ContentId.ToString()));
+            foreach (var name in new[] { "notes.txt", "more.txt" })
+            {
+                Singleton<ContentManager>.Instance.UploadFile(feature, Dorvorio.Pres.MonoBehaviours.UI.Panels.InformationPanel.Attachments.FileSection.Document, null, new string[0]);
+                bridge.ReceiveNumberOfFiles("1");
+                bridge.ReceiveFileName(name);
+                bridge.ReceiveFile(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("notes")));
+                Assert.True(PlayerLoop.RunUntil(() => Mapped(name) > 0, 15f));
+                PlayerLoop.RunFor(2f);
+                Assert.Equal(1, Mapped(name));
+            }
         }
 
         /// <summary>

@@ -442,6 +442,7 @@ namespace Dorvorio.Core.Managers.AppManagers
 			_browserBridge ??= UnityEngine.Object.FindObjectOfType<BrowserBridge>();
 
 		private MapObject _uploadTarget;
+		private Action<byte[], string> _onFileImported;
 
 		private int _numberOfFilesToLoad;
 		private int _numberOfFilesLoaded;
@@ -534,10 +535,10 @@ namespace Dorvorio.Core.Managers.AppManagers
 			SetUploadTarget(mapObject);
 			mapObject.IsUploadingImage.Value = true;
 			BrowserBridge.OnGotNumberOfFiles += SetNumberOfFiles;
-			// Each call adds a new lambda to OnFileImported. Reset removes only
-			// BrowserBridgeOnOnFileImported, so these lambdas stay subscribed and build up over
-			// repeated uploads.
-			BrowserBridge.OnFileImported += (fileData, fileName) =>
+			// Each call replaces the previous upload's OnFileImported handler, and Reset removes it,
+			// so an import is handled once, for the latest upload target.
+			BrowserBridge.OnFileImported -= _onFileImported;
+			BrowserBridge.OnFileImported += _onFileImported = (fileData, fileName) =>
 				OnSelectedFileWebGl(fileData, fileName, _tag, _source, mapObject);
 			UploadManager.Instance.FindImageToUpload((cancelled, path) =>
 				OnSelectedFile(cancelled, path, _tag, _source, onCancel, null, mapObject));
@@ -612,7 +613,8 @@ namespace Dorvorio.Core.Managers.AppManagers
 			}
 
 			BrowserBridge.OnGotNumberOfFiles += SetNumberOfFiles;
-			BrowserBridge.OnFileImported += (fileData, a) =>
+			BrowserBridge.OnFileImported -= _onFileImported;
+			BrowserBridge.OnFileImported += _onFileImported = (fileData, a) =>
 				OnSelectedFileWebGl(fileData, a, _tag, _source, mapObject);
 
 			// The name is made unique without a list of existing names.
@@ -655,7 +657,8 @@ namespace Dorvorio.Core.Managers.AppManagers
 			}
 
 			BrowserBridge.OnGotNumberOfFiles += SetNumberOfFiles;
-			BrowserBridge.OnFileImported += (fileData, fileName) =>
+			BrowserBridge.OnFileImported -= _onFileImported;
+			BrowserBridge.OnFileImported += _onFileImported = (fileData, fileName) =>
 				OnSelectedFileWebGl(fileData, fileName, _tag, _source, mapObject);
 			UploadManager.Instance.FindFileToUpload(supportedFileTypes,
 				(cancelled, path) => OnSelectedFile(cancelled, path, _tag, _source, null, existingNames, mapObject));
@@ -712,7 +715,8 @@ namespace Dorvorio.Core.Managers.AppManagers
 			var tag = "cpi";
 
 			BrowserBridge.OnGotNumberOfFiles += SetNumberOfFiles;
-			BrowserBridge.OnFileImported += (fileData, fileName) =>
+			BrowserBridge.OnFileImported -= _onFileImported;
+			BrowserBridge.OnFileImported += _onFileImported = (fileData, fileName) =>
 				OnSelectedFileWebGl(fileData, UploadManager.GetUniqueName(fileName, existingNames), tag, _source,
 					mapObject);
 			UploadManager.Instance.FindCpiLogToUpload((cancelled, path) =>
@@ -909,7 +913,7 @@ namespace Dorvorio.Core.Managers.AppManagers
 			_numberOfFilesLoaded = 0;
 			_numberOfFilesToLoad = 0;
 			BrowserBridge.OnGotNumberOfFiles -= SetNumberOfFiles;
-			BrowserBridge.OnFileImported -= BrowserBridgeOnOnFileImported;
+			BrowserBridge.OnFileImported -= _onFileImported;
 			ClearUploadTarget();
 		}
 
