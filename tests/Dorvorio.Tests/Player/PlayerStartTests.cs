@@ -80,7 +80,7 @@ namespace Dorvorio.Tests.Player
     /// coloured by its welltops, the portfolio view (also of an asset with cash flow only), a surface saved by an earlier start (its zoom, settings, contours and info panel),
     /// a shape file's import preview once its data type is chosen, a library colour changed in the colour editor and saved with its section,
     /// a drawn polygon's Edit shape (its first corner dragged, saved and stored), a tagged feature deselected while shown by its tag,
-    /// files the page delivers attached to a feature, a bar graph of two prospects in the prospect plot, and the news feed docked.
+    /// files the page delivers attached to a feature, a discovery deleted, a bar graph of two prospects in the prospect plot, and the news feed docked.
     /// </summary>
     public class PlayerStartTests : IClassFixture<ApiServerFixture>
     {
@@ -137,6 +137,10 @@ namespace Dorvorio.Tests.Player
             var (cashFieldId, cashFieldLayerId) = (Guid.NewGuid(), Guid.NewGuid());
             Item(store, cashFieldId, "NpdField", "Field", $@"{{ ""type"": ""Feature"", ""geometry"": {{ ""type"": ""Polygon"", ""coordinates"": [ [ [5.5, 63.5], [5.8, 63.5], [5.8, 63.7], [5.5, 63.5] ] ] }},
   ""properties"": {{ ""ContentId"": ""{cashFieldId}"", ""ContentType"": ""NpdField"", ""DataType"": ""Field"", ""Name"": ""Heimdal"" }} }}");
+            // A discovery, out of view, in a layer of its own.
+            var (discoveryId, discoveryLayerId) = (Guid.NewGuid(), Guid.NewGuid());
+            Item(store, discoveryId, "NpdDiscovery", "Discovery", $@"{{ ""type"": ""Feature"", ""geometry"": {{ ""type"": ""Polygon"", ""coordinates"": [ [ [5.0, 62.0], [5.3, 62.0], [5.3, 62.2], [5.0, 62.0] ] ] }},
+  ""properties"": {{ ""ContentId"": ""{discoveryId}"", ""ContentType"": ""NpdDiscovery"", ""DataType"": ""Discovery"", ""Name"": ""Gamma"" }} }}");
             // A prospect as a save through the program leaves it: its drawing feature and its raw record.
             var (prospectId, prospectLayerId) = (Guid.NewGuid(), Guid.NewGuid());
             Item(store, prospectId, "Prospect", "DrawingData.json", $@"{{ ""type"": ""Feature"", ""geometry"": {{ ""type"": ""Polygon"", ""coordinates"": [ [ [4.0, 59.6], [4.4, 59.6], [4.4, 60.0], [4.0, 59.6] ] ] }},
@@ -188,11 +192,13 @@ namespace Dorvorio.Tests.Player
     {{ ""ContentId"": ""{prospectLayerId}"", ""Name"": ""Prospects"", ""Description"": """", ""NumberOfObjects"": 2,
     ""DataTypeInfoDto"": {{ ""Type"": ""Prospect"", ""Kind"": ""Visualizable"", ""ContentType"": ""Prospect"" }}, ""SetInfos"": [], ""LayerContent"": [ ""{prospectId}"", ""{betaId}"" ] }},
     {{ ""ContentId"": ""{surfaceLayerId}"", ""Name"": ""Saved tops"", ""Description"": """", ""NumberOfObjects"": 1,
-    ""DataTypeInfoDto"": {{ ""Type"": ""Surface"", ""Kind"": ""Visualizable"", ""ContentType"": ""Surface"" }}, ""SetInfos"": [], ""LayerContent"": [ ""{surfaceId}"" ] }} ] }}");
+    ""DataTypeInfoDto"": {{ ""Type"": ""Surface"", ""Kind"": ""Visualizable"", ""ContentType"": ""Surface"" }}, ""SetInfos"": [], ""LayerContent"": [ ""{surfaceId}"" ] }},
+    {{ ""ContentId"": ""{discoveryLayerId}"", ""Name"": ""Discoveries"", ""Description"": """", ""NumberOfObjects"": 1,
+    ""DataTypeInfoDto"": {{ ""Type"": ""Discovery"", ""Kind"": ""Visualizable"", ""ContentType"": ""NpdDiscovery"" }}, ""SetInfos"": [], ""LayerContent"": [ ""{discoveryId}"" ] }} ] }}");
             // The user's last session had the layers loaded, so the start loads and draws them.
             Directory.CreateDirectory(Path.Combine(store, "prefs", "11"));
             File.WriteAllText(Path.Combine(store, "prefs", "11", "DataModalSettings.json"),
-                $@"{{ ""DataModalSettings"": {{ ""LoadedData"": {{ ""{sourceId}"": [ ""{layerId}"", ""{wellLayerId}"", ""{fieldLayerId}"", ""{cashFieldLayerId}"", ""{prospectLayerId}"", ""{surfaceLayerId}"" ] }} }} }}");
+                $@"{{ ""DataModalSettings"": {{ ""LoadedData"": {{ ""{sourceId}"": [ ""{layerId}"", ""{wellLayerId}"", ""{fieldLayerId}"", ""{cashFieldLayerId}"", ""{prospectLayerId}"", ""{surfaceLayerId}"", ""{discoveryLayerId}"" ] }} }} }}");
             // and its map view over the features: zoom 7 at (2.5 E, 60.5 N), in world units of the map's Web Mercator square.
             File.WriteAllText(Path.Combine(store, "prefs", "11", "preferences.json"),
                 @"{ ""Preferences"": { ""Navigation"": { ""ViewType"": ""Map"", ""X"": 1013.89, ""Y"": 0, ""Z"": 1424.8, ""Zoom"": 7, ""HasValue"": true } } }");
@@ -381,6 +387,7 @@ namespace Dorvorio.Tests.Player
                 PolygonCornerDraggedInEditShapeIsSaved(store);
                 DeselectingAFeatureShownByItsTagKeepsItShown(feature);
                 FileFromTheBrowserIsAttachedToTheFeature(feature, store);
+                DeletedDiscoveryNoLongerListensForFieldData();
                 ProspectPlotBarsTheProspectsThatHaveTheAttribute(prospect, LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Prospects").MapObjects.Single(m => m.ContentId == betaId));
                 NewsFeedListIsAsWideAsItsDockedHeader(_server.BaseUrl);
             }
@@ -778,6 +785,15 @@ namespace Dorvorio.Tests.Player
             var content = (NewsFeedPanelContent)PlayerStart.Get(panel, "_content");
             Assert.True(panel.IsDocked, "docked");
             Assert.Equal(content.HeaderRectTransform.rect.width, content.FlexVerticalLayout.MinWidth);
+        }
+
+        /// <summary>The discovery deleted, as its menu's Delete does once confirmed: it no longer listens for the licence manager's field data.</summary>
+        private static void DeletedDiscoveryNoLongerListensForFieldData()
+        {
+            var discovery = LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Discoveries").MapObjects.Single();
+            discovery.DeleteData();
+            Assert.True(PlayerLoop.RunUntil(() => discovery.IsRemoved, 10f));
+            Assert.DoesNotContain(DataManagerFactory.GetJallatorLicenceManager().OnFieldDataLoaded?.GetInvocationList() ?? new Delegate[0], d => d.Target == discovery);
         }
 
         /// <summary>The button of a menu row (built at runtime by the menu bar), with its group opened as a click on the group would.</summary>

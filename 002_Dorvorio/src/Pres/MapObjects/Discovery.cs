@@ -52,8 +52,10 @@ namespace Dorvorio.Pres.MapObjects
 			// Depth is always zero for discoveries.
 			Depth = 0;
             
-			// RefreshOptions runs again whenever licence field data finishes loading.
+			// RefreshOptions runs again whenever licence field data finishes loading, until this
+			// object is disposed.
 			DataManagerFactory.GetJallatorLicenceManager().OnFieldDataLoaded += RefreshOptions;
+			OnDestroying += () => DataManagerFactory.GetJallatorLicenceManager().OnFieldDataLoaded -= RefreshOptions;
 		}
 
 		protected override void CheckDependencies()
