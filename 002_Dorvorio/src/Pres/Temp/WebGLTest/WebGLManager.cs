@@ -31,11 +31,12 @@ namespace Dorvorio.Pres.Temp.WebGLTest
 
         /// <summary>
         /// Meant to be called from page script, for example through SendMessage, before any content
-        /// request.
+        /// request. SendMessage passes one argument, so only the tenant id is taken; requests carry
+        /// the id alone.
         /// </summary>
-        public void SetTenantId(string tenantId, string tenantName)
+        public void SetTenantId(string tenantId)
         {
-            WebClient.SetTenantId(tenantId, tenantName);
+            WebClient.SetTenantId(tenantId, null);
         }
 
         public void SetToken(string token)
