@@ -9,6 +9,7 @@ using Dorvorio.Models.Permissions;
 using Dorvorio.Player;
 using Dorvorio.Pres.MonoBehaviours.UI.Components;
 using Dorvorio.Pres.MonoBehaviours.UI.Popups.Permissions;
+using Dorvorio.Pres.Projects;
 using Dorvorio.Tests.Api;
 using TMPro;
 using UnityEngine;
@@ -21,7 +22,7 @@ namespace Dorvorio.Tests.Permissions
 {
     /// <summary>
     /// Sharing a data source (row menu > Share): the owner's grants as the share popup reads them, shown at the share
-    /// dropdown's positions, and the grants it saves for another user and the tenant.
+    /// dropdown's positions, and the grants it saves for another user and the tenant; and a user added to a project.
     /// </summary>
     public class SharingTests : IClassFixture<ApiServerFixture>, IDisposable
     {
@@ -121,6 +122,14 @@ namespace Dorvorio.Tests.Permissions
             layout.InitLayout(new[] { new PermissionItemUiModel(new TenantPermissionInfo(ApiServerFixture.TenantId, "Acme")) });
             var table = (Tacticsoft.TableView)PlayerStart.Get(layout, "_tableView");
             Assert.Equal(1, table.dataSource.GetNumberOfRowsForTableView(table));
+        }
+
+        [Fact]
+        public void AUserAddedToAProjectStampsItAsChangedByTheSignedInUser()
+        {
+            var project = new Project(1, Guid.NewGuid(), "North Sea", string.Empty);
+            project.AddUser(ApiServerFixture.TwoTenantEmail);
+            Assert.Equal(ApiServerFixture.Email, project.AuditInfo.LastUpdatedBy);
         }
 
         /// <summary>The content's permissions through its permission loader, as the share popup gets them.</summary>

@@ -37,6 +37,7 @@ namespace Dorvorio.Pres.Projects
             Guid = guid;
             Name = name;
             Description = description;
+            AuditInfo = AuditInfo.Empty;
         }
 
         private void Save()
