@@ -23,8 +23,8 @@ namespace Dorvorio.Tests.Colors
     /// <summary>
     /// The start's call into ColorManager (MainSceneInit.StartLoadAndDraw) loads the colour library and the saved
     /// colour maps, so a well's HcType value has its saved colour before any screen opens (of the switched-on maps the
-    /// later in the user's order); the sections' mapping choices it reads back, kept in the user's preferences; and what
-    /// a layer loaded before those answers can be coloured by.
+    /// later in the user's order, and a built-in value the library's saved colour); the sections' mapping choices it
+    /// reads back, kept in the user's preferences; and what a layer loaded before those answers can be coloured by.
     /// </summary>
     public class ColorManagerStartTests : IClassFixture<ApiServerFixture>, IDisposable
     {
@@ -56,6 +56,19 @@ namespace Dorvorio.Tests.Colors
             Assert.Equal(new RGB(0, 200, 0), colors.GetColor(section, "OIL"));
             // A value mapped to a library colour takes the library's colour.
             Assert.Equal(new RGB(90, 90, 90), colors.GetColor(section, "DRY"));
+        }
+
+        [Fact]
+        public void ALibraryColourSavedForABuiltInValueIsTheOneTheValueTakes()
+        {
+            // The library's Status "producing" (built in as green), recoloured and saved in the colour editor.
+            Item(Guid.NewGuid(), "ColorRGB", "CustomRgb.json", @"{ ""Type"": ""Status"", ""Name"": ""producing"", ""Color"": { ""R"": 0, ""G"": 0, ""B"": 255 } }");
+
+            Fresh<ColorManager>();
+            Fresh<ColorDataModalServices>();
+            ColorManager.Instance.GetAttributeColorMapping();
+            Assert.True(ApiServerFixture.RunFramesUntil(() => ColorManager.Instance.ColorRgbSections.Contains("Status")), "library loaded");
+            Assert.Equal(new RGB(0, 0, 255), ColorManager.Instance.GetColor("Status", "producing"));
         }
 
         [Fact]

@@ -81,16 +81,16 @@ namespace Dorvorio.Core.Managers.ContentManagers
                     // array.
                     var items = JsonConvert.DeserializeObject<GetCosmosItemsAsStringModel>(response.DataAsText).result;
                     var colorRGBs = JsonConvert.DeserializeObject<ColorRGB[]>(items.ToString());
+                    // Built-in colors are added before the cloud colors, so for a shared Type and
+                    // Name the library color is applied last and replaces the built-in entry in
+                    // the "Default" mapping.
+                    AddHardCodedPresetColorToMapping();
                     foreach (ColorRGB color in colorRGBs)
                     {
                         AddToColorMapping(color);
                         ColorManager.Instance.PresetRGBColor.Add(color);
                     }
 
-                    // Built-in colors are added after the cloud colors, so for a shared Type and
-                    // Name the built-in entry is applied last and replaces the library color in
-                    // the "Default" mapping.
-                    AddHardCodedPresetColorToMapping();
                     onSuccess?.Invoke(true);
                 }
                 else
