@@ -134,6 +134,17 @@ namespace Dorvorio.Tests.Api
         }
 
         [Fact]
+        public void ContentManagerTellsItsListenersWhenTheTableAttributesCame()
+        {
+            // The content manager asks for the table documents as it is made.
+            var content = new ContentManager();
+            bool? got = null;
+            content.OnGotTableAttribute += ok => got = ok;
+            Assert.True(ApiServerFixture.RunFramesUntil(() => got != null));
+            Assert.True(got.Value && content.IsTableAttributeAvailable(DataType.Facility, "Facility"));
+        }
+
+        [Fact]
         public void ADateFieldIsSummarisedAsOneDateRange()
         {
             foreach (var (name, date) in new[] { ("Alpha", "2010-05-01T00:00:00"), ("Beta", "2012-03-04T00:00:00") })

@@ -1379,7 +1379,7 @@ namespace Dorvorio.Core.Managers.AppManagers
 		private readonly int _autoLoadMaxContent = 50;
 		private readonly Dictionary<HTTPRequest, int> _retryRequests = new Dictionary<HTTPRequest, int>();
 		private const int MaxRetries = 3;
-		public Action<bool> OnGotTableAttribute { get; }
+		public Action<bool> OnGotTableAttribute { get; set; }
 		public Action OnGotColorAttribute { get; set; }
 		public List<TableAttributesContent> TableAttributes { get; }
 
