@@ -19,7 +19,8 @@ namespace Dorvorio.Tests.Layers
 {
     /// <summary>
     /// A data source's layers loaded, unloaded and loaded again, a layer moved to another source,
-    /// and a source deleted, through the data manager and loader the Layers modal uses.
+    /// and a source deleted, through the data manager and loader the Layers modal uses; and a data type's change of its
+    /// active objects passed on by the content manager.
     /// </summary>
     public class DataSourceLayerTests : IClassFixture<ApiServerFixture>, IDisposable
     {
@@ -67,6 +68,17 @@ namespace Dorvorio.Tests.Layers
             Assert.Equal(LoadingState.NotInitialized, source.State.Value.LoadingState());
             loader.LoadData(source.SubLayers);
             Assert.True(ApiServerFixture.RunFramesUntil(() => loader.Loading.Value == ContentLoadingState.Loaded && drawn == 4), $"loaded again: {loader.Loading.Value}, {drawn}");
+        }
+
+        [Fact]
+        public void AChangeOfADataTypesActiveObjectsIsPassedOnByTheContentManager()
+        {
+            var content = new ContentManager();
+            var changes = 0;
+            content.OnActiveMapObjectsChanged += () => changes++;
+            // What a data type's content raises a frame after its layers' objects were shown or hidden.
+            content.EnsureDataType(DataType.Facility).OnActiveMapObjectsChanged();
+            Assert.True(ApiServerFixture.RunFramesUntil(() => changes == 1));
         }
 
         [Fact]

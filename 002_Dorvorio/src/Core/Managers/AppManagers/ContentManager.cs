@@ -120,7 +120,7 @@ namespace Dorvorio.Core.Managers.AppManagers
 		public readonly BoolWatchable AnyMapObjectFiltered = new BoolWatchable();
 		public readonly BoolWatchable HasOverriddenIsActive = new BoolWatchable(false);
 
-		public Action OnActiveMapObjectsChanged { get; }
+		public Action OnActiveMapObjectsChanged { get; set; }
 		public ClusterRenderer ClusterRenderer;
 
 		/// <summary>
