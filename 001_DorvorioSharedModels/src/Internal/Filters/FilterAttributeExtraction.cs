@@ -195,14 +195,22 @@ namespace Dorvorio.Shared.Models.Internal.Filters
         /// <param name="filterAttributes">The list of filter attributes to submit the analyzed object to</param>
         private void AnalyzeDictionaryWithMultipleTypes(KeyValuePair<string, object> obj, List<FilterAttribute> filterAttributes)
         {
-            // Each entry goes to the scalar handler for its type. Those handlers also look up the
-            // entry's key in the top-level Filters, not inside this group.
+            // Each entry goes to the scalar handler for its type. The handlers run on an extraction
+            // whose catalogue is this group (the one an earlier record stored, if any), so they look
+            // up the entry's key inside the group, not in the top-level Filters.
             var dictionary = obj.Value as Dictionary<string, object>;
+            var index = Filters.Attributes.FindIndex(a => a.Name == obj.Key);
+            var group = new FilterAttributeExtraction(default, null);
+            if (index >= 0)
+            {
+                JArrayToDictionaryStringObject(index);
+                group.Filters.Attributes = Filters.Attributes[index].Value as List<FilterAttribute> ?? group.Filters.Attributes;
+            }
 
             var jsonReadyDictionary = new List<FilterAttribute>();
 
             // The lock makes the handlers run one at a time, because they write to the shared
-            // jsonReadyDictionary list and to Filters. The order of the resulting entries can
+            // jsonReadyDictionary list and to the group. The order of the resulting entries can
             // change from run to run.
             _ = Parallel.ForEach(dictionary, item =>
               {
@@ -210,21 +218,21 @@ namespace Dorvorio.Shared.Models.Internal.Filters
 
                   lock (jsonReadyDictionary)
                   {
-                      if (itemType == typeof(int) || itemType == typeof(long)) AnalyzeInteger(item, jsonReadyDictionary);
+                      if (itemType == typeof(int) || itemType == typeof(long)) group.AnalyzeInteger(item, jsonReadyDictionary);
 
-                      else if (itemType == typeof(DateTime)) AnalyzeDateTime(item, jsonReadyDictionary);
+                      else if (itemType == typeof(DateTime)) group.AnalyzeDateTime(item, jsonReadyDictionary);
 
-                      else if (itemType == typeof(string)) AnalyzeString(item, jsonReadyDictionary);
+                      else if (itemType == typeof(string)) group.AnalyzeString(item, jsonReadyDictionary);
 
-                      else if (itemType == typeof(float) || itemType == typeof(double) || itemType == typeof(decimal)) AnalyzeDecimal(item, jsonReadyDictionary);
+                      else if (itemType == typeof(float) || itemType == typeof(double) || itemType == typeof(decimal)) group.AnalyzeDecimal(item, jsonReadyDictionary);
 
                       else Console.WriteLine("Unhandled type! - " + itemType.ToString());
                   }
               });
 
-            // The group is always added as a new entry. Its name is never looked up in Filters
-            // first, so AddToCollection decides whether it is kept.
-            filterAttributes.Add(new FilterAttribute(obj.Key, "PRIMITIVE", "JOIN", jsonReadyDictionary, null));
+            // New nested keys join the group; a group no earlier record stored is added as a new entry.
+            group.AddToCollection(jsonReadyDictionary);
+            if (index < 0) filterAttributes.Add(new FilterAttribute(obj.Key, "PRIMITIVE", "JOIN", group.Filters.Attributes, null));
         }
 
         /// <summary>
