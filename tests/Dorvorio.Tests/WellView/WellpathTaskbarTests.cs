@@ -36,5 +36,27 @@ namespace Dorvorio.Tests.WellView
             Assert.True(Offered("_relativePorPermHelPor"));
             Assert.False(Offered("_relativeElements"));
         }
+
+        [Fact]
+        public void ARefreshKeepsTheChosenFlatOnSourceAndItsWelltops()
+        {
+            var builder = ProgramUi.Builder();
+            var taskbar = builder.AddToScene("WellpathTaskbar", false, null, typeof(RectTransform), typeof(WellpathTaskbar)).GetComponent<WellpathTaskbar>();
+            builder.ActivateScene();
+            var npd = new PlotSource(Dorvorio.Models.WellLogs.LogType.None, "NPD", "NPD", PlotItemType.Formation, PlotInputType.SingleValue);
+            var op = new PlotSource(Dorvorio.Models.WellLogs.LogType.None, "Operator", "Operator", PlotItemType.Formation, PlotInputType.SingleValue);
+            var model = new WellpathTaskbar.UiModel(new[] { "W-1", "W-2" },
+                new Dictionary<PlotSource, string[]> { [npd] = new[] { "DRAUPNE FM" }, [op] = new[] { "TOP A" } }, true,
+                new WellpathTaskbar.UiModel.Cpi(false, false, new string[0], null, null, null), new WellpathTaskbar.UiModel.Logs(false, new PlotItemType[0], false));
+            taskbar.InitAvailableContent(model);
+            ((SearchableDropdown)PlayerStart.Get(taskbar, "_flatOnSourceDropdown")).SetValue(1);
+
+            // A refresh of the content (a log arriving) leaves the operator's source shown; a welltop chosen then is one of its.
+            taskbar.InitAvailableContent(model);
+            (PlotSource, string) flatOn = default;
+            taskbar.OnFlatOnChanged = (source, welltop) => flatOn = (source, welltop);
+            ((SearchableDropdown)PlayerStart.Get(taskbar, "_flatOnDropdown")).SetValue(1);
+            Assert.Equal((op, "TOP A"), flatOn);
+        }
     }
 }

@@ -456,10 +456,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.Taskbars.MapObjectTaskbar.Wellp
                     _flatOnSourceDropdown.ClearEvents();
                     _flatOnSourceDropdown.SetOptions(options, welltopIndex);
                     _flatOnSourceDropdown.OnValueChanged = OnWelltopSourceChanged;
-                    // Called with index 0 rather than welltopIndex, so _selectedWelltopSource is
-                    // always the first source after a refresh even when the dropdown shows a
-                    // remembered one; no event fires because _isRefreshingUiContent is still set.
-                    OnWelltopSourceChanged(0);
+                    // Called with the shown index, so _selectedWelltopSource and the flat-on options
+                    // follow the remembered source; no event fires because _isRefreshingUiContent
+                    // is still set.
+                    OnWelltopSourceChanged(welltopIndex);
 
                     // Falls back to the first source if the selected one is not a key of Welltops,
                     // for instance when it became PlotSource.Empty.
