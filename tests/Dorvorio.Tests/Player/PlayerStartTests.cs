@@ -329,6 +329,10 @@ namespace Dorvorio.Tests.Player
                 Assert.Equal(new[] { "NORDLAND GP: 900m" }, wellLabels.GetComponentsInChildren<WellpathLabel>().Select(l => l.Text));
                 ((Toggle)PlayerStart.Get(taskbar, "_labelWellpathColorsToggle")).isOn = false;
                 Assert.Empty(wellLabels.GetComponentsInChildren<WellpathLabel>());
+                // Pooled labels destroyed meanwhile give way to live ones, with no blank label left over.
+                foreach (var pooled in wellLabels.GetComponentsInChildren<WellpathLabel>(true)) Object.DestroyImmediate(pooled.gameObject);
+                ((Toggle)PlayerStart.Get(taskbar, "_labelWellpathColorsToggle")).isOn = true;
+                Assert.Equal(new[] { "NORDLAND GP: 900m" }, wellLabels.GetComponentsInChildren<WellpathLabel>().Select(l => l.Text));
 
                 // A surface imported out of view (no visualizer draws it): contours on and an interval typed in its settings.
                 var xyz = Path.Combine(dataPath, Guid.NewGuid() + ".xyz");

@@ -211,10 +211,10 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Views.WellpathView
                     l =>
                     {
                         // A pooled label whose GameObject was destroyed compares equal to null
-                        // under Unity's overloaded equality, so a fresh one is built in its place
-                        // before it is shown.
-                        while (l == null) // pooled labels may have been destroyed
-                            l = CreateLabel();
+                        // under Unity's overloaded equality; it is handed out as it is, and the
+                        // caller (WellpathViewer.UpdateLabel) asks the pool again for a live one.
+                        if (l == null) // pooled labels may have been destroyed
+                            return;
 
                         // Starting at zero X scale lets the DOTween tween grow the label open
                         // horizontally over 0.2 seconds. The return handler resets the scale to
