@@ -77,6 +77,31 @@ namespace Dorvorio.Tests.IO
         }
 
         [Fact]
+        public void LasTextWithAShortDataRowGivesNoCurvesRatherThanZeros()
+        {
+            const string las =
+                "~Version information\n" +
+                " VERS.   2.0 : CWLS LAS version 2.0\n" +
+                " WRAP.   NO  : One line per depth step\n" +
+                "~Well information\n" +
+                " NULL.   -999.25 : Null value\n" +
+                " WELL.   15/9-F-11 : Well name\n" +
+                "~Curve information\n" +
+                " DEPT.M     : Depth\n" +
+                " GR  .GAPI  : Gamma ray\n" +
+                "~A  DEPT  GR\n" +
+                " 1000.0  55.5\n" +
+                " 1000.5\n" +
+                " 1001.0  61.0\n";
+
+            var log = GenericLog.Parse("well.A.LAS", las);
+
+            // The row missing its GR value fails the read, as a bad header does, instead of
+            // giving curves whose later rows are 0.
+            Assert.Empty(log.Values);
+        }
+
+        [Fact]
         public void CsvTextBecomesNumericCurvesAndTextTypes()
         {
             const string csv =

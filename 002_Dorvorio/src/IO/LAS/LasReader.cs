@@ -487,7 +487,6 @@ namespace Dorvorio.IO.LAS
             var totalLogRows   = _totalNumberOfLogData;
             var logNames       = new string[numLogs];
             // One column per verified log, each sized to the row count from the counting pass.
-            // Rows not reached stay 0.
             var logData        = new double[numLogs][];
             
             for (var i = 0; i < numLogs; i++)
@@ -528,21 +527,25 @@ namespace Dorvorio.IO.LAS
                         for (var k = 0; k < numLogs; k++)
                         {
                             // Each value is taken by its curve's position in ~C. A short unwrapped
-                            // row throws IndexOutOfRangeException, which stops reading and leaves
-                            // the rest at 0.
+                            // row throws IndexOutOfRangeException, which stops reading.
                             logData[k][j] = values[logIndices[k]];
                         }
                     }
                 }
                 catch (IndexOutOfRangeException)
                 {
+                    // Passed on, so Parse returns an empty log instead of one with zeros in the
+                    // unread rows.
+                    throw;
                 }
             }
             catch (FileNotFoundException)
             {
+                throw;
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
