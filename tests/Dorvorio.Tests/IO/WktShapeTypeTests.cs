@@ -28,6 +28,16 @@ namespace Dorvorio.Tests.IO
         }
 
         [Fact]
+        public void QuotedRingsKeyIsDroppedBeforeTheFirstPoint()
+        {
+            var parts = WktParser.ParseData("\"rings\": [[1.5,2],[3,4]]");
+
+            Assert.Single(parts);
+            Assert.Equal(new[] { 1.5, 3 }, parts[0][0]);
+            Assert.Equal(new double[] { 2, 4 }, parts[0][1]);
+        }
+
+        [Fact]
         public void EachLineOfAMultiLineStringIsItsOwnPart()
         {
             var parts = WktParser.ParseData("MULTILINESTRING ((0 0, 1 1), (5 5, 6 7, 8 9))");

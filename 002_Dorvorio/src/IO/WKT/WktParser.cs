@@ -177,9 +177,9 @@ namespace Dorvorio.IO.WKT
                 .Replace("[", "(")
                 .Replace("]", ")")
                 .Replace("),(", "#")
+                .Replace("\"rings\":", "")
                 .Replace("RINGS", "")
-                .Replace("rings", "")
-                .Replace("\"rings\"", "");
+                .Replace("rings", "");
         }
 
         /// <summary>
