@@ -38,6 +38,12 @@ namespace Dorvorio.Tests.IO
         }
 
         [Fact]
+        public void AnUnhandledLabelGivesNoParts()
+        {
+            Assert.Empty(WktParser.ParseData("MULTIPOINT ((1 2), (3 4))"));
+        }
+
+        [Fact]
         public void EachLineOfAMultiLineStringIsItsOwnPart()
         {
             var parts = WktParser.ParseData("MULTILINESTRING ((0 0, 1 1), (5 5, 6 7, 8 9))");

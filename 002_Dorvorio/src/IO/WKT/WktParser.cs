@@ -26,6 +26,9 @@ namespace Dorvorio.IO.WKT
             nfi.NumberDecimalSeparator = ".";
 
             string wktDataStringWithoutParenteces = RemoveLabelAndParenteces(wktDataString);
+            // A label RemoveLabelAndParenteces does not handle, e.g. MULTIPOINT, leaves no text
+            // and so gives no parts.
+            if (wktDataStringWithoutParenteces.IsNullOrWhiteSpace()) return new List<double[][]>();
 
             string[] coord;
             string[] coordWithoutInterni = new string[1];
