@@ -63,6 +63,24 @@ namespace Dorvorio.Tests.IO
         }
 
         [Fact]
+        public void PetrelTraceWithBlankLinesAmongAndAfterTheRowsKeepsItsRows()
+        {
+            const string trace =
+                "# WELL TRACE FROM PETREL\n" +
+                "# WELL NAME:              15/9-F-12\n" +
+                "      MD              X               Y              Z\n" +
+                "  0.00  435050.21  6478572.05  84.00\n" +
+                "\n" +
+                "  100.50  435051.00  6478573.50  -16.50\n" +
+                "\n";
+
+            var wellpath = new WellpathManager().LoadWellpathRawFromText(trace);
+
+            Assert.NotSame(WellpathRaw.NoneExisting, wellpath);
+            Assert.Equal(new[] { 0.0, 100.5 }, wellpath.Md);
+        }
+
+        [Fact]
         public void DecimationKeepsTheLastSampleAtTotalDepth()
         {
             var md = new[] { 0.0, 4.0, 12.0, 25.0, 31.0, 37.0 };

@@ -140,6 +140,8 @@ namespace Dorvorio.IO.Wellpath
                 {
                     // Splitting skips repeated spaces; tabs are not treated as separators.
                     var data = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    // A blank line holds no row and is skipped.
+                    if (data.Length == 0) { lineNumber++; line = reader.ReadLine(); continue; }
 
                     measuredDepths[counter] = Conversions.ParseDouble(data[_mdCol - 1].Trim());
                     xValues[counter] = Conversions.ParseDouble(data[_xCol - 1].Trim());
@@ -303,6 +305,8 @@ namespace Dorvorio.IO.Wellpath
                     // Fewer columns than the highest column index throws, which fails the whole
                     // file.
                     var data = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    // A blank line holds no row and is skipped.
+                    if (data.Length == 0) { lineNumber++; line = reader.ReadLine(); continue; }
 
                     measuredDepths[counter] = Conversions.ParseDouble(data[_mdCol - 1].Trim());
                     xValues[counter] = Conversions.ParseDouble(data[_xCol - 1].Trim());
