@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Dorvorio.Core.Managers;
@@ -151,14 +152,14 @@ namespace Dorvorio.Tests.Player
             raw.Remove("ContentId");
             raw.Remove("ContentType");
             Item(store, Guid.NewGuid(), "ProspectRaw", "RawData.json", raw.ToString());
-            // A second prospect, out of view, that alone has a depth to its top.
+            // A second prospect, out of view, that alone has a depth to its top, and its temperature stored as text.
             var betaId = Guid.NewGuid();
             Item(store, betaId, "Prospect", "DrawingData.json", $@"{{ ""type"": ""Feature"", ""geometry"": {{ ""type"": ""Polygon"", ""coordinates"": [ [ [6.0, 62.0], [6.4, 62.0], [6.4, 62.4], [6.0, 62.0] ] ] }},
   ""properties"": {{ ""ContentId"": ""{betaId}"", ""ContentType"": ""Prospect"", ""DataType"": ""Prospect"", ""Name"": ""Beta"" }} }}");
             var beta = new NpdProspectCases("Beta", 0, betaId, ProspectType.Prospect, new MultiPolygon(new[] { new Polygon(new[] { ring }) }));
             beta.Parameters.DepthToTopOfProspect.Base = 2200;
             raw = JObject.FromObject(beta);
-            (raw["ReferenceContentId"], raw["DataType"]) = (betaId, "Prospect");
+            (raw["ReferenceContentId"], raw["DataType"], raw["TemperatureTopRes"]) = (betaId, "Prospect", "85.5");
             raw.Remove("ContentId");
             raw.Remove("ContentType");
             Item(store, Guid.NewGuid(), "ProspectRaw", "RawData.json", raw.ToString());
@@ -748,7 +749,8 @@ namespace Dorvorio.Tests.Player
 
         /// <summary>
         /// Both prospects selected, Windows > Prospect plot and its "Replace selection": a bar graph of the depth to top, which only the
-        /// second has, keeps a hidden slot for the first and a bar for the second.
+        /// second has, keeps a hidden slot for the first and a bar for the second; a value stored as text is read where the decimal
+        /// separator is a comma.
         /// </summary>
         private static void ProspectPlotBarsTheProspectsThatHaveTheAttribute(MapObject first, MapObject second)
         {
@@ -763,6 +765,18 @@ namespace Dorvorio.Tests.Player
             Assert.Equal(new[] { first.NameRef, "Beta" }, data.Categories);
             Assert.Equal(new[] { false, true }, data.Series.Single().dataShow);
             Assert.Equal(-2200f, data.Series.Single().dataY[1]);
+            // A value stored as text, read where the decimal separator is a comma.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("nb-NO");
+            try
+            {
+                data = plot.GetMapobjectGraphData((new[] { "" }, new[] { "Temperature top res." }, E2C.E2Chart.ChartType.BarChart));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal(85.5f, data.Series.Single().dataY[1]);
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using BestHTTP;
 using E2C;
@@ -784,7 +785,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
                 string str when string.Equals(str, "NaN", StringComparison.OrdinalIgnoreCase) => float.NaN,
                 string str when string.Equals(str, "Infinity", StringComparison.OrdinalIgnoreCase) => float.NaN,
                 string str when string.Equals(str, "-Infinity", StringComparison.OrdinalIgnoreCase) => float.NaN,
-                string str when float.TryParse(str, out var result) => result,
+                string str when float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out var result) => result,
                 _ => throw new InvalidCastException($"Cannot convert {value} to float.")
             };
         }

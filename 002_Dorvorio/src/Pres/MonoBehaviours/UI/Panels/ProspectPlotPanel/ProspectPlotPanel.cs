@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using BestHTTP;
 using E2C;
@@ -699,7 +700,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.ProspectPlotPanel
                     if (string.Equals(strFloat, "-Infinity", StringComparison.OrdinalIgnoreCase))
                         return float.NaN;
     
-                    if (float.TryParse(strFloat, out var result))
+                    if (float.TryParse(strFloat, NumberStyles.Float, CultureInfo.InvariantCulture, out var result))
                         return result;
                     break;
                 }
