@@ -749,8 +749,8 @@ namespace Dorvorio.Tests.Player
 
         /// <summary>
         /// Both prospects selected, Windows > Prospect plot and its "Replace selection": a bar graph of the depth to top, which only the
-        /// second has, keeps a hidden slot for the first and a bar for the second; a value stored as text is read where the decimal
-        /// separator is a comma.
+        /// second has, keeps a hidden slot for the first and a bar for the second, also as the only (x) attribute; a value stored as text
+        /// is read where the decimal separator is a comma.
         /// </summary>
         private static void ProspectPlotBarsTheProspectsThatHaveTheAttribute(MapObject first, MapObject second)
         {
@@ -765,6 +765,9 @@ namespace Dorvorio.Tests.Player
             Assert.Equal(new[] { first.NameRef, "Beta" }, data.Categories);
             Assert.Equal(new[] { false, true }, data.Series.Single().dataShow);
             Assert.Equal(-2200f, data.Series.Single().dataY[1]);
+            // The same attribute as the only (x) attribute: the first keeps its hidden slot.
+            data = plot.GetMapobjectGraphData((new[] { "Parameters: Depth to top of prospect" }, new string[0], E2C.E2Chart.ChartType.BarChart));
+            Assert.Equal(new[] { false, true }, data.Series.Single().dataShow);
             // A value stored as text, read where the decimal separator is a comma.
             var culture = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = new CultureInfo("nb-NO");

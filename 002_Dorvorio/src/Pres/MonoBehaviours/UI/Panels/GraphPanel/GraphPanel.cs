@@ -556,7 +556,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
 
                 // Keeps one slot per well in single-axis mode, so a well without a value still
                 // holds its position as a hidden NaN.
-                if (!valueIsFound && string.IsNullOrEmpty(parameters.XAttribute))
+                if (!valueIsFound && !hasBothAttributes)
                 {
                     series.dataShow.Add(false);
                     series.dataY.Add(float.NaN);
@@ -564,7 +564,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.GraphPanel
             }
 
             // A series made only of gaps is emptied, so the next check leaves it off the chart.
-            if (string.IsNullOrEmpty(parameters.XAttribute) && series.dataY.All(val => float.IsNaN(val)))
+            if (!hasBothAttributes && series.dataY.All(val => float.IsNaN(val)))
             {
                 series.dataY.Clear();
                 series.dataShow.Clear();

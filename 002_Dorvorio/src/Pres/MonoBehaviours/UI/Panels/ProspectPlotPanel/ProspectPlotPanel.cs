@@ -501,7 +501,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.ProspectPlotPanel
 
                 // For bar series a missing value becomes a hidden NaN slot, so each bar stays at
                 // its category's index.
-                if (!zoneDataAdded && string.IsNullOrEmpty(parameters.XAttribute))
+                if (!zoneDataAdded && !hasXAttribute)
                 {
                     newSeries.dataShow.Add(false);
                     newSeries.dataY.Add(float.NaN);
@@ -510,7 +510,7 @@ namespace Dorvorio.Pres.MonoBehaviours.UI.Panels.ProspectPlotPanel
 
             // A bar series where every value is NaN is emptied, so the check below does not add
             // it.
-            if (string.IsNullOrEmpty(parameters.XAttribute) && newSeries.dataY.All(float.IsNaN))
+            if (!hasXAttribute && newSeries.dataY.All(float.IsNaN))
             {
                 newSeries.dataY.Clear();
                 newSeries.dataShow.Clear();
