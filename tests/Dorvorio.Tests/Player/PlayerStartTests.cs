@@ -81,7 +81,7 @@ namespace Dorvorio.Tests.Player
     /// coloured by its welltops, the portfolio view (also of an asset with cash flow only), a surface saved by an earlier start (its zoom, settings, contours and info panel),
     /// a shape file's import preview once its data type is chosen, a library colour changed in the colour editor and saved with its section,
     /// a drawn polygon's Edit shape (its first corner dragged, saved and stored), a tagged feature deselected while shown by its tag,
-    /// files the page delivers attached to a feature, a discovery deleted, a bar graph of two prospects in the prospect plot, and the news feed docked.
+    /// files the page delivers attached to a feature, a discovery deleted, facilities deleted while their visualizers are made, a bar graph of two prospects in the prospect plot, and the news feed docked.
     /// </summary>
     public class PlayerStartTests : IClassFixture<ApiServerFixture>
     {
@@ -393,6 +393,7 @@ namespace Dorvorio.Tests.Player
                 DeselectingAFeatureShownByItsTagKeepsItShown(feature);
                 FileFromTheBrowserIsAttachedToTheFeature(feature, store);
                 DeletedDiscoveryNoLongerListensForFieldData();
+                FacilitiesDeletedWhileTheirVisualizersAreMadeKeepNone(layer, store);
                 ProspectPlotBarsTheProspectsThatHaveTheAttribute(prospect, LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Prospects").MapObjects.Single(m => m.ContentId == betaId));
                 NewsFeedListIsAsWideAsItsDockedHeader(_server.BaseUrl);
             }
@@ -815,6 +816,28 @@ namespace Dorvorio.Tests.Player
             discovery.DeleteData();
             Assert.True(PlayerLoop.RunUntil(() => discovery.IsRemoved, 10f));
             Assert.DoesNotContain(DataManagerFactory.GetJallatorLicenceManager().OnFieldDataLoaded?.GetInvocationList() ?? new Delegate[0], d => d.Target == discovery);
+        }
+
+        /// <summary>
+        /// Eight facilities across the view added to the layer (as a refresh of its source that lists them does), and deleted as their menu's
+        /// Delete does while the map still makes their visualizers, five a frame: none keeps a visualizer.
+        /// </summary>
+        private static void FacilitiesDeletedWhileTheirVisualizersAreMadeKeepNone(MapObjectSubLayer layer, string store)
+        {
+            var ids = Enumerable.Range(1, 8).Select(i =>
+            {
+                var (id, geo) = (Guid.NewGuid(), MapManager.Instance.WorldToGeoPosition(MapManager.Instance.ScreenRayToWorldPosition(new Vector3(Screen.width * i / 9f, Screen.height / 2f))));
+                Item(store, id, "NpdFacility", "Facility", FormattableString.Invariant($@"{{ ""type"": ""Feature"", ""geometry"": {{ ""type"": ""Point"", ""coordinates"": [ {geo.y}, {geo.x} ] }},
+  ""properties"": {{ ""ContentId"": ""{id}"", ""ContentType"": ""NpdFacility"", ""DataType"": ""Facility"", ""Name"": ""New {i}"", ""Kind"": ""Concrete Structure"" }} }}"));
+                return id;
+            }).ToList();
+            Singleton<DataManager>.Instance.DataSources.SelectMany(d => d.SubLayers).Single(l => l.ContentId == layer.ContentId).AddContent(ids, false);
+            int Drawn() => Object.FindObjectsOfType<PointVisualizer>().Count(v => ids.Contains(v.MapObject?.ContentId ?? Guid.Empty));
+            Assert.True(PlayerLoop.RunUntil(() => Drawn() > 0, 10f), "drawn");
+            Assert.True(Drawn() < ids.Count, "made over frames");
+            foreach (var id in ids) layer.FindById(id).DeleteData();
+            PlayerLoop.Step(5);
+            Assert.Equal(0, Drawn());
         }
 
         /// <summary>The button of a menu row (built at runtime by the menu bar), with its group opened as a click on the group would.</summary>

@@ -137,6 +137,9 @@ namespace Dorvorio.Pres.MapObjects
 
         private void RemoveRange(IEnumerable<MapObject> mapObjects)
         {
+            // A pass paused between frames still holds these objects and their visualizers; the
+            // pass SetVisibilityDirty schedules replaces it.
+            if (_visibilityCoroutine != null) StopCoroutine(_visibilityCoroutine);
             _quadTree.Remove(mapObjects);
             SetVisibilityDirty();
             foreach (var mapObject in mapObjects)
