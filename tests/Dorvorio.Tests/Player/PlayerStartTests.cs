@@ -78,7 +78,7 @@ namespace Dorvorio.Tests.Player
     /// docks below), a double click on a feature (its info panel), a saved prospect's info panel (its fields and side menu) and
     /// its data modal's rename, File > Import, the contour interval of a surface out of view (and its outline moved), a right-click on a wellbore (the
     /// list under the pointer, its row's position and well view buttons), the well view's pie and scatter widgets, its wellpath
-    /// coloured by its welltops, the portfolio view (also of an asset with cash flow only), a surface saved by an earlier start (its zoom, settings, contours and info panel),
+    /// coloured by its welltops, the portfolio view (also of an asset with cash flow only), a surface saved by an earlier start (its zoom, settings, contours and info panel), a layer deleted,
     /// a shape file's import preview once its data type is chosen, a library colour changed in the colour editor and saved with its section,
     /// a drawn polygon's Edit shape (its first corner dragged, saved and stored), a tagged feature deselected while shown by its tag,
     /// files the page delivers attached to a feature, a discovery deleted, facilities deleted while their visualizers are made, a bar graph of two prospects in the prospect plot, and the news feed docked.
@@ -385,6 +385,7 @@ namespace Dorvorio.Tests.Player
                 PortfolioViewPlotsAssetsAndSavedScenarios(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Fields").MapObjects.Single(), prospect);
                 PortfolioViewPlotsAnAssetWithCashFlowOnly(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Economic fields").MapObjects.Single());
                 SavedSurfaceZoomsSettingsAndInfoPanel(LayerManager.Instance.SubLayers.OfType<MapObjectSubLayer>().Single(l => l.Name == "Saved tops").MapObjects.OfType<GeologicalSurface>().Single());
+                DeletedLayersRendererIsCalledNoMore(cashFieldLayerId);
                 ProspectOutlineImportedFromAFileReplacesIt(prospect);
                 ShapeImportPreviewIsEditableOnceADataTypeIsChosen();
                 LibraryColourChangedInOneSectionIsSavedWithItsSection(store, oilColour);
@@ -559,6 +560,21 @@ namespace Dorvorio.Tests.Player
             InfoPanel panel = null;
             Assert.True(PlayerLoop.RunUntil(() => (panel = Object.FindObjectsOfType<InfoPanel>().FirstOrDefault(p => p.MapObject == surface && p.gameObject.activeInHierarchy)) != null &&
                 SideMenu(panel).ContainsKey("Surface settings"), 10f));
+        }
+
+        /// <summary>
+        /// A layer deleted, as its menu's Delete does once confirmed: its map renderer goes with it, and the camera's view and the user's
+        /// preferences no longer call it.
+        /// </summary>
+        private static void DeletedLayersRendererIsCalledNoMore(Guid layerId)
+        {
+            var renderer = Singleton<ContentManager>.Instance.ViewTypes.OfType<ViewMode2D>().Single().LayerRenderers.Single(p => p.Key.ContentId == layerId).Value;
+            var layer = Singleton<DataManager>.Instance.DataSources.SelectMany(d => d.SubLayers).Single(l => l.ContentId == layerId);
+            Singleton<DataManager>.Instance.DeleteSubLayerAndObjects(layer.Parent, layer, null);
+            PlayerLoop.Step(2);
+            Assert.False(renderer);
+            Assert.DoesNotContain(CameraManager.Instance.CurrentViewType.OnValueChanged.GetInvocationList(), d => d.Target == renderer);
+            Assert.DoesNotContain(ApplicationSettings.UserPreferences._wHighlightFadeMapObjects.OnValueChanged.GetInvocationList(), d => d.Target == renderer);
         }
 
         /// <summary>

@@ -354,13 +354,31 @@ namespace Dorvorio.Pres.MapObjects
         {
             StopAllCoroutines();
             _isDestroyed = true;
-            // During quit, static event unsubscription is skipped.
+            // During quit, event unsubscription is skipped.
             if (_isQuitting) return;
             CamMan.OnCameraChangedLight -= SetVisibilityDirty;
+            CamMan.CurrentViewType.OnValueChanged -= SetVisibilityDirtyDelayed;
+            ApplicationSettings.UserPreferences._wHighlightFadeMapObjects.OnValueChanged -= SetVisibilityDirty;
             if (_layer != null && _layer.DataType.GeoType() == Shared.Models.GeoJson.GeoType.Point)
             {
                 ClusterRenderer.OnScatterChanges -= SetVisibilityDirty;
+                _layer.Settings.WatchableUseClusters.OnValueChanged -= SetVisibilityDirty;
             }
+
+            if (_layer == null) return;
+            // The tree holds the watched objects, also when a deleted layer has already let them go.
+            foreach (var o in _quadTree.GetSubTilesWithItems().SelectMany(t => t.ReturnQuadTreeTileItems()))
+            {
+                o.OnPropertiesUpdated -= SetVisibilityDirty;
+                o.OnGeometryUpdatedRef -= RefreshBoundingBox;
+            }
+
+            _layer.OnMapObjectsAdded -= AddRange;
+            _layer.OnMapObjectsRemoved -= RemoveRange;
+            _layer.IsVisible.OnValueChanged -= SetVisibilityDirtyDelayed;
+            _layer.OnActiveMapObjectsChanged -= SetVisibilityDirty;
+            _layer.Settings.WatchableZoomRange.OnValueChanged -= SetVisibilityDirty;
+            _layer.Settings.WatchablePolygonRenderType.OnValueChanged -= SetVisibilityDirty;
         }
     }
 }
