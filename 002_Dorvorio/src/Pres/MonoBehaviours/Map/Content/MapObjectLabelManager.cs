@@ -108,7 +108,7 @@ namespace Dorvorio.Pres.MonoBehaviours.Map.Content
       var zoomLevel = CameraManager.Instance.ActiveCamera.CameraZoom;
       var cam = CameraManager.Instance.Camera;
 
-      // Label rules in order: global override on, Explore or Document mode, object not removed,
+      // Label rules in order: global override on, Map or Document mode, object not removed,
       // visualizer present, layer labels enabled, zoom in range, position on screen.
       bool ShowLabel(Assignee assignee)
       {
